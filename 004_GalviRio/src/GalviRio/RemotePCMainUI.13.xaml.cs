@@ -1,0 +1,909 @@
+using ZaldaRio;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Xml;
+using System.Xml.Linq;
+using UnicodeConversionUtility = ProjectFormula.Utilities.UnicodeConversionUtility;
+
+namespace GalviRio
+{
+	public partial class RemotePCMainUI : Window, INotifyPropertyChanged
+	{
+		/// <summary>
+		/// Writes one remembered-key entry for the current user into HostDescRM.xml. Only the
+		/// hDList line whose first '|' field equals hostDesc, ignoring case, is used; with
+		/// deleteentty set that host's elements are only removed. "deleteUser" drops the user's
+		/// whole node.
+		/// </summary>
+		private void WriteHostDescriptionsRMXML(List<string> hDList, string modifyValue, string hostDesc, bool deleteentty = false)
+		{
+			try
+			{
+				string[] temp;
+				string applicationConfigurationFilesPath = this.GetApplicationConfigurationFilesPath();
+				string text = applicationConfigurationFilesPath + "\\HostDescRM.xml";
+				string convertedUsernameForXML = this.GetconvertedUsernameForXML();
+				string hostDescriptionXMLRootNode = this.GetHostDescriptionXMLRootNode();
+				temp = null;
+				if (modifyValue == "modifyUser")
+				{
+					foreach (string current in hDList)
+					{
+						temp = current.Split(new char[]
+						{
+							'|'
+						});
+						// Matched ignoring case here; the removal below compares names exactly.
+						if (!string.IsNullOrEmpty(hostDesc) && temp[0].ToLower() == hostDesc.ToLower())
+						{
+							break;
+						}
+					}
+				}
+				XmlDocument xmlDocument = new XmlDocument();
+				try
+				{
+					if (File.Exists(text))
+					{
+						xmlDocument.Load(text);
+					}
+					else
+					{
+						// A missing file is created with the root and this user's node so the
+						// XDocument load below has something to read.
+						XmlElement xmlElement = xmlDocument.CreateElement(string.Empty, hostDescriptionXMLRootNode, string.Empty);
+						xmlDocument.AppendChild(xmlElement);
+						XmlElement xmlElement2 = xmlDocument.CreateElement(string.Empty, convertedUsernameForXML, string.Empty);
+						xmlElement.AppendChild(xmlElement2);
+						xmlDocument.Save(text);
+					}
+				}
+				catch (Exception ex4)
+				{
+					Log.WriteLogFile("Exception @ writehostdesc: " + ex4.ToString());
+				}
+				try
+				{
+					XmlNode documentElement = xmlDocument.DocumentElement;
+					if (xmlDocument.SelectNodes(documentElement.Name.ToString()) != null)
+					{
+						XDocument xDocument = XDocument.Load(text);
+						XElement xElement = (from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML)
+						select e).FirstOrDefault<XElement>();
+						if (xElement != null)
+						{
+							// Returns before temp is used, so this mode works with temp still
+							// null.
+							if (modifyValue == "deleteUser")
+							{
+								xElement.Remove();
+								xDocument.Save(text);
+								return;
+							}
+							// ToList collects every match before any removal, so removing them
+							// doesn't disturb the walk. All old elements for the host go, leaving
+							// a single entry after the add below.
+							foreach (XElement current2 in (from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML).Descendants("HostDesc")
+							where (string)e.Attribute("Hostname") == temp[0]
+							select e).ToList<XElement>())
+							{
+								if (current2 != null)
+								{
+									current2.Remove();
+									xDocument.Save(text);
+								}
+							}
+						}
+						if (xElement != null)
+						{
+							try
+							{
+								// deleteentty stops after the removal. temp needs two fields; a
+								// line without '|' makes temp[1] throw into the catch below.
+								if (!deleteentty)
+								{
+									(from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML)
+									select e).FirstOrDefault<XElement>().Add(new XElement("HostDesc", new object[]
+									{
+										new XAttribute("Hostname", temp[0]),
+										new XAttribute("RememberKey", temp[1])
+									}));
+									xDocument.Save(text);
+								}
+								return;
+							}
+							catch (Exception ex)
+							{
+								Log.WriteLogFile("Inner exception @ WriteRMHost if:" + ex.ToString());
+								return;
+							}
+						}
+						// Reached only when the user has no node yet; the node is created holding
+						// the entry.
+						try
+						{
+							xDocument.Descendants(hostDescriptionXMLRootNode).FirstOrDefault<XElement>().Add(new XElement(convertedUsernameForXML, new XElement("HostDesc", new object[]
+							{
+								new XAttribute("Hostname", temp[0]),
+								new XAttribute("RememberKey", temp[1])
+							})));
+							xDocument.Save(text);
+						}
+						catch (Exception ex2)
+						{
+							Log.WriteLogFile("Inner exception @ WriteRMHost else:" + ex2.ToString());
+						}
+					}
+				}
+				catch (Exception ex5)
+				{
+					Log.WriteLogFile("E @ WriteHostDescriptionsRMXML inner : " + ex5.ToString());
+				}
+			}
+			catch (Exception ex3)
+			{
+				Log.WriteLogFile("E @ WriteHostDescriptionsRMXML : " + ex3.ToString());
+			}
+		}
+
+		/// <summary>
+		/// Sets rememberHostKey from the entry whose Hostname equals hostDesc exactly, case
+		/// included. With several matches the last wins; with none, or no file, the ref value is
+		/// left as it was.
+		/// </summary>
+		private void ReadHostDescriptionRMXML(string hostDesc, ref string rememberHostKey)
+		{
+            lock (RemotePCMainUI._lockRMXMLObject)
+			{
+				try
+				{
+					string applicationConfigurationFilesPath = this.GetApplicationConfigurationFilesPath();
+					string text = applicationConfigurationFilesPath + "\\HostDescRM.xml";
+					string hostDescriptionXMLRootNode = this.GetHostDescriptionXMLRootNode();
+					if (File.Exists(text))
+					{
+						XmlDocument xmlDocument = new XmlDocument();
+						xmlDocument.Load(text);
+						XmlNodeList xmlNodeList = xmlDocument.SelectNodes("/" + hostDescriptionXMLRootNode);
+						XmlNode xmlNode = xmlNodeList[0];
+						string convertedUsernameForXML = this.GetconvertedUsernameForXML();
+						XmlNode xmlNode2 = xmlNode.SelectSingleNode(convertedUsernameForXML);
+						if (xmlNode2 != null && xmlNode2.HasChildNodes)
+						{
+							foreach (XmlNode xmlNode3 in xmlNode2.ChildNodes)
+							{
+								if (xmlNode3.Attributes.Count >= 2 && hostDesc == xmlNode3.Attributes.GetNamedItem("Hostname").Value)
+								{
+									rememberHostKey = xmlNode3.Attributes.GetNamedItem("RememberKey").Value;
+								}
+							}
+						}
+					}
+				}
+				catch (Exception ex)
+				{
+					Log.WriteLogFile("E @ ReadHostDescriptionRMXML : " + ex.ToString());
+				}
+			}
+        }
+        /// <summary>
+        /// Removes HostDes from this user's remembered keys. The matching entry is passed with an
+        /// empty key, e.g. "pc1|", and WriteHostDescriptionsRMXML, with deleteentty set, only
+        /// removes it. Entries with an empty RememberKey are skipped.
+        /// </summary>
+        private void DeleteRMHostDesc(string HostDes, string PKAWL)
+		{
+            lock (RemotePCMainUI._lockRMXMLObject)
+			{
+				string text = string.Empty;
+				text = HostDes;
+				List<string> list = new List<string>();
+				try
+				{
+					XmlDocument xmlDocument = new XmlDocument();
+					string hostDescriptionXMLRootNode = this.GetHostDescriptionXMLRootNode();
+					if (File.Exists(this.GetApplicationConfigurationFilesPath() + "HostDescRM.xml"))
+					{
+						xmlDocument.Load(this.GetApplicationConfigurationFilesPath() + "HostDescRM.xml");
+						XmlNodeList xmlNodeList = xmlDocument.SelectNodes("/" + hostDescriptionXMLRootNode);
+						XmlNode xmlNode = xmlNodeList[0];
+						string convertedUsernameForXML = this.GetconvertedUsernameForXML();
+						XmlNode xmlNode2 = xmlNode.SelectSingleNode(convertedUsernameForXML);
+						if (xmlNode2 != null && xmlNode2.HasChildNodes)
+						{
+							foreach (XmlNode xmlNode3 in xmlNode2.ChildNodes)
+							{
+								if (xmlNode3.Attributes.Count >= 2)
+								{
+									string text2 = string.Empty;
+									if (HostDes.Trim().ToLower() == xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim().ToLower())
+									{
+										// Uses the stored name, trimmed, since the removal
+										// compares names exactly.
+										text2 = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty;
+									}
+									else if (!string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("RememberKey").Value.Trim()))
+									{
+										text2 = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + xmlNode3.Attributes.GetNamedItem("RememberKey").Value.Trim();
+									}
+									if (!string.IsNullOrEmpty(text2))
+									{
+										list.Add(text2);
+									}
+								}
+							}
+						}
+					}
+				}
+				catch (Exception ex)
+				{
+					Log.WriteLogFile("E @ DeleteHostDesc : " + ex.ToString());
+				}
+				try
+				{
+					// With no saved entries for this user nothing is written.
+					if (list != null && list.Count > 0)
+					{
+						this.WriteHostDescriptionsRMXML(list, "modifyUser", text, true);
+					}
+				}
+				catch (Exception ex2)
+				{
+					Log.WriteLogFile("E @ DeleteHostDesc 1 : " + ex2.ToString());
+				}
+			}
+        }
+
+        
+		/// <summary>
+		/// The user name becomes an XML element name: UTF-8 bytes to Base64, then EncodeName
+		/// escapes what Base64 allows but XML names don't. E.g. "ab" -&gt; "YWI=" -&gt;
+		/// "YWI_x003D_". The same user always maps to the same element.
+		/// </summary>
+		private string GetconvertedUsernameForXML()
+		{
+			string loggedInUserName = this.GetLoggedInUserName();
+			return XmlConvert.EncodeName(Convert.ToBase64String(Encoding.UTF8.GetBytes(loggedInUserName)));
+		}
+
+		/// <summary>
+		/// Adds or updates hostDes in HostDescriptions.xml with the key and Windows login
+		/// encrypted. Lines are '|'-separated and their field count picks the layout in
+		/// WriteHostDescriptionsXML: 2 = name|key, 3 = name|user|pass, 4 = name|key|user|pass. A
+		/// login given with an empty key keeps the stored Hostkey; a key given without a login
+		/// keeps the stored login; with neither the host is reset to an empty key.
+		/// </summary>
+		private void AddToHostDescriptionXML(string hostDes, string personalKey, string winUserName, string winPassword)
+		{
+            lock (RemotePCMainUI._lockXMLObject)
+			{
+				string text = hostDes;
+				List<string> list = new List<string>();
+				bool flag = false;
+				string hostDescriptionXMLRootNode = this.GetHostDescriptionXMLRootNode();
+				// The loop repeats only after a file that failed to load was deleted; the next
+				// pass finds no file and a new one is written holding just this host. Every other
+				// path returns.
+				while (true)
+				{
+					try
+					{
+						XmlDocument xmlDocument = new XmlDocument();
+						if (File.Exists(this.GetApplicationConfigurationFilesPath() + "HostDescriptions.xml"))
+						{
+							XmlNodeList xmlNodeList = null;
+							try
+							{
+								xmlDocument.Load(this.GetApplicationConfigurationFilesPath() + "HostDescriptions.xml");
+								xmlNodeList = xmlDocument.SelectNodes("/" + hostDescriptionXMLRootNode);
+							}
+							catch (Exception ex)
+							{
+								Log.WriteLogFile("E @ AddHostDescriptionsXML @ C : " + ex.ToString());
+								try
+								{
+									File.Delete(this.GetApplicationConfigurationFilesPath() + "HostDescriptions.xml");
+									continue;
+								}
+								catch (Exception ex2)
+								{
+									Log.WriteLogFile("E @ AddHostDescriptionsXML File Delete : " + ex2.ToString());
+									return;
+								}
+							}
+							if (xmlNodeList == null)
+							{
+								Log.WriteLogFile("AddHostDescriptionsXML File is Empty");
+								return;
+							}
+							XmlNode xmlNode = xmlNodeList[0];
+							string convertedUsernameForXML = this.GetconvertedUsernameForXML();
+							XmlNode xmlNode2 = xmlNode.SelectSingleNode(convertedUsernameForXML);
+							if (xmlNode2 != null && xmlNode2.HasChildNodes)
+							{
+								foreach (XmlNode xmlNode3 in xmlNode2.ChildNodes)
+								{
+									if (xmlNode3.Attributes.Count >= 2)
+									{
+										// Every saved host gets a line, but
+										// WriteHostDescriptionsXML writes only the line for
+										// hostDes; other hosts' elements are left as they are.
+										string text2 = string.Empty;
+										if (hostDes.Trim().ToLower() == xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim().ToLower())
+										{
+											if (!string.IsNullOrEmpty(personalKey))
+											{
+												bool flag2 = false;
+												// The key goes through ConvertToBase64ForPK and then
+												// AES; ReadHostDescriptionsXML undoes it with
+												// AesHostKeyDecrypt then ConvertFromBase64(.., "0"),
+												// so the two must stay paired.
+												string text3 = CommonMethods.AesHostKeyEncrypt(UnicodeConversionUtility.GetInstance.ConvertToBase64ForPK(personalKey, ref flag2));
+												text2 = hostDes.Trim() + "|" + text3;
+												if (!string.IsNullOrEmpty(winUserName) && !string.IsNullOrEmpty(winPassword))
+												{
+													string text4 = CommonMethods.AesHostKeyEncrypt(winUserName);
+													string text5 = CommonMethods.AesHostKeyEncrypt(winPassword);
+													text2 = text2 + "|" + text4 + "|" + text5;
+												}
+												else
+												{
+													// Stored login values are already encrypted and are
+													// carried over unchanged.
+													XmlNode xmlNode4 = xmlNode3.Attributes.GetNamedItem("Hostwinuser");
+													XmlNode xmlNode5 = xmlNode3.Attributes.GetNamedItem("Hostwinpass");
+													if (xmlNode4 != null && xmlNode5 != null)
+													{
+														string text6 = xmlNode4.Value;
+														string text7 = xmlNode5.Value;
+														if (!string.IsNullOrEmpty(text6) && !string.IsNullOrEmpty(text7))
+														{
+															text6 = text6.Trim();
+															text7 = text7.Trim();
+															text2 = text2 + "|" + text6 + "|" + text7;
+														}
+													}
+												}
+											}
+											else if (!string.IsNullOrEmpty(winUserName) && !string.IsNullOrEmpty(winPassword))
+											{
+												string empty6 = string.Empty;
+												string text8 = CommonMethods.AesHostKeyEncrypt(winUserName);
+												string text5 = CommonMethods.AesHostKeyEncrypt(winPassword);
+												// The stored Hostkey is reused as is, possibly
+												// empty; an empty one still fills its field, giving
+												// "pc1||user|pass" with four fields.
+												XmlNode xmlNode6 = xmlNode3.Attributes.GetNamedItem("Hostkey");
+												if (xmlNode6 != null)
+												{
+													empty6 = xmlNode6.Value;
+												}
+												text2 = hostDes.Trim() + "|" + empty6 + "|" + text8 + "|" + text5;
+											}
+											else
+											{
+												string empty7 = string.Empty;
+												// Two fields with an empty key: the host is
+												// rewritten with Hostkey="" and its stored login
+												// dropped.
+												text2 = hostDes.Trim() + "|" + empty7;
+											}
+											// Marks hostDes as found, so no new line is appended
+											// below.
+											flag = true;
+										}
+										else if (xmlNode3.Attributes.Count == 3 && !string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostkey").Value.Trim()))
+										{
+											string empty8 = string.Empty;
+											XmlNode xmlNode7 = xmlNode3.Attributes.GetNamedItem("Hostkey");
+											if (xmlNode7 != null)
+											{
+												empty8 = xmlNode7.Value;
+												if (!string.IsNullOrEmpty(empty8))
+												{
+													empty8 = empty8.Trim();
+												}
+											}
+											if (!string.IsNullOrEmpty(empty8))
+											{
+												text2 = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + empty8;
+											}
+										}
+										else if (xmlNode3.Attributes.Count == 4)
+										{
+											if (!string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostwinpass").Value.Trim()))
+											{
+												string empty9 = string.Empty;
+												string empty10 = string.Empty;
+												XmlNode xmlNode8 = xmlNode3.Attributes.GetNamedItem("Hostwinuser");
+												XmlNode xmlNode9 = xmlNode3.Attributes.GetNamedItem("Hostwinpass");
+												if (xmlNode8 != null && xmlNode9 != null)
+												{
+													empty9 = xmlNode8.Value;
+													empty10 = xmlNode9.Value;
+													if (!string.IsNullOrEmpty(empty9) && !string.IsNullOrEmpty(empty10))
+													{
+														empty9 = empty9.Trim();
+														empty10 = empty10.Trim();
+													}
+												}
+												if (!string.IsNullOrEmpty(empty9) && !string.IsNullOrEmpty(empty10))
+												{
+													text2 = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + empty9 + "|" + empty10;
+												}
+											}
+										}
+										else if (xmlNode3.Attributes.Count > 4 && (!string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostwinpass").Value.Trim())))
+										{
+											string empty11 = string.Empty;
+											string empty12 = string.Empty;
+											string empty13 = string.Empty;
+											XmlNode xmlNode10 = xmlNode3.Attributes.GetNamedItem("Hostkey");
+											if (xmlNode10 != null)
+											{
+												empty11 = xmlNode10.Value;
+												if (!string.IsNullOrEmpty(empty11))
+												{
+													empty11 = empty11.Trim();
+												}
+											}
+											XmlNode xmlNode11 = xmlNode3.Attributes.GetNamedItem("Hostwinuser");
+											XmlNode xmlNode12 = xmlNode3.Attributes.GetNamedItem("Hostwinpass");
+											if (xmlNode11 != null && xmlNode12 != null)
+											{
+												empty12 = xmlNode11.Value;
+												empty13 = xmlNode12.Value;
+												if (!string.IsNullOrEmpty(empty12) && !string.IsNullOrEmpty(empty13))
+												{
+													empty12 = empty12.Trim();
+													empty13 = empty13.Trim();
+												}
+											}
+											text2 = string.Concat(new string[]
+											{
+												xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim(),
+												"|",
+												empty11,
+												"|",
+												xmlNode3.Attributes.GetNamedItem("Hostwinuser").Value.Trim(),
+												"|",
+												xmlNode3.Attributes.GetNamedItem("Hostwinpass").Value.Trim()
+											});
+										}
+										if (!string.IsNullOrEmpty(text2))
+										{
+											list.Add(text2);
+										}
+									}
+								}
+							}
+						}
+						// A new host is appended last; when the name match in
+						// WriteHostDescriptionsXML misses (it compares untrimmed hostDes), its
+						// loop ends on the last line, which is still this one.
+						if (!flag)
+						{
+							if (!string.IsNullOrEmpty(personalKey))
+							{
+								string text9 = string.Empty;
+								bool flag3 = false;
+								string text10 = CommonMethods.AesHostKeyEncrypt(UnicodeConversionUtility.GetInstance.ConvertToBase64ForPK(personalKey, ref flag3));
+								text9 = hostDes.Trim() + "|" + text10;
+								if (!string.IsNullOrEmpty(winUserName) && !string.IsNullOrEmpty(winPassword))
+								{
+									string text11 = CommonMethods.AesHostKeyEncrypt(winUserName);
+									string text12 = CommonMethods.AesHostKeyEncrypt(winPassword);
+									text9 = text9 + "|" + text11 + "|" + text12;
+								}
+								list.Add(text9);
+							}
+							else if (!string.IsNullOrEmpty(winUserName) && !string.IsNullOrEmpty(winPassword))
+							{
+								string text13 = CommonMethods.AesHostKeyEncrypt(winUserName);
+								string text12 = CommonMethods.AesHostKeyEncrypt(winPassword);
+								// The empty second field keeps the four-field layout: name, empty
+								// key, user, password.
+								list.Add(hostDes.Trim() + "||" + text13 + "|" + text12);
+							}
+							else
+							{
+								string text14 = string.Empty;
+								string text15 = string.Empty;
+								// "pc1||" splits into three fields and is stored with empty
+								// Hostwinuser and Hostwinpass.
+								list.Add(hostDes.Trim() + "|" + text14 + "|" + text15);
+							}
+						}
+						this.WriteHostDescriptionsXML(list, "modifyUser", text, false);
+						return;
+					}
+					catch (Exception ex3)
+					{
+						Log.WriteLogFile("E @ AddToHostDescriptionXML : " + ex3.ToString());
+						return;
+					}
+				}
+			}
+        }
+
+		/// <summary>
+		/// Same procedure as WriteHostDescriptionsRMXML but for HostDescriptions.xml. The field
+		/// count of the picked line chooses the attributes, and every written element gets
+		/// IsEnabled="1", which ReadHostDescriptionsXML takes as the encrypted layout.
+		/// </summary>
+		private void WriteHostDescriptionsXML(List<string> hDList, string modifyValue, string hostDesc, bool deleteentty = false)
+		{
+			try
+			{
+				string[] temp;
+				string applicationConfigurationFilesPath = this.GetApplicationConfigurationFilesPath();
+				string text = applicationConfigurationFilesPath + "HostDescriptions.xml";
+				string convertedUsernameForXML = this.GetconvertedUsernameForXML();
+				string hostDescriptionXMLRootNode = this.GetHostDescriptionXMLRootNode();
+				temp = null;
+				int num = 0;
+				if (modifyValue == "modifyUser")
+				{
+					foreach (string current in hDList)
+					{
+						temp = current.Split(new char[]
+						{
+							'|'
+						});
+						// Without a match the loop ends holding the last line's fields.
+						if (!string.IsNullOrEmpty(hostDesc) && temp[0].ToLower() == hostDesc.ToLower())
+						{
+							break;
+						}
+					}
+				}
+				// num stays 0 when hDList is empty; no case below matches then.
+				if (temp != null)
+				{
+					num = temp.Length;
+				}
+				XmlDocument xmlDocument = new XmlDocument();
+				try
+				{
+					if (File.Exists(text))
+					{
+						xmlDocument.Load(text);
+					}
+					else
+					{
+						XmlElement xmlElement = xmlDocument.CreateElement(string.Empty, hostDescriptionXMLRootNode, string.Empty);
+						xmlDocument.AppendChild(xmlElement);
+						XmlElement xmlElement2 = xmlDocument.CreateElement(string.Empty, convertedUsernameForXML, string.Empty);
+						xmlElement.AppendChild(xmlElement2);
+						xmlDocument.Save(text);
+					}
+				}
+				catch (Exception ex4)
+				{
+					Log.WriteLogFile("Exception @ writehostdesc: " + ex4.ToString());
+				}
+				try
+				{
+					XmlNode documentElement = xmlDocument.DocumentElement;
+					if (xmlDocument.SelectNodes(documentElement.Name.ToString()) != null)
+					{
+						XDocument xDocument = XDocument.Load(text);
+						XElement xElement = (from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML)
+						select e).FirstOrDefault<XElement>();
+						if (xElement != null)
+						{
+							if (modifyValue == "deleteUser")
+							{
+								xElement.Remove();
+								xDocument.Save(text);
+								return;
+							}
+							foreach (XElement current2 in (from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML).Descendants("HostDesc")
+							where (string)e.Attribute("Hostname") == temp[0]
+							select e).ToList<XElement>())
+							{
+								if (current2 != null)
+								{
+									current2.Remove();
+									xDocument.Save(text);
+								}
+							}
+						}
+						if (xElement != null)
+						{
+							try
+							{
+								if (!deleteentty)
+								{
+									// A field count other than 2, 3 or 4 writes nothing, though
+									// the host's old element has already been removed above.
+									switch (num)
+									{
+									case 2:
+										(from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML)
+										select e).FirstOrDefault<XElement>().Add(new XElement("HostDesc", new object[]
+										{
+											new XAttribute("Hostname", temp[0]),
+											new XAttribute("Hostkey", temp[1]),
+											new XAttribute("IsEnabled", "1")
+										}));
+										xDocument.Save(text);
+										break;
+									case 3:
+										(from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML)
+										select e).FirstOrDefault<XElement>().Add(new XElement("HostDesc", new object[]
+										{
+											new XAttribute("Hostname", temp[0]),
+											new XAttribute("Hostwinuser", temp[1]),
+											new XAttribute("Hostwinpass", temp[2]),
+											new XAttribute("IsEnabled", "1")
+										}));
+										xDocument.Save(text);
+										break;
+									case 4:
+										(from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML)
+										select e).FirstOrDefault<XElement>().Add(new XElement("HostDesc", new object[]
+										{
+											new XAttribute("Hostname", temp[0]),
+											new XAttribute("Hostkey", temp[1]),
+											new XAttribute("Hostwinuser", temp[2]),
+											new XAttribute("Hostwinpass", temp[3]),
+											new XAttribute("IsEnabled", "1")
+										}));
+										xDocument.Save(text);
+										break;
+									}
+								}
+								return;
+							}
+							catch (Exception ex)
+							{
+								Log.WriteLogFile("Inner exception @ WriteHost if:" + ex.ToString());
+								return;
+							}
+						}
+						try
+						{
+							switch (num)
+							{
+							case 2:
+								xDocument.Descendants(hostDescriptionXMLRootNode).FirstOrDefault<XElement>().Add(new XElement(convertedUsernameForXML, new XElement("HostDesc", new object[]
+								{
+									new XAttribute("Hostname", temp[0]),
+									new XAttribute("Hostkey", temp[1]),
+									new XAttribute("IsEnabled", "1")
+								})));
+								xDocument.Save(text);
+								break;
+							case 3:
+								xDocument.Descendants(hostDescriptionXMLRootNode).FirstOrDefault<XElement>().Add(new XElement(convertedUsernameForXML, new XElement("HostDesc", new object[]
+								{
+									new XAttribute("Hostname", temp[0]),
+									new XAttribute("Hostwinuser", temp[1]),
+									new XAttribute("Hostwinpass", temp[2]),
+									new XAttribute("IsEnabled", "1")
+								})));
+								xDocument.Save(text);
+								break;
+							case 4:
+								xDocument.Descendants(hostDescriptionXMLRootNode).FirstOrDefault<XElement>().Add(new XElement(convertedUsernameForXML, new XElement("HostDesc", new object[]
+								{
+									new XAttribute("Hostname", temp[0]),
+									new XAttribute("Hostkey", temp[1]),
+									new XAttribute("Hostwinuser", temp[2]),
+									new XAttribute("Hostwinpass", temp[3]),
+									new XAttribute("IsEnabled", "1")
+								})));
+								xDocument.Save(text);
+								break;
+							}
+						}
+						catch (Exception ex2)
+						{
+							Log.WriteLogFile("Inner exception @ WriteHost else:" + ex2.ToString());
+						}
+					}
+				}
+				catch (Exception ex5)
+				{
+					Log.WriteLogFile("E @ WriteHostDescriptionsXML inner : " + ex5.ToString());
+				}
+			}
+			catch (Exception ex3)
+			{
+				Log.WriteLogFile("E @ WriteHostDescriptionsXML : " + ex3.ToString());
+			}
+		}
+
+		/// <summary>
+		/// Fills HostDic for this user: the host name maps to its decrypted key, name+"OSUser" and
+		/// name+"OSPass" to the Windows login. Entries with no IsEnabled or "0" are older
+		/// unencrypted ones; they are decoded and rewritten encrypted through
+		/// AddToHostDescriptionXML.
+		/// </summary>
+		private void ReadHostDescriptionsXML(out Dictionary<string, string> HostDic)
+		{
+			// Created before the try, so callers always get a dictionary, empty after an early
+			// failure.
+			HostDic = new Dictionary<string, string>();
+			try
+			{
+                // AddToHostDescriptionXML takes this same lock from inside the loop below; Monitor
+                // locks are re-entrant on one thread, so the nested call doesn't deadlock.
+                lock (RemotePCMainUI._lockXMLObject)
+				{
+					string convertedUsernameForXML = this.GetconvertedUsernameForXML();
+					string hostDescriptionXMLRootNode = this.GetHostDescriptionXMLRootNode();
+					XmlDocument xmlDocument = new XmlDocument();
+					if (File.Exists(this.GetApplicationConfigurationFilesPath() + "HostDescriptions.xml"))
+					{
+						XmlNodeList xmlNodeList = null;
+						try
+						{
+							xmlDocument.Load(this.GetApplicationConfigurationFilesPath() + "HostDescriptions.xml");
+							xmlNodeList = xmlDocument.SelectNodes("/" + hostDescriptionXMLRootNode);
+						}
+						catch (Exception ex)
+						{
+							Log.WriteLogFile("E @ ReadHostDescriptions @ C : " + ex.ToString());
+							try
+							{
+								// A file that fails to load is deleted and an empty dictionary
+								// returned.
+								File.Delete(this.GetApplicationConfigurationFilesPath() + "HostDescriptions.xml");
+							}
+							catch (Exception ex2)
+							{
+								Log.WriteLogFile("E @ ReadHostDescriptions File Delete : " + ex2.ToString());
+							}
+							return;
+						}
+						if (xmlNodeList == null)
+						{
+							Log.WriteLogFile("ReadHostDescriptions File is Empty");
+						}
+						else
+						{
+							string text = string.Empty;
+							string text2 = string.Empty;
+							string text3 = string.Empty;
+							string text4 = string.Empty;
+							string text5 = string.Empty;
+							XmlNode xmlNode = xmlNodeList[0];
+							XmlNode xmlNode2 = xmlNode.SelectSingleNode(convertedUsernameForXML);
+							if (xmlNode2 != null && xmlNode2.HasChildNodes)
+							{
+								// The loop walks the copy loaded in memory, so the rewrites
+								// AddToHostDescriptionXML saves to the file don't change what is
+								// being walked.
+								foreach (XmlNode xmlNode3 in xmlNode2.ChildNodes)
+								{
+									text2 = string.Empty;
+									text3 = string.Empty;
+									text4 = string.Empty;
+									text5 = string.Empty;
+									if (xmlNode3.Attributes.Count >= 2)
+									{
+										text = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim();
+										if (xmlNode3.Attributes.GetNamedItem("IsEnabled") != null)
+										{
+											text5 = xmlNode3.Attributes.GetNamedItem("IsEnabled").Value.Trim();
+										}
+										if (string.IsNullOrEmpty(text5) || text5 == "0")
+										{
+											// Older layout Hostname + Hostkey:
+											// ConvertFromBase64(.., "0") is applied first, then
+											// Base64 to UTF-8 text.
+											if (xmlNode3.Attributes.Count == 2)
+											{
+												text2 = xmlNode3.Attributes.GetNamedItem("Hostkey").Value.Trim();
+												if (!string.IsNullOrEmpty(text2))
+												{
+													byte[] bytes = Convert.FromBase64String(ProjectFormula.Utilities.UnicodeConversionUtility.GetInstance.ConvertFromBase64(text2, "0"));
+													text2 = Encoding.UTF8.GetString(bytes);
+													// Dictionary.Add throws on a repeated name; the
+													// outer catch then ends the read, keeping the
+													// entries gathered so far.
+													HostDic.Add(text, text2);
+												}
+											}
+											else if (xmlNode3.Attributes.Count == 3)
+											{
+												// Older layout Hostname + Hostwinuser + Hostwinpass,
+												// each plain Base64 of UTF-8.
+												string key = text + "OSUser";
+												string key2 = text + "OSPass";
+												if (xmlNode3.Attributes.GetNamedItem("Hostwinuser") != null)
+												{
+													text3 = xmlNode3.Attributes.GetNamedItem("Hostwinuser").Value.Trim();
+												}
+												byte[] bytes2 = Convert.FromBase64String(text3);
+												text3 = Encoding.UTF8.GetString(bytes2);
+												HostDic.Add(key, text3);
+												if (xmlNode3.Attributes.GetNamedItem("Hostwinpass") != null)
+												{
+													text4 = xmlNode3.Attributes.GetNamedItem("Hostwinpass").Value.Trim();
+												}
+												byte[] bytes3 = Convert.FromBase64String(text4);
+												text4 = Encoding.UTF8.GetString(bytes3);
+												HostDic.Add(key2, text4);
+											}
+											// Only what was decoded is passed on: the
+											// two-attribute layout yields a key, the
+											// three-attribute one a login.
+											this.AddToHostDescriptionXML(text, text2, text3, text4);
+										}
+										else if (text5 == "1")
+										{
+											// Encrypted layout with a key only: Hostname, Hostkey,
+											// IsEnabled.
+											if (xmlNode3.Attributes.Count == 3)
+											{
+												XmlNode xmlNode4 = xmlNode3.Attributes.GetNamedItem("Hostkey");
+												if (xmlNode4 != null)
+												{
+													text2 = xmlNode4.Value;
+													if (!string.IsNullOrEmpty(text2))
+													{
+														text2 = text2.Trim();
+														string s = CommonMethods.AesHostKeyDecrypt(text2);
+														string value = ProjectFormula.Utilities.UnicodeConversionUtility.GetInstance.ConvertFromBase64(s, "0");
+														HostDic.Add(text, value);
+													}
+												}
+											}
+											else if (xmlNode3.Attributes.Count >= 4)
+											{
+												XmlNode xmlNode5 = xmlNode3.Attributes.GetNamedItem("Hostkey");
+												if (xmlNode5 != null)
+												{
+													text2 = xmlNode5.Value;
+													if (!string.IsNullOrEmpty(text2))
+													{
+														text2 = text2.Trim();
+														string s2 = CommonMethods.AesHostKeyDecrypt(text2);
+														string value2 = ProjectFormula.Utilities.UnicodeConversionUtility.GetInstance.ConvertFromBase64(s2, "0");
+														HostDic.Add(text, value2);
+													}
+												}
+												XmlNode xmlNode6 = xmlNode3.Attributes.GetNamedItem("Hostwinuser");
+												XmlNode xmlNode7 = xmlNode3.Attributes.GetNamedItem("Hostwinpass");
+												if (xmlNode6 != null && xmlNode7 != null)
+												{
+													text3 = xmlNode6.Value;
+													text4 = xmlNode7.Value;
+													if (!string.IsNullOrEmpty(text3) && !string.IsNullOrEmpty(text4))
+													{
+														text3 = text3.Trim();
+														text4 = text4.Trim();
+														string text6 = CommonMethods.AesHostKeyDecrypt(text3);
+														string text7 = CommonMethods.AesHostKeyDecrypt(text4);
+														string key3 = text + "OSUser";
+														string key4 = text + "OSPass";
+														HostDic.Add(key3, text6);
+														HostDic.Add(key4, text7);
+													}
+												}
+											}
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+			catch (Exception ex3)
+			{
+				Log.WriteLogFile("E @ ReadHostDescriptionsXML : " + ex3.ToString());
+			}
+		}
+	}
+}

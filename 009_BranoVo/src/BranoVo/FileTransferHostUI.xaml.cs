@@ -1,0 +1,984 @@
+using Newtonsoft.Json;
+using Ninja.WebSockets;
+using Rmt;
+using Rmt.Core;
+using Rmt.SCardAccess;
+using Rmt.Sec;
+using BranoVo.Properties;
+using RPCWebSocketClient;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using System.Web;
+using System.Windows;
+using System.Windows.Forms;
+using System.Windows.Input;
+using System.Windows.Interop;
+using System.Windows.Markup;
+using System.Windows.Media.Animation;
+using System.Windows.Resources;
+using System.Windows.Threading;
+using Win32;
+namespace BranoVo
+{
+	public partial class FileTransferHostUI : Window, IComponentConnector
+	{
+		private void GetSessionIdFromViewer()
+		{
+			try
+			{
+				byte[] array = new byte[4];
+				SocketCommunication.GetInstance.Receive(ref array, 4, 0, 0, false);
+				int num = BitConverter.ToInt32(array, 0);
+				FileBrowser.cs.RPCFTLog.WriteLogFile("Receive Session Id Len: " + ((num).ToString()));
+				byte[] array2 = this.ReceivePayload(num, 0, false);
+				App.ViewerSessionId = Encoding.UTF8.GetString(array2, 0, num);
+				FileBrowser.cs.RPCFTLog.WriteLogFile("Receive Session Id received.");
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ GetSessionIdFromViewer : " + ex.ToString());
+			}
+		}
+		private byte[] ReceivePayload(int len, int con, bool transfer)
+		{
+			if (len < 0)
+			{
+				throw new InvalidDataException("Invalid payload length: " + len.ToString());
+			}
+			using (MemoryStream memoryStream = new MemoryStream())
+			{
+				byte[] chunk = new byte[Math.Min(len, 65536)];
+				int remaining = len;
+				while (remaining > 0)
+				{
+					int count = Math.Min(remaining, chunk.Length);
+					SocketCommunication.GetInstance.Receive(ref chunk, count, 0, con, transfer);
+					memoryStream.Write(chunk, 0, count);
+					remaining -= count;
+				}
+				return memoryStream.ToArray();
+			}
+		}
+		private byte[] ReadLanSecondPayload(int len)
+		{
+			if (len < 0)
+			{
+				throw new InvalidDataException("Invalid payload length: " + len.ToString());
+			}
+			using (MemoryStream memoryStream = new MemoryStream())
+			{
+				byte[] chunk = new byte[Math.Min(len, 65536)];
+				int remaining = len;
+				while (remaining > 0)
+				{
+					int count = Math.Min(remaining, chunk.Length);
+					this.ReadDataFromLanSecond(ref chunk, count);
+					memoryStream.Write(chunk, 0, count);
+					remaining -= count;
+				}
+				return memoryStream.ToArray();
+			}
+		}
+		public void InitializeClientSocket()
+		{
+			FileBrowser.cs.RPCFTLog.WriteLogFile("InitializeClientSocket");
+			try
+			{
+				if (App.NoOfArguements >= 4 || App.GetOSName().Trim() == "Windows XP")
+				{
+					if (App.HostModule == ModuleType.FileTransfer)
+					{
+						this.UpdateUI(strings.String_Filetransferwindowopenedforaremotetransfer);
+					}
+					this.StartConnection(false);
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ InitializeClientSocket : " + ex.ToString());
+			}
+		}
+		public void StartConnection(bool reconnection)
+		{
+			try
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("Starting Connection reconnection : " + reconnection.ToString() + ", connType : " + App.connType.ToString());
+				this.IsWSConnSuccess = false;
+				this.CloseLanMainSocketIfRunning();
+				IniFile iniFile = new IniFile("RPCSettings.ini");
+				string username = iniFile.Read("Username", "DesktopIconClick");
+				iniFile.Read("unicode", "FTAuth");
+				if (App.unicode == "2")
+				{
+					App.connFromMacIdOrHostdesc = App.viewerMacId + "_" + App.HostMacID;
+				}
+				else if (App.unicode == "1")
+				{
+					App.connFromMacIdOrHostdesc = App.HostMacID;
+				}
+				else
+				{
+					App.connFromMacIdOrHostdesc = App.hostdesc;
+				}
+				this.OwnerTopicID = iniFile.Read(username, "AT");
+				this.LANFailed = false;
+				if (App.connType == 1)
+				{
+					FileBrowser.cs.RPCFTLog.WriteLogFile("initializeClientSocketForLan StartConnection Viewer");
+					this.InitializeViewerFTLanConnection();
+				}
+				else if (App.connType == 2)
+				{
+					FileBrowser.cs.RPCFTLog.WriteLogFile("initializeClientSocketForWebSocket StartConnection Viewer");
+					this.InitializeClientSocketForWebSocket(false);
+				}
+				else if (App.connType == 3)
+				{
+					FileBrowser.cs.RPCFTLog.WriteLogFile("initializeClientSocketForLan StartConnection Suite");
+					this.InitializeSuiteFTLanConnection();
+				}
+				else if (App.connType == 4 || App.connType == 6)
+				{
+					FileBrowser.cs.RPCFTLog.WriteLogFile("initializeClientSocketForWebSocket StartConnection Suite");
+					this.InitializeClientSocketForWebSocket(true);
+				}
+				else if (App.connType == 5)
+				{
+					if (!reconnection)
+					{
+						base.Dispatcher.Invoke(DispatcherPriority.Normal, new MethodInvoker(delegate
+						{
+							this.FTHost.Visibility = Visibility.Hidden;
+							base.Title = "CalvaBex";
+							this.FTHost.ShowInTaskbar = false;
+							base.Hide();
+						}));
+					}
+					FileBrowser.cs.RPCFTLog.WriteLogFile("InitializeRPCPrintClientSocketForWebSocket StartConnection");
+					this.InitializeRPCPrintClientSocketForWebSocket();
+				}
+				if (App.connType == 1 || App.connType == 3)
+				{
+					this.UpdateElementsPostLanConnection();
+				}
+				else if (App.connType == 2 || App.connType == 4 || App.connType == 6)
+				{
+					if (!this.WSFailed)
+					{
+						if (this.webSockClient != null)
+						{
+							if (this.webSockClient.isConnected)
+							{
+								if (App.HostModule == ModuleType.FileTransfer || App.HostModule == ModuleType.Printer)
+								{
+									if (this.ReceiveThread != null && this.ReceiveThread.IsAlive)
+									{
+										this.ReceiveThread.Abort();
+									}
+									this.ReceiveThread = null;
+									Thread.Sleep(10);
+									this.ReceiveThread = new Thread(new ThreadStart(this.ReceiveDataFromWebSocketHost));
+									this.ReceiveThread.SetApartmentState(ApartmentState.STA);
+									if (this.ReceiveThread != null)
+									{
+										this.ReceiveThread.Start();
+									}
+								}
+								else if (App.HostModule == ModuleType.CommandLine)
+								{
+									if (this.CMDHostConsoleObj == null)
+									{
+										this.CMDHostConsoleObj = new CommandLineHost();
+									}
+									this.CMDHostConsoleObj.StartCommandLine(this, "tcp");
+								}
+							}
+							else
+							{
+								if (this.webSockClient != null)
+								{
+									this.webSockClient.CloseConnection();
+								}
+								FileBrowser.cs.RPCFTLog.WriteLogFile("WEBSOCK: Socket not connected...in Reconnection");
+							}
+						}
+					}
+					else
+					{
+						base.Dispatcher.Invoke(DispatcherPriority.Normal, new MethodInvoker(delegate
+						{
+							System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+						}));
+					}
+				}
+				else if (App.connType == 5)
+				{
+					if (!this.WSFailed)
+					{
+						if (this.webSockClient != null)
+						{
+							if (this.webSockClient.isConnected)
+							{
+								if (this.ReceiveThread != null && this.ReceiveThread.IsAlive)
+								{
+									this.ReceiveThread.Abort();
+								}
+								this.ReceiveThread = null;
+								Thread.Sleep(10);
+								this.ReceiveThread = new Thread(new ThreadStart(this.ReceiveDataFromWebSocketHost));
+								this.ReceiveThread.SetApartmentState(ApartmentState.STA);
+								if (this.ReceiveThread != null)
+								{
+									this.ReceiveThread.Start();
+								}
+							}
+							else
+							{
+								if (this.webSockClient != null)
+								{
+									this.webSockClient.CloseConnection();
+								}
+								FileBrowser.cs.RPCFTLog.WriteLogFile("WEBSOCK: Socket not connected...in Reconnection");
+							}
+						}
+					}
+					else
+					{
+						base.Dispatcher.Invoke(DispatcherPriority.Normal, new MethodInvoker(delegate
+						{
+							System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+						}));
+					}
+				}
+				if (App.HostModule == ModuleType.FileTransfer && !this.WSFailed && App.connType != 5)
+				{
+					this.LaunchStringChannelSocket();
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ StartConnection : " + ex.ToString());
+			}
+		}
+		private void LaunchStringChannelSocket()
+		{
+			this.AbortStringChannelSocketThread();
+			this.MainChannelStringThread = new Thread(new ThreadStart(this.ReceiveDataForSecondConn));
+			this.MainChannelStringThread.SetApartmentState(ApartmentState.STA);
+			this.MainChannelStringThread.Start();
+		}
+		private void AbortStringChannelSocketThread()
+		{
+			if (this.MainChannelStringThread != null && this.MainChannelStringThread.IsAlive)
+			{
+				this.MainChannelStringThread.Abort();
+			}
+		}
+		private void ReceiveDataForSecondConn()
+		{
+			try
+			{
+				while (true)
+				{
+					if (App.connType == 1 || App.connType == 3)
+					{
+						if (this.LANStringSocket == null)
+						{
+							continue;
+						}
+						byte[] buffer = new byte[1];
+						FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("LAN : Ready to receive data in Second Connection.");
+						this.ReadDataFromLanSecond(ref buffer, 1);
+						int num = buffer[0];
+						switch (num)
+						{
+							case 45:
+								FileBrowser.cs.RPCFTLog.WriteLogFile("Stop H2V file transfer received.");
+								App.stopFTDic[0] = true;
+								App.stopFTDic[2] = true;
+								this.DeleteLastTempFile(0);
+								this.DeleteLastTempFile(2);
+								continue;
+							case 71:
+								this.ReadLanSecondJsonData();
+								continue;
+						}
+						FileBrowser.cs.RPCFTLog.WriteLogFile("Unknown type in second conn received.");
+					}
+					else
+					{
+						if (App.connType != 2 && App.connType != 4)
+						{
+							if (App.connType != 6)
+							{
+								continue;
+							}
+						}
+						if (this.webSockClient != null)
+						{
+							if (this.webSockClient.isConnected)
+							{
+								FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("Websock : Ready to receive data in Second Connection.");
+								string text = string.Empty;
+								text = this.webSockClient.RecieveDataAsString(0);
+								FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("string data : " + text);
+								if (text == (45).ToString())
+								{
+									FileBrowser.cs.RPCFTLog.WriteLogFile("Stop H2V file transfer received.");
+									App.stopFTDic[0] = true;
+									App.stopFTDic[2] = true;
+									Thread.Sleep(100);
+									this.DeleteLastTempFile(0);
+									this.DeleteLastTempFile(2);
+								}
+								else
+								{
+									this.ReadStringWebSocketData(text);
+								}
+							}
+							else
+							{
+								FileBrowser.cs.RPCFTLog.WriteLogFile("websock not connected.");
+								Thread.Sleep(1000);
+							}
+						}
+					}
+				}
+			}
+			catch (ThreadAbortException)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("Second connection was forcefully closed");
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("Exception in ReceiveDataForSecondConn " + ex.ToString());
+				FileBrowser.cs.RPCFTLog.WriteLogFile("Second Conn Closed.");
+			}
+		}
+		private void ReadStringWebSocketData(string json)
+		{
+			try
+			{
+				WebSockDataString webSockDataString = null;
+				try
+				{
+					webSockDataString = JsonConvert.DeserializeObject<WebSockDataString>(json);
+				}
+				catch (Exception)
+				{
+				}
+				if (webSockDataString != null)
+				{
+					int protocol = webSockDataString.protocol;
+					switch (protocol)
+					{
+						case 45:
+						{
+							this.StopGoingTransfer(webSockDataString.con);
+							return;
+						}
+						default:
+							switch (protocol)
+							{
+								case 137:
+								{
+									this.RecieveUDPRemotePairInfo(webSockDataString.information, webSockDataString.con);
+									return;
+								}
+								case 138:
+								{
+									this.StopUdpConnection(webSockDataString.con);
+									return;
+								}
+								case 139:
+								{
+									FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("StartUDPConnection : " + webSockDataString.con.ToString());
+									this.StartUDPConnection(webSockDataString.con);
+									return;
+								}
+							}
+							FileBrowser.cs.RPCFTLog.WriteLogFile("Unknown type in second conn ReadStringWebSocketData received.");
+							return;
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ ReadStringWebSocketData : " + ex.ToString());
+			}
+		}
+		private void ReadDataFromLanSecond(ref byte[] buffer, int len)
+		{
+			int num = len;
+			do
+			{
+				int offset = len - num;
+				int num2 = this.LANStringSocket.Receive(buffer, offset, num, SocketFlags.None);
+				num -= num2;
+			}
+			while (num > 0 && this.LANStringSocket.Connected);
+		}
+		private void ReadLanSecondJsonData()
+		{
+			try
+			{
+				lock (this._lockLanSecondRecieveObject)
+				{
+					byte[] array = new byte[4];
+					this.ReadDataFromLanSecond(ref array, 4);
+					int num = BitConverter.ToInt32(array, 0);
+					byte[] array2 = this.ReadLanSecondPayload(num);
+					string text = Encoding.UTF8.GetString(array2);
+					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("ReadLanSecondJsonData json : " + text);
+					LanSecondJson lanSecondJson = new LanSecondJson();
+					try
+					{
+						lanSecondJson = JsonConvert.DeserializeObject<LanSecondJson>(text);
+					}
+					catch (Exception)
+					{
+					}
+					if (lanSecondJson != null && lanSecondJson.protocol == 45)
+					{
+						FileBrowser.cs.RPCFTLog.WriteLogFile("Stop H2V file transfer received : " + lanSecondJson.con.ToString());
+						App.stopFTDic[lanSecondJson.con] = true;
+						if (this.VersionCheckForDualEngineSupport())
+						{
+							App.stopFTDic[lanSecondJson.con + 1] = true;
+						}
+						Thread.Sleep(100);
+						this.DeleteLastTempFile(lanSecondJson.con);
+						if (this.VersionCheckForDualEngineSupport())
+						{
+							this.DeleteLastTempFile(lanSecondJson.con + 1);
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ ReadLanSecondJsonData : " + ex.ToString());
+			}
+		}
+		private void GetConnectionIndex()
+		{
+			try
+			{
+				byte[] array = new byte[4];
+				SocketCommunication.GetInstance.Receive(ref array, 4, 0, 0, false);
+				int num = BitConverter.ToInt32(array, 0);
+				FileBrowser.cs.RPCFTLog.WriteLogFile("Get Index : " + num.ToString());
+				int num2 = 0;
+				string text = App.bestProxy;
+				if (App.connType == 1 || App.connType == 3)
+				{
+					if (this.VersionCheckForDynamicClientServerSupport())
+					{
+						if (this.lanConnectionType == LanConnectionType.client || this.lanConnectionType == LanConnectionType.dynamicclient)
+						{
+							byte[] array2 = new byte[4];
+							SocketCommunication.GetInstance.Receive(ref array2, 4, 0, 0, false);
+							num2 = BitConverter.ToInt32(array2, 0);
+							FileBrowser.cs.RPCFTLog.WriteLogFile("Get FreePort : " + num2.ToString());
+						}
+						else if (this.lanConnectionType == LanConnectionType.dynamicserver)
+						{
+							num2 = this.GetOpenPort();
+							FileBrowser.cs.RPCFTLog.WriteLogFile("FreePort : " + num2.ToString());
+							byte[] buffer = BitConverter.GetBytes(num2);
+							SocketCommunication.GetInstance.Send(buffer, 4, 0, false);
+						}
+					}
+					else if (this.VersionCheckForPortNumberMultipleLanConnection())
+					{
+						byte[] array3 = new byte[4];
+						SocketCommunication.GetInstance.Receive(ref array3, 4, 0, 0, false);
+						num2 = BitConverter.ToInt32(array3, 0);
+						FileBrowser.cs.RPCFTLog.WriteLogFile("Get FreePort : " + num2.ToString());
+					}
+				}
+				else if ((App.connType == 2 || App.connType == 4) && this.VersionCheckForDynamicBestProxySupport())
+				{
+					byte[] array4 = new byte[4];
+					SocketCommunication.GetInstance.Receive(ref array4, 4, 0, 0, false);
+					int num3 = BitConverter.ToInt32(array4, 0);
+					byte[] array5 = this.ReceivePayload(num3, 0, false);
+					text = Encoding.UTF8.GetString(array5);
+				}
+				FileBrowser.cs.RPCFTLog.WriteLogFile("vproxy : " + text);
+				Thread thread = new Thread(delegate()
+				{
+					this.StartNewConnectionwithIndex(num, num2, text);
+				});
+				thread.SetApartmentState(ApartmentState.STA);
+				thread.Start();
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ GetConnectionIndex : " + ex.ToString());
+			}
+		}
+		private void StartNewConnectionwithIndex(int nIndex, int FreePort, string vproxy)
+		{
+			try
+			{
+				if (!this.HostMainClassDic.ContainsKey(nIndex))
+				{
+					this.HostMainClassDic[nIndex] = new HostMainClass(this, nIndex);
+				}
+				this.HostMainClassDic[nIndex].StartConnection(FreePort, vproxy);
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile(nIndex.ToString() + " -> E @ StartNewConnectionwithIndex 2 : " + ex.ToString());
+			}
+		}
+		public void SendSearchJsonDataToViewer(int con = 0, bool transfer = false)
+		{
+			string searchinputjson;
+			try
+			{
+				int num = 0;
+				byte[] array = new byte[4];
+				SocketCommunication.GetInstance.Receive(ref array, 4, 0, con, transfer);
+				num = BitConverter.ToInt32(array, 0);
+				if (num <= 0)
+				{
+					App.bAbortSearchDic[con] = true;
+				}
+				else
+				{
+					byte[] array2 = this.ReceivePayload(num, con, transfer);
+					searchinputjson = Encoding.UTF8.GetString(array2, 0, num);
+					FileBrowser.cs.RPCFTLog.WriteLogFile("search input json : " + searchinputjson);
+					App.bAbortSearchDic[con] = false;
+					Thread thread = new Thread(delegate()
+					{
+						this.StartSearchJsonData(searchinputjson, con, transfer);
+					});
+					thread.SetApartmentState(ApartmentState.STA);
+					thread.Start();
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ SendSearchJsonDataToViewer : " + ex.ToString());
+			}
+		}
+		private void StartSearchJsonData(string searchinputjson, int con, bool transfer)
+		{
+			try
+			{
+				SearchInput searchInput = null;
+				string text = string.Empty;
+				string text2 = string.Empty;
+				int index = 0;
+				try
+				{
+					searchInput = JsonConvert.DeserializeObject<SearchInput>(searchinputjson);
+				}
+				catch (Exception)
+				{
+				}
+				if (searchInput != null)
+				{
+					text = searchInput.folderpath;
+					text = this.WindowsPath(text);
+					if (!text.EndsWith("\\"))
+					{
+						text += "\\";
+					}
+					text2 = searchInput.searchpattern;
+					text2 = text2.ToLower();
+					text2 = text2.Replace("*", "");
+					index = searchInput.index;
+					if (this.ListOfSearchThreadsDic.ContainsKey(con) && this.ListOfSearchThreadsDic[con] != null)
+					{
+						this.ListOfSearchThreadsDic[con].Clear();
+					}
+					this.ListOfSearchThreadsDic[con] = new List<Thread>();
+				}
+				if (!App.bAbortSearchDic[con] && !string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(text2))
+				{
+					this.PopulateSearchForFiles(text2, text, index, con, transfer);
+				}
+				if (!App.bAbortSearchDic[con])
+				{
+					this.SendSearchJsonData("completed", new List<HostFileDetails>(), index, con, transfer);
+					FileBrowser.cs.RPCFTLog.WriteLogFile("Search completed");
+					if (this.ListOfSearchThreadsDic.ContainsKey(con))
+					{
+						this.ListOfSearchThreadsDic.Remove(con);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ SendSearchJsonData : " + ex.ToString());
+			}
+		}
+		private void PopulateSearchForFiles(string searchtext, string folderpath, int index, int con, bool transfer)
+		{
+			try
+			{
+				if (folderpath == "\\")
+				{
+					DriveInfo[] drives = DriveInfo.GetDrives();
+					for (int i = 0; i < drives.Length; i++)
+					{
+						DriveInfo drive = drives[i];
+						if (drive.DriveType == DriveType.Fixed)
+						{
+							Thread thread = new Thread(delegate()
+							{
+								this.SearchFileEnumeration(searchtext, drive.Name, index, con, transfer);
+							});
+							thread.SetApartmentState(ApartmentState.STA);
+							this.ListOfSearchThreadsDic[con].Add(thread);
+						}
+					}
+				}
+				else if (Directory.Exists(folderpath) && !string.IsNullOrEmpty(searchtext))
+				{
+					this.SearchFilesAndFolderEnum(folderpath, searchtext, index, con, transfer);
+				}
+				if (!App.bAbortSearchDic[con])
+				{
+					this.ListOfSearchThreadsDic[con].ForEach(delegate(Thread x)
+					{
+						x.Start();
+					});
+					this.ListOfSearchThreadsDic[con].ForEach(delegate(Thread x)
+					{
+						if (x.IsAlive)
+						{
+							x.Join();
+						}
+					});
+				}
+				this.ListOfSearchThreadsDic[con].Clear();
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ PopulateSearchForFiles : " + ex.ToString());
+			}
+		}
+		private void SearchFilesAndFolderEnum(string filePath, string ssearch, int index, int con, bool transfer)
+		{
+			try
+			{
+				if (!filePath.EndsWith("\\"))
+				{
+					filePath += "\\";
+				}
+				int num = 0;
+				List<HostFileDetails> list = new List<HostFileDetails>();
+				IntPtr intPtr = new IntPtr(-1);
+				WIN32_FIND_DATAW win32_FIND_DATAW;
+				IntPtr intPtr2 = intPtr;
+				try
+				{
+					intPtr2 = FindFirstFileW(filePath + "\\*", out win32_FIND_DATAW);
+					if (intPtr2 != intPtr)
+					{
+						do
+						{
+							if (App.bAbortSearchDic[con])
+							{
+								break;
+							}
+							num++;
+							if (!(win32_FIND_DATAW.cFileName == ".") && !(win32_FIND_DATAW.cFileName == ".."))
+							{
+								if ((win32_FIND_DATAW.dwFileAttributes & FileAttributes.Directory) != (FileAttributes)0)
+								{
+									string fullpath = filePath + (filePath.EndsWith("\\") ? "" : "\\") + win32_FIND_DATAW.cFileName;
+									Thread thread = new Thread(delegate()
+									{
+										this.SearchFileEnumeration(ssearch, fullpath, index, con, transfer);
+									});
+									thread.SetApartmentState(ApartmentState.STA);
+									this.ListOfSearchThreadsDic[con].Add(thread);
+								}
+								else if (win32_FIND_DATAW.cFileName.ToLower().Contains(ssearch))
+								{
+									string fullPath = filePath + (filePath.EndsWith("\\") ? "" : "\\") + win32_FIND_DATAW.cFileName;
+									HostFileDetails hostFileDetails = new HostFileDetails();
+									hostFileDetails.nType = 0;
+									hostFileDetails.m_name = win32_FIND_DATAW.cFileName;
+									hostFileDetails.m_FullPath = fullPath;
+									long num2 = (long)win32_FIND_DATAW.nFileSizeLow;
+									if (win32_FIND_DATAW.nFileSizeLow < 0)
+									{
+										num2 += 4294967296L;
+									}
+									if (win32_FIND_DATAW.nFileSizeHigh > 0)
+									{
+										num2 += (long)((long)win32_FIND_DATAW.nFileSizeHigh * 4294967296L);
+									}
+									hostFileDetails.lsize = num2.ToString();
+									long num3 = (long)win32_FIND_DATAW.ftLastWriteTime.dwHighDateTime;
+									num3 <<= 32;
+									if (this.RPC_FT_V_OSTYPE == 6)
+									{
+										hostFileDetails.m_lmd = DateTime.FromFileTime(num3 + (long)((uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime)).ToString("dd/MM/yy HH:mm:ss tt", CultureInfo.InvariantCulture);
+									}
+									else if (this.RPC_FT_V_OSTYPE == 7)
+									{
+										hostFileDetails.m_lmd = DateTime.FromFileTime(num3 + (long)((uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime)).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+									}
+									else
+									{
+										hostFileDetails.m_lmd = DateTime.FromFileTime(num3 + (long)((uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime)).ToString();
+									}
+									list.Add(hostFileDetails);
+								}
+								if (num == 1000)
+								{
+									if (!App.bAbortSearchDic[con])
+									{
+										this.SendSearchJsonData("inprogress", list, index, con, transfer);
+									}
+									list.Clear();
+								}
+							}
+						}
+						while (FindNextFile(intPtr2, out win32_FIND_DATAW));
+						if (!App.bAbortSearchDic[con] && list.Count > 0)
+						{
+							this.SendSearchJsonData("inprogress", list, index, con, transfer);
+						}
+						list.Clear();
+					}
+				}
+				finally
+				{
+					if (intPtr2 != intPtr)
+					{
+						FindClose(intPtr2);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ SearchFilesAndFolderEnum : " + ex.ToString());
+			}
+		}
+		private void SearchFileEnumeration(string searchtext, string folderpath, int index, int con, bool transfer)
+		{
+			try
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("SearchFileEnumeration folder path : " + folderpath + ", searchtext : " + searchtext);
+				CArchiveList cArchiveList = new CArchiveList();
+				cArchiveList.add(folderpath);
+				SearchEnumeration searchEnumeration = new SearchEnumeration(this.RPC_FT_V_OSTYPE);
+				searchEnumeration.Init_input_list(ref cArchiveList);
+				int num = 0;
+				List<HostFileDetails> list = new List<HostFileDetails>();
+				do
+				{
+					if (App.bAbortSearchDic[con])
+					{
+						break;
+					}
+					num = searchEnumeration.GetNextSet(ref list, searchtext, con, 1000);
+					if (!App.bAbortSearchDic[con] && num > 0)
+					{
+						this.SendSearchJsonData("inprogress", list, index, con, transfer);
+					}
+					list.Clear();
+				}
+				while (num > 0);
+				if (!App.bAbortSearchDic[con] && list.Count > 0)
+				{
+					this.SendSearchJsonData("inprogress", list, index, con, transfer);
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ SearchFileEnumeration : " + ex.ToString());
+			}
+		}
+		private void SendSearchJsonData(string status, List<HostFileDetails> fileslist, int index, int con, bool transfer)
+		{
+			try
+			{
+				lock (this._searchLockObject)
+				{
+					SearchOutput searchOutput = new SearchOutput();
+					searchOutput.status = status;
+					searchOutput.fileslist = fileslist;
+					searchOutput.index = index;
+					string value = JsonConvert.SerializeObject(searchOutput);
+					FileBrowser.cs.RPCFTLog.WriteLogFile("Search SerializeObject Json");
+					byte[] json = this.ZipStringToByteArray(value);
+					FileBrowser.cs.RPCFTLog.WriteLogFile("Search Zip Json End");
+					byte[] buffer = new byte[]
+					{
+						79
+					};
+					SocketCommunication.GetInstance.Send(buffer, 1, con, transfer);
+					FileBrowser.cs.RPCFTLog.WriteLogFile("Search 79 Sent");
+					this.SendJsonByteArray(json, con, transfer);
+					FileBrowser.cs.RPCFTLog.WriteLogFile("Search Send Json Sent : " + fileslist.Count.ToString());
+					value = string.Empty;
+					Array.Clear(json, 0, json.Length);
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ SendSearchJsonData : " + ex.ToString());
+			}
+		}
+		public void SendUPLOADJsonDataToViewer(int con = 0, bool transfer = false)
+		{
+			string fileuploadinputjson;
+			try
+			{
+				int num = 0;
+				byte[] array = new byte[4];
+				SocketCommunication.GetInstance.Receive(ref array, 4, 0, con, transfer);
+				num = BitConverter.ToInt32(array, 0);
+				byte[] array2 = this.ReceivePayload(num, con, transfer);
+				fileuploadinputjson = Encoding.UTF8.GetString(array2, 0, num);
+				FileBrowser.cs.RPCFTLog.WriteLogFile("file upload input json : " + fileuploadinputjson);
+				Thread thread = new Thread(delegate()
+				{
+					this.StartUploadFileJsonData(fileuploadinputjson, con, transfer);
+				});
+				thread.SetApartmentState(ApartmentState.STA);
+				thread.Start();
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile(con.ToString() + " -> E @ SendUPLOADJsonDataToViewer : " + ex.ToString());
+			}
+		}
+		private void StartUploadFileJsonData(string fileuploadinputjson, int con, bool transfer)
+		{
+			try
+			{
+				FileUploadInput fileUploadInput = null;
+				string filetransferindex = string.Empty;
+				List<string> fileslist = new List<string>();
+				try
+				{
+					fileUploadInput = JsonConvert.DeserializeObject<FileUploadInput>(fileuploadinputjson);
+				}
+				catch (Exception)
+				{
+				}
+				if (fileUploadInput != null)
+				{
+					filetransferindex = fileUploadInput.index;
+					if (!string.IsNullOrEmpty(filetransferindex))
+					{
+						if (!fileUploadInput.Abort)
+						{
+							fileslist = fileUploadInput.fileslist;
+							fileslist = (from x in fileslist
+							select this.WindowsPath(x)).ToList<string>();
+							if (fileslist.Count > 0)
+							{
+								this.SyncUploadDelegateDic[filetransferindex] = new FileTransferHostUI.SyncUploadloopFunc(this.BrivedorSyncUploadloopCallBackFunc);
+								this.FileAccessSyncUploadDic[filetransferindex] = new global::BranoVo.File_Access.FileAccessSyncUpload(filetransferindex, this.SyncUploadDelegateDic[filetransferindex]);
+								this.FileAccessSyncUploadDic[filetransferindex].con = con;
+								this.FileAccessSyncUploadDic[filetransferindex].transfer = transfer;
+								this.FileAccessSyncUploadDic[filetransferindex].UploadFilesToBriveDorSync(fileslist);
+							}
+						}
+						else
+						{
+							this.FileAccessSyncUploadDic[filetransferindex].CancelSyncUpload();
+							this.DisposeFileAccessSyncObj(filetransferindex);
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ StartUploadFileJsonData : " + ex.ToString());
+			}
+		}
+		private void BrivedorSyncUploadloopCallBackFunc(FileUploadOutput data, bool bsucess, int con, bool transfer)
+		{
+			try
+			{
+				if (data != null)
+				{
+					if (bsucess)
+					{
+						if (data.status == "completed")
+						{
+							this.DisposeFileAccessSyncObj(data.index);
+						}
+					}
+					else
+					{
+						this.DisposeFileAccessSyncObj(data.index);
+					}
+					this.SendUploadJsonData(data, con, transfer);
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ StartUploadFileJsonData : " + ex.ToString());
+			}
+		}
+		private void DisposeFileAccessSyncObj(string index)
+		{
+			try
+			{
+				global::BranoVo.File_Access.FileAccessSyncUpload fileAccessSyncUpload = this.FileAccessSyncUploadDic[index];
+				if (fileAccessSyncUpload != null)
+				{
+					this.FileAccessSyncUploadDic.Remove(index);
+					fileAccessSyncUpload.Dispose();
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ DisposeFileAccessSyncObj : " + ex.ToString());
+			}
+		}
+		private void SendUploadJsonData(FileUploadOutput fileuploadjsonobj, int con, bool transfer)
+		{
+			try
+			{
+				lock (this._idrivesyncuploadLockObject)
+				{
+					string value = JsonConvert.SerializeObject(fileuploadjsonobj);
+					FileBrowser.cs.RPCFTLog.WriteLogFile("Fileupload SerializeObject Json : " + value);
+					byte[] buffer = new byte[]
+					{
+						77
+					};
+					SocketCommunication.GetInstance.Send(buffer, 1, con, transfer);
+					FileBrowser.cs.RPCFTLog.WriteLogFile("Fileupload 77 Sent");
+					byte[] bytes = Encoding.UTF8.GetBytes(value);
+					byte[] buffer2 = BitConverter.GetBytes(bytes.Length);
+					SocketCommunication.GetInstance.Send(buffer2, 4, con, transfer);
+					SocketCommunication.GetInstance.Send(bytes, bytes.Length, con, transfer);
+					value = string.Empty;
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ SendUploadJsonData : " + ex.ToString());
+			}
+		}
+	}
+}

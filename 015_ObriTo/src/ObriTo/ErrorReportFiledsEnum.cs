@@ -1,0 +1,14 @@
+namespace ObriTo
+{
+    /// <summary>
+    /// Fields of an error report; values follow declaration order starting at zero.
+    /// </summary>
+    public enum ErrorReportFiledsEnum
+    {
+        Header,
+        ReleaseDate,
+        PrinterVersion,
+        ServiceStatus,
+        SupportEmailID
+    }
+}

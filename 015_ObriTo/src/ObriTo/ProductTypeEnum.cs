@@ -1,0 +1,11 @@
+namespace ObriTo
+{
+    /// <summary>
+    /// The two product editions; RemotePC is zero, the default value.
+    /// </summary>
+    public enum ProductTypeEnum
+    {
+        RemotePC,
+        RemoteDesktop
+    };
+}

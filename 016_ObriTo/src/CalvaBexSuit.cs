@@ -1,0 +1,1147 @@
+namespace ObriTo
+{
+	using System;
+	using System.Windows;
+	using System.Windows.Controls;
+	using System.Windows.Input;
+	using System.Windows.Markup;
+
+	/// <summary>
+	/// CalvaBexSuit
+	/// </summary>
+	public partial class CalvaBexSuit : Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+	{
+		/// <summary>
+		/// TextBlock_MouseLeftButtonDown_1
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void TextBlock_MouseLeftButtonDown_1(object sender, System.Windows.Input.MouseButtonEventArgs e)
+		{
+			// Click handler for a listed computer. Any exception, including a click whose source
+			// has no GroupListDataModel context, ends silently in the empty catch.
+			try
+			{
+				string status = string.Empty;
+				status = this.ini.Read("AccountStatus", "General Settings");
+				GroupListDataModel item = null;
+				// A null item is not checked here, so item.RenameGrid below throws and the catch
+				// swallows it.
+				item = (e.OriginalSource as System.Windows.FrameworkElement).DataContext as GroupListDataModel;
+				// Visibility.Visible is 0, so a row whose rename grid is showing is being edited
+				// and the click must not connect.
+				if (item.RenameGrid == 0)
+				{
+					return;
+				}
+
+				// Every row's rename grid is closed and its height reset to 32 before any connect
+				// attempt, so only one row is ever left in rename state.
+				this.TobeRenamedList.Clear();
+				System.Linq.Enumerable.ToList(this.CompleteHostList).ForEach(x =>
+				{
+					x.RenameGrid = System.Windows.Visibility.Collapsed;
+					x.GridHeight = 32;
+				});
+				string IsFTExpiredOrTrail = string.Empty;
+				// The Username value read from DesktopIconClick is used as the section name, so
+				// the trial flag is stored per user. A value of "0" skips connecting and falls
+				// through to the upgrade dialog.
+				IsFTExpiredOrTrail = ini.Read("FreeTrailDays", ini.Read("Username", "DesktopIconClick"));
+				// This branch is skipped only when the status is exactly "S". An empty or missing
+				// status still enters it.
+				if (status != "S" || string.IsNullOrEmpty(status))
+				{
+					if (IsFTExpiredOrTrail != "0")
+					{
+						this.OnlineGridExpanded = false;
+						string UnattendedFTLaunchTimeString = string.Empty;
+						// The timestamp is stored per machine name. A file transfer started on
+						// this machine leaves a value here that blocks a direct connection for a
+						// short time afterwards.
+						UnattendedFTLaunchTimeString = this.ini.Read("UnattendedFTLaunch", item.MachineName);
+						if (!string.IsNullOrEmpty(UnattendedFTLaunchTimeString))
+						{
+							long UnattendedFTLaunchTimeInt64 = Convert.ToInt64(UnattendedFTLaunchTimeString);
+							// The timestamp is built by joining year, month, day, hour, minute and
+							// second with no zero padding. It must be built the same way as the
+							// stored value, or the difference below has no meaning. Within the
+							// same minute, only the trailing seconds digits differ, so a
+							// difference under 3 means under 3 seconds.
+							long CurrentTimeInInt64 = Convert.ToInt64(DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString());
+							long nDiffFT = CurrentTimeInInt64 - UnattendedFTLaunchTimeInt64;
+							RPCSuiteLog.WriteLogFile("^^^^^^^ nDiffFT [" + nDiffFT + "]");
+							// A difference below 3, including a negative one, blocks the click.
+							// This leaves the file transfer launch time to take the connection.
+							if (nDiffFT < 3)
+							{
+								string strMsg = "Unattaended FT Click, blocking direct connection";
+								RPCSuiteLog.WriteLogFile("Connect click [" + strMsg + "]");
+								return;
+							}
+						}
+
+						// ShowConnectButton equal to 0 means the Connect button is Visible.
+						// Offline rows, or rows where the button is hidden, do nothing but still
+						// return below.
+						if (item != null && item.IsOnline == true && item.ShowConnectButton == 0)
+						{
+							// BlockMessage "1" marks a suspended account. The row grows to 48 and
+							// its name margin shifts up to make room for the error text.
+							if (item.BlockMessage != "1")
+							{
+								// ConnectFunction receives the item while its key and credentials
+								// are still filled in. They are cleared only afterwards, and only
+								// when the user chose not to keep them.
+								this.ConnectFunction(item);
+								if (ini.Read("RememberKey", "Advanced Settings") != "1")
+								{
+									item.HostKey = "";
+								}
+
+								if (ini.Read("SaveWinCred", "Advanced Settings") != "1")
+								{
+									item.HostOSUser = "";
+									item.HostOSPass = "";
+								}
+							}
+							else
+							{
+								item.ShowErrorHostKey = System.Windows.Visibility.Visible;
+								item.ErrorHostKey = "Your account has been suspended. Contact Admin.";
+								item.GridHeight = 48;
+								item.ConnectMachineNameMargiin = new Thickness(30, -38, 0, 10);
+							}
+
+							// The cursor is reset because the hover handlers may have left a Hand
+							// override in place.
+							Mouse.OverrideCursor = Cursors.Arrow;
+						}
+
+						// With the trial flag not "0", every path ends here, so the upgrade dialog
+						// appears only for a suspended status or an ended trial.
+						return;
+					}
+				}
+
+				// bPopupOpned stops a second dialog from stacking on top of an open one.
+				if (!bPopupOpned)
+				{
+					UpgradeBox ub = new UpgradeBox(this) { Owner = this, WindowStartupLocation = WindowStartupLocation.CenterOwner };
+					// The main window is dimmed while the modal dialog is shown. ShowDialog
+					// blocks, so the opacity is restored only after the dialog closes.
+					this.Opacity = 0.3;
+					ub.ShowDialog();
+					ub.Opacity = 1;
+					this.Opacity = 1;
+				}
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		/// <summary>
+		/// TextBlock_MouseEnter_1
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void TextBlock_MouseEnter_1(object sender, MouseEventArgs e)
+		{
+		}
+
+		/// <summary>
+		/// TextBlock_MouseLeave_1
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void TextBlock_MouseLeave_1(object sender, MouseEventArgs e)
+		{
+		}
+
+		/// <summary>
+		/// InstantLabelContent_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void InstantLabelContent_MouseEnter(object sender, MouseEventArgs e)
+		{
+			// None of the hover handlers touch the cursor while the window shows Wait, so a busy
+			// indicator is never replaced. Enter sets Hand, and leave restores Arrow through the
+			// global override.
+			if (Cursor != Cursors.Wait)
+			{
+				// Mouse.OverrideCursor applies to the whole application, not just this control. It
+				// remains until a leave handler or another code path resets it.
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// InstantLabelContent_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void InstantLabelContent_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// AccessInstantLabelContent_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void AccessInstantLabelContent_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// AccessInstantLabelContent_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void AccessInstantLabelContent_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// optionsToolStripMenuItem_MouseEnter_1
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void optionsToolStripMenuItem_MouseEnter_1(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// optionsToolStripMenuItem_MouseLeave_1
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void optionsToolStripMenuItem_MouseLeave_1(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// optionsToolStripMenuItem_MouseEnter_2
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void optionsToolStripMenuItem_MouseEnter_2(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// optionsToolStripMenuItem_MouseLeave_2
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void optionsToolStripMenuItem_MouseLeave_2(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// LoginAccountLabelSelect_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void LoginAccountLabelSelect_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// LoginAccountLabelSelect_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void LoginAccountLabelSelect_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// LogoutMenu_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void LogoutMenu_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// LogoutMenu_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void LogoutMenu_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// menu2_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void menu2_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// menu2_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void menu2_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// ConfigureForWOL_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void ConfigureForWOL_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// ConfigureForWOL_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void ConfigureForWOL_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// QualityComboBox_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void QualityComboBox_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// QualityComboBox_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void QualityComboBox_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// SetupUAccess_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void SetupUAccess_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// SetupUAccess_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void SetupUAccess_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// Button_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void Button_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// Button_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void Button_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// Image_MouseEnter_3
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void Image_MouseEnter_3(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// Image_MouseLeave_3
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void Image_MouseLeave_3(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// Image_MouseDown
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void Image_MouseDown(object sender, MouseButtonEventArgs e)
+		{
+			try
+			{
+				// A "true" Login value refreshes the host list in place. Any other value,
+				// including a missing one, opens the sign-in page in the default browser.
+				if (ini.Read("Login", "DesktopIconClick") == "true")
+				{
+					this.GeneralRefreshForXaml();
+					// Items.Refresh re-reads the bound rows so that the regenerated data is shown.
+					this.GroupHostListView.Items.Refresh();
+				}
+				else
+				{
+					System.Diagnostics.Process.Start("https://www.deskhost.example/signin");
+				}
+			}
+			catch (Exception ex)
+			{
+				RPCSuiteLog.WriteLogFile("Exception on OpenWebsiteLink_Click: " + ex.ToString());
+				System.Diagnostics.Process.Start("https://www.deskhost.example/signin");
+			}
+		}
+
+		/// <summary>
+		/// EndSessionBtn_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void EndSessionBtn_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// EndSessionBtn_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void EndSessionBtn_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// RefreshInstantAccessBtn_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void RefreshInstantAccessBtn_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// RefreshInstantAccessBtn_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void RefreshInstantAccessBtn_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// SessionBtn_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void SessionBtn_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// CancelInstantSessionBtn_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void CancelInstantSessionBtn_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// CancelInstantSessionBtn_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void CancelInstantSessionBtn_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// enableRemoteAccess_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void enableRemoteAccess_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// enableRemoteAccess_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void enableRemoteAccess_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// OldUserTextBtn_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void OldUserTextBtn_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// OldUserTextBtn_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void OldUserTextBtn_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// OldUserSignUpTextBtn_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void OldUserSignUpTextBtn_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// OldUserSignUpTextBtn_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void OldUserSignUpTextBtn_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// UpgradeAccountBtn_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void UpgradeAccountBtn_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// UpgradeAccountBtn_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void UpgradeAccountBtn_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// fbSend_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void fbSend_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// fbSend_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void fbSend_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// fbClose_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void fbClose_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// fbClose_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void fbClose_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// Button_MouseEnter_1
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void Button_MouseEnter_1(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// Button_MouseLeave_1
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void Button_MouseLeave_1(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// Button_MouseEnter_2
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void Button_MouseEnter_2(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// Button_MouseLeave_2
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void Button_MouseLeave_2(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// TriggerWOL_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void TriggerWOL_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// TriggerWOL_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void TriggerWOL_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// RenameHost_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void RenameHost_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// RenameHost_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void RenameHost_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// RadioRemoteControl_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void RadioRemoteControl_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// RadioRemoteControl_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void RadioRemoteControl_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// Border_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void Border_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// Border_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void Border_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// removeWPCheck_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void removeWPCheck_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// removeWPCheck_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void removeWPCheck_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// TB_MouseEnter
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void TB_MouseEnter(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Hand;
+			}
+		}
+
+		/// <summary>
+		/// TB_MouseLeave
+		/// </summary>
+		/// <param name="sender">sender</param>
+		/// <param name="e">e</param>
+		private void TB_MouseLeave(object sender, MouseEventArgs e)
+		{
+			if (Cursor != Cursors.Wait)
+			{
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+		}
+
+		/// <summary>
+		/// Host Reselection
+		/// </summary>
+		/// <param name="hostItem">selected hostitem</param>
+		private void HostReselection(GroupListDataModel hostItem)
+		{
+			// Recomputes which action buttons a host row shows from its online state, connection
+			// status, OS and the user's role. The steps run in a fixed order and later assignments
+			// override earlier ones, so moving a block changes the result.
+			try
+			{
+				var Host = hostItem;
+
+				// This runs only when exactly one node is selected and the host has a machine
+				// name. Otherwise the row is left untouched.
+				if (Host != null && SelectedNodes.Count == 1 && !string.IsNullOrEmpty(Host.MachineName))
+				{
+					// A leftover key-validation message is cleared so that the row counts as idle
+					// in the checks below.
+					if (Host.ConnectionStatus == "Enter a valid key")
+					{
+						Host.ConnectionStatus = string.Empty;
+					}
+
+					if (Host.IsOnline && string.IsNullOrEmpty(Host.ConnectionStatus))
+					{
+						Host.ShowContextMenu = System.Windows.Visibility.Visible;
+						Host.ContextMenuArrowButton = System.Windows.Visibility.Visible;
+						Host.ShowConnectButton = System.Windows.Visibility.Visible;
+						string UserName = ini.Read("Username", "DesktopIconClick");
+						string result = string.Empty;
+						result = ini.Read("FTAllowed", UserName);
+						// File transfer is allowed when FTAllowed is "1" or not set for this user.
+						if (result == "1" || string.IsNullOrEmpty(result))
+						{
+							Host.ShowFTButton = System.Windows.Visibility.Visible;
+						}
+						else
+						{
+							Host.ShowFTButton = System.Windows.Visibility.Hidden;
+						}
+
+						// Only non-user roles have the key button's visibility decided by
+						// AllowPasswordChange. For plain users it keeps whatever value it had.
+						if (App.IsUser == false)
+						{
+							if (Host.AllowPasswordChange == "1")
+							{
+								Host.ShowKeyButton = System.Windows.Visibility.Visible;
+							}
+							else
+							{
+								Host.ShowKeyButton = System.Windows.Visibility.Collapsed;
+							}
+						}
+
+						// When SelfComputer is 0, the connect, file transfer and key buttons are
+						// always hidden, even if set visible above.
+						if (Host.SelfComputer == 0)
+						{
+							Host.ShowConnectButton = System.Windows.Visibility.Collapsed;
+							Host.ShowFTButton = System.Windows.Visibility.Collapsed;
+							Host.ShowKeyButton = System.Windows.Visibility.Collapsed;
+						}
+					}
+
+					// For a connected host, the connect and file transfer buttons are hidden and
+					// End Session is shown, except when SelfComputer is 0.
+					if (Host.MachineStatus == (int)ConnectionStatus.CONNECTED)
+					{
+						Host.ShowEndSession = System.Windows.Visibility.Visible;
+						Host.ConnectionStatus = string.Empty;
+						if (App.IsSuperAdmin || App.IsSubAdmin)
+						{
+							if (this.CanMoveComputers)
+							{
+								Host.ContextMenuArrowButton = System.Windows.Visibility.Visible;
+							}
+							else
+							{
+								Host.ContextMenuArrowButton = System.Windows.Visibility.Collapsed;
+							}
+						}
+
+						if (Host.SelfComputer == 0)
+						{
+							Host.ShowEndSession = System.Windows.Visibility.Collapsed;
+						}
+						Host.ShowConnectButton = System.Windows.Visibility.Collapsed;
+						Host.ShowFTButton = System.Windows.Visibility.Collapsed;
+					}
+
+					// Admins get the context arrow on idle online or offline hosts. This can undo
+					// the collapse applied for a connected host only when the status is also
+					// ONLINE or OFFLINE.
+					if (App.IsSuperAdmin || App.IsSubAdmin)
+					{
+						if (Host.MachineStatus == (int)ConnectionStatus.ONLINE || Host.MachineStatus == (int)ConnectionStatus.OFFLINE)
+						{
+							if (string.IsNullOrEmpty(Host.ConnectionStatus))
+							{
+								Host.ContextMenuArrowButton = System.Windows.Visibility.Visible;
+							}
+						}
+					}
+
+					if (Host.MachineStatus == (int)ConnectionStatus.ONLINE && Host.SelfComputer == 0 && string.IsNullOrEmpty(Host.ConnectionStatus))
+					{
+						Host.ContextMenuArrowButton = System.Windows.Visibility.Visible;
+					}
+
+					// This sets the arrow regardless of ConnectionStatus, so for ONLINE hosts with
+					// SelfComputer 0 it wins over the step just before it.
+					if (Host.MachineStatus == (int)ConnectionStatus.ONLINE && Host.SelfComputer == 0)
+					{
+						Host.ContextMenuArrowButton = System.Windows.Visibility.Visible;
+					}
+
+					// On the enterprise plan, a connected idle host shows the arrow only to admins
+					// who can move computers. Everyone else has it collapsed.
+					if (Host.MachineStatus == (int)ConnectionStatus.CONNECTED && string.IsNullOrEmpty(Host.ConnectionStatus) && this.GetUserPlanTye() == "enterprise")
+					{
+						if (App.IsSuperAdmin || App.IsSubAdmin)
+						{
+							if (this.CanMoveComputers)
+							{
+								Host.ContextMenuArrowButton = System.Windows.Visibility.Visible;
+							}
+							else
+							{
+								Host.ContextMenuArrowButton = System.Windows.Visibility.Collapsed;
+							}
+							Host.ConnectionStatus = string.Empty;
+						}
+						else
+						{
+							Host.ContextMenuArrowButton = System.Windows.Visibility.Collapsed;
+						}
+					}
+
+					if (Host.MachineStatus == (int)ConnectionStatus.OFFLINE)
+					{
+						Host.ContextMenuArrowButton = System.Windows.Visibility.Visible;
+					}
+
+					// Offline hosts show the arrow, except to sub-users. This runs after the step
+					// just before it, so the sub-user collapse takes effect.
+					if (Host.MachineStatus == (int)ConnectionStatus.OFFLINE)
+					{
+						Host.ContextMenuArrowButton = System.Windows.Visibility.Visible;
+						if (App.IsSubUser)
+						{
+							Host.ContextMenuArrowButton = System.Windows.Visibility.Collapsed;
+						}
+					}
+
+					// For MachineOS 6, file transfer is hidden unless the host is connected.
+					if (Host.MachineOS == 6 && Host.MachineStatus != (int)ConnectionStatus.CONNECTED)
+					{
+						Host.ShowFTButton = System.Windows.Visibility.Hidden;
+					}
+
+					// Sub-users on MachineOS 6 lose file transfer and the arrow, but an online
+					// host still gets its connect button. This is the last step, so it overrides
+					// the earlier SelfComputer collapse.
+					if (Host.MachineOS == 6)
+					{
+						if (App.IsSubUser)
+						{
+							Host.ShowFTButton = System.Windows.Visibility.Collapsed;
+							Host.ContextMenuArrowButton = System.Windows.Visibility.Collapsed;
+							if (Host.MachineStatus == (int)ConnectionStatus.ONLINE)
+							{
+								Host.ShowConnectButton = System.Windows.Visibility.Visible;
+							}
+						}
+					}
+				}
+			}
+			catch (Exception)
+			{
+			}
+		}
+	}
+}
