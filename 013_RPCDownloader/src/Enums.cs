@@ -28,8 +28,15 @@ namespace RPCDownloader
         RemotePCHost,
         HelpDeskViewer,
         RemotePCViewer,
-        RemotePC
-        
+        RemotePC,
+        EVc64,
+        EVc32,
+        PV64,
+        PView,
+        SA64,
+        SA32,
+        IA64,
+        IA32
     }
     /// <summary>
     /// RemotePC is zero, so an unassigned field defaults to it.
@@ -50,5 +57,17 @@ namespace RPCDownloader
     {
         RPC,
         Performance
+    }
+    /// <summary>
+    /// BackgroundUtility is LordeFen, which fetches the RpcApp and zip components.
+    /// </summary>
+    public enum ExeNameEnum
+    {
+        BackgroundUtility,
+        FullUI,
+        ViewerUI,
+        RegularHostUI,
+        HostUI,
+        Service
     }
 }

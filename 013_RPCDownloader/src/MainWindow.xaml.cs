@@ -2,6 +2,7 @@ using Microsoft.CSharp;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Cloudbackup = PreUninstall.Cloudbackup;
 using RPCDownloader.Properties;
 using System;
 using System.Collections.Generic;

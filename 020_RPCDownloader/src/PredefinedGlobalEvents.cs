@@ -41,7 +41,7 @@ namespace RPCDownloader
         /// </summary>
         public void ReadGlobalEventPrefix()
         {
-            Utility.IniFile ini = new Utility.IniFile(PredefinedElements.RPC_INI_FILE_NAME);
+            IniFile ini = new IniFile(PredefinedElements.RPC_INI_FILE_NAME);
             string eventPrefix = ini.Read(PredefinedElements.EVENTPREFIX, PredefinedElements.RPC_INI_SEC_GEN);
             // Logged on every call, including when the value is empty and ignored.
             Log.WriteErrorLog("eventPrefix : " + eventPrefix);

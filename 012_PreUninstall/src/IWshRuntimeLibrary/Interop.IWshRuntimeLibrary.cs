@@ -9,7 +9,7 @@ namespace IWshRuntimeLibrary
     /// Bound by its interface GUID and DispIds; these must match the COM type exactly, or calls
     /// reach the wrong member.
     /// </summary>
-    [TypeIdentifier, ComImport, Guid("24BE5A31-EDFE-11D2-B933-00104B365C9F")]
+    [TypeIdentifier, ComImport, Guid("24BE5A31-EDFE-11D2-B933-00104B365C9F"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IWshNetwork2 : IWshNetwork
     {
         /// <summary>
@@ -26,6 +26,29 @@ namespace IWshRuntimeLibrary
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(0x7d1)]
         void RemovePrinterConnection([In, MarshalAs(UnmanagedType.BStr)] string Name, [In, Optional, MarshalAs(UnmanagedType.Struct)] ref object Force, [In, Optional, MarshalAs(UnmanagedType.Struct)] ref object UpdateProfile);
+    }
+
+    /// <summary>
+    /// The first network interface; IWshNetwork2 is reached through IDispatch by DispId, so none of
+    /// its vtable slots are declared here.
+    /// </summary>
+    [ComImport, Guid("F935DC25-1CF0-11D0-ADB9-00C04FD58A0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface IWshNetwork
+    {
+    }
+
+    /// <summary>
+    /// The WScript.Network object: "new WshNetwork()" creates the WshNetworkClass coclass and
+    /// queries it for IWshNetwork2.
+    /// </summary>
+    [ComImport, Guid("24BE5A31-EDFE-11D2-B933-00104B365C9F"), CoClass(typeof(WshNetworkClass))]
+    public interface WshNetwork : IWshNetwork2
+    {
+    }
+
+    [ComImport, Guid("093FF999-1EA0-4079-9525-9614C3504B74"), ClassInterface(ClassInterfaceType.None)]
+    public class WshNetworkClass
+    {
     }
 
     /// <summary>

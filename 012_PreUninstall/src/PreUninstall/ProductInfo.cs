@@ -10,14 +10,11 @@ namespace PreUninstall {
         }
         
         /// <summary>
-        /// Only RemoteDesktop maps to the client name; every other type, including Nod32 and any
-        /// unlisted value, falls through to "RemotePC".
+        /// Only RemoteDesktop maps to the client name; every other type, including any unlisted
+        /// value, falls through to "RemotePC".
         /// </summary>
         private static string GetProductname() {
-            if (ProductType== ProductTypeEnum.Nod32) {
-                return "RemotePC";
-            } 
-            else if (ProductType== ProductTypeEnum.RemoteDesktop)
+            if (ProductType== ProductTypeEnum.RemoteDesktop)
 	        {
                 return "RemoteDesktop Client";
 	        }
