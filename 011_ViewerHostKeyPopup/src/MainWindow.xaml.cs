@@ -1123,6 +1123,7 @@ namespace ViewerHostKeyPopup
                 ApplicationCloseTimer = new DispatcherTimer();
                 ApplicationCloseTimer.Interval = TimeSpan.FromMilliseconds(30000);
                 ApplicationCloseTimer.Tick += ApplicationCloseTimer_Elapsed;
+                ApplicationCloseTimer.Start();
                 HostkeyGrid.Visibility = Visibility.Collapsed;
                 popUpMessageGrid.Visibility = Visibility.Collapsed;
                 ProgressGrid.Visibility = Visibility.Visible;

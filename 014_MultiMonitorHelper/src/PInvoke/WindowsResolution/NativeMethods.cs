@@ -17,17 +17,17 @@ namespace PInvoke.WindowsResolution
         internal static extern Int32 EnumDisplaySettings([In] String lpszDeviceName, [In] Int32 iModeNum, [In, MarshalAs(UnmanagedType.Struct)] ref DevMode lpDevMode);
 
         [DllImport("user32.dll", EntryPoint = "ChangeDisplaySettingsEx", CharSet = CharSet.Ansi)]
-        internal static extern ReturnCodes ChangeDisplaySettingsEx([In] String lpszDeviceName, [In, MarshalAs(UnmanagedType.Struct)] ref DevMode lpDevMode, [In] IntPtr hwnd, [In] ChangeDisplaySettingsFlags dwFlags, [In] IntPtr lParam);
+        internal static extern DISP_CHANGE ChangeDisplaySettingsEx([In] String lpszDeviceName, [In, MarshalAs(UnmanagedType.Struct)] ref DevMode lpDevMode, [In] IntPtr hwnd, [In] ChangeDisplaySettingsFlags dwFlags, [In] IntPtr lParam);
 
         /// <summary>
         /// This IntPtr overload lets callers pass IntPtr.Zero for lpDevMode, which the ref DevMode
         /// overload cannot express.
         /// </summary>
         [DllImport("user32.dll", EntryPoint = "ChangeDisplaySettingsEx", CharSet = CharSet.Ansi)]
-        internal static extern ReturnCodes ChangeDisplaySettingsEx([In] String lpszDeviceName, [In] IntPtr lpDevMode, [In] IntPtr hwnd, [In] ChangeDisplaySettingsFlags dwFlags, [In] IntPtr lParam);
+        internal static extern DISP_CHANGE ChangeDisplaySettingsEx([In] String lpszDeviceName, [In] IntPtr lpDevMode, [In] IntPtr hwnd, [In] ChangeDisplaySettingsFlags dwFlags, [In] IntPtr lParam);
 
         [DllImport("user32.dll", EntryPoint = "ChangeDisplaySettings", CharSet = CharSet.Ansi)]
-        internal static extern ReturnCodes ChangeDisplaySettings([MarshalAs(UnmanagedType.Struct)] ref DevMode lpDevMode, Int32 dwFlags);
+        internal static extern DISP_CHANGE ChangeDisplaySettings([MarshalAs(UnmanagedType.Struct)] ref DevMode lpDevMode, Int32 dwFlags);
 
 
         [DllImport("user32.dll", EntryPoint = "EnumDisplayDevices", SetLastError = false)]
