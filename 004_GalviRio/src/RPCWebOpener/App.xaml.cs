@@ -102,7 +102,6 @@ namespace RPCWebOpener
         public static bool bGetUserTypeCalled = false;
         public static bool bLaunchedClassicCoreViewer = false;
 
-        public static RPCPerformancePipe pipeClient = new RPCPerformancePipe();
 
         [StructLayout(LayoutKind.Sequential)]
         public struct RECT
@@ -287,22 +286,7 @@ namespace RPCWebOpener
                 RandomID = string.Empty;
                 string exename = AppDomain.CurrentDomain.FriendlyName;
                 Log.WriteErrorLog("Exename [" + exename + "]");
-                //0:path, 1:randomid, 2: proto
-                string[] exenameSegment = exename.Split(new char[] { '_' });
-                if (exenameSegment.Length > 1)
-                {
-                    if (!string.IsNullOrEmpty(exenameSegment[1]))
-                    {
-                        RandomID = exenameSegment[1].Split(new char[] { '.' })[0];
-                        Log.WriteErrorLog("Random ID  :" + RandomID);
-                    }
-                    else
-                        Log.WriteErrorLog("Random ID not Exist");
-                }
-                else
-                {
-                    Log.WriteErrorLog("Random ID not Exist - 1");
-                }
+                RandomID = LaunchLink.GetRandomID(exename);
                 if (!string.IsNullOrEmpty(RandomID))
                 {
                     string sResult = "";
@@ -329,10 +313,7 @@ namespace RPCWebOpener
 
                     try
                     {
-                        //encoded parameter
-                        string RemPCCommand = e.Args[0].Split(new char[] { '?' })[1];
-                        string[] commandLineString = RemPCCommand.Split(new char[] { ',' });
-                        CmdLineArgs = CommandLineArgToJsonObject(commandLineString);
+                        CmdLineArgs = LaunchLink.ParseLink(e.Args[0]);
                         PrepareCmdArgsWithJson();
                     }
                     catch (Exception ex)
@@ -785,57 +766,6 @@ namespace RPCWebOpener
             return returnVal;
         }
 
-        private CommadLineArgs CommandLineArgToJsonObject(string[] CmdLineArray)
-        {
-            CommadLineArgs CmdLineArgs = new CommadLineArgs();
-            try
-            {
-                string jsonstring = string.Empty;
-                List<string> list = new List<string>(CmdLineArray);
-                jsonstring = jsonstring + "{";
-                list.ForEach(x =>
-                {
-                    jsonstring = jsonstring + GetItemandValue(x);
-                });
-                jsonstring = jsonstring.TrimEnd(',');
-                jsonstring = jsonstring + "}";
-                try
-                {
-                    JavaScriptSerializer jss = new JavaScriptSerializer();
-                    CmdLineArgs = jss.Deserialize<CommadLineArgs>(jsonstring);
-
-                }
-                catch (Exception ex)
-                {
-
-                }
-
-
-            }
-            catch (Exception ex)
-            {
-                Log.WriteErrorLog("E @ CommandLineArgToJsonObject : " + ex.ToString());
-            }
-            return CmdLineArgs;
-        }
-
-        private string GetItemandValue(string item_value)
-        {
-            string JsonInString = string.Empty;
-            string item = string.Empty;
-            string value = string.Empty;
-            string[] array_item_value = item_value.Split(new char[] { ':' });
-            if (array_item_value.Length > 0)
-                item = array_item_value[0];
-            if (array_item_value.Length > 1)
-                value = array_item_value[1];
-            if (!string.IsNullOrEmpty(item))
-                JsonInString = HttpUtility.JavaScriptStringEncode(item, true) + ":" + HttpUtility.JavaScriptStringEncode(value, true) + ",";
-
-
-            return JsonInString;
-        }
-
         private void PrepareCmdArgsWithJson()
         {
             try
@@ -1247,7 +1177,7 @@ namespace RPCWebOpener
             encPwd = System.Convert.ToBase64String(vPasswordBytes, Base64FormattingOptions.None);
         }
 
-        private bool ExecuteURL(string url, ref string result, string postData)
+        internal bool ExecuteURL(string url, ref string result, string postData)
         {
             bool status = true;
             try

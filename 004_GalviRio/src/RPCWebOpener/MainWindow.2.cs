@@ -506,7 +506,7 @@ namespace RPCWebOpener
                 int WSCreateAttempts = 0;
                 while (true)
                 {
-                    objRPCWebSocketClientCodec = new ZaldaRio.RPCWebSocketClientCodec(strURL, strRecievedBuffer, strAttemptCount, strMessage);
+                    objRPCWebSocketClientCodec = new WebSocketClient.RPCWebSocketClient(strURL, strRecievedBuffer, strAttemptCount, strMessage);
                     if (objRPCWebSocketClientCodec != null)
                     {
                         if (!objRPCWebSocketClientCodec.isConnected)
@@ -544,7 +544,7 @@ namespace RPCWebOpener
 
                                     Application.Current.Dispatcher.Invoke(() =>
                                     {
-                                        var rpcMessageBox = new RemotePCAppLauncher.RPCMessageBox(this, true, MessageBoxOperationType.None);
+                                        var rpcMessageBox = new CalvaBexAppLauncher.RPCMessageBox(this, true, MessageBoxOperationType.None);
                                         rpcMessageBox.txtMessage.Text = ZaldaRio.Properties.strings.String_UnableToConnect;
                                         rpcMessageBox.ShowDialog();
                                     });

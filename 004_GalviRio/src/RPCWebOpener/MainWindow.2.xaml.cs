@@ -1,6 +1,6 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using RemotePCAppLauncher;
+using CalvaBexAppLauncher;
 using ZaldaRio;
 using ZaldaRio.Properties;
 using System;

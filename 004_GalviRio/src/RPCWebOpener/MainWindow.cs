@@ -79,7 +79,7 @@ namespace RPCWebOpener
 
         #region WebLauncher WebSocket
 
-        ZaldaRio.RPCWebSocketClientCodec objRPCWebSocketClientCodec;
+        WebSocketClient.RPCWebSocketClient objRPCWebSocketClientCodec;
         //For LoadBalancer
         public const string RPC_INI_BROKER1 = "broker1.example";
         int ViewerSideWebscoketDisconnectRetryCount;
@@ -97,7 +97,7 @@ namespace RPCWebOpener
         #endregion Magic Numbers
 
         #region WebLauncher WebSocket
-        ZaldaRio.RPCWebSocketClientCodec objRPCWebSocketClient;
+        WebSocketClient.RPCWebSocketClient objRPCWebSocketClient;
 
         HostDetailsMessage objHostDetails;
 

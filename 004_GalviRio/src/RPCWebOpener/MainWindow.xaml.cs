@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Resources;
 using WebSocketSharp;
-using RPCWebOpener.OpenerHelpers;
 using Microsoft.Win32;
 using System.Management.Instrumentation;
 using Newtonsoft.Json;
@@ -22,7 +21,6 @@ using System.Timers;
 using System.Windows.Interop;
 using System.IO.Pipes;
 using static RPCWebOpener.MainWindow;
-using RPCWebOpener.OpenerHelpers.UI;
 using System.Web;
 
 namespace RPCWebOpener

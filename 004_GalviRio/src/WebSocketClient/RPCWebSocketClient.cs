@@ -22,8 +22,17 @@ namespace WebSocketClient
         public bool isPingRevd = false;
         public int pingNotRevdCounter = 0;
         public event EventHandler onDisconnected;
-        public RPCWebSocketClient(string url, string urlProxy, string username, string password)
+        private bool _isBroker;
+        private int _brokerTimeout;
+
+        /// <summary>
+        /// A broker client (isBroker) queues every text message, host details included, for
+        /// ReceiveDataForBroker, which waits at most brokerTimeout ms (0: until the connection closes).
+        /// </summary>
+        public RPCWebSocketClient(string url, string urlProxy = null, string username = null, string password = null, bool isBroker = false, int brokerTimeout = 0)
         {
+            _isBroker = isBroker;
+            _brokerTimeout = brokerTimeout;
             SslProtocols sslProtocols = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12;
             System.Net.ServicePointManager.ServerCertificateValidationCallback = (a, b, c, d) => { return d == SslPolicyErrors.None; };
 
@@ -41,7 +50,9 @@ namespace WebSocketClient
                 _binaryMessageQueue = new Queue<byte[]>();
                 _textMessageQueue = new ConcurrentQueue<string>();
 
-                ws.SslConfiguration.EnabledSslProtocols = sslProtocols;
+                // this websocket-sharp has an SSL configuration only for a wss:// address
+                if (ws.IsSecure)
+                    ws.SslConfiguration.EnabledSslProtocols = sslProtocols;
                 if (urlProxy != null)
                 {
                     ws.SetProxy(urlProxy, username, password);
@@ -69,7 +80,7 @@ namespace WebSocketClient
 
         void ws_OnMessage(object sender, MessageEventArgs e)
         {
-            if (e.Type == Opcode.Binary)
+            if (e.IsBinary)
             {
                 lock (_handle)
                 {
@@ -85,8 +96,12 @@ namespace WebSocketClient
                     }
                 }
             }
-            else if (e.Type == Opcode.Text)
+            else if (e.IsText)
             {
+                if (_isBroker)
+                {
+                    _textMessageQueue.Enqueue(e.Data);
+                }
                 if (e.Data.Contains("\"success_code\":"+ "\"202\""))
                 {
                     isConnected = true;
@@ -109,14 +124,14 @@ namespace WebSocketClient
                 {
                     lock (_handle)
                     {
-                        if (!e.Data.Contains("host_details"))
+                        if (!_isBroker && !e.Data.Contains("host_details"))
                         {
                             _textMessageQueue.Enqueue(e.Data);
                         }
                     }
                 }
             }
-            else if (e.Type == Opcode.Ping)
+            else if (e.IsPing)
             {
                 isPingRevd = true;
             }
@@ -176,6 +191,20 @@ namespace WebSocketClient
 
             _textMessageQueue.TryDequeue(out strRevd);
 
+            return strRevd;
+        }
+
+        public string ReceiveDataForBroker()
+        {
+            string strRevd;
+            int waited = 0;
+            while (!_textMessageQueue.TryDequeue(out strRevd))
+            {
+                if (!isConnected || (_brokerTimeout > 0 && waited >= _brokerTimeout))
+                    return string.Empty;
+                Thread.Sleep(100);
+                waited += 100;
+            }
             return strRevd;
         }
 
