@@ -91,3 +91,15 @@ namespace EvleLia
         RPC, RemoteDesktop, Performance
     };
 }
+namespace EvleLia
+{
+    /// <summary>
+    /// The product and setup this service runs for; Service1 sets them from RPCSettings.ini when it
+    /// starts, and Log and CreateLogsZip read them.
+    /// </summary>
+    public static class ProductInfo
+    {
+        public static ProductTypeEnum ProductType;
+        public static SetupTypeEnum SetupType;
+    }
+}

@@ -301,12 +301,12 @@ namespace GalviRio
             try
             {
                 // Performance JSON files are collected only for the PC product type.
-                if (EvleLia.ProductInfo.ProductType != EvleLia.ProductTypeEnum.PC)
+                if (EvleLia.ProductInfo.ProductType != EvleLia.ProductTypeEnum.RemotePC)
                     return;
 
-                // PremiumPC collects both the host and the viewer settings. Host collects only the
+                // FullSuite collects both the host and the viewer settings. Host collects only the
                 // host files, and ViewerOnly only the viewer file.
-                if (EvleLia.ProductInfo.SetupType == EvleLia.SetupTypeEnum.PremiumPC ||
+                if (EvleLia.ProductInfo.SetupType == EvleLia.SetupTypeEnum.FullSuite ||
                     EvleLia.ProductInfo.SetupType == EvleLia.SetupTypeEnum.Host)
                 {
                     string pathHost = Path.Combine(appfolderpath, "CalvaBex Performance Host");
@@ -314,7 +314,7 @@ namespace GalviRio
                     AddFileToZip(Path.Combine(pathHost, "proxySettings.json"), "HostproxySettings.json");
                 }
 
-                if (EvleLia.ProductInfo.SetupType == EvleLia.SetupTypeEnum.PremiumPC ||
+                if (EvleLia.ProductInfo.SetupType == EvleLia.SetupTypeEnum.FullSuite ||
                     EvleLia.ProductInfo.SetupType == EvleLia.SetupTypeEnum.ViewerOnly)
                 {
                     string pathViewer = Path.Combine(appfolderpath, "CalvaBex Performance Viewer");
@@ -547,7 +547,7 @@ namespace GalviRio
 
             string targetPath = Path.Combine(LogPath, performanceFolder + " Log");
             string targetzip = string.Empty;
-            if (EvleLia.ProductInfo.ProductType == EvleLia.ProductTypeEnum.PC)
+            if (EvleLia.ProductInfo.ProductType == EvleLia.ProductTypeEnum.RemotePC)
             {
                 var hostPath = Path.Combine(programDataFolder, performanceFolder + " Host");
                 // The host's dated log folder for today is copied under the performanceFolder
