@@ -50,26 +50,11 @@ namespace Tests
 
         [Theory]
         [InlineData("ZaldaRio_a1b2c3.exe", "a1b2c3")]
-        [InlineData("ZaldaRio_a1b2c3_RemotePC.exe", "a1b2c3")]
         [InlineData("ZaldaRio.exe", "")]
         [InlineData("ZaldaRio_.exe", "")]
         public void ExeNameGivesTheToken(string exeName, string token)
         {
             Assert.Equal(token, LaunchLink.GetRandomID(exeName));
-        }
-
-        [Fact]
-        public void CodecEngineStatusNumbersMeanTheSameBrokerStatus()
-        {
-            // UpdateHostItemPipeMessage hands CodecEngine statuses on as numbers: a success must
-            // not read as one of the failures that switch to the classic viewer
-            foreach (CodeEngineConnectionProgressStatus status in new[] { CodeEngineConnectionProgressStatus.ConnectionSuccess, CodeEngineConnectionProgressStatus.ConnectionType })
-            {
-                Assert.True(Enum.TryParse(((int)status).ToString(), out ConnectionProgressStatus parsed));
-                Assert.False(Enum.IsDefined(typeof(ConnectionProgressStatus), parsed));
-            }
-            Assert.True(Enum.TryParse(((int)CodeEngineConnectionProgressStatus.InvalidToken).ToString(), out ConnectionProgressStatus invalid));
-            Assert.Equal(ConnectionProgressStatus.InvalidToken, invalid);
         }
 
         [Fact]

@@ -33,9 +33,12 @@ namespace LordeFen
             // The event names are built when the singleton is created, so the prefix is read
             // through a separate instance before GetInstance is first used.
             new PredefinedGlobalEvents().ReadGlobalEventPrefix();
-            // The RemoteDesktop build uses the event prefix "RD".
-            ProductInfo.ProductType = PredefinedGlobalEvents.PrefixForGlobalEvents == "RD" ? ProductTypeEnum.RemoteDesktop : ProductTypeEnum.RemotePC;
             SetupProductTypeMapping.GetInstance.Initializemappings();
+            // As in the web launcher, the product follows the name of the program's folder.
+            string folderName = Path.GetFileName(appFolder.TrimEnd('\\', '/'));
+            foreach (var folder in SetupProductTypeMapping.GetInstance.FolderFileNameMapping)
+                if (string.Equals(folder.Value, folderName, StringComparison.OrdinalIgnoreCase))
+                    ProductInfo.ProductType = folder.Key.Item1;
             return Run(args[0], Environment.Is64BitOperatingSystem, appFolder) ? 0 : 1;
         }
 

@@ -8,11 +8,11 @@ namespace VirtualDisplayDriver
         /// <summary>
         /// The name under which the stand-in reports its display device.
         /// </summary>
-        public const string DEVICE_NAME = @"\\.\DISPLAY_VIRTUAL1";
+        private const string DEVICE_NAME = @"\\.\DISPLAY_VIRTUAL1";
 
-        public static bool IsInstalled { get; private set; }
+        private static bool IsInstalled;
 
-        public static bool IsMonitorAppRunning { get; private set; }
+        private static bool IsMonitorAppRunning;
 
         public static bool Install(out string deviceName)
         {

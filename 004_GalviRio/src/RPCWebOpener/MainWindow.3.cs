@@ -247,9 +247,8 @@ namespace RPCWebOpener
             try
             {
                 JObject reply = JObject.Parse(hostLoggedStateData);
-                JToken details = reply["message_details"] ?? reply["message"] ?? reply;
-                string state = (string)(details["state"] ?? details["logged_in_state"] ?? reply["state"]) ?? string.Empty;
-                string operation = (string)(details["operation"] ?? reply["operation"]) ?? string.Empty;
+                string state = (string)reply["state"] ?? string.Empty;
+                string operation = (string)reply["operation"] ?? string.Empty;
                 bool isLoggedIn = state == PredefinedElements.RPC_HOST_STATE_LOGGEDIN;
                 Log.WriteErrorLog("Host login state " + state + " for " + operation);
                 switch (operation)

@@ -8,13 +8,10 @@ namespace CalvaBexAppLauncher
     /// </summary>
     public partial class RPCMessageBox : Window
     {
-        public MessageBoxOperationType OperationType;
-
         public RPCMessageBox(Window owner, bool isOkOnly, MessageBoxOperationType operationType)
         {
             InitializeComponent();
             Title = ProductInfo.Name;
-            OperationType = operationType;
             if (owner != null && owner.IsVisible)
                 Owner = owner;
             if (isOkOnly)

@@ -12,7 +12,6 @@ namespace ZaldaRio
         public string NewWinUser = string.Empty;
         public string NewWinPass = string.Empty;
         public bool isKeySet = false;
-        public string AuthenticationType = string.Empty;
 
         public HostKeyPopUp(string hostDesc, string errorMsg, string authState, string hostOS, string authType)
         {
@@ -20,7 +19,6 @@ namespace ZaldaRio
             Title = RPCWebOpener.ProductInfo.Name;
             HostName.Text = "Connect to: " + hostDesc;
             Error.Text = errorMsg;
-            AuthenticationType = authType;
             PKPanel.Visibility = authState == "0" ? Visibility.Collapsed : Visibility.Visible;
             WinAuthPanel.Visibility = authState == "1" ? Visibility.Collapsed : Visibility.Visible;
             if (hostOS == RPCWebOpener.PredefinedElements.Mac.ToString())

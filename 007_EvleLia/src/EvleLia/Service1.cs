@@ -43,8 +43,9 @@ namespace EvleLia
                 ProductInfo.SetupType = SetupTypeEnum.Host;
             }
             string eventPrefix = ini.Read(PredefinedElements.EVENTPREFIX, PredefinedElements.RPC_INI_SEC_GEN);
-            // The RemoteDesktop build uses the event prefix "RD".
-            ProductInfo.ProductType = eventPrefix == "RD" ? ProductTypeEnum.RemoteDesktop : ProductTypeEnum.RemotePC;
+            // As in the web launcher, the product follows the name of the service's folder.
+            string folderName = Path.GetFileName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\'));
+            ProductInfo.ProductType = folderName.StartsWith(PredefinedElements.REMOTEDESKTOP) ? ProductTypeEnum.RemoteDesktop : folderName == PredefinedElements.MIRRORREMOTEACCESSHOST ? ProductTypeEnum.Mirror : ProductTypeEnum.RemotePC;
             Log.WriteLogFile("EventPrefix : " + eventPrefix);
             StartPipeServer(eventPrefix + PIPE_NAME_SUFFIX);
             StartVirtualMonitorWatcher(eventPrefix);
