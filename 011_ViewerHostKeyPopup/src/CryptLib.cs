@@ -39,13 +39,13 @@ namespace ViewerHostKeyPopup
 
         /// <summary>
         /// A key with a character outside plain ASCII letters, digits and punctuation, or with the '|' that
-        /// separates stored fields (or a backslash), is kept as Base64 of its UTF-8 bytes; any other key as it is.
+        /// separates stored fields, is kept as Base64 of its UTF-8 bytes; any other key as it is.
         /// </summary>
         public static string ConvertToBase64ForPK(string HostKey)
         {
             foreach (char c in HostKey)
             {
-                if (c < 0x20 || c > 0x7E || c == '|' || c == '\\')
+                if (c < 0x20 || c > 0x7E || c == '|')
                 {
                     return Convert.ToBase64String(Encoding.UTF8.GetBytes(HostKey));
                 }

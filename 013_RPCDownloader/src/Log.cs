@@ -10,7 +10,7 @@ namespace RPCDownloader
     public static class Log
     {
         public static string dataPath = string.Empty;
-        public static string LogFileName = "RPCDownloaderLogFile.txt";
+        private const string LogFileName = "RPCDownloaderLogFile.txt";
 
         /// <summary>
         /// Appends one line and never throws. Past 1 MiB the file is first cut to its last 512 KiB.

@@ -96,20 +96,14 @@ namespace RPCDownloader
             {
                 {Tuple.Create(ProductTypeEnum.RemotePC, SetupTypeEnum.FullSuite), "RemotePC"},
                 {Tuple.Create(ProductTypeEnum.RemotePC, SetupTypeEnum.ViewerOnly), "RemotePC Viewer"},
-                {Tuple.Create(ProductTypeEnum.RemotePC, SetupTypeEnum.RegularHost), "RemotePC Host"},
-                {Tuple.Create(ProductTypeEnum.RemotePC, SetupTypeEnum.Host), "RemotePC Host"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, SetupTypeEnum.FullSuite), "RemoteDesktop Client"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, SetupTypeEnum.ViewerOnly), "RemoteDesktop Viewer"},
-                {Tuple.Create(ProductTypeEnum.RemoteDesktop, SetupTypeEnum.RegularHost), "RemoteDesktop Host"},
-                {Tuple.Create(ProductTypeEnum.RemoteDesktop, SetupTypeEnum.Host), "RemoteDesktop Host"},
             };
 
             ServiceNameMapping = new Dictionary<Tuple<ProductTypeEnum, ServiceNameEnum>, string>()
             {
                 {Tuple.Create(ProductTypeEnum.RemotePC, ServiceNameEnum.RPC), "RPCService"},
-                {Tuple.Create(ProductTypeEnum.RemotePC, ServiceNameEnum.Performance), "RPCPerformanceService"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, ServiceNameEnum.RPC), "RemoteDesktopService"},
-                {Tuple.Create(ProductTypeEnum.RemoteDesktop, ServiceNameEnum.Performance), "RemoteDesktopPerformanceService"},
             };
         }
 

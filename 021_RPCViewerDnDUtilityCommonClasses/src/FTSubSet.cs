@@ -1219,8 +1219,8 @@ namespace RPCViewerDnDUtility.CommonClasses
                 if (result == 0)
                 {
                     fileStream.Dispose();
-                    byte[] endFile = BitConverter.GetBytes(0);
-                    SocketCommunication.GetInstance.Send(endFile, 4, true);
+                    byte[] endOfFile = BitConverter.GetBytes(0);
+                    SocketCommunication.GetInstance.Send(endOfFile, 4, true);
                     return bRet;
                 }
 

@@ -11,6 +11,7 @@ using System.Diagnostics;
 using System.IO;
 using FileBrowser.cs;
 using WebSocketSharp;
+using RPCViewerDnDUtility.CommonClasses;
 
 namespace BranoVo
 {

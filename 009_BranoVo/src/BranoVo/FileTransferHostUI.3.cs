@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Diagnostics;
 using System.Globalization;
 using System.Text;
-using Ninja.WebSockets;
 using Newtonsoft.Json;
 
 namespace BranoVo

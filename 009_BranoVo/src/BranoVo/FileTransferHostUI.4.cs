@@ -1,6 +1,5 @@
 using FileBrowser.cs;
 using Newtonsoft.Json;
-using RoutingServices;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,12 +10,9 @@ using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
-using FileListViewNamespace;
 using System.Windows.Forms;
 using System.IO.Compression;
 using System.Security.Principal;
-using BranoVo.CustomMSGBox;
-using LiveFileTransfer.cs;
 
 namespace BranoVo
 {
@@ -499,7 +495,7 @@ namespace BranoVo
             }
         }
 
-        public void RestoreItem(bool bResume, int con, bool transfer)
+        public void RestoreItem(bool bResume, int con, bool transfer = false)
         {
             bool istransfersuccess = true;
             try

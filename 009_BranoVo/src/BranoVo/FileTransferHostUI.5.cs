@@ -1,5 +1,4 @@
-using FileTransfer;
-using Ninja.WebSockets;
+using RPCViewerDnDUtility.CommonClasses;
 using Newtonsoft.Json;
 using System;
 using System.IO;

@@ -1,5 +1,6 @@
 using FileBrowser.cs;
 using Microsoft.Win32;
+using RPCViewerDnDUtility.CommonClasses;
 using Newtonsoft.Json;
 using System;
 using System.Diagnostics;

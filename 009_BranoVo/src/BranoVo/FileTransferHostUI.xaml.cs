@@ -1,11 +1,5 @@
 using Newtonsoft.Json;
-using Ninja.WebSockets;
-using Rmt;
-using Rmt.Core;
-using Rmt.SCardAccess;
-using Rmt.Sec;
 using BranoVo.Properties;
-using RPCWebSocketClient;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -30,7 +24,6 @@ using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using System.Windows.Resources;
 using System.Windows.Threading;
-using Win32;
 namespace BranoVo
 {
 	public partial class FileTransferHostUI : Window, IComponentConnector

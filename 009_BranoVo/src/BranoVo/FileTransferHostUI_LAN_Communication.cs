@@ -16,9 +16,6 @@ using ws = System.Net.WebSockets;
 using BranoVo.Properties;
 #endif
 
-using FileTransfer;
-using Message = FileTransfer.Message;
-using BranoVo.CommunicatorLib;
 
 namespace BranoVo
 {

@@ -59,21 +59,13 @@ namespace PInvoke.WindowsResolution
     /// <summary>Results of ChangeDisplaySettings(Ex).</summary>
     public enum DISP_CHANGE : int
     {
-        Successful = 0,
-        Restart = 1,
-        Failed = -1,
-        BadMode = -2,
-        NotUpdated = -3,
-        BadFlags = -4,
-        BadParam = -5,
-        BadDualView = -6
+        Successful = 0
     }
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
     public struct DISPLAY_DEVICE
     {
         public const int DISPLAY_DEVICE_ATTACHED_TO_DESKTOP = 0x1;
-        public const int DISPLAY_DEVICE_PRIMARY_DEVICE = 0x4;
 
         public int cb;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
@@ -91,10 +83,6 @@ namespace PInvoke.WindowsResolution
     [Flags]
     public enum ChangeDisplayConfigFlags : uint
     {
-        SDC_TOPOLOGY_INTERNAL = 0x00000001,
-        SDC_TOPOLOGY_CLONE = 0x00000002,
-        SDC_TOPOLOGY_EXTEND = 0x00000004,
-        SDC_TOPOLOGY_EXTERNAL = 0x00000008,
         SDC_USE_SUPPLIED_DISPLAY_CONFIG = 0x00000020,
         SDC_APPLY = 0x00000080,
         SDC_SAVE_TO_DATABASE = 0x00000200,
@@ -104,7 +92,6 @@ namespace PInvoke.WindowsResolution
     [Flags]
     public enum QueryDisplayFlags : uint
     {
-        QDC_ALL_PATHS = 0x00000001,
         QDC_ONLY_ACTIVE_PATHS = 0x00000002
     }
 
@@ -170,13 +157,10 @@ namespace PInvoke.WindowsResolution
     [StructLayout(LayoutKind.Explicit, Size = 64)]
     public struct DISPLAYCONFIG_MODE_INFO
     {
-        public const uint DISPLAYCONFIG_MODE_INFO_TYPE_SOURCE = 1;
-
         [FieldOffset(0)] public uint infoType;
         [FieldOffset(4)] public uint id;
         [FieldOffset(8)] public LUID adapterId;
         [FieldOffset(16)] public DISPLAYCONFIG_SOURCE_MODE sourceMode;
-        [FieldOffset(16)] public ulong targetPixelRate;
     }
 
     /// <summary>Device-info packet types; the DPI scale ones are the undocumented values -3 and -4.</summary>

@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using BranoVo;
+using Newtonsoft.Json;
+using RPCViewerDnDUtility.CommonClasses;
+using Xunit;
+
+namespace Tests
+{
+    public class BranoVoCompressionTests
+    {
+        [Fact]
+        public void CompressData_RoundTripsThroughUncompressData_AsAZlibStream()
+        {
+            var helper = new CompressionHelper();
+            byte[] original = Encoding.UTF8.GetBytes(new string('a', 5000) + "chunk of a transferred file");
+
+            byte[] compressed = helper.CompressData(original);
+
+            Assert.Equal(0x78, compressed[0]);
+            Assert.True(compressed.Length < original.Length);
+            Assert.Equal(original, helper.UncompressData(compressed));
+        }
+
+        [Fact]
+        public void UncompressData_GivesNullForNullAndEmptyForEmptyCompressedData()
+        {
+            var helper = new CompressionHelper();
+
+            Assert.Null(helper.UncompressData(null));
+            Assert.Empty(helper.UncompressData(helper.CompressData(new byte[0])));
+        }
+
+        [Fact]
+        public void EncryptedCompressedChunk_ComesBackWhole()
+        {
+            var helper = new CompressionHelper();
+            var aes = new AESEncryptionTool();
+            byte[] original = Encoding.UTF8.GetBytes("LAN chunk: compressed, then encrypted");
+
+            byte[] wire = aes.EncryptData(helper.CompressData(original));
+
+            Assert.Equal(original, helper.UncompressData(aes.DecryptData(wire)));
+        }
+    }
+
+    public class BranoVoJsonTests
+    {
+        [Fact]
+        public void WebApiJson_ReadsStatusAndErrorsOfTheWebService()
+        {
+            var json = JsonConvert.DeserializeObject<WebApiJson>(
+                "{\"status\":\"failed\",\"code\":401,\"errorsCount\":1,\"errors\":[{\"description\":\"token expired\"}]}");
+
+            Assert.Equal("failed", json.status);
+            Assert.Equal(401, json.code);
+            Assert.Equal("token expired", json.errors[0].description);
+        }
+    }
+
+    public class BranoVoListingTests
+    {
+        [Fact]
+        public void FolderListingJson_GivesFoldersThenFilesWithSizes_Gzipped()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "branovo-listing-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "sub"));
+            File.WriteAllText(Path.Combine(folder, "b.txt"), "abc");
+            File.WriteAllText(Path.Combine(folder, "A.txt"), "");
+            try
+            {
+                List<HostFileDetails> items = HostFolderListing.GetItems(folder, 7);
+                byte[] zipped = HostFolderListing.Zip(HostFolderListing.ToJson(folder, "completed", items, 4));
+
+                string json;
+                using (var reader = new StreamReader(new GZipStream(new MemoryStream(zipped), CompressionMode.Decompress)))
+                    json = reader.ReadToEnd();
+                var listing = JsonConvert.DeserializeObject<FolderListOutput>(json);
+                Assert.Equal(new[] { "sub", "A.txt", "b.txt" }, listing.fileslist.ConvertAll(i => i.m_name).ToArray());
+                Assert.Equal(new[] { HostFolderListing.FOLDER, HostFolderListing.FILE, HostFolderListing.FILE }, listing.fileslist.ConvertAll(i => i.nType).ToArray());
+                Assert.Equal("3", listing.fileslist[2].lsize);
+                Assert.Equal(Path.Combine(folder, "b.txt"), listing.fileslist[2].m_FullPath);
+                Assert.Equal(4, listing.index);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void TopLevelListing_IsTheReadyDrives()
+        {
+            Assert.True(HostFolderListing.IsTopLevel("Computer\\"));
+            Assert.True(HostFolderListing.IsTopLevel("\\"));
+            Assert.False(HostFolderListing.IsTopLevel("C:\\"));
+            Assert.All(HostFolderListing.GetItems("\\", 1), item => Assert.Equal(HostFolderListing.DRIVE, item.nType));
+        }
+    }
+
+    public class BranoVoSocketTests
+    {
+        // The host end is registered in SocketCommunication as channel con; the viewer end is returned.
+        private static Socket ConnectChannel(int con)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var viewer = new TcpClient();
+            viewer.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+            SocketCommunication.GetInstance.SetSocketObject(listener.AcceptSocket(), con);
+            listener.Stop();
+            viewer.Client.ReceiveTimeout = 5000;
+            return viewer.Client;
+        }
+
+        [Fact]
+        public void Receive_AssemblesAFrameSentInPieces_AndFailsWhenThePeerCloses()
+        {
+            Socket viewer = ConnectChannel(90);
+            byte[] frame = BitConverter.GetBytes(0x01020304);
+            viewer.Send(frame, 0, 1, SocketFlags.None);
+            viewer.Send(frame, 1, 3, SocketFlags.None);
+            byte[] received = new byte[4];
+            SocketCommunication.GetInstance.Receive(ref received, 4, 2000, 90);
+            Assert.Equal(0x01020304, BitConverter.ToInt32(received, 0));
+
+            viewer.Close();
+            Assert.Throws<SocketException>(() => SocketCommunication.GetInstance.Receive(ref received, 1, 2000, 90));
+        }
+
+        private class RelayPeer : WebSocketSharp.Server.WebSocketBehavior
+        {
+            protected override void OnMessage(WebSocketSharp.MessageEventArgs e)
+            {
+                // The peer splits what it got into two binary messages and then adds a string-channel message.
+                Send(new[] { e.RawData[0], e.RawData[1] });
+                Send(new[] { e.RawData[2] });
+                Send("{\"protocol\":45,\"con\":0}");
+            }
+        }
+
+        [Fact]
+        public void RelayClient_ReadsTheByteStreamAcrossMessages_AndKeepsTextForTheStringChannel()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new WebSocketSharp.Server.WebSocketServer(IPAddress.Loopback, port, false);
+            server.AddWebSocketService<RelayPeer>("/proxy/connect");
+            server.Start();
+            try
+            {
+                var client = new RPCNinjaWebSocketClient("ws://127.0.0.1:" + port + "/proxy/connect", "", "", "", 0);
+                for (int wait = 0; !client.isConnected && wait < 50; wait++)
+                    System.Threading.Thread.Sleep(100);
+                Assert.True(client.isConnected);
+
+                client.SendData(new byte[] { 7, 8, 9, 10 }, 3);
+                byte[] received = new byte[3];
+                client.ReceiveData(ref received, 3, 5000);
+                Assert.Equal(new byte[] { 7, 8, 9 }, received);
+                Assert.Contains("\"protocol\":45", client.RecieveDataAsString(5000));
+
+                client.CloseConnection();
+                Assert.False(client.isConnected);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}
