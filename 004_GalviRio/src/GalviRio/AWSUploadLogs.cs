@@ -223,11 +223,11 @@ namespace GalviRio
         {
             try
             {
-                string sourceFolderPath = Path.Combine(CalvaBexMainUI.GetInstance.strAppdataFolder, folderName);
+                string sourceFolderPath = Path.Combine(RemotePCMainUI.GetInstance.strAppdataFolder, folderName);
                 // The two-digit suffix keeps the temporary copy apart from the live folder, e.g.
                 // "RMM_47\RMM".
                 var randomNumberForDirectory = Get2DigitRandomNumber();
-                var parentDirectoryPath = Path.Combine(CalvaBexMainUI.GetInstance.strAppdataFolder, folderName + "_" + randomNumberForDirectory);
+                var parentDirectoryPath = Path.Combine(RemotePCMainUI.GetInstance.strAppdataFolder, folderName + "_" + randomNumberForDirectory);
 
                 // Only files at the top level are checked, so a folder holding only subfolders is
                 // skipped.
@@ -339,22 +339,22 @@ namespace GalviRio
 
             try
             {
-                if (ProductInfo.ProductType != ProductType.UAC) return;
+                if (ProductInfo.ProductType != ProductTypeEnum.RemotePC) return;
                 // Host folder
-                if (CalvaBexMainUI.GetInstance.IsFullSuite() || CalvaBexMainUI.GetInstance.IsAnyHost())
+                if (RemotePCMainUI.GetInstance.IsFullSuite() || RemotePCMainUI.GetInstance.IsAnyHost())
                 {
                     // A full suite matches both checks, so it gets host and viewer files under
                     // distinct entry names.
-                    string HostFolder = Path.Combine(CalvaBexMainUI.GetInstance.strApplicationDataFolderPath, "CalvaBex Performance Host");
+                    string HostFolder = Path.Combine(RemotePCMainUI.GetInstance.strApplicationDataFolderPath, "CalvaBex Performance Host");
 
                     AddFileToZip(Path.Combine(HostFolder, "settings.json"), "Hostsettings.json");
                     AddFileToZip(Path.Combine(HostFolder, "proxySettings.json"), "HostproxySettings.json");
                 }
 
                 // Viewer folder
-                if (CalvaBexMainUI.GetInstance.IsViewerOnly() || CalvaBexMainUI.GetInstance.IsFullSuite())
+                if (RemotePCMainUI.GetInstance.IsViewerOnly() || RemotePCMainUI.GetInstance.IsFullSuite())
                 {
-                    string ViewerFolder = Path.Combine(CalvaBexMainUI.GetInstance.strApplicationDataFolderPath, "CalvaBex Performance Viewer");
+                    string ViewerFolder = Path.Combine(RemotePCMainUI.GetInstance.strApplicationDataFolderPath, "CalvaBex Performance Viewer");
 
                     AddFileToZip(Path.Combine(ViewerFolder, "settings.json"), "Viewersettings.json");
                 }
@@ -373,7 +373,7 @@ namespace GalviRio
 
                 // Any install without a host part is treated as a viewer, which also adds the
                 // viewer folder.
-                var isViewer = !CalvaBexMainUI.GetInstance.IsAnyHost();
+                var isViewer = !RemotePCMainUI.GetInstance.IsAnyHost();
 
                 CopyandZipLogs(isViewer, zip, randomNumber);
 
@@ -602,11 +602,11 @@ namespace GalviRio
             string commonAppDatapath = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
             // randomNumber in the folder name keeps separate bundle runs from sharing a working
             // folder.
-            LogPath = Path.Combine(CalvaBexMainUI.GetInstance.strAppdataFolder, ProductName + "E2Log" + randomNumber);
+            LogPath = Path.Combine(RemotePCMainUI.GetInstance.strAppdataFolder, ProductName + "E2Log" + randomNumber);
             string path = Path.Combine(LogPath, ProductName + " Log");
             string zipFilePath = string.Empty;
 
-            if (ProductInfo.ProductType == ProductType.UAC)
+            if (ProductInfo.ProductType == ProductTypeEnum.RemotePC)
             {
                 string HostFolder = Path.Combine(commonAppDatapath, ProductName + " Host");
                 // Only today's dated log folder is copied, renamed to the product name inside the
@@ -656,7 +656,7 @@ namespace GalviRio
             {
                 try
                 {
-                    string path1 = Path.Combine(CalvaBexMainUI.GetInstance.strAppdataFolder, ProductName);
+                    string path1 = Path.Combine(RemotePCMainUI.GetInstance.strAppdataFolder, ProductName);
                     if (Directory.Exists(path1))
                     {
                         // This path is returned but no file is written to it in this branch,

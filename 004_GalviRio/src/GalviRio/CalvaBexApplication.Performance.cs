@@ -1,5 +1,3 @@
-using Ookii.Dialogs.Wpf;
-using GalviRio.CommonClasses;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -17,16 +15,14 @@ using System.Windows;
 using System.Windows.Markup;
 using System.Text.RegularExpressions;
 using System.Linq;
-using static GalviRio.RemoteControlWindow;
 using System.Management;
 using Microsoft.Win32;
 using System.Threading.Tasks;
-using GalviRio.NavigationUI;
 
 
 namespace GalviRio
 {
-	public partial class CalvaBexMainUI : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+	public partial class RemotePCMainUI : Window, INotifyPropertyChanged
     {
 		private void StopPerformanceHostConnectionTimer(string key)
 		{
@@ -180,9 +176,9 @@ namespace GalviRio
             {
 				var appPath = string.Empty;
 
-                if (GalviRio.CommonClasses.IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
+                if (IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
                 {
-                    appPath = GalviRio.CommonClasses.IsWindowsStoreApp.GetInstance.GetApplicationDataPath();
+                    appPath = IsWindowsStoreApp.GetInstance.GetApplicationDataPath();
 				}
                 else
                 {
@@ -409,7 +405,7 @@ namespace GalviRio
 
 						var userWebSettingValues = $"fTransfer:{isEnabledFileTransferModeValue},hTray:{hideTrayEnabledSettings},rPrint:{remotePrintEnable},rReboot:{remoteReboot},sAuth:{sessionAuthenticatorEnabled},sRecording:{sessionRecording}";
 
-						SendPipeDataToCodecEngine(CalvaBexPerformanceGeneralCommands.UserWebSettingChange, userWebSettingValues, codecConnectionDetails.MachineID, codecConnectionDetails.UserTopic);
+						SendPipeDataToCodecEngine(RemotePCPerformanceGeneralCommands.UserWebSettingChange, userWebSettingValues, codecConnectionDetails.MachineID, codecConnectionDetails.UserTopic);
 					}
 					PerformanceViewerMsgToMessageDetailsClass performanceViewerMsgToMessageDetailsClass = new PerformanceViewerMsgToMessageDetailsClass
 					{
@@ -736,7 +732,7 @@ namespace GalviRio
 			try
 			{
 				string performanceDisplayFolder = SetupProductTypeMapping.GetInstance.GetFolderFileName(FolderFileNameEnum.PerformanceDisplayFolder);
-				if (ProductInfo.ProductType == UIProductTypes.CalvaBex)
+				if (ProductInfo.ProductType == ProductTypeEnum.CalvaBex)
 				{
 					string CodecLogPath = Path.Combine(strApplicationDataFolderPath, performanceDisplayFolder + " Viewer", "Logs");
 					string ViewerCodecLogPath = Path.Combine(strApplicationDataFolderPath, performanceDisplayFolder, "Logs");
@@ -966,7 +962,7 @@ namespace GalviRio
 
         public void EnableSystemTheme()
         {
-            if (CommonClasses.CommonMethods.GetInstance.IsWindowsInDarkMode())
+            if (CommonMethods.GetInstance.IsWindowsInDarkMode())
             {
                 this.SwitchTheme("Dark");
             }

@@ -29,10 +29,6 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ookii.Dialogs.Wpf;
-using StringFunctions;
-using static RemoteSupportDesktop.Host;
-using CursorManager = GalviRio.DynamicCursor.CursorManager;
 using DataFormats = System.Windows.DataFormats;
 using DragDropEffects = System.Windows.DragDropEffects;
 using ListBox = System.Windows.Controls.ListBox;
@@ -42,9 +38,9 @@ using Path = System.IO.Path;
 namespace GalviRio
 {
   /// <summary>
-  /// Interaction logic for CalvaBexMainUI.xaml
+  /// Interaction logic for RemotePCMainUI.xaml
   /// </summary>
-  public partial class CalvaBexMainUI : Window
+  public partial class RemotePCMainUI : Window
   {
     private void UpdateAllowWindowsLogin()
     {

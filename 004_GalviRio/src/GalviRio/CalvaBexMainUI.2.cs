@@ -12,14 +12,12 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media.Effects;
 using Newtonsoft.Json;
-using GalviRio.CommonClasses;
-using GalviRio.CommonClasses.SoundManage;
 
 #endregion
 
 namespace GalviRio
 {
-    public partial class CalvaBexMainUI : INotifyPropertyChanged
+    public partial class RemotePCMainUI : INotifyPropertyChanged
 
     {
         #region User Details
@@ -582,7 +580,7 @@ namespace GalviRio
                     {
                         // The global event tells other processes that the policy changed; a
                         // failure to get or set it is ignored so the loop goes on.
-                        CommonClasses.ShortcutFeatureMethods.GetInstance.GetGlobalEventHandle(PredefinedGlobalEvents.GetInstance.EVENT_FT_POLICY_CHANGE).Set();
+                        ShortcutFeatureMethods.GetInstance.GetGlobalEventHandle(PredefinedGlobalEvents.GetInstance.EVENT_FT_POLICY_CHANGE).Set();
                     }
                     catch (Exception)
                     {

@@ -1,8 +1,5 @@
 #region Using Directives
 
-using GalviRio.Classes.DetailScreenUtils;
-using GalviRio.MsgInformMenu;
-using GalviRio.Resources;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -12,7 +9,6 @@ using System.Linq;
 using System.Timers;
 using System.Windows;
 using System.Windows.Interop;
-using GalviRio.Backstage;
 using System.Drawing.Imaging;
 using System.ServiceProcess;
 using Microsoft.Win32;
@@ -32,7 +28,7 @@ namespace GalviRio
     /// This class has most of the business logic code that is handled in the
     /// CalvaBex main screen
     /// </summary>
-    public partial class CalvaBexMainUI : Window, INotifyPropertyChanged
+    public partial class RemotePCMainUI : Window, INotifyPropertyChanged
     {
         #region  ConnectToHost
 
@@ -199,7 +195,7 @@ namespace GalviRio
             // "Connection", and the UTC start time.
             _performanceConnectionTimeInfo[hostItem.MachineID] = new PerformanceConnectionTimeInfo { StartTime = DateTime.UtcNow, ErrorCode = 100, ErrorDescription = "Connection" };
             
-            var result = SendProtocolToPerformanceViewer(hostItem, CalvaBexPerformanceCommand.ConnectToHost, shortcutHandle);
+            var result = SendProtocolToPerformanceViewer(hostItem, RemotePCPerformanceCommand.ConnectToHost, shortcutHandle);
 
             if (result)
             {
@@ -848,7 +844,7 @@ namespace GalviRio
         private string GetRPCCoreviewerPath(string exeName, string installPath)
         {
             string coreViewerLaunchPath = string.Empty;
-            if (!GalviRio.CommonClasses.IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
+            if (!IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
             {
                 // On a 64-bit OS the install folder is used only when all three codec DLLs are
                 // present. Otherwise the viewer is taken from the "legacy" subfolder.
@@ -874,7 +870,7 @@ namespace GalviRio
             {
                 // A Store app always launches from its application data folder, whatever the OS
                 // bitness.
-                coreViewerLaunchPath = GalviRio.CommonClasses.IsWindowsStoreApp.GetInstance.GetApplicationDataPath() + exeName;
+                coreViewerLaunchPath = IsWindowsStoreApp.GetInstance.GetApplicationDataPath() + exeName;
             }
 
             return coreViewerLaunchPath;

@@ -21,10 +21,9 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using GalviRio.Listing;
-using CalvaBexWindow;
 namespace GalviRio
 {
-	public partial class CalvaBexMainUI : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+	public partial class RemotePCMainUI : Window, INotifyPropertyChanged
 	{
 		/// <summary>
 		/// Returns true when the current user's section of HostDescriptions.xml has at least one

@@ -1,4 +1,3 @@
-using Ookii.Dialogs.Wpf;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using GalviRio.Properties;
@@ -24,7 +23,7 @@ using System.Drawing.Imaging;
 
 namespace GalviRio
 {
-    public partial class CalvaBexMainUI : Window
+    public partial class RemotePCMainUI : Window
     {
         #region CalvaBexMainUIControlEvents
 

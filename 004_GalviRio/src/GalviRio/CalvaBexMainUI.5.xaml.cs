@@ -1,9 +1,5 @@
-using GoogleAnalyticsLib;
 using Newtonsoft.Json;
-using Ookii.Dialogs.Wpf;
 using GalviRio;
-using GalviRio.Common;
-using GalviRio.CommonClasses;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -24,15 +20,10 @@ using System.Net.Http;
 using System.Text;
 using System.Windows.Threading;
 using System.Windows.Interop;
-using static GalviRio.UsersDetailsJson;
-using GalviRio.Framework.WebSockets;
 using Dictionary_UUID_Machine = System.Collections.Generic.Dictionary<string, GalviRio.RemoteHostModel>;
-using GalviRio.CalvaBexScheduler;
 using System.Windows.Media.Animation;
 using System.IO.Compression;
 using System.Runtime.InteropServices.ComTypes;
-using static GalviRio.ContactUsFromDesktopApp;
-using static GalviRio.Services.HostAutoLoginInfo;
 using System.Windows.Markup;
 using System.Dynamic;
 using Microsoft.Win32;
@@ -46,17 +37,14 @@ using Image = System.Drawing.Image;
 
 
 //specify a namespace for QRcodecontrol
-using TwoDbarcode;
-using static GalviRio.BrokerServer;
 using System.Xaml;
-using GalviRio.RemoteAccess;
 
 namespace GalviRio
 {
     /// <summary>
-    /// Interaction logic for CalvaBexMainUI.xaml
+    /// Interaction logic for RemotePCMainUI.xaml
     /// </summary>
-    public partial class CalvaBexMainUI : Window, INotifyPropertyChanged
+    public partial class RemotePCMainUI : Window, INotifyPropertyChanged
     {
         /// <summary>
         /// Saves the login response into the INI file under several sections. Some keys are global
@@ -746,110 +734,6 @@ namespace GalviRio
             {
                 Log.WriteLogFile("Ex @ BringWindowToFrontAsync: " + ex.ToString());
             }
-        }
-
-        /// <summary>
-        /// async void, so callers cannot await it and exceptions cannot reach them. Every failure
-        /// is caught and logged here.
-        /// </summary>
-        public async void OpenMainUI(bool bOpenControl = false)
-        {
-            try
-            {
-                await this.Dispatcher.InvokeAsync(() =>
-                {
-                    // If either coordinate equals the value checked here, both are reset to
-                    // 200,100 so the window reopens at a fixed visible spot.
-                    if (Left == -500000)
-                    {
-                        Left = 200;
-                        Top = 100;
-                    }
-                    if (Top == -500000)
-                    {
-                        Left = 200;
-                        Top = 100;
-                    }
-
-                    ShowOrHideHostToastPopup();
-
-                    this.Visibility = System.Windows.Visibility.Visible;
-
-                }, DispatcherPriority.Normal);
-                // Waits one second between making the window visible and the follow-up work, so
-                // the window is shown before login controls and the refresh start.
-                await Task.Delay(1000);
-
-                bool IsAnyControlVisible = false;
-
-                if (IsLoadScreenForHost)
-                {
-                    LoadScreenWindow.GetInstance.ShowControlsForLogin();
-                    IsLoadScreenForHost = false;
-                }
-
-                await this.Dispatcher.InvokeAsync(() =>
-                {
-                    BringMainUIFrontAfterLogin();
-                    IsAnyControlVisible = ContentForConnect();
-
-                }, DispatcherPriority.Normal);
-
-                // The list is only refreshed, and the page only switched, when ContentForConnect
-                // reports that no other control is showing.
-                if (!IsAnyControlVisible)
-                {
-                    // The page index starts at -4 while the login object is visible and 0
-                    // otherwise. bOpenControl forces it to 1.
-                    var nPageValue = Login_Processed_Page.GetInstance.LoginObj.IsVisible ? -4 : 0;
-
-                    RefreshList();
-
-                    if (bOpenControl)
-                    {
-                        nPageValue = 1;
-
-                        if (this.LoadDynamicUserControl.Content is HostConfigurationPath)
-                        {
-                            HostConfigurationPath.GetInstance.HostConfigPage.GetHostDetails();
-                            HostConfigurationPath.GetInstance.HostConfigPage.lblMenuOption.Text = GalviRio.Properties.strings.Strings_HostingDetails;
-                            HostConfigurationPath.GetInstance.HostConfigPage.biHostingDetails.Foreground = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFromString(Constants.SELECTED_MENU_COLOR);
-                            HostConfigurationPath.GetInstance.HostConfigPage.biLoginDetails.Foreground = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFromString(Constants.UNSELECTED_MENU_COLOR);
-                            nPageValue = 1;
-                        }
-
-                        GotoSelectedPage(nPageValue);
-                    }
-
-                }
-            }
-            catch (Exception ex)
-            {
-                Log.WriteLogFile("Ex @ OpenMainUI [" + ex.ToString() + "]");
-            }
-        }
-
-        public void BringMainUIFrontAfterLogin()
-        {
-            // Blocks the calling thread for one second before raising the window. When called from
-            // the UI thread, as OpenMainUI does, the UI freezes for that second.
-            System.Threading.Thread.Sleep(1000);
-            // Invoke runs synchronously. The null-conditional operators make this a no-op while
-            // the application is shutting down.
-            Application.Current?.Dispatcher?.Invoke(new Action(() => {
-                try
-                {
-                    // Topmost to bring front
-                    Topmost = true;
-
-                    // Send to back again to avoid permanent top-most
-                    Topmost = false;
-                }
-                catch (Exception ex)
-                {
-                    Log.WriteLogFile("E @ BringMainUIFrontAfterLogin : " + ex.ToString());
-                }
-            }));
         }
 
         #region Events        

@@ -12,13 +12,11 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using Newtonsoft.Json;
-using WhatsAppLauncher;
-using CalvaBex.Thrift;
 #pragma warning disable IDE1006 // Naming Styles
 
 namespace GalviRio
 {
-    public partial class CalvaBexMainUI
+    public partial class RemotePCMainUI
     {
         #region File Transfer
 
@@ -706,9 +704,9 @@ namespace GalviRio
                     AppFolderPath = WebLauncher.GetInstance.GetClassicZipPath();
                 }
 
-                if (CommonClasses.IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
+                if (IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
                 {
-                    AppFolderPath = CommonClasses.IsWindowsStoreApp.GetInstance.GetApplicationDataPath();
+                    AppFolderPath = IsWindowsStoreApp.GetInstance.GetApplicationDataPath();
                 }
 
                 string runFilePath = AppFolderPath + SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.FileTransfer) + ".exe";
@@ -739,7 +737,7 @@ namespace GalviRio
                     {
                         // This signals the shortcut process for the host to close, now that the
                         // full tool has started.
-                        CommonClasses.ShortcutFeatureMethods.GetInstance.SetEvent(PredefinedGlobalEvents.GetInstance.EVENT_CLOSE_TO_SHORTCUT, hostMachineID);
+                        ShortcutFeatureMethods.GetInstance.SetEvent(PredefinedGlobalEvents.GetInstance.EVENT_CLOSE_TO_SHORTCUT, hostMachineID);
                     }
                 }
             }
@@ -934,9 +932,9 @@ namespace GalviRio
                         AppFolderPath = WebLauncher.GetInstance.GetClassicZipPath();
                     }
 
-                    if (CommonClasses.IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
+                    if (IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
                     {
-                        AppFolderPath = CommonClasses.IsWindowsStoreApp.GetInstance.GetApplicationDataPath();
+                        AppFolderPath = IsWindowsStoreApp.GetInstance.GetApplicationDataPath();
                     }
 
                     // The path must be built exactly as LaunchFileTransfer builds it, or the

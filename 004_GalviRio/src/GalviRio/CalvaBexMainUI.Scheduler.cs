@@ -22,7 +22,7 @@ using Newtonsoft.Json;
 
 namespace GalviRio
 {
-    public partial class CalvaBexMainUI : Window, INotifyPropertyChanged
+    public partial class RemotePCMainUI : Window, INotifyPropertyChanged
     {
         public void CancelHostSession(RemoteHostModel hostitem)
         {
@@ -52,7 +52,7 @@ namespace GalviRio
                     // The cancel command goes to the performance viewer. Then a "1014|machineID"
                     // message built here is passed to the same handler used for pipe messages from
                     // that viewer, so that handler's cleanup runs without waiting for the viewer.
-                    SendProtocolToPerformanceViewer(hostitem, CalvaBexPerformanceCommand.CancelConnection);
+                    SendProtocolToPerformanceViewer(hostitem, RemotePCPerformanceCommand.CancelConnection);
                     string msg = "1014" + "|" + hostitem.MachineID;
                     OnPipeMessageReceivedFromPerfViewer(msg);
                 }
@@ -62,7 +62,7 @@ namespace GalviRio
                 // this host.
                 try
                 {
-                    CommonClasses.ShortcutFeatureMethods.GetInstance.SetEvent(PredefinedGlobalEvents.GetInstance.EVENT_CLOSE_TO_SHORTCUT, hostitem.MachineID);
+                    ShortcutFeatureMethods.GetInstance.SetEvent(PredefinedGlobalEvents.GetInstance.EVENT_CLOSE_TO_SHORTCUT, hostitem.MachineID);
                 }
                 catch (Exception ex)
                 {
@@ -260,13 +260,13 @@ namespace GalviRio
                 // The viewer folder is next to this assembly, or the app data path for Store
                 // builds. The zip launcher path overrides both. The legacy subfolder holds the
                 // normal-module build.
-                if (!CommonClasses.IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
+                if (!IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
                 {
                     localDirPath = exePath.Substring(0, exePath.LastIndexOf('\\') + 1).TrimEnd('\\');
                 }
                 else
                 {
-                    localDirPath = CommonClasses.IsWindowsStoreApp.GetInstance.GetApplicationDataPath().TrimEnd('\\');
+                    localDirPath = IsWindowsStoreApp.GetInstance.GetApplicationDataPath().TrimEnd('\\');
                 }
                 if (ProductInfo.IsZipLauncher)
                     localDirPath = WebLauncher.GetInstance.GetClassicZipPath().TrimEnd('\\');
@@ -430,10 +430,10 @@ namespace GalviRio
                                 {
                                     try
                                     {
-                                        CommonClasses.CBroadCastData broadCastData = new CommonClasses.CBroadCastData(9, false, "0");
+                                        CBroadCastData broadCastData = new CBroadCastData(9, false, "0");
                                         string localMacID = hostWOLArray[1];
                                         Log.WriteLogFile("WOL Click - First Mediator MacID [" + localMacID + "]");
-                                        CommonClasses.CWolClient wolClient = new CommonClasses.CWolClient(localMacID);
+                                        CWolClient wolClient = new CWolClient(localMacID);
                                         wolClient.BroadcastMagicPacket(ref broadCastData);
                                         Log.WriteLogFile("WOL Click - First Mediator - After BroadcastMagicPacket");
                                     }
@@ -510,12 +510,12 @@ namespace GalviRio
                                     {
                                         try
                                         {
-                                            CommonClasses.CBroadCastData wolData = new CommonClasses.CBroadCastData(Convert.ToInt32(savedWolParametrs[3]), true, savedWolParametrs[2]);
+                                            CBroadCastData wolData = new CBroadCastData(Convert.ToInt32(savedWolParametrs[3]), true, savedWolParametrs[2]);
 
                                             string[] macIds = savedWolParametrs[1].Split(',');
                                             for (int i = 0; i < macIds.Length; i++)
                                             {
-                                                CommonClasses.CWolClient wol = new CommonClasses.CWolClient(macIds[i]);
+                                                CWolClient wol = new CWolClient(macIds[i]);
                                                 wol.BroadcastMagicPacket(ref wolData);
                                                 Log.WriteLogFile("WOL Click - Public IPBroadcastMagicPacket - macID -" + macIds[i]);
                                             }
@@ -535,8 +535,8 @@ namespace GalviRio
                                     {
                                         try
                                         {
-                                            CommonClasses.CBroadCastData wolData = new CommonClasses.CBroadCastData(Convert.ToInt32(savedWolParametrs[3]), true, savedWolParametrs[2]);
-                                            CommonClasses.CWolClient wol = new CommonClasses.CWolClient(savedWolParametrs[1]);
+                                            CBroadCastData wolData = new CBroadCastData(Convert.ToInt32(savedWolParametrs[3]), true, savedWolParametrs[2]);
+                                            CWolClient wol = new CWolClient(savedWolParametrs[1]);
                                             wol.BroadcastMagicPacket(ref wolData);
                                             Log.WriteLogFile("WOL Click - Public IPBroadcastMagicPacket");
                                         }

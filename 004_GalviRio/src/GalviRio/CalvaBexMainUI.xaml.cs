@@ -1,10 +1,6 @@
-using Electron.RemoteHost;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Ookii.Dialogs.Wpf;
-using GalviRio.CommonVariable;
 using GalviRio.Properties;
-using GalviRio.TApplication;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -23,10 +19,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using WebSocketSharp;
-using static GalviRio.AuthApiResult;
-using static GalviRio.CommonClasses.CommonMethods;
-using static GalviRio.CommonClasses.GlobalUIVariables;
-using BadgeResult = Electron.RemoteHost.BadgeResult;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;
 using ComboBox = System.Windows.Controls.ComboBox;
@@ -41,7 +33,7 @@ using UserControl = System.Windows.Controls.UserControl;
 
 namespace GalviRio
 {
-    public partial class CalvaBexMainUI : Window, INotifyPropertyChanged
+    public partial class RemotePCMainUI : Window, INotifyPropertyChanged
     {
         private void ProcessCloseWhiteBoardErrorPopupMessage(List<string> receivedCoreViewerMessageList)
         {
@@ -869,7 +861,7 @@ namespace GalviRio
                     if (hostItem != null)
                     {
                         Log.WriteLogFile("shortcut event set name Global\\" + shortcutEventName + hostItem.MachineID);
-                        GalviRio.CommonClasses.ShortcutFeatureMethods.GetInstance.SetEvent("Global\\" + shortcutEventName, hostItem.MachineID);
+                        ShortcutFeatureMethods.GetInstance.SetEvent("Global\\" + shortcutEventName, hostItem.MachineID);
                     }
                     else
                     {

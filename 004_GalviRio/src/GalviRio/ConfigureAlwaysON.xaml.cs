@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Windows.Media;
-using Ookii.Dialogs.Wpf;
 using System.Security.Principal;
 using Newtonsoft.Json;
 

@@ -53,8 +53,8 @@ namespace GalviRio
                 return;
 
             // The INI value is updated before the setup screen opens.
-            CalvaBexMainUI.GetInstance.UpdateEnableNotNowValueInINI();
-            CalvaBexMainUI.GetInstance.DisplayUserControl(UserControlTypes.ConfigureAlwaysON, null, true);
+            RemotePCMainUI.GetInstance.UpdateEnableNotNowValueInINI();
+            RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.ConfigureAlwaysON, null, true);
         }
     }
 }

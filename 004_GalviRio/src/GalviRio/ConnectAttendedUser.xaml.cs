@@ -18,7 +18,6 @@ using System.Windows.Controls.Primitives;
 using System.Diagnostics;
 using System.Threading;
 using Forms = System.Windows.Forms;
-using Ookii.Dialogs.Wpf;
 using System.ServiceProcess;
 using Newtonsoft.Json;
 
@@ -70,7 +69,7 @@ namespace GalviRio
 
         private void btnBack_Click(object sender, RoutedEventArgs e)
         {
-            CalvaBexMainUI.GetInstance.DisplayUserControl(UserControlTypes.NoUserControl, null, true);
+            RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.NoUserControl, null, true);
         }
 
         private void btnConnect_Click(object sender, RoutedEventArgs e)
@@ -100,7 +99,7 @@ namespace GalviRio
 
                 #region Upgrade User Account  
 
-                if (CalvaBexMainUI.GetInstance.IsAccountNeedsToUpgrade(true))
+                if (RemotePCMainUI.GetInstance.IsAccountNeedsToUpgrade(true))
                     return;
                 #endregion
 
@@ -126,12 +125,12 @@ namespace GalviRio
                     // the thread sees the in-progress state.
                     UpdateControlsStatus();
 
-                    if (CalvaBexMainUI.GetInstance.AttendedSessionIDList == null)
-                        CalvaBexMainUI.GetInstance.AttendedSessionIDList = new List<AttendedSessionInfo>();
+                    if (RemotePCMainUI.GetInstance.AttendedSessionIDList == null)
+                        RemotePCMainUI.GetInstance.AttendedSessionIDList = new List<AttendedSessionInfo>();
 
                     // Runs on a tracked worker thread so that cancel, failure and Authenticated
                     // can abort it through the same reference.
-                    ThreadFunctions.CreateThread(new Action(StartAttendedAccessConnection), ref CalvaBexMainUI.GetInstance.objListOfThreads.AttendedAccessThread);
+                    ThreadFunctions.CreateThread(new Action(StartAttendedAccessConnection), ref RemotePCMainUI.GetInstance.objListOfThreads.AttendedAccessThread);
                 }
                 else
                     Log.WriteLogFile("VPN network enabled here");
@@ -151,14 +150,14 @@ namespace GalviRio
             {
                 InviteUser objUser = new InviteUser()
                 {
-                    Owner = CalvaBexMainUI.GetInstance
+                    Owner = RemotePCMainUI.GetInstance
                 };
 
                 ExtensionMethodsHelper.ShowDialogExtention(objUser);
             }
             catch (Exception ex)
             {
-                CalvaBexMainUI.GetInstance.Opacity = 1;
+                RemotePCMainUI.GetInstance.Opacity = 1;
                 Log.WriteLogFile("Exception @ lnkInviteUsers_MouseLeftButtonDown [" + ex.ToString() + "]");
             }
         }
@@ -264,7 +263,7 @@ namespace GalviRio
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            CalvaBexMainUI.GetInstance.DisplayUserControl(UserControlTypes.NoUserControl, null, true);
+            RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.NoUserControl, null, true);
         }
 
         private void btnCancelConnection_Click(object sender, RoutedEventArgs e)
@@ -273,7 +272,7 @@ namespace GalviRio
             {
                 // Order matters. Aborting the worker first stops it from launching a viewer or
                 // updating the tracker while the kill and broadcast below run.
-                ThreadFunctions.AbortThread(ref CalvaBexMainUI.GetInstance.objListOfThreads.AttendedAccessThread);
+                ThreadFunctions.AbortThread(ref RemotePCMainUI.GetInstance.objListOfThreads.AttendedAccessThread);
                 KillInstantCoreViewer();
                 // Must run before the UI reset so the broker socket for this session is still in
                 // the tracker when the end-session message is sent.
@@ -359,13 +358,13 @@ namespace GalviRio
                         // in the INI under the session section, written by the parse step, before
                         // the web socket is created. hostDetails must be set by the socket before
                         // the viewer can be launched.
-                        CalvaBexMainUI.GetInstance.AutoSessionRecording();
+                        RemotePCMainUI.GetInstance.AutoSessionRecording();
 
-                        CalvaBexMainUI.GetInstance.CreateAttendedWebSocket(SessionID, false);
+                        RemotePCMainUI.GetInstance.CreateAttendedWebSocket(SessionID, false);
 
                         // hostDetails is a shared field on the main UI and may still hold a value
                         // from an earlier session. It is not cleared before the socket step.
-                        if (CalvaBexMainUI.GetInstance.hostDetails != null)
+                        if (RemotePCMainUI.GetInstance.hostDetails != null)
                         {
                             ConnectToAttendedHost();
                         }
@@ -402,7 +401,7 @@ namespace GalviRio
                 // timeout in milliseconds.
                 using (var webApi = new WEBAPI(30000))
                 {
-                    var apiResponse = webApi.ExecutePostURL(AccssTokenURL, accessString, false, CalvaBexMainUI.SubscribeBy.AttendedAccess);
+                    var apiResponse = webApi.ExecutePostURL(AccssTokenURL, accessString, false, RemotePCMainUI.SubscribeBy.AttendedAccess);
                     bool status = apiResponse.IsSuccess;
                     response = apiResponse.response;
                     webExecptionResponse = apiResponse.WebExceptionResponse;
@@ -512,9 +511,9 @@ namespace GalviRio
             {
                 // Only one socket per session is kept. Any earlier socket for the code is closed
                 // and removed before a new one is opened.
-                if (CalvaBexMainUI.GetInstance.AttendedWebsocketTracker.ContainsKey((SessionID)))
+                if (RemotePCMainUI.GetInstance.AttendedWebsocketTracker.ContainsKey((SessionID)))
                 {
-                    WebSocketClient oldWebClient = CalvaBexMainUI.GetInstance.AttendedWebsocketTracker[SessionID];
+                    WebSocketClient oldWebClient = RemotePCMainUI.GetInstance.AttendedWebsocketTracker[SessionID];
                     if (oldWebClient != null)
                     {
                         if (oldWebClient.isConnected == true)
@@ -522,7 +521,7 @@ namespace GalviRio
                             oldWebClient.CloseConnection();
                         }
                     }
-                    CalvaBexMainUI.GetInstance.AttendedWebsocketTracker.Remove(SessionID);
+                    RemotePCMainUI.GetInstance.AttendedWebsocketTracker.Remove(SessionID);
                 }
 
                 // TLS 1.2 is ORed into the process-wide protocol set before each connect, so
@@ -624,7 +623,7 @@ namespace GalviRio
                     isInvalidtokenRetryDone = false;
                     try
                     {
-                        CalvaBexMainUI.GetInstance.sessionIDDetails = JsonConvert.DeserializeObject<AttendedSessionIDDetails>(SessionIDResponse);//json parse here                    
+                        RemotePCMainUI.GetInstance.sessionIDDetails = JsonConvert.DeserializeObject<AttendedSessionIDDetails>(SessionIDResponse);//json parse here                    
                     }
                     catch (Exception ex)
                     {
@@ -633,18 +632,18 @@ namespace GalviRio
 
                     // This reports a failure, but it does not leave the loop. The socket keeps
                     // listening after the error is shown, until the thread is aborted.
-                    if (CalvaBexMainUI.GetInstance.sessionIDDetails != null && CalvaBexMainUI.GetInstance.sessionIDDetails.host_details.Count > 0)
+                    if (RemotePCMainUI.GetInstance.sessionIDDetails != null && RemotePCMainUI.GetInstance.sessionIDDetails.host_details.Count > 0)
                     {
-                        CalvaBexMainUI.GetInstance.hostDetails = CalvaBexMainUI.GetInstance.sessionIDDetails.host_details[0];
+                        RemotePCMainUI.GetInstance.hostDetails = RemotePCMainUI.GetInstance.sessionIDDetails.host_details[0];
 
                         //To Avoid Validation Error from Partner                      
-                        if (CalvaBexMainUI.GetInstance.hostDetails.host_name == SessionID)
+                        if (RemotePCMainUI.GetInstance.hostDetails.host_name == SessionID)
                         {
                             isHostFound = true;
                             // The tracker is keyed by host_name, which at this point equals the
                             // session code. Cleanup code looks it up by the session code.
-                            CalvaBexMainUI.GetInstance.AttendedWebsocketTracker[CalvaBexMainUI.GetInstance.hostDetails.host_name] = objWebSocket;
-                            Log.WriteLogFile("AttendedWebsocketTracker updated for machine_id [" + CalvaBexMainUI.GetInstance.hostDetails.machine_id + "] SessionID [" + SessionID + "]");
+                            RemotePCMainUI.GetInstance.AttendedWebsocketTracker[RemotePCMainUI.GetInstance.hostDetails.host_name] = objWebSocket;
+                            Log.WriteLogFile("AttendedWebsocketTracker updated for machine_id [" + RemotePCMainUI.GetInstance.hostDetails.machine_id + "] SessionID [" + SessionID + "]");
                         }
                     }
                     else
@@ -670,12 +669,12 @@ namespace GalviRio
             {
                 Log.WriteLogFile("Connect To Attended Host.");
 
-                if (string.IsNullOrEmpty(CalvaBexMainUI.GetInstance.hostDetails.machine_id))
+                if (string.IsNullOrEmpty(RemotePCMainUI.GetInstance.hostDetails.machine_id))
                 {
                     Log.WriteLogFile("Unable to fetch macid of host. Aborting Instant Connection");
                     UpdateConnectionFailedStatus(GalviRio.Properties.strings.String_InstantHostDetailsFailed);
                 }
-                else if (CalvaBexMainUI.GetInstance.hostDetails.host_status == "0")
+                else if (RemotePCMainUI.GetInstance.hostDetails.host_status == "0")
                 {
                     Log.WriteLogFile("System is in offline state. Aborting Instant Connection");
                     UpdateConnectionFailedStatus(GalviRio.Properties.strings.String_HostOffline);
@@ -686,7 +685,7 @@ namespace GalviRio
                     // and PrepareCommandLine encodes those values.
                     WriteHostDeatilsInINI();
                     string cmdLine = PrepareCommandLine();
-                    LaunchAttendedClassicCoreViewer(cmdLine, CalvaBexMainUI.GetInstance.hostDetails.machine_id);
+                    LaunchAttendedClassicCoreViewer(cmdLine, RemotePCMainUI.GetInstance.hostDetails.machine_id);
                 }
             }
             catch (Exception ex)
@@ -709,31 +708,31 @@ namespace GalviRio
                     return;
                 }
 
-                int processID = CalvaBexMainUI.GetInstance.LaunchCoreViewer(cmdLine);
+                int processID = RemotePCMainUI.GetInstance.LaunchCoreViewer(cmdLine);
 
                 Log.WriteLogFile("Attended coreviewer launched [" + processID + "]");
                 if (processID > 0)
                 {
-                    if (CalvaBexMainUI.GetInstance.AttendedSessionIDList != null)
+                    if (RemotePCMainUI.GetInstance.AttendedSessionIDList != null)
                     {
                         // Any earlier entry for the same session code is replaced, so the list
                         // holds one entry per code here. KillInstantCoreViewer still handles more
                         // than one.
-                        AttendedSessionInfo sessionObject = CalvaBexMainUI.GetInstance.AttendedSessionIDList.FirstOrDefault(t => t.SessionID == SessionID);
+                        AttendedSessionInfo sessionObject = RemotePCMainUI.GetInstance.AttendedSessionIDList.FirstOrDefault(t => t.SessionID == SessionID);
                         if (sessionObject != null)
                         {
                             Log.WriteLogFile("already session existed with this pid[" + processID + "]");
-                            CalvaBexMainUI.GetInstance.AttendedSessionIDList.Remove(sessionObject);
+                            RemotePCMainUI.GetInstance.AttendedSessionIDList.Remove(sessionObject);
                         }
                     }
 
                     Log.WriteLogFile("Adding attended session list processID [" + processID + "] SessionID [" + SessionID + "]");
 
-                    CalvaBexMainUI.GetInstance.AttendedSessionIDList.Add(new AttendedSessionInfo(SessionID, processID, macID));
+                    RemotePCMainUI.GetInstance.AttendedSessionIDList.Add(new AttendedSessionInfo(SessionID, processID, macID));
 
                     //Update the contacts for each connection and its status                    
-                    if (CalvaBexMainUI.GetInstance.sessionIDDetails != null)
-                        CalvaBexMainUI.GetInstance.AddToActiveAttendedConnectionList(CalvaBexMainUI.GetInstance.sessionIDDetails);
+                    if (RemotePCMainUI.GetInstance.sessionIDDetails != null)
+                        RemotePCMainUI.GetInstance.AddToActiveAttendedConnectionList(RemotePCMainUI.GetInstance.sessionIDDetails);
 
                 }
                 else
@@ -759,7 +758,7 @@ namespace GalviRio
             {
                 // Window titles of running viewer processes are matched against the code by
                 // substring. A 9-digit code inside a 12-digit one's title also counts as running.
-                string[] existingSessionIDs = Array.ConvertAll(Process.GetProcessesByName(CalvaBexMainUI.GetInstance.GetCoreViewerExeName(false)), p => p.MainWindowTitle);
+                string[] existingSessionIDs = Array.ConvertAll(Process.GetProcessesByName(RemotePCMainUI.GetInstance.GetCoreViewerExeName(false)), p => p.MainWindowTitle);
 
                 foreach (string sessionID in existingSessionIDs)
                 {
@@ -790,45 +789,45 @@ namespace GalviRio
                 Log.WriteLogFile("Updating SessionID Details in INI.");
 
                 //If host proxy is not empty. Update the host details in ini file. Else Viewer will notify.
-                if (!string.IsNullOrEmpty(CalvaBexMainUI.GetInstance.hostDetails.proxy))
+                if (!string.IsNullOrEmpty(RemotePCMainUI.GetInstance.hostDetails.proxy))
                 {
-                    WriteBestProxyInINIFile(CalvaBexMainUI.GetInstance.hostDetails.proxy, SessionID, CalvaBexMainUI.GetInstance.hostDetails.machine_id);
+                    WriteBestProxyInINIFile(RemotePCMainUI.GetInstance.hostDetails.proxy, SessionID, RemotePCMainUI.GetInstance.hostDetails.machine_id);
                 }
                 else
                 {
                     Log.WriteLogFile("For instant access - No proxies received ");
                 }
 
-                if (string.IsNullOrEmpty(CalvaBexMainUI.GetInstance.hostDetails.host_ip))
+                if (string.IsNullOrEmpty(RemotePCMainUI.GetInstance.hostDetails.host_ip))
                 {
                     Log.WriteLogFile("hostIP is empty - setting [1.1.1.1]");
                     // The empty-field defaults below are written back into the shared hostDetails,
                     // so they also reach the command line.
-                    CalvaBexMainUI.GetInstance.hostDetails.host_ip = "1.1.1.1";
+                    RemotePCMainUI.GetInstance.hostDetails.host_ip = "1.1.1.1";
                 }
-                if (string.IsNullOrEmpty(CalvaBexMainUI.GetInstance.hostDetails.version))
+                if (string.IsNullOrEmpty(RemotePCMainUI.GetInstance.hostDetails.version))
                 {
                     Log.WriteLogFile("hostversion is empty - setting PredefinedElements.VERSION 7.6.91");
-                    CalvaBexMainUI.GetInstance.hostDetails.version = "7.6.91";
+                    RemotePCMainUI.GetInstance.hostDetails.version = "7.6.91";
                 }
-                if (string.IsNullOrEmpty(CalvaBexMainUI.GetInstance.hostDetails.host_os_version))
+                if (string.IsNullOrEmpty(RemotePCMainUI.GetInstance.hostDetails.host_os_version))
                 {
                     Log.WriteLogFile("hostversion is empty - setting [0.0] ");
-                    CalvaBexMainUI.GetInstance.hostDetails.host_os_version = "0.0";
+                    RemotePCMainUI.GetInstance.hostDetails.host_os_version = "0.0";
                 }
 
-                ConfigurationIniFile.GetInstance.Write("Connected_Instant_HostMACID", CalvaBexMainUI.GetInstance.hostDetails.machine_id, CalvaBexMainUI.GetInstance.hostDetails.host_name);
-                ConfigurationIniFile.GetInstance.Write("HostIP", CalvaBexMainUI.GetInstance.hostDetails.host_ip, CalvaBexMainUI.GetInstance.hostDetails.machine_id);
-                ConfigurationIniFile.GetInstance.Write("HostUserName", CalvaBexMainUI.GetInstance.hostDetails.username, CalvaBexMainUI.GetInstance.hostDetails.machine_id);
-                ConfigurationIniFile.GetInstance.Write("HostOSDetails", CalvaBexMainUI.GetInstance.hostDetails.host_os_version, CalvaBexMainUI.GetInstance.hostDetails.machine_id);
+                ConfigurationIniFile.GetInstance.Write("Connected_Instant_HostMACID", RemotePCMainUI.GetInstance.hostDetails.machine_id, RemotePCMainUI.GetInstance.hostDetails.host_name);
+                ConfigurationIniFile.GetInstance.Write("HostIP", RemotePCMainUI.GetInstance.hostDetails.host_ip, RemotePCMainUI.GetInstance.hostDetails.machine_id);
+                ConfigurationIniFile.GetInstance.Write("HostUserName", RemotePCMainUI.GetInstance.hostDetails.username, RemotePCMainUI.GetInstance.hostDetails.machine_id);
+                ConfigurationIniFile.GetInstance.Write("HostOSDetails", RemotePCMainUI.GetInstance.hostDetails.host_os_version, RemotePCMainUI.GetInstance.hostDetails.machine_id);
                 // Some keys go under host_name, some under machine_id and some under the session
                 // code. Readers have to use the matching section.
-                ConfigurationIniFile.GetInstance.Write("IsStandaredHost", CalvaBexMainUI.GetInstance.hostDetails.flag5, CalvaBexMainUI.GetInstance.hostDetails.host_name);
-                ConfigurationIniFile.GetInstance.Write("HostOS", CalvaBexMainUI.GetInstance.hostDetails.host_os, SessionID);
-                ConfigurationIniFile.GetInstance.Write("HostOS", CalvaBexMainUI.GetInstance.hostDetails.host_os, CalvaBexMainUI.GetInstance.hostDetails.machine_id);
-                ConfigurationIniFile.GetInstance.Write("Attended", "1", CalvaBexMainUI.GetInstance.hostDetails.machine_id);
+                ConfigurationIniFile.GetInstance.Write("IsStandaredHost", RemotePCMainUI.GetInstance.hostDetails.flag5, RemotePCMainUI.GetInstance.hostDetails.host_name);
+                ConfigurationIniFile.GetInstance.Write("HostOS", RemotePCMainUI.GetInstance.hostDetails.host_os, SessionID);
+                ConfigurationIniFile.GetInstance.Write("HostOS", RemotePCMainUI.GetInstance.hostDetails.host_os, RemotePCMainUI.GetInstance.hostDetails.machine_id);
+                ConfigurationIniFile.GetInstance.Write("Attended", "1", RemotePCMainUI.GetInstance.hostDetails.machine_id);
                 ConfigurationIniFile.GetInstance.Write("Attended", "1", SessionID);
-                ConfigurationIniFile.GetInstance.Write("HostVersion", CalvaBexMainUI.GetInstance.hostDetails.version, SessionID);
+                ConfigurationIniFile.GetInstance.Write("HostVersion", RemotePCMainUI.GetInstance.hostDetails.version, SessionID);
                 Log.WriteLogFile("Update SessionID Values in INI done.");
             }
             catch (Exception ex)
@@ -896,21 +895,21 @@ namespace GalviRio
                 EncryptString(script_hostdesc, ref scriptHostDesc);
 
                 //Host IP
-                EncryptString(CalvaBexMainUI.GetInstance.hostDetails.host_ip, ref hostipEncStr);
+                EncryptString(RemotePCMainUI.GetInstance.hostDetails.host_ip, ref hostipEncStr);
 
                 //Host MachineID
-                EncryptString(CalvaBexMainUI.GetInstance.hostDetails.machine_id, ref hostMachineId);
+                EncryptString(RemotePCMainUI.GetInstance.hostDetails.machine_id, ref hostMachineId);
 
                 //Host Version
-                EncryptString(CalvaBexMainUI.GetInstance.hostDetails.version, ref hostVersion);
+                EncryptString(RemotePCMainUI.GetInstance.hostDetails.version, ref hostVersion);
 
                 //Host OS Version
-                EncryptString(CalvaBexMainUI.GetInstance.hostDetails.host_os_version, ref hostOSVersion);
+                EncryptString(RemotePCMainUI.GetInstance.hostDetails.host_os_version, ref hostOSVersion);
 
                 //Host Product Type
-                EncryptString(CalvaBexMainUI.GetInstance.hostDetails.flag3, ref productType);
+                EncryptString(RemotePCMainUI.GetInstance.hostDetails.flag3, ref productType);
 
-                string isLANorTCP = GetIsLANorTCP(CalvaBexMainUI.GetInstance.hostDetails.flag2);
+                string isLANorTCP = GetIsLANorTCP(RemotePCMainUI.GetInstance.hostDetails.flag2);
 
                 //Framing Command line
                 cmdline = cmdline.Insert(cmdline.Length, usEncStr);
@@ -948,7 +947,7 @@ namespace GalviRio
 
                 // On systems below Windows 7 the OS version argument is left out entirely, so
                 // every later argument moves down one position.
-                if (CalvaBexMainUI.GetInstance.IsWindows7orAbove)
+                if (RemotePCMainUI.GetInstance.IsWindows7orAbove)
                 {
                     cmdline = cmdline.Insert(cmdline.Length, " ");
                     cmdline = cmdline.Insert(cmdline.Length, hostOSVersion);
@@ -1157,7 +1156,7 @@ namespace GalviRio
                                 txtSessionId.Focus();
                                 grdConnectionProgress.Visibility = Visibility.Collapsed;
                                 ExtensionMethodsHelper.ClearCursor(this);
-                                ThreadFunctions.AbortThread(ref CalvaBexMainUI.GetInstance.objListOfThreads.AttendedAccessThread);
+                                ThreadFunctions.AbortThread(ref RemotePCMainUI.GetInstance.objListOfThreads.AttendedAccessThread);
                             });
                         }
                             break;
@@ -1228,7 +1227,7 @@ namespace GalviRio
 
                     grdConnectionProgress.Visibility = Visibility.Collapsed;
                     ExtensionMethodsHelper.ClearCursor(this);
-                    ThreadFunctions.AbortThread(ref CalvaBexMainUI.GetInstance.objListOfThreads.AttendedAccessThread);
+                    ThreadFunctions.AbortThread(ref RemotePCMainUI.GetInstance.objListOfThreads.AttendedAccessThread);
 
                     // A new timer is started on each call and hides the error after 5 s. An older
                     // timer can hide a newer error early.
@@ -1257,14 +1256,14 @@ namespace GalviRio
         {
             try
             {
-                if (CalvaBexMainUI.GetInstance.AttendedSessionIDList == null || CalvaBexMainUI.GetInstance.AttendedSessionIDList.Count == 0)
+                if (RemotePCMainUI.GetInstance.AttendedSessionIDList == null || RemotePCMainUI.GetInstance.AttendedSessionIDList.Count == 0)
                 {
                     Log.WriteLogFile("No attended sessions found to kill");
                     return;
                 }
 
                 // Find ALL CoreViewer processes for this SessionID
-                var sessionsToKill = CalvaBexMainUI.GetInstance.AttendedSessionIDList
+                var sessionsToKill = RemotePCMainUI.GetInstance.AttendedSessionIDList
                     .Where(session => session.SessionID == SessionID)
                     .ToList();
 
@@ -1322,7 +1321,7 @@ namespace GalviRio
                 }
                 
                 // Remove ALL CoreViewer session entries for this SessionID after kill attempt
-                CalvaBexMainUI.GetInstance.AttendedSessionIDList.RemoveAll(session => session.SessionID == SessionID);
+                RemotePCMainUI.GetInstance.AttendedSessionIDList.RemoveAll(session => session.SessionID == SessionID);
                 Log.WriteLogFile(string.Format("Removed {0} session(s) from AttendedSessionIDList for SessionID: {1}", sessionsToKill.Count, SessionID));
 
             }
@@ -1357,14 +1356,14 @@ namespace GalviRio
                     return;
                 }
                 WebSocketClient webSocket;
-                if (CalvaBexMainUI.GetInstance.AttendedWebsocketTracker.TryGetValue(sessionID, out webSocket))
+                if (RemotePCMainUI.GetInstance.AttendedWebsocketTracker.TryGetValue(sessionID, out webSocket))
                 {
                     if (webSocket != null && webSocket.isConnected)
                     {
                         webSocket.CloseConnection();
                         Log.WriteLogFile("CloseAttendedWebSocket: closed socket for machine_id [" + machineID + "] SessionID [" + sessionID + "]");
                     }
-                    CalvaBexMainUI.GetInstance.AttendedWebsocketTracker.Remove(sessionID);
+                    RemotePCMainUI.GetInstance.AttendedWebsocketTracker.Remove(sessionID);
                     Log.WriteLogFile("CloseAttendedWebSocket: removed socket from tracker for sessionID [" + sessionID + "]");
                 }
                 else
@@ -1399,7 +1398,7 @@ namespace GalviRio
                 try
                 {
                     WebSocketClient AttendedWebSocket;
-                    if (!string.IsNullOrEmpty(host_machine_id) && CalvaBexMainUI.GetInstance.AttendedWebsocketTracker.TryGetValue(SessionID, out AttendedWebSocket))
+                    if (!string.IsNullOrEmpty(host_machine_id) && RemotePCMainUI.GetInstance.AttendedWebsocketTracker.TryGetValue(SessionID, out AttendedWebSocket))
                     {
                         if (AttendedWebSocket != null && AttendedWebSocket.isConnected == true)
                         {

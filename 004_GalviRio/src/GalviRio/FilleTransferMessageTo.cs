@@ -47,7 +47,7 @@ namespace GalviRio
             string viewerPayLoad = GetViewerPayLoadForTCP(hostItem, sendToCount);
             if (!string.IsNullOrEmpty(viewerPayLoad))
             {
-                CalvaBexMainUI.GetInstance.SendBroadCastMessage(viewerPayLoad, false);
+                RemotePCMainUI.GetInstance.SendBroadCastMessage(viewerPayLoad, false);
                 ConfigurationIniFile.GetInstance.Write("MessageToViaSuiteForFT", "1", hostMachineID);
             }
         }
@@ -57,7 +57,7 @@ namespace GalviRio
             string viewerPayLoad = GetClassicViewerPayLoadForTCP(hostItem);
             if (!string.IsNullOrEmpty(viewerPayLoad))
             {
-                CalvaBexMainUI.GetInstance.SendBroadCastMessage(viewerPayLoad, false);
+                RemotePCMainUI.GetInstance.SendBroadCastMessage(viewerPayLoad, false);
                 Log.WriteLogFile("Payload sent");
             }
         }
@@ -104,7 +104,7 @@ namespace GalviRio
 
             string hostDesc = hostItem.HostName;
             string connectionType = sendToCount == 0 ? "2" : "13";
-            string emailID = CalvaBexMainUI.GetInstance.GetLoggedInUserName();
+            string emailID = RemotePCMainUI.GetInstance.GetLoggedInUserName();
             string viewerPlan = ConfigurationIniFile.GetInstance.Read("plan_desc", emailID);
             if (!string.IsNullOrEmpty(viewerPlan))
             {
@@ -112,7 +112,7 @@ namespace GalviRio
             }
             string localipaddress = ConfigurationIniFile.GetInstance.Read("IP", "General Settings");
             string username = emailID;
-            string firstName = CalvaBexMainUI.GetInstance.GetLoggedInFirstName();
+            string firstName = RemotePCMainUI.GetInstance.GetLoggedInFirstName();
             string localIP = GetLocalIPAddress();
             string reconnect = "0";
             string unicode = "0";
@@ -133,7 +133,7 @@ namespace GalviRio
 
             if (!string.IsNullOrEmpty(hostOSUser))
             {
-                hostOSUser = CalvaBexMainUI.GetInstance.GetDomainName(hostOSUser);
+                hostOSUser = RemotePCMainUI.GetInstance.GetDomainName(hostOSUser);
             }
 
             msgToDetails.type = "connect";
@@ -242,8 +242,8 @@ namespace GalviRio
             int freePort = GetOpenPort();
             ConfigurationIniFile.GetInstance.Write("MessageToViaSuiteForFTFreePort", freePort.ToString(), hostItem.MachineID);
 
-            string firstName = CalvaBexMainUI.GetInstance.GetLoggedInFirstName();
-            string emailID = CalvaBexMainUI.GetInstance.GetLoggedInUserName();
+            string firstName = RemotePCMainUI.GetInstance.GetLoggedInFirstName();
+            string emailID = RemotePCMainUI.GetInstance.GetLoggedInUserName();
             string viewerToken = ConfigurationIniFile.GetInstance.Read("ViewerAT", "AT");
             string displayId = ConfigurationIniFile.GetInstance.Read("ID", "General Settings");
             string localIP = GetLocalIPAddress();
@@ -256,7 +256,7 @@ namespace GalviRio
 
             if (!string.IsNullOrEmpty(hostOSUser))
             {
-                hostOSUser = CalvaBexMainUI.GetInstance.GetDomainName(hostOSUser);
+                hostOSUser = RemotePCMainUI.GetInstance.GetDomainName(hostOSUser);
             }
 
             hostStruct.m_hostDesc = hostItem.MachineID;
@@ -562,9 +562,9 @@ namespace GalviRio
             // The key includes a trailing space, so it only matches an ini entry written the same
             // way.
             string encoding = ConfigurationIniFile.GetInstance.Read("H265Supported ", "General Settings");
-            string emailID = CalvaBexMainUI.GetInstance.GetLoggedInUserName();
+            string emailID = RemotePCMainUI.GetInstance.GetLoggedInUserName();
             string localipaddress = ConfigurationIniFile.GetInstance.Read("IP", "General Settings");
-            string firstName = CalvaBexMainUI.GetInstance.GetLoggedInFirstName();
+            string firstName = RemotePCMainUI.GetInstance.GetLoggedInFirstName();
             string viewerAT = ConfigurationIniFile.GetInstance.Read(emailID, "AT");
             // The topic is sent only when the host user differs from the stored token; pref marks
             // the case where they are the same.
@@ -573,7 +573,7 @@ namespace GalviRio
             string pref = hostItem.UserName == viewerAT ? "1" : "0";
             string plan = ConfigurationIniFile.GetInstance.Read("plan_desc", emailID);
             string printSwitch = "1";
-            if (CalvaBexMainUI.GetInstance.ObjUt.SubUser && ConfigurationIniFile.GetInstance.Read("remote_print", emailID) == "0")
+            if (RemotePCMainUI.GetInstance.ObjUt.SubUser && ConfigurationIniFile.GetInstance.Read("remote_print", emailID) == "0")
             {
                 printSwitch = "0";
             }
@@ -585,7 +585,7 @@ namespace GalviRio
 
             if (!string.IsNullOrEmpty(hostOSUser))
             {
-                hostOSUser = CalvaBexMainUI.GetInstance.GetDomainName(hostOSUser);
+                hostOSUser = RemotePCMainUI.GetInstance.GetDomainName(hostOSUser);
             }
 
             string resolution = ConfigurationIniFile.GetInstance.Read("RemoteResolution", hostItem.MachineID);
@@ -604,7 +604,7 @@ namespace GalviRio
                 }
             }
 
-            string allowDenySwitch = CalvaBexMainUI.GetInstance.ObjUt.User ? "0" : "1";
+            string allowDenySwitch = RemotePCMainUI.GetInstance.ObjUt.User ? "0" : "1";
             string displayLangSwitch = "1";
             if (VersionCheckForSessionManyToOne(hostItem.HostOS, hostItem.Version, hostItem.HostOSVersion))
             {

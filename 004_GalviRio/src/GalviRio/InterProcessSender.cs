@@ -145,7 +145,7 @@ namespace GalviRio
                         // SendTo file for this counter, since nothing will pick it up.
                         if (sendRetryCount >= 4)
                         {
-                            string filepath = Path.Combine(CalvaBexMainUI.GetInstance.strAppdataFolder, string.Format("SendToFiles{0}.json", Counter));
+                            string filepath = Path.Combine(RemotePCMainUI.GetInstance.strAppdataFolder, string.Format("SendToFiles{0}.json", Counter));
                             File.Delete(filepath);
                             break;
                         }

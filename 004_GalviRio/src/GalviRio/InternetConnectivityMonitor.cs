@@ -608,7 +608,7 @@ namespace GalviRio
                     // If Websocket closed and internet change detected then connect to websocket on internet connected
                     if (ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true")
                     {
-                        CalvaBexMainUI.GetInstance.LaunchWebSocketThread("OnInternetStatusChanged");
+                        RemotePCMainUI.GetInstance.LaunchWebSocketThread("OnInternetStatusChanged");
                     }
                 });
             }
@@ -627,7 +627,7 @@ namespace GalviRio
                 // Application, nothing happens.
                 System.Windows.Application.Current?.Dispatcher.Invoke(() =>
                 {
-                    if (CalvaBexMainUI.GetInstance.LoadConnectAttendeUserXaml?.Content is ConnectAttendedUser connectAttendedUser)
+                    if (RemotePCMainUI.GetInstance.LoadConnectAttendeUserXaml?.Content is ConnectAttendedUser connectAttendedUser)
                     {
                         connectAttendedUser.HandleInternetStatusChanged(info);
                     }
@@ -654,21 +654,21 @@ namespace GalviRio
                         // The full no-internet control is used only during a change event, while
                         // the loading panel is visible and no other control is showing. Otherwise
                         // the upper banner is used.
-                        if (isOnInternetChange == true && CalvaBexMainUI.GetInstance.ComputerLoadingPanel.Visibility == System.Windows.Visibility.Visible)
+                        if (isOnInternetChange == true && RemotePCMainUI.GetInstance.ComputerLoadingPanel.Visibility == System.Windows.Visibility.Visible)
                         {
                             // if ComputerLoading is on progress then Dispaly NoInternetConnection
-                            if (CalvaBexMainUI.GetInstance.GetCurrentVisibleUserControl() == UserControlTypes.NoUserControl)
+                            if (RemotePCMainUI.GetInstance.GetCurrentVisibleUserControl() == UserControlTypes.NoUserControl)
                             {
-                                CalvaBexMainUI.GetInstance.DisplayUserControl(UserControlTypes.NoInternetConnection);
+                                RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.NoInternetConnection);
                                 Log.WriteLogFile("##### Displayed NoInternet Connection");
                             }
                         }
                         else
                         {
                             // Display NoInternetBanner if it is not already displayed
-                            if (CalvaBexMainUI.GetInstance.GetCurrentVisibleUpperBanner() != BannerTypes.NoInternet)
+                            if (RemotePCMainUI.GetInstance.GetCurrentVisibleUpperBanner() != BannerTypes.NoInternet)
                             {
-                                CalvaBexMainUI.GetInstance.DisplayUpperBanner(BannerTypes.NoInternet);
+                                RemotePCMainUI.GetInstance.DisplayUpperBanner(BannerTypes.NoInternet);
                             }
                             Log.WriteLogFile("##### Displayed NoInternet Banner");
                         }
@@ -681,43 +681,43 @@ namespace GalviRio
                     {
                         // The loading-time no-internet control is swapped back to the background
                         // control before the banner is cleared.
-                        if (isOnInternetChange == true && CalvaBexMainUI.GetInstance.GetCurrentVisibleUserControl() == UserControlTypes.NoInternetConnection)
+                        if (isOnInternetChange == true && RemotePCMainUI.GetInstance.GetCurrentVisibleUserControl() == UserControlTypes.NoInternetConnection)
                         {
                             // Remove NoInternetConnection if displayed
-                            CalvaBexMainUI.GetInstance.DisplayUserControl(CalvaBexMainUI.GetInstance.MainWindowBackgroundControl);
+                            RemotePCMainUI.GetInstance.DisplayUserControl(RemotePCMainUI.GetInstance.MainWindowBackgroundControl);
                             Log.WriteLogFile("##### Removed NoInternet Connection");
                         }
                         // Remove NoInternetBanner if displayed
-                        CalvaBexMainUI.GetInstance.DisplayUpperBanner(BannerTypes.NoBanner);
-                        CalvaBexMainUI.GetInstance.ShowFreeTrialGrid();
+                        RemotePCMainUI.GetInstance.DisplayUpperBanner(BannerTypes.NoBanner);
+                        RemotePCMainUI.GetInstance.ShowFreeTrialGrid();
                         Log.WriteLogFile("##### Removed NoInternet Banner");
 
                         // Close NetWorkErrorWindow
-                        if (CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj != null && CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj.IsVisible)
+                        if (RemotePCMainUI.GetInstance.NetWorkErrorWindowObj != null && RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.IsVisible)
                         {
-                            var parentWindow = CalvaBexMainUI.GetInstance.GetCurrentParrentWindow();
+                            var parentWindow = RemotePCMainUI.GetInstance.GetCurrentParrentWindow();
                             // When the error window is not the current parent, every tracked popup
                             // except the main window is closed. The list is then emptied so closed
                             // windows are not closed again.
-                            if (parentWindow != CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj)
+                            if (parentWindow != RemotePCMainUI.GetInstance.NetWorkErrorWindowObj)
                             {
                                 // If Owner/parent is different Close this
-                                foreach (System.Windows.Window win in CalvaBexMainUI.GetInstance.IsAnyPopUpWindowDisplayingOwnerObjectList)
+                                foreach (System.Windows.Window win in RemotePCMainUI.GetInstance.IsAnyPopUpWindowDisplayingOwnerObjectList)
                                 {
                                     // Except the mainwindow
-                                    if (win != CalvaBexMainUI.GetInstance)
+                                    if (win != RemotePCMainUI.GetInstance)
                                     {
                                         win.Close();
                                     }
                                 }
                                 // Clear the list
-                                CalvaBexMainUI.GetInstance.IsAnyPopUpWindowDisplayingOwnerObjectList.Clear();
+                                RemotePCMainUI.GetInstance.IsAnyPopUpWindowDisplayingOwnerObjectList.Clear();
                                 // putting back the opacity of mainwiidow to normal
-                                CalvaBexMainUI.GetInstance.Opacity = 1.0;
+                                RemotePCMainUI.GetInstance.Opacity = 1.0;
                             }
                             else
                             {
-                                CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj.Close();
+                                RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.Close();
                                 parentWindow.Opacity = 1.0;
                             }
                             Log.WriteLogFile("NetWorkErrorWindow closed since network up");
@@ -728,31 +728,31 @@ namespace GalviRio
             else
             {
                 // Logged Until case
-                if (networkStatus&& CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj != null &&
-                    CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj.IsVisible)
+                if (networkStatus&& RemotePCMainUI.GetInstance.NetWorkErrorWindowObj != null &&
+                    RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.IsVisible)
                 {
                     System.Windows.Application.Current?.Dispatcher.Invoke(() =>
                     {
-                        var parentWindow = CalvaBexMainUI.GetInstance.GetCurrentParrentWindow();
-                        if (parentWindow != CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj)
+                        var parentWindow = RemotePCMainUI.GetInstance.GetCurrentParrentWindow();
+                        if (parentWindow != RemotePCMainUI.GetInstance.NetWorkErrorWindowObj)
                         {
                             // If Owner/parent is different Close this
-                            foreach (System.Windows.Window win in CalvaBexMainUI.GetInstance.IsAnyPopUpWindowDisplayingOwnerObjectList)
+                            foreach (System.Windows.Window win in RemotePCMainUI.GetInstance.IsAnyPopUpWindowDisplayingOwnerObjectList)
                             {
                                 // Except the mainwindow
-                                if (win != CalvaBexMainUI.GetInstance)
+                                if (win != RemotePCMainUI.GetInstance)
                                 {
                                     win.Close();
                                 }
                             }
                             // Clear the list
-                            CalvaBexMainUI.GetInstance.IsAnyPopUpWindowDisplayingOwnerObjectList.Clear();
+                            RemotePCMainUI.GetInstance.IsAnyPopUpWindowDisplayingOwnerObjectList.Clear();
                             // putting back the opacity of mainwiidow to normal
-                            CalvaBexMainUI.GetInstance.Opacity = 1.0;
+                            RemotePCMainUI.GetInstance.Opacity = 1.0;
                         }
                         else
                         {
-                            CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj.Close();
+                            RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.Close();
                             parentWindow.Opacity = 1.0;
                         }
                     });
@@ -774,33 +774,33 @@ namespace GalviRio
 
             if (!status)
             { 
-                if(CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj== null)
+                if(RemotePCMainUI.GetInstance.NetWorkErrorWindowObj== null)
                 {
                     // The window is created lazily and set to null once the dialog call returns,
                     // so each call shows a fresh window.
-                    CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj = new NetWorkErrorWindow();
+                    RemotePCMainUI.GetInstance.NetWorkErrorWindowObj = new NetWorkErrorWindow();
                 }
-                var parentWindow = CalvaBexMainUI.GetInstance.GetCurrentParrentWindow();
+                var parentWindow = RemotePCMainUI.GetInstance.GetCurrentParrentWindow();
                 if (parentWindow != null && parentWindow.IsVisible)
                 {
                     // The owner is set only if the parent is visible; otherwise the window has no
                     // owner.
-                    CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj.Owner = parentWindow;
+                    RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.Owner = parentWindow;
                 }
 
                 //Set NetWorkErrorWindowObj start location
                 if (ProductInfo.IsWebLauncher)
                 {
-                    CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
+                    RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
                 }
-                CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj.ShowDialogExtention();
-                CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj = null;
+                RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.ShowDialogExtention();
+                RemotePCMainUI.GetInstance.NetWorkErrorWindowObj = null;
                 status = false;
             } else {
-                if (CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj != null && CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj.IsVisible)
+                if (RemotePCMainUI.GetInstance.NetWorkErrorWindowObj != null && RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.IsVisible)
                 {
-                    CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj.Close();
-                    CalvaBexMainUI.GetInstance.GetCurrentParrentWindow().Opacity = 1.0;
+                    RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.Close();
+                    RemotePCMainUI.GetInstance.GetCurrentParrentWindow().Opacity = 1.0;
                     Log.WriteLogFile("NetWorkErrorWindow closed since network up");
                 }
                 status = true;

@@ -8,19 +8,14 @@ using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using OctopusMasterXXXX;
 using System.Web;
 using Newtonsoft.Json;
 using System.ComponentModel;
-using OctopusMasterXXXX.Common;
 using Newtonsoft.Json.Linq;
-using OctopusMasterXXXX.Common.EasySaveSystem;
-using Ookii.Dialogs.Wpf;
 using System.IO.Compression;
 using WebSocketSharp;
 using System.Management;
 using System.Security.Principal;
-using RemotePCUI.UserControls;
 
 
 namespace GalviRio

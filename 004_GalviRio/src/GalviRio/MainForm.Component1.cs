@@ -1,20 +1,10 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ookii.Dialogs.Wpf;
-using PerformanceNotifyEvents;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows;
-using ZaldaRio;
-using ZaldaRio.Helpers.SIOSwitchMachine;
-using ZaldaRio.Helpers;
-using ZaldaRio.Helpers.ABDHelper;
-using ZaldaRio.Helpers.OfflineQueue;
-using ZaldaRio.GoogleAnalytics;
-using ZaldaRio.Helpers.LicenseActivation;
-using ZaldaRio.ViewModel;
 
 namespace GalviRio
 {

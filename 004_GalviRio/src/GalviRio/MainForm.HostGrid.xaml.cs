@@ -1,17 +1,4 @@
-using DeveloperTools;
-using GA_Events;
 using Newtonsoft.Json;
-using PerformanceNotifyEvents;
-using RemotePCCommonMethods;
-using ZaldaRio;
-using ZaldaRio.Common;
-using ZaldaRio.GoogleAnalytics;
-using ZaldaRio.Helpers;
-using ZaldaRio.Helpers.ABDHelper;
-using ZaldaRio.Helpers.LicenseActivation;
-using ZaldaRio.Helpers.OfflineQueue;
-using ZaldaRio.Helpers.SIOSwitchMachine;
-using ZaldaRio.ViewModel;
 using GalviRio.Properties;
 using System;
 using System.Collections.Generic;
@@ -19,11 +6,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using Ookii.Dialogs.Wpf;
 using System.Dynamic;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
-using RemotePC.UI.Helpers;
 
 
 namespace GalviRio

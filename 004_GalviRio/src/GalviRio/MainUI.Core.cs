@@ -11,7 +11,7 @@ using GalviRio.Properties;
 
 namespace GalviRio
 {
-    public partial class CalvaBexMainUI : Window, INotifyPropertyChanged
+    public partial class RemotePCMainUI : Window, INotifyPropertyChanged
     {
         /// <summary>
         /// Registers this computer with the service and, on success, switches to the

@@ -29,17 +29,17 @@ namespace GalviRio
 
     private void btnProxySettings_Click(object sender, RoutedEventArgs e)
     {
-      Window objCurrentWindow = CalvaBexMainUI.GetInstance.GetCurrentParrentWindow();
+      Window objCurrentWindow = RemotePCMainUI.GetInstance.GetCurrentParrentWindow();
       if (objCurrentWindow != null && objCurrentWindow.IsVisible)
       {
           // An owner is set only for a visible window, since WPF will not accept a hidden window
           // as the owner of a shown dialog.
-          CalvaBexMainUI.GetInstance.objProxySetting.Owner = objCurrentWindow;
+          RemotePCMainUI.GetInstance.objProxySetting.Owner = objCurrentWindow;
       }
-      ExtensionMethodsHelper.ShowDialogExtention(CalvaBexMainUI.GetInstance.objProxySetting);
+      ExtensionMethodsHelper.ShowDialogExtention(RemotePCMainUI.GetInstance.objProxySetting);
       // The instance is cleared after the modal closes, and the shared dialog is expected to be
       // recreated on next use.
-      CalvaBexMainUI.GetInstance.objProxySetting = null; //Assign Null value and allow user to create new instance of dialog  
+      RemotePCMainUI.GetInstance.objProxySetting = null; //Assign Null value and allow user to create new instance of dialog  
 
     }
 

@@ -1,4 +1,4 @@
-using NETWORKLIST;
+using GalviRio.NETWORKLIST;
 using System;
 using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;

@@ -14,8 +14,6 @@ namespace GalviRio
     using System.Windows.Input;
     using System.Windows.Interop;
     using System.Windows.Media;
-    using CommonClasses;
-    using Ookii.Dialogs.Wpf;
 
     /// <summary>
     /// Interaction logic for Preference.xaml

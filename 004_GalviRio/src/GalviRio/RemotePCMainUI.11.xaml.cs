@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Ookii.Dialogs.Wpf;
 using GalviRio.PopUpWindows;
 using System;
 using System.Collections.Generic;
@@ -27,7 +26,7 @@ using Binding = System.Windows.Data.Binding;
 
 namespace GalviRio
 {
-    public partial class RemotePCMainUI : System.Windows.Window, System.Windows.Markup.IStyleConnector, System.ComponentModel.INotifyPropertyChanged
+    public partial class RemotePCMainUI : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged
     {
         private List<RemoteHostModel> GetHostMachineItems(string machineId, string hostDesc)
         {

@@ -1,8 +1,4 @@
-using ApplicationLogger;
 using Newtonsoft.Json;
-using Ookii.Dialogs.Wpf;
-using RemotePCUI.DTOs;
-using RemotePCUI.Helpers;
 using GalviRio.PopUpWindows;
 using GalviRio.Properties;
 using System;
@@ -673,7 +669,7 @@ namespace GalviRio
         /// <returns></returns>
         public string GetHostDescriptionXMLKey(string machineName, string machineID)
         {
-            if (ProductInfo.ProductType == ProductId.RemotePC && !ProductInfo.IsWebLauncher)
+            if (ProductInfo.ProductType == ProductTypeEnum.RemotePC && !ProductInfo.IsWebLauncher)
             {
                 return machineName;
             }
@@ -689,7 +685,7 @@ namespace GalviRio
         /// <returns></returns>
         public string GetHostDescriptionXMLRootNode()
         {
-            if (ProductInfo.ProductType == ProductId.RemotePC)
+            if (ProductInfo.ProductType == ProductTypeEnum.RemotePC)
             {
                 return "RemotePC";
             }

@@ -1,4 +1,3 @@
-using ZaldaRio;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -10,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
 using System.Xml.Linq;
-using UnicodeConversionUtility = ProjectFormula.Utilities.UnicodeConversionUtility;
 
 namespace GalviRio
 {
@@ -806,7 +804,7 @@ namespace GalviRio
 												text2 = xmlNode3.Attributes.GetNamedItem("Hostkey").Value.Trim();
 												if (!string.IsNullOrEmpty(text2))
 												{
-													byte[] bytes = Convert.FromBase64String(ProjectFormula.Utilities.UnicodeConversionUtility.GetInstance.ConvertFromBase64(text2, "0"));
+													byte[] bytes = Convert.FromBase64String(UnicodeConversionUtility.GetInstance.ConvertFromBase64(text2, "0"));
 													text2 = Encoding.UTF8.GetString(bytes);
 													// Dictionary.Add throws on a repeated name; the
 													// outer catch then ends the read, keeping the
@@ -854,7 +852,7 @@ namespace GalviRio
 													{
 														text2 = text2.Trim();
 														string s = CommonMethods.AesHostKeyDecrypt(text2);
-														string value = ProjectFormula.Utilities.UnicodeConversionUtility.GetInstance.ConvertFromBase64(s, "0");
+														string value = UnicodeConversionUtility.GetInstance.ConvertFromBase64(s, "0");
 														HostDic.Add(text, value);
 													}
 												}
@@ -869,7 +867,7 @@ namespace GalviRio
 													{
 														text2 = text2.Trim();
 														string s2 = CommonMethods.AesHostKeyDecrypt(text2);
-														string value2 = ProjectFormula.Utilities.UnicodeConversionUtility.GetInstance.ConvertFromBase64(s2, "0");
+														string value2 = UnicodeConversionUtility.GetInstance.ConvertFromBase64(s2, "0");
 														HostDic.Add(text, value2);
 													}
 												}

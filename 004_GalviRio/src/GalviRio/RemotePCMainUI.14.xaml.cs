@@ -251,11 +251,11 @@ namespace GalviRio
         {
             try
             {
-                ZaldaRioUI.Log.WriteLogFile("Main Window Loaded");
+                Log.WriteLogFile("Main Window Loaded");
                 // Reassigned here even though the constructor already set it, so bindings are
                 // guaranteed to point at this window once it is loaded.
                 this.DataContext = this;
-                ZaldaRioUI.Log.WriteLogFile("Main Window Data Context Assigned");
+                Log.WriteLogFile("Main Window Data Context Assigned");
                 UpdateVersionLabelAndLogo();
                 CheckForDualConnectButton();
                 // Recreates the Send To shortcut on every load, so a deleted or stale shortcut is
@@ -272,7 +272,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                ZaldaRioUI.Log.WriteLogFile("E @ MainUI_Loaded : " + ex.ToString());
+                Log.WriteLogFile("E @ MainUI_Loaded : " + ex.ToString());
             }
         }
 
@@ -298,7 +298,7 @@ namespace GalviRio
                 string shortcutPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.SendTo), shortcutName + ".lnk");
 
                 // Only the shortcut name is logged here, not the full path.
-                ZaldaRioUI.Log.WriteLogFile("SendTo -> " + (AddTheSortcut ? "Adding SendTo Shortcut" : "Removing SendTo Shortcut") + " | SendToPath : " + shortcutName);
+                Log.WriteLogFile("SendTo -> " + (AddTheSortcut ? "Adding SendTo Shortcut" : "Removing SendTo Shortcut") + " | SendToPath : " + shortcutName);
 
                 if (AddTheSortcut)
                 {
@@ -335,7 +335,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                ZaldaRioUI.Log.WriteLogFile("E @ FTSendToShortCut : " + ex.ToString());
+                Log.WriteLogFile("E @ FTSendToShortCut : " + ex.ToString());
             }
         }
 
@@ -367,7 +367,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                ZaldaRioUI.Log.WriteLogFile("E @ UpdateLogoAndVersionLabel : " + ex.ToString());
+                Log.WriteLogFile("E @ UpdateLogoAndVersionLabel : " + ex.ToString());
             }
         }
 
@@ -431,7 +431,7 @@ namespace GalviRio
                 }
                 catch (Exception ex)
                 {
-                    ZaldaRioUI.Log.WriteLogFile("E UpdateDescriptionIfCommentWindowOpen : " + ex.ToString());
+                    Log.WriteLogFile("E UpdateDescriptionIfCommentWindowOpen : " + ex.ToString());
                 }
             }));
         }
@@ -464,7 +464,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                ZaldaRioUI.Log.WriteLogFile("E ListUpdate @ RetainDisplayMessages : " + ex.ToString());
+                Log.WriteLogFile("E ListUpdate @ RetainDisplayMessages : " + ex.ToString());
             }
         }
 
@@ -479,14 +479,14 @@ namespace GalviRio
                 while (App.SendToCounterQueue.Count > 0)
                 {
                     int _sendToCounter = App.SendToCounterQueue.Dequeue();
-                    ZaldaRioUI.Log.WriteLogFile($"SendTo -> Processing queued Counter ID: {_sendToCounter}");
+                    Log.WriteLogFile($"SendTo -> Processing queued Counter ID: {_sendToCounter}");
                     ShowFTSendToWindow(_sendToCounter);
                 }
                 App.isSendTo = false;
             }
             catch (Exception ex)
             {
-                ZaldaRioUI.Log.WriteLogFile("E ListUpdate @ OpenSendToPopups : " + ex.ToString());
+                Log.WriteLogFile("E ListUpdate @ OpenSendToPopups : " + ex.ToString());
             }
         }
 
@@ -536,7 +536,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                ZaldaRioUI.Log.WriteLogFile("E @ ListUpdate ExecuteIncrementalRefresh [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ ListUpdate ExecuteIncrementalRefresh [" + ex.ToString() + "]");
             }
         }
 
@@ -565,13 +565,13 @@ namespace GalviRio
                 // is ignored.
                 if (e.Key == Key.F5)
                 {
-                    ZaldaRioUI.Log.WriteLogFile("F5 key pressed, Refreshing the list");
+                    Log.WriteLogFile("F5 key pressed, Refreshing the list");
                     RefreshList();
                     e.Handled = true;
                 }
                 else if (e.Key == Key.R && System.Windows.Input.Keyboard.Modifiers == ModifierKeys.Control)
                 {
-                    ZaldaRioUI.Log.WriteLogFile("Ctrl + R key pressed, Refreshing the list");
+                    Log.WriteLogFile("Ctrl + R key pressed, Refreshing the list");
                     RefreshList();
                     e.Handled = true;
                 }
@@ -590,7 +590,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                ZaldaRioUI.Log.WriteLogFile("Ex @ Window_PreviewKeyDown [" + ex.ToString() + "]");
+                Log.WriteLogFile("Ex @ Window_PreviewKeyDown [" + ex.ToString() + "]");
             }
         }
 
@@ -609,7 +609,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                ZaldaRioUI.Log.WriteLogFile("E @ brdMainUI_SizeChanged : " + ex.ToString());
+                Log.WriteLogFile("E @ brdMainUI_SizeChanged : " + ex.ToString());
             }
         }
 

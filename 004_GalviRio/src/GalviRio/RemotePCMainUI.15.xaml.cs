@@ -14,7 +14,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using Ookii.Dialogs.Wpf;
 using Path = System.IO.Path;
 
 namespace GalviRio

@@ -1,8 +1,4 @@
-using IDResources;
 using Newtonsoft.Json;
-using Ookii.Dialogs.Wpf;
-using RemotePC.UI.Helper;
-using RemotePCEntity;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

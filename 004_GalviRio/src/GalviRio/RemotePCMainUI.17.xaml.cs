@@ -14,10 +14,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using RemotePCUI.Scheduler;
-using static GalviRio.UPDATEUSERCOMPUTERJSON;
 using System.ServiceProcess;
-using static GalviRio.SchedulingMyReminder;
 
 namespace GalviRio
 {
@@ -676,7 +673,7 @@ namespace GalviRio
                                     UpdateIncrementalSelfMachineForList(cqData);
                                     break;
                                 case CQType.SchedulerOperationForList:
-                                    Scheduler.SchedulerListOperations.GetInstance.UpdateSchedulerEventData(outString);
+                                    SchedulerListOperations.GetInstance.UpdateSchedulerEventData(outString);
                                     break;
                                 default:
                                     Log.WriteLogFile("OutString : DJS [" + outString + "]");

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Ookii.Dialogs.Wpf;
 using GalviRio.Listing;
 using GalviRio.Properties;
 using System;

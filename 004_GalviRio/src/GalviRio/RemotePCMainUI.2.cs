@@ -16,15 +16,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using RemotePCUI.CustomContolDesigns;
-using RemotePCUI.CustomControls;
 using GalviRio.PopUpWindows;
-using RemotePCUI.RemotePCMainUIComponents;
-using RemotePCUI.QAC_Lib;
-using RemotePCUI.Services;
-using RemotePCUI.UserControls;
-using RemotePCUI.ViewModels;
-using RemotePCUI.Enum;
 
 namespace GalviRio
 {

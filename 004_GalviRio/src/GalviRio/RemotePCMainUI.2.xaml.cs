@@ -8,7 +8,6 @@ using System.Threading;
 using System.Linq;
 using Microsoft.Win32;
 using System.Windows.Controls;
-using Ookii.Dialogs.Wpf;
 using Newtonsoft.Json;
 using System.Windows.Forms;
 using System.Windows.Threading;

@@ -1,14 +1,8 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ookii.Dialogs.Wpf;
 using Path = System.IO.Path;
-using RemotePCUI.Controls;
-using RemotePCUI.Helper;
 using GalviRio.Listing;
-using RemotePCUI.PassiveWindows;
 using GalviRio.Properties;
-using RemotePCUI.ServiceMessaging;
-using RemotePCUI.ToolTipAndMessageBox;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -43,7 +37,6 @@ using ToolTip = System.Windows.Controls.ToolTip;
 using UserControl = System.Windows.Controls.UserControl;
 using ComboBox = System.Windows.Controls.ComboBox;
 using Button = System.Windows.Controls.Button;
-using RemotePCUI.Tile;
 
 namespace GalviRio
 {

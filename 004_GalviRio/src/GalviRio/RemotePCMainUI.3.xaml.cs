@@ -18,8 +18,8 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using GalviRio.PopUpWindows;
-using static nJoyAPI;
 using static GalviRio.RemotePCMainUI;
+using MsgCmd = GalviRio.InterProcessSender.MsgCmd;
 using WF = System.Windows.Forms;
 
 
@@ -765,14 +765,14 @@ namespace GalviRio
         {
             string launchPath = string.Empty;
 
-            if (!CommonClasses.IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
+            if (!IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
             {
                 launchPath = GetApplicationPath() + "RemotePCPerformance\\RPCPerfViewer.exe";
 
             }
             else
             {
-                launchPath = CommonClasses.IsWindowsStoreApp.GetInstance.GetApplicationDataPath() + "RemotePCPerformance\\RPCPerfViewer.exe";
+                launchPath = IsWindowsStoreApp.GetInstance.GetApplicationDataPath() + "RemotePCPerformance\\RPCPerfViewer.exe";
             }
 
             return launchPath;

@@ -1,6 +1,4 @@
-using log4net;
 using Newtonsoft.Json;
-using Ookii.Dialogs.Wpf;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -22,7 +20,6 @@ using System.Security.Principal;
 using System.Web.UI;
 using System.Text;
 using System.Windows.Forms;
-using RemotePCUI.Proto;
 
 namespace GalviRio
 {

@@ -15,9 +15,7 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ookii.Dialogs.Wpf;
 using System.Management;
-using WPFGlobal;
 using System.ServiceProcess;
 using System.Windows.Media.Animation;
 using Color = System.Windows.Media.Color;
@@ -36,7 +34,7 @@ using ErrorEventArgs = WebSocketSharp.ErrorEventArgs;
 
 namespace GalviRio
 {
-    public partial class RemotePCMainUI : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class RemotePCMainUI : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>
         /// Works out how long the connection to the host took and posts that timing, with machine,

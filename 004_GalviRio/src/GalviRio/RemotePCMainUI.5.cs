@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using RemotePCUI.CommonClasses;
-using RemotePCUI.UserControls;
 
 namespace GalviRio
 {

@@ -14,7 +14,7 @@ namespace GalviRio
     /// Interaction logic for RemotePCMainUI.xaml
     /// </summary>
 #if !SSL_HOST
-    public partial class RemotePCMainUI : Window, INotifyPropertyChanged, System.Windows.Markup.IComponentConnector
+    public partial class RemotePCMainUI : Window, INotifyPropertyChanged
     {
         private void WebDashBoardMachineRemovedFromService()
         {

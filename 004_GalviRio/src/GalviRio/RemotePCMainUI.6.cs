@@ -1,13 +1,8 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ookii.Dialogs.Wpf;
 using GalviRio;
-using RemotePCUI.CustomClasses;
-using RemotePCUI.Enumerations;
 using GalviRio.PopUpWindows;
 using GalviRio.Properties;
-using RemotePCUI.Services;
-using RemotePCUI.UserControls;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

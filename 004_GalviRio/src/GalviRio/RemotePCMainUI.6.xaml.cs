@@ -10,7 +10,6 @@ using System.Security.AccessControl;
 using System.Threading;
 using System.Diagnostics;
 using System.Linq;
-using RemotePCServiceInterface;
 using Newtonsoft.Json.Linq;
 using Microsoft.Win32;
 using System.Net.Http;
@@ -19,7 +18,6 @@ using System.Web;
 using GalviRio.Listing;
 using System.Windows.Threading;
 using System.Windows.Interop;
-using RemotePC.Support.Defender;
 
 namespace GalviRio
 {

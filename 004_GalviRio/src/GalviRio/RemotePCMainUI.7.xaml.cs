@@ -1,4 +1,3 @@
-using Ookii.Dialogs.Wpf;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -19,17 +18,12 @@ using System.Windows.Threading;
 using Cursor = System.Windows.Input.Cursor;
 using Cursors = System.Windows.Input.Cursors;
 using ListView = System.Windows.Controls.ListView;
-using RemotePCUI.Helper.ZipHelper;
-using RemotePCUI.Helper.zipHelper;
-using RemotePCUI.Helper.TemporaryHelper;
 using System.Management;
-using RemotePCUI.Helper;
 using System.ServiceProcess;
 using Newtonsoft.Json;
 using WebSocketSharp;
 using Microsoft.Win32;
 using System.Windows.Media;
-using RemotePCUI.CommonClasses;
 
 namespace GalviRio
 {
@@ -653,7 +647,7 @@ namespace GalviRio
                     var groupToExpand = GetInstance.RemoteHostObsColData?.FirstOrDefault(x => x.GroupName == targetItemGroupName);
                     // If no group has the target name, groupToExpand is null and this line throws,
                     // so the notice and the expand are skipped and the catch only logs it.
-                    string notificationMessage = Properties.strings.String_ComputerMoved + ' ' + groupToExpand._group_name;
+                    string notificationMessage = Properties.strings.String_ComputerMoved + ' ' + groupToExpand.GroupName;
                     CommonMethods.GetInstance.DisplayNotification(notificationMessage, true);
 
                     // Expanding the target group is done on the UI thread because IsGroupExpanded

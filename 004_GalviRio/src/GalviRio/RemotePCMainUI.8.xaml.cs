@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Ookii.Dialogs.Wpf;
 using System;
 
 using System.Collections.Concurrent;
@@ -7,8 +6,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Management;
-using RemotePCUI.CommonClasses;
-using TvncsDotNet.Messages;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -24,17 +21,6 @@ namespace GalviRio
         #region Public Section
         public bool IsDualConnectButton = false;
         private Launch.CoreViewerPipeServer CoreViewerPipeServer;
-        /// <summary>
-        /// Maps each menu item's Tag to a rule over the computed HostContextMenu;
-        /// CreateHostContextMenu applies it.
-        /// </summary>
-        private Dictionary<ContextMenuMachineOperation, Func<HostContextMenu, bool>> HostOperationVisibilityMap;
-        public ListOfThreads objListOfThreads;
-        public UserType ObjUt;
-
-        public List<GroupModel> GroupsList { get; set; }
-        public bool IsSchedulerUIVisible { get; set; } = false;
-        public static RemotePCMainUI GetInstance => RpcUtils.BackgroundServicesInitializerInstance.GetRemotePCUIInstance();
 
         #endregion Public Section
 

@@ -1,7 +1,3 @@
-using RemotePCService;
-using RemotePCUI.ClassicConnectionTasks;
-using RemotePCUI.CommonClasses;
-using RemotePCUI.WBAnnotation;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -18,8 +14,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Security.Authentication;
 using System.Diagnostics;
-using RemotePCUI.ClassicChat;
-using RemotePCUI.MyComputerInformation;
 
 
 namespace GalviRio
@@ -78,7 +72,7 @@ namespace GalviRio
                         // The host is looked up by description, not by machine ID. If no host
                         // matches that name, the analytics call receives whatever
                         // GetHosItemWithMachineName returns for a miss.
-                        RemotePCAnalytics.AnalyticsData.GetInstance.CaptureAnalyticsData(RemotePCAnalytics.AnalitycsEventType.connect_after_retry, GetHosItemWithMachineName(receivedMCName), "0", "1", "Successfully Connected", "", "", "");
+                        AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.connect_after_retry, GetHosItemWithMachineName(receivedMCName), "0", "1", "Successfully Connected", "", "", "");
                         break;
                     case CoreViewerPipeMsg.Authenticating:
                         UpdateClassicHostsUI(receivedCoreViewerMessageList, (hostItem =>
@@ -128,7 +122,7 @@ namespace GalviRio
                         }), PredefinedGlobalEvents.GetInstance.EVENT_CLOSE_TO_SHORTCUT);
                         ProcessCoreViewerConnectionClosedMessage(receivedCoreViewerMessageList);
                         string mcName = GetHostDescriptionFromPipeMessage(receivedCoreViewerMessageList);
-                        RemotePCAnalytics.AnalyticsData.GetInstance.CaptureAnalyticsData(RemotePCAnalytics.AnalitycsEventType.connect_after_retry, GetHosItemWithMachineName(mcName), "0", "0", "Unable To Connect", "", "", "");
+                        AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.connect_after_retry, GetHosItemWithMachineName(mcName), "0", "0", "Unable To Connect", "", "", "");
                         break;
                     case CoreViewerPipeMsg.EnterValidKeyError:
                         UpdateClassicHostsUI(receivedCoreViewerMessageList, (hostItem =>
@@ -146,7 +140,7 @@ namespace GalviRio
                         }), PredefinedGlobalEvents.GetInstance.EVENT_CLOSE_TO_SHORTCUT);
                         ProcessCoreViewerConnectionClosedMessage(receivedCoreViewerMessageList);
                         string mcName1 = GetHostDescriptionFromPipeMessage(receivedCoreViewerMessageList);
-                        RemotePCAnalytics.AnalyticsData.GetInstance.CaptureAnalyticsData(RemotePCAnalytics.AnalitycsEventType.connect_after_retry, GetHosItemWithMachineName(mcName1), "0", "0", "Unable to connect try again", "", "", "");
+                        AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.connect_after_retry, GetHosItemWithMachineName(mcName1), "0", "0", "Unable to connect try again", "", "", "");
                         break;
                     case CoreViewerPipeMsg.ConnectionFailureError:
                         UpdateClassicHostsUI(receivedCoreViewerMessageList, (hostItem =>
@@ -156,7 +150,7 @@ namespace GalviRio
                         }), PredefinedGlobalEvents.GetInstance.EVENT_CLOSE_TO_SHORTCUT);
                         ProcessCoreViewerConnectionClosedMessage(receivedCoreViewerMessageList);
                         string mcName2 = GetHostDescriptionFromPipeMessage(receivedCoreViewerMessageList);
-                        RemotePCAnalytics.AnalyticsData.GetInstance.CaptureAnalyticsData(RemotePCAnalytics.AnalitycsEventType.connect_after_retry, GetHosItemWithMachineName(mcName2), "0", "0", "connection failure","","","");
+                        AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.connect_after_retry, GetHosItemWithMachineName(mcName2), "0", "0", "connection failure","","","");
                         break;
                     case CoreViewerPipeMsg.TooManyFailedAttemptsError:
                         UpdateClassicHostsUI(receivedCoreViewerMessageList, (hostItem =>
@@ -166,7 +160,7 @@ namespace GalviRio
                         }), PredefinedGlobalEvents.GetInstance.EVENT_CLOSE_TO_SHORTCUT);
                         ProcessCoreViewerConnectionClosedMessage(receivedCoreViewerMessageList);
                         string mcName3 = GetHostDescriptionFromPipeMessage(receivedCoreViewerMessageList);
-                        RemotePCAnalytics.AnalyticsData.GetInstance.CaptureAnalyticsData(RemotePCAnalytics.AnalitycsEventType.connect_after_retry, GetHosItemWithMachineName(mcName3), "0", "0", "Too many failed attempts", "", "", "");
+                        AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.connect_after_retry, GetHosItemWithMachineName(mcName3), "0", "0", "Too many failed attempts", "", "", "");
                         break;
                     case CoreViewerPipeMsg.BlockTimeError:
                         // Element 2 of the message carries the name used to look up the block
@@ -290,19 +284,19 @@ namespace GalviRio
                         break;
                     case CoreViewerPipeMsg.BHS:
                         string mcId2 = GetHostDescriptionFromPipeMessage(receivedCoreViewerMessageList);
-                        RemotePCAnalytics.AnalyticsData.GetInstance.CaptureAnalyticsData(RemotePCAnalytics.AnalitycsEventType.bhs_enable, GetHosItemWithMachineName(mcId2), "0", "1", "bhs enabled successfully", "", "", "");
+                        AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.bhs_enable, GetHosItemWithMachineName(mcId2), "0", "1", "bhs enabled successfully", "", "", "");
                         break;
                     case CoreViewerPipeMsg.BRI:
                         string mcId3 = GetHostDescriptionFromPipeMessage(receivedCoreViewerMessageList);
-                        RemotePCAnalytics.AnalyticsData.GetInstance.CaptureAnalyticsData(RemotePCAnalytics.AnalitycsEventType.bri_enable, GetHosItemWithMachineName(mcId3), "0", "1", "bri enabled successfully", "", "", "");
+                        AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.bri_enable, GetHosItemWithMachineName(mcId3), "0", "1", "bri enabled successfully", "", "", "");
                         break;
                     case CoreViewerPipeMsg.RedirectMic:
                         string mcId4 = GetHostDescriptionFromPipeMessage(receivedCoreViewerMessageList);
-                        RemotePCAnalytics.AnalyticsData.GetInstance.CaptureAnalyticsData(RemotePCAnalytics.AnalitycsEventType.redirect_mic_click, GetHosItemWithMachineName(mcId4), "0", "1", "redirect mic enabled successfully", "", "", "");
+                        AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.redirect_mic_click, GetHosItemWithMachineName(mcId4), "0", "1", "redirect mic enabled successfully", "", "", "");
                         break;
                     case CoreViewerPipeMsg.RedirectUSB:
                         string mcId5 = GetHostDescriptionFromPipeMessage(receivedCoreViewerMessageList);
-                        RemotePCAnalytics.AnalyticsData.GetInstance.CaptureAnalyticsData(RemotePCAnalytics.AnalitycsEventType.usb_redirection_click, GetHosItemWithMachineName(mcId5), "0", "1", "usb redirection enabled successfully", "", "", "");
+                        AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.usb_redirection_click, GetHosItemWithMachineName(mcId5), "0", "1", "usb redirection enabled successfully", "", "", "");
                         break;
                     case CoreViewerPipeMsg.Rtt:
                         string mcId6 = GetHostDescriptionFromPipeMessage(receivedCoreViewerMessageList);
@@ -312,7 +306,7 @@ namespace GalviRio
                         if((receivedCoreViewerMessageList != null) &&
                             (receivedCoreViewerMessageList.Count > 2))
                         {
-                            RemotePCAnalytics.AnalyticsData.GetInstance.CaptureAnalyticsData(RemotePCAnalytics.AnalitycsEventType.connect_round_trip, GetHosItemWithMachineName(mcId6), "0", "1", "", "", receivedCoreViewerMessageList[2], "");
+                            AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.connect_round_trip, GetHosItemWithMachineName(mcId6), "0", "1", "", "", receivedCoreViewerMessageList[2], "");
                         }
                         break;
                     case CoreViewerPipeMsg.LinuxHeadLess:
@@ -571,7 +565,7 @@ namespace GalviRio
                     if (hostItem != null)
                     {                       
                         Log.WriteLogFile("classic connection shortcut event set name : " + shortcutEventName + hostItem.MachineID);
-                        GalviRio.CommonClasses.ShortcutFeatureMethods.GetInstance.SetEvent(shortcutEventName, hostItem.MachineID);
+                        ShortcutFeatureMethods.GetInstance.SetEvent(shortcutEventName, hostItem.MachineID);
                     }
                     else
                     {

@@ -12,7 +12,6 @@ namespace GalviRio
     using System.Threading;
     using System.Threading.Tasks;
     using System.Windows;
-    using static GalviRio.RemoteHostThumbnails;
 
     public partial class RemotePCMainUI
     {

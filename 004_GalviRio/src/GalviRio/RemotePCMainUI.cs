@@ -6,35 +6,22 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Shapes;
-using System.Data.Entity;
 using System.IO;
 using System.Threading;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using System.Windows.Documents.Serialization;
-using System.Windows.Xps.Packaging;
-using System.Windows.Xps.Serialization;
 using WebSocketSharp;
 using System.Diagnostics;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Security.Cryptography;
-using Ookii.Dialogs.Wpf;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization.Json;
 using Newtonsoft.Json;
 using System.ServiceProcess;
 using static GalviRio.RemotePCMainUI;
 using System.Windows.Forms;
-using RemotePCUI.Controls;
-using RemotePCUI.PredefinedChats;
-using RemotePCUI.Controls.LoginControl;
-using RemotePCUI.Controls.WhatsNewControl;
-using ServiceInstallCheck;
-using RemotePCUI.Controls.BasicControls;
-using RemotePCUI.TrayAndNotification;
-using RemotePCUI.Controls.WebLoginCntrol;
-using Cymetia.RPC.Security;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -42,7 +29,6 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 using System.Web;
 using System.Net.Http;
-using RemotePCUI.CommonClasses;
 using System.Security.Policy;
 using System.Windows.Forms.VisualStyles;
 
@@ -243,7 +229,7 @@ namespace GalviRio
 
                             AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.connect_after_retry, GetHosItemWithMachineID(machineId), "1", "0", "InvalidToken", "", "", "");
                             //set shortcut event
-                            GalviRio.CommonClasses.ShortcutFeatureMethods.GetInstance.SetEvent(PredefinedGlobalEvents.GetInstance.EVENT_AUTHENTICATION_CANCELLED_TO_SHORTCUT, machineId);
+                            ShortcutFeatureMethods.GetInstance.SetEvent(PredefinedGlobalEvents.GetInstance.EVENT_AUTHENTICATION_CANCELLED_TO_SHORTCUT, machineId);
                         }
                         break;
                     // For this status the second field carries the viewer's error-report upload
@@ -313,7 +299,7 @@ namespace GalviRio
                 if (host != null)
                 {
                     Log.WriteLogFile("performance connection shortcut event set name : " + shortcutEventName + host.MachineID);
-                    CommonClasses.ShortcutFeatureMethods.GetInstance.SetEvent(shortcutEventName, host.MachineID);
+                    ShortcutFeatureMethods.GetInstance.SetEvent(shortcutEventName, host.MachineID);
                 }
                 else
                 {

@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using RPCLauncher;
-using RPCLauncher.Interop;
 using System;
 using System.ComponentModel;
 using System.Globalization;
@@ -24,7 +22,7 @@ using System.Windows.Interop;
 
 namespace GalviRio
 {
-    public partial class RemotePCMainUI : Window, INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class RemotePCMainUI : Window, INotifyPropertyChanged
     {
         private bool ProcessDeploymentApiResult(string result, bool bFromAutoLogin = false)
         {

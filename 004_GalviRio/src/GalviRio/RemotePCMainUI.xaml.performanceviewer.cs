@@ -1,7 +1,5 @@
 using IWshRuntimeLibrary;
-using MaterialDesignThemes.Wpf;
 using Newtonsoft.Json;
-using Ookii.Dialogs.Wpf;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -18,10 +16,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using websocket = WebSocketSharp;
-using Shell32;
 using GalviRio.PopUpWindows;
-using PerformanceExportCore;
-using RemotePCUI.Performance_Tracker;
 
 namespace GalviRio
 {

@@ -1,7 +1,5 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using RemotePCMacLib;
-using RemotePCUI.CommonClasses;
 using GalviRio.Properties;
 using System;
 using System.ComponentModel;

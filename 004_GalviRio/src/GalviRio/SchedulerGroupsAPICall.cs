@@ -42,7 +42,7 @@ namespace GalviRio
                     using (WEBAPI objWEBAPI = new WEBAPI(12000))
                     {
                         var objAPIResponse = objWEBAPI.ExecuteGetUrl(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.ScheduleAccess),
-                            strPostData, CalvaBexMainUI.SubscribeBy.GroupAPI);
+                            strPostData, RemotePCMainUI.SubscribeBy.GroupAPI);
 
                         isScheduleAccessAPISuccess = objAPIResponse.IsSuccess;
                         strResponse = objAPIResponse.response;
@@ -101,7 +101,7 @@ namespace GalviRio
                     using (WEBAPI objWEBAPI = new WEBAPI(12000))
                     {
                         var objAPIResponse = objWEBAPI.ExecuteGetUrl(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.ScheduleAccessWebLauncher),
-                            strPostData, CalvaBexMainUI.SubscribeBy.GroupAPI);
+                            strPostData, RemotePCMainUI.SubscribeBy.GroupAPI);
 
                         isScheduleAccessAPISuccess = objAPIResponse.IsSuccess;
                         strResponse = objAPIResponse.response;
@@ -123,7 +123,7 @@ namespace GalviRio
                             break;
 
                         ResourceSchedulerGroup objResourceSchedulerGroup = GetSchedulerResourceWebLauncherGroupItem(objSchedulerResourceWebLauncher, resId, schID);
-                        CalvaBexMainUI.GetInstance.ResourceSchedulerGroupList = new List<ResourceSchedulerGroup>
+                        RemotePCMainUI.GetInstance.ResourceSchedulerGroupList = new List<ResourceSchedulerGroup>
                         {
                             objResourceSchedulerGroup
                         };
@@ -160,8 +160,8 @@ namespace GalviRio
                 {
                     // Null lists from the server become empty lists, so the loops below and the
                     // grouping step never see null.
-                    CalvaBexMainUI.GetInstance.ResourcesDetailsList = scheduleAccessGroupsDetailsJsonObject.Message.ResourceList?.ToList() ?? new List<ResourceDetails>();
-                    CalvaBexMainUI.GetInstance.SchedulerDetailsList = scheduleAccessGroupsDetailsJsonObject.Message.SchedulerList?.ToList() ?? new List<SchedulerDetails>();
+                    RemotePCMainUI.GetInstance.ResourcesDetailsList = scheduleAccessGroupsDetailsJsonObject.Message.ResourceList?.ToList() ?? new List<ResourceDetails>();
+                    RemotePCMainUI.GetInstance.SchedulerDetailsList = scheduleAccessGroupsDetailsJsonObject.Message.SchedulerList?.ToList() ?? new List<SchedulerDetails>();
 
                     var userTimeZoneObject = scheduleAccessGroupsDetailsJsonObject.Message.UserTimeZone;
                     string userTimeZoneOffSet = string.Empty;
@@ -171,18 +171,18 @@ namespace GalviRio
                     }
                     // An empty string is passed when the server sends no offset. Each conversion
                     // below receives the same offset and zone.
-                    CalvaBexMainUI.GetInstance.UpdateSchedulerUserTimeZoneOffSet(userTimeZoneOffSet);
+                    RemotePCMainUI.GetInstance.UpdateSchedulerUserTimeZoneOffSet(userTimeZoneOffSet);
                     var currentTimeZone = SchedulerMappingElements.GetInstance.GetCurrentTimeZone();
 
                     // Local times are written onto the shared SchedulerDetails objects before
                     // grouping, because the group items copy them from there.
-                    foreach (var schedulerItem in CalvaBexMainUI.GetInstance.SchedulerDetailsList)
+                    foreach (var schedulerItem in RemotePCMainUI.GetInstance.SchedulerDetailsList)
                     {
                         schedulerItem.scheduled_start_time_local = SchedulerMappingElements.GetInstance.GetLocalSchedulerTime(schedulerItem.scheduled_start_time, userTimeZoneOffSet, currentTimeZone);
                         schedulerItem.scheduled_end_time_local = SchedulerMappingElements.GetInstance.GetLocalSchedulerTime(schedulerItem.scheduled_end_time, userTimeZoneOffSet, currentTimeZone);
                     }
 
-                    CalvaBexMainUI.GetInstance.ResourceSchedulerGroupList = GetSchedulerResourceGroupList();
+                    RemotePCMainUI.GetInstance.ResourceSchedulerGroupList = GetSchedulerResourceGroupList();
                 }
             }
         }
@@ -199,12 +199,12 @@ namespace GalviRio
             {
                 // ToDictionary throws on a duplicate scheduler_unique_id or a null key. The catch
                 // then returns an empty list.
-                var scheduleItems = CalvaBexMainUI.GetInstance.SchedulerDetailsList?.ToDictionary(item => item.scheduler_unique_id, item => item) ?? new Dictionary<string, SchedulerDetails>();
+                var scheduleItems = RemotePCMainUI.GetInstance.SchedulerDetailsList?.ToDictionary(item => item.scheduler_unique_id, item => item) ?? new Dictionary<string, SchedulerDetails>();
                 int index = 0;
 
-                if (CalvaBexMainUI.GetInstance.ResourcesDetailsList != null)
+                if (RemotePCMainUI.GetInstance.ResourcesDetailsList != null)
                 {
-                    foreach (var resourceItem in CalvaBexMainUI.GetInstance.ResourcesDetailsList)
+                    foreach (var resourceItem in RemotePCMainUI.GetInstance.ResourcesDetailsList)
                     {
                         var schedulerUIDs = resourceItem.schedule_unique_ids;
                         if (schedulerUIDs != null)
@@ -278,7 +278,7 @@ namespace GalviRio
             Log.WriteLogFile("UserTimeZoneOffSet : " + userTimeZoneOffSet);
             // Updates the shared offset just as the desktop path does, so later conversions use
             // this response's zone.
-            CalvaBexMainUI.GetInstance.UpdateSchedulerUserTimeZoneOffSet(userTimeZoneOffSet);
+            RemotePCMainUI.GetInstance.UpdateSchedulerUserTimeZoneOffSet(userTimeZoneOffSet);
 
             var currentTimeZone = SchedulerMappingElements.GetInstance.GetCurrentTimeZone();
             var scheduled_start_time_local = SchedulerMappingElements.GetInstance.GetLocalSchedulerTime(SRMSGObj.scheduleInfo.scheduled_start_time, userTimeZoneOffSet, currentTimeZone);

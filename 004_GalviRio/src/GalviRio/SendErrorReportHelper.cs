@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using RemotePCUI.CommonClasses;
 using GalviRio.Properties;
 using System;
 using System.Collections.Generic;
@@ -300,7 +299,7 @@ namespace GalviRio
                 string strProductNewVersion = ConfigurationIniFile.GetInstance.Read("ProductNewVersion", "General Settings");
                 // Builds other than a regular host show the new version followed by the internal
                 // version in brackets.
-                if (ProductInfo.ProductType != Types.RegularHost)
+                if (ProductInfo.SetupType != SetupTypeEnum.RegularHost)
                 {
                     strProductNewVersion = (strProductNewVersion + " (" + ConfigurationIniFile.GetInstance.Read("ProductVersion", "General Settings") + ")");
                 }
@@ -383,7 +382,7 @@ namespace GalviRio
 
                 /*Changes for version display*/
                 string strProductNewVersion = ConfigurationIniFile.GetInstance.Read("ProductNewVersion", "General Settings");
-                if (ProductInfo.ProductType != Types.RegularHost)
+                if (ProductInfo.SetupType != SetupTypeEnum.RegularHost)
                 {
                     strProductNewVersion = (strProductNewVersion + " (" + ConfigurationIniFile.GetInstance.Read("ProductVersion", "General Settings") + ")");
                 }

@@ -1545,7 +1545,7 @@ namespace GalviRio
 
                 // Describes this machine, using HostOS 1, to the rename window. Its name and
                 // version come from the configuration files.
-                Model.RemoteHostModel connectedHostInfo = new Model.RemoteHostModel(false);
+                RemoteHostModel connectedHostInfo = new RemoteHostModel(false);
                 connectedHostInfo.HostName = ConfigurationIniFileForUnicode.GetInstance.ReadUnicodeData("Host Description", "RegSettings");
                 connectedHostInfo.Version = ConfigurationIniFile.GetInstance.Read("ProductVersion", "General Settings");
                 connectedHostInfo.HostOS = 1;
@@ -1576,7 +1576,7 @@ namespace GalviRio
                     return;
                 }
 
-                Model.RemoteHostModel connectedHostInfo = new Model.RemoteHostModel(false);
+                RemoteHostModel connectedHostInfo = new RemoteHostModel(false);
                 connectedHostInfo.HostName = ConfigurationIniFileForUnicode.GetInstance.ReadUnicodeData("Host Description", "RegSettings");
                 connectedHostInfo.Version = ConfigurationIniFile.GetInstance.Read("ProductVersion", "General Settings");
                 connectedHostInfo.HostOS = 1;

@@ -1,5 +1,3 @@
-using RemotePCInterface.Communication;
-using RemotePCInterface.DataStructures;
 using System.Collections.Generic;
 
 namespace GalviRio
@@ -15,6 +13,8 @@ namespace GalviRio
         public HashSet<OSFilter> osFilters = new HashSet<OSFilter>();
         public HashSet<DeviceFilter> deviceFilters = new HashSet<DeviceFilter>();
         public HashSet<string> groupFilters = new HashSet<string>();
+        /// <summary>The single status filter of the main window's search.</summary>
+        public ComputerFilter filter = ComputerFilter.Default;
 
         /// <summary>
         /// Checks if the search filter will have no effect and show all devices connected.

@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using GalviRio.Customization;
 using GalviRio.Listing;
 using GalviRio.Properties;
 using System;
@@ -22,8 +21,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static GalviRio.APIFunctions;
-using static GalviRio.InAppUpgradeHelper;
 
 namespace GalviRio
 {
@@ -69,12 +66,12 @@ namespace GalviRio
             {
                 // The scheduler view builds its group list from resource and scheduler pairs
                 // instead of from team groups.
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
                     return SchedulerGroupsList;
                 }
 
-                var groupsList = CalvaBexMainUI.GetInstance.GroupsList;
+                var groupsList = RemotePCMainUI.GetInstance.GroupsList;
                 if (groupsList == null)
                 {
                     return new List<GroupModel>();
@@ -89,9 +86,9 @@ namespace GalviRio
 
                 // A SubUser who is not a GroupUser only sees groups that have at least one host in
                 // CompleteHostList. A null host list yields no groups at all.
-                if (CalvaBexMainUI.GetInstance.ObjUt.SubUser && !CalvaBexMainUI.GetInstance.ObjUt.GroupUser)
+                if (RemotePCMainUI.GetInstance.ObjUt.SubUser && !RemotePCMainUI.GetInstance.ObjUt.GroupUser)
                 {
-                    var groupInfosWithHosts = new HashSet<string>(CalvaBexMainUI.GetInstance.CompleteHostList?.Select(x => x.GroupInfo) ?? Enumerable.Empty<string>());
+                    var groupInfosWithHosts = new HashSet<string>(RemotePCMainUI.GetInstance.CompleteHostList?.Select(x => x.GroupInfo) ?? Enumerable.Empty<string>());
                     deDuplicatedGroups = deDuplicatedGroups.Where(x => groupInfosWithHosts.Contains(x.TeamId)).ToList();
                 }
 
@@ -101,14 +98,14 @@ namespace GalviRio
                     // The group with TeamId "-1" is dropped for GroupUser and for the
                     // empty-default case. For User accounts it is renamed to the singular or
                     // plural resource string.
-                    if (CalvaBexMainUI.GetInstance.ObjUt.GroupUser || CalvaBexMainUI.GetInstance.IsEmptyDefaultWithNoGroups())
+                    if (RemotePCMainUI.GetInstance.ObjUt.GroupUser || RemotePCMainUI.GetInstance.IsEmptyDefaultWithNoGroups())
                     {
                         deDuplicatedGroups.Remove(myComputersGroup);
                         myComputersGroup = null;
                     }
-                    else if (CalvaBexMainUI.GetInstance.ObjUt.User)
+                    else if (RemotePCMainUI.GetInstance.ObjUt.User)
                     {
-                        myComputersGroup.TeamName = CalvaBexMainUI.GetInstance.IsMyComputerGroup() ?
+                        myComputersGroup.TeamName = RemotePCMainUI.GetInstance.IsMyComputerGroup() ?
                             $"{GalviRio.Properties.strings.String_MyComputer}" : $"{GalviRio.Properties.strings.String_MyComputers}";
                     }
                 }
@@ -116,7 +113,7 @@ namespace GalviRio
                 var unassignedComputersGroup = deDuplicatedGroups.FirstOrDefault(x => x.TeamId == "-3");
                 // The "-3" group is shown only while some host carries that GroupInfo. A null host
                 // list counts as none.
-                if (unassignedComputersGroup != null && !(CalvaBexMainUI.GetInstance.CompleteHostList?.Any(x => x.GroupInfo == "-3") ?? false))
+                if (unassignedComputersGroup != null && !(RemotePCMainUI.GetInstance.CompleteHostList?.Any(x => x.GroupInfo == "-3") ?? false))
                 {
                     deDuplicatedGroups.Remove(unassignedComputersGroup);
                 }
@@ -136,7 +133,7 @@ namespace GalviRio
         {
             get
             {
-                var resourceGroups = CalvaBexMainUI.GetInstance.ResourceSchedulerGroupList;
+                var resourceGroups = RemotePCMainUI.GetInstance.ResourceSchedulerGroupList;
                 if (resourceGroups == null)
                 {
                     return new List<GroupModel>();
@@ -144,7 +141,7 @@ namespace GalviRio
 
                 // The key is ResourceUid + "_" + SchedulerUid, for example "r1_s2". Only pairs
                 // that have hosts are kept, de-duplicated by keeping the last entry.
-                var resourceSchedulerKeysWithHosts = new HashSet<string>(CalvaBexMainUI.GetInstance.CompleteHostListScheduler?.Select(x => x.ResourceUid + "_" + x.SchedulerUid) ?? Enumerable.Empty<string>());
+                var resourceSchedulerKeysWithHosts = new HashSet<string>(RemotePCMainUI.GetInstance.CompleteHostListScheduler?.Select(x => x.ResourceUid + "_" + x.SchedulerUid) ?? Enumerable.Empty<string>());
                 var deDuplicatedGroups = (resourceGroups
                         .GroupBy(item => item.resource_unique_id + "_" + item.scheduler_unique_id)
                         .Select(group => group.Last()))
@@ -280,7 +277,7 @@ namespace GalviRio
             try
             {
                 if (!InternetConnectivityMonitor.GetInstance.ShowNetWorkErrorWindow()) return;
-                CalvaBexMainUI.GetInstance.DisplayUserControl(UserControlTypes.ConnectAttendedUser, null);
+                RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.ConnectAttendedUser, null);
             }
             catch (Exception ex)
             {
@@ -293,12 +290,12 @@ namespace GalviRio
             try
             {
                 if (!InternetConnectivityMonitor.GetInstance.ShowNetWorkErrorWindow()) return;
-                var invite_UserWindow = new InviteUser() { Owner = CalvaBexMainUI.GetInstance };
+                var invite_UserWindow = new InviteUser() { Owner = RemotePCMainUI.GetInstance };
                 invite_UserWindow.ShowDialogExtention();
             }
             catch (Exception ex)
             {
-                CalvaBexMainUI.GetInstance.Opacity = 1;
+                RemotePCMainUI.GetInstance.Opacity = 1;
                 Log.WriteLogFile("UpperGrid : Exception @ Invite_User_Click [" + ex.ToString() + "]");
             }
         }
@@ -336,9 +333,9 @@ namespace GalviRio
                 if (ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "false") return;
                 Log.WriteLogFile("UpperGrid : search : " + Searchtext);
 
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
-                    if (String.IsNullOrEmpty(Searchtext) && CalvaBexMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
+                    if (String.IsNullOrEmpty(Searchtext) && RemotePCMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
                     {
                         IsScheduleListingDeafultState = true;
                     }
@@ -349,7 +346,7 @@ namespace GalviRio
                 }
                 else
                 {
-                    if (String.IsNullOrEmpty(Searchtext) && CalvaBexMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
+                    if (String.IsNullOrEmpty(Searchtext) && RemotePCMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
                     {
                         IsListingDeafultState = true;
                     }
@@ -362,7 +359,7 @@ namespace GalviRio
                 // The search thread replaces any previous search thread stored in SearchThread.
                 DebounceTimer.Debounce(100, parm =>
                 {
-                    ThreadFunctions.CreateThread(ProcessSearchInThread, ref CalvaBexMainUI.GetInstance.objListOfThreads.SearchThread);
+                    ThreadFunctions.CreateThread(ProcessSearchInThread, ref RemotePCMainUI.GetInstance.objListOfThreads.SearchThread);
                 });
 
             }
@@ -710,19 +707,19 @@ namespace GalviRio
             out HashSet<DeviceFilter> deviceFilters,
             out HashSet<string> groupFilters)
         {
-            if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+            if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
             {
-                statusFilters = CalvaBexMainUI.GetInstance.SchedulerFilteredTypes ?? new HashSet<ComputerFilter>();
-                osFilters = CalvaBexMainUI.GetInstance.SchedulerOSFilteredTypes ?? new HashSet<OSFilter>();
-                deviceFilters = CalvaBexMainUI.GetInstance.SchedulerDeviceFilteredTypes ?? new HashSet<DeviceFilter>();
-                groupFilters = CalvaBexMainUI.GetInstance.SchedulerGroupFilteredTypes ?? new HashSet<string>();
+                statusFilters = RemotePCMainUI.GetInstance.SchedulerFilteredTypes ?? new HashSet<ComputerFilter>();
+                osFilters = RemotePCMainUI.GetInstance.SchedulerOSFilteredTypes ?? new HashSet<OSFilter>();
+                deviceFilters = RemotePCMainUI.GetInstance.SchedulerDeviceFilteredTypes ?? new HashSet<DeviceFilter>();
+                groupFilters = RemotePCMainUI.GetInstance.SchedulerGroupFilteredTypes ?? new HashSet<string>();
             }
             else
             {
-                statusFilters = CalvaBexMainUI.GetInstance.FilteredTypes ?? new HashSet<ComputerFilter>();
-                osFilters = CalvaBexMainUI.GetInstance.OSFilteredTypes ?? new HashSet<OSFilter>();
-                deviceFilters = CalvaBexMainUI.GetInstance.DeviceFilteredTypes ?? new HashSet<DeviceFilter>();
-                groupFilters = CalvaBexMainUI.GetInstance.GroupFilteredTypes ?? new HashSet<string>();
+                statusFilters = RemotePCMainUI.GetInstance.FilteredTypes ?? new HashSet<ComputerFilter>();
+                osFilters = RemotePCMainUI.GetInstance.OSFilteredTypes ?? new HashSet<OSFilter>();
+                deviceFilters = RemotePCMainUI.GetInstance.DeviceFilteredTypes ?? new HashSet<DeviceFilter>();
+                groupFilters = RemotePCMainUI.GetInstance.GroupFilteredTypes ?? new HashSet<string>();
             }
         }
 
@@ -1042,7 +1039,7 @@ namespace GalviRio
                 bool wasSelected = SelectedGroupFilters.Remove(teamId);
 
                 // Remove from global filter state
-                bool wasInGlobalFilter = CalvaBexMainUI.GetInstance.GroupFilteredTypes?.Remove(teamId) ?? false;
+                bool wasInGlobalFilter = RemotePCMainUI.GetInstance.GroupFilteredTypes?.Remove(teamId) ?? false;
 
                 // Remove the group from the cached groups list
                 var groupToRemove = _cachedGroupsListWithSelection?.FirstOrDefault(x => x.TeamId == teamId);
@@ -1080,12 +1077,12 @@ namespace GalviRio
 
                     // Re-apply filter state and refresh view once.
                     UpdateFilterUIList(
-                        CalvaBexMainUI.GetInstance.FilteredTypes,
-                        CalvaBexMainUI.GetInstance.OSFilteredTypes,
-                        CalvaBexMainUI.GetInstance.DeviceFilteredTypes,
-                        CalvaBexMainUI.GetInstance.GroupFilteredTypes);
+                        RemotePCMainUI.GetInstance.FilteredTypes,
+                        RemotePCMainUI.GetInstance.OSFilteredTypes,
+                        RemotePCMainUI.GetInstance.DeviceFilteredTypes,
+                        RemotePCMainUI.GetInstance.GroupFilteredTypes);
 
-                    if (CalvaBexMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter() && string.IsNullOrEmpty(Searchtext))
+                    if (RemotePCMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter() && string.IsNullOrEmpty(Searchtext))
                     {
                         IsFilterApplied = false;
                     }
@@ -1160,14 +1157,14 @@ namespace GalviRio
         /// </summary>
         private void CaptureCurrentExpandedGroupsAsDefaultState()
         {
-            if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+            if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
             {
-                if (CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler != null)
+                if (RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler != null)
                 {
                     // The expanded groups are merged into the stored default set, and collapsed
                     // ones are taken out. Groups that are not in the current list keep whatever
                     // state they had stored.
-                    foreach (var item in CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler)
+                    foreach (var item in RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler)
                     {
                         if (item.IsGroupExpanded)
                             ExpandedScheduleGroupsDuringDefaultState.Add(item.ResourceSchedulerUid);
@@ -1179,9 +1176,9 @@ namespace GalviRio
             }
             else
             {
-                if (CalvaBexMainUI.GetInstance.RemoteHostObsColData != null)
+                if (RemotePCMainUI.GetInstance.RemoteHostObsColData != null)
                 {
-                    foreach (var item in CalvaBexMainUI.GetInstance.RemoteHostObsColData)
+                    foreach (var item in RemotePCMainUI.GetInstance.RemoteHostObsColData)
                     {
                         if (item.IsGroupExpanded)
                             ExpandedGroupsDuringDefaultState.Add(item.GroupInfo);
@@ -1304,19 +1301,19 @@ namespace GalviRio
             try
             {
                 bool isGroupsInExpandedState = false;
-                if (!CalvaBexMainUI.GetInstance.ObjUt.User)
+                if (!RemotePCMainUI.GetInstance.ObjUt.User)
                 {
-                    if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                    if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                     {
                         // For users with ObjUt.User set, IsGroupsExists is not recomputed here and
                         // keeps its last value.
-                        IsGroupsExists = (CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler?.Count > 0);
-                        isGroupsInExpandedState = CalvaBexMainUI.GetInstance.IsSchedulerGroupsInExpandedState();
+                        IsGroupsExists = (RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler?.Count > 0);
+                        isGroupsInExpandedState = RemotePCMainUI.GetInstance.IsSchedulerGroupsInExpandedState();
                     }
                     else
                     {
-                        IsGroupsExists = (CalvaBexMainUI.GetInstance.RemoteHostObsColData?.Count > 0);
-                        isGroupsInExpandedState = CalvaBexMainUI.GetInstance.IsGroupsInExpandedState();
+                        IsGroupsExists = (RemotePCMainUI.GetInstance.RemoteHostObsColData?.Count > 0);
+                        isGroupsInExpandedState = RemotePCMainUI.GetInstance.IsGroupsInExpandedState();
                     }
                 }
                 if (IsGroupsExists)
@@ -1411,14 +1408,14 @@ namespace GalviRio
             // The Filter dot is taken from the filter sets of the listing being switched to. The
             // two listings keep their filters separately.
             IsFilterApplied = isSchedulerListing
-                ? (CalvaBexMainUI.GetInstance.SchedulerFilteredTypes?.Count > 0 ||
-                   CalvaBexMainUI.GetInstance.SchedulerOSFilteredTypes?.Count > 0 ||
-                   CalvaBexMainUI.GetInstance.SchedulerDeviceFilteredTypes?.Count > 0 ||
-                   CalvaBexMainUI.GetInstance.SchedulerGroupFilteredTypes?.Count > 0)
-                : (CalvaBexMainUI.GetInstance.FilteredTypes?.Count > 0 ||
-                   CalvaBexMainUI.GetInstance.OSFilteredTypes?.Count > 0 ||
-                   CalvaBexMainUI.GetInstance.DeviceFilteredTypes?.Count > 0 ||
-                   CalvaBexMainUI.GetInstance.GroupFilteredTypes?.Count > 0);
+                ? (RemotePCMainUI.GetInstance.SchedulerFilteredTypes?.Count > 0 ||
+                   RemotePCMainUI.GetInstance.SchedulerOSFilteredTypes?.Count > 0 ||
+                   RemotePCMainUI.GetInstance.SchedulerDeviceFilteredTypes?.Count > 0 ||
+                   RemotePCMainUI.GetInstance.SchedulerGroupFilteredTypes?.Count > 0)
+                : (RemotePCMainUI.GetInstance.FilteredTypes?.Count > 0 ||
+                   RemotePCMainUI.GetInstance.OSFilteredTypes?.Count > 0 ||
+                   RemotePCMainUI.GetInstance.DeviceFilteredTypes?.Count > 0 ||
+                   RemotePCMainUI.GetInstance.GroupFilteredTypes?.Count > 0);
         }
 
 
@@ -1442,11 +1439,11 @@ namespace GalviRio
             {
                 // This runs on a worker thread. The search text is published to the main UI before
                 // the groups are mapped, so the mapping uses the new text.
-                CalvaBexMainUI.GetInstance.SearchText = Searchtext;
+                RemotePCMainUI.GetInstance.SearchText = Searchtext;
                 Log.WriteLogFile("UpperGrid : Run Search : " + Searchtext);
                 // A search or a non-default filter expands every matched group, so the hits are
                 // not hidden inside collapsed groups.
-                bool isExpandGroups = !String.IsNullOrEmpty(Searchtext) || !CalvaBexMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter();
+                bool isExpandGroups = !String.IsNullOrEmpty(Searchtext) || !RemotePCMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter();
                 MapElementsAndExpandGroups(isExpandGroups);
             }
             catch (ThreadAbortException)
@@ -1468,29 +1465,29 @@ namespace GalviRio
         {
             try
             {
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
-                    CalvaBexMainUI.GetInstance.SchedulerFilteredTypes = filterTypes ?? new HashSet<ComputerFilter>();
-                    CalvaBexMainUI.GetInstance.SchedulerOSFilteredTypes = osFilterTypes ?? new HashSet<OSFilter>();
-                    CalvaBexMainUI.GetInstance.SchedulerDeviceFilteredTypes = deviceFilterTypes ?? new HashSet<DeviceFilter>();
-                    CalvaBexMainUI.GetInstance.SchedulerGroupFilteredTypes = groupFilterTypes ?? new HashSet<string>();
+                    RemotePCMainUI.GetInstance.SchedulerFilteredTypes = filterTypes ?? new HashSet<ComputerFilter>();
+                    RemotePCMainUI.GetInstance.SchedulerOSFilteredTypes = osFilterTypes ?? new HashSet<OSFilter>();
+                    RemotePCMainUI.GetInstance.SchedulerDeviceFilteredTypes = deviceFilterTypes ?? new HashSet<DeviceFilter>();
+                    RemotePCMainUI.GetInstance.SchedulerGroupFilteredTypes = groupFilterTypes ?? new HashSet<string>();
                 }
                 else
                 {
-                    CalvaBexMainUI.GetInstance.FilteredTypes = filterTypes ?? new HashSet<ComputerFilter>();
-                    CalvaBexMainUI.GetInstance.OSFilteredTypes = osFilterTypes ?? new HashSet<OSFilter>();
-                    CalvaBexMainUI.GetInstance.DeviceFilteredTypes = deviceFilterTypes ?? new HashSet<DeviceFilter>();
-                    CalvaBexMainUI.GetInstance.GroupFilteredTypes = groupFilterTypes ?? new HashSet<string>();
+                    RemotePCMainUI.GetInstance.FilteredTypes = filterTypes ?? new HashSet<ComputerFilter>();
+                    RemotePCMainUI.GetInstance.OSFilteredTypes = osFilterTypes ?? new HashSet<OSFilter>();
+                    RemotePCMainUI.GetInstance.DeviceFilteredTypes = deviceFilterTypes ?? new HashSet<DeviceFilter>();
+                    RemotePCMainUI.GetInstance.GroupFilteredTypes = groupFilterTypes ?? new HashSet<string>();
                 }
 
                 // Launch filter thread
-                try { if (CalvaBexMainUI.GetInstance.FilterThread != null && CalvaBexMainUI.GetInstance.FilterThread.IsAlive) CalvaBexMainUI.GetInstance.FilterThread.Abort(); }
+                try { if (RemotePCMainUI.GetInstance.FilterThread != null && RemotePCMainUI.GetInstance.FilterThread.IsAlive) RemotePCMainUI.GetInstance.FilterThread.Abort(); }
                 catch (Exception) { }
                 // Create the thread and provide the thread procedure
-                CalvaBexMainUI.GetInstance.FilterThread = new Thread(() => { ProccessFilterInThread(); });
+                RemotePCMainUI.GetInstance.FilterThread = new Thread(() => { ProccessFilterInThread(); });
                 // Start the thread
-                CalvaBexMainUI.GetInstance.FilterThread.SetApartmentState(ApartmentState.STA);
-                CalvaBexMainUI.GetInstance.FilterThread.Start();
+                RemotePCMainUI.GetInstance.FilterThread.SetApartmentState(ApartmentState.STA);
+                RemotePCMainUI.GetInstance.FilterThread.Start();
             }
             catch (Exception ex)
             {
@@ -1504,10 +1501,10 @@ namespace GalviRio
             {
                 // Groups are expanded whenever the view is not the default one: a filter is
                 // active, a search is active, or both.
-                bool isExpandGroups = !(CalvaBexMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter() && String.IsNullOrEmpty(Searchtext));
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                bool isExpandGroups = !(RemotePCMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter() && String.IsNullOrEmpty(Searchtext));
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
-                    if (String.IsNullOrEmpty(Searchtext) && CalvaBexMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
+                    if (String.IsNullOrEmpty(Searchtext) && RemotePCMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
                     {
                         IsScheduleListingDeafultState = true;
                     }
@@ -1518,7 +1515,7 @@ namespace GalviRio
                 }
                 else
                 {
-                    if (String.IsNullOrEmpty(Searchtext) && CalvaBexMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
+                    if (String.IsNullOrEmpty(Searchtext) && RemotePCMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
                     {
                         IsListingDeafultState = true;
                     }
@@ -1546,8 +1543,8 @@ namespace GalviRio
             {
                 // The host selection is cleared before the collection is replaced, so no selection
                 // points at items that are no longer shown.
-                CalvaBexMainUI.GetInstance.DeselectAllHostItems();
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                RemotePCMainUI.GetInstance.DeselectAllHostItems();
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
                     var mapppedGroups = SchedulerMappingElements.GetInstance.MapComputersToResourceSchedulerGroup();
                     if (isExpandGroups)
@@ -1573,8 +1570,8 @@ namespace GalviRio
                         // A new ObservableCollection is assigned on the UI thread instead of
                         // editing the existing one. The worker threads never touch the bound
                         // collection while it is being edited.
-                        CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler = new ObservableCollection<RemoteHostModel>(mapppedGroups);
-                        CalvaBexMainUI.GetInstance.UpdateUIView();
+                        RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler = new ObservableCollection<RemoteHostModel>(mapppedGroups);
+                        RemotePCMainUI.GetInstance.UpdateUIView();
                         UpdateMoreOptions();
                         UpdateExpandCollapseBtn();
                     });
@@ -1600,8 +1597,8 @@ namespace GalviRio
                     // Ensure UI thread execution
                     Application.Current?.Dispatcher.Invoke(() =>
                     {
-                        CalvaBexMainUI.GetInstance.RemoteHostObsColData = new ObservableCollection<RemoteHostModel>(mapppedGroups);
-                        CalvaBexMainUI.GetInstance.UpdateUIView();
+                        RemotePCMainUI.GetInstance.RemoteHostObsColData = new ObservableCollection<RemoteHostModel>(mapppedGroups);
+                        RemotePCMainUI.GetInstance.UpdateUIView();
                         UpdateMoreOptions();
                         UpdateExpandCollapseBtn();
                     });
@@ -1619,9 +1616,9 @@ namespace GalviRio
             // state. Later searches would otherwise overwrite it with the all-expanded view.
             if (IsListingDeafultState)
             {
-                if (CalvaBexMainUI.GetInstance.RemoteHostObsColData != null)
+                if (RemotePCMainUI.GetInstance.RemoteHostObsColData != null)
                 {
-                    ExpandedGroupsDuringDefaultState = new HashSet<string>(CalvaBexMainUI.GetInstance.RemoteHostObsColData.Where(x => x.IsGroupExpanded).Select(y => y.GroupInfo));
+                    ExpandedGroupsDuringDefaultState = new HashSet<string>(RemotePCMainUI.GetInstance.RemoteHostObsColData.Where(x => x.IsGroupExpanded).Select(y => y.GroupInfo));
                 }
                 else
                 {
@@ -1636,9 +1633,9 @@ namespace GalviRio
         {
             if (IsScheduleListingDeafultState)
             {
-                if (CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler != null)
+                if (RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler != null)
                 {
-                    ExpandedScheduleGroupsDuringDefaultState = new HashSet<string>(CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler?.Where(x => x.IsGroupExpanded)?.Select(y => y.ResourceSchedulerUid));
+                    ExpandedScheduleGroupsDuringDefaultState = new HashSet<string>(RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler?.Where(x => x.IsGroupExpanded)?.Select(y => y.ResourceSchedulerUid));
                 }
                 else
                 {
@@ -1652,15 +1649,15 @@ namespace GalviRio
         {
             try
             {
-                if (CalvaBexMainUI.GetInstance.RemoteToScheduleSwitchThread != null && CalvaBexMainUI.GetInstance.RemoteToScheduleSwitchThread.IsAlive) 
-                    CalvaBexMainUI.GetInstance.RemoteToScheduleSwitchThread.Abort();
+                if (RemotePCMainUI.GetInstance.RemoteToScheduleSwitchThread != null && RemotePCMainUI.GetInstance.RemoteToScheduleSwitchThread.IsAlive) 
+                    RemotePCMainUI.GetInstance.RemoteToScheduleSwitchThread.Abort();
             }
             catch (Exception) { }
             // Create the thread and provide the thread procedure
-            CalvaBexMainUI.GetInstance.RemoteToScheduleSwitchThread = new Thread(() => { RegularToScheduleSwitchThread(isSwitchToRemote); });
+            RemotePCMainUI.GetInstance.RemoteToScheduleSwitchThread = new Thread(() => { RegularToScheduleSwitchThread(isSwitchToRemote); });
             // Start the thread
-            CalvaBexMainUI.GetInstance.RemoteToScheduleSwitchThread.SetApartmentState(ApartmentState.STA);
-            CalvaBexMainUI.GetInstance.RemoteToScheduleSwitchThread.Start();
+            RemotePCMainUI.GetInstance.RemoteToScheduleSwitchThread.SetApartmentState(ApartmentState.STA);
+            RemotePCMainUI.GetInstance.RemoteToScheduleSwitchThread.Start();
         }
 
         private void RegularToScheduleSwitchThread(bool isSwitchToRemote)
@@ -1677,15 +1674,15 @@ namespace GalviRio
                     bool isExpandGroups = false;
                     bool isRetainsExpandGroups = false;
 
-                    CalvaBexMainUI.GetInstance.IsSchedulerUIVisible = false;
+                    RemotePCMainUI.GetInstance.IsSchedulerUIVisible = false;
 
                     // Unchanged filters and search since the last switch means the previous
                     // expansion is kept instead of expanding all. Both branches return to the
                     // default state when there is no search and no filter. Only the regular
                     // listing's sets are compared, in both directions.
-                    if (PreviousFilter.SetEquals(CalvaBexMainUI.GetInstance.FilteredTypes) && PreviousOSFilters.SetEquals(CalvaBexMainUI.GetInstance.OSFilteredTypes) && PreviousDeviceFilters.SetEquals(CalvaBexMainUI.GetInstance.DeviceFilteredTypes) && PreviousGroupFilters.SetEquals(CalvaBexMainUI.GetInstance.GroupFilteredTypes) && PreviousSearch == CalvaBexMainUI.GetInstance.SearchText)
+                    if (PreviousFilter.SetEquals(RemotePCMainUI.GetInstance.FilteredTypes) && PreviousOSFilters.SetEquals(RemotePCMainUI.GetInstance.OSFilteredTypes) && PreviousDeviceFilters.SetEquals(RemotePCMainUI.GetInstance.DeviceFilteredTypes) && PreviousGroupFilters.SetEquals(RemotePCMainUI.GetInstance.GroupFilteredTypes) && PreviousSearch == RemotePCMainUI.GetInstance.SearchText)
                     {
-                        if (String.IsNullOrEmpty(CalvaBexMainUI.GetInstance.SearchText) && CalvaBexMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
+                        if (String.IsNullOrEmpty(RemotePCMainUI.GetInstance.SearchText) && RemotePCMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
                         {
                             IsListingDeafultState = true;
                         }
@@ -1696,7 +1693,7 @@ namespace GalviRio
                     }
                     else
                     {
-                        if (String.IsNullOrEmpty(CalvaBexMainUI.GetInstance.SearchText) && CalvaBexMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
+                        if (String.IsNullOrEmpty(RemotePCMainUI.GetInstance.SearchText) && RemotePCMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
                         {
                             IsListingDeafultState = true;
                         }
@@ -1709,16 +1706,16 @@ namespace GalviRio
                     // Copies of the current filters are taken as the baseline for the next switch.
                     // SetEquals above needs these sets to be non-null, which the copies here
                     // guarantee.
-                    PreviousFilter = new HashSet<ComputerFilter>(CalvaBexMainUI.GetInstance.FilteredTypes);
-                    PreviousOSFilters = new HashSet<OSFilter>(CalvaBexMainUI.GetInstance.OSFilteredTypes);
-                    PreviousDeviceFilters = new HashSet<DeviceFilter>(CalvaBexMainUI.GetInstance.DeviceFilteredTypes);
-                    PreviousGroupFilters = new HashSet<string>(CalvaBexMainUI.GetInstance.GroupFilteredTypes);
-                    PreviousSearch = CalvaBexMainUI.GetInstance.SearchText;
+                    PreviousFilter = new HashSet<ComputerFilter>(RemotePCMainUI.GetInstance.FilteredTypes);
+                    PreviousOSFilters = new HashSet<OSFilter>(RemotePCMainUI.GetInstance.OSFilteredTypes);
+                    PreviousDeviceFilters = new HashSet<DeviceFilter>(RemotePCMainUI.GetInstance.DeviceFilteredTypes);
+                    PreviousGroupFilters = new HashSet<string>(RemotePCMainUI.GetInstance.GroupFilteredTypes);
+                    PreviousSearch = RemotePCMainUI.GetInstance.SearchText;
                     // The expanded scheduler groups are recorded for the retain case when
                     // switching back to the scheduler view.
-                    if (CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler != null)
+                    if (RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler != null)
                     {
-                        PrevioussExpandedScheduleGroups = new HashSet<string>(CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler.Where(x => x.IsGroupExpanded).Select(x => x.ResourceSchedulerUid));
+                        PrevioussExpandedScheduleGroups = new HashSet<string>(RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler.Where(x => x.IsGroupExpanded).Select(x => x.ResourceSchedulerUid));
                     }
 
                     SwitchMapElementsAndExpandGroups(isExpandGroups, isRetainsExpandGroups);
@@ -1729,11 +1726,11 @@ namespace GalviRio
                     bool isExpandGroups = false;
                     bool isRetainsExpandGroups = false;
 
-                    CalvaBexMainUI.GetInstance.IsSchedulerUIVisible = true;
+                    RemotePCMainUI.GetInstance.IsSchedulerUIVisible = true;
 
-                    if (PreviousFilter.SetEquals(CalvaBexMainUI.GetInstance.FilteredTypes) && PreviousOSFilters.SetEquals(CalvaBexMainUI.GetInstance.OSFilteredTypes) && PreviousDeviceFilters.SetEquals(CalvaBexMainUI.GetInstance.DeviceFilteredTypes) && PreviousGroupFilters.SetEquals(CalvaBexMainUI.GetInstance.GroupFilteredTypes) && PreviousSearch == CalvaBexMainUI.GetInstance.SearchText)
+                    if (PreviousFilter.SetEquals(RemotePCMainUI.GetInstance.FilteredTypes) && PreviousOSFilters.SetEquals(RemotePCMainUI.GetInstance.OSFilteredTypes) && PreviousDeviceFilters.SetEquals(RemotePCMainUI.GetInstance.DeviceFilteredTypes) && PreviousGroupFilters.SetEquals(RemotePCMainUI.GetInstance.GroupFilteredTypes) && PreviousSearch == RemotePCMainUI.GetInstance.SearchText)
                     {
-                        if (String.IsNullOrEmpty(CalvaBexMainUI.GetInstance.SearchText) && CalvaBexMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
+                        if (String.IsNullOrEmpty(RemotePCMainUI.GetInstance.SearchText) && RemotePCMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
                         {
                             IsScheduleListingDeafultState = true;
                         }
@@ -1744,7 +1741,7 @@ namespace GalviRio
                     }
                     else
                     {
-                        if (String.IsNullOrEmpty(CalvaBexMainUI.GetInstance.SearchText) && CalvaBexMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
+                        if (String.IsNullOrEmpty(RemotePCMainUI.GetInstance.SearchText) && RemotePCMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter())
                         {
                             IsScheduleListingDeafultState = true;
                         }
@@ -1754,14 +1751,14 @@ namespace GalviRio
                         }
                     }
 
-                    PreviousFilter = new HashSet<ComputerFilter>(CalvaBexMainUI.GetInstance.FilteredTypes);
-                    PreviousOSFilters = new HashSet<OSFilter>(CalvaBexMainUI.GetInstance.OSFilteredTypes);
-                    PreviousDeviceFilters = new HashSet<DeviceFilter>(CalvaBexMainUI.GetInstance.DeviceFilteredTypes);
-                    PreviousGroupFilters = new HashSet<string>(CalvaBexMainUI.GetInstance.GroupFilteredTypes);
-                    PreviousSearch = CalvaBexMainUI.GetInstance.SearchText;
-                    if (CalvaBexMainUI.GetInstance.RemoteHostObsColData != null)
+                    PreviousFilter = new HashSet<ComputerFilter>(RemotePCMainUI.GetInstance.FilteredTypes);
+                    PreviousOSFilters = new HashSet<OSFilter>(RemotePCMainUI.GetInstance.OSFilteredTypes);
+                    PreviousDeviceFilters = new HashSet<DeviceFilter>(RemotePCMainUI.GetInstance.DeviceFilteredTypes);
+                    PreviousGroupFilters = new HashSet<string>(RemotePCMainUI.GetInstance.GroupFilteredTypes);
+                    PreviousSearch = RemotePCMainUI.GetInstance.SearchText;
+                    if (RemotePCMainUI.GetInstance.RemoteHostObsColData != null)
                     {
-                        PrevioussExpandedGroups = new HashSet<string>(CalvaBexMainUI.GetInstance.RemoteHostObsColData.Where(x => x.IsGroupExpanded).Select(x => x.GroupInfo));
+                        PrevioussExpandedGroups = new HashSet<string>(RemotePCMainUI.GetInstance.RemoteHostObsColData.Where(x => x.IsGroupExpanded).Select(x => x.GroupInfo));
                     }
 
                     SwitchMapElementsAndExpandGroups(isExpandGroups, isRetainsExpandGroups);
@@ -1777,8 +1774,8 @@ namespace GalviRio
         {
             try
             {
-                CalvaBexMainUI.GetInstance.DeselectAllHostItems();
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                RemotePCMainUI.GetInstance.DeselectAllHostItems();
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
                     var mapppedGroups = SchedulerMappingElements.GetInstance.MapComputersToResourceSchedulerGroup();
 
@@ -1827,8 +1824,8 @@ namespace GalviRio
                     // Ensure UI thread execution
                     Application.Current?.Dispatcher.Invoke(() =>
                     {
-                        CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler = new ObservableCollection<RemoteHostModel>(mapppedGroups);
-                        CalvaBexMainUI.GetInstance.UpdateUIView();
+                        RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler = new ObservableCollection<RemoteHostModel>(mapppedGroups);
+                        RemotePCMainUI.GetInstance.UpdateUIView();
                         UpdateMoreOptions();
                         UpdateExpandCollapseBtn();
                     });
@@ -1869,8 +1866,8 @@ namespace GalviRio
                     // Ensure UI thread execution
                     Application.Current?.Dispatcher.Invoke(() =>
                     {
-                        CalvaBexMainUI.GetInstance.RemoteHostObsColData = new ObservableCollection<RemoteHostModel>(mapppedGroups);
-                        CalvaBexMainUI.GetInstance.UpdateUIView();
+                        RemotePCMainUI.GetInstance.RemoteHostObsColData = new ObservableCollection<RemoteHostModel>(mapppedGroups);
+                        RemotePCMainUI.GetInstance.UpdateUIView();
                         UpdateMoreOptions();
                         UpdateExpandCollapseBtn();
                     });
@@ -1928,18 +1925,18 @@ namespace GalviRio
             {
                 bool isStartProcessEnabled = ConfigurationIniFile.GetInstance.Read("AccountStatus", "General Settings") == "S";
 
-                if (!CalvaBexMainUI.GetInstance.ObjUt.User)
+                if (!RemotePCMainUI.GetInstance.ObjUt.User)
                 {
                     // SuperAdmin, and SubAdmin users who are not GroupUser, get Create Group as
                     // well as Refresh. Everyone else reaches the later branches, where Create
                     // Group is hidden.
-                    if (CalvaBexMainUI.GetInstance.ObjUt.SuperAdmin || (CalvaBexMainUI.GetInstance.ObjUt.SubAdmin && !CalvaBexMainUI.GetInstance.ObjUt.GroupUser))
+                    if (RemotePCMainUI.GetInstance.ObjUt.SuperAdmin || (RemotePCMainUI.GetInstance.ObjUt.SubAdmin && !RemotePCMainUI.GetInstance.ObjUt.GroupUser))
                     {
                         var currentWindow = Window.GetWindow(this);
                         // 525 is the main window width at which the toolbar buttons are shown.
                         // Below that width, and when the window is not maximized, the actions move
                         // into the overflow menu.
-                        if ((CalvaBexMainUI.GetInstance.Width >= 525) || currentWindow.WindowState == WindowState.Maximized)
+                        if ((RemotePCMainUI.GetInstance.Width >= 525) || currentWindow.WindowState == WindowState.Maximized)
                         {
                             if (GroupCountCheck())
                             {
@@ -1971,10 +1968,10 @@ namespace GalviRio
                 }
                 // This branch is for non-User roles without Create Group rights when groups exist.
                 // The Expand/Collapse stack is shown, but the Create button is not.
-                if (!CalvaBexMainUI.GetInstance.ObjUt.User && GroupCountCheck())
+                if (!RemotePCMainUI.GetInstance.ObjUt.User && GroupCountCheck())
                 {
                     var currentWindow = Window.GetWindow(this);
-                    if ((CalvaBexMainUI.GetInstance.Width >= 525) || currentWindow.WindowState == WindowState.Maximized)
+                    if ((RemotePCMainUI.GetInstance.Width >= 525) || currentWindow.WindowState == WindowState.Maximized)
                     {
                         menuMoreOptions.Visibility = Visibility.Collapsed;
                         spButton.Visibility = Visibility.Visible;
@@ -1994,7 +1991,7 @@ namespace GalviRio
                 else
                 {
                     var currentWindow = Window.GetWindow(this);
-                    if ((CalvaBexMainUI.GetInstance.Width >= 525) || currentWindow.WindowState == WindowState.Maximized)
+                    if ((RemotePCMainUI.GetInstance.Width >= 525) || currentWindow.WindowState == WindowState.Maximized)
                     {
                         menuMoreOptions.Visibility = Visibility.Collapsed;
                         btnRefresh.Visibility = Visibility.Visible;
@@ -2019,14 +2016,14 @@ namespace GalviRio
 
         bool GroupCountCheck()
         {
-            if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+            if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
             {
-                if (CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler?.Count > 0)
+                if (RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler?.Count > 0)
                 {
                     return true;
                 }
             }
-            else if (CalvaBexMainUI.GetInstance.RemoteHostObsColData?.Count > 0)
+            else if (RemotePCMainUI.GetInstance.RemoteHostObsColData?.Count > 0)
             {
                 return true;
             }
@@ -2057,7 +2054,7 @@ namespace GalviRio
                             _lastRefreshTime = DateTime.Now;
                             Log.WriteLogFile("MoreOptionsOperation, Refreshing the list");
 
-                            CalvaBexMainUI.GetInstance.RefreshList();
+                            RemotePCMainUI.GetInstance.RefreshList();
                         }
                         catch (Exception ex)
                         {
@@ -2070,8 +2067,8 @@ namespace GalviRio
                             // The return exits MoreOptionsOperation directly. That is equivalent
                             // to break here, because nothing follows the switch.
                             if (!InternetConnectivityMonitor.GetInstance.ShowNetWorkErrorWindow()) return;
-                            if (CalvaBexMainUI.GetInstance.IsAccountNeedsToUpgrade(true)) return;
-                            CalvaBexMainUI.GetInstance.GroupContextMenuOperationCommand(ContextMenuGroupOperation.CreateGroup);
+                            if (RemotePCMainUI.GetInstance.IsAccountNeedsToUpgrade(true)) return;
+                            RemotePCMainUI.GetInstance.GroupContextMenuOperationCommand(ContextMenuGroupOperation.CreateGroup);
                         }
                         catch (Exception ex)
                         {
@@ -2085,7 +2082,7 @@ namespace GalviRio
                         break;
                     case MoreOptions.ShareMyDesktop:
                         if (!InternetConnectivityMonitor.GetInstance.ShowNetWorkErrorWindow()) return;
-                        CalvaBexMainUI.GetInstance.OpenShareMyDesktopWindow();
+                        RemotePCMainUI.GetInstance.OpenShareMyDesktopWindow();
                         break;
                     case MoreOptions.Collapse:
                         {
@@ -2104,16 +2101,16 @@ namespace GalviRio
         {
             try
             {
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
                     // ToList takes a snapshot of the collection, so setting IsGroupExpanded does
                     // not iterate the live bound collection. The buttons are switched regardless
                     // of whether any groups existed.
-                    CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler?.ToList()?.ForEach(x => x.IsGroupExpanded = false);
+                    RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler?.ToList()?.ForEach(x => x.IsGroupExpanded = false);
                 }
                 else
                 {
-                    CalvaBexMainUI.GetInstance.RemoteHostObsColData?.ToList()?.ForEach(x => x.IsGroupExpanded = false);
+                    RemotePCMainUI.GetInstance.RemoteHostObsColData?.ToList()?.ForEach(x => x.IsGroupExpanded = false);
                 }
                 BtnExpand.Visibility = Visibility.Visible;
                 BtnCollapse.Visibility = Visibility.Collapsed;
@@ -2128,13 +2125,13 @@ namespace GalviRio
         {
             try
             {
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
-                    CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler?.ToList()?.ForEach(x => x.IsGroupExpanded = true);
+                    RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler?.ToList()?.ForEach(x => x.IsGroupExpanded = true);
                 }
                 else
                 {
-                    CalvaBexMainUI.GetInstance.RemoteHostObsColData?.ToList()?.ForEach(x => x.IsGroupExpanded = true);
+                    RemotePCMainUI.GetInstance.RemoteHostObsColData?.ToList()?.ForEach(x => x.IsGroupExpanded = true);
                 }
                 BtnExpand.Visibility = Visibility.Collapsed;
                 BtnCollapse.Visibility = Visibility.Visible;
@@ -2148,17 +2145,17 @@ namespace GalviRio
         public void UpdateExpandCollapseBtn()
         {
             bool isGroupsInExpandedState = false;
-            if (!CalvaBexMainUI.GetInstance.ObjUt.User)
+            if (!RemotePCMainUI.GetInstance.ObjUt.User)
             {
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
-                    IsGroupsExists = (CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler?.Count > 0);
-                    isGroupsInExpandedState = CalvaBexMainUI.GetInstance.IsSchedulerGroupsInExpandedState();
+                    IsGroupsExists = (RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler?.Count > 0);
+                    isGroupsInExpandedState = RemotePCMainUI.GetInstance.IsSchedulerGroupsInExpandedState();
                 }
                 else
                 {
-                    IsGroupsExists = (CalvaBexMainUI.GetInstance.RemoteHostObsColData?.Count > 0);
-                    isGroupsInExpandedState = CalvaBexMainUI.GetInstance.IsGroupsInExpandedState();
+                    IsGroupsExists = (RemotePCMainUI.GetInstance.RemoteHostObsColData?.Count > 0);
+                    isGroupsInExpandedState = RemotePCMainUI.GetInstance.IsGroupsInExpandedState();
                 }
             }
             // When there are no groups, both Expand and Collapse are hidden.
@@ -2202,7 +2199,7 @@ namespace GalviRio
             _isClearAllPending = false;
             // The reset always returns to the regular listing, with no filters, no search and no
             // saved expansion state.
-            CalvaBexMainUI.GetInstance.IsSchedulerUIVisible = false;
+            RemotePCMainUI.GetInstance.IsSchedulerUIVisible = false;
             ClearGroupFilterData();
         }
 
@@ -2255,7 +2252,7 @@ namespace GalviRio
             {
                 Application.Current?.Dispatcher.Invoke(() =>
                 {
-                    bool Isscehduleavailable = CalvaBexMainUI.GetInstance.IsScheduleAccessForUserEnabled();
+                    bool Isscehduleavailable = RemotePCMainUI.GetInstance.IsScheduleAccessForUserEnabled();
                     if (Isscehduleavailable)
                     {
                         menuAccessTypeOptions.Visibility = Visibility.Visible;

@@ -4,7 +4,7 @@ namespace GalviRio
     /// Plain settings holder with no logic; features stay off unless a value sets their flag to
     /// true.
     /// </summary>
-    public class PerformanceHostDeatils
+    public class PerformanceHostDetails
     {
         // performance parameters
         public string serverUrl { get; set; }
@@ -44,5 +44,6 @@ namespace GalviRio
         public bool useSSL { get; set; } = true;
         public string from_machine_id { get; set; }
         public string from_username { get; set; }
+        public string proxyIndex { get; set; }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.ObjectModel;
 
 using System.Windows.Controls;
-using VoiceConnect.Utilities;
 using System.Windows;
 using System.Data;
 
