@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using ObriTo.Common;
-using RemotePCSuite.Properties;
+using ObriTo.Properties;
 
 namespace ObriTo
     {

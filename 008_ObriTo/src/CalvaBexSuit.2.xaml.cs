@@ -1,9 +1,5 @@
-using Microsoft.Web.WebView2.Core;
-using ReadOnlyComputers;
 using ObriTo.Common;
 using ObriTo.Properties;
-using RPCInstallerLib;
-using Salaros.Configuration;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -17,15 +13,12 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using System.Windows.Xps;
-using User32Dll;
 using WebSocketSharp;
-using static ComputerPropertiesStateBag;
 using MethodInvoker = System.Windows.Forms.MethodInvoker;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         /// <summary>
         /// The message box result decides the action: logout happens only when ShowMsgBox returns

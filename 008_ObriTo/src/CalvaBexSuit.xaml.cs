@@ -26,7 +26,7 @@ using Forms = System.Windows.Forms;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : System.Windows.Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : System.Windows.Window, INotifyPropertyChanged
     {
         /// <summary>
         /// Looks up an attended host by session code over the broker websocket, saves its details

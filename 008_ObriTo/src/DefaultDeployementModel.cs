@@ -1,4 +1,5 @@
 using System.Runtime.Serialization.Json;
+using GalviRio;
 
 namespace ObriTo
 {

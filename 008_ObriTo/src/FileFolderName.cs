@@ -10,7 +10,7 @@ namespace ObriTo
 
   public enum SetupTypeEnum { FullSuite, ViewerOnly, RegularHost, EntHost }
 
-  public enum ErrorReportFiledsEnum { Header, ReleaseDate, PrinterVersion, SupportEmailID }
+  public enum ErrorReportFiledsEnum { Header, ReleaseDate, PrinterVersion, ServiceStatus, SupportEmailID }
 
   public enum HeaderNameEnum { Performance }
 
@@ -23,6 +23,6 @@ namespace ObriTo
 
   public enum ServiceNameEnum { RPC,Performance,Mirror }
 
-  public enum IniKeyEnum { VersionNumberBelowLogo}
+  public enum IniKeyEnum { VersionNumberBelowLogo, VersionAbout }
 
 }

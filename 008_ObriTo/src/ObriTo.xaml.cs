@@ -24,14 +24,9 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using Utility;
 using WebSocketClient;
-using WebSocketCommon;
-using WebSocketServer;
-using ConfigurationSettingsUIU = RemotePCUIU.Properties.Settings;
 using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 using Point = System.Windows.Point;
-using RegistryAdaptor = WebSocketClient.RegistryAdaptor;
 using Timer = System.Windows.Threading.DispatcherTimer;
 
 namespace ObriTo

@@ -48,7 +48,7 @@ namespace ObriTo
         {
             switch (ProductType)
             {
-                case ProductTypeEnum.CalvaBex:
+                case ProductTypeEnum.RemotePC:
                     return "CalvaBex";
 
                 case ProductTypeEnum.RemoteDesktop:
@@ -67,7 +67,7 @@ namespace ObriTo
         {
             switch (ProductType)
             {
-                case ProductTypeEnum.CalvaBex:
+                case ProductTypeEnum.RemotePC:
                     return "RPC";
 
                 case ProductTypeEnum.RemoteDesktop:

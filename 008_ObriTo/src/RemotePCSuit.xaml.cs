@@ -316,9 +316,9 @@ namespace ObriTo
                                 // last match wins.
                                 Ent_ObsColGrpHostListData.ToList().ForEach(Host =>
                                 {
-                                    Host.HostsCollection.ToList().ForEach(item =>
+                                    Host.Children.ToList().ForEach(item =>
                                     {
-                                        if (item.MachineId == MachineID)
+                                        if (item.MachineID == MachineID)
                                         {
                                             ShortCutHeldItem = item;
                                         }
@@ -331,9 +331,9 @@ namespace ObriTo
                                 {
                                     ClonedObsColGrpHostListData.ToList().ForEach(Host =>
                                     {
-                                        Host.HostsCollection.ToList().ForEach(item =>
+                                        Host.Children.ToList().ForEach(item =>
                                         {
-                                            if (item.MachineId == MachineID && item.isStatus == "3")
+                                            if (item.MachineID == MachineID && item.isStatus == "3")
                                             {
                                                 ShortCutHeldItem = item;
                                             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using System.Net.NetworkInformation;
-using static RemotePCUIU.ErrorReportClass;
 
 namespace ObriTo
 {

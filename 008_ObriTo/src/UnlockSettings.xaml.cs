@@ -26,10 +26,10 @@ namespace ObriTo
 {
     public partial class UnlockSettings : Window
     {
-        private CalvaBexSuit RPCSuite = null;
+        private RemotePCSuit RPCSuite = null;
         private string AGENT = "CalvaBex Windows:";
 
-        public UnlockSettings(CalvaBexSuit rpcSuite)
+        public UnlockSettings(RemotePCSuit rpcSuite)
         {
             RenderOptions.ProcessRenderMode = RenderMode.SoftwareOnly;
             this.InitializeComponent();

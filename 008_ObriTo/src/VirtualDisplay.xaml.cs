@@ -1,6 +1,7 @@
 #region
 
 using System;
+using GalviRio;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -72,7 +73,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
         }
         catch (Exception ex)
         {
-            JALVERASuiteLog.WriteLogFile("E @ VirtualDisplay : " + ex.ToString());
+            RPCSuiteLog.WriteLogFile("E @ VirtualDisplay : " + ex.ToString());
         }
     }
 
@@ -146,7 +147,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
         }
         catch (Exception ex)
         {
-            JALVERASuiteLog.WriteLogFile("E @ UpdateAddDisplayDriver : " + ex.ToString());
+            RPCSuiteLog.WriteLogFile("E @ UpdateAddDisplayDriver : " + ex.ToString());
         }
     }
 
@@ -219,7 +220,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
         }
         catch (Exception ex)
         {
-            JALVERASuiteLog.WriteLogFile("E @ LoadVirtualMonitorData : " + ex.ToString());
+            RPCSuiteLog.WriteLogFile("E @ LoadVirtualMonitorData : " + ex.ToString());
         }
     }
 
@@ -227,7 +228,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
     {
         try
         {
-            JALVERASuiteLog.WriteLogFile("ModifyVirtualDriver_Click");
+            RPCSuiteLog.WriteLogFile("ModifyVirtualDriver_Click");
             ModifyVirtualDriver.IsEnabled = false;
             IniFile JALVERASettings = new IniFile("JALVERASettings.ini");
             // The action is chosen by comparing the button text with the localized install label,
@@ -236,13 +237,13 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
             {
                 JALVERASettings.Write("Install", "1", "Virtual Monitor");
                 ModifyVirtualDriver.Content = ObriTo.Properties.strings.VM_Installing_Driver;
-                JALVERASuiteLog.WriteLogFile("ModifyVirtualDriver_Click : Installing driver");
+                RPCSuiteLog.WriteLogFile("ModifyVirtualDriver_Click : Installing driver");
             }
             else
             {
                 JALVERASettings.Write("Install", "0", "Virtual Monitor");
                 ModifyVirtualDriver.Content = ObriTo.Properties.strings.VM_Uninstalling_Driver;
-                JALVERASuiteLog.WriteLogFile("ModifyVirtualDriver_Click : UnInstalling driver");
+                RPCSuiteLog.WriteLogFile("ModifyVirtualDriver_Click : UnInstalling driver");
             }
             // Both monitor lists are cleared on install and on uninstall alike, so no previously
             // added monitor is carried across a driver change.
@@ -253,11 +254,11 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
             JALVERASettings.Write("ModifyDriver", "1", "Virtual Monitor");
             JALVERASettings.Write("RunVirtualMonitorApp", "0", "Virtual Monitor");
             SetJALVERAVirtualMonitorDriverModifyEvent();
-            JALVERASuiteLog.WriteLogFile("ModifyVirtualDriver_Click : Event Sent to Viewer Service");
+            RPCSuiteLog.WriteLogFile("ModifyVirtualDriver_Click : Event Sent to Viewer Service");
         }
         catch (Exception ex)
         {
-            JALVERASuiteLog.WriteLogFile("E @ ModifyVirtualDriver_Click : " + ex.ToString());
+            RPCSuiteLog.WriteLogFile("E @ ModifyVirtualDriver_Click : " + ex.ToString());
         }
     }
 
@@ -343,7 +344,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
                                 // below.
                                 MonitorIndexList = "2";
                                 LaunchFlag = false;
-                                JALVERASuiteLog.WriteLogFile("AddDisplayDriver_Click : Ignore VMApp Launch for 2nd Monitor");
+                                RPCSuiteLog.WriteLogFile("AddDisplayDriver_Click : Ignore VMApp Launch for 2nd Monitor");
                             }
 
                             isCreateVM = true;
@@ -358,12 +359,12 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
 
                     if (isCreateVM)
                     {
-                        JALVERASuiteLog.WriteLogFile("AddDisplayDriver_Click : Create Virtual Monitor");
+                        RPCSuiteLog.WriteLogFile("AddDisplayDriver_Click : Create Virtual Monitor");
                         CreateVirtualMonitorAndPopulateIniValues(virtualMonitorDataObj, virtualMonitorList, virtualDisObj, MonitorIndexList);
                     }
                     else
                     {
-                        JALVERASuiteLog.WriteLogFile("AddDisplayDriver_Click : Failed to Create Virtual Monitor");
+                        RPCSuiteLog.WriteLogFile("AddDisplayDriver_Click : Failed to Create Virtual Monitor");
                     }
 
                     // For the first monitor, RunVirtualMonitorApp=1 and ModifyDriver=0 are written
@@ -373,7 +374,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
                         JALVERASettings.Write("ModifyDriver", "0", "Virtual Monitor");
                         JALVERASettings.Write("RunVirtualMonitorApp", "1", "Virtual Monitor");
                         SetJALVERAVirtualMonitorDriverModifyEvent();
-                        JALVERASuiteLog.WriteLogFile("AddDisplayDriver_Click : Event Sent to Viewer Service");
+                        RPCSuiteLog.WriteLogFile("AddDisplayDriver_Click : Event Sent to Viewer Service");
                     }
 
                     AddDisplayDriver.IsEnabled = true;
@@ -383,11 +384,11 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
             {
                 CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.VM_Only_Create_Up_To_2_Virtual_Displays, Properties.MsgBoxType.OkOnly, ObriTo.Properties.strings.VM_Virtual_Display);
             }
-            CalvaBexSuit.ClearFocusFromElement(AddDisplayDriver);
+            RemotePCSuit.ClearFocusFromElement(AddDisplayDriver);
         }
         catch (Exception ex)
         {
-            JALVERASuiteLog.WriteLogFile("E @ AddDisplayDriver_Click : " + ex.ToString());
+            RPCSuiteLog.WriteLogFile("E @ AddDisplayDriver_Click : " + ex.ToString());
         }
         Thread.Sleep(500);
         // Written outside the try so it always runs once the handler reaches this point.
@@ -444,7 +445,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
                                 monitorIndexList = virtualMonitorList[0].MonitorIndex.ToString();
                                 virtualMonJson = JsonConvert.SerializeObject(virtualMonitorList);
                                 LaunchFlag = false;
-                                JALVERASuiteLog.WriteLogFile("RemoveDisplayDriver_Click : Ignore VMApp Launch for 2nd Monitor");
+                                RPCSuiteLog.WriteLogFile("RemoveDisplayDriver_Click : Ignore VMApp Launch for 2nd Monitor");
                             }
 
                             WriteVirtualMonitorList(virtualMonJson);
@@ -462,16 +463,16 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
                     JALVERASettings.Write("ModifyDriver", "0", "Virtual Monitor");
                     JALVERASettings.Write("RunVirtualMonitorApp", "0", "Virtual Monitor");
                     SetJALVERAVirtualMonitorDriverModifyEvent();
-                    JALVERASuiteLog.WriteLogFile("RemoveDisplayDriver_Click : Event Sent to Viewer Service");
+                    RPCSuiteLog.WriteLogFile("RemoveDisplayDriver_Click : Event Sent to Viewer Service");
                 }
             }
 
-            CalvaBexSuit.ClearFocusFromElement(RemoveDisplayDriver);
+            RemotePCSuit.ClearFocusFromElement(RemoveDisplayDriver);
 
         }
         catch (Exception ex)
         {
-            JALVERASuiteLog.WriteLogFile("E @ RemoveDisplayDriver_Click : " + ex.ToString());
+            RPCSuiteLog.WriteLogFile("E @ RemoveDisplayDriver_Click : " + ex.ToString());
         }
         Thread.Sleep(500);
         JALVERASettings.Write("IgnoreResoltionChange", "0", "Virtual Monitor");
@@ -491,7 +492,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
         }
         catch (Exception ex)
         {
-            JALVERASuiteLog.WriteLogFile("E @ VirtualDisplayList_SelectionChanged : " + ex.ToString());
+            RPCSuiteLog.WriteLogFile("E @ VirtualDisplayList_SelectionChanged : " + ex.ToString());
         }
     }
 
@@ -503,7 +504,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
         }
         catch (Exception ex)
         {
-            JALVERASuiteLog.WriteLogFile("JALVERA VMD : E @ btnVirtualDisplayClose_Click : " + ex.ToString());
+            RPCSuiteLog.WriteLogFile("JALVERA VMD : E @ btnVirtualDisplayClose_Click : " + ex.ToString());
         }
     }
 
@@ -511,13 +512,13 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
     {
         try
         {
-            JALVERASuiteLog.WriteLogFile("Open Windows Display Settings");
+            RPCSuiteLog.WriteLogFile("Open Windows Display Settings");
             Process.Start(new ProcessStartInfo("ms-settings:display") { UseShellExecute = true });
-            JALVERASuiteLog.WriteLogFile("Launched Windows Display Settings");
+            RPCSuiteLog.WriteLogFile("Launched Windows Display Settings");
         }
         catch (Exception ex)
         {
-            JALVERASuiteLog.WriteLogFile("E @ WindowsDisplaySettingsButton_Click : " + ex.ToString());
+            RPCSuiteLog.WriteLogFile("E @ WindowsDisplaySettingsButton_Click : " + ex.ToString());
         }
     }
 
@@ -558,7 +559,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
         }
         catch (Exception ex)
         {
-            JALVERASuiteLog.WriteLogFile("E @ VirtualDisplayTextBlock_ToolTipOpening : " + ex.ToString());
+            RPCSuiteLog.WriteLogFile("E @ VirtualDisplayTextBlock_ToolTipOpening : " + ex.ToString());
         }
     }
 
@@ -571,14 +572,14 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
 
     private void WriteVirtualMonitorList(string displayMonitorList)
     {
-        JALVERASuiteLog.WriteLogFile("WriteVirtualMonitorList : " + displayMonitorList);
+        RPCSuiteLog.WriteLogFile("WriteVirtualMonitorList : " + displayMonitorList);
         IniFile JALVERASettings = new IniFile("JALVERASettings.ini");
         JALVERASettings.Write("Added List", displayMonitorList, "Virtual Monitor");
     }
 
     private void WriteVirtualMonitorIndexList(string indexList)
     {
-        JALVERASuiteLog.WriteLogFile("WriteVirtualMonitorIndexList : " + indexList);
+        RPCSuiteLog.WriteLogFile("WriteVirtualMonitorIndexList : " + indexList);
         IniFile JALVERASettings = new IniFile("JALVERASettings.ini");
         JALVERASettings.Write("Monitor List", indexList, "Virtual Monitor");
     }
@@ -590,11 +591,11 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
             // OpenExisting throws if the named event does not exist yet. That is caught and logged
             // here, so any settings already written stay in place without the service being woken.
             EventWaitHandle.OpenExisting(PredefinedGlobalEvents.GetInstance.EVENT_VMD_MODIFIY_TO_VIEWERSERVICE).Set();
-            JALVERASuiteLog.WriteLogFile("SetJALVERAVirtualMonitorDriverModifyEvent : " + PredefinedGlobalEvents.GetInstance.EVENT_VMD_MODIFIY_TO_VIEWERSERVICE);
+            RPCSuiteLog.WriteLogFile("SetJALVERAVirtualMonitorDriverModifyEvent : " + PredefinedGlobalEvents.GetInstance.EVENT_VMD_MODIFIY_TO_VIEWERSERVICE);
         }
         catch (Exception ex)
         {
-            JALVERASuiteLog.WriteLogFile("E @ SetJALVERAVirtualMonitorDriverModifyEvent " + PredefinedGlobalEvents.GetInstance.EVENT_VMD_MODIFIY_TO_VIEWERSERVICE + " : " + ex.ToString());
+            RPCSuiteLog.WriteLogFile("E @ SetJALVERAVirtualMonitorDriverModifyEvent " + PredefinedGlobalEvents.GetInstance.EVENT_VMD_MODIFIY_TO_VIEWERSERVICE + " : " + ex.ToString());
         }
     }
 
@@ -628,7 +629,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
         }
         else
         {
-            JALVERASuiteLog.WriteLogFile("CreateVirtualMonitorAndPopulateIniValues : Failed to Create Virtual Monitor");
+            RPCSuiteLog.WriteLogFile("CreateVirtualMonitorAndPopulateIniValues : Failed to Create Virtual Monitor");
         }
 
         LoadVirtualMonitorData();
@@ -637,7 +638,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
     private bool CreateVirtualMonitor(VirtualMonitorDataClass vmdcObj, ref string deviceName)
     {
         string virtualMonitorJson = JsonConvert.SerializeObject(vmdcObj);
-        JALVERASuiteLog.WriteLogFile("CreateVirtualMonitorDriver json : " + virtualMonitorJson);
+        RPCSuiteLog.WriteLogFile("CreateVirtualMonitorDriver json : " + virtualMonitorJson);
 
         bool isLaunched = LaunchVMDriverExe(virtualMonitorJson);
         IniFile JALVERASettings = new IniFile("JALVERASettings.ini");
@@ -645,7 +646,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
         // it failed, but it is used only on success.
         deviceName = JALVERASettings.Read("CurrentDeviceName", "Virtual Monitor");
 
-        JALVERASuiteLog.WriteLogFile("CreateVirtualMonitorDriver deviceName : " + deviceName);
+        RPCSuiteLog.WriteLogFile("CreateVirtualMonitorDriver deviceName : " + deviceName);
 
         return isLaunched;
     }
@@ -653,7 +654,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
     private void RemoveVirtualMonitor(VirtualMonitorDataClass vmdcObj)
     {
         string virtualMonitorJson = JsonConvert.SerializeObject(vmdcObj);
-        JALVERASuiteLog.WriteLogFile("RemoveVirtualMonitor json : " + virtualMonitorJson);
+        RPCSuiteLog.WriteLogFile("RemoveVirtualMonitor json : " + virtualMonitorJson);
 
         LaunchVMDriverExe(virtualMonitorJson);
     }
@@ -676,7 +677,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
 
             Process process = Process.Start(new ProcessStartInfo(FilePath, argument));
 
-            JALVERASuiteLog.WriteLogFile("JALVERA VMD : VMDriver Launched with Cmd : " + argument);
+            RPCSuiteLog.WriteLogFile("JALVERA VMD : VMDriver Launched with Cmd : " + argument);
 
             if (process != null)
             {
@@ -685,30 +686,30 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
 
                 // Check the exit code to determine if it executed successfully
                 int exitCode = process.ExitCode;
-                JALVERASuiteLog.WriteLogFile("JALVERA VMD : VMDriver exited with code: " + exitCode);
+                RPCSuiteLog.WriteLogFile("JALVERA VMD : VMDriver exited with code: " + exitCode);
                 // Exit code 1 is treated as success here, not 0.
                 if (exitCode == 1)
                 {
                     // VMDriver.exe executed successfully
-                    JALVERASuiteLog.WriteLogFile("JALVERA VMD : VMDriver executed successfully.");
+                    RPCSuiteLog.WriteLogFile("JALVERA VMD : VMDriver executed successfully.");
 
                     return true;
                 }
                 else
                 {
                     // VMDriver.exe failed to execute or encountered an error
-                    JALVERASuiteLog.WriteLogFile("JALVERA VMD : VMDriver failed with exit code: " + exitCode);
+                    RPCSuiteLog.WriteLogFile("JALVERA VMD : VMDriver failed with exit code: " + exitCode);
                 }
             }
             else
             {
                 // Failed to start the VMDriver.exe process
-                JALVERASuiteLog.WriteLogFile("JALVERA VMD : VMDriver failed to start.");
+                RPCSuiteLog.WriteLogFile("JALVERA VMD : VMDriver failed to start.");
             }
         }
         catch (Exception ex)
         {
-            JALVERASuiteLog.WriteLogFile("E @ LaunchVMDriverExe : " + ex.ToString());
+            RPCSuiteLog.WriteLogFile("E @ LaunchVMDriverExe : " + ex.ToString());
         }
         return false;
     }

@@ -542,7 +542,7 @@ namespace ObriTo
             var UserName = String.Empty;
             var PassWord = String.Empty;
 
-            Common.Utilities.GetProxyCredentials(ref UserName, ref PassWord);
+            Utilities.GetProxyCredentials(ref UserName, ref PassWord);
 
             RPCSuiteLog.WriteLogFile("Proxy : GetAllowedHostCout  : UserName = " + UserName);
             // The default proxy gets the stored credentials. If a local proxy is found below,
@@ -628,7 +628,7 @@ namespace ObriTo
                                     {
                                         machine_desc = "Computers have been moved";
 
-                                        CalvaBexSuit.SelectedNodes.Clear();
+                                        RemotePCSuit.SelectedNodes.Clear();
 
                                         RPCSuiteLog.WriteLogFile("MoveComputersString [" + MoveComputersString + "]");
 
@@ -677,7 +677,7 @@ namespace ObriTo
                                     // The error text comes from the first entry of errors. If the
                                     // body has no status, status and error stay empty and the
                                     // default case shows an empty message.
-                                    error = serializer.Deserialize<CalvaBexSuit.RootObject>(content).errors.FirstOrDefault()?.description;
+                                    error = serializer.Deserialize<RemotePCSuit.RootObject>(content).errors.FirstOrDefault()?.description;
                                 }
                             }
                             catch (Exception ex2)

@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using ObriTo;
 using ObriTo.Common;
-using RemotePCUI.Common.Utilities.AESCryptography;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -891,7 +890,7 @@ namespace ObriTo
         }
         private void UpgradeRemotePC(object sender, EventArgs args)
         {
-            Thread verthread = new Thread(GetRemotePCVersion);
+            Thread verthread = new Thread(GetCalvaBexVersion);
             verthread.SetApartmentState(ApartmentState.STA);
             verthread.Start();
         }

@@ -24,7 +24,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window
+    public partial class RemotePCSuit : Window
     {
         #region methods
 

@@ -16,22 +16,19 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using WebSocketClient;
 using ObriTo.Common;
-using ObriTo.Messaging;
 using Microsoft.Win32;
-using ObriTo.ChatSupport;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using System.Drawing;
 using System.Windows.Media.Imaging;
 using System.Reflection;
 using System.Xml.Linq;
-using GalaSoft.MvvmLight.CommandWpf;
 
 
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window, System.ComponentModel.INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, System.ComponentModel.INotifyPropertyChanged
     {
         #region "Updation"
         /// <summary>
@@ -112,7 +109,7 @@ namespace ObriTo
             }
             catch (Exception ex)
             {
-                RPCSuiteLog.WriteLogFile("Exception at UpgradeCalvaBex " + ex.Message);
+                RPCSuiteLog.WriteLogFile("Exception at UpgradeRemotePC " + ex.Message);
             }
         }
 
@@ -816,7 +813,7 @@ namespace ObriTo
             BalloonUp.Show();
             leftprev = Left;
             topprev = Top;
-            CalvaBexSuit.balloonVisFlagHelp1 = true;
+            RemotePCSuit.balloonVisFlagHelp1 = true;
             timerHelp1.Interval = TimeSpan.FromMilliseconds(5000);
             timerHelp1.IsEnabled = true;
             // Tick is subscribed on every click, so repeated clicks add more handlers to the same

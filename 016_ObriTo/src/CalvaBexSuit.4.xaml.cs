@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using ObriTo.Common;
-using ObriTo.RPC_Components;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -26,7 +25,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Forms;
 using System.Windows.Input;
-using System.Windows.Interactivity;
 using System.Windows.Threading;
 using WebSocketSharp;
 using Application = System.Windows.Application;
@@ -39,9 +37,9 @@ using ToolTip = System.Windows.Controls.ToolTip;
 namespace ObriTo
 {
     /// <summary>
-    /// Interaction logic for CalvaBexSuit.xaml
+    /// Interaction logic for RemotePCSuit.xaml
     /// </summary>
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         #region System Events
 
@@ -124,7 +122,7 @@ namespace ObriTo
             }
             catch (Exception ex)
             {
-                TalnoVikLog.WriteLogFile("Exception at CheckForUpdateVersion: " + ex.Message);
+                RPCSuiteLog.WriteLogFile("Exception at CheckForUpdateVersion: " + ex.Message);
             }
         }
         private void AutoRefresh()
@@ -184,18 +182,18 @@ namespace ObriTo
                                 }
                                 else
                                 {
-                                    TalnoVikLog.WriteLogFile("File " + App.dataPath + path1 + ".rpc not found");
+                                    RPCSuiteLog.WriteLogFile("File " + App.dataPath + path1 + ".rpc not found");
                                 }
 
                             }
                             else
                             {
-                                TalnoVikLog.WriteLogFile(".rpc file not found for user [" + username + "]");
+                                RPCSuiteLog.WriteLogFile(".rpc file not found for user [" + username + "]");
                             }
                         }
                         catch (Exception ex1)
                         {
-                            TalnoVikLog.WriteLogFile("Exception reading new Host list: " + ex1.Message);
+                            RPCSuiteLog.WriteLogFile("Exception reading new Host list: " + ex1.Message);
                         }
 
                         // The view is refreshed only when the trimmed file content differs from
@@ -266,7 +264,7 @@ namespace ObriTo
                 }
                 catch (Exception ex)
                 {
-                    TalnoVikLog.WriteLogFile("Error at waitone() for AutoRefreshEvent: " + ex.Message);
+                    RPCSuiteLog.WriteLogFile("Error at waitone() for AutoRefreshEvent: " + ex.Message);
                 }
                 finally
                 {
@@ -323,9 +321,9 @@ namespace ObriTo
                         try
                         {
                             //here we need to listen for event
-                            TalnoVikLog.WriteLogFile("RPCIncRefreshSuite: Waiting");
+                            RPCSuiteLog.WriteLogFile("RPCIncRefreshSuite: Waiting");
                             eventWaitHandle.WaitOne();
-                            TalnoVikLog.WriteLogFile("RPCIncRefreshSuite Received");
+                            RPCSuiteLog.WriteLogFile("RPCIncRefreshSuite Received");
                             eventWaitHandle.Reset();
                             // While IgnoreAutoRefresh is set, signals are consumed and dropped
                             // without reading the file.
@@ -356,11 +354,11 @@ namespace ObriTo
                                             lock (CommonUtilityFunctions._lockObject)
                                             {
                                                 sHostList = File.ReadAllText(inc_filename);
-                                                TalnoVikLog.WriteLogFile("latest incremental List: " + sHostList.Trim());
+                                                RPCSuiteLog.WriteLogFile("latest incremental List: " + sHostList.Trim());
                                             }
                                             if (string.IsNullOrEmpty(sHostList))
                                             {
-                                                TalnoVikLog.WriteLogFile("No incremental hostlist to read from (empty file)");
+                                                RPCSuiteLog.WriteLogFile("No incremental hostlist to read from (empty file)");
                                             }
                                             else
                                             {
@@ -369,7 +367,7 @@ namespace ObriTo
                                         }
                                         else
                                         {
-                                            TalnoVikLog.WriteLogFile("File " + App.dataPath + path1 + ".rpc_inc not found");
+                                            RPCSuiteLog.WriteLogFile("File " + App.dataPath + path1 + ".rpc_inc not found");
                                             // retry the file condition within 1 second for 2 times
 
                                             for (int i = 0; i < 2; i++)
@@ -378,17 +376,17 @@ namespace ObriTo
                                                 inc_filename = App.dataPath + path1 + ".rpc_inc";
                                                 if (File.Exists(inc_filename))
                                                 {
-                                                    TalnoVikLog.WriteLogFile("File " + App.dataPath + path1 + ".rpc_inc found");
+                                                    RPCSuiteLog.WriteLogFile("File " + App.dataPath + path1 + ".rpc_inc found");
 
                                                     string sHostList = string.Empty;
                                                     lock (CommonUtilityFunctions._lockObject)
                                                     {
                                                         sHostList = File.ReadAllText(inc_filename);
-                                                        TalnoVikLog.WriteLogFile("latest incremental List: " + sHostList.Trim());
+                                                        RPCSuiteLog.WriteLogFile("latest incremental List: " + sHostList.Trim());
                                                     }
                                                     if (string.IsNullOrEmpty(sHostList))
                                                     {
-                                                        TalnoVikLog.WriteLogFile("No incremental hostlist to read from (empty file)");
+                                                        RPCSuiteLog.WriteLogFile("No incremental hostlist to read from (empty file)");
                                                     }
                                                     else
                                                     {
@@ -404,7 +402,7 @@ namespace ObriTo
                                     }
                                     catch (Exception ex1)
                                     {
-                                        TalnoVikLog.WriteLogFile("Exception reading new Host list: " + ex1.Message);
+                                        RPCSuiteLog.WriteLogFile("Exception reading new Host list: " + ex1.Message);
                                         counter++;
                                         if (counter < 2)
                                         {
@@ -423,7 +421,7 @@ namespace ObriTo
                                 // preventDoubleRefresh test in one condition.
                                 if (String.Compare(IncHostList.Trim(), App.LastReadHostList.Trim()) != 0 && !preventDoubleRefresh)
                                 {
-                                    TalnoVikLog.WriteLogFile("Auto Refresh will be executed for Incremental");
+                                    RPCSuiteLog.WriteLogFile("Auto Refresh will be executed for Incremental");
 
                                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, (System.Windows.Forms.MethodInvoker)delegate
                                     {
@@ -456,7 +454,7 @@ namespace ObriTo
                                             }
                                             else
                                             {
-                                                TalnoVikLog.WriteLogFile("Auto Refresh ignored");
+                                                RPCSuiteLog.WriteLogFile("Auto Refresh ignored");
                                             }
                                             this.Cursor = Cursors.Arrow;
                                         }
@@ -474,7 +472,7 @@ namespace ObriTo
                         }
                         catch (Exception ex)
                         {
-                            TalnoVikLog.WriteLogFile("Error at waitone() for AutoRefreshEvent for incremental: " + ex.Message);
+                            RPCSuiteLog.WriteLogFile("Error at waitone() for AutoRefreshEvent for incremental: " + ex.Message);
                         }
                     }
                 }
@@ -488,7 +486,7 @@ namespace ObriTo
                     // ends the thread.
                     Thread.Sleep(1000);
                     counter_v_IAR++;
-                    TalnoVikLog.WriteLogFile("Exception while creating RPCIncRefreshSuite event (" + counter_v_IAR.ToString() + ") at RPCIncRefreshSuite: " + ex.ToString());
+                    RPCSuiteLog.WriteLogFile("Exception while creating RPCIncRefreshSuite event (" + counter_v_IAR.ToString() + ") at RPCIncRefreshSuite: " + ex.ToString());
                     if (counter_v_IAR < 5)
                         continue;
                     else
@@ -539,11 +537,11 @@ namespace ObriTo
                                         lock (CommonUtilityFunctions._lockObject)
                                         {
                                             sHostList = File.ReadAllText(inc_filename);
-                                            TalnoVikLog.WriteLogFile("latest incremental List: " + sHostList.Trim());
+                                            RPCSuiteLog.WriteLogFile("latest incremental List: " + sHostList.Trim());
                                         }
                                         if (string.IsNullOrEmpty(sHostList))
                                         {
-                                            TalnoVikLog.WriteLogFile("No incremental hostlist to read from (empty file)");
+                                            RPCSuiteLog.WriteLogFile("No incremental hostlist to read from (empty file)");
                                         }
                                         else
                                         {
@@ -552,7 +550,7 @@ namespace ObriTo
                                     }
                                     else
                                     {
-                                        TalnoVikLog.WriteLogFile("File " + App.dataPath + path1 + ".rpc_inc not found");
+                                        RPCSuiteLog.WriteLogFile("File " + App.dataPath + path1 + ".rpc_inc not found");
                                     }
 
                                     // No need to increment counter here as thread is running in background, taking no break
@@ -560,7 +558,7 @@ namespace ObriTo
                                 }
                                 catch (Exception ex1)
                                 {
-                                    TalnoVikLog.WriteLogFile("Exception reading new Host list: " + ex1.Message);
+                                    RPCSuiteLog.WriteLogFile("Exception reading new Host list: " + ex1.Message);
                                     counter++;
                                     if (counter < 2)
                                     {
@@ -579,7 +577,7 @@ namespace ObriTo
                             // and "No Hosts" leaves it unchanged.
                             if (String.Compare(IncHostList.Trim(), App.LastReadHostList.Trim()) != 0)
                             {
-                                TalnoVikLog.WriteLogFile("Auto Refresh will be executed for Incremental");
+                                RPCSuiteLog.WriteLogFile("Auto Refresh will be executed for Incremental");
                                 if (IncHostList.Trim() == "cancelled user")
                                 {
                                     new System.Threading.Thread(HandleAccountCancelMsg).Start();
@@ -608,7 +606,7 @@ namespace ObriTo
                     }
                     catch (Exception ex)
                     {
-                        TalnoVikLog.WriteLogFile("Error at waitone() for AutoRefreshEvent for incremental: " + ex.Message);
+                        RPCSuiteLog.WriteLogFile("Error at waitone() for AutoRefreshEvent for incremental: " + ex.Message);
                     }
                     finally
                     {
@@ -620,7 +618,7 @@ namespace ObriTo
             }
             catch (Exception ex)
             {
-                TalnoVikLog.WriteLogFile("Exception @ ViewerAutoRefreshForIncremental_old: [" + ex.ToString() + "]");
+                RPCSuiteLog.WriteLogFile("Exception @ ViewerAutoRefreshForIncremental_old: [" + ex.ToString() + "]");
             }
         }
 
@@ -653,7 +651,7 @@ namespace ObriTo
                     }
                     else
                     {
-                        TalnoVikLog.WriteLogFile("File " + App.dataPath + path1 + ".rpc not found");
+                        RPCSuiteLog.WriteLogFile("File " + App.dataPath + path1 + ".rpc not found");
                     }
 
                     // This check sits inside the try block, so a read failure skips it and the
@@ -667,7 +665,7 @@ namespace ObriTo
                 }
                 catch (Exception ex1)
                 {
-                    TalnoVikLog.WriteLogFile("Exception reading new Host list: " + ex1.Message);
+                    RPCSuiteLog.WriteLogFile("Exception reading new Host list: " + ex1.Message);
                 }
 
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, (System.Windows.Forms.MethodInvoker)delegate
@@ -720,7 +718,7 @@ namespace ObriTo
                                 // having been removed.
                                 m_rpcViewer.AutoRefreshHostList(MACID, ref OnlineList,
                                    ref InsessionList, ref OfflineList, ref CompleteHostList, ref ret_val, ref stateChangedList, ref bSelfCompterOnline, ref bSelfComputerInsession);
-                                TalnoVikLog.WriteLogFile("Do auto refresh complete.");
+                                RPCSuiteLog.WriteLogFile("Do auto refresh complete.");
                                 if (!ret_val)
                                 {
                                     agentRemoved = true;
@@ -791,7 +789,7 @@ namespace ObriTo
                                                             if (ini.Read("MinimizeTray", "General Settings") == "1")
                                                             {
                                                                 notifyIcon.HideNotifyIcon();
-                                                                TalnoVikLog.WriteLogFile("Hide 22");
+                                                                RPCSuiteLog.WriteLogFile("Hide 22");
                                                             }
                                                             else
                                                             {
@@ -827,7 +825,7 @@ namespace ObriTo
                                     }
                                     catch (Exception ex)
                                     {
-                                        TalnoVikLog.WriteLogFile("Exception in - DoAutoRefresh  [" + ex.ToString() + "]");
+                                        RPCSuiteLog.WriteLogFile("Exception in - DoAutoRefresh  [" + ex.ToString() + "]");
                                     }
 
                                    
@@ -837,7 +835,7 @@ namespace ObriTo
                                     try
                                     {
                                         // if thread tray may be not running or app aslo not running
-                                        TalnoVikLog.WriteLogFile("Setting event Hostis going to Insession - ManualRefresh()");
+                                        RPCSuiteLog.WriteLogFile("Setting event Hostis going to Insession - ManualRefresh()");
                                         // Signals the named session-start event so a separate tray
                                         // or app process can react to this computer going into a
                                         // session.
@@ -846,7 +844,7 @@ namespace ObriTo
                                     }
                                     catch (Exception ex)
                                     {
-                                        TalnoVikLog.WriteLogFile("Exception while Setting insession event - ManualRefresh() [" + ex.ToString() + "]");
+                                        RPCSuiteLog.WriteLogFile("Exception while Setting insession event - ManualRefresh() [" + ex.ToString() + "]");
                                     }
                                 }
                             }
@@ -866,7 +864,7 @@ namespace ObriTo
                                 // The handler is added each time this runs, so a reused timer can
                                 // collect several Tick handlers.
                                 timerViewerClose.Tick += new EventHandler(Timer_TickViewerClose);
-                                TalnoVikLog.WriteLogFile("Error in Refresh: " + ex.Message.ToString());
+                                RPCSuiteLog.WriteLogFile("Error in Refresh: " + ex.Message.ToString());
 
 
                                 System.Threading.Thread saveHostThread = new System.Threading.Thread(() => DisplayErrorMessageThread("Unable to connect to CalvaBex server. Try again."));

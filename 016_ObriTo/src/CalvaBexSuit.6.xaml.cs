@@ -1,17 +1,8 @@
-using Common;
-using Common.APIModel;
-using Common.Model;
 using Newtonsoft.Json;
-using RemoteDesktop;
 using ObriTo;
 using ObriTo.Common;
-using ObriTo.Models;
-using ObriTo.CalvaBex_ProSuite;
-using ObriTo.CalvaBexProSuite;
-using ObriTo.RemoteWebSocket;
 
 
-using SupportSuiteApp;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -38,7 +29,7 @@ using System.Windows.Threading;
 
 namespace ObriTo
 {
-	public partial class CalvaBexSuit : System.Windows.Window, INotifyPropertyChanged
+	public partial class RemotePCSuit : System.Windows.Window, INotifyPropertyChanged
 	{
 		private void AddGroupButton_Click(object sender, MouseButtonEventArgs e)
 		{

@@ -1,6 +1,3 @@
-using CalvaBexAttendedHost;
-using CalvaBexPortListeningLib;
-using FenvarexAttendedHost;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -22,9 +19,9 @@ using WebSocketSharp;
 namespace ObriTo
 {
     /// <summary>
-    /// Interaction logic for CalvaBexSuit.xaml
+    /// Interaction logic for RemotePCSuit.xaml
     /// </summary>
-    public partial class CalvaBexSuit : Window
+    public partial class RemotePCSuit : Window
     {
         #region Events
 

@@ -14,8 +14,6 @@ using System.Net.Mail;
 using System.Text.RegularExpressions;
 using System.ServiceProcess;
 using System.Windows.Controls.Primitives;
-using ObriTo.Utilities;
-using ObriTo.Dialog;
 using Label = System.Windows.Controls.Label;
 using TextBox = System.Windows.Controls.TextBox;
 using Button = System.Windows.Controls.Button;
@@ -25,16 +23,14 @@ using ScrollChangedEventArgs = System.Windows.Controls.ScrollChangedEventArgs;
 using Grid = System.Windows.Controls.Grid;
 using Newtonsoft.Json;
 using System.Net.NetworkInformation;
-using ObriTo.Entity;
-using ObriTo.Main;
 using WebSocketClient;
 
 namespace ObriTo 
 {
     /// <summary>
-    /// Interaction logic for CalvaBexSuit.xaml
+    /// Interaction logic for RemotePCSuit.xaml
     /// </summary>
-    public partial class CalvaBexSuit : Window 
+    public partial class RemotePCSuit : Window 
     {
         /// <summary>
         /// Listener thread body: blocks on the named event Global\RPCSSochange and, on each signal,

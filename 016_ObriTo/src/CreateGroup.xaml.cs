@@ -57,7 +57,7 @@ namespace ObriTo
         public event PropertyChangedEventHandler PropertyChanged;
 
         private string _groupName;
-        private CalvaBexSuit rpcSuite;
+        private RemotePCSuit rpcSuite;
         /// <summary>
         /// The setter raises PropertyChanged, and the TextBox binding updates on every keystroke,
         /// so GroupName tracks the box as the user types.
@@ -415,7 +415,7 @@ namespace ObriTo
                             if (((Dictionary<string, object>)resp).TryGetValue("status", out statusObj))
                             {
                                 _status = statusObj.ToString();
-                                CalvaBexSuit.RootObject objRootObject = serializer.Deserialize<CalvaBexSuit.RootObject>(content);
+                                RemotePCSuit.RootObject objRootObject = serializer.Deserialize<RemotePCSuit.RootObject>(content);
 
                                 // Null when errors is missing or empty. ResultDes then shows blank
                                 // text.
@@ -613,7 +613,7 @@ namespace ObriTo
                             if (((Dictionary<string, object>)resp).TryGetValue("status", out statusObj))
                             {
                                 _status = statusObj.ToString();
-                                CalvaBexSuit.RootObject objRootObject = serializer.Deserialize<CalvaBexSuit.RootObject>(content);
+                                RemotePCSuit.RootObject objRootObject = serializer.Deserialize<RemotePCSuit.RootObject>(content);
                                 _message = objRootObject.errors?.FirstOrDefault()?.description;
                             }
                         }

@@ -1,7 +1,4 @@
-using RemotePCMsg;
-using RemotePCSuite.Client;
 using ObriTo.Common;
-using RemotePCSuite.OrgUpdate;
 using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -29,10 +26,9 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using System.Web;
 using Clipboard = System.Windows.Forms.Clipboard;
-using System.Windows.Interactivity;
 namespace ObriTo
 {
-    public partial class RemotePCSuit : Window, INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         /// <summary>
         /// Rebuilds the host lists from the latest incremental broker update stored in the user's

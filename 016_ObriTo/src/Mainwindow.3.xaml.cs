@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using ObriTo.Common;
-using ObriTo.Plans;
 using ObriTo.Properties;
 using System;
 using System.ServiceProcess;
@@ -10,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
 using System.Windows.Media;
-using ObriTo.ViewModel;
 using System.Windows.Interop;
 using System.Diagnostics;
 using Newtonsoft.Json;
@@ -24,7 +22,6 @@ using System.Management;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Controls.Primitives;
-using End2EndEncryption;
 using System.Collections.Generic;
 using System.Web.Routing;
 using Newtonsoft.Json.Linq;
@@ -35,7 +32,7 @@ namespace ObriTo
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class CalvaBexSuit : Window ,INotifyPropertyChanged
+    public partial class RemotePCSuit : Window ,INotifyPropertyChanged
     {
         /// <summary>
         /// Rows with the highlight colour #c5eaf8 keep it; every other child row goes back to

@@ -20,11 +20,9 @@ namespace ObriTo
     using System.Windows.Media.Imaging;
     using System.Web.Script.Serialization;
     using System.Xml.Linq;
-    using GalaSoft.MvvmLight.Messaging;
     using Microsoft.Win32;
     using Newtonsoft.Json;
     using ObriTo;
-    using System.Windows.Interactivity;
     #endregion
 
 
@@ -33,11 +31,8 @@ namespace ObriTo
     /// </summary>
     public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
-        public string ExpandGroupName { get; set; }
-        public string NoListContent { get; set; }
-        #region Variables
 
-        public static string Searchtext;
+        #region Variables
 
         #region Access Remote Computer Grid
 
@@ -53,25 +48,12 @@ namespace ObriTo
             SessionIdBox.Text = string.IsNullOrEmpty(text) ? text : new string(text.Where(x => !Char.IsWhiteSpace(x)).ToArray());
             IntellisenseForInstant();
         }
+
         #endregion
-
-        public List<GroupListDataModel> CompleteHostList;
-        public List<GroupListDataModel> OnlineList;
-        public List<GroupListDataModel> InsessionList;
-        public List<GroupListDataModel> OfflineList;
-        public List<GroupListDataModel> Ent_ObsColGrpHostListData;
-        public List<GroupListDataModel> OriginalObsColGrpHostListData;
-
-        IniFile ini;
-
-        public List<GroupNameID> lstGroupNameID { get; set; }
 
 
 
         private bool IsSearchActive { get; set; }
-
-        public List<string> GroupNamesList;
-        List<GroupListDataModel> FinalCollection;
 
         #endregion
 

@@ -10,8 +10,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using Microsoft.Win32;
-using RemotePC.Pro;
-using CalvaBex.Host;
 using System.Windows.Media.Animation;
 using WebSocketSharp;
 namespace ObriTo
@@ -60,7 +58,6 @@ namespace ObriTo
         internal Label LoginAccountLabelSelect;
         internal Label LoggedInLabel;
         internal StackPanel LoggedInListViewSelect;
-        internal TextBlock SelectedListName;
         internal Grid DropDownImage;
         internal System.Windows.Controls.Image DropDownForHostList;
         internal MenuItem AllComputerList;
@@ -68,12 +65,10 @@ namespace ObriTo
         internal MenuItem InsessionComputerList;
         internal MenuItem OfflineComputerList;
         internal Border BorderForSearch;
-        internal TextBox treeSearchBox;
         internal System.Windows.Controls.Image Search;
         internal System.Windows.Controls.Image SearchCloseImage;
         internal System.Windows.Controls.Image AddGroupIcon;
         internal TextBlock TBLine;
-        internal System.Windows.Controls.Image ExpandCollapseIcon;
         internal System.Windows.Controls.Image RefreshIcon;
         internal Label LoggedInLabelSelect;
         internal Grid OneTimeRPCGrid;
@@ -128,7 +123,6 @@ namespace ObriTo
         internal Label EmptyList;
         internal System.Windows.Controls.Image SetupUAccessForNoHost;
         internal Grid GroupGrid;
-        internal NewMultiSelectTreeView GroupHostListView;
         internal MenuItem ContextMenuRenameGroup;
         internal MenuItem ContextMenuDeleteGroup;
         internal Separator ContextMenuSeparatorGroup;
@@ -748,14 +742,9 @@ namespace ObriTo
             // selection change.
             UsernameIntellisense.PreviewMouseLeftButtonDown += UsernameIntellisense_PreviewMouseLeftButtonDown;
         }
-        #endregion
 
+        #endregion
         #region INotifyPropertyChanged Members
-        /// <summary>
-        /// The empty delegate keeps the event non-null, so raising it needs no null check, as long
-        /// as nothing assigns null to it.
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged = delegate { };
         #endregion
     }
 }

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using GalviRio;
 using System.Timers;
 using WebSocketSharp;
 using System.Collections.ObjectModel;
@@ -15,7 +14,6 @@ using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Web;
 using System.Web.Script.Serialization;
-using RemotePC.Themes;
 
 namespace ObriTo
 {
@@ -25,7 +23,6 @@ namespace ObriTo
     /// 
     public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
-        public ObservableCollection<string> GroupNamesList { get; set; }
 
         /// <summary>
         /// Builds SortedGroups under _grouplockObject so concurrent refreshes cannot interleave the

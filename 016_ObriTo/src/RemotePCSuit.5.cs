@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Windows.Media.Animation;
 using System.IO;
 using ObriTo.Common;
-using ObriTo.Common.uaccessDataStructures;
 using System.Web.Script.Serialization;
 using System.Windows.Controls;
 using System.Linq;
@@ -23,7 +22,6 @@ using Control = System.Windows.Controls.Control;
 using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.ServiceProcess;
-using RemotePCSuite.ScreenCaptureLogic;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.Management;
@@ -36,13 +34,11 @@ using TextBlock = System.Windows.Controls.TextBlock;
 using CheckBox = System.Windows.Controls.CheckBox;
 using WebSocketSharp;
 using UserControl = System.Windows.Controls.UserControl;
-using GalviRio;
-using RemotePCSuite.CP_Downloader;
  using System.Windows.Documents;
 
 namespace ObriTo
 {
-    public partial class RemotePCSuit : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
          #region "Main screen events"
 
@@ -508,264 +504,13 @@ namespace ObriTo
             RPCSuiteLog.WriteLogFile("GeneralRefreshForXaml complete");
 
         }
-        #endregion
 
+        #endregion
         #region FEEDBACK EVENTS
-
-        void helpToolStripMenuItem_Click(object sender, RoutedEventArgs e)
-        {
-            var Username = String.Empty;
-            // Account status "S" moves the feedback form down to a different offset.
-            if (ini.Read("AccountStatus", "General Settings") == "S")
-            {
-                FeebackSpanel.Margin = new System.Windows.Thickness(0, 40, 0, 0);
-                FeedbackLabel.Margin = new System.Windows.Thickness(0, 15, 0, 0);
-            }
-
-            fbUsername.Text = "";
-            fbContactNo.Text = "";
-            fbMsg.Text = "";
-            ShowFeedbackWindow();
-        }
-
-        /// <summary>
-        /// Opens the feedback panel only if it is hidden, so a second open keeps what the user has
-        /// typed. A signed-in user gets the name filled in and focus on the contact field.
-        /// </summary>
-        private void ShowFeedbackWindow()
-        {
-            if (FeedbackGrid.Visibility != Visibility.Visible)
-            {
-                FeedbackGrid.Visibility = Visibility.Visible;
-                if (ini.Read("Login", "DesktopIconClick") == "true")
-                {
-                    fbUsername.Text = ini.Read("Username", "DesktopIconClick");
-                    fbContactNo.Focus();
-                    LoggedInLabel.Visibility = Visibility.Visible;
-                    LoginLabel.Visibility = Visibility.Collapsed;
-                    SignUpNowGrid.Visibility = Visibility.Collapsed;
-
-                    if ((App.IsUser || App.IsSuperAdmin))
-                    {
-                        if ("RemotePC" == App.ProductName)
-                        {
-                            ShowFreeTrialGrid();
-                        }
-                        else
-                        {
-                            ConfigureNowGrid.Visibility = Visibility.Collapsed;
-                            ShowFreeTrialWithoutConfigureGrid();
-                            RPCSuiteLog.WriteLogFile("ShowFreeTrialWithoutConfigureGrid23");
-                        }
-
-                        if ((ini.Read("ServiceType", "General Settings").Trim() == "2" || ini.Read("ServiceType", "General Settings").Trim() == "3") && ini.Read("ServiceStarted", "General Settings").Trim() == "1")
-                        {
-                            ConfigureNowGrid.Visibility = Visibility.Collapsed;
-                            ShowFreeTrialWithoutConfigureGrid();
-                            RPCSuiteLog.WriteLogFile("ShowFreeTrialWithoutConfigureGrid24");
-                        }
-                    }
-                    else
-                    {
-                        ConfigureNowGrid.Visibility = Visibility.Collapsed;
-                    }
-                }
-                else
-                {
-                    fbUsername.Focus();
-                    LoggedInLabel.Visibility = Visibility.Collapsed;
-                    LoginLabel.Visibility = Visibility.Visible;
-                    SignUpNowGrid.Visibility = Visibility.Visible;
-                    ConfigureNowGrid.Visibility = Visibility.Collapsed;
-                    if (Trustedwindow_Grid.Visibility == Visibility.Visible)
-                    {
-                        CollapseTrustedPrompt();
-                    }
-                }
-                if ((SignUpNowGrid.Visibility == Visibility.Collapsed && ConfigureNowGrid.Visibility == Visibility.Collapsed))
-                {
-                    if (ListGrid.Visibility == Visibility.Visible)
-                    {
-                        HostListView.Margin = new Thickness(0, 0, 0, 0);
-                    }
-                    else
-                    {
-                        GroupHostListView.Margin = new Thickness(0, 0, 0, 0);
-                    }
-                }
-                else
-                {
-                    GroupHostListView.Margin = new Thickness(0, 0, 0, 34);
-                }
-                // The banners are hidden after the margin was computed from them, so the list
-                // keeps whatever bottom margin the banner state implied.
-                SignUpNowGrid.Visibility = Visibility.Collapsed;
-                ConfigureNowGrid.Visibility = Visibility.Collapsed;
-                ProvideInstantAccessGrid.Visibility = Visibility.Collapsed;
-                LoginGrid.Visibility = Visibility.Collapsed;
-                SSOLoginGrid.Visibility = Visibility.Collapsed;
-                LoggedInGrid.Visibility = Visibility.Collapsed;
-                AccessRemoteComputerGrid.Visibility = Visibility.Collapsed;
-                ConfigureRemoteAccess.Visibility = Visibility.Collapsed;
-                EnterPriseConfigureRemoteAccess.Visibility = Visibility.Collapsed;
-                PreferenceGrid.Visibility = Visibility.Collapsed;
-            }
-        }
-
-        private void fbClose_Click_1(object sender, RoutedEventArgs e)
-        {
-            // Closing feedback is handled by a full refresh back to the default panel; the rebound
-            // list is then redrawn.
-            GeneralRefreshForXaml();
-            GroupHostListView.Items.Refresh();
-        }
-
          #endregion
-
         #region Intellisense events
-        private void username_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        {
-            IntellisenseForUsername();
-            Intellisense = true;
-        }
-
         #endregion
-
         #region "All computer list" logic
-        private void AllComputerList_Click(object sender, System.Windows.RoutedEventArgs e)
-        {
-            ClearUISelection();
-
-            // A null sender marks a call from code. In that case the stored expand state and the
-            // expand icon are left as they are, and only a real click resets them to collapsed.
-            if (sender != null)
-            {
-                App.IfExpandCollapseClick = false;
-                App.IfGroupIsExpanded = false;
-            }
-            ExpandGroupName = string.Empty;
-            if (sender != null)
-            {
-                ExpandCollapseIcon.Source = new BitmapImage(new Uri("/Resources/expand-icon.png", UriKind.Relative));
-                ExpandCollapseIcon.ToolTip = "Expand all groups";
-            }
-
-            SelectedListName.Text = "Always-ON Remote Access";
-            ini.Write("List", "0", "General Settings");
-            HostListView.Visibility = Visibility.Visible;
-            EmptyList.Visibility = Visibility.Collapsed;
-
-            // The ItemsSource is detached first so the display-state changes below are not pushed
-            // to a view that is about to be replaced.
-            HostListView.ItemsSource = null;
-            (from x in OnlineList where x.ArrowIcon == "/Resources/ExpandCollapseIcon/computer-dropdown.png" select x).ToList().ForEach(x => { if (x.MachineStatus == 1) { x.DisplayState = "Online"; } });
-
-            // With an empty search the grouped view is rebuilt from all groups; otherwise the
-            // search path supplies the list.
-            if (string.IsNullOrEmpty(treeSearchBox.Text.ToLower().ToLower()))
-            {
-                
-                Ent_ObsColGrpHostListData = getGroups2(lstGroupNameID, "", "");
-                
-                CheckForExpandTreeViewItem(SelectedListName.Text);
-                GroupGrid.Visibility = Visibility.Visible;
-                ListGrid.Visibility = Visibility.Collapsed;
-
-                    GroupHostListView.Visibility = Visibility.Visible;
-                
-                    // An empty group set swaps in the plain list grid with the "No Computers."
-                    // placeholder.
-                    if (Ent_ObsColGrpHostListData.Count == 0)
-                    {
-                        EmptyList.Visibility = Visibility.Visible;
-                        HostListView.Visibility = Visibility.Collapsed;
-                    GroupHostListView.Visibility = Visibility.Collapsed;
-                        ListGrid.Visibility = Visibility.Visible;
-                        GroupGrid.Visibility = Visibility.Collapsed;
-                        NoListContent = "No Computers.";
-                    }
-                    else
-                    {
-                        GroupHostListView.ItemsSource = Ent_ObsColGrpHostListData;
-                    }
-            }
-            else
-            {
-                UpdateOptimizedSerachList();
-            }
-            CompleteListCheck();
-            GeneralRefreshForXaml();
-            // The setup prompt is hidden if either the grouped or the flat list has any host. It
-            // is shown only when there is no search text, the product is "RemotePC" and the user
-            // is a user or super admin.
-            if (Ent_ObsColGrpHostListData.Count > 0 || CompleteHostList.Count > 0)
-            {
-                SetupUAccessForNoHost.Visibility = Visibility.Collapsed;
-                SetupUAccessForNoHostGroup.Visibility = Visibility.Collapsed;
-            }
-            else
-            {
-                if (string.IsNullOrEmpty(Searchtext))
-                {
-                    if ("RemotePC" == App.ProductName)
-                    {
-                        if ((App.IsUser || App.IsSuperAdmin))
-                        {
-                            SetupUAccessForNoHost.Visibility = Visibility.Visible;
-                            SetupUAccessForNoHostGroup.Visibility = Visibility.Visible;
-                        }
-                    }
-                    else
-                    {
-                        SetupUAccessForNoHost.Visibility = Visibility.Collapsed;
-                        SetupUAccessForNoHostGroup.Visibility = Visibility.Collapsed;
-                    }
-                }
-            }
-
-            // Second trial check: a plain user who is not a sub-admin, has no hosts and no groups,
-            // an account status other than "S" and remaining trial days other than "0" also gets
-            // the setup prompt. A null CompleteHostList skips this check.
-            if ("RemotePC" == App.ProductName)
-            {
-                if (App.IsUser)
-                {
-                    if (App.IsSubAdmin == false)
-                    {
-                        if ((CompleteHostList !=null && CompleteHostList.Count <= 0))
-                        {
-                            string AccountStatus = string.Empty;
-                            AccountStatus = ini.Read("AccountStatus", "General Settings");
-                            string FreeTrailDays = string.Empty;
-                            FreeTrailDays = ini.Read("FreeTrailDays", ini.Read("Username", "DesktopIconClick"));
-                            if (AccountStatus != "S" || string.IsNullOrEmpty(AccountStatus))
-                            {
-                                if (FreeTrailDays != "0" && GroupNamesList.Count == 0)
-                                {
-                                    if ("RemotePC" == App.ProductName)
-                                    {
-                                        if ((App.IsUser || App.IsSuperAdmin))
-                                        {
-                                            SetupUAccessForNoHost.Visibility = Visibility.Visible;
-                                            SetupUAccessForNoHostGroup.Visibility = Visibility.Visible;
-                                        }
-                                    }
-                                    else
-                                    {
-                                        SetupUAccessForNoHost.Visibility = Visibility.Collapsed;
-                                        SetupUAccessForNoHostGroup.Visibility = Visibility.Collapsed;
-                                    }
-                                }
-                            }
-                        }
-                    }
-                }
-            }
-        }
-
-        private void ClearUISelection()
-        {
-        }
         #endregion
 
     }

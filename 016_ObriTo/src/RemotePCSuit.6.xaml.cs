@@ -17,12 +17,10 @@ using System.Runtime.CompilerServices;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media.Animation;
-using GalaSoft.MvvmLight;
 using System.Management;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Web;
-using GalviRio;
 
 namespace ObriTo
 {

@@ -1,18 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RemotePCLoggerDLL;
 using ObriTo;
 using ObriTo.Common;
-using ObriTo.Common.Enum;
-using ObriTo.Common.Interface;
-using ObriTo.Common.Model;
-using ObriTo.Common.ProfileMgmt;
-using RemotePCSuite.Host;
-using RemotePCSuiteMVVM.Common.Utilities;
-using RemotePCSuiteMVVM.Common.Utilities.Extensions;
-using RemotePCSuiteMVVM.Common.ViewModel;
-using RemotePCSuiteMVVM.ViewModel;
-using RemotePCUI.UserControls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -30,7 +19,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using UA = ObriTo.Common.UA.UserActivity;
 
 namespace ObriTo
 {

@@ -15,7 +15,6 @@ using System.ServiceProcess;
 using System.Windows.Input;
 using System.Web;
 using System.Collections;
-using ObriTo.RPC_Components;
 using System.ComponentModel;
 using System.Windows.Threading;
 using System.Web.Script.Serialization;
@@ -143,7 +142,7 @@ namespace ObriTo
                         {
                             if (string.IsNullOrEmpty(ini.Read("ID", "General Settings").Trim()))
                             {
-                                MACID = GetMACAddress(MACID);
+                                MACID = SetupProductTypeMapping.GetMACAddress(MACID);
                                 if (!string.IsNullOrEmpty(MACID))
                                     ini.Write("ID", MACID, "General Settings");
                             }

@@ -1,7 +1,4 @@
 using Microsoft.Win32;
-using RemotePCSuit;
-using RemotePCSuit.IPCComponents;
-using RemotePCSuiteUI;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -20,7 +17,6 @@ using System.Web.Security;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Interactivity;
 using System.Windows.Media.Animation;
 
 namespace ObriTo

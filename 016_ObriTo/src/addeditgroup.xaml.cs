@@ -37,7 +37,7 @@ namespace ObriTo
         /// </summary>
         [DllImport("wininet.dll", SetLastError = true)]
         private static extern bool InternetGetConnectedState(out int lpdwFlags, int dwReserved);
-        CalvaBexSuit rpcSuite;
+        RemotePCSuit rpcSuite;
         Dictionary<string, ObservableCollection<GroupListDataModel>> groupDr = new Dictionary<string, ObservableCollection<GroupListDataModel>>();
         /// <summary>
         /// Computers chosen on the right, from the tree or the group list, to be moved into the
@@ -150,7 +150,7 @@ namespace ObriTo
         /// Selectedgroup must then carry its Children. An empty name opens create mode, where
         /// Selectedgroup is not read.
         /// </summary>
-        public AddEditGroup(Window parent, CalvaBexSuit rpc, GroupListData Selectedgroup, string Editgroupname)
+        public AddEditGroup(Window parent, RemotePCSuit rpc, GroupListDataModel Selectedgroup, string Editgroupname)
         {
             InitializeComponent();
 
@@ -175,7 +175,7 @@ namespace ObriTo
                 LeftDisabledMove.Visibility = Visibility.Visible;
                 RightMove.Visibility = Visibility.Hidden;
                 RightDisabledMove.Visibility = Visibility.Visible;
-                GroupListData nullist = new GroupListData();
+                GroupListDataModel nullist = new GroupListDataModel();
                 nullist.group_name = "All groups";
 
                 if (!string.IsNullOrEmpty(Editgroupname))
@@ -247,7 +247,7 @@ namespace ObriTo
                     // because computers cannot be moved into a group that does not exist yet.
                     AddGroupGrid.Opacity = 0.5;
 
-                    List<GroupListData> WithoutSelectedgroup = new List<GroupListData>();
+                    List<GroupListDataModel> WithoutSelectedgroup = new List<GroupListDataModel>();
                     foreach (var grp in WithoutSelectedgroup)
                     {
                         {
@@ -267,7 +267,7 @@ namespace ObriTo
 
                     var dDefaultDetails = (from child in WithoutSelectedgroup
                                            where child.group_name == "Default"
-                                           select child).ToList() as List<GroupListData>;
+                                           select child).ToList() as List<GroupListDataModel>;
 
                     if (dDefaultDetails != null)
                     {
@@ -281,7 +281,7 @@ namespace ObriTo
                         }
                         else
                         {
-                            GroupListData defGL = new GroupListData();
+                            GroupListDataModel defGL = new GroupListDataModel();
                             defGL.group_name = "Default";
                             defGL.EditButtonVisibility = Visibility.Collapsed;
                             WithoutSelectedgroup.Insert(0, defGL);
@@ -303,7 +303,7 @@ namespace ObriTo
             }
         }
 
-        private ObservableCollection<GroupListData> SorteByStatus(ObservableCollection<GroupListData> _withoutSelectedgroup)
+        private ObservableCollection<GroupListDataModel> SorteByStatus(ObservableCollection<GroupListDataModel> _withoutSelectedgroup)
         {
             try
             {
@@ -357,7 +357,7 @@ namespace ObriTo
             {
                 ModifiedList.Clear();
             }
-            rpcSuite.UpdateFinalUI(CalvaBexSuit.Searchtext);
+            rpcSuite.UpdateFinalUI(RemotePCSuit.Searchtext);
             this.Close();
         }
 
@@ -385,7 +385,7 @@ namespace ObriTo
             try
             {
                 string Grpdata = m_both.GetAESGCMEncryption(string.Empty, UserName, string.Empty, string.Empty, "GroupDetails", string.Empty, 0, string.Empty, string.Empty); ;
-                CalvaBexSuit.HTTPHelper("https://web1.service.example/rpcnew/api/v1/computer/groups", "GET", Grpdata, ref grp);
+                RemotePCSuit.HTTPHelper("https://web1.service.example/rpcnew/api/v1/computer/groups", "GET", Grpdata, ref grp);
                 if (grp != "NO INTERNET")
                 {
                     JavaScriptSerializer jsonSerializer = new JavaScriptSerializer();
@@ -406,14 +406,14 @@ namespace ObriTo
             SelectedGroupname = string.Empty;
             try
             {
-                if (((sender as ComboBox)?.SelectedValue as GroupListData) != null)
+                if (((sender as ComboBox)?.SelectedValue as GroupListDataModel) != null)
                 {
-                    SelectedGroupname = ((sender as ComboBox)?.SelectedValue as GroupListData)?.group_name;
+                    SelectedGroupname = ((sender as ComboBox)?.SelectedValue as GroupListDataModel)?.group_name;
                 }
                 else
                 {
                     // Changing SelectedIndex raises this handler again. If item 0 is also not a
-                    // GroupListData, the index is already 0, so no further event fires.
+                    // GroupListDataModel, the index is already 0, so no further event fires.
                     GroupNameComboBox.SelectedIndex = 0;
                 }
             }
@@ -440,7 +440,7 @@ namespace ObriTo
                 if (!string.IsNullOrEmpty(SelectedGroupname))
                 {
 
-                    if ((GroupNameComboBox.SelectedValue as GroupListData)?.group_name == "All groups")
+                    if ((GroupNameComboBox.SelectedValue as GroupListDataModel)?.group_name == "All groups")
                     {
                         GroupGrid.Visibility = Visibility.Visible;
                         RightSideSelectedListGrid.Visibility = Visibility.Hidden;
@@ -455,7 +455,7 @@ namespace ObriTo
                         // A group whose Children is null makes OrderBy throw, and the catch below
                         // falls back to the "All groups" tree. Distinct relies on
                         // GroupListDataModel equality to drop repeats.
-                        RightSideSelectedHostListView.ItemsSource = OrderByStatusHostListData((((GroupNameComboBox.SelectedValue as GroupListData)?.Children).OrderBy(x => x.MachineName).ToList()).Distinct().ToList());
+                        RightSideSelectedHostListView.ItemsSource = OrderByStatusHostListData((((GroupNameComboBox.SelectedValue as GroupListDataModel)?.Children).OrderBy(x => x.MachineName).ToList()).Distinct().ToList());
                         // The right arrow is offered only if hosts are already selected on the
                         // left, since they are what would be moved into this group.
                         if (hostListForMovingToSelectedGroup.Count > 0)
@@ -1848,9 +1848,9 @@ namespace ObriTo
                         if (SelectedNodes.Any(x => (x != null && x.IsSelected && x.IsGroup)))
                         {
                             var grp = SelectedNodes.ToList().FirstOrDefault(x => ((x != null && x.IsGroup && x.IsSelected) ))?.GroupData;
-                            if (grp != null && grp is GroupListData)
+                            if (grp != null && grp is GroupListDataModel)
                             {
-                                LastSelectedGroupName = (grp as GroupListData)?.group_name;
+                                LastSelectedGroupName = (grp as GroupListDataModel)?.group_name;
                                 LeftMove.Visibility = Visibility.Hidden;
                                 LeftDisabledMove.Visibility = Visibility.Visible;
                             }

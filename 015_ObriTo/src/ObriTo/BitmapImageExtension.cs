@@ -1,4 +1,3 @@
-using RemotePCSuite.Properties;
 using System;
 using System.Windows.Markup;
 using System.Windows.Media.Imaging;

@@ -19,16 +19,12 @@ using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
-using Microsoft.Practices.ServiceLocation;
 using Newtonsoft.Json;
-using CalvaBex.Wpf;
-using ObriTo.Classes;
 using ObriTo.Common;
-using ObriTo.Wpf;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
 
         #region "Preferences"
@@ -97,11 +93,11 @@ namespace ObriTo
             // written back.
             if (string.IsNullOrEmpty(startWindows) || startWindows == "1")
             {
-                CalvaBexWindowsStarup.IsChecked = true;
+                RemotePCWindowsStarup.IsChecked = true;
             }
             else if (startWindows == "0")
             {
-                CalvaBexWindowsStarup.IsChecked = false;
+                RemotePCWindowsStarup.IsChecked = false;
             }
 
             string strUserName = ini.Read("Username", "DesktopIconClick");

@@ -20,7 +20,7 @@ using Newtonsoft.Json.Linq;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
 
         /// <summary>

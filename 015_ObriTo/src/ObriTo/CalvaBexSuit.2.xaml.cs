@@ -19,9 +19,9 @@ using System.Xml.XPath;
 namespace ObriTo
 {
     /// <summary>
-    /// Interaction logic for CalvaBexSuit.xaml
+    /// Interaction logic for RemotePCSuit.xaml
     /// </summary>
-    public partial class CalvaBexSuit : Window
+    public partial class RemotePCSuit : Window
     {
         /// <summary>
         /// Handles the partner ID box: Space is blocked, Delete removes the highlighted stored ID,

@@ -1,6 +1,3 @@
-using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
-using GalaSoft.MvvmLight.Threading;
 using Microsoft.Win32;
 using ObriTo.Common;
 using System;
@@ -19,9 +16,9 @@ using WF = System.Windows.Forms;
 namespace ObriTo
 {
     /// <summary>
-    /// Interaction logic for CalvaBexSuit.xaml
+    /// Interaction logic for RemotePCSuit.xaml
     /// </summary>
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         /// <summary>
         /// Applies one incremental host update from the broker. It parses the JSON, sorts each host
@@ -60,7 +57,7 @@ namespace ObriTo
                 // An empty or blank stored ID falls back to the MAC address. The result is
                 // compared with each host's machine_id to find the computer this client runs on.
                 if (string.IsNullOrEmpty(ini.Read("ID", "General Settings").Trim()))
-                    mid = GetMACAddress(mid);
+                    mid = SetupProductTypeMapping.GetMACAddress(mid);
                 else
                     mid = ini.Read("ID", "General Settings").Trim();
 

@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using Microsoft.Web.WebView2.Wpf;
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;
@@ -12,7 +11,6 @@ using System.Web;
 using System.Web.Script.Serialization;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interactivity;
 using System.Windows.Controls.Primitives;
 using System.Windows.Shell;
 using System.Windows.Threading;
@@ -23,7 +21,6 @@ using System.Diagnostics.Eventing.Reader;
 using System.Security.Principal;
 using System.Drawing.Imaging;
 using System.Windows.Media.Effects;
-using GalaSoft.MvvmLight.Command;
 using System.Media;
 using System.Runtime;
 using System.Windows.Resources;
@@ -33,9 +30,9 @@ using System.Runtime.ConstrainedExecution;
 namespace ObriTo
 {
     /// <summary>
-    /// Interaction logic for CalvaBexSuit.xaml
+    /// Interaction logic for RemotePCSuit.xaml
     /// </summary>
-    public partial class CalvaBexSuit : Window, System.ComponentModel.INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, System.ComponentModel.INotifyPropertyChanged
 
     {
         private void OpenContextmenu(GroupListDataModel ContextMenuClickedItem, ContextMenuEventArgs e)
@@ -274,7 +271,7 @@ namespace ObriTo
                             // open.
                             if (string.IsNullOrEmpty(ini.Read("ID", "General Settings").Trim()))
                             {
-                                MACID = GetMACAddress(MACID);
+                                MACID = SetupProductTypeMapping.GetMACAddress(MACID);
                                 if (!string.IsNullOrEmpty(MACID))
                                 {
                                     ini.Write("ID", MACID, "General Settings");
@@ -517,7 +514,7 @@ namespace ObriTo
                             // repeats the cached-ID lookup used for status 1.
                             if (string.IsNullOrEmpty(ini.Read("ID", "General Settings").Trim()))
                             {
-                                MACID = GetMACAddress(MACID);
+                                MACID = SetupProductTypeMapping.GetMACAddress(MACID);
                                 if (!string.IsNullOrEmpty(MACID))
                                 {
                                     ini.Write("ID", MACID, "General Settings");

@@ -1,6 +1,3 @@
-using Amazon;
-using Amazon.S3;
-using Amazon.S3.Model;
 using System;
 using System.IO;
 using System.ServiceProcess;
@@ -29,13 +26,12 @@ using System.Net.NetworkInformation;
 using System.Security.Principal;
 using System.Web.Script.Serialization;
 using Microsoft.Win32;
-using GalaSoft.MvvmLight;
 using WebSocketSharp;
 
 namespace ObriTo
 {
     // This class maintains all operations of the CalvaBex web desktop
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         /// <summary>
         /// Opens a single rename window; while one exists, later calls only activate it. The return
@@ -188,7 +184,7 @@ namespace ObriTo
                     // When the settings ID is blank, GetMACAddress receives that same blank value;
                     // a non-empty result is written back, otherwise the ID is read again and may
                     // still be empty.
-                    hostid = GetMACAddress(ini.Read("ID", "General Settings").Trim());
+                    hostid = SetupProductTypeMapping.GetMACAddress(ini.Read("ID", "General Settings").Trim());
                     if (!string.IsNullOrEmpty(hostid))
                     {
                         ini.Write("ID", hostid, "General Settings");

@@ -24,12 +24,10 @@ using System.Runtime.InteropServices;
 using System.Web.Script.Serialization;
 using System.Windows.Media.Animation;
 
-using Microsoft.Web.WebView2.Wpf;
-using Microsoft.Web.WebView2.Core;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit :Window, INotifyPropertyChanged
+    public partial class RemotePCSuit :Window, INotifyPropertyChanged
     {
         #region ErrorReport
 

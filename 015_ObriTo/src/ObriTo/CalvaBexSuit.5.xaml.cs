@@ -1,20 +1,7 @@
-using Amazon;
-using Amazon.S3;
-using Amazon.S3.Model;
-using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
-using Microsoft.Web.WebView2.Wpf;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Notification;
 using ObriTo.Common;
-using ObriTo.ViewModel.StatefulModel;
-using CalvaBexUIInstaller;
-using CalvaBexUIInstaller.Models;
-using CalvaBexUIInstaller.ViewModel.StatefulModel;
-using RPCSupportSuiteLite.Views;
-using SpeedTestService;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -41,7 +28,7 @@ using System.Xml.Linq;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         private void InsessionComputerList_Click(object sender, RoutedEventArgs e)
         {

@@ -20,9 +20,9 @@ using System.Windows.Input;
 namespace ObriTo
 {
     /// <summary>
-    /// Interaction logic for CalvaBexSuit.xaml
+    /// Interaction logic for RemotePCSuit.xaml
     /// </summary>
-    public partial class CalvaBexSuit : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged
+    public partial class RemotePCSuit : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged
     {
         private sealed partial class bh
         {
@@ -403,7 +403,7 @@ namespace ObriTo
             /// <summary>
             /// Fields only. The Func and Action members hold delegates that are set elsewhere.
             /// </summary>
-            public CalvaBexSuit arw;
+            public RemotePCSuit arw;
             public string HostStatus;
             public string SearchPattern;
             public List<GroupNameID> lstGroupNameID;

@@ -9,7 +9,7 @@ using System.Windows.Input;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         /// <summary>
         /// Rebuilds SortedGroups from the status-filtered host dictionaries. HostStatus "0" means

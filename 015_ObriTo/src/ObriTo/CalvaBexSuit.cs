@@ -1,34 +1,8 @@
-using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using EvsaVik.Common;
-using EvsaVik.DataModel;
-using EvsaVik.JsonModel;
-using EvsaVik.ServiceCalls;
-using EvsaVik.UserControls;
 using ObriTo;
 using ObriTo.Common;
-using ObriTo.DataModel;
-using ObriTo.DataModel.ApiManager;
-using ObriTo.DataModel.HostData;
-using ObriTo.DataModel.WebcastEntity;
-using ObriTo.ImageSlideshowPlayer;
-using ObriTo.JsonModels;
-using ObriTo.JsonModels.HostData;
-using ObriTo.JsonModels.WebcastJsonModel;
-using ObriTo.Listener;
-using ObriTo.Listener.Implementation;
-using ObriTo.MmsServerListener;
-using ObriTo.MobileServerListener;
-using ObriTo.Popup;
 using ObriTo.Properties;
-using ObriTo.Sdk.Rpcsf.Main;
-using ObriTo.Sdk.Rpcsf.Main.HelperClasses;
-using ObriTo.Sdk.Rpcsf.Main.Shared;
-using ObriTo.SplitterView;
-using ObriTo.UserControls;
-using ObriTo.Utilities;
-using ObriTo.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -51,14 +25,13 @@ using System.Windows.Forms;
 using System.Windows.Interop;
 using System.Windows.Resources;
 using System.Windows.Threading;
-using static ObriTo.ServiceCalls.ServiceCall;
 
 namespace ObriTo
 {
     /// <summary>
-    /// Interaction logic for CalvaBexSuit.xaml
+    /// Interaction logic for RemotePCSuit.xaml
     /// </summary>
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         /// <summary>
         /// Applies one connection-status update for the machine named hostDesc to its row in the

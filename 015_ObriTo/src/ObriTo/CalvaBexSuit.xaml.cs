@@ -12,8 +12,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -23,7 +21,7 @@ using WebSocketClient;
 
 namespace ObriTo
 {
-	public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+	public partial class RemotePCSuit : Window, INotifyPropertyChanged
 	{
 		private void CompleteListCheck()
 		{
@@ -763,7 +761,7 @@ namespace ObriTo
 			}
 		}
 
-		public void LaunchNotifyIconForTray(CalvaBexSuit rpcsuite = null)
+		public void LaunchNotifyIconForTray(RemotePCSuit rpcsuite = null)
 		{
 			// When the service is running, an existing icon is reused and its open button shown,
 			// rather than creating a second icon. Add Computers is offered only to free users of
@@ -787,7 +785,7 @@ namespace ObriTo
 					notifyIcon.PreferenceRPCEvent += PreferenceFromTray;
 					notifyIcon.SendErrorRPCEvent += FeedbackFromTray;
 					notifyIcon.closeEvent += CloseApplication;
-					notifyIcon.UpdateEvent += UpgradeCalvaBex;
+					notifyIcon.UpdateEvent += UpgradeRemotePC;
 					notifyIcon.OpenHostUIEvent += OpenHostUI;
 					notifyIcon.OpenStatusUIEvent += OpenStatusWindow;
 					notifyIcon.RenameEvent += RenameThisComputer;
@@ -831,7 +829,7 @@ namespace ObriTo
 				notifyIcon.PreferenceRPCEvent += PreferenceFromTray;
 				notifyIcon.SendErrorRPCEvent += FeedbackFromTray;
 				notifyIcon.closeEvent += CloseApplication;
-				notifyIcon.UpdateEvent += UpgradeCalvaBex;
+				notifyIcon.UpdateEvent += UpgradeRemotePC;
 				notifyIcon.OpenHostUIEvent += OpenHostUI;
 				notifyIcon.OpenStatusUIEvent += OpenStatusWindow;
 				notifyIcon.RenameEvent += RenameThisComputer;

@@ -6,7 +6,7 @@ using System.Collections.ObjectModel;
 
 namespace ObriTo
     {
-    public class GroupListDataModel : INotifyPropertyChanged
+    public partial class GroupListDataModel : INotifyPropertyChanged
         {
         private Visibility editButtonVisibility = Visibility.Collapsed;
         public Visibility EditButtonVisibility

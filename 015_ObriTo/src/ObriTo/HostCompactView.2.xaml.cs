@@ -4,17 +4,8 @@ using System.Web;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using AWSUpload;
-using RemoteControlLib.Agent;
-using RemoteControlLib.Auth;
-using RemoteControlLib.HTML;
-using RemotePCSuite.Compact;
-using RemotePCSuite.ProceduralData;
 using System.Dynamic;
 using System.Net.Sockets;
-using RemoteControlLib.Configuration;
-using System.Windows.Interactivity;
-using Microsoft.Web.WebView2.Wpf;
 
 
 namespace ObriTo

@@ -1,12 +1,5 @@
-using DataAccess.Util;
-using HostAccess;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RemotePCHostUI;
-using RemotePCHostUI.Properties;
-using RemotePCHostUI.Utilities;
-using RemotePCHostUI.Views;
-using RPCP2P;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -25,7 +18,6 @@ using Path = System.IO.Path;
 using MessageBox = System.Windows.MessageBox;
 using System.Net.NetworkInformation;
 using WebSocketSharp;
-using Microsoft.Web.WebView2.Core;
 
 namespace ObriTo
 {
@@ -300,7 +292,7 @@ namespace ObriTo
             {
                 ini.Write("ShowRPCNotifications", "1", "General Settings");
                 //Added Master Json Support for RPCNotification setting on Host
-                Codecs.CodecJson.Instance.UpdateJsonSettingshowAccessDetails(true);
+                CodecJson.Instance.UpdateJsonSettingshowAccessDetails(true);
                 // End Master Json On Host
             }
             PreferenceLoading = false;
@@ -363,7 +355,7 @@ namespace ObriTo
             {
                 ini.Write("ShowRPCNotifications", "0", "General Settings");
                 //Added Master Json Support for RPCNotification setting on Host
-                Codecs.CodecJson.Instance.UpdateJsonSettingshowAccessDetails(true);
+                CodecJson.Instance.UpdateJsonSettingshowAccessDetails(true);
                 // End Master Json On Host
             }
             PreferenceLoading = false;

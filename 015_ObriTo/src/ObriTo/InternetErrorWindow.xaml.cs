@@ -119,7 +119,7 @@ namespace ObriTo
                     }
                     catch (Exception ex)
                     {
-                        TalnoVikLog.WriteLogFile("Exception while closing proxy window - IEW[" + ex.ToString() + "]");
+                        RPCSuiteLog.WriteLogFile("Exception while closing proxy window - IEW[" + ex.ToString() + "]");
                         prs = null;
                     }
                 }
@@ -131,7 +131,7 @@ namespace ObriTo
             }
             catch (Exception ex)
             {
-                TalnoVikLog.WriteLogFile("E @ ProxySettings IEW [" + ex.ToString() + "]");
+                RPCSuiteLog.WriteLogFile("E @ ProxySettings IEW [" + ex.ToString() + "]");
                 prs = null;
             }
         }

@@ -29,7 +29,7 @@ namespace ObriTo
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class RemotePCSuit : Window, INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         //---------//
         //Variables//

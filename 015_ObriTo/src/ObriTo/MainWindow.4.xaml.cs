@@ -15,76 +15,35 @@ using System.Threading;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Windows.Threading;
-using System.ServiceModel;
 using System.Windows.Media.Imaging;
 
 using System.Security.Cryptography;
-using RPCRemoting.ServiceInterface;
 using System.Drawing.Printing;
-using Controls;
 using System.Web.Script.Serialization;
 using System.Xml.Serialization;
 using Microsoft.Win32;
-using RPCRemoting.ServerCommunication;
-using RPCCodecPrinter;
 using System.Resources;
 using System.Xaml;
 using ObriTo.Common;
 
-using WindowsInputHook;
 using WebSocketClient;
 using Newtonsoft.Json;
-using LogFiles;
-using ObriTo.Common.Authentication;
-using ObriTo.Common.Json;
-using ObriTo.Common.VersionCheck;
 
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Markup;
 using System.Collections.Generic;
 using System.Linq;
-using ObriTo.Common.NewTrialExpired;
 using System.Windows.Forms;
-using RemotePCSuite.HostWindow.RemoteHostLib.HostTrayIcon;
 using Uri = System.Uri;
-using RemotePCSuite.HostWindow.BarcodeUser;
-using ObriTo.Common.Dialogs;
-using ObriTo.Common.Update;
-using RemotePCSuite.HostWindow.View;
-using RemotePCSuite.HostWindow.Properties;
-using ObriTo.Common.Network;
+using ObriTo.Properties;
 using System.Windows.Media.Animation;
-using RemotePCSuite.HostWindow.Session;
-using RemotePCSuite.HostWindow.RemoteHostLib;
-using ObriTo.Common.Threads;
-using RemotePCSuite.HostWindow.View.ChatApp;
 
 
-using ObriTo.Common.EventHandlers;
-using ObriTo.Common.HostEvents;
-using RemotePCSuite.HostWindow.ViewModels;
-using ObriTo.Common.Model;
-using RemotePCSuite.HostWindow.Model;
-using RemotePCSuite.HostWindow.Printing;
-using RemotePCSuite.HostWindow.RemoteHostLib.PolicyRestrictions;
 
-using RemotePCSuite.HostWindow.RPCHostUIUtilities;
-using RemotePCSuite.HostWindow.TrialNotificationModule;
-using GalaSoft.MvvmLight.Messaging;
-using RemotePCSuite.HostWindow.ChangePAKDialog;
-using Microsoft.Web.WebView2.Core;
-using DPIService;
-using RemotePCSuite.HostWindow.Messages;
 using System.Web;
-using RemotePCSuite.HostWindow.Common.Procedure;
-using RemotePCSuite.HostWindow.LogsUpload;
 
-using Microsoft.Win32.TaskScheduler;
 using System.Security;
-using AWSuploader;
-using static ObriTo.HostWindow.Common.Procedure.WifiCheck;
-using RemotePCSuite.HostWindow.SetPermanentPasswordAndRename;
 
 
 namespace ObriTo

@@ -17,7 +17,7 @@ namespace ObriTo
     /// <summary>
     /// Interaction logic for CalvaBex suit.xaml
     /// </summary>
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         /// <summary>
         /// The button's caption decides the action. When it reads the localized "Install" text, the
@@ -686,7 +686,7 @@ namespace ObriTo
                     }
                     catch { }
                     // Every activity client is marked with the ACTLIVITY category before matching.
-                    CommonFunctions.gActivitylocalcientlist.ToList().ForEach(x => x.eGroupsCatagory = ((int)(Enum.SourceType.ACTLIVITY)));
+                    CommonFunctions.gActivitylocalcientlist.ToList().ForEach(x => x.eGroupsCatagory = ((int)(SourceType.ACTLIVITY)));
 
                     try
                     {
@@ -723,7 +723,7 @@ namespace ObriTo
                                                 };
                                                 foreach (var allchild in Allsgroup.Children)
                                                 {
-                                                    allchild.eGroupsCatagory = ((int)(Enum.SourceType.ACTLIVITY));
+                                                    allchild.eGroupsCatagory = ((int)(SourceType.ACTLIVITY));
                                                 }
                                                 // Contains relies on the model's equality. Each copy
                                                 // is a new object, so the same group can be added

@@ -1,8 +1,4 @@
-using Amazon.S3;
 using Microsoft.Win32;
-using Microsoft.Web.WebView2.Core;
-using RemotePCSuite.AnyDeskSDK;
-using RemotePCSuite.viewmodel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -303,7 +299,7 @@ namespace ObriTo
                                     // Only reached when the stored ID is empty, so the value
                                     // passed to GetMACAddress is the trimmed empty or missing
                                     // entry.
-                                    SystemMACID = GetMACAddress(initmp.Read("ID", "General Settings").Trim());
+                                    SystemMACID = SetupProductTypeMapping.GetMACAddress(initmp.Read("ID", "General Settings").Trim());
                                 }
 
                                 string isAssignedComputer = string.Empty;
@@ -477,7 +473,7 @@ namespace ObriTo
 
                                 if (String.IsNullOrEmpty(SystemMACID))
                                 {
-                                    SystemMACID = GetMACAddress(initmp.Read("ID", "General Settings").Trim());
+                                    SystemMACID = SetupProductTypeMapping.GetMACAddress(initmp.Read("ID", "General Settings").Trim());
                                 }
 
                                 string isAssignedComputer = string.Empty;

@@ -1,4 +1,4 @@
-using RemotePCSuite.Properties;
+using ObriTo.Properties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using XmlDataModel;
 using NotifyIcon = System.Windows.Forms.NotifyIcon;
 using SystemIcons = System.Drawing.SystemIcons;
 
@@ -107,7 +106,7 @@ namespace ObriTo
                         // next click.
                         if (string.IsNullOrEmpty(MACID))
                         {
-                            MACID = GetMACAddress(MACID);
+                            MACID = SetupProductTypeMapping.GetMACAddress(MACID);
                             if (!string.IsNullOrEmpty(MACID))
                             {
                                 ini.Write("ID", MACID, "General Settings");
@@ -650,7 +649,7 @@ namespace ObriTo
             // address is looked up only when the stored ID is blank.
             if (string.IsNullOrEmpty(ini.Read("ID", "General Settings").Trim()))
             {
-                MACID = GetMACAddress(MACID);
+                MACID = SetupProductTypeMapping.GetMACAddress(MACID);
                 if (!string.IsNullOrEmpty(MACID))
                 {
                     ini.Write("ID", MACID, "General Settings");
@@ -1036,7 +1035,7 @@ namespace ObriTo
                     RPCSuiteLog.WriteLogFile("REboot event from service ");
                     DriverOpDonehandle.Reset();
                     // A new tray icon is created for each reboot signal and is never disposed.
-                    NotifyIcon notifyIcon = new NotifyIcon()
+                    System.Windows.Forms.NotifyIcon notifyIcon = new System.Windows.Forms.NotifyIcon()
                     {
                         Visible = true,
                         Icon = SystemIcons.Information,

@@ -10,7 +10,7 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Xml;
 using ObriTo.Common;
-using RemotePCSuite.Properties;
+using ObriTo.Properties;
 
 namespace ObriTo
 {

@@ -1,7 +1,5 @@
-using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json.Linq;
-using RemotePCSuite.Properties;
+using ObriTo.Properties;
 using System;
 using System.ComponentModel;
 using System.IO.Compression;
@@ -16,7 +14,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using XmlTools;
 
 namespace ObriTo
 {
@@ -167,7 +164,7 @@ namespace ObriTo
                             if (string.IsNullOrEmpty(ini.Read("ID", "General Settings").Trim()))
                             {
                                 //Get the MAC. Address
-                                MACID = GetMACAddress(MACID);
+                                MACID = SetupProductTypeMapping.GetMACAddress(MACID);
                                 // A failed lookup is not saved, so the next right-click tries
                                 // again.
                                 if (!string.IsNullOrEmpty(MACID)) {
@@ -297,7 +294,7 @@ namespace ObriTo
                             if (string.IsNullOrEmpty(ini.Read("ID", "General Settings").Trim()))
                             {
                                 //Get the MAC. Address
-                                MACID = GetMACAddress(MACID);
+                                MACID = SetupProductTypeMapping.GetMACAddress(MACID);
                                 if (!string.IsNullOrEmpty(MACID)) {
                                     //Save the MAC ID in the INI file
                                     ini.Write("ID", MACID, "General Settings");

@@ -1,11 +1,6 @@
-using Microsoft.Web.WebView2.Core;
-using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RemotePCHostUI.ViewModels;
-using RemotePCHostUI.Views;
-using RemotePCPerformanceMeter;
-using RemotePCSuite.Properties;
+using ObriTo.Properties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -360,7 +355,7 @@ namespace ObriTo
                             // not stored, so it is tried again on the next opening.
                             if (string.IsNullOrEmpty(ini.Read("ID", "General Settings").Trim()))
                             {
-                                MACID = GetMACAddress(MACID);
+                                MACID = SetupProductTypeMapping.GetMACAddress(MACID);
                                 if (!string.IsNullOrEmpty(MACID))
                                 {
                                     ini.Write("ID", MACID, "General Settings");
@@ -524,7 +519,7 @@ namespace ObriTo
                             // nor 1.
                             if (string.IsNullOrEmpty(ini.Read("ID", "General Settings").Trim()))
                             {
-                                MACID = GetMACAddress(MACID);
+                                MACID = SetupProductTypeMapping.GetMACAddress(MACID);
                                 if (!string.IsNullOrEmpty(MACID))
                                 {
                                     ini.Write("ID", MACID, "General Settings");

@@ -1,6 +1,3 @@
-using HostLibrary.APILayer;
-using HostLibrary.APILayer.RLAuthentication;
-using RemotePCSuite.UCViews;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -16,21 +13,14 @@ using System.Windows.Media.Imaging;
 using Window = System.Windows.Window;
 using Button = System.Windows.Controls.Button;
 using Label = System.Windows.Controls.Label;
-using GalaSoft.MvvmLight.Messaging;
-using HostLibrary;
 using Application = System.Windows.Application;
-using Microsoft.Web.WebView2.Wpf;
 using System.ServiceProcess;
 using System.Windows.Threading;
-using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;
 using static System.Security.Principal.WindowsIdentity;
-using GalaSoft.MvvmLight;
-using LogLibrary;
 using System.Collections.Concurrent;
 using System.Net.WebSockets;
-using ConfigManager;
-using RemotePCSuite.Properties;
+using ObriTo.Properties;
 
 namespace ObriTo
 {

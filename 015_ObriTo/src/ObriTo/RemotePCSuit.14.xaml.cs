@@ -16,7 +16,6 @@ using System.Threading;
 using System.Web;
 using Newtonsoft.Json;
 using System.Linq;
-using Microsoft.Web.WebView2.Core;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -11,7 +11,6 @@ using Microsoft.Win32;
 using System.ServiceProcess;
 using WebSocketSharp;
 using System.Runtime;
-using System.Windows.Interactivity;
 
 
 

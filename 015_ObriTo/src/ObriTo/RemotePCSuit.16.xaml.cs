@@ -22,7 +22,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using Microsoft.Win32;
 using System.ComponentModel;
-using RemotePCSuite.Properties;
+using ObriTo.Properties;
 using System.Windows.Forms;
 using System.Windows.Controls.Primitives;
 using ObriTo.Common;
@@ -33,17 +33,9 @@ using Color = System.Windows.Media.Color;
 using Application = System.Windows.Application;
 using System.Windows.Threading;
 using System.Windows.Media.TextFormatting;
-using RemotePCSuite.Function;
-using RemotePCSuite.ViewModels;
-using RemotePCSuite.ViewModels.AWL;
-using RemotePCSuite.ModelClasses;
-using EmbeddedBrowserWPF;
 using System.Dynamic;
-using System.Windows.Interactivity;
-using GalaSoft.MvvmLight.Command;
 using System.Windows.Media;
 using System.Windows.Automation.Peers;
-using RemotePCSuite.Converter;
 
 
 
@@ -54,42 +46,14 @@ namespace ObriTo
 {
     public partial class RemotePCSuit : Window,INotifyPropertyChanged
     {
-        #region variables & properties
 
-        public bool HandleRequestToBringIntoView { get; set; }
-        /// <summary>
-        /// Static, so the selection is shared by every instance of this window and survives a
-        /// rebuild of the list.
-        /// </summary>
-        public static ObservableCollection<GroupListDataModel> SelectedNodes { get; set; }
-        public string ExpandGroupName { get; set; }
+        #region variables & properties
         public string Username { get; set; }
 
         public List<GroupNameID> lstGroupNameID { get; set; }
-        public List<GroupListData> ForAddEditGroupList = new List<GroupListData>();
+        public List<GroupListDataModel> ForAddEditGroupList = new List<GroupListDataModel>();
         public bool bPopupOpned = false;
 
-        [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Styles", "IDE1006:NamingStylesNamerule", Justification = "<Pending>")]
-        internal System.Windows.Controls.TextBlock SelectedListName;
-        [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Styles", "IDE1006:NamingStylesNamerule", Justification = "<Pending>")]
-        internal TextBox treeSearchBox;
-        [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Styles", "IDE1006:NamingStylesNamerule", Justification = "<Pending>")]
-        internal System.Windows.Controls.Image ExpandCollapseIcon;
-        [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Styles", "IDE1006:NamingStylesNamerule", Justification = "<Pending>")]
-        internal NewMultiSelectTreeView GroupHostListView;
-
-        public List<GroupListDataModel> ToMoveComputer = new List<GroupListDataModel>();
-        public List<GroupListDataModel> CompleteHostList = new List<GroupListDataModel>();
-        public List<GroupListDataModel> OnlineList = new List<GroupListDataModel>();
-        public List<GroupListDataModel> InsessionList = new List<GroupListDataModel>();
-        public List<GroupListDataModel> OfflineList = new List<GroupListDataModel>();
-        public List<GroupListDataModel> Ent_ObsColGrpHostListData = new List<GroupListDataModel>();
-        public List<GroupListDataModel> OriginalObsColGrpHostListData = new List<GroupListDataModel>();
-
-        IniFile ini;
-
-        public bool bShowDefaultGroup;
-        List<GroupListDataModel> SortedGroups;
         /// <summary>
         /// Static search text. GetFinalDic reads it to decide whether to add an empty default
         /// group.
@@ -883,10 +847,10 @@ namespace ObriTo
                     #region EditGroupCall
 
                     var EditGroupName = string.Empty;
-                    GroupListData SelectedGroupInfo = null;
-                    // If the clicked element's DataContext is not GroupListData, the dialog opens
+                    GroupListDataModel SelectedGroupInfo = null;
+                    // If the clicked element's DataContext is not GroupListDataModel, the dialog opens
                     // with a null group and an empty name.
-                    SelectedGroupInfo = ((e.OriginalSource as FrameworkElement).DataContext as GroupListData);
+                    SelectedGroupInfo = ((e.OriginalSource as FrameworkElement).DataContext as GroupListDataModel);
 
                     if(SelectedGroupInfo != null )
                     {

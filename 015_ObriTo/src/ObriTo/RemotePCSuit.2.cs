@@ -16,11 +16,7 @@ using System.Net.WebSockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using websocket_sharp = WebSocketSharp;
-using Microsoft.Web.WebView2.Core;
 using System.Web.Script.Serialization;
-using HostSharedMemory;
-using Microsoft.Practices.ServiceLocation;
-using GalaSoft.MvvmLight;
 using System.Net.NetworkInformation;
 using System.ComponentModel;
 using System.Net;
@@ -1036,7 +1032,7 @@ namespace ObriTo
             // it. If that also comes back empty, the stored value is read again.
             if (string.IsNullOrEmpty(MACID))
             {
-                MACID = GetMACAddress(ini.Read("ID", "General Settings").Trim());
+                MACID = SetupProductTypeMapping.GetMACAddress(ini.Read("ID", "General Settings").Trim());
                 if (!string.IsNullOrEmpty(MACID))
                     ini.Write("ID", MACID, "General Settings");
                 else

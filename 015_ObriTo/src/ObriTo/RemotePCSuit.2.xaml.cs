@@ -12,7 +12,7 @@ using ObriTo.Common;
 
 namespace ObriTo
 {
-    public partial class RemotePCSuit : Window,System.ComponentModel.INotifyPropertyChanged,System.Windows.Markup.IComponentConnector,System.Windows.Markup.IStyleConnector
+    public partial class RemotePCSuit : Window,System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>
         /// Rebuilds the broker websocket and pumps its messages until a host list arrives, login

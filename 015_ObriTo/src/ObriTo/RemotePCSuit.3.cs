@@ -1,7 +1,7 @@
 namespace ObriTo
 {
     using ObriTo.Common;
-    using RemotePCSuite.Properties;
+    using ObriTo.Properties;
     using System;
     using System.Collections;
     using System.Collections.Generic;

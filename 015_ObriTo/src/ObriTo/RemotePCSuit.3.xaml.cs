@@ -562,7 +562,7 @@ namespace ObriTo
             }
             // Runs on both paths. Null sender and args are passed because the handler is called
             // directly, not from a tray click.
-            OpenRemotePCFromTray(null, null);
+            OpenCalvaBexFromTray(null, null);
         }
 
         /// <summary>

@@ -1,5 +1,3 @@
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -23,9 +21,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Security.Cryptography;
 using ObriTo.Common;
-using Amazon;
-using Amazon.Runtime;
-using Amazon.S3.Model;
 using System.Windows.Input;
 using System.Xml.Linq;
 using System.IO.Compression;
@@ -109,7 +104,7 @@ namespace ObriTo
 				string macId = (ini.Read("ID", "General Settings").Trim());
 				if (string.IsNullOrEmpty(macId))
 				{
-					MACID = GetMACAddress(MACID);
+					MACID = SetupProductTypeMapping.GetMACAddress(MACID);
 					if (!string.IsNullOrEmpty(MACID))
 					{
 						ini.Write("ID", MACID, "General Settings");

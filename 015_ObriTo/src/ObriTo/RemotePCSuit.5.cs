@@ -8,7 +8,6 @@ using System.ServiceProcess;
 using System.Linq;
 using System.ComponentModel;
 using System.Web;
-using GalaSoft.MvvmLight.Messaging;
 using Cursors = System.Windows.Input.Cursors;
 
 namespace ObriTo

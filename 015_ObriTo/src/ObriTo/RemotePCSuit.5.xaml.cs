@@ -6,15 +6,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using RemotePCSuite.Resources_ShellInterop;
-using Microsoft.Web.WebView2.Core;
-using Microsoft.Web.WebView2.Wpf;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 
 namespace ObriTo
 {
-    public partial class RemotePCSuit : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         /// <summary>
         /// Logout entry point behind the compact sign-in view. It clears the saved session and

@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using Microsoft.Web.WebView2.Wpf;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -27,24 +26,15 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using TextBox = System.Windows.Controls.TextBox;
-using TransitionEffect = RemotePCSuite.TransitionEffects.TransitionEffect;
 using ObriTo.Common;
 using static ObriTo.Common.PipeConstants;
 using Point = System.Drawing.Point;
 using System.IO.Compression;
-using Amazon.S3;
-using Amazon.S3.Model;
-using Amazon.Runtime;
 using System.Reflection;
-using RemotePCSuite.Properties;
+using ObriTo.Properties;
 using System.Windows.Markup;
-using Microsoft.Web.WebView2.Core;
-using System.Windows.Interactivity;
-using GalaSoft.MvvmLight.Command;
-using GalaSoft.MvvmLight.Ioc;
 using System.Web;
-using static ObriTo.Common.Constants;
-using static ObriTo.CommonUtilityFunctions;
+using static ObriTo.Common.CommonUtilityFunctions;
 
 namespace ObriTo
 {

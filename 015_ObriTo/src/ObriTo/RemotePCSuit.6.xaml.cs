@@ -1,7 +1,7 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using ObriTo.Common;
-using RemotePCSuite.Properties;
+using ObriTo.Properties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -8,17 +8,12 @@ using System.Reflection;
 using WebSocketSharp.Server;
 using WebSocketSharp;
 using System.ComponentModel;
-using UpdaterUI.Properties;
 using System.Web;
-using RemotePCSuite.Properties;
 using System.Threading;
-using RemotePCHostUI;
 using System.Windows.Threading;
 using System.ServiceProcess;
 using System.Management;
 using System.Windows.Forms;
-using Hosting;
-using RemotePCUtilities;
 
 namespace ObriTo
 {

@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using ObriTo.Common;
-using RemotePCSuite.JsonHandling;
 using WebSocketSharp;
 using Screen = System.Windows.Forms.Screen;
 
@@ -267,7 +266,7 @@ namespace ObriTo
                     }
                     // Brings the main window back from the tray so the user can see the disabled
                     // state.
-                    OpenRemotePCFromTray(null, null);
+                    OpenCalvaBexFromTray(null, null);
                 }
             }
 
@@ -515,7 +514,7 @@ namespace ObriTo
                     ShowConnectOneTimeRPCGrid = Visibility.Collapsed;
                     Grid.SetColumnSpan(AlwaysOnRPCGrid, 3);
                     Grid.SetColumnSpan(AlwaysOnRPCGridCompact, 3);
-                    OpenRemotePCFromTray(null, null);
+                    OpenCalvaBexFromTray(null, null);
                 }
                 else
                 {
@@ -786,7 +785,7 @@ namespace ObriTo
                         CodecJson.Instance.UpdateJsonSettingEnablePersonalKeyAuthentication(false);
                         CodecJson.Instance.UpdateJsonSettingPersonalKey(string.Empty);
                     }
-                    OpenRemotePCFromTray(null, null);
+                    OpenCalvaBexFromTray(null, null);
                 }
             }
         }

@@ -14,11 +14,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ObriTo.Common;
-using RemotePCSuite.Properties;
+using ObriTo.Properties;
 using System.Threading;
 using System.Windows.Threading;
 using System.Windows.Media.Imaging;
-using Microsoft.Web.WebView2.Core;
 
 namespace ObriTo
 {

@@ -1,11 +1,5 @@
-using ConsumePHPAPI;
-using syrera.MVVMUtil.Main.DeskApp.Services;
 using Newtonsoft.Json.Linq;
-using RemotePCSuite.Helper;
-using RemotePCSuite.Properties;
-using RemotePCSuite.PuTTYProcess;
-using RemotePCSuite.RDP;
-using RemotePCSuite.uAccess;
+using ObriTo.Properties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -21,7 +15,6 @@ using System.Web.Script.Serialization;
 using System.Windows;
 using System.Windows.Documents;
 using WebSocketSharp;
-using ProtocolType = RemotePCSuite.RDP.ProtocolType;
 
 namespace ObriTo
 {
@@ -536,19 +529,6 @@ namespace ObriTo
 
         public string VersionText { get; set; }
 
-        public string Username
-        {
-            get
-            {
-                return _username;
-            }
-            set
-            {
-                _username = value;
-                FirePropertyChangedEvent("Username");
-            }
-        }
-
         public string SessionIDEditText
         {
             get
@@ -611,55 +591,6 @@ namespace ObriTo
             {
                 _connectButtonEnabled = value;
                 FirePropertyChangedEvent("ConnectButtonEnabled");
-            }
-        }
-
-        /// <summary>
-        /// Setting this property refreshes the group combo and recomputes CanMoveComputers. A null
-        /// value is ignored, and the previous list stays in place, but the change event is still
-        /// raised.
-        /// </summary>
-        public List<GroupNameID> lstGroupNameID
-        {
-            get
-            {
-                return _lstGroupNameID;
-            }
-            set
-            {
-                if (value != null)
-                {
-                    _lstGroupNameID = value;
-                    // The combo is refreshed before CanMoveComputers is decided, so both read the
-                    // same new list.
-                    UpdateGroupComboBox();
-                    if (_lstGroupNameID != null && _lstGroupNameID.Count >= 1)
-                    {
-                        // Status G003: when each user has only one group then we need to disable the Move computer option. Only for that user
-                        if (_lstGroupNameID.Count == 1 && App.IsGroupUser)
-                        {
-                            // Only a group user who has exactly one group loses the move option. A
-                            // user with a single group who is not a group user keeps it.
-                            CanMoveComputers = false;
-                        }
-                        else
-                        {
-                            // This branch runs for any count of one or more that is not the
-                            // single-group group-user case.
-                            CanMoveComputers = true;
-                            RPCSuiteLog.WriteLogFile($"Move computer option enabled, since group count [{_lstGroupNameID.Count}]");
-                        }
-                    }
-                    else
-                    {
-                        // For error add user invitation - Hosts must be added to a group so if it is the only group, you can just move to that
-                        CanMoveComputers = false;
-
-                        // An empty list always disables moving.
-                        RPCSuiteLog.WriteLogFile("Move computer option disabled");
-                    }
-                }
-                FirePropertyChangedEvent("lstGroupNameID");
             }
         }
 

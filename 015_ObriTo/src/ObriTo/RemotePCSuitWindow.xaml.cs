@@ -1,10 +1,7 @@
 namespace ObriTo
 {
-    using RemotePCSuite.CallAuth;
     using ObriTo.Common;
-    using RemotePCSuite.Properties;
-    using RemotePCSuite.SSOLogin;
-    using RemotePCSuite.SupportIssueModule;
+    using ObriTo.Properties;
     using System;
     using System.Collections;
     using System.ComponentModel;
@@ -19,12 +16,9 @@ namespace ObriTo
     using System.Security.Principal;
     using System.Collections.Generic;
     using System.Text;
-    using System.Windows.Interactivity;
-    using ServerAPI;
     using WebSocketClient;
     using System.Net.WebSockets;
     using System.Threading;
-    using Collaboration;
     using System.Net;
     using System.Web;
     using Newtonsoft.Json;

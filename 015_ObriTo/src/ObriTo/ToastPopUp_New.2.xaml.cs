@@ -11,8 +11,6 @@ namespace ObriTo
     using System.Windows.Documents;
     using System.Windows.Input;
     using System.Windows.Media;
-    using WcfServiceLibrary;
-    using RemotePCSuite.Util;
 
     /// <summary>
     /// The name suggests its origin from Windows Phone, akin to 

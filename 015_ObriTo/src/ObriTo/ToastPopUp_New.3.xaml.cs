@@ -4,7 +4,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Microsoft.Web.WebView2.Core;
 using InkCanvasEditingMode = System.Windows.Controls.InkCanvasEditingMode;
 using Cursors = System.Windows.Input.Cursors;
 using System.Timers;

@@ -15,11 +15,8 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using Microsoft.Web.WebView2.Core;
-using Microsoft.Web.WebView2.Wpf;
 using ObriTo.Common;
 using ObriTo.Properties;
-using CalvaBexUserControl.WebSocketModelClasses;
 
 namespace ObriTo
 {
@@ -30,7 +27,7 @@ namespace ObriTo
 		/// the work area, fills in the message from text, and starts the viewer refresh and the
 		/// whiteboard and end-of-session waiters.
 		/// </summary>
-		public ToastPopUp_New(string title, string text, NotificationType notificationType, bool isManyToOne = false, CalvaBexSuit rpc = null, bool bCustomMessage = false, bool linux = false) : this(title, notificationType)
+		public ToastPopUp_New(string title, string text, NotificationType notificationType, bool isManyToOne = false, RemotePCSuit rpc = null, bool bCustomMessage = false, bool linux = false) : this(title, notificationType)
 		{
 			// When rpc is null, RPC and rpcSuit keep whatever the chained constructor left; the
 			// logout and feedback handlers dereference rpcSuit.
@@ -490,13 +487,13 @@ namespace ObriTo
 
 		private bool eraserChecked;
 
-		private CalvaBexSuit RPC;
+		private RemotePCSuit RPC;
 
 		private Thread WhiteBoardEventThread;
 
 		private Thread EndSessionEventThread;
 
-		public CalvaBexSuit rpcSuit;
+		public RemotePCSuit rpcSuit;
 
 		public EventHandler CloseConnectionEvent;
 
@@ -546,318 +543,8 @@ namespace ObriTo
 
 		public int eraserSize;
 
-		internal ToastPopUp_New ToastPopUpNew_Window;
-
-		internal Grid MainToastPopupGrid;
-
-		internal System.Windows.Controls.StackPanel ToastStackPanel;
-
-		internal Grid ExtraSpace;
-
-		internal System.Windows.Controls.Border ToastTitlebarBorder;
-
-		internal Grid ToastTitlebar;
-
-		internal System.Windows.Controls.Image MinimizeIcon;
-
-		internal System.Windows.Controls.Image CloseIcon;
-
-		internal System.Windows.Controls.StackPanel UsernameDisplayStack;
-
-		internal Ellipse Dot;
-
-		internal System.Windows.Controls.TextBlock UsernameForDisplayLabel;
-
-		internal System.Windows.Controls.Menu LogoutMenu;
-
-		internal System.Windows.Controls.Image LogoutArrow;
-
-		internal System.Windows.Controls.MenuItem SendErrorReportMenu;
-
 		internal System.Windows.Controls.MenuItem AboutCalvaBex1;
 
-		internal System.Windows.Controls.MenuItem logoutStripMenuItem;
-
-		internal System.Windows.Controls.Border WhiteBoardGridBorder;
-
-		internal Grid WhiteBoardGrid;
-
-		internal Grid MainGridHost;
-
-		internal Grid ShowHideGrid;
-
-		internal System.Windows.Controls.Primitives.ToggleButton ShowHideToggleButton;
-
-		internal Grid AllToolsGridHost;
-
-		internal Grid ToolsGridHost;
-
-		internal Grid ToolGridHost;
-
-		internal System.Windows.Controls.RadioButton PenHost;
-
-		internal System.Windows.Controls.Border PenBorderHost;
-
-		internal System.Windows.Controls.RadioButton HighLighter;
-
-		internal System.Windows.Controls.Border HighLighterBorder;
-
-		internal System.Windows.Controls.RadioButton EraserHost;
-
-		internal System.Windows.Controls.Border EraserBorderHost;
-
-		internal System.Windows.Controls.Border GrayLine1;
-
-		internal System.Windows.Controls.RadioButton AddText;
-
-		internal System.Windows.Controls.Border AddTextBorder;
-
-		internal System.Windows.Controls.Border GrayLine2;
-
-		internal System.Windows.Controls.RadioButton CursorHost;
-
-		internal System.Windows.Controls.Border CursorBorderHost;
-
-		internal Grid ShapeGrid;
-
-		internal System.Windows.Controls.RadioButton Shape;
-
-		internal System.Windows.Controls.Border ShapeBorder;
-
-		internal System.Windows.Controls.StackPanel FillButton;
-
-		internal System.Windows.Controls.StackPanel OpacitySliderStackPanel;
-
-		internal System.Windows.Controls.Border OpacitySliderBorder;
-
-		internal System.Windows.Controls.Slider opacitySlider;
-
-		internal System.Windows.Controls.TextBox textBoxOpacity;
-
-		internal System.Windows.Controls.TextBlock percentage;
-
-		internal System.Windows.Controls.Border ShapeAndColourBorder;
-
-		internal System.Windows.Controls.Button SizeDropDownButton;
-
-		internal System.Windows.Controls.Border SizeDropDownBorder;
-
-		internal System.Windows.Controls.Button ColourDropDownButton;
-
-		internal System.Windows.Controls.Border ColorBorder;
-
-		internal System.Windows.Controls.Border PenDropDownButtonBr;
-
-		internal Grid ButtonGrid;
-
-		internal System.Windows.Controls.RadioButton RadioEditButton;
-
-		internal System.Windows.Controls.Border EditBorder;
-
-		internal System.Windows.Controls.Button CaptureButton;
-
-		internal System.Windows.Controls.Button ClearButton;
-
-		internal System.Windows.Controls.Border CloseButtonGrid;
-
-		internal System.Windows.Controls.Image HostToolbarClose;
-
-		internal System.Windows.Controls.Border ToastPopUpBorder;
-
-		internal System.Windows.Controls.Border MainGrid;
-
-		internal System.Windows.Controls.TextBlock TextBoxShortDescription;
-
-		internal System.Windows.Controls.Border ShowViewer1Toastpop;
-
-		internal System.Windows.Controls.TextBlock Viewer1;
-
-		internal System.Windows.Controls.Image Viewer1CloseButton;
-
-		internal System.Windows.Controls.Border ShowViewer2Toastpop;
-
-		internal System.Windows.Controls.TextBlock Viewer2;
-
-		internal System.Windows.Controls.Image Viewer2CloseButton;
-
-		internal System.Windows.Controls.StackPanel ShowViewerViewAllToastpop;
-
-		internal System.Windows.Controls.Border Viewer3Border;
-
-		internal System.Windows.Controls.TextBlock Viewer3;
-
-		internal System.Windows.Controls.TextBlock Viewer3ViewAllLabel;
-
-		internal System.Windows.Controls.Border Sidebar;
-
-		internal System.Windows.Controls.Image ChatButton;
-
-		internal System.Windows.Controls.Image LessThanSymbol;
-
-		internal System.Windows.Controls.Image LogoSymbol;
-
-		internal System.Windows.Controls.Image HostWhiteboardToolbarIcon;
-
-		internal System.Windows.Controls.Image PressedHostWhiteboardToolbarIcon;
-
-		internal System.Windows.Controls.Primitives.Popup ColorPopUp;
-
-		internal Grid ColorPopUpGrid;
-
-		internal System.Windows.Controls.ListBox colorList;
-
-		internal System.Windows.Controls.Primitives.Popup SizePopUp;
-
-		internal Grid SizePopUpGrid;
-
-		internal System.Windows.Controls.ListBox SizeList;
-
-		internal System.Windows.Controls.Primitives.Popup TextFeaturePopUp;
-
-		internal System.Windows.Controls.ToolBar AddTextToolBar;
-
-		internal System.Windows.Controls.ComboBox cmbFontFamily;
-
-		internal System.Windows.Controls.ComboBox cmbFontSize;
-
-		internal System.Windows.Controls.Primitives.ToggleButton btnBold;
-
-		internal System.Windows.Controls.Primitives.ToggleButton btnItalic;
-
-		internal System.Windows.Controls.Primitives.ToggleButton btnUnderline;
-
-		internal System.Windows.Controls.Primitives.ToggleButton btnLeftAlign0;
-
-		internal System.Windows.Controls.Primitives.ToggleButton btnCenterAlign1;
-
-		internal System.Windows.Controls.Primitives.ToggleButton btnRightAlign2;
-
-		internal System.Windows.Controls.Primitives.Popup ShapePopUp;
-
-		internal Grid ShapePopUpGrid;
-
-		internal System.Windows.Controls.ListBox ShapeList;
-
-		internal System.Windows.Controls.Border WBoardGrid;
-
-		internal Grid HeaderGrid;
-
 		internal System.Windows.Controls.Image CalvaBexLogo;
-
-		internal System.Windows.Controls.TextBlock TrayHost;
-
-		internal System.Windows.Controls.Image Close1;
-
-		internal Grid ShowHideGrid1;
-
-		internal System.Windows.Controls.Primitives.ToggleButton ShowHideToggleButton1;
-
-		internal Grid AllToolsGrid;
-
-		internal Grid ToolsGrid;
-
-		internal Grid ToolGrid;
-
-		internal System.Windows.Controls.RadioButton Pen;
-
-		internal System.Windows.Controls.Border PenBorder;
-
-		internal System.Windows.Controls.RadioButton HighLighter1;
-
-		internal System.Windows.Controls.Border HighLighterBorder1;
-
-		internal System.Windows.Controls.RadioButton Eraser;
-
-		internal System.Windows.Controls.Border EraserBorder;
-
-		internal System.Windows.Controls.Border GrayLine11;
-
-		internal System.Windows.Controls.RadioButton AddText1;
-
-		internal System.Windows.Controls.Border AddTextBorder1;
-
-		internal System.Windows.Controls.Border GrayLine21;
-
-		internal System.Windows.Controls.RadioButton Cursor;
-
-		internal System.Windows.Controls.Border CursorBorder;
-
-		internal Grid ShapeGrid1;
-
-		internal System.Windows.Controls.RadioButton Shape1;
-
-		internal System.Windows.Controls.Border ShapeBorder1;
-
-		internal System.Windows.Controls.StackPanel FillButton1;
-
-		internal System.Windows.Controls.StackPanel OpacitySliderStackPanel1;
-
-		internal System.Windows.Controls.Border OpacitySliderBorder1;
-
-		internal System.Windows.Controls.Slider opacitySlider1;
-
-		internal System.Windows.Controls.TextBox textBoxOpacity1;
-
-		internal System.Windows.Controls.TextBlock percentage1;
-
-		internal Grid ColourGrid1;
-
-		internal System.Windows.Controls.Button SizeDropDownButton1;
-
-		internal System.Windows.Controls.Border SizeDropDownBorder1;
-
-		internal System.Windows.Controls.Button ColourDropDownButton1;
-
-		internal System.Windows.Controls.Border ColorBorder1;
-
-		internal System.Windows.Controls.Border PenDropDownButtonBr1;
-
-		internal Grid ButtonGrid1;
-
-		internal System.Windows.Controls.RadioButton RadioEditButton1;
-
-		internal System.Windows.Controls.Border EditBorder1;
-
-		internal System.Windows.Controls.Button CaptureButton1;
-
-		internal System.Windows.Controls.Button ClearButton1;
-
-		internal System.Windows.Controls.Primitives.Popup ColorPopUp1;
-
-		internal Grid ColorPopUpGrid1;
-
-		internal System.Windows.Controls.ListBox ColorList1;
-
-		internal System.Windows.Controls.Primitives.Popup SizePopUp1;
-
-		internal Grid SizePopUpGrid1;
-
-		internal System.Windows.Controls.ListBox SizeList1;
-
-		internal System.Windows.Controls.Primitives.Popup TextFeaturePopUp1;
-
-		internal System.Windows.Controls.ToolBar AddTextToolBar1;
-
-		internal System.Windows.Controls.ComboBox cmbFontFamily1;
-
-		internal System.Windows.Controls.ComboBox cmbFontSize1;
-
-		internal System.Windows.Controls.Primitives.ToggleButton btnBold1;
-
-		internal System.Windows.Controls.Primitives.ToggleButton btnItalic1;
-
-		internal System.Windows.Controls.Primitives.ToggleButton btnUnderline1;
-
-		internal System.Windows.Controls.Primitives.ToggleButton btnLeftAlign00;
-
-		internal System.Windows.Controls.Primitives.ToggleButton btnCenterAlign11;
-
-		internal System.Windows.Controls.Primitives.ToggleButton btnRightAlign22;
-
-		internal System.Windows.Controls.Primitives.Popup ShapePopUp1;
-
-		internal Grid ShapePopUpGrid1;
-
-		internal System.Windows.Controls.ListBox ShapeList1;
 	}
 }

@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using IWshRuntimeLibrary;
 using System.ServiceProcess;
 using System.Threading;
 using System.ComponentModel;

@@ -14,10 +14,6 @@ using System.Xml.Serialization;
 using Newtonsoft.Json;
 using System.Net.NetworkInformation;
 using System.ServiceProcess;
-using GalaSoft.MvvmLight.Messaging;
-using GalaSoft.MvvmLight.Ioc;
-using GalaSoft.MvvmLight;
-using Microsoft.Practices.ServiceLocation;
 
 namespace ObriTo.Common
 {
@@ -1062,18 +1058,6 @@ namespace ObriTo.Common
             RPCSuiteLog.WriteLogFile("temp WebsockBroker Created for " + type + " to MAC");
             return WebSocketBroker;
         }     
-    }
-
-    public static class ExtensionClass
-    {
-        /// <summary>
-        /// A null source gives false, because the null-conditional yields null and null &gt;= 0 is
-        /// false. A null toCheck throws from IndexOf. Case is ignored by default.
-        /// </summary>
-        public static bool ContainsWithIgnoreCase(this string source, string toCheck, StringComparison comp = StringComparison.OrdinalIgnoreCase)
-        {
-            return source?.IndexOf(toCheck, comp) >= 0;
-        }
     }
 
     /// <summary>

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Management;
+using System.Threading;
+using System.Windows;
+using System.Windows.Threading;
+using ObriTo.Common;
+using WebSocketClient;
+
+namespace ObriTo
+{
+    /// <summary>
+    /// Members of the main window that its pieces use and none declares: the service-event and
+    /// refresh threads, state flags, timers, the tray icon and the child windows it keeps open.
+    /// </summary>
+    public partial class RemotePCSuit
+    {
+        #region Threads
+        private Thread AuthHostEventthread, AuthHostKillEventthread, BHSEventThread, CodecUpdateValuesAgain, DisableWindowsLoginThread, EnableWindowsLoginThread;
+        private Thread FetchCodecProxyPnoThread, GroupUpdateRefreshThread, PasswordChangeEventThread, RefreshUIThread, RestoreWallpaperThread, SSOChangeEventThread;
+        private Thread ShowConfigureGridThread, StartCommunicationWithPerformanceThread, UpgradeInfoEventThread, WaitForOTPErrorReportThread, WaitForRPCVideoChatFromHostEventthread, WaitforRebootEventThread;
+        private Thread WaitforRemoteRebootEventThread, WinAutoLoginUIThread, AccessTokenCheckThread, AccountStatusChangeEventThread, AddGroupEventThread, AutoRefreshThread;
+        private Thread BHSThread, ChangePersonalKeyEventThread, CodecConnectionThread, CodecPnoThreadAgian, DeleteGroupEventThread, EndSessionReceiveEventthread;
+        private Thread LogoutEventThread, OTAThread, PolicyThread, PrinterInstallThread, PublicIPThread, RemoveEmailEventthread;
+        private Thread RemoveHostReceiveEventthread, RenameEmailEventthread, RenameGroupEventThread, RenameReceiveEventthread, RestartWebSocketThread, SendMessageToHostEventthread;
+        private Thread ShortCutServerThread, StopRPCServiceThread, SuitePingThread, SuiteWebsocketForRefreshThread, UserTypeThread, ViewerAutoRefreshThread;
+        private Thread m_UpdateNowThread, m_accMonitorThread, m_credentialMonitorThread;
+        #endregion
+
+        #region Flags
+        private bool AutoCloseunattendedDisable, CanMoveComputers, DisableContextMenu, IgnoreAutoRefresh, Intellisense, IsListItemClicked;
+        private bool Logout_AlwaysON_Disable, NoHostForUser, OnlineGridExpanded, OverRide_AlwayaON_Disable, PreferenceLoading, ViewerLoggedIn;
+        private bool _IsDragging, bConnectClick, bHostlist_contextmenu_Opened, bInternet, bNetWorkRestarted;
+        private bool bSSOLogin, bSelfCompterOnline, bSelfComputerInsession, bUserSettingsChanged, balloonVisFlagHelp1, balloonVisFlagHelp2;
+        private bool exitFromTray, focusKeyDownUsername, focusKeydown, isInstanceActive, isSearch, m_isDisableActive;
+        private bool m_isRPCShutdown, m_isUAccessSetup, mouseclickdownUsername, noInternet, preventDoubleRefresh, updatingConnectionStatus;
+        #endregion
+
+        #region Timers
+        private DispatcherTimer ErrorTimer, KeyDesribe, NotificationCloseTimer, timerViewerClose, CpuCheckTimer, ScreenshotNCloseTimer;
+        private DispatcherTimer timerHelp1, timerHostClose, timerTrusted;
+        #endregion
+
+        #region State
+        public const string Blue = "Blue";
+        public const string Green = "Green";
+        public const string Red = "Red";
+        public const string RTC = "Black";
+        private const int COMPUTERS = 0, GROUPS = 1, USERS = 2;
+        private const string PRINTERNAME = "RemotePC Printer";
+        private const int SPI_SETDESKWALLPAPER = 20;
+        private const int VER_SUITE_BLADE = 0x400;
+        private int LoadedView = COMPUTERS;
+        private int RetryCounter, WinOrMac;
+        private double leftprev, topprev, windowActualWidth;
+        private Point location, _startPoint;
+        private DateTime _time1, _time2;
+        private IntPtr _Handle;
+        private readonly object _ConnectlockObject = new object();
+        private readonly object _grouplockObject = new object();
+        private string _lastExpandGroupName, OStype, Pipe_Color, Pipe_HostDesc, Pipe_Message;
+        private string m_instHostDesc = string.Empty, m_instHostkey = string.Empty, m_instMachineID = string.Empty, m_instPassword = string.Empty, m_instUsername = string.Empty;
+        public GroupListDataModel ContextMenuClickedItem, ContextMenuClickedGroup, lastHeldItem;
+        private List<GroupListDataModel> ClonedObsColGrpHostListData = new List<GroupListDataModel>();
+        private Queue<string> ChangeListQueue = new Queue<string>();
+        private Queue<string> JsonQue = new Queue<string>();
+        private Dictionary<string, string> OnlineHoststryingConnection = new Dictionary<string, string>();
+        private Dictionary<string, int> instantSessionIds = new Dictionary<string, int>();
+        private Dictionary<string, int> ViewerProcessIdForHostsDictionary = new Dictionary<string, int>();
+        private Dictionary<string, WhiteBoardToolbar> ViewerWhiteboardToolbarThreadDict = new Dictionary<string, WhiteBoardToolbar>();
+        private DispatcherTimer AvoidMouseOverIssuetimer, FreeTrialBannerTimer;
+        #endregion
+
+        /// <summary>
+        /// The status window's disable button: the same as the tray's enable/disable item.
+        /// </summary>
+        internal void DisableRemoteAccessFromStatusWindow()
+        {
+            EnableDisableRPCFromTray(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The compact view's feedback button sends through this window's mail thread.
+        /// </summary>
+        internal void StartFeedbackMail()
+        {
+            new Thread(SendMailThread) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Runs this window's event handler of the given name for a control of the compact view.
+        /// </summary>
+        internal void RunHandler(string handlerName, object sender, EventArgs e)
+        {
+            System.Reflection.MethodInfo handler = GetType().GetMethod(handlerName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+            handler?.Invoke(this, new object[] { sender, e });
+        }
+
+        #region Windows and helpers kept open
+        private HealthDataWindow HDObject;
+        private HelpWindow BalloonDown;
+        private HelpWindow BalloonUp;
+        private HostCompactView hostCompactView;
+        private HostDescForAutoEnable RenameComputer;
+        private InternetErrorWindow IEW;
+        private ManagementScope oManagementScope;
+        private MultipleMonitorMsg MonitorMsg;
+        private Notification.RemoteUpdate NotificationForWOl;
+        public NotifyIcon notifyIcon;
+        public bool bForceClose;
+        private ObriTo.RPC_Components.RPCViewer m_rpcViewer;
+        private PartnerUpgrade RemotePartnerUpgrade;
+        private PersonalKey PersonalKeyBox;
+        private Process proc;
+        private ProcessStartInfo psi;
+        private RPCMessageBox msgbx;
+        private RPCPerformancePipe pipeClient;
+        private RPCToolbar rt;
+        private RPCWebSocketClient webSockForHostList;
+        private Random m_randomGenerator;
+        private ScreenShotNotification NotificationforScreenshot;
+        private Server serverHandler;
+        private StatusWindow sw;
+        private StickyNote stickyNote;
+        public ToastPopUp_New BallonPopUp;
+        private UpdateContent updateCon;
+        private RPCWebSocketClient webSockForInstant;
+        private WhiteBoardToolbar ViewerWhiteboardToolbar;
+        #endregion
+    }
+}

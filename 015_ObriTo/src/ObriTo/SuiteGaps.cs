@@ -1,0 +1,466 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Pipes;
+using System.Linq;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using Newtonsoft.Json;
+
+namespace ObriTo
+{
+    public delegate void NoArgDelegate();
+
+    public delegate void UpdateContent(string strStatusID, string strMsg, string HostDesc);
+
+    public enum DialogType { Ok = 1, YesNo = 3 }
+
+    /// <summary>
+    /// The buttons and look of a message box; the themes only change colours, so any Yes/No
+    /// flag gives a Yes / No box.
+    /// </summary>
+    [Flags]
+    public enum MsgBoxButton
+    {
+        OK = 1,
+        YesNo = 2,
+        Yes_No_Background = 4,
+        Yes_No_RedWhiteTheme = 8,
+        Yes_No_RedPinkTheme = 16,
+        Yes_No_White_Yellow_ONLINETheme = 32
+    }
+
+    public enum InstantSesssionState { LoadingBtn, CloseSession }
+
+    /// <summary>
+    /// The steps that the desktop-shortcut program reports on the shortcut pipe.
+    /// </summary>
+    public enum ShortCutProgressStatus { Started, Connecting, Connected, Failed, Closed }
+
+    /// <summary>
+    /// Where a group of the sidebar comes from.
+    /// </summary>
+    public enum SourceType { MYGROUPS, ACTLIVITY }
+
+    /// <summary>
+    /// The reply of the account API: {"status":"OK","code":200,"message":...}.
+    /// </summary>
+    public class MainObject
+    {
+        public string status { get; set; }
+        public int code { get; set; }
+        public string message { get; set; }
+    }
+
+    /// <summary>
+    /// The reply of a move of computers between groups.
+    /// </summary>
+    public class Result
+    {
+        public string status { get; set; }
+        public int code { get; set; }
+        public string message { get; set; }
+        public List<Error> errors { get; set; }
+    }
+
+    /// <summary>
+    /// A host_details message parsed without a schema.
+    /// </summary>
+    public class JsonObject
+    {
+        public string type { get; set; }
+        public object[] host_details { get; set; }
+    }
+
+    /// <summary>
+    /// The groups API reply: {"groups":[{"team_id":..,"team_name":..},..]}.
+    /// </summary>
+    public class AuthResult
+    {
+        public List<GroupNameID> groups { get; set; }
+
+        public List<GroupNameID> generateGroupMessage()
+        {
+            return groups ?? new List<GroupNameID>();
+        }
+    }
+
+    public class VideoChatHostJson
+    {
+        public string host_url { get; set; }
+        public string guest_url { get; set; }
+        public string viewername { get; set; }
+    }
+
+    /// <summary>
+    /// A viewer connected to this computer, as the toast lists them.
+    /// </summary>
+    public class ConnectedViewerMachineModel
+    {
+        public string ViewerName { get; set; }
+        public string MachineID { get; set; }
+        public string SessionType { get; set; }
+    }
+
+    /// <summary>
+    /// The group selected in the group sidebar.
+    /// </summary>
+    public static class GroupInfoViewModels
+    {
+        public static GroupListDataModel selectedGroupInfo;
+    }
+
+    public static class CopyExtention
+    {
+        /// <summary>
+        /// Copies every readable and writable property of source onto target.
+        /// </summary>
+        public static void CopyProperties(object source, object target)
+        {
+            if (source == null || target == null)
+            {
+                return;
+            }
+            foreach (PropertyInfo property in source.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0))
+            {
+                PropertyInfo targetProperty = target.GetType().GetProperty(property.Name);
+                if (targetProperty != null && targetProperty.CanWrite && targetProperty.PropertyType.IsAssignableFrom(property.PropertyType))
+                {
+                    targetProperty.SetValue(target, property.GetValue(source));
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Groups compare by name: a name stands once in a set.
+    /// </summary>
+    public class GroupCompare : IEqualityComparer<GroupListDataModel>
+    {
+        public bool Equals(GroupListDataModel x, GroupListDataModel y)
+        {
+            return ReferenceEquals(x, y) || (x != null && y != null && x.group_name == y.group_name && x.MachineID == y.MachineID);
+        }
+
+        public int GetHashCode(GroupListDataModel obj)
+        {
+            return ((obj.group_name ?? string.Empty) + "|" + (obj.MachineID ?? string.Empty)).GetHashCode();
+        }
+    }
+
+    /// <summary>
+    /// Checks the TLS certificate of a https or wss server before the suite talks to it.
+    /// </summary>
+    public class CertificationValidation
+    {
+        public bool ValidateCert(string url)
+        {
+            try
+            {
+                Uri uri = new Uri(url);
+                int port = uri.IsDefaultPort || uri.Port < 0 ? 443 : uri.Port;
+                bool valid = false;
+                using (TcpClient client = new TcpClient(uri.Host, port))
+                using (SslStream ssl = new SslStream(client.GetStream(), false, (s, certificate, chain, errors) => valid = errors == SslPolicyErrors.None))
+                {
+                    ssl.AuthenticateAsClient(uri.Host);
+                }
+                return valid;
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("E @ ValidateCert [" + url + "] " + ex.Message);
+                return false;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The e-mail alerts that the account sends about its computers.
+    /// </summary>
+    public class EmailAlerts
+    {
+        private static bool Send(APIEndpoint endpoint, Dictionary<string, string> fields, ref string result)
+        {
+            IniFile ini = new IniFile("RPCSettings.ini");
+            fields["at"] = ini.Read("AT", "General Settings");
+            fields["username"] = ini.Read("Username", "General Settings");
+            string url;
+            APIURLS.APIUrlMapping.TryGetValue(Tuple.Create(ProductInfo.ProductType, endpoint), out url);
+            result = new ServerCommunicator().Post(url ?? string.Empty, fields);
+            return !string.IsNullOrEmpty(result) && result != "NO INTERNET";
+        }
+
+        public bool AddComputer(string computerName, ref string result) { return Send(APIEndpoint.AddComputer, new Dictionary<string, string> { { "computer", computerName } }, ref result); }
+        public bool RemoveComputer(string computerName, ref string result) { return Send(APIEndpoint.RemoveComputer, new Dictionary<string, string> { { "computer", computerName } }, ref result); }
+        public bool RenameComputer(string oldName, string newName, ref string result) { return Send(APIEndpoint.RenameComputer, new Dictionary<string, string> { { "computer", oldName }, { "newname", newName } }, ref result); }
+        public bool DisableComputer(string computerName, ref string result) { return Send(APIEndpoint.DisabledComputer, new Dictionary<string, string> { { "computer", computerName } }, ref result); }
+        public bool RestartComputer(string computerName, ref string result) { return Send(APIEndpoint.RestartComputer, new Dictionary<string, string> { { "computer", computerName } }, ref result); }
+        public bool UnistallComputer(string computerName, ref string result) { return Send(APIEndpoint.UninstallComputer, new Dictionary<string, string> { { "computer", computerName } }, ref result); }
+        public bool MoveComputer(string computerName, string group, ref string result) { return Send(APIEndpoint.MoveComputer, new Dictionary<string, string> { { "computer", computerName }, { "group", group } }, ref result); }
+    }
+
+    /// <summary>
+    /// Moves computers to a group through the groups API ("computer/move").
+    /// </summary>
+    public class MoveComputers
+    {
+        public static readonly MoveComputers GetInstance = new MoveComputers();
+
+        public Task<Result> MoveComputerAsync(int groupInfo, List<string> machineIDs)
+        {
+            return Task.Run(() =>
+            {
+                IniFile ini = new IniFile("RPCSettings.ini");
+                string url;
+                APIURLS.APIUrlMapping.TryGetValue(Tuple.Create(ProductInfo.ProductType, APIEndpoint.GroupNameIdList), out url);
+                string reply = new ServerCommunicator().Post((url ?? string.Empty).Replace("/groups", "/move"), new Dictionary<string, string>
+                {
+                    { "at", ini.Read("AT", "General Settings") }, { "group_info", groupInfo.ToString() }, { "machine_ids", string.Join(",", machineIDs) }
+                });
+                try
+                {
+                    return JsonConvert.DeserializeObject<Result>(reply) ?? new Result { status = reply };
+                }
+                catch (JsonException)
+                {
+                    return new Result { status = reply };
+                }
+            });
+        }
+    }
+
+    /// <summary>
+    /// The pipe on which the performance viewer (RPCPerfViewer) talks to the suite: one message
+    /// a line in each direction.
+    /// </summary>
+    public class RPCPerformancePipe
+    {
+        public event Action<string> MessageNotify;
+        private NamedPipeClientStream pipe;
+        private StreamWriter writer;
+
+        public void Start()
+        {
+            new Thread(() =>
+            {
+                try
+                {
+                    pipe = new NamedPipeClientStream(".", "RPCPerformancePipe", PipeDirection.InOut);
+                    pipe.Connect(10000);
+                    writer = new StreamWriter(pipe) { AutoFlush = true };
+                    App.IsPerformancePipeConnectionSuccess = true;
+                    using (StreamReader reader = new StreamReader(pipe))
+                    {
+                        string line;
+                        while ((line = reader.ReadLine()) != null)
+                        {
+                            MessageNotify?.Invoke(line);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    RPCSuiteLog.WriteLogFile("E @ RPCPerformancePipe [" + ex.Message + "]");
+                }
+                App.IsPerformancePipeConnectionSuccess = false;
+            }) { IsBackground = true }.Start();
+        }
+
+        public void ExitApplication()
+        {
+            try
+            {
+                writer?.WriteLine("Exit");
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        public void closePipe()
+        {
+            writer?.Dispose();
+            pipe?.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The suite's pipe (\\.\pipe\RPC + pipe name): the file-transfer viewer and the core viewer
+    /// send "code|..." lines that the main window shows or passes on.
+    /// </summary>
+    public class Server
+    {
+        private readonly RemotePCSuit mainWindow;
+        public string PipeName;
+
+        public Server(RemotePCSuit mainWindow)
+        {
+            this.mainWindow = mainWindow;
+        }
+
+        public void Start()
+        {
+            new Thread(Listen) { IsBackground = true, Name = "SuitePipe" }.Start();
+        }
+
+        private void Listen()
+        {
+            string name = PipeName.StartsWith(@"\\.\pipe\") ? PipeName.Substring(9) : PipeName;
+            while (true)
+            {
+                try
+                {
+                    using (NamedPipeServerStream pipe = new NamedPipeServerStream(name, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances))
+                    {
+                        pipe.WaitForConnection();
+                        using (StreamReader reader = new StreamReader(pipe))
+                        {
+                            string line;
+                            while ((line = reader.ReadLine()) != null)
+                            {
+                                Dispatch(line);
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    RPCSuiteLog.WriteLogFile("E @ Suite pipe [" + ex.Message + "]");
+                    Thread.Sleep(1000);
+                }
+            }
+        }
+
+        /// <summary>
+        /// "12|mac|host|payload" is a message for a host (sent on over the broker); any other
+        /// "status|host|message|color|pid|flag5" line is a viewer status.
+        /// </summary>
+        private void Dispatch(string line)
+        {
+            string[] parts = line.Split('|');
+            if (parts[0] == "12")
+            {
+                mainWindow.GetPipeDataMessageTo(parts[0], line.Substring(3));
+            }
+            else if (parts.Length >= 3)
+            {
+                mainWindow.GetPipeData(parts[0], parts[1], parts[2], parts.Length > 3 ? parts[3] : string.Empty, parts.Length > 4 ? parts[4] : string.Empty, parts.Length > 5 ? parts[5] : string.Empty);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The AES used with the unlock-settings API: key and IV given by the caller, Base64 out.
+    /// </summary>
+    public class CryptLib
+    {
+        public string encrypt(string plainText, string key, string iv)
+        {
+            using (Aes aes = Aes.Create())
+            {
+                byte[] keyBytes = new byte[32], ivBytes = new byte[16];
+                Array.Copy(Encoding.UTF8.GetBytes(key), keyBytes, Math.Min(32, Encoding.UTF8.GetByteCount(key)));
+                Array.Copy(Encoding.UTF8.GetBytes(iv), ivBytes, Math.Min(16, Encoding.UTF8.GetByteCount(iv)));
+                byte[] plain = Encoding.UTF8.GetBytes(plainText);
+                return Convert.ToBase64String(aes.CreateEncryptor(keyBytes, ivBytes).TransformFinalBlock(plain, 0, plain.Length));
+            }
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct OSVERSIONINFOEX
+    {
+        public int dwOSVersionInfoSize;
+        public int dwMajorVersion;
+        public int dwMinorVersion;
+        public int dwBuildNumber;
+        public int dwPlatformId;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+        public string szCSDVersion;
+        public short wServicePackMajor;
+        public short wServicePackMinor;
+        public short wSuiteMask;
+        public byte wProductType;
+        public byte wReserved;
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct PRINTER_INFO_2
+    {
+        public string pServerName;
+        public string pPrinterName;
+        public string pShareName;
+        public string pPortName;
+        public string pDriverName;
+        public string pComment;
+        public string pLocation;
+        public IntPtr pDevMode;
+        public string pSepFile;
+        public string pPrintProcessor;
+        public string pDatatype;
+        public string pParameters;
+        public IntPtr pSecurityDescriptor;
+        public uint Attributes;
+        public uint Priority;
+        public uint DefaultPriority;
+        public uint StartTime;
+        public uint UntilTime;
+        public uint Status;
+        public uint cJobs;
+        public uint AveragePPM;
+    }
+}
+
+namespace ObriTo.TaskScheduler
+{
+    /// <summary>
+    /// Orders names as people read them: "PC2" before "PC10".
+    /// </summary>
+    public class AlphanumericComparator : IComparer<string>
+    {
+        public int Compare(string x, string y)
+        {
+            string[] a = Regex.Split(x ?? string.Empty, "([0-9]+)");
+            string[] b = Regex.Split(y ?? string.Empty, "([0-9]+)");
+            for (int i = 0; i < Math.Min(a.Length, b.Length); i++)
+            {
+                int result;
+                long na, nb;
+                if (long.TryParse(a[i], out na) && long.TryParse(b[i], out nb))
+                {
+                    result = na.CompareTo(nb);
+                }
+                else
+                {
+                    result = string.Compare(a[i], b[i], StringComparison.OrdinalIgnoreCase);
+                }
+                if (result != 0)
+                {
+                    return result;
+                }
+            }
+            return a.Length.CompareTo(b.Length);
+        }
+    }
+}
+
+namespace ObriTo.Common
+{
+    /// <summary>
+    /// A key press seen by the keyboard hook.
+    /// </summary>
+    public class RawKeyEventArgs : EventArgs
+    {
+        public int VKCode;
+        public System.Windows.Input.Key Key;
+    }
+}

@@ -1,0 +1,525 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Threading;
+using ObriTo.Properties;
+
+namespace ObriTo
+{
+    /// <summary>
+    /// The plain view the suite's small windows share: a message and a row of buttons, built in
+    /// code.
+    /// </summary>
+    public class PlainWindow : Window
+    {
+        protected readonly StackPanel Body = new StackPanel { Margin = new Thickness(16) };
+        protected readonly TextBlock MessageText = new TextBlock { TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 0, 0, 12), MaxWidth = 420 };
+        protected readonly StackPanel Buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
+
+        public PlainWindow(string title, string message)
+        {
+            Title = string.IsNullOrEmpty(title) ? App.ProductName : title;
+            SizeToContent = SizeToContent.WidthAndHeight;
+            ResizeMode = ResizeMode.NoResize;
+            MessageText.Text = message;
+            Body.Children.Add(MessageText);
+            Content = Body;
+        }
+
+        protected Button AddButton(string text, Action click)
+        {
+            Button button = new Button { Content = text, MinWidth = 75, Margin = new Thickness(4, 0, 0, 0) };
+            button.Click += (s, e) => click();
+            if (!Body.Children.Contains(Buttons))
+            {
+                Body.Children.Add(Buttons);
+            }
+            Buttons.Children.Add(button);
+            return button;
+        }
+
+        /// <summary>
+        /// Ends a modal window with the result; a modeless one just closes.
+        /// </summary>
+        protected void Finish(bool result)
+        {
+            try
+            {
+                DialogResult = result;
+            }
+            catch (InvalidOperationException)
+            {
+                Close();
+            }
+        }
+    }
+
+    /// <summary>
+    /// The suite's message box. displayType 1: OK; 3: Yes / No; 4 and 5: print-screen notices
+    /// for a host, whose serial number is shown under the message.
+    /// </summary>
+    public class RPCMessageBox : PlainWindow
+    {
+        public RPCMessageBox(string displayString, int displayType, string header, string note) : base(header, displayString)
+        {
+            if (!string.IsNullOrEmpty(note))
+            {
+                Body.Children.Add(new TextBlock { Text = note, Margin = new Thickness(0, 0, 0, 12) });
+            }
+            if (displayType == 3)
+            {
+                AddButton("Yes", () => Finish(true)).IsDefault = true;
+                AddButton("No", () => Finish(false)).IsCancel = true;
+            }
+            else
+            {
+                AddButton("OK", () => Finish(true)).IsDefault = true;
+            }
+        }
+
+        public RPCMessageBox(string displayString, string note, int displayType, string header) : this(displayString, displayType, header, note)
+        {
+        }
+
+        /// <summary>
+        /// 1: the account has as many computers as its plan allows (Upgrade / Cancel); 2: about.
+        /// </summary>
+        public RPCMessageBox(int kind) : base(App.ProductName,
+            kind == 2 ? App.ProductName + " " + App.Version : "You have reached the maximum number of computers for your account. Upgrade to add more computers.")
+        {
+            if (kind == 1)
+            {
+                AddButton("Upgrade", () => Finish(true)).IsDefault = true;
+                AddButton("Cancel", () => Finish(false)).IsCancel = true;
+            }
+            else
+            {
+                AddButton("OK", () => Close()).IsDefault = true;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A notice shown at the bottom right of the work area that closes itself after a while.
+    /// </summary>
+    public class NotificationWindow : PlainWindow
+    {
+        public NotificationWindow(string title, string message, bool autoClose) : base(title, message)
+        {
+            WindowStyle = WindowStyle.ToolWindow;
+            Topmost = true;
+            ShowInTaskbar = false;
+            MouseLeftButtonUp += (s, e) => Close();
+            Loaded += (s, e) =>
+            {
+                Left = SystemParameters.WorkArea.Right - ActualWidth - 8;
+                Top = SystemParameters.WorkArea.Bottom - ActualHeight - 8;
+            };
+            if (autoClose)
+            {
+                DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(7) };
+                timer.Tick += (s, e) => { timer.Stop(); Close(); };
+                timer.Start();
+            }
+        }
+    }
+
+    public class PersonalKeyNotification : NotificationWindow
+    {
+        public PersonalKeyNotification(string title, string message, NotificationType type, bool autoClose) : base(title, message, autoClose)
+        {
+        }
+    }
+
+    public class ScreenShotNotification : NotificationWindow
+    {
+        public ScreenShotNotification(string title, string message, NotificationType type, bool autoClose) : base(App.ProductName, message, autoClose)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Asks whether Windows may sign the remote user in to the host session of the profile.
+    /// </summary>
+    public class WinAutoLoginPopup : NotificationWindow
+    {
+        public string HostDescription { get; }
+        public string ProfileName { get; }
+        public string ViewerProcessId { get; }
+
+        public WinAutoLoginPopup(string hostDesc, string profileName, string viewerPid) : base(hostDesc, "Signing in to Windows on " + hostDesc + " with the profile " + profileName + ".", true)
+        {
+            HostDescription = hostDesc;
+            ProfileName = profileName;
+            ViewerProcessId = viewerPid;
+        }
+
+        public WinAutoLoginPopup(string hostDesc, string profileName, int viewerPid) : this(hostDesc, profileName, viewerPid.ToString())
+        {
+        }
+    }
+
+    /// <summary>
+    /// Tells that the remote computer runs an old version: "1" it can be updated from here, "2"
+    /// it must be updated on the computer itself.
+    /// </summary>
+    public class PartnerUpgrade : NotificationWindow
+    {
+        public PartnerUpgrade(string kind, string hostDesc) : base(App.ProductName, kind == "1"
+            ? hostDesc + " runs an older version. Update it to use this feature."
+            : hostDesc + " runs a version that no longer supports this feature. Install the latest version on that computer.", false)
+        {
+            AddButton("OK", Close);
+        }
+    }
+
+    public class HelpWindow : PlainWindow
+    {
+        public HelpWindow(Window owner, string text) : base(App.ProductName, text)
+        {
+            Owner = owner;
+            WindowStyle = WindowStyle.None;
+            ShowInTaskbar = false;
+            MouseLeftButtonUp += (s, e) => Hide();
+        }
+    }
+
+    /// <summary>
+    /// Health data of a host in session: the last static report, and the live reports as the
+    /// viewer queues them.
+    /// </summary>
+    public class HealthDataWindow : PlainWindow
+    {
+        private readonly Queue<string> reports;
+        private readonly TextBox live = new TextBox { IsReadOnly = true, Height = 200, Width = 420, VerticalScrollBarVisibility = ScrollBarVisibility.Auto, TextWrapping = TextWrapping.Wrap };
+
+        public HealthDataWindow(string hostDesc, ref Queue<string> jsonQueue, string staticData, string osType) : base(hostDesc, staticData)
+        {
+            reports = jsonQueue;
+            Body.Children.Add(live);
+            AddButton("Close", Close);
+            DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+            timer.Tick += (s, e) =>
+            {
+                lock (reports)
+                {
+                    while (reports.Count > 0)
+                    {
+                        live.AppendText(reports.Dequeue() + Environment.NewLine);
+                    }
+                }
+            };
+            timer.Start();
+            Closed += (s, e) => timer.Stop();
+        }
+    }
+
+    /// <summary>
+    /// A notice about the monitors of a host; closing it clears the host's entry.
+    /// </summary>
+    public class MultipleMonitorMsg : PlainWindow
+    {
+        public MultipleMonitorMsg(string message) : base(App.ProductName, message)
+        {
+            AddButton("OK", () => Finish(true));
+        }
+
+        public MultipleMonitorMsg(string hostDesc, string message, ref Dictionary<string, bool> openMessages) : this(message)
+        {
+            Title = hostDesc;
+            Dictionary<string, bool> messages = openMessages;
+            Closed += (s, e) => messages.Remove(hostDesc);
+        }
+    }
+
+    /// <summary>
+    /// A newer version of the suite is available; Update starts the downloader.
+    /// </summary>
+    public class VersionUpdate : PlainWindow
+    {
+        public VersionUpdate(bool fromTray = false) : base(App.ProductName, "A new version of " + App.ProductName + " is available.")
+        {
+            AddButton("Update", () =>
+            {
+                try
+                {
+                    Process.Start(App.InstallPath + SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.Downloader) + ".exe");
+                }
+                catch (Exception ex)
+                {
+                    RPCSuiteLog.WriteLogFile("E @ VersionUpdate [" + ex.Message + "]");
+                }
+                Finish(true);
+            }).IsDefault = true;
+            AddButton("Later", () => Finish(false)).IsCancel = true;
+            Closed += (s, e) => App.VU = null;
+        }
+    }
+
+    /// <summary>
+    /// Compares the installed version with the newest one that the settings file holds.
+    /// </summary>
+    public class CheckForUpdate : PlainWindow
+    {
+        public CheckForUpdate() : base(App.ProductName, string.Empty)
+        {
+            IniFile ini = new IniFile("RPCSettings.ini");
+            string newVersion = ini.Read("ProductNewVersion", "General Settings");
+            bool newer = !string.IsNullOrEmpty(newVersion) && newVersion != App.Version;
+            MessageText.Text = newer ? "Version " + newVersion + " is available." : "You have the latest version (" + App.Version + ").";
+            if (newer)
+            {
+                AddButton("Update", () => { Finish(true); new VersionUpdate().ShowDialog(); });
+            }
+            AddButton("OK", () => Finish(false)).IsCancel = true;
+            Closed += (s, e) => App.ShowCFU = null;
+        }
+    }
+
+    /// <summary>
+    /// Offers the account upgrade page.
+    /// </summary>
+    public class UpgradeBox : PlainWindow
+    {
+        public UpgradeBox(Window owner) : base(App.ProductName, "This feature is available on a paid plan. Upgrade your account to use it.")
+        {
+            AddButton("Upgrade", () =>
+            {
+                Process.Start(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.AccountUpgradePage));
+                Finish(true);
+            }).IsDefault = true;
+            AddButton("Cancel", () => Finish(false)).IsCancel = true;
+        }
+    }
+
+    public class DeleteGroupConfirmation : PlainWindow
+    {
+        public DeleteGroupConfirmation(string groupName) : base(App.ProductName, "Delete the group \"" + groupName + "\"? Its computers move to the default group.")
+        {
+            AddButton("Delete", () => Finish(true));
+            AddButton("Cancel", () => Finish(false)).IsCancel = true;
+        }
+    }
+
+    /// <summary>
+    /// Edits the note kept with a computer of the list.
+    /// </summary>
+    public class Comments : PlainWindow
+    {
+        private readonly TextBox commentBox = new TextBox { Width = 360, Height = 90, AcceptsReturn = true, TextWrapping = TextWrapping.Wrap };
+
+        public Comments(GroupListDataModel computer, Window owner) : base(computer.MachineName, "Comments")
+        {
+            IniFileForUnicode hostIni = new IniFileForUnicode("HostDesc.ini");
+            commentBox.Text = hostIni.ReadUnicodeData(computer.MachineID, "Comments");
+            Body.Children.Add(commentBox);
+            AddButton("Save", () =>
+            {
+                hostIni.WriteUnicode(computer.MachineID, commentBox.Text.Trim(), "Comments");
+                Finish(true);
+            }).IsDefault = true;
+            AddButton("Cancel", () => Finish(false)).IsCancel = true;
+        }
+    }
+
+    /// <summary>
+    /// The state of this computer as a host, with the button that disables remote access.
+    /// </summary>
+    public class StatusWindow : PlainWindow
+    {
+        public TextBlock HostDescription = new TextBlock { FontWeight = FontWeights.Bold };
+        public Image PopupLogo = new Image { Width = 32, Height = 32 };
+        public TextBlock TextBoxShortDescription = new TextBlock();
+        public TextBlock TextBoxShortDescription1 = new TextBlock();
+        public Button Disablebutton = new Button { Content = strings.DISABLE_NOW_BUTTON_TITLE, Margin = new Thickness(0, 12, 0, 0) };
+        public bool bLogout;
+
+        public StatusWindow(RemotePCSuit mainWindow) : base(App.ProductName, string.Empty)
+        {
+            Body.Children.Clear();
+            Body.Children.Add(PopupLogo);
+            Body.Children.Add(TextBoxShortDescription1);
+            Body.Children.Add(HostDescription);
+            Body.Children.Add(TextBoxShortDescription);
+            Body.Children.Add(Disablebutton);
+            Disablebutton.Click += (s, e) => { mainWindow.DisableRemoteAccessFromStatusWindow(); Close(); };
+        }
+    }
+
+    /// <summary>
+    /// A note that the remote user leaves on this computer.
+    /// </summary>
+    public class StickyNote : PlainWindow
+    {
+        private readonly TextBox noteBox = new TextBox { Width = 260, Height = 160, AcceptsReturn = true, TextWrapping = TextWrapping.Wrap, IsReadOnly = true };
+        public string StickycomputerName { get; }
+        public event EventHandler closeStickyNote;
+
+        public StickyNote(string computerName) : base(computerName, string.Empty)
+        {
+            StickycomputerName = computerName;
+            Topmost = true;
+            Body.Children.Add(noteBox);
+            AddButton("Close", Close);
+            Closed += (s, e) => closeStickyNote?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void StartEditing() { noteBox.IsReadOnly = false; noteBox.Focus(); }
+        public void StopEditing() { noteBox.IsReadOnly = true; }
+    }
+
+    /// <summary>
+    /// The toolbar of a viewer session: the host, its session process and its system summary.
+    /// </summary>
+    public class RPCToolbar : PlainWindow
+    {
+        private readonly string systemInfo;
+
+        public RPCToolbar(string hostDesc, string message, int viewerPid, Window owner, bool healthDataLaunched, bool systemInfoAlive, string hostOSVersion, int hostOS)
+            : base(hostDesc, message)
+        {
+            systemInfo = hostDesc + Environment.NewLine + "OS: " + hostOSVersion + Environment.NewLine + "Session process: " + viewerPid;
+            Topmost = true;
+            ShowInTaskbar = false;
+        }
+
+        public void ShowSystemInfo()
+        {
+            MessageText.Text = systemInfo;
+            Show();
+            Activate();
+        }
+    }
+
+    /// <summary>
+    /// The whiteboard toolbar of a viewer session; one per host.
+    /// </summary>
+    public class WhiteBoardToolbar : PlainWindow
+    {
+        private static readonly HashSet<string> openToolbars = new HashSet<string>();
+        public TextBlock Hostdesc = new TextBlock();
+        public int ViewerProcessId { get; }
+
+        public WhiteBoardToolbar(string hostDesc, int viewerPid, string flag5) : base("Whiteboard", string.Empty)
+        {
+            ViewerProcessId = viewerPid;
+            Topmost = true;
+            ShowInTaskbar = false;
+            Body.Children.Insert(0, Hostdesc);
+            lock (openToolbars)
+            {
+                openToolbars.Add(hostDesc);
+            }
+            Closed += (s, e) => { lock (openToolbars) { openToolbars.Remove(hostDesc); } };
+        }
+
+        public static bool ViewerToolbarExist(string hostDesc)
+        {
+            lock (openToolbars)
+            {
+                return openToolbars.Contains(hostDesc);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Asks for another name for this computer when the last one was refused.
+    /// </summary>
+    public class HostDescForAutoEnable : PlainWindow
+    {
+        private readonly TextBox nameBox = new TextBox { Width = 300 };
+        public string message;
+        public string computerName;
+
+        public HostDescForAutoEnable(string lastComputerName, string error, Window owner = null) : base(App.ProductName, error)
+        {
+            message = error;
+            nameBox.Text = lastComputerName;
+            Body.Children.Insert(1, nameBox);
+            AddButton("OK", () =>
+            {
+                computerName = nameBox.Text.Trim();
+                Finish(!string.IsNullOrEmpty(computerName));
+            }).IsDefault = true;
+            AddButton("Cancel", () => Finish(false)).IsCancel = true;
+        }
+    }
+
+    /// <summary>
+    /// A shape drawn on the whiteboard, by its id.
+    /// </summary>
+    public class XShape
+    {
+        public string Id = Guid.NewGuid().ToString();
+        public Point StartPoint;
+        public System.Windows.Shapes.Shape OwnedShape;
+    }
+
+    /// <summary>
+    /// The list of the viewers connected to this computer; one window for the suite.
+    /// </summary>
+    public class DisplayConnectedViewerWindow : PlainWindow
+    {
+        private static DisplayConnectedViewerWindow instance;
+        public readonly ListBox Viewers = new ListBox { MinWidth = 280, MinHeight = 120 };
+
+        private DisplayConnectedViewerWindow() : base(App.ProductName, "Connected viewers")
+        {
+            Body.Children.Add(Viewers);
+            AddButton("Close", Hide);
+            Closing += (s, e) => { e.Cancel = true; Hide(); };
+        }
+
+        public static DisplayConnectedViewerWindow Instance
+        {
+            get { return instance ?? (instance = new DisplayConnectedViewerWindow()); }
+        }
+    }
+
+    /// <summary>
+    /// The proxy of the "Proxy Settings" section that every web call uses.
+    /// </summary>
+    public class ProxySettings : PlainWindow
+    {
+        public ProxySettings() : base(App.ProductName, "Proxy settings")
+        {
+            IniFile ini = new IniFile("RPCSettings.ini");
+            CheckBox useProxy = new CheckBox { Content = "Use a proxy server", IsChecked = ini.Read("proxytype", "Proxy Settings") is string t && t != "" && t != "0" };
+            TextBox name = new TextBox { Text = ini.Read("proxyname", "Proxy Settings"), Width = 260 };
+            TextBox port = new TextBox { Text = ini.Read("proxyport", "Proxy Settings"), Width = 80 };
+            TextBox user = new TextBox { Text = ini.Read("username", "Proxy Settings"), Width = 260 };
+            PasswordBox password = new PasswordBox { Password = ini.Read("password", "Proxy Settings"), Width = 260 };
+            foreach (UIElement element in new UIElement[] { useProxy, new Label { Content = "Server" }, name, new Label { Content = "Port" }, port, new Label { Content = "User name" }, user, new Label { Content = "Password" }, password })
+            {
+                Body.Children.Add(element);
+            }
+            AddButton("Save", () =>
+            {
+                ini.Write("proxytype", useProxy.IsChecked == true ? "1" : "0", "Proxy Settings");
+                ini.Write("proxyname", name.Text.Trim(), "Proxy Settings");
+                ini.Write("proxyport", port.Text.Trim(), "Proxy Settings");
+                ini.Write("username", user.Text.Trim(), "Proxy Settings");
+                ini.Write("password", password.Password, "Proxy Settings");
+                Close();
+            });
+            AddButton("Cancel", Close);
+        }
+    }
+}
+
+namespace ObriTo.Notification
+{
+    /// <summary>
+    /// The notice that a wake-on-LAN request was sent for a computer.
+    /// </summary>
+    public class RemoteUpdate : NotificationWindow
+    {
+        public RemoteUpdate(string title, bool autoClose, string computerName) : base(App.ProductName, "A wake-up request was sent to " + computerName + ".", autoClose)
+        {
+        }
+    }
+}
