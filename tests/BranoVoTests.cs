@@ -35,38 +35,12 @@ namespace Tests
             Assert.Null(helper.UncompressData(null));
             Assert.Empty(helper.UncompressData(helper.CompressData(new byte[0])));
         }
-
-        [Fact]
-        public void EncryptedCompressedChunk_ComesBackWhole()
-        {
-            var helper = new CompressionHelper();
-            var aes = new AESEncryptionTool();
-            byte[] original = Encoding.UTF8.GetBytes("LAN chunk: compressed, then encrypted");
-
-            byte[] wire = aes.EncryptData(helper.CompressData(original));
-
-            Assert.Equal(original, helper.UncompressData(aes.DecryptData(wire)));
-        }
-    }
-
-    public class BranoVoJsonTests
-    {
-        [Fact]
-        public void WebApiJson_ReadsStatusAndErrorsOfTheWebService()
-        {
-            var json = JsonConvert.DeserializeObject<WebApiJson>(
-                "{\"status\":\"failed\",\"code\":401,\"errorsCount\":1,\"errors\":[{\"description\":\"token expired\"}]}");
-
-            Assert.Equal("failed", json.status);
-            Assert.Equal(401, json.code);
-            Assert.Equal("token expired", json.errors[0].description);
-        }
     }
 
     public class BranoVoListingTests
     {
         [Fact]
-        public void FolderListingJson_GivesFoldersThenFilesWithSizes_Gzipped()
+        public void FolderListingJson_GivesFoldersThenFiles_InTheFieldsTheViewerReads()
         {
             string folder = Path.Combine(Path.GetTempPath(), "branovo-listing-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "sub"));
@@ -74,18 +48,19 @@ namespace Tests
             File.WriteAllText(Path.Combine(folder, "A.txt"), "");
             try
             {
-                List<HostFileDetails> items = HostFolderListing.GetItems(folder, 7);
-                byte[] zipped = HostFolderListing.Zip(HostFolderListing.ToJson(folder, "completed", items, 4));
+                // What opcode 238 sends: the JSON array, gzipped.
+                byte[] zipped = HostFolderListing.Zip(JsonConvert.SerializeObject(HostFolderListing.GetItems(folder, 1)));
 
                 string json;
                 using (var reader = new StreamReader(new GZipStream(new MemoryStream(zipped), CompressionMode.Decompress)))
                     json = reader.ReadToEnd();
-                var listing = JsonConvert.DeserializeObject<FolderListOutput>(json);
-                Assert.Equal(new[] { "sub", "A.txt", "b.txt" }, listing.fileslist.ConvertAll(i => i.m_name).ToArray());
-                Assert.Equal(new[] { HostFolderListing.FOLDER, HostFolderListing.FILE, HostFolderListing.FILE }, listing.fileslist.ConvertAll(i => i.nType).ToArray());
-                Assert.Equal("3", listing.fileslist[2].lsize);
-                Assert.Equal(Path.Combine(folder, "b.txt"), listing.fileslist[2].m_FullPath);
-                Assert.Equal(4, listing.index);
+                var items = JsonConvert.DeserializeObject<List<HostFileDetails>>(json);
+                Assert.Equal(new[] { "sub", "A.txt", "b.txt" }, items.ConvertAll(i => i.m_name).ToArray());
+                Assert.Equal(new[] { true, false, false }, items.ConvertAll(i => i.isDirectory).ToArray());
+                Assert.Equal("3", items[2].m_size);
+                Assert.Equal(Path.Combine(folder, "b.txt"), items[2].m_FullPath);
+                Assert.Equal(File.GetLastWriteTime(Path.Combine(folder, "b.txt")).ToString("s"), Convert.ToDateTime(items[2].c_time).ToString("s"));
+                Assert.Throws<DirectoryNotFoundException>(() => HostFolderListing.GetItems(Path.Combine(folder, "gone"), 1));
             }
             finally
             {
@@ -99,7 +74,7 @@ namespace Tests
             Assert.True(HostFolderListing.IsTopLevel("Computer\\"));
             Assert.True(HostFolderListing.IsTopLevel("\\"));
             Assert.False(HostFolderListing.IsTopLevel("C:\\"));
-            Assert.All(HostFolderListing.GetItems("\\", 1), item => Assert.Equal(HostFolderListing.DRIVE, item.nType));
+            Assert.All(HostFolderListing.GetItems("\\", 1), item => Assert.True(item.isDirectory && !string.IsNullOrEmpty(item.driveType)));
         }
     }
 

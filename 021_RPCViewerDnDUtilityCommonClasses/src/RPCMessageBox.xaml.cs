@@ -3,7 +3,7 @@ using System.Windows;
 namespace RPCViewerDnDUtility.CommonClasses
 {
     /// <summary>
-    /// displayType: 1 = Ok / Cancel; 2 = Ok only; 3 = Yes / No.
+    /// displayType 3 asks Yes / No; any other shows OK only.
     /// </summary>
     public partial class RPCMessageBox : Window
     {
@@ -13,8 +13,8 @@ namespace RPCViewerDnDUtility.CommonClasses
             Title = header;
             MessageText.Text = displayString;
             OkButton.Content = displayType == 3 ? "Yes" : "OK";
-            CancelButton.Content = displayType == 3 ? "No" : "Cancel";
-            if (displayType == 2)
+            CancelButton.Content = "No";
+            if (displayType != 3)
                 CancelButton.Visibility = Visibility.Collapsed;
         }
 

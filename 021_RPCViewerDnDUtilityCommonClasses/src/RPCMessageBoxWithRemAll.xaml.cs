@@ -3,7 +3,7 @@ using System.Windows;
 namespace RPCViewerDnDUtility.CommonClasses
 {
     /// <summary>
-    /// displayType: 1 = Ok / Cancel; 2 = Ok only; 3 = Yes / No. ChkBoxForRemAll overwrites every
+    /// displayType 3 asks Yes / No; any other shows OK only. ChkBoxForRemAll overwrites every
     /// remaining existing file, ChkBoxForRemAll1 skips them.
     /// </summary>
     public partial class RPCMessageBoxWithRemAll : Window
@@ -17,8 +17,8 @@ namespace RPCViewerDnDUtility.CommonClasses
             Title = header;
             MessageText.Text = displayString;
             OkButton.Content = displayType == 3 ? "Yes" : "OK";
-            CancelButton.Content = displayType == 3 ? "No" : "Cancel";
-            if (displayType == 2)
+            CancelButton.Content = "No";
+            if (displayType != 3)
                 CancelButton.Visibility = Visibility.Collapsed;
         }
 

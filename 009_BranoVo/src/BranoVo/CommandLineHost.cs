@@ -11,7 +11,9 @@ namespace BranoVo
     /// The command-line terminal on the host: a cmd.exe whose output goes to the viewer. The
     /// viewer sends a tag byte, then for most tags a length and a payload: 222 the host key
     /// (answered 0 when valid, 2 when not), 223 its protocol and 94 its version (4 bytes each,
-    /// answered as the file-transfer host does), 1 start, 2 a command line, 101 raw input, 3 cancel
+    /// answered as the file-transfer host does), 224 its OS type (1 byte, answered with this
+    /// host's), 239 its OS version (1 byte), 90 its name (length in network byte order), 1 start,
+    /// 2 a command line, 101 raw input, 3 cancel
     /// (ends the running command), 116 a resize "cols,rows,seq" (answered 117 with seq), 47
     /// close. The host sends 113 with output, 114 when the shell has exited, 115 when the viewer
     /// closed.
@@ -26,6 +28,9 @@ namespace BranoVo
         private const byte CMD_AUTH = 222;
         private const byte CMD_PROTOCOL = 223;
         private const byte CMD_VERSION = 94;
+        private const byte CMD_OS_TYPE = 224;
+        private const byte CMD_OS_VERSION = 239;
+        private const byte CMD_VIEWER_NAME = 90;
         private const byte CMD_CLOSE = 47;
         private const byte CMD_OUTPUT = 113;
         private const byte CMD_SESSION_ENDED = 114;
@@ -64,6 +69,18 @@ namespace BranoVo
                         case CMD_VERSION:
                             App.m_iFTViewerVersion = ReadInt();
                             SendStatus(FileTransferHostUI.HOST_FT_VERSION);
+                            break;
+                        case CMD_OS_TYPE:
+                            SocketCommunication.GetInstance.Receive(ref tag, 1, 0, 0, false);
+                            SendTag(FileTransferHostUI.HOST_OS_TYPE);
+                            break;
+                        case CMD_OS_VERSION:
+                            SocketCommunication.GetInstance.Receive(ref tag, 1, 0, 0, false);
+                            break;
+                        case CMD_VIEWER_NAME:
+                            byte[] name = new byte[System.Net.IPAddress.NetworkToHostOrder(ReadInt())];
+                            SocketCommunication.GetInstance.Receive(ref name, name.Length, 0, 0, false);
+                            RPCFTLog.WriteLogFile("Command line viewer : " + Encoding.UTF8.GetString(name));
                             break;
                         case CMD_START:
                             StartShell();

@@ -74,7 +74,8 @@ namespace BranoVo
     }
 
     /// <summary>
-    /// One entry of a JSON listing or search result.
+    /// One entry of a JSON listing or search result. The viewer's opcode 238 listing reads the
+    /// fields from m_ShortName on; a drive has isDirectory and a driveType.
     /// </summary>
     public class HostFileDetails
     {
@@ -83,6 +84,15 @@ namespace BranoVo
         public string lsize { get; set; }
         public string m_lmd { get; set; }
         public string m_FullPath { get; set; }
+        public string m_ShortName { get; set; }
+        public string m_size { get; set; }
+        public string c_time { get; set; }
+        public bool isDirectory { get; set; }
+        public bool isHidden { get; set; }
+        public string driveType { get; set; }
+        public string driveFormat { get; set; }
+        public long availableFreeSpace { get; set; }
+        public long totalSize { get; set; }
     }
 
     /// <summary>

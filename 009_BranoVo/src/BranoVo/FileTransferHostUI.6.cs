@@ -27,7 +27,7 @@ namespace BranoVo
         /// Windows).
         /// </summary>
         internal const int HOST_FT_VERSION = 23;
-        private const byte HOST_OS_TYPE = 1;
+        internal const byte HOST_OS_TYPE = 1;
 
         /// <summary>
         /// A listing entry on the wire is 792 bytes; relay listings go in frames of 75 entries.
@@ -192,7 +192,6 @@ namespace BranoVo
                 {
                     FTInitiatorLabel.Text = text;
                 }));
-                FTPopup?.UpdateStatus(text);
             }
             catch (Exception ex)
             {
@@ -400,26 +399,21 @@ namespace BranoVo
         }
 
         /// <summary>
-        /// Opcode 73: this host's download speed in kbit/s (4 bytes), timed on the speed test file
-        /// named by SpeedTestUrl in RPCSettings.ini; 0 when none is set or it cannot be fetched.
+        /// Opcode 73: this host's download speed in KB/s (4 bytes), timed on the speed test file
+        /// the viewer times its own on; 0 when it cannot be fetched.
         /// </summary>
         public void CalculateInternetSpeed(int con = 0, bool transfer = false)
         {
             int speed = 0;
             try
             {
-                string url = new IniFile("RPCSettings.ini").Read("SpeedTestUrl", "General Settings");
-                if (!string.IsNullOrEmpty(url))
+                Stopwatch clock = Stopwatch.StartNew();
+                byte[] data;
+                using (WebClient webClient = new WebClient())
                 {
-                    Stopwatch clock = Stopwatch.StartNew();
-                    byte[] data;
-                    using (WebClient webClient = new WebClient())
-                    {
-                        data = webClient.DownloadData(url);
-                    }
-                    clock.Stop();
-                    speed = (int)(data.LongLength * 8 / Math.Max(1, clock.ElapsedMilliseconds));
+                    data = webClient.DownloadData("https://download.example/downloads/speedtest.txt");
                 }
+                speed = (int)(data.LongLength / clock.Elapsed.TotalSeconds / 1024);
             }
             catch (Exception ex)
             {
@@ -503,17 +497,35 @@ namespace BranoVo
         }
 
         /// <summary>
-        /// Opcode 238: one folder's whole listing as zipped JSON after opcode 80.
+        /// Opcode 238: one folder's whole listing, a JSON array of HostFileDetails (the user's
+        /// folders and the drives at the top level), gzipped, sent as a length and the bytes and
+        /// ended by a length of 0. -8 answers a folder that does not exist, -6 one that cannot be
+        /// read.
         /// </summary>
         public void SendFoldersFilesToViewer(int con = 0, bool transfer = false)
         {
             try
             {
                 string path = ReceiveString(con, transfer);
-                if (!HostFolderListing.IsTopLevel(path))
-                    path = WindowsPath(path);
-                List<HostFileDetails> items = HostFolderListing.GetItems(path, RPC_FT_V_OSTYPE);
-                SendListingJsonData(HostFolderListing.ToJson(path, "completed", items, 0), con, transfer);
+                List<HostFileDetails> items;
+                try
+                {
+                    if (HostFolderListing.IsTopLevel(path))
+                    {
+                        items = HostFolderListing.GetShortcutFolders(RPC_FT_V_OSTYPE);
+                        items.AddRange(HostFolderListing.GetItems(path, RPC_FT_V_OSTYPE));
+                    }
+                    else
+                        items = HostFolderListing.GetItems(WindowsPath(path), RPC_FT_V_OSTYPE);
+                }
+                catch (Exception ex) when (ex is DirectoryNotFoundException || ex is UnauthorizedAccessException)
+                {
+                    RPCFTLog.WriteLogFile(con.ToString() + " -> Listing failed : " + ex.Message);
+                    SendDataAsInt(ex is DirectoryNotFoundException ? -8 : -6, con, transfer);
+                    return;
+                }
+                SendJsonByteArray(ZipStringToByteArray(JsonConvert.SerializeObject(items)), con, transfer);
+                SendDataAsInt(0, con, transfer);
                 RPCFTLog.WriteLogFile(con.ToString() + " -> Listing Json sent : " + items.Count.ToString());
             }
             catch (Exception ex)

@@ -5,7 +5,7 @@ namespace BranoVo
 {
     /// <summary>
     /// Tells the user at the host that a viewer has opened a file transfer with this computer,
-    /// who it is and what it has done.
+    /// and who it is.
     /// </summary>
     public partial class FileTransferPopup : Window
     {
@@ -18,11 +18,6 @@ namespace BranoVo
         public void UpdateViewerName(string viewerName)
         {
             Dispatcher.BeginInvoke(new Action(() => ViewerNameText.Text = viewerName + " is connected for file transfer"));
-        }
-
-        public void UpdateStatus(string status)
-        {
-            Dispatcher.BeginInvoke(new Action(() => StatusText.Text = status));
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e)

@@ -11,7 +11,8 @@ namespace BranoVo
 {
     /// <summary>
     /// What the host lists for a folder the viewer browses: at the top level ("\", "/" or
-    /// "Computer") the ready drives, else the folder's sub-folders, then its files, each by name.
+    /// "Computer") the ready drives, else the folder's sub-folders, then its files, each by name;
+    /// c_time is the modified date in the sortable form any viewer culture parses.
     /// nType is 0 for a drive, 1 for a folder, 2 for a file; 3 ends a struct listing.
     /// </summary>
     public static class HostFolderListing
@@ -34,20 +35,44 @@ namespace BranoVo
             {
                 foreach (DriveInfo drive in DriveInfo.GetDrives().Where(d => d.IsReady))
                 {
-                    items.Add(new HostFileDetails { nType = DRIVE, m_name = drive.Name.TrimEnd('\\', '/'), lsize = "0", m_lmd = string.Empty, m_FullPath = drive.Name });
+                    HostFileDetails item = Entry(DRIVE, drive.Name.TrimEnd('\\', '/'), drive.Name, 0, null, FileAttributes.Directory, viewerOsType);
+                    item.driveType = drive.DriveType.ToString();
+                    item.driveFormat = drive.DriveFormat;
+                    item.availableFreeSpace = drive.AvailableFreeSpace;
+                    item.totalSize = drive.TotalSize;
+                    items.Add(item);
                 }
                 return items;
             }
             DirectoryInfo folder = new DirectoryInfo(path);
             foreach (DirectoryInfo subFolder in folder.GetDirectories().OrderBy(d => d.Name, StringComparer.OrdinalIgnoreCase))
             {
-                items.Add(new HostFileDetails { nType = FOLDER, m_name = subFolder.Name, lsize = "0", m_lmd = FormatDate(subFolder.LastWriteTime, viewerOsType), m_FullPath = subFolder.FullName });
+                items.Add(Entry(FOLDER, subFolder.Name, subFolder.FullName, 0, subFolder.LastWriteTime, subFolder.Attributes, viewerOsType));
             }
             foreach (FileInfo file in folder.GetFiles().OrderBy(f => f.Name, StringComparer.OrdinalIgnoreCase))
             {
-                items.Add(new HostFileDetails { nType = FILE, m_name = file.Name, lsize = file.Length.ToString(), m_lmd = FormatDate(file.LastWriteTime, viewerOsType), m_FullPath = file.FullName });
+                items.Add(Entry(FILE, file.Name, file.FullName, file.Length, file.LastWriteTime, file.Attributes, viewerOsType));
             }
             return items;
+        }
+
+        /// <summary>
+        /// The user's folders that the top level shows before the drives, as
+        /// EnumerateWindowsShortcuts sends them for opcode 6.
+        /// </summary>
+        public static List<HostFileDetails> GetShortcutFolders(int viewerOsType)
+        {
+            string downloads = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
+            return new[] { Environment.GetFolderPath(Environment.SpecialFolder.Desktop), Environment.GetFolderPath(Environment.SpecialFolder.Personal), downloads,
+                Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), Environment.GetFolderPath(Environment.SpecialFolder.MyVideos) }
+                .Where(Directory.Exists).Select(p => Entry(FOLDER, Path.GetFileName(p.TrimEnd('\\')), p, 0, Directory.GetLastWriteTime(p), FileAttributes.Directory, viewerOsType)).ToList();
+        }
+
+        private static HostFileDetails Entry(int type, string name, string fullPath, long size, DateTime? date, FileAttributes attributes, int viewerOsType)
+        {
+            return new HostFileDetails { nType = type, m_name = name, m_ShortName = name, m_FullPath = fullPath, lsize = size.ToString(), m_size = size.ToString(),
+                m_lmd = date.HasValue ? FormatDate(date.Value, viewerOsType) : string.Empty, c_time = date.HasValue ? date.Value.ToString("s") : string.Empty,
+                isDirectory = type != FILE, isHidden = (attributes & FileAttributes.Hidden) != 0 };
         }
 
         /// <summary>
