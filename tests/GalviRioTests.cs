@@ -24,6 +24,11 @@ namespace Tests
             ini.DeleteSection("Proxy Settings");
             Assert.Equal(string.Empty, ini.Read("proxyip", "Proxy Settings"));
             Assert.DoesNotContain("Proxy Settings", File.ReadAllText(ConfigurationIniFile.RegSettingIniPath));
+
+            ConfigurationPKIniFile.PKIniPath = Path.Combine(Path.GetDirectoryName(ConfigurationIniFile.RegSettingIniPath), "RPCConfig.ini");
+            ConfigurationPKIniFile.GetInstance.Write("Access Password", "secret", "RegSettings");
+            Assert.Equal("secret", ConfigurationPKIniFile.GetInstance.Read("Access Password", "RegSettings"));
+            Assert.Equal(string.Empty, ini.Read("Access Password", "RegSettings"));
         }
 
         [Fact]
@@ -37,6 +42,44 @@ namespace Tests
             Assert.Equal("http://127.0.0.1:8080", CommonMethods.GetInstance.GenerateLocalProxyUrl());
             ConfigurationIniFile.GetInstance.Write("proxytype", "1", "Proxy Settings");
             Assert.True(CommonMethods.GetInstance.IsProxyEnabled());
+        }
+    }
+
+    public class GalviRioHostListTests
+    {
+        [Fact]
+        public void BrokerHostListIsReadWithItsSchedules()
+        {
+            // The rows themselves (RemoteHostModel) use WPF types, which Mono lacks.
+            string json = "{\"type\":\"full\",\"host_details\":[{\"machine_id\":\"self-1\",\"host_name\":\"Desk\",\"host_os\":\"1\",\"host_status\":\"2\",\"version\":\"7690\"}],"
+                + "\"schedule_details\":[{\"machine_id\":\"m2\",\"scheduler_uid\":\"s9\",\"resource_uid\":\"r1\"}]}";
+            HostsJsonData data = PopulateListItems.GetInstance.GetHostDetailsJsonData(json, true);
+            Assert.Equal("Desk", Assert.Single(data.host_details).host_name);
+            Assert.Equal("r1", Assert.Single(data.schedule_details).resource_uid);
+            Assert.Null(PopulateListItems.GetInstance.GetHostDetailsJsonData("{\"type\":\"inc\"}", false));
+            Assert.Null(PopulateListItems.GetInstance.GetHostDetailsJsonData("not json", true));
+            Assert.Equal("Resources/HostIcons/mac_offline.png", PopulateListItems.GetInstance.GetMachineIcon(2, 0));
+        }
+    }
+
+    public class GalviRioPerformanceHostTests
+    {
+        [Fact]
+        public void HostSettingsUpdatesMergeAndProxyComesFromTheIni()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "GalviRioHost" + Guid.NewGuid().ToString("N"));
+            PerformanceHostJson.HostFolder = folder;
+            PerformanceHostJson.GetInstance.UpdateJsonSettingPersonalKey(true, "key1");
+            PerformanceHostJson.GetInstance.UpdateJsonSettingPreferenceChange(PerformanceHostPreference.AllowWindowsLogin, true);
+            PerformanceHostJson.GetInstance.UpdateJsonSettingPersonalKey(false, "");
+            var settings = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(folder, "settings.json")));
+            Assert.False((bool)settings["EnablePersonalKey"]);
+            Assert.True((bool)settings["AllowWindowsLogin"]);
+
+            ConfigurationIniFile.RegSettingIniPath = Path.Combine(folder, "RPCSettings.ini");
+            ConfigurationIniFile.GetInstance.Write("proxyip", "127.0.0.1", "Proxy Settings");
+            PerformanceHostJson.GetInstance.UpdatePerformanceHostProxySettingsJsonFile();
+            Assert.Equal("127.0.0.1", (string)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(folder, "proxySettings.json")))["server"]);
         }
     }
 
@@ -94,6 +137,24 @@ namespace Tests
             string once = crypt.encrypt("user@example.com", "0123456789abcdef0123456789abcdef", "machine-id-00001");
             Assert.Equal(once, crypt.encrypt("user@example.com", "0123456789abcdef0123456789abcdef", "machine-id-00001"));
             Assert.Equal("user@example.com", crypt.decrypt(once, "0123456789abcdef0123456789abcdef", "machine-id-00001"));
+        }
+
+        [Fact]
+        public void AllowedIpRangesVersionsAndWakePacketFollowTheirRules()
+        {
+            Assert.True(new IPSubnet("10.1.0.0/16").Contains("10.1.200.3"));
+            Assert.False(new IPSubnet("10.1.0.0/16").Contains("10.2.0.1"));
+            Assert.True(new IPSubnet("192.168.1.7").Contains("192.168.1.7"));
+            Assert.False(new IPSubnet("192.168.1.7").Contains("not an ip"));
+
+            Assert.True(new VersionInfo("1.0.183") == new VersionInfo(1, 0, 183));
+            Assert.True(new VersionInfo("7.6.90") >= new VersionInfo("7.6.9"));
+            Assert.True(new VersionInfo("2") == new VersionInfo("2.0.0"));
+
+            byte[] packet = new CWolClient("00-11-22-AA-BB-CC").MagicPacket();
+            Assert.Equal(102, packet.Length);
+            Assert.Equal(0xFF, packet[5]);
+            Assert.Equal(0xCC, packet[101]);
         }
 
         [Fact]

@@ -252,7 +252,7 @@ namespace ObriTo
 
             string AuthResponse = string.Empty;
                           
-                if (ClickedContextMenu.SelfComputer == SelfRemoteFlag.Self)
+                if (ClickedContextMenu.SelfComputer == Visibility.Visible)
                 {
                     string Auth_Token = string.Empty;
                     // The token is stored under a section named after the current user, read from

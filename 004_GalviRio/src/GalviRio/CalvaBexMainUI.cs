@@ -24,7 +24,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using GalviRio.Properties;
-using GalviRio.UserControls;
 using WebSocketSharp;
 
 namespace GalviRio
@@ -500,19 +499,19 @@ namespace GalviRio
                             }
                             break;
                         case BannerTypes.UpGrade:
-                            wrpBannersContainer.Children.Add(new UserControls.Upgrade(ParamsList));
+                            wrpBannersContainer.Children.Add(new Upgrade(ParamsList));
                             spEmptyListConfigureNow.Visibility = System.Windows.Visibility.Collapsed;
                             // An upgrade banner in the lower area clears the upper banner.
                             DisplayUpperBanner(BannerTypes.NoBanner);
                             Log.WriteLogFile("##### Displaying UpGrade Banner in lower banner");
                             break;
                         case BannerTypes.ReActivate:
-                            wrpBannersContainer.Children.Add(new UserControls.ReActivate(ParamsList));
+                            wrpBannersContainer.Children.Add(new ReActivate(ParamsList));
                             spEmptyListConfigureNow.Visibility = System.Windows.Visibility.Collapsed;
                             Log.WriteLogFile("##### Displaying ReActivate Banner in lower banner");
                             break;
                         case BannerTypes.FreeTrial:
-                            wrpBannersContainer.Children.Add(new UserControls.FreeTrial(""));
+                            wrpBannersContainer.Children.Add(new FreeTrial(""));
                             break;
                         case BannerTypes.SignUpNow:
                             // SignUpNow appears only when DesktopIconClick is exactly "false". Any
@@ -614,7 +613,7 @@ namespace GalviRio
                     }
                     if (IDay != "0")
                     {
-                        LoadDynamicUpperBannerUserControl.Content = new UserControls.FreeTrial(IDay);
+                        LoadDynamicUpperBannerUserControl.Content = new FreeTrial(IDay);
                     }
                     break;
                 case BannerTypes.Free:
@@ -622,10 +621,10 @@ namespace GalviRio
                     {
                         DisplayUpperBanner(BannerTypes.NoBanner);
                     }
-                    LoadDynamicUpperBannerUserControl.Content = new UserControls.FreeUser();
+                    LoadDynamicUpperBannerUserControl.Content = new FreeUser();
                     break;
                 case BannerTypes.NoInternet:
-                    LoadDynamicUpperBannerUserControl.Content = new UserControls.NoInternet();
+                    LoadDynamicUpperBannerUserControl.Content = new NoInternet();
                     break;
                 case BannerTypes.NoBanner:
                 default:
@@ -683,7 +682,7 @@ namespace GalviRio
                     if (isUpdateContent)
                     {
                         LoadDynamicUserControl.Content = new UserLogin(ParamsList);
-                        UserLoginControl = (LoadDynamicUserControl.Content) as UserControls.UserLogin;
+                        UserLoginControl = (LoadDynamicUserControl.Content) as UserLogin;
                     }
                     // When AppStoreApp is "1", the upper trial or free banner is never shown on
                     // the login views.
@@ -701,8 +700,8 @@ namespace GalviRio
                 case UserControlTypes.SingleSignON:
                     if (isUpdateContent)
                     {
-                        LoadDynamicUserControl.Content = new UserControls.SingleSignON(ParamsList);
-                        UserSSOLoginControl = (LoadDynamicUserControl.Content) as UserControls.SingleSignON;
+                        LoadDynamicUserControl.Content = new SingleSignON(ParamsList);
+                        UserSSOLoginControl = (LoadDynamicUserControl.Content) as SingleSignON;
                     }
                     if ((ConfigurationIniFile.GetInstance.Read("AppStoreApp", "General Settings")) != "1")
                     {
@@ -718,8 +717,8 @@ namespace GalviRio
                 case UserControlTypes.AccountEmailVerification:
                     if (isUpdateContent)
                     {
-                        LoadDynamicUserControl.Content = new UserControls.VerifyYourAccount(ParamsList);
-                        VerifyYourAccountControl = (LoadDynamicUserControl.Content) as UserControls.VerifyYourAccount;
+                        LoadDynamicUserControl.Content = new VerifyYourAccount(ParamsList);
+                        VerifyYourAccountControl = (LoadDynamicUserControl.Content) as VerifyYourAccount;
                     }
 
                     DisplayUpperBanner(BannerTypes.NoBanner);
@@ -737,7 +736,7 @@ namespace GalviRio
                     // it again.
                     if (LoadConnectAttendeUserXaml.Content == null)
                     {
-                        LoadConnectAttendeUserXaml.Content = new UserControls.ConnectAttendedUser();
+                        LoadConnectAttendeUserXaml.Content = new ConnectAttendedUser();
                     }
                     LoadConnectAttendeUserXaml.Visibility = System.Windows.Visibility.Visible;
                     Log.WriteLogFile("##### Displaying Connect Attended User grid");
@@ -755,7 +754,7 @@ namespace GalviRio
                         DisplayUpperBanner(BannerTypes.NoBanner);
                         DisplayLowerBanner(BannerTypes.NoBanner);
                     }
-                    LoadDynamicUserControl.Content = new UserControls.ConfigureAlwaysON();
+                    LoadDynamicUserControl.Content = new ConfigureAlwaysON();
                     spEmptyListConfigureNow.Visibility = System.Windows.Visibility.Collapsed;
                     // Login controls are disposed only once the user has moved past sign-in. A
                     // failure here is logged so the view switch still completes.
@@ -782,14 +781,14 @@ namespace GalviRio
                 case UserControlTypes.SendErrorReport:
                     DisplayUpperBanner(BannerTypes.NoBanner);
                     DisplayLowerBanner(BannerTypes.NoBanner);
-                    LoadDynamicUserControl.Content = new UserControls.SendErrorReport();
+                    LoadDynamicUserControl.Content = new SendErrorReport();
                     Log.WriteLogFile("##### Displaying Send Error Report grid");
                     break;
 
                 case UserControlTypes.TwoStepVerification:
                     if (isUpdateContent)
                     {
-                        LoadDynamicUserControl.Content = new UserControls.TwoStepVerification(ParamsList);
+                        LoadDynamicUserControl.Content = new TwoStepVerification(ParamsList);
                     }
                     DisplayUpperBanner(BannerTypes.NoBanner);
                     DisplayLowerBanner(BannerTypes.NoBanner);
@@ -799,7 +798,7 @@ namespace GalviRio
                 case UserControlTypes.TwoStepVerificationViaGoogle:
                     if (isUpdateContent)
                     {
-                        LoadDynamicUserControl.Content = new UserControls.TwoStepVerificationViaGoogle(ParamsList);
+                        LoadDynamicUserControl.Content = new TwoStepVerificationViaGoogle(ParamsList);
                     }
                     DisplayUpperBanner(BannerTypes.NoBanner);
                     DisplayLowerBanner(BannerTypes.NoBanner);
@@ -852,14 +851,14 @@ namespace GalviRio
                 case UserControlTypes.NoInternetConnection:
                     DisplayUpperBanner(BannerTypes.NoBanner);
                     DisplayLowerBanner(BannerTypes.NoBanner);
-                    LoadDynamicUserControl.Content = new UserControls.NoInternetConnection();
+                    LoadDynamicUserControl.Content = new NoInternetConnection();
                     Log.WriteLogFile("##### Displaying No Internet Connection grid");
                     break;
 
                 case UserControlTypes.Preference:
                     DisplayUpperBanner(BannerTypes.NoBanner);
                     DisplayLowerBanner(BannerTypes.NoBanner);
-                    LoadDynamicUserControl.Content = new UserControls.Preference();
+                    LoadDynamicUserControl.Content = new Preference();
                     // The settings icon turns forward when Preference opens. BackFromPrefernce is
                     // expected to turn it back.
                     GetInstance.RotateSettingIcon(1);
@@ -981,14 +980,14 @@ namespace GalviRio
                 case UserControlTypes.Comments:
                     DisplayUpperBanner(BannerTypes.NoBanner);
                     DisplayLowerBanner(BannerTypes.NoBanner);
-                    LoadDynamicUserControl.Content = new UserControls.Comments();
+                    LoadDynamicUserControl.Content = new Comments();
                     Log.WriteLogFile("##### Displaying Comments grid");
                     break;
 
                 case UserControlTypes.EnableAndNotNow:
                     DisplayUpperBanner(BannerTypes.NoBanner);
                     DisplayLowerBanner(BannerTypes.NoBanner);
-                    LoadDynamicUserControl.Content = new UserControls.EnableAndNotNow();
+                    LoadDynamicUserControl.Content = new EnableAndNotNow();
                     Log.WriteLogFile("##### Displaying EnableAndNotNow grid");
                     break;
                 case UserControlTypes.EchoNodeControl:
@@ -996,7 +995,7 @@ namespace GalviRio
                     ShowUserIcon = System.Windows.Visibility.Visible;
                     DisplayUpperBanner(BannerTypes.NoBanner);
                     DisplayLowerBanner(BannerTypes.NoBanner);
-                    LoadDynamicUserControl.Content = new UserControls.EchoNodeControl();
+                    LoadDynamicUserControl.Content = new EchoNodeControl();
                     Log.WriteLogFile("##### Displaying EchoNodeControl grid");
                     break;
 

@@ -504,7 +504,7 @@ namespace GalviRio
         private Visibility IsChatButtonVisible(int machineStatus, int machineOS, int hostVersion)
         {
             // Chat is offered only in the chat product type.
-            if (ProductInfo.ProductType != ProductType.Chat)
+            if (ProductInfo.ProductType != ProductTypeEnum.RemotePC)
             {
                 return Visibility.Collapsed;
             }

@@ -409,11 +409,11 @@ namespace GalviRio
                     if (LoadDynamicUserControl.Content != null)
                     {
                         var dynamicUC = LoadDynamicUserControl.Content;
-                        if (dynamicUC is PopUpWindows.Comments)
+                        if (dynamicUC is Comments)
                         {
                             // The using block disposes the Comments control once the update
                             // finishes, while it is still the displayed content.
-                            using (Comments objcom = dynamicUC as PopUpWindows.Comments)
+                            using (Comments objcom = dynamicUC as Comments)
                             {
                                 if (objcom != null)
                                 {

@@ -750,7 +750,7 @@ namespace GalviRio
 
                     // The XML copy is skipped only for the TenantCloud product when it is not
                     // running as a web launcher.
-                    if (ProductInfo.ProductType != ProductType.TenantCloud || ProductInfo.IsWebLauncher)
+                    if (ProductInfo.ProductType != ProductTypeEnum.RemotePC || ProductInfo.IsWebLauncher)
                     {
                         // save to Xml file
                         if (codecHostItem != null)

@@ -20,6 +20,7 @@ using System.Windows.Threading;
 using GalviRio.PopUpWindows;
 using static GalviRio.RemotePCMainUI;
 using MsgCmd = GalviRio.InterProcessSender.MsgCmd;
+using COPYDATASTRUCT = GalviRio.InterProcessSender.COPYDATASTRUCT;
 using WF = System.Windows.Forms;
 
 

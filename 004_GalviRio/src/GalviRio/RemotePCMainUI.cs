@@ -766,7 +766,7 @@ namespace GalviRio
         {
             try
             {
-                if (ProductInfo.ProductType != ProductType.Launcher) { return; }
+                if (ProductInfo.ProductType != ProductTypeEnum.RemotePC) { return; }
                 //clear settings_<machine_id> file in the Performance Viewer application data folder
                 string filePath = this.strApplicationDataFolderPath + "\\RemotePC Performance Viewer\\settings_" + machineID + ".json";
                 if (File.Exists(filePath))
@@ -803,7 +803,7 @@ namespace GalviRio
         {
             try
             {
-                if (ProductInfo.ProductType != ProductType.Launcher) { return;}
+                if (ProductInfo.ProductType != ProductTypeEnum.RemotePC) { return;}
                 //clear settings_* files in the Performance Viewer application data folder
                 Log.WriteLogFile("Performance Viewer : Clear All App Launcher Credentials");
                 // A missing viewer folder makes GetFiles throw, which the outer catch logs. A file
@@ -840,7 +840,7 @@ namespace GalviRio
             bool isCredentialsExists = false;
             try
             {
-                if (ProductInfo.ProductType != ProductType.Launcher) { return false; }
+                if (ProductInfo.ProductType != ProductTypeEnum.RemotePC) { return false; }
                 bool isFailed = false;
                 
                 var settingsDetails = PerformanceViewerJson.GetInstance.ReadSettingsJsonFile(out isFailed);

@@ -84,9 +84,25 @@ namespace ObriTo
             Version = ini.Read("ProductVersion", "General Settings");
             CurrentInstalledSetupVersion = Version;
             PipePartialName = Environment.UserName;
+            // The file-transfer viewer finds the suite's pipe (\\.\pipe\RPC + this name) here.
+            ini.Write("Pipe", PipePartialName, "General Settings");
             IsWindows7orAbove = Environment.OSVersion.Version >= new Version(6, 1);
             IsWindows10orAbove = Environment.OSVersion.Version.Major >= 10;
             bApplicationLaunchFromStartup = e.Args.Any(arg => arg.Equals("startup", StringComparison.OrdinalIgnoreCase));
+
+            // The window hides itself while it starts; started with Windows it stays in the tray,
+            // otherwise it shows for the login.
+            RemotePCSuit mainWindow = new RemotePCSuit();
+            MainWindow = mainWindow;
+            if (bApplicationLaunchFromStartup)
+            {
+                bFromtray = true;
+                mainWindow.LaunchNotifyIconForTray(mainWindow);
+            }
+            else
+            {
+                mainWindow.Show();
+            }
         }
 
         /// <summary>

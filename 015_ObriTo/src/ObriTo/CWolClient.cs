@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 
@@ -32,6 +33,24 @@ namespace ObriTo
                     address = IPAddress.Broadcast;
                 }
                 return new IPEndPoint(address, Port);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A wake-on-LAN request that the broker passes to this computer as a mediator:
+    /// "type|MAC,MAC,...|host|host...". The MACs are woken on the local network.
+    /// </summary>
+    public class WakeOnLanCollection
+    {
+        public string[] SavedWolParametrs;
+
+        public void WakeOnLanWebsocket()
+        {
+            foreach (string mac in SavedWolParametrs[1].Split(',').Select(m => m.Trim()).Where(m => m.Length > 0))
+            {
+                CBroadCastData broadcast = new CBroadCastData(9, false, "0");
+                new CWolClient(mac).BroadcastMagicPacket(ref broadcast);
             }
         }
     }

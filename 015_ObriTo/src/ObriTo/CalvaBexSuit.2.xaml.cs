@@ -640,25 +640,25 @@ namespace ObriTo
                         this.ini.Write("HostOS", HostOS.ToString(), cloudclientkey);
 
                         string ipstr = string.Empty;
-                        EncryptPasswords(proxy, out proxystr);
-                        EncryptPasswords(instantHostMacID, out idstr);
-                        EncryptPasswords(this.HostKeyForInstant.Password, out keystr);
-                        EncryptPasswords(machineid, out _passwordstr);
+                        EncryptPasswords(proxy, ref proxystr);
+                        EncryptPasswords(instantHostMacID, ref idstr);
+                        EncryptPasswords(this.HostKeyForInstant.Password, ref keystr);
+                        EncryptPasswords(machineid, ref _passwordstr);
                         // These fixed inputs ("3", "4", "0", "1") are encoded the same way as the
                         // real values, so every viewer argument has the same form.
-                        EncryptPasswords("3", out lominstr);
-                        EncryptPasswords("4", out lomaxstr);
-                        EncryptPasswords(resultArr2[1].Trim(), out port1str);
-                        EncryptPasswords("0", out port2str);
-                        EncryptPasswords("1", out lanretrystr);
-                        EncryptPasswords(cskey, out accessidstr);
+                        EncryptPasswords("3", ref lominstr);
+                        EncryptPasswords("4", ref lomaxstr);
+                        EncryptPasswords(resultArr2[1].Trim(), ref port1str);
+                        EncryptPasswords("0", ref port2str);
+                        EncryptPasswords("1", ref lanretrystr);
+                        EncryptPasswords(cskey, ref accessidstr);
 
                         // The out variable names do not match their contents here. ipstr carries
                         // hostIP, wanretrystr carries the version and proxywithportstr carries
                         // HostOSDetail. Only ipstr and wanretrystr reach cmd.
-                        EncryptPasswords(hostIP, out ipstr);
-                        EncryptPasswords(InstantVersion, out wanretrystr);
-                        EncryptPasswords(HostOSDetail, out proxywithportstr);
+                        EncryptPasswords(hostIP, ref ipstr);
+                        EncryptPasswords(InstantVersion, ref wanretrystr);
+                        EncryptPasswords(HostOSDetail, ref proxywithportstr);
 
                         // The viewer's arguments are positional and separated by single spaces.
                         // Keep the order: ip, port2, two network tokens, proxy, id, machine id,

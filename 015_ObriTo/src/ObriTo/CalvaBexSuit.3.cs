@@ -445,41 +445,41 @@ namespace ObriTo
                                 {
                                     if (ini.Read("ServiceStarted", "General Settings").Trim() == "1" && AccountId.Trim() == DesktopIconClick.Trim() && mid.Trim() == MachineID.Trim())
                                     {
-                                        GroupListDataModel OnlineHost = new GroupListDataModel();
-                                        OnlineHost.MachineIcon = GetMachineIcon(nVal, 1);
-                                        OnlineHost.GridBgColour = "#FFFFFF";
-                                        OnlineHost.ConnectionStatus = "You’re on this computer!";
-                                        OnlineHost.ConnectionStatusColor = Blue;
-                                        OnlineHost.SelfComputerGridHeight = 32;
-                                        OnlineHost.MachineNameMargin = new Thickness(64, -20, 0, 0);
-                                        OnlineHost.SupportsIntegratedSound = m_rpcViewer.CheckForSoundSupport(hVersion, MachineOS);
-                                        OnlineHost.HostVersion = hostVersion;
-                                        OnlineHost.UserTopic = Username;
-                                        OnlineHost.AllowRename = m_rpcViewer.CheckForRenameSupport(hVersion, MachineOS);
-                                        OnlineHost.ShowConnectionStatus = Visibility.Collapsed;
-                                        OnlineHost.SelfComputer = Visibility.Visible;
+                                        GroupListDataModel SelfOnlineHost = new GroupListDataModel();
+                                        SelfOnlineHost.MachineIcon = GetMachineIcon(nVal, 1);
+                                        SelfOnlineHost.GridBgColour = "#FFFFFF";
+                                        SelfOnlineHost.ConnectionStatus = "You’re on this computer!";
+                                        SelfOnlineHost.ConnectionStatusColor = Blue;
+                                        SelfOnlineHost.SelfComputerGridHeight = 32;
+                                        SelfOnlineHost.MachineNameMargin = new Thickness(64, -20, 0, 0);
+                                        SelfOnlineHost.SupportsIntegratedSound = m_rpcViewer.CheckForSoundSupport(hVersion, MachineOS);
+                                        SelfOnlineHost.HostVersion = hostVersion;
+                                        SelfOnlineHost.UserTopic = Username;
+                                        SelfOnlineHost.AllowRename = m_rpcViewer.CheckForRenameSupport(hVersion, MachineOS);
+                                        SelfOnlineHost.ShowConnectionStatus = Visibility.Collapsed;
+                                        SelfOnlineHost.SelfComputer = Visibility.Visible;
                                         // This sets the Windows-login flag that was cleared at the
                                         // start of the call.
                                         App.bAllowWindowsLogin = true;
-                                        OnlineHost.MachineName = HostName;
-                                        OnlineHost.HostOSDetail = HostOSVersion;
-                                        OnlineHost.IsOnline = true;
-                                        OnlineHost.ArrowIcon = "/Resources/ExpandCollapseIcon/computer-dropdown.png";
-                                        OnlineHost.ShowArrowIcon = Visibility.Collapsed;
-                                        OnlineHost.MachineStatus = 1;
-                                        OnlineHost.MachineID = MachineID;
-                                        OnlineHost.MachineOS = MachineOS;
-                                        OnlineHost.HostIPAddress = machineIP;
-                                        OnlineHost.BlockMessage = blockString;
-                                        OnlineHost.AllowPasswordChange = AllowPasswordChange;
-                                        OnlineHost.Flag5 = newFlag5;
-                                        OnlineHost.AllowWindowsLogin = AWL;
-                                        OnlineHost.group_info = GroupIDval;
-                                        OnlineHost.HostPublicIP = flag2Val;
-                                        OnlineHost.MachineEthernetID = flag4Val;
-                                        OnlineHost.HostLastAccessStartTime = GetFormattedDateTime(viewer_last_session_time);
-                                        OnlineHost.HostLastAccessEndTime = GetFormattedDateTime(viewer_session_close_time);
-                                        OnlineHost.HostRecentAccessTime = GetDateFormateForHRATime(viewer_last_session_time);
+                                        SelfOnlineHost.MachineName = HostName;
+                                        SelfOnlineHost.HostOSDetail = HostOSVersion;
+                                        SelfOnlineHost.IsOnline = true;
+                                        SelfOnlineHost.ArrowIcon = "/Resources/ExpandCollapseIcon/computer-dropdown.png";
+                                        SelfOnlineHost.ShowArrowIcon = Visibility.Collapsed;
+                                        SelfOnlineHost.MachineStatus = 1;
+                                        SelfOnlineHost.MachineID = MachineID;
+                                        SelfOnlineHost.MachineOS = MachineOS;
+                                        SelfOnlineHost.HostIPAddress = machineIP;
+                                        SelfOnlineHost.BlockMessage = blockString;
+                                        SelfOnlineHost.AllowPasswordChange = AllowPasswordChange;
+                                        SelfOnlineHost.Flag5 = newFlag5;
+                                        SelfOnlineHost.AllowWindowsLogin = AWL;
+                                        SelfOnlineHost.group_info = GroupIDval;
+                                        SelfOnlineHost.HostPublicIP = flag2Val;
+                                        SelfOnlineHost.MachineEthernetID = flag4Val;
+                                        SelfOnlineHost.HostLastAccessStartTime = GetFormattedDateTime(viewer_last_session_time);
+                                        SelfOnlineHost.HostLastAccessEndTime = GetFormattedDateTime(viewer_session_close_time);
+                                        SelfOnlineHost.HostRecentAccessTime = GetDateFormateForHRATime(viewer_last_session_time);
 
                                         // The self key button is shown only when the host allows
                                         // password change and the user is not a free plain user.
@@ -489,7 +489,7 @@ namespace ObriTo
                                         {
                                             if (!App.IsUser || !IsFreeUser())
                                             {
-                                                OnlineHost.ShowSelfKeyButton = Visibility.Visible;
+                                                SelfOnlineHost.ShowSelfKeyButton = Visibility.Visible;
                                                 string DesktopiconClick = ini.Read("Username", "DesktopIconClick");
                                                 string UserTypePlanDesc = ini.Read("plan_desc", DesktopiconClick);
                                                 // The plan is read from the section named after the
@@ -497,12 +497,12 @@ namespace ObriTo
                                                 // App.UserTypePlanDescription.
                                                 if (UserTypePlanDesc.ToLower() == "team" || UserTypePlanDesc.ToLower() == "consumer/soho" || UserTypePlanDesc.ToLower() == "consumer" || UserTypePlanDesc.ToLower() == "soho")
                                                 {
-                                                    OnlineHost.ShowSelfKeyButton = Visibility.Collapsed;
+                                                    SelfOnlineHost.ShowSelfKeyButton = Visibility.Collapsed;
                                                 }
                                             }
                                         }
                                         else
-                                            OnlineHost.ShowSelfKeyButton = Visibility.Collapsed;
+                                            SelfOnlineHost.ShowSelfKeyButton = Visibility.Collapsed;
 
                                         // AWL "1" is stored for the current user. The JSON codec
                                         // setting is turned on only for the CalvaBex product, while
@@ -522,22 +522,22 @@ namespace ObriTo
                                             RPCSuiteLog.WriteLogFile("UpdateJsonSettingEnableWindowsAuthentication case 15: false");
                                         }
 
-                                        OnlineHost.ShowConnectButton = Visibility.Collapsed;
-                                        OnlineHost.ShowFTButton = Visibility.Collapsed;
-                                        OnlineHost.HostProxyAddress = machineProxy;
+                                        SelfOnlineHost.ShowConnectButton = Visibility.Collapsed;
+                                        SelfOnlineHost.ShowFTButton = Visibility.Collapsed;
+                                        SelfOnlineHost.HostProxyAddress = machineProxy;
 
                                         // nVal 5 is iOS. Hidden keeps the file transfer button's
                                         // space in the layout, where Collapsed would remove it.
                                         if (nVal == 5)
                                         {
-                                            OnlineHost.ShowFTButton = Visibility.Hidden;
+                                            SelfOnlineHost.ShowFTButton = Visibility.Hidden;
                                         }
 
                                         // Duplicate machine_id values within one update keep the
                                         // first entry. Later ones are dropped.
-                                        if (!SelfComputer.Any(a => a.MachineID == OnlineHost.MachineID))
+                                        if (!SelfComputer.Any(a => a.MachineID == SelfOnlineHost.MachineID))
                                         {
-                                            SelfComputer.Add(OnlineHost);
+                                            SelfComputer.Add(SelfOnlineHost);
                                         }
 
                                         try
@@ -718,45 +718,45 @@ namespace ObriTo
                                 {
                                     if (ini.Read("ServiceStarted", "General Settings").Trim() == "1" && AccountId.Trim() == DesktopIconClick.Trim() && mid.Trim() == MachineID.Trim())
                                     {
-                                        GroupListDataModel InsessionHost = new GroupListDataModel();
-                                        InsessionHost.MachineIcon = GetMachineIcon(nVal, 2);
-                                        InsessionHost.GridBgColour = "#FFFFFF";
-                                        InsessionHost.ConnectionStatus = "You’re on this computer!";
-                                        InsessionHost.ConnectionStatusColor = Blue;
-                                        InsessionHost.SelfComputerGridHeight = 32;
-                                        InsessionHost.MachineNameMargin = new Thickness(64, -20, 0, 0);
-                                        InsessionHost.ShowConnectionStatus = Visibility.Collapsed;
-                                        InsessionHost.SelfComputer = Visibility.Visible;
+                                        GroupListDataModel SelfInsessionHost = new GroupListDataModel();
+                                        SelfInsessionHost.MachineIcon = GetMachineIcon(nVal, 2);
+                                        SelfInsessionHost.GridBgColour = "#FFFFFF";
+                                        SelfInsessionHost.ConnectionStatus = "You’re on this computer!";
+                                        SelfInsessionHost.ConnectionStatusColor = Blue;
+                                        SelfInsessionHost.SelfComputerGridHeight = 32;
+                                        SelfInsessionHost.MachineNameMargin = new Thickness(64, -20, 0, 0);
+                                        SelfInsessionHost.ShowConnectionStatus = Visibility.Collapsed;
+                                        SelfInsessionHost.SelfComputer = Visibility.Visible;
                                         App.bAllowWindowsLogin = true;
-                                        InsessionHost.SupportsIntegratedSound = m_rpcViewer.CheckForSoundSupport(hVersion, MachineOS);
-                                        InsessionHost.HostVersion = hostVersion;
-                                        InsessionHost.HostOSDetail = HostOSVersion;
-                                        InsessionHost.UserTopic = Username;
-                                        InsessionHost.MachineName = HostName;
-                                        InsessionHost.IsOnline = false;
-                                        InsessionHost.ShowArrowIcon = Visibility.Collapsed;
-                                        InsessionHost.MachineStatus = 2;
-                                        InsessionHost.MachineID = MachineID;
-                                        InsessionHost.MachineOS = MachineOS;
-                                        InsessionHost.BlockMessage = blockString;
-                                        InsessionHost.HostProxyAddress = machineProxy;
-                                        InsessionHost.MachineEthernetID = flag4Val;
-                                        InsessionHost.group_info = GroupIDval;
-                                        InsessionHost.HostLastAccessStartTime = GetFormattedDateTime(viewer_last_session_time);
-                                        InsessionHost.HostLastAccessEndTime = GetFormattedDateTime(viewer_session_close_time);
-                                        InsessionHost.HostRecentAccessTime = GetDateFormateForHRATime(viewer_last_session_time);
+                                        SelfInsessionHost.SupportsIntegratedSound = m_rpcViewer.CheckForSoundSupport(hVersion, MachineOS);
+                                        SelfInsessionHost.HostVersion = hostVersion;
+                                        SelfInsessionHost.HostOSDetail = HostOSVersion;
+                                        SelfInsessionHost.UserTopic = Username;
+                                        SelfInsessionHost.MachineName = HostName;
+                                        SelfInsessionHost.IsOnline = false;
+                                        SelfInsessionHost.ShowArrowIcon = Visibility.Collapsed;
+                                        SelfInsessionHost.MachineStatus = 2;
+                                        SelfInsessionHost.MachineID = MachineID;
+                                        SelfInsessionHost.MachineOS = MachineOS;
+                                        SelfInsessionHost.BlockMessage = blockString;
+                                        SelfInsessionHost.HostProxyAddress = machineProxy;
+                                        SelfInsessionHost.MachineEthernetID = flag4Val;
+                                        SelfInsessionHost.group_info = GroupIDval;
+                                        SelfInsessionHost.HostLastAccessStartTime = GetFormattedDateTime(viewer_last_session_time);
+                                        SelfInsessionHost.HostLastAccessEndTime = GetFormattedDateTime(viewer_session_close_time);
+                                        SelfInsessionHost.HostRecentAccessTime = GetDateFormateForHRATime(viewer_last_session_time);
 
-                                        InsessionHost.ShowConnectButton = Visibility.Collapsed;
-                                        InsessionHost.ShowFTButton = Visibility.Collapsed;
-                                        InsessionHost.Flag5 = newFlag5;
+                                        SelfInsessionHost.ShowConnectButton = Visibility.Collapsed;
+                                        SelfInsessionHost.ShowFTButton = Visibility.Collapsed;
+                                        SelfInsessionHost.Flag5 = newFlag5;
                                         if (nVal == 5)
                                         {
-                                            InsessionHost.ShowFTButton = Visibility.Hidden;
+                                            SelfInsessionHost.ShowFTButton = Visibility.Hidden;
                                         }
 
-                                        if (!Online.Any(a => a.MachineID == InsessionHost.MachineID))
+                                        if (!Online.Any(a => a.MachineID == SelfInsessionHost.MachineID))
                                         {
-                                            Online.Add(InsessionHost);
+                                            Online.Add(SelfInsessionHost);
                                         }
 
                                         // Any per-host connect allowance is cleared once the host
@@ -1044,7 +1044,7 @@ namespace ObriTo
                                 EmptyList.Visibility = Visibility.Visible;
                                 EmptyList.Content = "No Computers in this Group";
                             }
-                            searchText = Search.Text;
+                            searchText = treeSearchBox.Text;
                         }
                         else if (LoadedView == USERS)
                         {
@@ -1055,7 +1055,7 @@ namespace ObriTo
                                 EmptyList.Visibility = Visibility.Visible;
                                 EmptyList.Content = "No Computers for this User";
                             }
-                            searchText = Search.Text;
+                            searchText = treeSearchBox.Text;
                         }
                     });
 

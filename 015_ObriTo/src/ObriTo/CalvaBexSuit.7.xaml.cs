@@ -124,7 +124,7 @@ namespace ObriTo
                                 {
                                     var objGroupListDataModel = new GroupListDataModel();
                                     objGroupListDataModel.group_name = res.team_name;
-                                    GroupListDataModel ifGroupIsExpanded = App.IfGroupIsExpanded;
+                                    bool ifGroupIsExpanded = App.IfGroupIsExpanded;
                                     // The key must parse as an Int32, or Convert.ToInt32 throws.
                                     // That exception is caught by the outer handler, which
                                     // abandons the rest of the rebuild for this call.
@@ -193,7 +193,7 @@ namespace ObriTo
                                         {
                                             GroupListDataModel objGroupListDataModel = new GroupListDataModel();
                                             objGroupListDataModel.group_name = item.team_name;
-                                            GroupListDataModel ifGroupIsExpanded = App.IfGroupIsExpanded;
+                                            bool ifGroupIsExpanded = App.IfGroupIsExpanded;
                                             objGroupListDataModel.IsGroup = true;
                                             objGroupListDataModel.Groupinfonumber = Convert.ToInt32(item.team_id);
                                             if (ini.Read("SubUser", Username) == "1")
@@ -221,7 +221,7 @@ namespace ObriTo
                                     {
                                         GroupListDataModel objGroupListDataModel = new GroupListDataModel();
                                         objGroupListDataModel.group_name = item.team_name;
-                                        GroupListDataModel ifGroupIsExpanded = App.IfGroupIsExpanded;
+                                        bool ifGroupIsExpanded = App.IfGroupIsExpanded;
                                         objGroupListDataModel.IsGroup = true;
                                         objGroupListDataModel.Groupinfonumber = Convert.ToInt32(item.team_id);
                                         if (ini.Read("SubUser", Username) == "1")
@@ -324,7 +324,7 @@ namespace ObriTo
                                 objGroupListDataModel.IsGroup = true;
                                 if (App.IfExpandCollapseClick)
                                 {
-                                    GroupListDataModel ifGroupIsExpanded = App.IfGroupIsExpanded;
+                                    bool ifGroupIsExpanded = App.IfGroupIsExpanded;
                                 }
                                 if (MakeCopy.Count > 0)
                                 {

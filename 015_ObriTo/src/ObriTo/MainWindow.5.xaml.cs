@@ -719,7 +719,7 @@ namespace ObriTo
                                                     computer_id = subgroup.computer_id,
                                                     team_Key_ID = subgroup.team_Key_ID,
                                                     IsSelected = subgroup.IsSelected,
-                                                    Children = subgroup.Children.OrderBy(x => x.computer_name, new TaskScheduler.AlphanumericComparator()).ToArray()
+                                                    Children = new System.Collections.ObjectModel.ObservableCollection<GroupListDataModel>(subgroup.Children.OrderBy(x => x.computer_name, new TaskScheduler.AlphanumericComparator()))
                                                 };
                                                 foreach (var allchild in Allsgroup.Children)
                                                 {

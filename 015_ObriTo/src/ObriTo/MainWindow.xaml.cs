@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using System;
+using GalviRio;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

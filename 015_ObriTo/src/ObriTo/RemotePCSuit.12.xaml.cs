@@ -265,7 +265,7 @@ namespace ObriTo
                     {
                         _currentHostName = hostHostDesc.Text.ToString();
                     }
-                    int err = SerComm.CheckIfThisHostCanBeEnabled(MACID, errorStr, username, App.m_LoginPassword, _currentHostName, ref ret, ref result, ref m_isNewUser);
+                    int err = SerComm.CheckIfThisHostCanBeEnabled(MACID, errorStr, username, App.m_LoginPassword, _currentHostName, out ret, out result, out m_isNewUser);
 
                     // When the host limit is hit, a paid plan is turned into success because extra
                     // hosts are charged. A free plan, or an unknown plan, stays an error and falls

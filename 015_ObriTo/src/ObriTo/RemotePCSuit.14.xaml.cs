@@ -321,7 +321,7 @@ namespace ObriTo
                             string localPK = ChangePersonalKey(this, ContextMenuClickedItem.MachineName, pkOption, ref isCanceled);
                             if (isCanceled != true)
                             {
-                                if (ContextMenuClickedItem.SelfComputer != "1") //other computer
+                                if (ContextMenuClickedItem.SelfComputer != Visibility.Visible) //other computer
                                 {
                                     string msg = string.Empty;
                                     bool rtn = false;
@@ -539,7 +539,7 @@ namespace ObriTo
                             else
                             {
                                 string broadcastMsg = string.Empty;
-                                if (ContextMenuClickedItem.SelfComputer == "1")
+                                if (ContextMenuClickedItem.SelfComputer == Visibility.Visible)
                                 {
                                     string currHostAT = string.Empty;
                                     currHostAT = ini.Read("HostAT", ini.Read("Username", "DesktopIconClick"));

@@ -125,7 +125,7 @@ namespace ObriTo
 										"&os=" + HttpUtility.UrlEncode(GetCustomOSName()) +
 										"&version=" + HttpUtility.UrlEncode(ProductVersion);
 				RPCSuiteLog.WriteLogFile("Before calling script");
-				ExecuteURL(url, out result2, postData);
+				ExecuteURL(url, ref result2, postData);
 
 				try
 				{
@@ -365,22 +365,22 @@ namespace ObriTo
 
 					// The launch mode and host key are both encrypted from the same session code,
 					// but they fill separate argument slots.
-					EncryptPasswords(hostKey, out enc_launchMode);
-					EncryptPasswords(viewerKey, out enc_hostkey);
+					EncryptPasswords(hostKey, ref enc_launchMode);
+					EncryptPasswords(viewerKey, ref enc_hostkey);
 					// The instant host key is the first four characters of the code. Length
 					// validation guarantees at least 9 characters, so Substring(0, 4) cannot throw
 					// here.
 					this.HostKeyForInstant.Password = storedSessionIDText.Trim().Substring(0, 4);
-					EncryptPasswords(this.HostKeyForInstant.Password, out enc_instantHostKey);
-					EncryptPasswords(streamKey, out enc_streamKey);
-					EncryptPasswords("1", out enc_captureAudio);
-					EncryptPasswords("0", out enc_CursorSelection);
-					EncryptPasswords(Broker_server, out enc_sendWebsocketIP);
-					EncryptPasswords(Message, out enc_Message);
-					EncryptPasswords(hostIP, out enc_sendHostip);
-					EncryptPasswords(instantHostMacID, out enc_hostMacId);
-					EncryptPasswords(InstantVersion, out enc_version);
-					EncryptPasswords(HostOSDetail, out enc_os_detail);
+					EncryptPasswords(this.HostKeyForInstant.Password, ref enc_instantHostKey);
+					EncryptPasswords(streamKey, ref enc_streamKey);
+					EncryptPasswords("1", ref enc_captureAudio);
+					EncryptPasswords("0", ref enc_CursorSelection);
+					EncryptPasswords(Broker_server, ref enc_sendWebsocketIP);
+					EncryptPasswords(Message, ref enc_Message);
+					EncryptPasswords(hostIP, ref enc_sendHostip);
+					EncryptPasswords(instantHostMacID, ref enc_hostMacId);
+					EncryptPasswords(InstantVersion, ref enc_version);
+					EncryptPasswords(HostOSDetail, ref enc_os_detail);
 
 				// The viewer reads its arguments by position, separated by spaces. Adding,
 				// dropping or reordering a field here changes what every later position means to

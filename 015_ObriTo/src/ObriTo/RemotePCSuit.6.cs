@@ -27,7 +27,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using TextBox = System.Windows.Controls.TextBox;
 using ObriTo.Common;
-using static ObriTo.Common.PipeConstants;
 using Point = System.Drawing.Point;
 using System.IO.Compression;
 using System.Reflection;

@@ -25,7 +25,7 @@ namespace ObriTo
         private Thread BHSThread, ChangePersonalKeyEventThread, CodecConnectionThread, CodecPnoThreadAgian, DeleteGroupEventThread, EndSessionReceiveEventthread;
         private Thread LogoutEventThread, OTAThread, PolicyThread, PrinterInstallThread, PublicIPThread, RemoveEmailEventthread;
         private Thread RemoveHostReceiveEventthread, RenameEmailEventthread, RenameGroupEventThread, RenameReceiveEventthread, RestartWebSocketThread, SendMessageToHostEventthread;
-        private Thread ShortCutServerThread, StopRPCServiceThread, SuitePingThread, SuiteWebsocketForRefreshThread, UserTypeThread, ViewerAutoRefreshThread;
+        private Thread ShortCutServerThread, SuitePingThread, SuiteWebsocketForRefreshThread, UserTypeThread, ViewerAutoRefreshThread;
         private Thread m_UpdateNowThread, m_accMonitorThread, m_credentialMonitorThread;
         #endregion
 
@@ -33,10 +33,12 @@ namespace ObriTo
         private bool AutoCloseunattendedDisable, CanMoveComputers, DisableContextMenu, IgnoreAutoRefresh, Intellisense, IsListItemClicked;
         private bool Logout_AlwaysON_Disable, NoHostForUser, OnlineGridExpanded, OverRide_AlwayaON_Disable, PreferenceLoading, ViewerLoggedIn;
         private bool _IsDragging, bConnectClick, bHostlist_contextmenu_Opened, bInternet, bNetWorkRestarted;
-        private bool bSSOLogin, bSelfCompterOnline, bSelfComputerInsession, bUserSettingsChanged, balloonVisFlagHelp1, balloonVisFlagHelp2;
+        private bool bSSOLogin, bSelfCompterOnline, bSelfComputerInsession, bUserSettingsChanged, balloonVisFlagHelp2;
         private bool exitFromTray, focusKeyDownUsername, focusKeydown, isInstanceActive, isSearch, m_isDisableActive;
         private bool m_isRPCShutdown, m_isUAccessSetup, mouseclickdownUsername, noInternet, preventDoubleRefresh, updatingConnectionStatus;
         #endregion
+
+        public static bool balloonVisFlagHelp1;
 
         #region Timers
         private DispatcherTimer ErrorTimer, KeyDesribe, NotificationCloseTimer, timerViewerClose, CpuCheckTimer, ScreenshotNCloseTimer;
@@ -44,6 +46,27 @@ namespace ObriTo
         #endregion
 
         #region State
+        public bool MouseEnterForUsername, MouseEnterForSessionID, mouseclickdownSessionID;
+        public static bool ToastPopUpAlreadyDisplayed;
+        private bool AvoidMouseOverIssue, Istimevalid, AutoCloseInstant;
+        private System.Threading.Timer timer;
+        private List<GroupListDataModel> HostList = new List<GroupListDataModel>();
+
+        /// <summary>
+        /// Set once the account's e-mail and password unlocked the locked preferences.
+        /// </summary>
+        public bool IsUserUnlockedSettings;
+
+        /// <summary>
+        /// An error reply of the account API: {"errors":[{"code":..,"description":..}]}.
+        /// </summary>
+        public class RootObject
+        {
+            public List<Error> errors { get; set; }
+            public string status { get; set; }
+            public string message { get; set; }
+        }
+
         public const string Blue = "Blue";
         public const string Green = "Green";
         public const string Red = "Red";
@@ -60,18 +83,27 @@ namespace ObriTo
         private IntPtr _Handle;
         private readonly object _ConnectlockObject = new object();
         private readonly object _grouplockObject = new object();
-        private string _lastExpandGroupName, OStype, Pipe_Color, Pipe_HostDesc, Pipe_Message;
+        private string _lastExpandGroupName, Pipe_Color, Pipe_HostDesc, Pipe_Message;
+        private char OStype;
         private string m_instHostDesc = string.Empty, m_instHostkey = string.Empty, m_instMachineID = string.Empty, m_instPassword = string.Empty, m_instUsername = string.Empty;
         public GroupListDataModel ContextMenuClickedItem, ContextMenuClickedGroup, lastHeldItem;
         private List<GroupListDataModel> ClonedObsColGrpHostListData = new List<GroupListDataModel>();
         private Queue<string> ChangeListQueue = new Queue<string>();
-        private Queue<string> JsonQue = new Queue<string>();
+        private Queue<_Jqueue> JsonQue = new Queue<_Jqueue>();
         private Dictionary<string, string> OnlineHoststryingConnection = new Dictionary<string, string>();
         private Dictionary<string, int> instantSessionIds = new Dictionary<string, int>();
         private Dictionary<string, int> ViewerProcessIdForHostsDictionary = new Dictionary<string, int>();
         private Dictionary<string, WhiteBoardToolbar> ViewerWhiteboardToolbarThreadDict = new Dictionary<string, WhiteBoardToolbar>();
         private DispatcherTimer AvoidMouseOverIssuetimer, FreeTrialBannerTimer;
         #endregion
+
+        /// <summary>
+        /// Raises PropertyChanged for the bindings of the view.
+        /// </summary>
+        public void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
 
         /// <summary>
         /// The status window's disable button: the same as the tray's enable/disable item.
@@ -102,10 +134,10 @@ namespace ObriTo
         private HealthDataWindow HDObject;
         private HelpWindow BalloonDown;
         private HelpWindow BalloonUp;
-        private HostCompactView hostCompactView;
+        public HostCompactView hostCompactView;
         private HostDescForAutoEnable RenameComputer;
-        private InternetErrorWindow IEW;
-        private ManagementScope oManagementScope;
+        public InternetErrorWindow IEW;
+        private static ManagementScope oManagementScope;
         private MultipleMonitorMsg MonitorMsg;
         private Notification.RemoteUpdate NotificationForWOl;
         public NotifyIcon notifyIcon;
@@ -122,7 +154,7 @@ namespace ObriTo
         private Random m_randomGenerator;
         private ScreenShotNotification NotificationforScreenshot;
         private Server serverHandler;
-        private StatusWindow sw;
+        public StatusWindow sw;
         private StickyNote stickyNote;
         public ToastPopUp_New BallonPopUp;
         private UpdateContent updateCon;

@@ -244,6 +244,14 @@ namespace ObriTo
             return IsSuccess(reply);
         }
 
+        public bool DeleteHostInfo(string machineID, string username, string password, string hostDescription, ref string result)
+        {
+            int code = 0;
+            bool deleted = DeleteHostInfo(machineID, username, password, hostDescription, ref code);
+            result = code.ToString();
+            return deleted;
+        }
+
         public void UpdateErrorCodeIntoDB(string errorCode, string message)
         {
             IniFile ini = new IniFile("RPCSettings.ini");

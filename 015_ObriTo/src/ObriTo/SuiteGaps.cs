@@ -57,7 +57,16 @@ namespace ObriTo
     {
         public string status { get; set; }
         public int code { get; set; }
-        public string message { get; set; }
+        public MainObjectMessage message { get; set; }
+    }
+
+    /// <summary>
+    /// The message of a groups API reply: the group and a description of what was done.
+    /// </summary>
+    public class MainObjectMessage
+    {
+        public GroupNameID group_info { get; set; }
+        public string desc { get; set; }
     }
 
     /// <summary>
@@ -77,7 +86,7 @@ namespace ObriTo
     public class JsonObject
     {
         public string type { get; set; }
-        public object[] host_details { get; set; }
+        public List<GroupListDataModel> host_details { get; set; }
     }
 
     /// <summary>
@@ -108,6 +117,60 @@ namespace ObriTo
         public string ViewerName { get; set; }
         public string MachineID { get; set; }
         public string SessionType { get; set; }
+    }
+
+    /// <summary>
+    /// Shows the suite's notices one at a time at the bottom right of the screen.
+    /// </summary>
+    public class NotificationManager
+    {
+        public static readonly NotificationManager GetInstance = new NotificationManager();
+
+        public void Show(NotificationContent content)
+        {
+            Application.Current?.Dispatcher.Invoke(() => new NotificationWindow(content.Title, content.Message, true).Show());
+        }
+    }
+
+    /// <summary>
+    /// The computers of the account by group, as the group sidebar lists them.
+    /// </summary>
+    public static class CommonFunctions
+    {
+        public static class ListHelper
+        {
+            public static List<GroupListDataModel> MyGroupList = new List<GroupListDataModel>();
+            public static List<GroupListDataModel> MyGroupHostList = new List<GroupListDataModel>();
+        }
+
+        public static List<GroupListDataModel> gActivitylocalcientlist = new List<GroupListDataModel>();
+    }
+
+    public static class VisualTreeExtensions
+    {
+        public static T GetVisualDescendent<T>(this DependencyObject element) where T : DependencyObject
+        {
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(element, i);
+                T found = child as T ?? child.GetVisualDescendent<T>();
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        public static T GetVisualAncestor<T>(this DependencyObject element) where T : DependencyObject
+        {
+            DependencyObject parent = System.Windows.Media.VisualTreeHelper.GetParent(element);
+            while (parent != null && !(parent is T))
+            {
+                parent = System.Windows.Media.VisualTreeHelper.GetParent(parent);
+            }
+            return parent as T;
+        }
     }
 
     /// <summary>
@@ -455,6 +518,29 @@ namespace ObriTo.TaskScheduler
 
 namespace ObriTo.Common
 {
+    public static class RemotePCSuiteConstants
+    {
+        public const int SESSIONCODE_9_CHAR_LENGTH = 9;
+        public const int SESSIONCODE_12_CHAR_LENGTH = 12;
+    }
+
+    /// <summary>
+    /// The attended-access details of a session code: its access token, broker and host.
+    /// </summary>
+    public class AttendedJsonDetails
+    {
+        public string status { get; set; }
+        public int code { get; set; }
+        public AttendedAccessMessage message { get; set; }
+    }
+
+    public class AttendedAccessMessage
+    {
+        public string access_token { get; set; }
+        public string broker_server { get; set; }
+        public string host_desc { get; set; }
+    }
+
     /// <summary>
     /// A key press seen by the keyboard hook.
     /// </summary>
@@ -463,4 +549,12 @@ namespace ObriTo.Common
         public int VKCode;
         public System.Windows.Input.Key Key;
     }
+}
+
+namespace ObriTo.Properties
+{
+    /// <summary>
+    /// Message-box kinds of the display settings window.
+    /// </summary>
+    public enum MsgBoxType { OkOnly = 1, YesNo = 3 }
 }

@@ -86,9 +86,27 @@ namespace ObriTo
 
     public class UserDetailsJson
     {
-        public string message { get; set; }
+        public UserDetailsMessage message { get; set; }
         public string status { get; set; }
-        public string code { get; set; }
+        public int code { get; set; }
+    }
+
+    /// <summary>
+    /// The account details of the user-details API.
+    /// </summary>
+    public class UserDetailsMessage
+    {
+        public string firstname { get; set; }
+        public string lastname { get; set; }
+        public string emailid { get; set; }
+        public string ecomFlag { get; set; }
+        public string userType { get; set; }
+        public string account_status { get; set; }
+        public string subscription_type { get; set; }
+        public string paid_subscription { get; set; }
+        public string plan_desc { get; set; }
+        public string trialDaysLeft { get; set; }
+        public string broker_server { get; set; }
     }
 
     /// <summary>
@@ -99,6 +117,7 @@ namespace ObriTo
         public bool IsGroup { get; set; }
         public bool IsSelected { get; set; }
         public object MachineData { get; set; }
+        public object GroupData { get; set; }
     }
 
     /// <summary>

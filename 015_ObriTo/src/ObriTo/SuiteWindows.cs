@@ -85,6 +85,10 @@ namespace ObriTo
         {
         }
 
+        public RPCMessageBox(string displayString, int displayType, string header) : this(displayString, displayType, header, string.Empty)
+        {
+        }
+
         /// <summary>
         /// 1: the account has as many computers as its plan allows (Upgrade / Cancel); 2: about.
         /// </summary>
@@ -194,10 +198,10 @@ namespace ObriTo
     /// </summary>
     public class HealthDataWindow : PlainWindow
     {
-        private readonly Queue<string> reports;
+        private readonly Queue<_Jqueue> reports;
         private readonly TextBox live = new TextBox { IsReadOnly = true, Height = 200, Width = 420, VerticalScrollBarVisibility = ScrollBarVisibility.Auto, TextWrapping = TextWrapping.Wrap };
 
-        public HealthDataWindow(string hostDesc, ref Queue<string> jsonQueue, string staticData, string osType) : base(hostDesc, staticData)
+        public HealthDataWindow(string hostDesc, ref Queue<_Jqueue> jsonQueue, string staticData, char osType) : base(hostDesc, staticData)
         {
             reports = jsonQueue;
             Body.Children.Add(live);
@@ -209,7 +213,7 @@ namespace ObriTo
                 {
                     while (reports.Count > 0)
                     {
-                        live.AppendText(reports.Dequeue() + Environment.NewLine);
+                        live.AppendText(reports.Dequeue().m_json + Environment.NewLine);
                     }
                 }
             };
@@ -379,7 +383,7 @@ namespace ObriTo
     {
         private readonly string systemInfo;
 
-        public RPCToolbar(string hostDesc, string message, int viewerPid, Window owner, bool healthDataLaunched, bool systemInfoAlive, string hostOSVersion, int hostOS)
+        public RPCToolbar(string hostDesc, string message, string viewerPid, Window owner, bool healthDataLaunched, bool systemInfoAlive, string hostOSVersion, int hostOS)
             : base(hostDesc, message)
         {
             systemInfo = hostDesc + Environment.NewLine + "OS: " + hostOSVersion + Environment.NewLine + "Session process: " + viewerPid;
@@ -402,9 +406,9 @@ namespace ObriTo
     {
         private static readonly HashSet<string> openToolbars = new HashSet<string>();
         public TextBlock Hostdesc = new TextBlock();
-        public int ViewerProcessId { get; }
+        public string ViewerProcessId { get; }
 
-        public WhiteBoardToolbar(string hostDesc, int viewerPid, string flag5) : base("Whiteboard", string.Empty)
+        public WhiteBoardToolbar(string hostDesc, string viewerPid, string flag5) : base("Whiteboard", string.Empty)
         {
             ViewerProcessId = viewerPid;
             Topmost = true;
@@ -446,6 +450,41 @@ namespace ObriTo
                 Finish(!string.IsNullOrEmpty(computerName));
             }).IsDefault = true;
             AddButton("Cancel", () => Finish(false)).IsCancel = true;
+        }
+    }
+
+    /// <summary>
+    /// A video chat with the remote user: its page opens in the web browser.
+    /// </summary>
+    public class VideoChat : PlainWindow
+    {
+        public VideoChat(string url, object options, string viewerName, Window owner) : base(viewerName, viewerName + " invites you to a video chat.")
+        {
+            AddButton("Join", () => { Process.Start(url); Close(); }).IsDefault = true;
+            AddButton("Decline", Close).IsCancel = true;
+        }
+    }
+
+    /// <summary>
+    /// The drawing surface of the whiteboard in the toast of a session.
+    /// </summary>
+    public class WhiteboardCanvas : Grid
+    {
+        public InkCanvas InkCanvas = new InkCanvas { Background = System.Windows.Media.Brushes.Transparent };
+
+        public WhiteboardCanvas(ToastPopUp_New toast)
+        {
+            Children.Add(InkCanvas);
+        }
+    }
+
+    /// <summary>
+    /// The picture of the whiteboard just captured, with where it was saved.
+    /// </summary>
+    public class WhiteboardCapturePopUp : NotificationWindow
+    {
+        public WhiteboardCapturePopUp(string savedPath) : base("Whiteboard", "The whiteboard was saved to " + savedPath, true)
+        {
         }
     }
 
@@ -507,6 +546,22 @@ namespace ObriTo
                 Close();
             });
             AddButton("Cancel", Close);
+        }
+    }
+}
+
+namespace ObriTo
+{
+    /// <summary>
+    /// A display of this computer, as the error report and the viewer list them.
+    /// </summary>
+    public class Monitor
+    {
+        public System.Drawing.Rectangle Bounds { get; private set; }
+
+        public static IEnumerable<Monitor> AllMonitors
+        {
+            get { return System.Windows.Forms.Screen.AllScreens.Select(screen => new Monitor { Bounds = screen.Bounds }).ToList(); }
         }
     }
 }

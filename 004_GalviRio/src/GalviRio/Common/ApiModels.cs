@@ -318,7 +318,8 @@ namespace GalviRio
     public class ChatDataMessageToDetails
     {
         public string type { get; set; }
-        public ChatDetails chat_details { get; set; }
+        /// <summary>The ChatDetails JSON in Base64.</summary>
+        public string chat_details { get; set; }
     }
 
     public class ChatDetails

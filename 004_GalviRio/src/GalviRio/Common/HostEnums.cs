@@ -44,3 +44,27 @@ namespace GalviRio
         FTUStarted, FTUClosed, FTHostWebsocketconnectionNotReady, FTHostTokenInvalid, FTHostOffline, FTHostNotReady, FTHostDetailsNotAvailable, FTHostBrokerNotReady, FTHost30secRequestTimeout, FTAuthCancelled
     }
 }
+
+namespace GalviRio
+{
+    /// <summary>Commands to the performance viewer over its pipe ("number|data").</summary>
+    public enum RemotePCPerformanceCommand { ConnectToHost = 1, CancelConnection = 2, ConnectToFTU = 3 }
+
+    /// <summary>Commands to a codec engine over its pipe ("number|data").</summary>
+    public enum RemotePCPerformanceGeneralCommands { SessionId = 1, UserWebSettingChange = 2 }
+
+    /// <summary>What a performance session falls back to in the classic viewer.</summary>
+    public enum RemotePCPerfSwitchCmd { LaunchClassicCoreViewer, LaunchClassicFT }
+
+    public class PredefinedGlobalConstants
+    {
+        static readonly PredefinedGlobalConstants instance = new PredefinedGlobalConstants();
+        public static PredefinedGlobalConstants GetInstance => instance;
+
+        /// <summary>GroupInfo of the recently accessed group; the list code also writes it as the literal "-2".</summary>
+        public readonly string RECENTLY_ACCESSED_LIST_KEY = "-2";
+
+        /// <summary>A host's block time when no block is in force.</summary>
+        public readonly int BLOCK_TIME_DEFAULT_VALUE = 0;
+    }
+}

@@ -249,16 +249,34 @@ namespace GalviRio
         public string Resource_scheduler_uid { get; set; }
     }
 
+    /// <summary>An attended-access session started from this viewer.</summary>
     public class AttendedSessionInfo
     {
+        public AttendedSessionInfo(string sessionID, int processID, string macid)
+        {
+            SessionID = sessionID;
+            ProcessID = processID;
+            Macid = macid;
+        }
+
         public string SessionID { get; set; }
+        public int ProcessID { get; set; }
         public string Macid { get; set; }
     }
 
+    /// <summary>A step of the inactivity slider: its tick, the minutes stored in the ini ("1440" is Off) and its text.</summary>
     public class InactivitySetting
     {
+        public InactivitySetting(int sliderIndex, string timeoutValue, string displayText)
+        {
+            SliderIndex = sliderIndex;
+            TimeoutValue = timeoutValue;
+            DisplayText = displayText;
+        }
+
         public int SliderIndex { get; set; }
-        public int TimeoutValue { get; set; }
+        public string TimeoutValue { get; set; }
+        public string DisplayText { get; set; }
     }
 
     public class AutoConfigureHostResponse

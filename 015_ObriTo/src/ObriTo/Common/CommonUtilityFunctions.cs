@@ -17,7 +17,7 @@ using System.ServiceProcess;
 
 namespace ObriTo.Common
 {
-    public class CommonUtilityFunctions
+    public partial class CommonUtilityFunctions
     {
         /// <summary>
         /// Serialises every read and rewrite of HostDescriptions.xml and HostDescRM.xml among the

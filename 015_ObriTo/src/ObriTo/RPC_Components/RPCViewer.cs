@@ -40,9 +40,9 @@ namespace ObriTo.RPC_Components
             return (hostOS == 1 && version >= 7500) || (hostOS == 2 && version >= 7500) || (hostOS == 6 && version >= 440);
         }
 
-        public bool CheckForEndSession(int version, int hostOS)
+        public System.Windows.Visibility CheckForEndSession(int version, int hostOS)
         {
-            return (hostOS == 1 && version >= 7500) || (hostOS == 2 && version >= 7500) || (hostOS == 6 && version >= 440);
+            return (hostOS == 1 && version >= 7500) || (hostOS == 2 && version >= 7500) || (hostOS == 6 && version >= 440) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
 
         public string GetMachineIcon(int machineType, int hostStatus)

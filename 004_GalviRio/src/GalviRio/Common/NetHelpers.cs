@@ -1,0 +1,236 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+
+namespace GalviRio
+{
+    /// <summary>A dotted version such as 1.0.183; compared part by part, missing parts count as 0.</summary>
+    public class VersionInfo : IEquatable<VersionInfo>, IComparable<VersionInfo>
+    {
+        readonly int[] parts;
+
+        public VersionInfo(params int[] parts)
+        {
+            this.parts = parts ?? new int[0];
+        }
+
+        public VersionInfo(string version)
+        {
+            parts = (version ?? string.Empty).Split('.').Select(p => int.TryParse(p.Trim(), out int n) ? n : 0).ToArray();
+        }
+
+        public int CompareTo(VersionInfo other)
+        {
+            int length = Math.Max(parts.Length, other?.parts.Length ?? 0);
+            for (int i = 0; i < length; i++)
+            {
+                int mine = i < parts.Length ? parts[i] : 0;
+                int theirs = other != null && i < other.parts.Length ? other.parts[i] : 0;
+                if (mine != theirs)
+                    return mine.CompareTo(theirs);
+            }
+            return 0;
+        }
+
+        public bool Equals(VersionInfo other) => !(other is null) && CompareTo(other) == 0;
+        public override bool Equals(object obj) => Equals(obj as VersionInfo);
+        public override int GetHashCode() => string.Join(".", parts.Reverse().SkipWhile(p => p == 0).Reverse()).GetHashCode();
+        public override string ToString() => string.Join(".", parts);
+
+        public static bool operator ==(VersionInfo a, VersionInfo b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(VersionInfo a, VersionInfo b) => !(a == b);
+        public static bool operator >=(VersionInfo a, VersionInfo b) => a.CompareTo(b) >= 0;
+        public static bool operator <=(VersionInfo a, VersionInfo b) => a.CompareTo(b) <= 0;
+    }
+
+    /// <summary>An IPv4 address or CIDR range ("10.0.0.0/8"); Contains tells whether an address lies in it.</summary>
+    public class IPSubnet
+    {
+        readonly uint network;
+        readonly uint mask;
+
+        public IPSubnet(string subnet)
+        {
+            string[] parts = (subnet ?? string.Empty).Trim().Split('/');
+            int bits = parts.Length > 1 && int.TryParse(parts[1], out int b) ? Math.Max(0, Math.Min(32, b)) : 32;
+            mask = bits == 0 ? 0u : uint.MaxValue << (32 - bits);
+            network = ToUInt(parts[0]) & mask;
+        }
+
+        public bool Contains(string address)
+        {
+            return IPAddress.TryParse((address ?? string.Empty).Trim(), out IPAddress ip) && ip.AddressFamily == AddressFamily.InterNetwork
+                && (ToUInt(ip.ToString()) & mask) == network;
+        }
+
+        static uint ToUInt(string address)
+        {
+            if (!IPAddress.TryParse(address, out IPAddress ip) || ip.AddressFamily != AddressFamily.InterNetwork)
+                return 0;
+            byte[] b = ip.GetAddressBytes();
+            return (uint)(b[0] << 24 | b[1] << 16 | b[2] << 8 | b[3]);
+        }
+    }
+
+    /// <summary>Where a wake-on-LAN packet goes: a UDP port, and a given address or the broadcast address.</summary>
+    public class CBroadCastData
+    {
+        public int Port;
+        public bool UseAddress;
+        public string Address;
+
+        public CBroadCastData(int port, bool useAddress, string address)
+        {
+            Port = port;
+            UseAddress = useAddress;
+            Address = address;
+        }
+    }
+
+    /// <summary>Wakes a computer by its network card's MAC address with a magic packet.</summary>
+    public class CWolClient
+    {
+        readonly byte[] mac;
+
+        public CWolClient(string macAddress)
+        {
+            string hex = new string((macAddress ?? string.Empty).Where(Uri.IsHexDigit).ToArray());
+            mac = hex.Length == 12 ? Enumerable.Range(0, 6).Select(i => byte.Parse(hex.Substring(i * 2, 2), NumberStyles.HexNumber)).ToArray() : new byte[0];
+        }
+
+        /// <summary>The magic packet: six 0xFF bytes, then the MAC address sixteen times.</summary>
+        public byte[] MagicPacket()
+        {
+            return Enumerable.Repeat((byte)0xFF, 6).Concat(Enumerable.Range(0, 16).SelectMany(_ => mac)).ToArray();
+        }
+
+        public bool BroadcastMagicPacket(ref CBroadCastData data)
+        {
+            if (mac.Length != 6)
+            {
+                Log.WriteLogFile("WOL : invalid MAC address");
+                return false;
+            }
+            try
+            {
+                using (UdpClient client = new UdpClient())
+                {
+                    client.EnableBroadcast = true;
+                    IPAddress target = data.UseAddress && IPAddress.TryParse(data.Address, out IPAddress ip) ? ip : IPAddress.Broadcast;
+                    byte[] packet = MagicPacket();
+                    client.Send(packet, packet.Length, new IPEndPoint(target, data.Port));
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLogFile("Ex @ BroadcastMagicPacket [" + ex.Message + "]");
+                return false;
+            }
+        }
+    }
+
+    // The performance host's settings file (settings.json), written through PerformanceHostJson.
+
+    public class PerformanceHostLogin
+    {
+        public string MachineID { get; set; }
+        public bool HostConfigured { get; set; }
+        public bool Login { get; set; }
+        public string EmailAddress { get; set; }
+        public string UserName { get; set; }
+        public string Token { get; set; }
+        public string Broker { get; set; }
+        public bool EnablePersonalKey { get; set; }
+        public string PersonalKey { get; set; }
+        public bool EnableWindowsAuth { get; set; }
+        public bool RemoveWallpaper { get; set; }
+        public bool showAccessDetails { get; set; }
+    }
+
+    public class PerformanceHostConfigure
+    {
+        public bool HostConfigured { get; set; }
+        public bool EnablePersonalKey { get; set; }
+        public string PersonalKey { get; set; }
+        public string Token { get; set; }
+    }
+
+    public class PerformanceHostUserType
+    {
+        public bool EnableFileTransfer { get; set; }
+        public bool EnableRestart { get; set; }
+    }
+
+    public class PerformanceHostComputerSettings : DeployementSettings
+    {
+    }
+
+    public enum PerformanceHostPreference { AllowWindowsLogin }
+
+    /// <summary>
+    /// The codec engine's command line, one "--name=value" per property (RemotePCMainUI builds
+    /// and parses it by reflection over these properties).
+    /// </summary>
+    public class PerformanceConnectionCommandLineArgs
+    {
+        public string appMode { get; set; }
+        public string url { get; set; }
+        public string userName { get; set; }
+        public string machineId { get; set; }
+        public string machineDesc { get; set; }
+        public string token { get; set; }
+        public string hostIP { get; set; }
+        public string tokenOwner { get; set; }
+        public string sessionKey { get; set; }
+        public string remoteVersion { get; set; }
+        public string viewerName { get; set; }
+        public string deploymentId { get; set; }
+        public string policyId { get; set; }
+        public string recordingPath { get; set; }
+        public string encryptKeySelectMode { get; set; }
+        public string enableScheduledAccess { get; set; }
+        public string enableBHSBRIScheduledAccess { get; set; }
+        public string scheduledStartTime { get; set; }
+        public string scheduledEndTime { get; set; }
+        public string sessionDisconnectOnSheduleEnd { get; set; }
+        public string notifyUserBeforeSessionEnd { get; set; }
+        public string eventPrefix { get; set; }
+        public string proxyIndex { get; set; }
+        public string sessionQualityMode { get; set; }
+        public string webLauncher { get; set; }
+        public int enableConsole { get; set; }
+        public int useSSL { get; set; }
+        public int enableUDP { get; set; }
+        public int enableClipboard { get; set; }
+        public int udpSwitchingDelay { get; set; }
+        public int enableFileTransfer { get; set; }
+        public int enableUniversalClipboard { get; set; }
+        public int enableRemotePrint { get; set; }
+        public int parentProcessId { get; set; }
+        public int enableChat { get; set; }
+        public int enableWhiteboard { get; set; }
+        public int enableRecording { get; set; }
+        public int enableBHS { get; set; }
+        public int enableTakeScreenshot { get; set; }
+        public int enableBlockRemoteInput { get; set; }
+        public int enableRestart { get; set; }
+        public int inactivityTimeout { get; set; }
+        public int enableAutoLogin { get; set; }
+        public int enableRemoteSound { get; set; }
+        public int enableLockOnSessionEnd { get; set; }
+        public int enableAutoRecording { get; set; }
+        public int attendedAccess { get; set; }
+        public int enableClassicFT { get; set; }
+        public int enableClassicWhiteboard { get; set; }
+        public int uiProcessId { get; set; }
+        public int viewOnlyMode { get; set; }
+        public int stopPauseSessionRecording { get; set; }
+        public int sendKeyCombinations { get; set; }
+        public int showPartnerCursor { get; set; }
+        public long connectionId { get; set; }
+        public uint hardwareStatus { get; set; }
+    }
+}

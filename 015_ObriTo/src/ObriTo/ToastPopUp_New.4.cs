@@ -1,0 +1,345 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Ink;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+
+namespace ObriTo
+{
+    /// <summary>
+    /// The toast's members that its code-built view wires and no piece defines: window and
+    /// viewer-row handlers, and the host's whiteboard tools drawn on the whiteboard's ink canvas.
+    /// </summary>
+    public partial class ToastPopUp_New
+    {
+        public ToastPopUp_New(string title) : this()
+        {
+            Title = title;
+        }
+
+        public ToastPopUp_New(string title, NotificationType notificationType) : this(title)
+        {
+        }
+
+        /// <summary>
+        /// A notice without a main window: many-to-one and custom-message flags only.
+        /// </summary>
+        public ToastPopUp_New(string title, string text, NotificationType notificationType, bool isManyToOne, bool bCustomMessage)
+            : this(title, text, notificationType, isManyToOne, null, bCustomMessage)
+        {
+        }
+
+        /// <summary>
+        /// Puts the toast at the bottom right of the work area.
+        /// </summary>
+        public void AdjustWindow()
+        {
+            Left = SystemParameters.WorkArea.Right - ActualWidth - 4;
+            Top = SystemParameters.WorkArea.Bottom - ActualHeight - 4;
+        }
+
+        private void Refresh(UIElement element)
+        {
+            element.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() => { }));
+        }
+
+        public string GetClassicAndPerfConnectedViewersCount()
+        {
+            return (rpcSuit ?? RPC)?.GetClassicAndPerfConnectedViewersCount() ?? "0";
+        }
+
+        /// <summary>
+        /// Shows the viewers connected to this computer in the toast's rows.
+        /// </summary>
+        public void RefreshConnectedMachineList()
+        {
+            RefreshConnectedMachineList(null, EventArgs.Empty);
+        }
+
+        private void RefreshConnectedMachineList(object sender, EventArgs e)
+        {
+            string[] viewers = ((rpcSuit ?? RPC)?.GetClassicAndPerfConnectedViewersList() ?? string.Empty).Split(new[] { '|', ',' }, StringSplitOptions.RemoveEmptyEntries);
+            Viewer1.Text = viewers.Length > 0 ? viewers[0] : string.Empty;
+            Viewer2.Text = viewers.Length > 1 ? viewers[1] : string.Empty;
+            Viewer3.Text = viewers.Length > 2 ? "+" + (viewers.Length - 2) : string.Empty;
+            ConnectedViewerListData = viewers.Select(v => new ConnectedViewerMachineModel { ViewerName = v }).ToList();
+        }
+
+        #region Service events
+        private void WaitForOpenWhiteBoardEvent()
+        {
+            WaitForGlobalEvent("OpenWhiteBoard", () => ShowHideToggleButton.IsChecked = true);
+        }
+
+        private void WaitEndSessionEvent()
+        {
+            WaitForGlobalEvent("EndSessionToast", Close);
+        }
+
+        private void ViewerWhiteBoardReadEvent()
+        {
+            WaitForGlobalEvent("ViewerWhiteBoardRead", DrawClickHost);
+        }
+
+        /// <summary>
+        /// Runs the action on the toast's thread each time the service sets the event.
+        /// </summary>
+        private void WaitForGlobalEvent(string name, Action action)
+        {
+            using (EventWaitHandle signal = new EventWaitHandle(false, EventResetMode.AutoReset, @"Global\" + App.PrefixForGlobalEvents + name))
+            {
+                while (signal.WaitOne())
+                {
+                    Dispatcher.Invoke(action);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Starts the whiteboard for a session (the number tells which caller started it).
+        /// </summary>
+        private void Initialize(int caller)
+        {
+            RPCSuiteLog.WriteLogFile("Whiteboard initialised (" + caller + ")");
+            DrawClickHost();
+        }
+        #endregion
+
+        #region Window
+        private void Window_Loaded(object sender, RoutedEventArgs e) { AdjustWindow(); }
+        private void ToastPopUpNew_Window_SizeChanged(object sender, SizeChangedEventArgs e) { AdjustWindow(); }
+        private void ToastPopUpNew_Window_LocationChanged(object sender, EventArgs e) { }
+        private void ToastPopUpNew_Window_MouseEnter(object sender, MouseEventArgs e) { Timer?.Stop(); }
+        private void ToastPopUpNew_Window_MouseLeave(object sender, MouseEventArgs e) { Timer?.Start(); }
+        private void ToastPopUpNew_Window_Closed(object sender, EventArgs e) { Timer?.Stop(); }
+        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { DragMove(); }
+        private void MinimizeIcon_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { WindowState = WindowState.Minimized; }
+        private void CloseIcon_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { Close(); }
+        private void Image_MouseLeftButtonDown_1(object sender, MouseButtonEventArgs e) { Close(); }
+        private void HostToolbarClose_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { ShowHideToggleButton.IsChecked = false; }
+        private void AboutRemotePC_Click(object sender, RoutedEventArgs e) { ObriTo.Common.CommonUtilityFunctions.AboutCalvaBex(this); }
+
+        /// <summary>
+        /// The logo and arrow fold the toast to its title row and back.
+        /// </summary>
+        private void Image_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            MainToastPopupGrid.Visibility = MainToastPopupGrid.Visibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
+        }
+
+        // Clickable images and buttons show the hand cursor while the mouse is over them.
+        private void PopUp_MouseEnter(object sender, MouseEventArgs e) { Mouse.OverrideCursor = Cursors.Hand; }
+        private void PopUp_MouseLeave(object sender, MouseEventArgs e) { Mouse.OverrideCursor = null; }
+        private void CloseIcon_MouseEnter_1(object sender, MouseEventArgs e) { PopUp_MouseEnter(sender, e); }
+        private void CloseIcon_MouseLeave_1(object sender, MouseEventArgs e) { PopUp_MouseLeave(sender, e); }
+        private void MinimizeIcon_MouseEnter(object sender, MouseEventArgs e) { PopUp_MouseEnter(sender, e); }
+        private void MinimizeIcon_MouseLeave(object sender, MouseEventArgs e) { PopUp_MouseLeave(sender, e); }
+        private void LogoSymbol_MouseEnter(object sender, MouseEventArgs e) { PopUp_MouseEnter(sender, e); }
+        private void LogoSymbol_MouseLeave(object sender, MouseEventArgs e) { PopUp_MouseLeave(sender, e); }
+        private void Viewer1CloseButton_MouseEnter(object sender, MouseEventArgs e) { PopUp_MouseEnter(sender, e); }
+        private void Viewer1CloseButton_MouseLeave(object sender, MouseEventArgs e) { PopUp_MouseLeave(sender, e); }
+        private void Viewer2CloseButton_MouseEnter(object sender, MouseEventArgs e) { PopUp_MouseEnter(sender, e); }
+        private void Viewer2CloseButton_MouseLeave(object sender, MouseEventArgs e) { PopUp_MouseLeave(sender, e); }
+        private void Viewer3ViewAllLabel_MouseEnter(object sender, MouseEventArgs e) { PopUp_MouseEnter(sender, e); }
+        private void Viewer3ViewAllLabel_MouseLeave(object sender, MouseEventArgs e) { PopUp_MouseLeave(sender, e); }
+        #endregion
+
+        #region Viewers
+        private void Viewer1CloseButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { DisconnectViewer(Viewer1.Text); }
+        private void Viewer2CloseButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { DisconnectViewer(Viewer2.Text); }
+
+        /// <summary>
+        /// Asks the service to end the session of a connected viewer.
+        /// </summary>
+        private void DisconnectViewer(string viewerName)
+        {
+            if (string.IsNullOrEmpty(viewerName))
+            {
+                return;
+            }
+            new IniFile("RPCSettings.ini").Write("DisconnectViewer", viewerName, "General Settings");
+            using (EventWaitHandle endEvent = new EventWaitHandle(false, EventResetMode.AutoReset, @"Global\" + App.PrefixForGlobalEvents + "DisconnectViewer"))
+            {
+                endEvent.Set();
+            }
+        }
+
+        private void Viewer3ViewAllLabel_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            DisplayConnectedViewerWindow list = DisplayConnectedViewerWindow.Instance;
+            list.Viewers.ItemsSource = ConnectedViewerListData.Select(v => v.ViewerName).ToList();
+            list.Show();
+            list.Activate();
+        }
+
+        private void ChatButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            using (EventWaitHandle chatEvent = new EventWaitHandle(false, EventResetMode.AutoReset, @"Global\RPCChatOpenFromHost"))
+            {
+                chatEvent.Set();
+            }
+        }
+        #endregion
+
+        #region Whiteboard tools
+        private InkCanvas Ink
+        {
+            get
+            {
+                if (Whiteboard == null)
+                {
+                    Whiteboard = new WhiteboardCanvas(this);
+                }
+                return Whiteboard.InkCanvas;
+            }
+        }
+
+        private void WhiteBoardButton_Click(object sender, MouseButtonEventArgs e)
+        {
+            ShowHideToggleButton.IsChecked = ShowHideToggleButton.IsChecked != true;
+        }
+
+        private void ShowHideToggleButton_Checked(object sender, RoutedEventArgs e)
+        {
+            WBoardGrid.Visibility = Visibility.Visible;
+            Whiteboard = Whiteboard ?? new WhiteboardCanvas(this);
+            Whiteboard.Visibility = Visibility.Visible;
+        }
+
+        private void ShowHideToggleButton_Unchecked(object sender, RoutedEventArgs e)
+        {
+            WBoardGrid.Visibility = Visibility.Collapsed;
+            if (Whiteboard != null)
+            {
+                Whiteboard.Visibility = Visibility.Hidden;
+            }
+        }
+
+        /// <summary>
+        /// Applies the current tool, colour, width and opacity to the ink canvas.
+        /// </summary>
+        private void DrawClickHost()
+        {
+            InkCanvas ink = Ink;
+            ink.EditingMode = style == "Eraser" ? InkCanvasEditingMode.EraseByPoint : style == "Cursor" || style == "Text" ? InkCanvasEditingMode.None : InkCanvasEditingMode.Ink;
+            Color color = selectedColor;
+            color.A = (byte)(255 * Math.Max(0.1, Math.Min(1, ShapeOpacity)));
+            ink.DefaultDrawingAttributes = new DrawingAttributes
+            {
+                Color = color,
+                Width = Math.Max(1, thickness),
+                Height = Math.Max(1, thickness),
+                IsHighlighter = style == "HighLighter"
+            };
+        }
+
+        private void SelectTool(string tool)
+        {
+            style = tool;
+            DrawClickHost();
+        }
+
+        private void PenHost_Click(object sender, RoutedEventArgs e) { SelectTool("Pen"); }
+        private void HighLighter_Click(object sender, RoutedEventArgs e) { SelectTool("HighLighter"); }
+        private void EraserHost_Click(object sender, RoutedEventArgs e) { SelectTool("Eraser"); }
+        private void CursorHost_Click(object sender, RoutedEventArgs e) { SelectTool("Cursor"); }
+        private void AddText_Click(object sender, RoutedEventArgs e) { SelectTool("Text"); TextFeaturePopUp.IsOpen = true; }
+        private void ColorDropDownButton_Click(object sender, RoutedEventArgs e) { ColorPopUp.IsOpen = !ColorPopUp.IsOpen; }
+        private void SizeDropDownButton_Click(object sender, RoutedEventArgs e) { SizePopUp.IsOpen = !SizePopUp.IsOpen; }
+
+        private void colorList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (((ListBox)sender).SelectedItem is SolidColorBrush brush)
+            {
+                selectedColor = brush.Color;
+                DrawClickHost();
+            }
+        }
+
+        private void SizeList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (((ListBox)sender).SelectedItem is SizeItem size)
+            {
+                thickness = (int)size.value;
+                DrawClickHost();
+            }
+        }
+
+        private void ShapeList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            shape = ((ListBox)sender).SelectedIndex.ToString();
+            SelectTool("Shape");
+        }
+
+        private void opacitySlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            ShapeOpacity = e.NewValue > 1 ? e.NewValue / 100 : e.NewValue;
+            DrawClickHost();
+        }
+
+        private void FillShape_Checked(object sender, RoutedEventArgs e) { fillShape = true; }
+        private void FillShape_Unchecked(object sender, RoutedEventArgs e) { fillShape = false; }
+
+        private void btnAlign_Click(object sender, RoutedEventArgs e)
+        {
+            string name = ((FrameworkElement)sender).Name;
+            tAlignment = name.Substring(name.Length - 1);
+        }
+
+        private void btnBold_Click(object sender, RoutedEventArgs e) { TextStyleChanged(); }
+        private void btnItalic_Click(object sender, RoutedEventArgs e) { TextStyleChanged(); }
+        private void btnUnderline_Click(object sender, RoutedEventArgs e) { TextStyleChanged(); }
+
+        private void cmbFontFamily_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            tFont = ((ComboBox)sender).SelectedItem?.ToString() ?? tFont;
+        }
+
+        private void cmbFontSize_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            int size;
+            if (int.TryParse(((ComboBox)sender).SelectedItem?.ToString(), out size))
+            {
+                tSize = size;
+            }
+        }
+
+        private void TextStyleChanged()
+        {
+            SelectTool("Text");
+        }
+
+        private void Clear_Click(object sender, RoutedEventArgs e)
+        {
+            Ink.Strokes.Clear();
+            Ink.Children.Clear();
+            Objects.Clear();
+        }
+
+        /// <summary>
+        /// Saves the whiteboard as a PNG in the user's pictures.
+        /// </summary>
+        private void Capture_Click(object sender, RoutedEventArgs e)
+        {
+            InkCanvas ink = Ink;
+            RenderTargetBitmap bitmap = new RenderTargetBitmap(Math.Max(1, (int)ink.ActualWidth), Math.Max(1, (int)ink.ActualHeight), 96, 96, PixelFormats.Pbgra32);
+            bitmap.Render(ink);
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "Whiteboard_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".png");
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(bitmap));
+            using (FileStream file = File.Create(path))
+            {
+                encoder.Save(file);
+            }
+            wcp = new WhiteboardCapturePopUp(path);
+            wcp.Show();
+        }
+        #endregion
+    }
+}
