@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Runtime.InteropServices.ComTypes;
 using System.Security.Policy;
-using static ObbeZa.SystemCalls;
 namespace ObbeZa
 {
     public class APIURLS

@@ -18,7 +18,6 @@ using System.Drawing.Imaging;
 using PerformanceCodec;
 using System.Windows.Documents;
 using System.Collections.Generic;
-using GETFILEINFO;
 using System.Text;
 using System.Collections.Concurrent;
 using System.ComponentModel;
@@ -29,11 +28,9 @@ using System.Printing;
 using System.Web.Script.Serialization;
 using Microsoft.Web.WebView2.Core;
 using System.Xml;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using System.Security.Cryptography;
 using System.Web;
 using System.Windows.Shell;
-using ReusedScreenViewer;
 using MethodInvoker = System.Windows.Forms.MethodInvoker;
 
 namespace ObbeZa

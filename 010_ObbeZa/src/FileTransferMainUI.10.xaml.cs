@@ -30,6 +30,7 @@ using System.Runtime.CompilerServices;
 using Microsoft.Win32;
 using GongSolutions.Wpf.DragDrop;
 using DragDrop = GongSolutions.Wpf.DragDrop.DragDrop;
+using IDropTarget = GongSolutions.Wpf.DragDrop.IDropTarget;
 using System.Windows.Forms;
 using DataFormats = System.Windows.DataFormats;
 using DragDropEffects = System.Windows.DragDropEffects;
@@ -156,7 +157,7 @@ namespace ObbeZa
                                     Dispatcher.Invoke(DispatcherPriority.Normal, new MethodInvoker(
                                     delegate
                                     {
-                                        CommonUtilityFunctions.ShowMsgBox(this, ObbeZa.Properties.strings.Message_GrantaccesstothisfolderfromyourremotemachinesSecurityPrivacypreferenceslocatedinSystemPreferencesFilesandFolders, 1,"");
+                                        CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Message_GrantaccesstothisfolderfromyourremotemachinesSecurityPrivacypreferenceslocatedinSystemPreferencesFilesandFolders, 1,"");
                                     }));
                                 }
                                 
@@ -183,7 +184,7 @@ namespace ObbeZa
                                     Dispatcher.Invoke(DispatcherPriority.Normal, new MethodInvoker(
                                     delegate
                                     {
-                                        CommonUtilityFunctions.ShowMsgBox(this, ObbeZa.Properties.strings.Message_GrantaccesstothisfolderfromyourremotemachinesSecurityPrivacypreferenceslocatedinSystemPreferencesFilesandFolders, 1, "");
+                                        CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Message_GrantaccesstothisfolderfromyourremotemachinesSecurityPrivacypreferenceslocatedinSystemPreferencesFilesandFolders, 1, "");
                                     }));
                                 }
                                 res = ReceiveListingData(structlength, false);
@@ -489,10 +490,10 @@ namespace ObbeZa
                         {
                             if (Foldercount > 0)
                             {
-                                string folderlabelname = Foldercount > 1? ObbeZa.Properties.strings.Text_Folders : ObbeZa.Properties.strings.Text_Folder;
+                                string folderlabelname = Foldercount > 1? global::ObbeZa.Properties.strings.Text_Folders : global::ObbeZa.Properties.strings.Text_Folder;
                                 if (FileCount > 0)
                                 {
-                                    string filelabelname = FileCount > 1 ? ObbeZa.Properties.strings.Text_Files : ObbeZa.Properties.strings.Text_File;
+                                    string filelabelname = FileCount > 1 ? global::ObbeZa.Properties.strings.Text_Files : global::ObbeZa.Properties.strings.Text_File;
                                     RemoteItemsCountMsg = Foldercount.ToString() + " " + folderlabelname + ", " + FileCount.ToString() + " " + filelabelname;
                                 }
                                 else
@@ -502,12 +503,12 @@ namespace ObbeZa
                             }
                             else if (FileCount > 0)
                             {
-                                string filelabelname = FileCount > 1 ? ObbeZa.Properties.strings.Text_Files : ObbeZa.Properties.strings.Text_File;
+                                string filelabelname = FileCount > 1 ? global::ObbeZa.Properties.strings.Text_Files : global::ObbeZa.Properties.strings.Text_File;
                                 RemoteItemsCountMsg = FileCount.ToString() + " " + filelabelname;
                             }
                             else
                             {
-                                RemoteItemsCountMsg = ObbeZa.Properties.strings.Text_NoFilesorFolders;
+                                RemoteItemsCountMsg = global::ObbeZa.Properties.strings.Text_NoFilesorFolders;
                             }
                         }));
                     }
@@ -682,12 +683,12 @@ namespace ObbeZa
                                         }
                                         else
                                         {
-                                            CommonUtilityFunctions.ShowMsgBox(this, ObbeZa.Properties.strings.Message_Failedtodeletethefolder + name, 1, "");
+                                            CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Message_Failedtodeletethefolder + name, 1, "");
                                         }
                                     }
                                     else
                                     {
-                                        CommonUtilityFunctions.ShowMsgBox(this, ObbeZa.Properties.strings.Message_Failedtodeletethefolder + name, 1, "");
+                                        CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Message_Failedtodeletethefolder + name, 1, "");
                                     }
                                 }));
                         _ack = 0;
@@ -746,12 +747,12 @@ namespace ObbeZa
                                         }
                                         else
                                         {
-                                            CommonUtilityFunctions.ShowMsgBox(this, ObbeZa.Properties.strings.Message_Failedtodeletethefile + " " + name, 1, "");
+                                            CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Message_Failedtodeletethefile + " " + name, 1, "");
                                         }
                                     }
                                     else
                                     {
-                                        CommonUtilityFunctions.ShowMsgBox(this, ObbeZa.Properties.strings.Message_Failedtodeletethefile + " " + name, 1, "");
+                                        CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Message_Failedtodeletethefile + " " + name, 1, "");
                                     }
                                 }));
                         _ack = 0;
@@ -785,7 +786,7 @@ namespace ObbeZa
                         ShowNoInternetGridForDuration();
                         RPCFTLog.WriteLogFile("RightClickDelete Websockcheck : " + _websockcheck.ToString() + " and IsInternet Available: " + NetworkMonitor.GetInstance.IsInternetAvailable.ToString());
                         UpdateMultipleTransferLogsUI("Items could not be deleted from remote computer");
-                        CommonUtilityFunctions.ShowSmallMsgBox(this, ObbeZa.Properties.strings.Text_Couldnotdeletefoldersfiles, 1, "");
+                        CommonUtilityFunctions.ShowSmallMsgBox(this, global::ObbeZa.Properties.strings.Text_Couldnotdeletefoldersfiles, 1, "");
                         return;
                     }
                 }

@@ -1,5 +1,4 @@
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -25,7 +24,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Xps.Packaging;
 
-using zlib;
 
 namespace ObbeZa
 {

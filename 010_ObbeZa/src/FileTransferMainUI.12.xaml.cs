@@ -10,11 +10,9 @@ using System.Threading;
 using System.Reflection;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
-using Spire.Pdf;
 using Newtonsoft.Json;
 using ObbeZa.Common;
 using GongSolutions.Wpf.DragDrop;
-using ObbeZa.ExplorerControls;
 using System.Security;
 
 namespace ObbeZa

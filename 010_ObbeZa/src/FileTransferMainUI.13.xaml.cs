@@ -1,17 +1,9 @@
-using ButtonExtension;
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ninja.WebSockets;
 using ObbeZa.Common;
 using ObbeZa.Properties;
-using ObbeZa.ObbeZa_Json;
-using RPCPerformanceViewerAPI;
-using RPCPetalUCSharp;
-using Spire.Pdf;
-using Spire.Pdf.Graphics;
 using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;

@@ -1,13 +1,8 @@
 using GongSolutions.Wpf.DragDrop;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Ninja.WebSockets;
-using RPCCmdViewer;
 using ObbeZa.Common;
 using ObbeZa.Properties;
-using ObbeZa.Structures;
-using RPCSuiteModern.CommonClasses;
-using RPCTlsLib;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -27,7 +22,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using zlib;
 
 namespace ObbeZa
 {

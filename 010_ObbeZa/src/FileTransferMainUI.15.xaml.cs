@@ -16,17 +16,14 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using ObbeZa.PdfToPrints.Spire.Pdf;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Microsoft.Win32;
-using ObbeZa.FLoaderWatcher_Module;
 using GongSolutions.Wpf.DragDrop;
 using System.Collections.ObjectModel;
 using System.Windows.Documents;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using Ninja.WebSockets;
 using System.Net.WebSockets;
 using System.Net.Sockets;
 using System.Net;
@@ -42,7 +39,6 @@ using Clipboard = System.Windows.Clipboard;
 using Application = System.Windows.Application;
 using Cursors = System.Windows.Input.Cursors;
 using Path = System.IO.Path;
-using IWshRuntimeLibrary;
 using File = System.IO.File;
 
 
@@ -655,9 +651,9 @@ namespace ObbeZa
 
                     CreatePipeWithCoreViewer();
 
-                    LocalCalvaBexImage = GetLocalAndCalvaBexIcon();
-                    LeftComboBoxImage = LocalCalvaBexImage;
-                    RightComboBoxImage = LocalCalvaBexImage;
+                    LocalRemotePCImage = GetLocalAndRemotePCIcon();
+                    LeftComboBoxImage = LocalRemotePCImage;
+                    RightComboBoxImage = LocalRemotePCImage;
 
                     driveMonitor = new ObbeZa.FolderWatcher.DriveMonitorService();
                     driveMonitor.DriveAction += OnDriveActionChanged;

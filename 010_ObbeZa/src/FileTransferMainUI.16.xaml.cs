@@ -27,7 +27,6 @@ using System.Windows.Forms.VisualStyles;
 using System.Windows.Threading;
 using System.Web.UI;
 using System.Windows.Media.Animation;
-using Spire.Pdf;
 using Size = System.Drawing.Size;
 using Point = System.Windows.Point;
 using Color = System.Drawing.Color;
@@ -85,7 +84,7 @@ namespace ObbeZa
                     }
 
                     RPCFTLog.WriteLogFile("File transfer aborted due to network disconnection");
-                    UpdateProgress(ObbeZa.Properties.strings.Error_UnabletotransferfileTryagain, 0);
+                    UpdateProgress(global::ObbeZa.Properties.strings.Error_UnabletotransferfileTryagain, 0);
                     OnClose();
                 }
                 else
@@ -276,9 +275,9 @@ namespace ObbeZa
                     {
                         CommonUtilityFunctions.ShowMsgBox(
                                                    System.Windows.Application.Current.MainWindow,
-                                                   ObbeZa.Properties.strings.String_FtExternalDrive_ErrorMsg,
+                                                   global::ObbeZa.Properties.strings.String_FtExternalDrive_ErrorMsg,
                                                    1,
-                                                   ObbeZa.Properties.strings.Text_Error_cap);
+                                                   global::ObbeZa.Properties.strings.Text_Error_cap);
                     }));
                     Task.Run(() =>
                     {
@@ -303,7 +302,7 @@ namespace ObbeZa
                      
                             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                             {
-                                UpdateMultipleTransferCommentsUI(itransferIndex, ObbeZa.Properties.strings.Text_Filetransferaborted, true);
+                                UpdateMultipleTransferCommentsUI(itransferIndex, global::ObbeZa.Properties.strings.Text_Filetransferaborted, true);
                             }));
                         }
                     });
@@ -384,7 +383,7 @@ namespace ObbeZa
                         System.Windows.Application.Current.Shutdown();
                         Process.GetCurrentProcess().Kill();
                     }
-                    LogSystemMessage("\r\n[" + DateTime.Now.ToString("HH:mm") + "]: " + ObbeZa.Properties.strings.Text_Establishing);
+                    LogSystemMessage("\r\n[" + DateTime.Now.ToString("HH:mm") + "]: " + global::ObbeZa.Properties.strings.Text_Establishing);
                     CmdConnectingGrid.Visibility = Visibility.Visible;
                     bCmdForExit = false;
                     btnConnect.IsEnabled = false;
@@ -700,22 +699,22 @@ namespace ObbeZa
         {
             if (folderCount > 0)
             {
-                string folderSuffix = (folderCount > 1) ? ObbeZa.Properties.strings.Text_Folders : ObbeZa.Properties.strings.Text_Folder;
+                string folderSuffix = (folderCount > 1) ? global::ObbeZa.Properties.strings.Text_Folders : global::ObbeZa.Properties.strings.Text_Folder;
                 if (fileCount > 0)
                 {
-                    string fileSuffix = (fileCount > 1) ? ObbeZa.Properties.strings.Text_Files : ObbeZa.Properties.strings.Text_File;
+                    string fileSuffix = (fileCount > 1) ? global::ObbeZa.Properties.strings.Text_Files : global::ObbeZa.Properties.strings.Text_File;
                     return $"{folderCount} {folderSuffix}, {fileCount} {fileSuffix}";
                 }
                 return $"{folderCount} {folderSuffix}";
             }
             else if (fileCount > 0)
             {
-                string fileSuffix = (fileCount > 1) ? ObbeZa.Properties.strings.Text_Files : ObbeZa.Properties.strings.Text_File;
+                string fileSuffix = (fileCount > 1) ? global::ObbeZa.Properties.strings.Text_Files : global::ObbeZa.Properties.strings.Text_File;
                 return $"{fileCount} {fileSuffix}";
             }
             else
             {
-                return ObbeZa.Properties.strings.Text_NoFilesorFolders;
+                return global::ObbeZa.Properties.strings.Text_NoFilesorFolders;
             }
         }
         private void RemoveViewHideHiddenFilesUI()

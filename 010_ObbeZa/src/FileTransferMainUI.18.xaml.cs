@@ -1,7 +1,6 @@
 using GongSolutions.Wpf.DragDrop;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;
-using Ninja.WebSockets;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using ObbeZa.Properties;
@@ -22,7 +21,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Threading;
-using WebSocketSharp;
 using WinForms = System.Windows.Forms;
 
 namespace ObbeZa

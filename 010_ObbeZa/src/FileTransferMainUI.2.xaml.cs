@@ -16,7 +16,6 @@ using System.Windows.Markup;
 using System.Windows.Shell;
 using System.Windows.Threading;
 using System.Xml;
-using static ObbeZa.Commonfunction;
 
 using MessageBox = System.Windows.MessageBox;
 using MethodInvoker = System.Windows.Forms.MethodInvoker;

@@ -26,8 +26,6 @@ using Etier.IconHelper;
 using Microsoft.Win32;
 using System.Security.Principal;
 using System.Windows.Media.Animation;
-using ObbeZa.SecureWipe;
-using ObbeZa.Remote_File___Folder_Delete_New_UI;
 using System.Windows.Shell;
 
 using System.IO.Compression;

@@ -18,7 +18,6 @@ using System.Windows.Threading;
 using GongSolutions.Wpf.DragDrop;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
-using Ninja.WebSockets;
 using Newtonsoft.Json.Linq;
 using Point = System.Windows.Point;
 using WF = System.Windows.Forms;
@@ -472,7 +471,7 @@ namespace ObbeZa
                         SocketCommunication.GetInstance.Send(BitConverter.GetBytes(it.Payload.Length), 4, 0);
                         SocketCommunication.GetInstance.Send(it.Payload, it.Payload.Length, 0);
                         if (it.MsgType == 116)
-                            RPCFTLog.WriteLogFile("Sent " + 116 + " (JALVERA_CMD_RESIZE) to host, payload : " + Encoding.UTF8.GetString(it.Payload) + ", host OS type : " + JALVERA_FT_H_OSTYPE + ", hostOsType : " + App.hostOsType);
+                            RPCFTLog.WriteLogFile("Sent " + 116 + " (JALVERA_CMD_RESIZE) to host, payload : " + Encoding.UTF8.GetString(it.Payload) + ", host OS type : " + RPC_FT_H_OSTYPE + ", hostOsType : " + App.hostOsType);
                     }
                 }
                 catch (Exception ex)
@@ -738,7 +737,7 @@ namespace ObbeZa
             // Hosts that don't reply with RESIZE_ACK are acknowledged locally.
             if (!IsResizeAckExpectedFromHost)
             {
-                RPCFTLog.WriteLogFile($"Terminal resize self-acknowledged for host OS type {JALVERA_FT_H_OSTYPE} (seq {seq})");
+                RPCFTLog.WriteLogFile($"Terminal resize self-acknowledged for host OS type {RPC_FT_H_OSTYPE} (seq {seq})");
                 ApplyTerminalResizeAck(seq);
             }
         }

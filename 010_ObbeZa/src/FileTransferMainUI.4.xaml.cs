@@ -1,5 +1,4 @@
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using ObbeZa.Properties;

@@ -1,6 +1,4 @@
-using GongSolutions.Wpf.DragDrop.Converters;
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using System.Drawing;
 using System;
 using System.Collections.Generic;
@@ -18,7 +16,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using RPCMGMT;
 using System.Net.Sockets;
 using System.Xml.Linq;
 using System.Windows.Threading;

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows;
 using GongSolutions.Wpf.DragDrop;
 using WebSocketClient;
-using Ninja.WebSockets;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,7 +1,5 @@
-using L10NResXCustomToolGui;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Spire.Pdf;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -309,7 +307,7 @@ namespace ObbeZa
         }
         private void SendViewerVer_GetHostVer()
         {
-            if (((!App.ISHostMAC) && (iJALVERAVersionNo > 7611)) || (App.ISHostMAC && iJALVERAVersionNo > 764) || (App.hostOsType == "6" || App.hostOsType == "4"))
+            if (((!App.ISHostMAC) && (iRPCVersionNo > 7611)) || (App.ISHostMAC && iRPCVersionNo > 764) || (App.hostOsType == "6" || App.hostOsType == "4"))
             {
                 RPCFTLog.WriteLogFile("FT-Initiator : Viewer Version : [" + 23 + "]");
                 int retries = App.hostOsType == "1" ? 3 : 1;
@@ -365,12 +363,12 @@ namespace ObbeZa
                 {
                     byte[] sProtocol = new byte[1] { 0xE0 };
                     SocketCommunication.GetInstance.Send(sProtocol, 1, 0, false);
-                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(JALVERA_FT_V_OSTYPE), 1, 0, false);
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(RPC_FT_V_OSTYPE), 1, 0, false);
                     RPCFTLog.WriteLogFile("Sent OS type");
                     byte[] byOSType = new byte[1];
                     SocketCommunication.GetInstance.Receive(ref byOSType, 1);
-                    JALVERA_FT_H_OSTYPE = byOSType[0];
-                    RPCFTLog.WriteLogFile("OS type Received : " + JALVERA_FT_H_OSTYPE);
+                    RPC_FT_H_OSTYPE = byOSType[0];
+                    RPCFTLog.WriteLogFile("OS type Received : " + RPC_FT_H_OSTYPE);
                 }
             }
             catch (Exception ex)
@@ -451,7 +449,7 @@ namespace ObbeZa
                 byte[] bssIDlen = new byte[4];
                 SocketCommunication.GetInstance.Receive(ref bssIDlen, 4);
                 iIDlength = BitConverter.ToInt32(bssIDlen, 0);
-                if (JALVERA_FT_H_OSTYPE != 7)
+                if (RPC_FT_H_OSTYPE != 7)
                 {
                     iIDlength = SwapInt32(iIDlength);
                 }

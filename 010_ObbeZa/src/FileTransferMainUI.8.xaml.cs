@@ -20,9 +20,7 @@ using System.ComponentModel;
 using System.Security;
 using System.Management;
 using GongSolutions.Wpf.DragDrop;
-using ObbeZa.WebSocket;
 using System.Windows.Media.Animation;
-using static RPCFileTransferViewer.CustomTooltip;
 using System.Net.NetworkInformation;
 using Newtonsoft.Json.Converters;
 using System.Runtime.InteropServices.WindowsRuntime;
@@ -41,7 +39,7 @@ namespace ObbeZa
 
                 RPCFTLog.WriteLogFile("Lan Connection Success ConnType : " + App.connType.ToString());
 
-                if (App.ViewerModule == ViewerModule.FILETRANSFER)
+                if (App.ViewerModule == ModuleType.FileTransfer)
                 {
                     // Dynamic LAN links were set up over a websocket. The connection type is
                     // switched to the matching TCP type so later traffic uses the LAN socket.

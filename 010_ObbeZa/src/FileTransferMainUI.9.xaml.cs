@@ -25,8 +25,6 @@ using Microsoft.Web.WebView2.Wpf;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using System.Windows.Documents;
-using Spire.Pdf.Conversion;
-using Spire.Pdf;
 using System.Windows.Interop;
 using System.Windows.Shapes;
 using Path = System.IO.Path;
@@ -236,7 +234,6 @@ namespace ObbeZa
 
         #region Local
 
-        private ObservableCollection<FolderItem> localDropDownList;
         public ObservableCollection<FolderItem> LocalDropDownList
         {
             get
@@ -250,7 +247,6 @@ namespace ObbeZa
             }
         }
 
-        private ObservableCollection<FolderItem> _folderList;
         public ObservableCollection<FolderItem> LeftFolderList
         {
             get
@@ -264,7 +260,6 @@ namespace ObbeZa
             }
         }
 
-        private ImageSource _leftComboBoxImage;
         public ImageSource LeftComboBoxImage
         {
             get
@@ -278,7 +273,6 @@ namespace ObbeZa
             }
         }
 
-        private string _localItemsCount;
         public string LocalItemsCountMsg
         {
             get
@@ -292,7 +286,6 @@ namespace ObbeZa
             }
         }
 
-        private string _localItemsSelectedCount;
         public string LocalItemsSelectedCountMsg
         {
             get
@@ -306,7 +299,6 @@ namespace ObbeZa
             }
         }
 
-        private string _localItemsSelectedSize;
         public string LocalItemsSelectedSizeMsg
         {
             get

@@ -19,7 +19,6 @@ using System.Reflection;
 using System.Windows.Documents;
 using System.Printing;
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
 
 namespace ObbeZa
 {
@@ -301,7 +300,7 @@ namespace ObbeZa
                 RPCFTLog.WriteLogFile("Remote Delete File Name Send : " + name);
             do
             {
-                CheckForReconnection("RemoteDeleteFileAsyncOptimized");
+                CheckForReconnection("RemoteDeleteFileAsyncOptimized", 0);
                 try
                 {
                     byte[] msg = new byte[1];

@@ -16,19 +16,15 @@ using System.Timers;
 using System.Xml;
 using System.Xml.Linq;
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using System.Windows.Media.Animation;
 using System.Windows.Ink;
 using System.Printing;
 using System.Drawing.Printing;
 using System.Drawing.Drawing2D;
 using Microsoft.Web.WebView2.Core;
-using Ninja.WebSockets;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 using System.IO.Compression;
-using Spire.Pdf;
-using zlib;
 using System.Net.NetworkInformation;
 
 namespace ObbeZa

@@ -6,12 +6,8 @@ namespace ObbeZa
     using Newtonsoft.Json;
     using Microsoft.Web.WebView2.Core;
     using Microsoft.Web.WebView2.Wpf;
-    using WebSocketSharp;
-    using WebSocketSharp.Server;
     using GongSolutions.Wpf.DragDrop;
-    using GongSolutions.Wpf.DragDrop.Utilities;
     using Microsoft.Win32;
-    using Spire.Pdf;
     using ObbeZa;
     using System;
     using System.Collections.Generic;
@@ -38,7 +34,6 @@ namespace ObbeZa
     using System.Net.Sockets;
     using System.Threading;
     using Path = System.IO.Path;
-    using ObbeZa.Common.UDTInformation;
     using System.Runtime.Serialization.Json;
     using System.Resources;
     using System.Reflection;
@@ -50,8 +45,6 @@ namespace ObbeZa
     using System.Web.UI;
     using System.Collections.Concurrent;
     using System.Web.Security;
-    using static ObbeZa.Common.WinAPIs;
-    using Device = ObbeZa.DirectoryInfo.Device;
     #endregion
 
 

@@ -11,22 +11,17 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using Ninja.WebSockets;
 using Newtonsoft.Json;
 using Etier.IconHelper;
-using RPCLegacyUI;
 using System.Windows.Interop;
 using System.Drawing.Printing;
 using System.Printing;
 using System.Windows.Threading;
-using Xceed.Wpf.Toolkit;
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using ObbeZa;
 using Newtonsoft.Json.Linq;
 using System.Security;
 using System.Timers;
-using Components;
 
 namespace ObbeZa
 {

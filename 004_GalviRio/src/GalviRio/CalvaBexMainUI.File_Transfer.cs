@@ -110,7 +110,7 @@ namespace GalviRio
                     // arrives quickly can be matched to this host.
                     AddDetailsToGetHostStateList(getHostStateDetails);
                     SendFileTransferStartMessageToRPCHost(hostItem.MachineID, hostItem.UserName, hostItem.HostOS, hostItem.iHostVersion, isPerformanceViewerFT);
-                    StartConnectionTimer(ResponseFromHostMessageTo.FileTransfer, hostItem.MachineID);
+                    StartConnectionTimer(ResponseFromHostMessageTo.FileTransfer, hostItem.MachineID, 5000);
                 }
                 else
                 {
@@ -208,7 +208,7 @@ namespace GalviRio
                 Application.Current?.Dispatcher.Invoke(() =>
                 {
                     if (ShowHostAuthenticationWindow(connectionAuthenticationType, hostItem, false, true,
-                        ref hostAuthenticationCredentials, "", connectionType: ConnectionType.FileTransfer, bIsFTorPerfHostLogOff: true))
+                        ref hostAuthenticationCredentials, "", 0, ConnectionType.FileTransfer, true))
                     {
                         // The host key is cleared so the launch authenticates with the entered OS
                         // credentials instead.
@@ -854,7 +854,7 @@ namespace GalviRio
 
                 string hostStateJsonString = JsonConvert.SerializeObject(hostGetStateMessageTo);
 
-                SendBroadCastMessage(hostStateJsonString, isFinalMessage: false);
+                SendBroadCastMessage(hostStateJsonString, isRetry: false);
                 Log.WriteLogFile("File Transfer MsgTo Sent " + hostStateJsonString);
             }
             catch (Exception e)

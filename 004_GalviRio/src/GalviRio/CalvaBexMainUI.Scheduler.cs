@@ -103,7 +103,7 @@ namespace GalviRio
             // only when nothing was killed under it. It kills at once, with no wait for a graceful
             // exit.
             return KillRunningCoreViewer(machineID, GetCoreViewerExeName()) ||
-                    KillRunningCoreViewer(machineID, GetCoreViewerExeName(isNormalModule: true));
+                    KillRunningCoreViewer(machineID, GetCoreViewerExeName(isLegacy: true));
         }
 
         private bool CloseCoreViewerIfRunning(string machineID)
@@ -112,7 +112,7 @@ namespace GalviRio
             // stopping at the first. It returns true when a close request went to at least one.
             // The second exe name is tried only when none matched the first.
             return CloseRunningCoreViewer(machineID, GetCoreViewerExeName()) ||
-                    CloseRunningCoreViewer(machineID, GetCoreViewerExeName(isNormalModule: true));
+                    CloseRunningCoreViewer(machineID, GetCoreViewerExeName(isLegacy: true));
         }
 
 
@@ -808,7 +808,7 @@ namespace GalviRio
 
                 if (nextItemToSelect != null)
                 {
-                    GridSelectTreeViewHostItem(nextItemToSelect);
+                    GridSelectTreeViewHostItem(nextItemToSelect, true);
                     FocusSchedulerTreeViewItem(nextItemToSelect);
                 }
 

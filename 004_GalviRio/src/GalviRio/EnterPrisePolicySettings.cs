@@ -100,7 +100,7 @@ namespace GalviRio
                 // timeout 30 seconds
                 using (WEBAPI webapi = new WEBAPI(30000))
                 {
-                    APIResponse ObjResponse = webapi.ExecuteGetUrl(urlGetPolicyInfo);
+                    APIResponse ObjResponse = webapi.ExecuteGetUrl(urlGetPolicyInfo, string.Empty);
                     bRetVal = ObjResponse.IsSuccess;
                     strpolicyresult = ObjResponse.response;
                     strWebException = ObjResponse.WebExceptionResponse;

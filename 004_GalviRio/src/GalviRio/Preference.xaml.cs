@@ -14,6 +14,7 @@ namespace GalviRio
     using System.Windows.Input;
     using System.Windows.Interop;
     using System.Windows.Media;
+    using Ookii.Dialogs.Wpf;
 
     /// <summary>
     /// Interaction logic for Preference.xaml

@@ -44,7 +44,7 @@ namespace GalviRio
                 }
                 if (!string.IsNullOrEmpty(machineId))
                 {
-                    SessionDetails sessionDetails = null;
+                    ActiveConnectionDetails sessionDetails = null;
                     RemoteHostModel codecHostItem = null;
                     // Up to 12 lookups with 2-second pauses in between, so 11 sleeps and about 22
                     // seconds at most before giving up.

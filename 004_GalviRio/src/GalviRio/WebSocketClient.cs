@@ -204,7 +204,7 @@ namespace GalviRio
                 return;
             }
  
-            if (e.Type == Opcode.Binary)
+            if (e.IsBinary)
             {
                 lock (_handle)
                 {
@@ -232,7 +232,7 @@ namespace GalviRio
                 return;
             }
 
-            if (e.Type == Opcode.Text)
+            if (e.IsText)
             {
                 if (e.Data.Contains("\"success_code\":\"202\""))
                 {
@@ -265,7 +265,7 @@ namespace GalviRio
                 }
             }
 
-            if (e.Type == Opcode.Ping)
+            if (e.IsPing)
             {
                 isPingRevd = true;
             }

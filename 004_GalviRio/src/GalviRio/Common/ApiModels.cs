@@ -276,17 +276,23 @@ namespace GalviRio
         public string is_backup_user_registered { get; set; }
     }
 
+    /// <summary>The file of the user last signed in on this computer.</summary>
     public class UserLoggedDetailsJson
     {
-        public List<string> Usernames { get; set; } = new List<string>();
+        public UserLoggedUsernames Usernames { get; set; } = new UserLoggedUsernames();
+    }
+
+    public class UserLoggedUsernames
+    {
+        public string CurrentUserName { get; set; }
     }
 
     public class RecordingFilelist
     {
         public string name { get; set; }
         public string location { get; set; }
-        public string size { get; set; }
-        public string LastWrittenTime { get; set; }
+        public long size { get; set; }
+        public System.DateTime LastWrittenTime { get; set; }
     }
 
     // Messages to hosts ("MessageTo"): an envelope and its details
@@ -383,10 +389,5 @@ namespace GalviRio
         public string rpc_proxy_topic { get; set; }
         public string rpc_deployment_id { get; set; }
         public string macID { get; set; }
-    }
-
-    public class SessionDetails
-    {
-        public string Resource_Scheduler_Id { get; set; }
     }
 }

@@ -281,9 +281,8 @@ namespace GalviRio
         {
             try
             {
-                Type shellType = Type.GetTypeFromProgID("WScript.Shell");
-                dynamic shell = Activator.CreateInstance(shellType);
-                dynamic shortcut = shell.CreateShortcut(StartupShortcutPath);
+                IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShell();
+                IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(StartupShortcutPath);
                 shortcut.TargetPath = Process.GetCurrentProcess().MainModule.FileName;
                 shortcut.Arguments = "startup";
                 shortcut.Save();

@@ -12,6 +12,12 @@ namespace GalviRio
             return source != null && toCheck != null && source.IndexOf(toCheck, comp) >= 0;
         }
 
+        /// <summary>The text decoded from Base64 when it is Base64 (UnicodeConversionUtility.ConvertFromBase64).</summary>
+        public static string ConvertFromBase64(this string text, string isUnicode)
+        {
+            return UnicodeConversionUtility.GetInstance.ConvertFromBase64(text, isUnicode);
+        }
+
         /// <summary>
         /// Opens the window modally over the application's main window when that is shown, and
         /// tells whether it closed with a true DialogResult.

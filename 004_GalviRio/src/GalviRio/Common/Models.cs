@@ -178,7 +178,7 @@ namespace GalviRio
     /// </summary>
     public class ParseWebExceptionResult
     {
-        public System.Net.WebException webExecption { get; set; }
+        public string webExecption { get; set; }
         public string accountStatus { get; set; }
     }
 
@@ -255,12 +255,12 @@ namespace GalviRio
         public AttendedSessionInfo(string sessionID, int processID, string macid)
         {
             SessionID = sessionID;
-            ProcessID = processID;
+            ProcessId = processID;
             Macid = macid;
         }
 
         public string SessionID { get; set; }
-        public int ProcessID { get; set; }
+        public int ProcessId { get; set; }
         public string Macid { get; set; }
     }
 

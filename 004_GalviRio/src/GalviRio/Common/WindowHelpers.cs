@@ -3,7 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Interop;
+using System.Windows.Media;
 
 namespace GalviRio
 {
@@ -84,6 +87,55 @@ namespace GalviRio
             string arguments = commandLine.StartsWith(exeName) ? commandLine.Substring(exeName.Length).Trim() : commandLine;
             using (Process process = Process.Start(new ProcessStartInfo(exePath, arguments) { UseShellExecute = true, WorkingDirectory = Path.GetDirectoryName(exePath) ?? string.Empty }))
                 return process?.Id ?? 0;
+        }
+    }
+
+    /// <summary>SetErrorMode, so a crash of this process shows no Windows error box.</summary>
+    internal static class NativeMethods
+    {
+        [DllImport("kernel32.dll")]
+        internal static extern ErrorModes SetErrorMode(ErrorModes mode);
+    }
+
+    /// <summary>A display, from the WinForms screen list.</summary>
+    public class Monitor
+    {
+        public System.Drawing.Rectangle Bounds { get; private set; }
+
+        public static IEnumerable<Monitor> AllMonitors
+        {
+            get { return System.Windows.Forms.Screen.AllScreens.Select(screen => new Monitor { Bounds = screen.Bounds }).ToList(); }
+        }
+    }
+
+    public static class VisualTreeExtensions
+    {
+        /// <summary>The first element of type T below this one, breadth first.</summary>
+        public static T GetVisualDescendent<T>(this DependencyObject element) where T : DependencyObject
+        {
+            Queue<DependencyObject> queue = new Queue<DependencyObject>();
+            queue.Enqueue(element);
+            while (queue.Count > 0)
+            {
+                DependencyObject current = queue.Dequeue();
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(current); i++)
+                {
+                    DependencyObject child = VisualTreeHelper.GetChild(current, i);
+                    if (child is T found)
+                        return found;
+                    queue.Enqueue(child);
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The nearest element of type T above this one.</summary>
+        public static T GetVisualAncestor<T>(this DependencyObject element) where T : DependencyObject
+        {
+            DependencyObject current = element == null ? null : VisualTreeHelper.GetParent(element);
+            while (current != null && !(current is T))
+                current = VisualTreeHelper.GetParent(current);
+            return current as T;
         }
     }
 }

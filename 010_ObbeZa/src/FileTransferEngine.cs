@@ -1,0 +1,428 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Newtonsoft.Json;
+
+namespace ObbeZa
+{
+    /// <summary>The paths of one transfer request; a folder path ends with a backslash.</summary>
+    public class CArchiveList : IEnumerable<string>
+    {
+        private readonly List<string> paths = new List<string>();
+
+        public void add(string path)
+        {
+            paths.Add(path);
+        }
+
+        public int Count
+        {
+            get { return paths.Count; }
+        }
+
+        public IEnumerator<string> GetEnumerator() => paths.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary>One file or folder of the JSON enumeration both peers exchange before a transfer.</summary>
+    public class EnumeratedItem
+    {
+        public string path { get; set; }
+        public long size { get; set; }
+        public string lmd { get; set; }
+        public bool isfolder { get; set; }
+    }
+
+    /// <summary>
+    /// The chunk stream of a file, the same in both directions: per chunk the original length,
+    /// the zlib length (0 when the chunk goes uncompressed) and the data; on LAN links the data
+    /// is AES-encrypted and preceded by its encrypted length. A length of 0 ends the file, -5
+    /// means stopped, -50 a switch to the UDP link and -1 a read failure at the sender.
+    /// Also the path rules of both directions.
+    /// </summary>
+    public static class FileTransferProtocol
+    {
+        public const string LMD_FORMAT = "MM/dd/yyyy HH:mm:ss";
+
+        public static void SendChunk(byte[] data, int length, bool compress, bool encrypt, int con, bool transfer)
+        {
+            byte[] chunk = new byte[length];
+            Buffer.BlockCopy(data, 0, chunk, 0, length);
+            byte[] payload = compress ? new CompressionHelper().CompressData(chunk) : chunk;
+            SocketCommunication.GetInstance.Send(BitConverter.GetBytes(length), 4, con, transfer);
+            SocketCommunication.GetInstance.Send(BitConverter.GetBytes(compress ? payload.Length : 0), 4, con, transfer);
+            if (encrypt)
+            {
+                payload = new AESEncryptionTool().EncryptData(payload);
+                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(payload.Length), 4, con, transfer);
+            }
+            SocketCommunication.GetInstance.Send(payload, payload.Length, con, transfer);
+        }
+
+        /// <summary>Reads the rest of a chunk whose original length was already read.</summary>
+        public static byte[] ReceiveChunk(int originalLength, bool encrypt, int con, bool transfer)
+        {
+            int compressedLength = ReceiveInt(con, transfer);
+            byte[] payload = ReceiveBytes(encrypt ? ReceiveInt(con, transfer) : (compressedLength > 0 ? compressedLength : originalLength), con, transfer);
+            if (encrypt)
+                payload = new AESEncryptionTool().DecryptData(payload);
+            return compressedLength > 0 ? new CompressionHelper().UncompressData(payload) : payload;
+        }
+
+        public static byte[] ReceiveBytes(int length, int con, bool transfer, int timeout = 0)
+        {
+            byte[] data = new byte[length];
+            if (length > 0)
+                SocketCommunication.GetInstance.Receive(ref data, length, timeout, con, transfer);
+            return data;
+        }
+
+        public static int ReceiveInt(int con, bool transfer, int timeout = 0) => BitConverter.ToInt32(ReceiveBytes(4, con, transfer, timeout), 0);
+
+        /// <summary>
+        /// The enumeration of an upload: each selected file, or folder (ending with \) and
+        /// everything in it, under its host path (its path below the local pane's folder, put
+        /// under the remote pane's folder). sources maps each host file path to its local path.
+        /// </summary>
+        public static List<EnumeratedItem> EnumerateUpload(IEnumerable<string> selection, string leftpath, string rightpath, Dictionary<string, string> sources)
+        {
+            List<EnumeratedItem> items = new List<EnumeratedItem>();
+            foreach (string selected in selection)
+                Enumerate(selected, leftpath, rightpath, items, sources);
+            return items;
+        }
+
+        private static void Enumerate(string localPath, string leftpath, string rightpath, List<EnumeratedItem> items, Dictionary<string, string> sources)
+        {
+            string parent = leftpath.TrimEnd('\\');
+            string trimmed = localPath.TrimEnd('\\');
+            string relative = trimmed.StartsWith(parent, StringComparison.OrdinalIgnoreCase) ? trimmed.Substring(parent.Length) : Path.GetFileName(trimmed);
+            string hostPath = Combine(rightpath, string.Join("\\", relative.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries)));
+            if (localPath.EndsWith("\\"))
+            {
+                items.Add(new EnumeratedItem { path = hostPath + "\\", isfolder = true, lmd = "0" });
+                foreach (string entry in Directory.GetFileSystemEntries(localPath))
+                    Enumerate(Directory.Exists(entry) ? entry + "\\" : entry, leftpath, rightpath, items, sources);
+            }
+            else
+            {
+                FileInfo info = new FileInfo(localPath);
+                items.Add(new EnumeratedItem { path = hostPath, size = info.Length, lmd = info.LastWriteTime.ToString(LMD_FORMAT, CultureInfo.InvariantCulture) });
+                sources[hostPath] = localPath;
+            }
+        }
+
+        /// <summary>The local path of a host item: its path below the remote pane's folder, under the local pane's folder.</summary>
+        public static string LocalPathFor(string hostPath, string leftpath, string rightpath)
+        {
+            string windowsPath = hostPath.Replace('/', '\\');
+            string parent = rightpath.Replace('/', '\\').TrimEnd('\\');
+            string relative = windowsPath.StartsWith(parent, StringComparison.OrdinalIgnoreCase) ? windowsPath.Substring(parent.Length) : Path.GetFileName(windowsPath.TrimEnd('\\'));
+            return Combine(leftpath, relative);
+        }
+
+        public static string Combine(string folder, string relative)
+        {
+            relative = relative.TrimStart('\\');
+            return folder.EndsWith("\\") ? folder + relative : folder + "\\" + relative;
+        }
+    }
+
+    /// <summary>The state and helpers both transfer directions share (see FileTransferProtocol).</summary>
+    public abstract class FileTransferEngine : IDisposable
+    {
+        protected const byte CHUNK_ACK = (byte)'D';
+
+        protected readonly FileTransferMainUI owner;
+        protected readonly Stopwatch stopwatch = new Stopwatch();
+        protected int transferIndex;
+        protected int con;
+        protected bool transfer;
+
+        protected FileTransferEngine(FileTransferMainUI owner)
+        {
+            this.owner = owner;
+        }
+
+        /// <summary>Relay links carry chunks in clear (TLS); LAN links encrypt them.</summary>
+        protected static bool IsEncryptedLink => !(App.connType == 2 || App.connType == 4 || App.connType == 6);
+
+        protected bool Stopped => App.GetstopFT(transferIndex) || App.GetabortFT(transferIndex);
+
+        protected void SendInt(int value) => SocketCommunication.GetInstance.Send(BitConverter.GetBytes(value), 4, con, transfer);
+
+        protected void SendLong(long value) => SocketCommunication.GetInstance.Send(BitConverter.GetBytes(value), 8, con, transfer);
+
+        protected void SendByte(byte value) => SocketCommunication.GetInstance.Send(new[] { value }, 1, con, transfer);
+
+        protected void SendString(string text)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
+            SendInt(bytes.Length);
+            if (bytes.Length > 0)
+                SocketCommunication.GetInstance.Send(bytes, bytes.Length, con, transfer);
+        }
+
+        protected byte[] ReceiveBytes(int length, int timeout = 0) => FileTransferProtocol.ReceiveBytes(length, con, transfer, timeout);
+
+        protected int ReceiveInt(int timeout = 0) => BitConverter.ToInt32(ReceiveBytes(4, timeout), 0);
+
+        protected long ReceiveLong() => BitConverter.ToInt64(ReceiveBytes(8), 0);
+
+        protected string ReceiveString()
+        {
+            int length = ReceiveInt();
+            return length > 0 ? Encoding.UTF8.GetString(ReceiveBytes(length), 0, length) : string.Empty;
+        }
+
+        protected void SendJson(object value) => SendString(JsonConvert.SerializeObject(value));
+
+        protected void SendChunk(byte[] data, int length, bool compress) => FileTransferProtocol.SendChunk(data, length, compress, IsEncryptedLink, con, transfer);
+
+        protected byte[] ReceiveChunk(int originalLength) => FileTransferProtocol.ReceiveChunk(originalLength, IsEncryptedLink, con, transfer);
+
+        /// <summary>
+        /// The acknowledgement rule of the host's version: one per chunk with big chunks, one per
+        /// 25 chunks where the host supports that, one per chunk otherwise, none for old hosts.
+        /// </summary>
+        protected bool IsAckDue(int blockCount)
+        {
+            if (owner.VersionCheckForBigChunkTransfer())
+                return true;
+            if (owner.VersionCheckForAckFix() < 0)
+                return false;
+            if (owner.VersionCheckForAckAfter25Chunk() >= 0)
+                return blockCount % 25 == 0;
+            return true;
+        }
+
+        protected void ReportProgress(string path, long bytes) => owner.UpdateMultipleTransferUI(transferIndex, path, bytes, stopwatch.Elapsed);
+
+        protected void CountFile()
+        {
+            lock (owner.CurrentBackupFileCountDic)
+                owner.CurrentBackupFileCountDic[transferIndex] = owner.GetCurrentBackupFileCount(transferIndex) + 1;
+        }
+
+        protected void SetTotals(long totalSize, long fileCount)
+        {
+            owner.TotalBackupSetSizeDic[transferIndex] = totalSize;
+            owner.TotalBackupFileCountDic[transferIndex] = fileCount;
+            owner.CurrentBackupFileCountDic[transferIndex] = 0;
+        }
+
+        protected void Comment(string text, bool error) => owner.UpdateMultipleTransferCommentsUI(transferIndex, text, error);
+
+        public void Dispose()
+        {
+            stopwatch.Stop();
+        }
+    }
+
+    /// <summary>
+    /// Viewer to host: 16 with both pane paths, the JSON enumeration of the selection (the host
+    /// answers with the files it already has and whether its disk has room), then 17 per folder
+    /// and file with its chunks, and 41 for the host's result.
+    /// </summary>
+    public class FileTransferV2H : FileTransferEngine
+    {
+        public FileTransferV2H(FileTransferMainUI owner) : base(owner) { }
+
+        public void DoUpload(CArchiveList inputList, string leftpath, string rightpath, int itansferindex, int channelnumber, int con1, int con2, bool bUDPtransfer)
+        {
+            transferIndex = itansferindex;
+            con = con1;
+            transfer = bUDPtransfer;
+            App.IsWebSocketFreeDic[con1] = false;
+
+            Dictionary<string, string> sources = new Dictionary<string, string>();
+            List<EnumeratedItem> items = FileTransferProtocol.EnumerateUpload(inputList, leftpath, rightpath, sources);
+            SetTotals(items.Sum(i => i.size), items.Count(i => !i.isfolder));
+
+            SocketCommunication.GetInstance.Send(new byte[] { 16 }, 1, con, transfer);
+            SendString(leftpath);
+            SendString(rightpath);
+            if (ReceiveInt() != 0)
+            {
+                RPCFTLog.WriteLogFile(con + " -> V2H : no write permission in " + rightpath);
+                App.V2HDestPerIssueDic[transferIndex] = true;
+                Comment(rightpath, true);
+                return;
+            }
+            if (!owner.VersionCheckForSupportJsonEnum())
+            {
+                RPCFTLog.WriteLogFile(con + " -> V2H : host has no JSON enumeration");
+                SendInt(-5);
+                return;
+            }
+            if (Stopped)
+            {
+                SendInt(-5);
+                return;
+            }
+            SendJson(items);
+            List<EnumeratedItem> existing = JsonConvert.DeserializeObject<List<EnumeratedItem>>(ReceiveString()) ?? new List<EnumeratedItem>();
+            RPCFTLog.WriteLogFile(con + " -> V2H : " + items.Count + " items, " + existing.Count + " already on the host");
+            if (ReceiveBytes(1)[0] == 0)
+            {
+                App.abortInsufficientSpaceDic[transferIndex] = true;
+                Comment(Properties.strings.Text_Filetransferaborted, true);
+                return;
+            }
+
+            stopwatch.Start();
+            foreach (EnumeratedItem item in items)
+            {
+                if (Stopped)
+                    break;
+                SocketCommunication.GetInstance.Send(new byte[] { 17 }, 1, con, transfer);
+                SendString(item.path);
+                if (!item.isfolder)
+                    UploadFile(sources[item.path], item);
+            }
+            SocketCommunication.GetInstance.Send(new byte[] { 41 }, 1, con, transfer);
+            if (ReceiveInt() != 0)
+                App.V2HPartialTransferFailureDic[transferIndex] = true;
+        }
+
+        private void UploadFile(string localPath, EnumeratedItem item)
+        {
+            SendLong(item.size);
+            SendString(item.lmd);
+            bool compress = !RPCConstants.EXCLUDE_EXTN.Contains(Path.GetExtension(localPath).ToLower() + "|");
+            int bufferSize = owner.GetBufferSize();
+            int blockCount = 0;
+            try
+            {
+                using (FileStream file = new FileStream(localPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    byte[] buffer = new byte[bufferSize];
+                    int read;
+                    while ((read = file.Read(buffer, 0, bufferSize)) > 0)
+                    {
+                        if (Stopped)
+                        {
+                            SendInt(-5);
+                            return;
+                        }
+                        SendChunk(buffer, read, compress);
+                        blockCount++;
+                        if (IsAckDue(blockCount))
+                            ReceiveBytes(1, 60000);
+                        ReportProgress(localPath, read);
+                    }
+                }
+            }
+            catch (IOException ex)
+            {
+                RPCFTLog.WriteLogFile(con + " -> E @ V2H read " + localPath + " : " + ex.Message);
+                App.V2HReadFailureDic[transferIndex] = true;
+                SendInt(-5);
+                Comment(localPath, true);
+                return;
+            }
+            SendInt(0);
+            CountFile();
+        }
+    }
+
+    /// <summary>
+    /// Host to viewer: 21 with the JSON list of the selected host paths (the host answers with
+    /// their enumeration and total size), then 42 per file (the host answers 22 and sends its
+    /// size, date and chunks, or 46 when it is gone) and 52 for the host's result. Folders are
+    /// created here from the enumeration.
+    /// </summary>
+    public class FileTransferH2V : FileTransferEngine
+    {
+        public FileTransferH2V(FileTransferMainUI owner) : base(owner) { }
+
+        public void DoDownload(CArchiveList inputList, string leftpath, string rightpath, int itansferindex, int channelnumber, int con1, int con2, bool bUDPtransfer)
+        {
+            transferIndex = itansferindex;
+            con = con1;
+            transfer = bUDPtransfer;
+            App.IsWebSocketFreeDic[con1] = false;
+
+            SocketCommunication.GetInstance.Send(new byte[] { 21 }, 1, con, transfer);
+            if (Stopped)
+            {
+                SendInt(-5);
+                return;
+            }
+            SendJson(inputList.Select(p => p).ToList());
+            List<EnumeratedItem> items = JsonConvert.DeserializeObject<List<EnumeratedItem>>(ReceiveString()) ?? new List<EnumeratedItem>();
+            long totalSize = ReceiveLong();
+            SetTotals(totalSize, items.Count(i => !i.isfolder));
+            RPCFTLog.WriteLogFile(con + " -> H2V : " + items.Count + " items, " + totalSize + " bytes");
+
+            stopwatch.Start();
+            foreach (EnumeratedItem item in items)
+            {
+                if (Stopped)
+                    break;
+                string localPath = FileTransferProtocol.LocalPathFor(item.path, leftpath, rightpath);
+                if (item.isfolder)
+                {
+                    Directory.CreateDirectory(localPath);
+                    continue;
+                }
+                SocketCommunication.GetInstance.Send(new byte[] { 42 }, 1, con, transfer);
+                SendString(item.path);
+                int answer = ReceiveInt();
+                if (answer == 22)
+                    DownloadFile(localPath);
+                else
+                    RPCFTLog.WriteLogFile(con + " -> H2V : not a file on the host " + item.path + " (" + answer + ")");
+            }
+            SocketCommunication.GetInstance.Send(new byte[] { 52 }, 1, con, transfer);
+            if (ReceiveInt() != 0)
+                App.H2VSourcePerIssueDic[transferIndex] = true;
+        }
+
+        private void DownloadFile(string localPath)
+        {
+            long size = ReceiveLong();
+            string lmd = ReceiveString();
+            Directory.CreateDirectory(Path.GetDirectoryName(localPath));
+            string tempPath = localPath + ".rpctemp" + con;
+            int blockCount = 0;
+            int endCode;
+            using (FileStream file = new FileStream(tempPath, FileMode.Create, FileAccess.Write))
+            {
+                while (true)
+                {
+                    endCode = ReceiveInt(60000);
+                    if (endCode < 1)
+                        break;
+                    byte[] data = ReceiveChunk(endCode);
+                    file.Write(data, 0, data.Length);
+                    blockCount++;
+                    if (IsAckDue(blockCount))
+                        SendByte(Stopped ? (byte)45 : CHUNK_ACK);
+                    ReportProgress(localPath, data.Length);
+                }
+            }
+            if (endCode != 0)
+            {
+                File.Delete(tempPath);
+                if (endCode == -1)
+                    App.H2VSourcePerIssueDic[transferIndex] = true;
+                RPCFTLog.WriteLogFile(con + " -> H2V : " + localPath + " ended with " + endCode);
+                return;
+            }
+            if (File.Exists(localPath))
+                File.Delete(localPath);
+            File.Move(tempPath, localPath);
+            if (DateTime.TryParseExact(lmd, FileTransferProtocol.LMD_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime lastWrite))
+                File.SetLastWriteTime(localPath, lastWrite);
+            CountFile();
+            RPCFTLog.WriteLogFile(con + " -> H2V : received " + localPath + " (" + size + " bytes)");
+        }
+    }
+}
