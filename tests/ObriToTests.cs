@@ -91,6 +91,26 @@ namespace Tests
         }
     }
 
+    public class ObriToListRuleTests
+    {
+        [Fact]
+        public void ComputerNamesSortAsPeopleReadThem()
+        {
+            List<string> names = new List<string> { "PC10", "pc2", "Office", "PC1" };
+            names.Sort(new ObriTo.TaskScheduler.AlphanumericComparator());
+            Assert.Equal(new[] { "Office", "PC1", "pc2", "PC10" }, names);
+        }
+
+        [Fact]
+        public void ServerReplyFieldsAreReadByNameFromTheirLine()
+        {
+            string reply = "Success: ok\nAT: token-1\r\nnewuser=1\n{\"host_details\":[]}";
+            Assert.Equal("token-1", ServerCommunicator.Field(reply, "AT"));
+            Assert.Equal("1", ServerCommunicator.Field(reply, "NEWUSER"));
+            Assert.Equal(string.Empty, ServerCommunicator.Field(reply, "proxy"));
+        }
+    }
+
     public class ObriToDebounceTests
     {
         [Fact]
@@ -112,11 +132,13 @@ namespace Tests
         [Fact]
         public void DispatcherDebounceRunsOnlyTheLastCallOnTheDispatcher()
         {
+            // The file-transfer viewer builds the same class, so the suite's copy is taken by name.
+            object debounce = Activator.CreateInstance(typeof(NonUIDebounceDispatcher).Assembly.GetType("ObriTo.DebounceDispatcher"));
+            System.Reflection.MethodInfo run = debounce.GetType().GetMethod("Debounce");
             List<object> calls = new List<object>();
             DispatcherFrame frame = new DispatcherFrame();
-            DebounceDispatcher debounce = new DebounceDispatcher();
-            debounce.Debounce(100, p => calls.Add(p), "first", DispatcherPriority.Normal);
-            debounce.Debounce(100, p => { calls.Add(p); frame.Continue = false; }, "second", DispatcherPriority.Normal);
+            run.Invoke(debounce, new object[] { 100, (Action<object>)(p => calls.Add(p)), "first", DispatcherPriority.Normal, null });
+            run.Invoke(debounce, new object[] { 100, (Action<object>)(p => { calls.Add(p); frame.Continue = false; }), "second", DispatcherPriority.Normal, null });
             new Timer(_ => frame.Continue = false, null, 5000, Timeout.Infinite);
             Dispatcher.PushFrame(frame);
             Assert.Equal(new object[] { "second" }, calls);

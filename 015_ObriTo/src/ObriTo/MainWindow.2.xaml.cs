@@ -254,6 +254,8 @@ namespace ObriTo
             HandleRequestToBringIntoView = false;
             SelectedNodes = new ObservableCollection<GroupListDataModel>();
             SelectedNodes.CollectionChanged += SelectedNodes_CollectionChanged;
+            // Host-list messages queued by the broker websocket are applied by the incremental refresh.
+            ObriTo.Common.CQJson.GetInstance.Handler = ExecuteIncRefresh;
 
             // CpuCheck Interval
             CpuCheckTimer = new System.Windows.Threading.DispatcherTimer();

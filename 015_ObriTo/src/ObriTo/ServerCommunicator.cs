@@ -36,13 +36,13 @@ namespace ObriTo
         /// <summary>
         /// The window that the calls are made for; replies that need the user are shown over it.
         /// </summary>
-        public System.Windows.Window Owner { get; }
+        public object Owner { get; }
 
         public ServerCommunicator()
         {
         }
 
-        public ServerCommunicator(System.Windows.Window owner)
+        public ServerCommunicator(object owner)
         {
             Owner = owner;
         }
@@ -176,11 +176,16 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// Whether the access token is still accepted; a renewed one replaces it.
+        /// Whether the access token is still accepted; a renewed one replaces it. Without a
+        /// network the token is not refused.
         /// </summary>
         public bool CheckIfATValid(ref string accessToken)
         {
             string reply = Post(AuthenticateUrl, new Dictionary<string, string> { { "at", accessToken }, { "type", "validate" } });
+            if (reply == "NO INTERNET")
+            {
+                return true;
+            }
             if (!IsSuccess(reply))
             {
                 return false;

@@ -134,8 +134,8 @@ namespace ObriTo
         }
 
         // Clickable images and buttons show the hand cursor while the mouse is over them.
-        private void PopUp_MouseEnter(object sender, MouseEventArgs e) { Mouse.OverrideCursor = Cursors.Hand; }
-        private void PopUp_MouseLeave(object sender, MouseEventArgs e) { Mouse.OverrideCursor = null; }
+        private void PopUp_MouseEnter(object sender, MouseEventArgs e) { ((FrameworkElement)sender).Cursor = Cursors.Hand; }
+        private void PopUp_MouseLeave(object sender, MouseEventArgs e) { ((FrameworkElement)sender).Cursor = null; }
         private void CloseIcon_MouseEnter_1(object sender, MouseEventArgs e) { PopUp_MouseEnter(sender, e); }
         private void CloseIcon_MouseLeave_1(object sender, MouseEventArgs e) { PopUp_MouseLeave(sender, e); }
         private void MinimizeIcon_MouseEnter(object sender, MouseEventArgs e) { PopUp_MouseEnter(sender, e); }
