@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using ObbeZaViewer::ObbeZa;
 using RPCViewerDnDUtility.CommonClasses;
@@ -69,14 +70,15 @@ namespace Tests
             SocketCommunication.GetInstance.SetSocketObject(hostSide, 5);
             byte[] text = Encoding.ASCII.GetBytes(new string('a', 5000) + "end");
             byte[] jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3 };
-            FileTransferProtocol.SendChunk(text, text.Length, true, true, 0, false);
-            FileTransferProtocol.SendChunk(jpeg, 5, false, false, 0, false);
+            var cipher = new AESEncryptionTool("0123456789abcdef0123456789abcdef", "fedcba9876543210");
+            FileTransferProtocol.SendChunk(text, text.Length, true, cipher, 0, false);
+            FileTransferProtocol.SendChunk(jpeg, 5, false, null, 0, false);
             SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4);
 
             int length = FileTransferProtocol.ReceiveInt(5, false);
-            Assert.Equal(text, FileTransferProtocol.ReceiveChunk(length, true, 5, false));
+            Assert.Equal(text, FileTransferProtocol.ReceiveChunk(length, cipher, 5, false));
             length = FileTransferProtocol.ReceiveInt(5, false);
-            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1 }, FileTransferProtocol.ReceiveChunk(length, false, 5, false));
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1 }, FileTransferProtocol.ReceiveChunk(length, null, 5, false));
             Assert.Equal(0, FileTransferProtocol.ReceiveInt(5, false));
         }
 
@@ -90,6 +92,30 @@ namespace Tests
             hostSide.Send(new byte[] { 1, 2 });
             hostSide.Shutdown(SocketShutdown.Both);
             Assert.Throws<SocketException>(() => SocketCommunication.GetInstance.Receive(ref ack, 4, -1));
+        }
+    }
+
+    public class ObbeZaListingWireTests
+    {
+        [Fact]
+        public void HostListingEntriesUnpackInTheViewersLayoutWithTheSameNodeTypes()
+        {
+            var entry = new BranoVo.HtoVStruct { nType = BranoVo.HostFolderListing.DRIVE, m_name = "C:", lsize = "0", m_lmd = "", m_FullPath = @"C:\" };
+            IntPtr packed = Marshal.AllocHGlobal(792);
+            try
+            {
+                Marshal.StructureToPtr(entry, packed, false);
+                Assert.Equal(792, Marshal.SizeOf(typeof(HtoVStruct)));
+                var viewer = (HtoVStruct)Marshal.PtrToStructure(packed, typeof(HtoVStruct));
+                Assert.Equal((int)hv_node_type.hv_mac_drive, viewer.nType);
+                Assert.Equal(@"C:\", viewer.m_FullPath);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(packed);
+            }
+            Assert.Equal((int)hv_node_type.end_of_data, BranoVo.HostFolderListing.END_OF_DATA);
+            Assert.Equal((int)hv_node_type.hv_mac_file, BranoVo.HostFolderListing.FILE);
         }
     }
 

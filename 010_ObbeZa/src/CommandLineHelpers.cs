@@ -117,7 +117,6 @@ namespace ObbeZa
     /// <summary>Whether a dropped command-line session reconnects to the host.</summary>
     public enum CmdReconnect
     {
-        NoReconnect,
         Reconnect
     }
 

@@ -50,28 +50,28 @@ namespace ObbeZa
     {
         public const string LMD_FORMAT = "MM/dd/yyyy HH:mm:ss";
 
-        public static void SendChunk(byte[] data, int length, bool compress, bool encrypt, int con, bool transfer)
+        public static void SendChunk(byte[] data, int length, bool compress, AESEncryptionTool cipher, int con, bool transfer)
         {
             byte[] chunk = new byte[length];
             Buffer.BlockCopy(data, 0, chunk, 0, length);
             byte[] payload = compress ? new CompressionHelper().CompressData(chunk) : chunk;
             SocketCommunication.GetInstance.Send(BitConverter.GetBytes(length), 4, con, transfer);
             SocketCommunication.GetInstance.Send(BitConverter.GetBytes(compress ? payload.Length : 0), 4, con, transfer);
-            if (encrypt)
+            if (cipher != null)
             {
-                payload = new AESEncryptionTool().EncryptData(payload);
+                payload = cipher.EncryptData(payload);
                 SocketCommunication.GetInstance.Send(BitConverter.GetBytes(payload.Length), 4, con, transfer);
             }
             SocketCommunication.GetInstance.Send(payload, payload.Length, con, transfer);
         }
 
         /// <summary>Reads the rest of a chunk whose original length was already read.</summary>
-        public static byte[] ReceiveChunk(int originalLength, bool encrypt, int con, bool transfer)
+        public static byte[] ReceiveChunk(int originalLength, AESEncryptionTool cipher, int con, bool transfer)
         {
             int compressedLength = ReceiveInt(con, transfer);
-            byte[] payload = ReceiveBytes(encrypt ? ReceiveInt(con, transfer) : (compressedLength > 0 ? compressedLength : originalLength), con, transfer);
-            if (encrypt)
-                payload = new AESEncryptionTool().DecryptData(payload);
+            byte[] payload = ReceiveBytes(cipher != null ? ReceiveInt(con, transfer) : (compressedLength > 0 ? compressedLength : originalLength), con, transfer);
+            if (cipher != null)
+                payload = cipher.DecryptData(payload);
             return compressedLength > 0 ? new CompressionHelper().UncompressData(payload) : payload;
         }
 
@@ -150,8 +150,8 @@ namespace ObbeZa
             this.owner = owner;
         }
 
-        /// <summary>Relay links carry chunks in clear (TLS); LAN links encrypt them.</summary>
-        protected static bool IsEncryptedLink => !(App.connType == 2 || App.connType == 4 || App.connType == 6);
+        /// <summary>Relay links carry chunks in clear (TLS); LAN links encrypt them with the LAN data key read from RPCSettings.ini.</summary>
+        protected static AESEncryptionTool LanCipher => App.connType == 2 || App.connType == 4 || App.connType == 6 ? null : new AESEncryptionTool(App.LanDatayek, App.LanDataIV);
 
         protected bool Stopped => App.GetstopFT(transferIndex) || App.GetabortFT(transferIndex);
 
@@ -183,9 +183,9 @@ namespace ObbeZa
 
         protected void SendJson(object value) => SendString(JsonConvert.SerializeObject(value));
 
-        protected void SendChunk(byte[] data, int length, bool compress) => FileTransferProtocol.SendChunk(data, length, compress, IsEncryptedLink, con, transfer);
+        protected void SendChunk(byte[] data, int length, bool compress) => FileTransferProtocol.SendChunk(data, length, compress, LanCipher, con, transfer);
 
-        protected byte[] ReceiveChunk(int originalLength) => FileTransferProtocol.ReceiveChunk(originalLength, IsEncryptedLink, con, transfer);
+        protected byte[] ReceiveChunk(int originalLength) => FileTransferProtocol.ReceiveChunk(originalLength, LanCipher, con, transfer);
 
         /// <summary>
         /// The acknowledgement rule of the host's version: one per chunk with big chunks, one per

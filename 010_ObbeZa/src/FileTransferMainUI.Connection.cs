@@ -18,8 +18,7 @@ namespace ObbeZa
     /// <summary>The connection indexes that SocketCommunication serves (see SocketCommunication).</summary>
     public enum Sock
     {
-        MAIN = 0,
-        SECOND = 1
+        MAIN = 0
     }
 
     /// <summary>

@@ -57,13 +57,13 @@ namespace ObbeZa
         ENABLE = 1
     }
 
-    /// <summary>HtoVStruct.nType of a listing entry, as the host fills it (1 folder, 2 file, 3 drive).</summary>
+    /// <summary>HtoVStruct.nType of a listing entry, as the host fills it (1 folder, 2 file, 4 drive; 3 ends the listing).</summary>
     public enum hv_node_type
     {
         hv_mac_folder = 1,
         hv_mac_file = 2,
-        hv_mac_drive = 3,
-        end_of_data = 4
+        hv_mac_drive = 4,
+        end_of_data = 3
     }
 
     public enum Acknowledgement
@@ -73,9 +73,6 @@ namespace ObbeZa
 
     public enum OS_TYPE
     {
-        WINDOWS = 0,
-        MAC = 1,
-        LINUX = 2,
         EMBEDDED_LINUX = 3
     }
 
@@ -115,8 +112,8 @@ namespace ObbeZa
     }
 
     /// <summary>
-    /// One listing entry in the layout the host packs: the type at 0, the name at 4, the size text
-    /// at 260, the modified date at 516 and the full path at 536.
+    /// One listing entry in the 792-byte layout the host packs: the type at 0, the name at 4, the
+    /// size text at 260, the modified date at 516 and the full path at 536.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
     public struct HtoVStruct
@@ -128,7 +125,7 @@ namespace ObbeZa
         public string lsize;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 20)]
         public string m_lmd;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 1024)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
         public string m_FullPath;
     }
 

@@ -4,3 +4,6 @@ global using AESEncryptionTool = RPCViewerDnDUtility.CommonClasses.AESEncryption
 global using CompressionHelper = RPCViewerDnDUtility.CommonClasses.CompressionHelper;
 // The UI debounce helper of 008, built here from its file.
 global using DebounceDispatcher = ObriTo.DebounceDispatcher;
+// The broker's message-to envelope of 004 GalviRio, built here from its file.
+global using FTMessageTO = GalviRio.FTMessageTO;
+global using FTMessageToDetails = GalviRio.FTMessageToDetails;

@@ -1,11 +1,13 @@
 using System.IO;
 using System.Security.Cryptography;
+using System.Text;
 
 namespace RPCViewerDnDUtility.CommonClasses
 {
     /// <summary>
-    /// AES-256-CBC with PKCS7 padding for file-transfer chunks on LAN links; both peers must use
-    /// the same key and IV.
+    /// AES-CBC with PKCS7 padding. File-transfer chunks on LAN links use the key and IV that both
+    /// peers read from RPCSettings.ini (LANDataYek, LanDataIV); the saved host keys use the
+    /// placeholder below.
     /// </summary>
     public class AESEncryptionTool
     {
@@ -14,6 +16,14 @@ namespace RPCViewerDnDUtility.CommonClasses
 
         // placeholder: the real 16-byte IV goes here
         private readonly byte[] iv = new byte[16];
+
+        public AESEncryptionTool() { }
+
+        public AESEncryptionTool(string key, string iv)
+        {
+            this.key = Encoding.ASCII.GetBytes(key);
+            this.iv = Encoding.ASCII.GetBytes(iv);
+        }
 
         public byte[] EncryptData(byte[] data)
         {

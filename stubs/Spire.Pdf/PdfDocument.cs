@@ -8,7 +8,6 @@ namespace Spire.Pdf
 {
     public enum FileFormat
     {
-        PDF,
         XPS
     }
 
@@ -27,11 +26,6 @@ namespace Spire.Pdf
         {
             if (content == null)
                 throw new InvalidOperationException("No document loaded.");
-            if (fileFormat == FileFormat.PDF)
-            {
-                File.WriteAllBytes(fileName, content);
-                return;
-            }
             throw new NotSupportedException("PDF to XPS conversion is not available in this build.");
         }
 

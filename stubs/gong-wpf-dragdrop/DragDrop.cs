@@ -12,17 +12,13 @@ namespace GongSolutions.Wpf.DragDrop
     {
         object Data { get; set; }
         DragDropEffects Effects { get; set; }
-        UIElement VisualSource { get; }
-        Point DragStartPosition { get; }
     }
 
     public interface IDropInfo
     {
-        object Data { get; }
         IDragInfo DragInfo { get; }
         DragDropEffects Effects { get; set; }
         UIElement VisualTarget { get; }
-        Point DropPosition { get; }
     }
 
     public interface IDragSource
@@ -57,19 +53,15 @@ namespace GongSolutions.Wpf.DragDrop
 
     public class DropInfo : IDropInfo
     {
-        public DropInfo(UIElement visualTarget, DragEventArgs e, IDragInfo dragInfo)
+        public DropInfo(UIElement visualTarget, IDragInfo dragInfo)
         {
             VisualTarget = visualTarget;
             DragInfo = dragInfo;
-            Data = dragInfo != null ? dragInfo.Data : e.Data.GetData(e.Data.GetFormats()[0]);
-            DropPosition = e.GetPosition(visualTarget);
         }
 
-        public object Data { get; }
         public IDragInfo DragInfo { get; }
         public DragDropEffects Effects { get; set; }
         public UIElement VisualTarget { get; }
-        public Point DropPosition { get; }
     }
 
     public static class DragDrop
@@ -172,7 +164,7 @@ namespace GongSolutions.Wpf.DragDrop
             var handler = GetDropHandler((UIElement)sender);
             if (handler == null)
                 return;
-            var dropInfo = new DropInfo((UIElement)sender, e, current);
+            var dropInfo = new DropInfo((UIElement)sender, current);
             handler.DragOver(dropInfo);
             e.Effects = dropInfo.Effects;
             e.Handled = true;
@@ -183,7 +175,7 @@ namespace GongSolutions.Wpf.DragDrop
             var handler = GetDropHandler((UIElement)sender);
             if (handler == null)
                 return;
-            var dropInfo = new DropInfo((UIElement)sender, e, current);
+            var dropInfo = new DropInfo((UIElement)sender, current);
             handler.Drop(dropInfo);
             if (current != null)
                 GetDragHandler(current.VisualSource)?.Dropped(dropInfo);

@@ -26,7 +26,7 @@ namespace BranoVo
         /// Counts files fully sent, including empty ones, and is shown in the window label.
         /// </summary>
         private long lSendFileCount = 0;
-        public AESEncryptionTool encryptTool = new AESEncryptionTool();
+        public AESEncryptionTool encryptTool = new AESEncryptionTool(App.LanDatayek, App.LanDataIV);
         public CompressionHelper compressTool = new CompressionHelper();
 
         /// <summary>

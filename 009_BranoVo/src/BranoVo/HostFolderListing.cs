@@ -13,11 +13,11 @@ namespace BranoVo
     /// What the host lists for a folder the viewer browses: at the top level ("\", "/" or
     /// "Computer") the ready drives, else the folder's sub-folders, then its files, each by name;
     /// c_time is the modified date in the sortable form any viewer culture parses.
-    /// nType is 0 for a drive, 1 for a folder, 2 for a file; 3 ends a struct listing.
+    /// nType is 4 for a drive, 1 for a folder, 2 for a file; 3 ends a struct listing.
     /// </summary>
     public static class HostFolderListing
     {
-        public const int DRIVE = 0;
+        public const int DRIVE = 4;
         public const int FOLDER = 1;
         public const int FILE = 2;
         public const int END_OF_DATA = 3;
