@@ -166,4 +166,83 @@ namespace Tests
             Assert.Equal("45 " + GalviRio.Properties.strings.String_Minutes, CommonMethods.SleepTimeMessage(2700));
         }
     }
+
+    public class GalviRioSchedulerAndGroupTests
+    {
+        [Fact]
+        public void ScheduleTimesMoveBetweenTheAdminOffsetAndTheLocalZone()
+        {
+            SchedulerMappingElements mapping = SchedulerMappingElements.GetInstance;
+            Assert.Equal("04:30", mapping.GetLocalSchedulerTime("10:00", "+05:30", TimeZoneInfo.Utc));
+            Assert.Equal("02:00", mapping.GetLocalSchedulerTime("22:00", "UTC-04:00", TimeZoneInfo.Utc));
+            Assert.Equal("10:00", mapping.ConvertLocalTimeToOffset("04:30", "+05:30", TimeZoneInfo.Utc));
+            Assert.Equal("10:00", mapping.GetLocalSchedulerTime("10:00", "", TimeZoneInfo.Utc));
+            Assert.Equal("Lab - Mornings", mapping.GetSchedulerGroupName(new ResourceSchedulerGroup { resource_name = "Lab", scheduler_name = "Mornings" }));
+            Assert.Equal("Mornings", mapping.GetSchedulerGroupName(new ResourceSchedulerGroup { scheduler_name = "Mornings" }));
+        }
+
+        [Fact]
+        public void GroupListPutsTheDefaultGroupFirstAndTheRestByName()
+        {
+            var groups = GroupsAPICall.ParseGroups("{\"groups\":[{\"team_id\":\"7\",\"team_name\":\"Sales\"},{\"team_id\":\"-1\",\"team_name\":\"x\"},{\"team_id\":\"3\",\"team_name\":\"admin\"}]}");
+            Assert.Equal(new[] { "-1", "3", "7" }, groups.ConvertAll(g => g.TeamId));
+            Assert.Equal(GalviRio.Properties.strings.DEFAULT, groups[0].TeamName);
+            Assert.Single(GroupsAPICall.ParseGroups("{}"));
+        }
+
+        [Fact]
+        public void ShortcutIsKnownOnlyWhileItsFileExists()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "GalviRio" + Guid.NewGuid().ToString("N"));
+            ConfigurationIniFile.RegSettingIniPath = Path.Combine(folder, "RPCSettings.ini");
+            Assert.False(ShortcutFeatureMethods.GetInstance.ChecklnkFileExisted("m1", "RA"));
+            string lnk = Path.Combine(Directory.CreateDirectory(folder).FullName, "Office.lnk");
+            File.WriteAllText(lnk, "");
+            ConfigurationIniFile.GetInstance.Write("m1_RA", lnk, "DesktopShortcuts");
+            Assert.True(ShortcutFeatureMethods.GetInstance.ChecklnkFileExisted("m1", "RA"));
+            Assert.False(ShortcutFeatureMethods.GetInstance.ChecklnkFileExisted("m1", "FT"));
+            File.Delete(lnk);
+            Assert.False(ShortcutFeatureMethods.GetInstance.ChecklnkFileExisted("m1", "RA"));
+        }
+    }
+
+    public class GalviRioPolicyAndReportTests
+    {
+        [Fact]
+        public void PolicyFlag12MarksPolicyValuesApartFromDefaults()
+        {
+            ConfigurationIniFile.RegSettingIniPath = Path.Combine(Path.GetTempPath(), "GalviRio" + Guid.NewGuid().ToString("N"), "RPCSettings.ini");
+            ConfigurationIniFile ini = ConfigurationIniFile.GetInstance;
+            ini.Write("Username", "u1", "DesktopIconClick");
+            Assert.Equal("", (string)Newtonsoft.Json.Linq.JObject.Parse(EnterPrisePolicySettings.GetInstance.GetFlag12JsonValue())["details"]["flag12"]);
+
+            ini.Write("file_transfer", "1", "u1");
+            ini.Write("rs_deployment", "0", "u1");
+            ini.Write("policy_unique_id", "p1", "u1");
+            var flag12 = Newtonsoft.Json.Linq.JObject.Parse((string)Newtonsoft.Json.Linq.JObject.Parse(EnterPrisePolicySettings.GetInstance.GetFlag12JsonValue())["details"]["flag12"]);
+            Assert.Equal("3", (string)flag12["ft"]);
+            Assert.Equal("2", (string)flag12["rs"]);
+
+            ini.Write("policy_unique_id", "nopolicy", "u1");
+            flag12 = Newtonsoft.Json.Linq.JObject.Parse((string)Newtonsoft.Json.Linq.JObject.Parse(EnterPrisePolicySettings.GetInstance.GetFlag12JsonValue())["details"]["flag12"]);
+            Assert.Equal("1", (string)flag12["ft"]);
+        }
+
+        [Fact]
+        public void ErrorReportTakesTheLogTailFromALineStart()
+        {
+            string log = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "GalviRio" + Guid.NewGuid().ToString("N"))).FullName, "app.log");
+            using (StreamWriter writer = new StreamWriter(log))
+                for (int i = 0; i < 5000; i++)
+                    writer.Write("line " + i.ToString("D5") + " of the log\n");
+            using (ReadFilesParallel reader = new ReadFilesParallel())
+            {
+                string tail = reader.ReadLogFile(log, 30);
+                Assert.InRange(tail.Length, 30 * 1024, 30 * 1024 + 21);
+                Assert.StartsWith("line ", tail.TrimStart('\r', '\n'));
+                Assert.EndsWith("line 04999 of the log\n", tail);
+                Assert.Equal(string.Empty, reader.ReadLogFile(log + ".missing"));
+            }
+        }
+    }
 }

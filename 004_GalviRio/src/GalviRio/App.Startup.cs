@@ -38,6 +38,10 @@ namespace GalviRio
             RemotePCMainUI mainUI = RemotePCMainUI.GetInstance;
             MainWindow = mainUI;
             mainUI.bApplicationLaunchFromStartup = e.Args.Any(a => a.Equals("startup", StringComparison.OrdinalIgnoreCase));
+            // The installer leaves these marks in the ini; configuring the host clears the MSI one.
+            mainUI.IsLaunchedDuringFreshInstallation = ConfigurationIniFile.GetInstance.Read("FreshInstall", "General Settings") == "1";
+            mainUI.IsLaunchedDuringOverrideInstallation = ConfigurationIniFile.GetInstance.Read("OverrideInstall", "General Settings") == "1";
+            mainUI.IsLaunchedFromMSIInstallation = ConfigurationIniFile.GetInstance.Read("InstallationFromMsi", "RPCEnterpriseMSI") == "1";
             mainUI.TrayNotifyIconObj = new TrayNotifyIcon();
             mainUI.TrayNotifyIconObj.Show();
 

@@ -931,7 +931,7 @@ namespace GalviRio
 			{
 				// Runs on its own STA thread so this method returns without waiting for the
 				// connection check.
-				Thread thread = new Thread(delegate
+				Thread thread = new Thread(delegate ()
 				{
 					VerifyRunningSchedulerConnections();
 				});

@@ -708,7 +708,7 @@ namespace GalviRio
             }
             else
             {
-                DeleteHostDesc(hostDesc);
+                DeleteHostDesc(hostDesc, string.Empty);
                 AddToHostDescriptionRMXML(hostDesc, "0");
             }
         }
@@ -763,11 +763,11 @@ namespace GalviRio
         {
             lock (_lockXMLObject)
             {
-                WriteHostDescriptionsXML(null, "deleteUser");
+                WriteHostDescriptionsXML(null, "deleteUser", string.Empty);
             }
             lock (_lockRMXMLObject)
             {
-                WriteHostDescriptionsRMXML((List<string>)null, "deleteUser");
+                WriteHostDescriptionsRMXML((List<string>)null, "deleteUser", string.Empty);
             }
         }
 
@@ -777,8 +777,8 @@ namespace GalviRio
         /// <param name="hostDesc"></param>
         public void RemoveSavedCredentials(string hostDesc)
         {
-            DeleteHostDesc(hostDesc);
-            DeleteRMHostDesc(hostDesc);
+            DeleteHostDesc(hostDesc, string.Empty);
+            DeleteRMHostDesc(hostDesc, string.Empty);
         }
 
         /// <summary>

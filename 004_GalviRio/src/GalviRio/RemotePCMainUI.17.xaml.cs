@@ -230,7 +230,7 @@ namespace GalviRio
                 // Also runs if the settings JSON parses to null, so UpdateUserComputerSettings
                 // sees whatever the deserializer returned.
                 UserComputerSettingsJson objSettings = JsonConvert.DeserializeObject<UserComputerSettingsJson>(outString);
-                UpdateUserComputerSettings(objSettings);
+                UpdateUserComputerSettings(objSettings, false);
 
                 if (IsPerformanceViewerDeepIntegration)
                 {

@@ -262,7 +262,7 @@ namespace GalviRio
             {
                 // Backup is offered only for the TVNServer product. It is never offered for
                 // shared-group, "-3" group or scheduler entries, or on a free plan.
-                if (ProductInfo.ProductType != ProductInfo.ProductCodes.TVNServer)
+                if (ProductInfo.ProductType != ProductTypeEnum.RemotePC)
                 {
                     return false;
                 }

@@ -88,8 +88,8 @@ namespace GalviRio
         public RemoteHostModel LastCtrlKeyboardNavigationItem;
         public RemoteHostModel LastMouseOverItem;
         public RemoteHostModel MouseDownHostItem;
-        public TreeViewItem LastShiftItem;
-        public TreeViewItem LastCtrlItem;
+        public RemoteHostModel LastShiftItem;
+        public RemoteHostModel LastCtrlItem;
         public Point LastMouseDownPoint;
         public bool IsDraggingTreeViewItem;
         public bool IsContextMenuOperationOpen;

@@ -286,8 +286,8 @@ namespace GalviRio
         /// </summary>
         private void UpdatePerformanceHostsUI(string machineId, Action<RemoteHostModel> action, string shortcutEventName = "")
         {
-            List<RemoteHostModel> hostItems = GetHostMachineItems(machineId);
-            hostItems = hostItems.Where(x => x.HostStatus != HostStatus.Online).ToList();
+            List<RemoteHostModel> hostItems = GetHostMachineItems(machineId, null);
+            hostItems = hostItems.Where(x => x.HostStatus != (int)RemoteHostStatus.Online).ToList();
             foreach (RemoteHostModel hostItem in hostItems)
             {
                 action.Invoke(hostItem);

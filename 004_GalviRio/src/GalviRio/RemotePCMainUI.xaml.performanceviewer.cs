@@ -307,7 +307,7 @@ namespace GalviRio
 
                     Application.Current?.Dispatcher.Invoke(() =>
                     {
-                        bool result = VerifyAuthentication(codecHostItem, ref AuthPopUpStatus, ConnectionType.RemoteConnection, isFromWebsocket: true, isConnectProhibited: true, errorMessageString: errorMsg, waitTime: waitTime);
+                        bool result = VerifyAuthentication(codecHostItem, ref AuthPopUpStatus, ConnectionType.RemoteConnection, isPerformaceAuth: true, isisPerformaceRetryFromAuth: true, errorMsg: errorMsg, waitTime: waitTime);
                         // When verification does not go ahead, the auth-completed message is sent
                         // so the session does not stay waiting.
                         if (!result)

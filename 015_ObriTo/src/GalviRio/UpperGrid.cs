@@ -266,7 +266,7 @@ namespace GalviRio
             // bindings such as IsFilterApplied.
             this.DataContext = this;
 
-            if (ProductInfo.ProductType != LicEnums.E_ProductType.RPCHP_PRODUCT_TYPE_ENTERPRISE_ON_PREMISE)
+            if (ProductInfo.ProductType == ProductTypeEnum.Mirror)
             {
                 menuAttendedAccess.Visibility = Visibility.Collapsed;
             }

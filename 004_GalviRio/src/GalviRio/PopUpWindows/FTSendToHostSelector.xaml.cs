@@ -193,7 +193,7 @@ namespace GalviRio.PopUpWindows
         {
             try
             {
-                if (!NetWorkMonitor.GetInstance.ShowNetWorkErrorWindow())
+                if (!InternetConnectivityMonitor.GetInstance.ShowNetWorkErrorWindow())
                     return;
 
                 RemoteHostModel selectedItem = (RemoteHostModel)lstSendToHostList?.SelectedItem;

@@ -1,0 +1,152 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Web;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Interop;
+using System.Windows.Media;
+
+namespace GalviRio
+{
+    /// <summary>
+    /// Creates, renames or deletes a group of the account through the AddGroup, RenameGroup and
+    /// DeleteGroup web APIs. The list follows through the group update the broker sends.
+    /// </summary>
+    public partial class GroupOperations : Window
+    {
+        private readonly ContextMenuGroupOperation operation;
+
+        private string selectedGroupName = string.Empty;
+
+        public GroupOperations(ContextMenuGroupOperation groupOperation)
+        {
+            RenderOptions.ProcessRenderMode = RenderMode.SoftwareOnly;
+            InitializeComponent();
+            operation = groupOperation;
+            txtTitle.Text = "Create Group";
+            txtMessage.Text = "Group name";
+        }
+
+        public void UpdateRenameGroupDetails(string groupName)
+        {
+            selectedGroupName = groupName ?? string.Empty;
+            txtTitle.Text = "Rename Group";
+            txtGroupName.Text = selectedGroupName;
+        }
+
+        public void UpdateDeleteGroupDetails(string groupName)
+        {
+            selectedGroupName = groupName ?? string.Empty;
+            txtTitle.Text = "Delete Group";
+            txtMessage.Text = Properties.strings.String_AreYouSure + " " + selectedGroupName;
+            txtGroupName.Visibility = Visibility.Collapsed;
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (txtGroupName.IsVisible)
+            {
+                txtGroupName.Focus();
+                txtGroupName.SelectAll();
+            }
+        }
+
+        private void btnOK_Click(object sender, RoutedEventArgs e)
+        {
+            string newGroupName = txtGroupName.Text.Trim();
+            string errorMsg = ValidateGroupName(newGroupName);
+            if (!string.IsNullOrEmpty(errorMsg))
+            {
+                ShowError(errorMsg);
+                return;
+            }
+            btnOK.IsEnabled = false;
+            btnCancel.IsEnabled = false;
+            Mouse.OverrideCursor = Cursors.Wait;
+            Thread groupThread = new Thread(() =>
+            {
+                bool isDone = PostGroupOperation(newGroupName);
+                Dispatcher.Invoke(() =>
+                {
+                    Mouse.OverrideCursor = null;
+                    if (isDone)
+                    {
+                        DialogResult = true;
+                        Close();
+                    }
+                    else
+                    {
+                        ShowError(Properties.strings.String_UnableToError);
+                        btnOK.IsEnabled = true;
+                        btnCancel.IsEnabled = true;
+                    }
+                });
+            });
+            groupThread.SetApartmentState(ApartmentState.STA);
+            groupThread.Start();
+        }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void ShowError(string errorMsg)
+        {
+            txtError.Text = errorMsg;
+            txtError.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>Empty when the name may be used; a delete needs a selected group only.</summary>
+        private string ValidateGroupName(string newGroupName)
+        {
+            if (operation == ContextMenuGroupOperation.DeleteGroup)
+                return string.IsNullOrEmpty(selectedGroupName) ? Properties.strings.String_UnableToError : string.Empty;
+            if (string.IsNullOrEmpty(newGroupName))
+                return "Group name cannot be blank.";
+            if (operation == ContextMenuGroupOperation.RenameGroup && string.IsNullOrEmpty(selectedGroupName))
+                return Properties.strings.String_UnableToError;
+            bool exists = RemotePCMainUI.GetInstance.GroupsList?.Any(x => string.Equals(x.TeamName, newGroupName, StringComparison.OrdinalIgnoreCase)) ?? false;
+            return exists ? "Group name already exists." : string.Empty;
+        }
+
+        private bool PostGroupOperation(string newGroupName)
+        {
+            try
+            {
+                string userName = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
+                string postData = "token=" + HttpUtility.UrlEncode(RemotePCMainUI.GetInstance.GetLoggedInToken())
+                    + "&proxy_topic=" + HttpUtility.UrlEncode(ConfigurationIniFile.GetInstance.Read(userName, "AT"));
+                WebUrlEnum url;
+                switch (operation)
+                {
+                    case ContextMenuGroupOperation.RenameGroup:
+                        url = WebUrlEnum.RenameGroup;
+                        postData += "&oldgroup_name=" + HttpUtility.UrlEncode(selectedGroupName) + "&newgroup_name=" + HttpUtility.UrlEncode(newGroupName) + "&mch=";
+                        break;
+                    case ContextMenuGroupOperation.DeleteGroup:
+                        url = WebUrlEnum.DeleteGroup;
+                        postData += "&group_name=" + HttpUtility.UrlEncode(selectedGroupName);
+                        break;
+                    default:
+                        url = WebUrlEnum.AddGroup;
+                        postData += "&group_name=" + HttpUtility.UrlEncode(newGroupName) + "&mch=";
+                        break;
+                }
+                postData += SetupProductTypeMapping.GetInstance.AppendProductCode();
+                using (WEBAPI api = new WEBAPI(30000))
+                {
+                    APIResponse apiResponse = api.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(url), postData);
+                    Log.WriteLogFile("GroupOperations : " + operation + " [" + apiResponse.IsSuccess + "] " + apiResponse.response);
+                    return apiResponse.IsSuccess && Newtonsoft.Json.Linq.JObject.Parse(apiResponse.response).Value<string>("status") == "OK";
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLogFile("GroupOperations : E @ PostGroupOperation : " + ex.ToString());
+            }
+            return false;
+        }
+    }
+}
