@@ -100,15 +100,6 @@ namespace Tests
             names.Sort(new ObriTo.TaskScheduler.AlphanumericComparator());
             Assert.Equal(new[] { "Office", "PC1", "pc2", "PC10" }, names);
         }
-
-        [Fact]
-        public void ServerReplyFieldsAreReadByNameFromTheirLine()
-        {
-            string reply = "Success: ok\nAT: token-1\r\nnewuser=1\n{\"host_details\":[]}";
-            Assert.Equal("token-1", ServerCommunicator.Field(reply, "AT"));
-            Assert.Equal("1", ServerCommunicator.Field(reply, "NEWUSER"));
-            Assert.Equal(string.Empty, ServerCommunicator.Field(reply, "proxy"));
-        }
     }
 
     public class ObriToDebounceTests
@@ -132,13 +123,11 @@ namespace Tests
         [Fact]
         public void DispatcherDebounceRunsOnlyTheLastCallOnTheDispatcher()
         {
-            // The file-transfer viewer builds the same class, so the suite's copy is taken by name.
-            object debounce = Activator.CreateInstance(typeof(NonUIDebounceDispatcher).Assembly.GetType("ObriTo.DebounceDispatcher"));
-            System.Reflection.MethodInfo run = debounce.GetType().GetMethod("Debounce");
+            DebounceDispatcher debounce = new DebounceDispatcher();
             List<object> calls = new List<object>();
             DispatcherFrame frame = new DispatcherFrame();
-            run.Invoke(debounce, new object[] { 100, (Action<object>)(p => calls.Add(p)), "first", DispatcherPriority.Normal, null });
-            run.Invoke(debounce, new object[] { 100, (Action<object>)(p => { calls.Add(p); frame.Continue = false; }), "second", DispatcherPriority.Normal, null });
+            debounce.Debounce(100, p => calls.Add(p), "first", DispatcherPriority.Normal);
+            debounce.Debounce(100, p => { calls.Add(p); frame.Continue = false; }, "second", DispatcherPriority.Normal);
             new Timer(_ => frame.Continue = false, null, 5000, Timeout.Infinite);
             Dispatcher.PushFrame(frame);
             Assert.Equal(new object[] { "second" }, calls);

@@ -855,6 +855,9 @@ namespace ObriTo
             // separate pipes.
             serverHandler.PipeName = @"\\.\pipe\RPC" + App.PipePartialName;
             serverHandler.Start();
+            // The desktop-shortcut program hands its machine IDs to this listener.
+            ShortCutServerThread = new Thread(StartServer) { IsBackground = true };
+            ShortCutServerThread.Start();
           
             string strToolBarStatus = ini.Read("ToolBar", "General Settings");
 

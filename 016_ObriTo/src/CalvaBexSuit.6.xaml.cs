@@ -123,7 +123,7 @@ namespace ObriTo
 			}
 		}
 
-		private void GroupCombobox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		internal void GroupCombobox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			try
 			{
@@ -525,7 +525,7 @@ namespace ObriTo
 			GroupHostListView.ItemsSource = Ent_ObsColGrpHostListData;
 		}
 
-		private void NewToRPC_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+		internal void NewToRPC_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			TobeRenamedList.Clear();
 			try
@@ -538,12 +538,12 @@ namespace ObriTo
 			}
 		}
 
-		private void NewToRPC_MouseEnter(object sender, MouseEventArgs e)
+		internal void NewToRPC_MouseEnter(object sender, MouseEventArgs e)
 		{
 			System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Hand;
 		}
 
-		private void NewToRPC_MouseLeave(object sender, MouseEventArgs e)
+		internal void NewToRPC_MouseLeave(object sender, MouseEventArgs e)
 		{
 			System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 		}

@@ -99,7 +99,7 @@ namespace ObriTo
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void ssousername_TextChanged(object sender, TextChangedEventArgs e)
+        internal void ssousername_TextChanged(object sender, TextChangedEventArgs e)
         {
             IntellisenseForUsername();
         }
@@ -352,7 +352,7 @@ namespace ObriTo
             }
         }
 
-        private void fbContactNo_KeyDown(object sender, KeyEventArgs e)
+        internal void fbContactNo_KeyDown(object sender, KeyEventArgs e)
         {
         }
 
@@ -383,7 +383,7 @@ namespace ObriTo
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void hostHostKey_PasswordChanged(object sender, RoutedEventArgs e)
+        internal void hostHostKey_PasswordChanged(object sender, RoutedEventArgs e)
         {
             // Any edit to the host key clears the previous error message.
             CRAErrorText.Text = "";

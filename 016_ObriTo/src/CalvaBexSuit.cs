@@ -299,7 +299,7 @@ namespace ObriTo
 		/// </summary>
 		/// <param name="sender">sender</param>
 		/// <param name="e">e</param>
-		private void LogoutMenu_MouseEnter(object sender, MouseEventArgs e)
+		internal void LogoutMenu_MouseEnter(object sender, MouseEventArgs e)
 		{
 			if (Cursor != Cursors.Wait)
 			{
@@ -312,7 +312,7 @@ namespace ObriTo
 		/// </summary>
 		/// <param name="sender">sender</param>
 		/// <param name="e">e</param>
-		private void LogoutMenu_MouseLeave(object sender, MouseEventArgs e)
+		internal void LogoutMenu_MouseLeave(object sender, MouseEventArgs e)
 		{
 			if (Cursor != Cursors.Wait)
 			{
@@ -351,7 +351,7 @@ namespace ObriTo
 		/// </summary>
 		/// <param name="sender">sender</param>
 		/// <param name="e">e</param>
-		private void ConfigureForWOL_MouseEnter(object sender, MouseEventArgs e)
+		internal void ConfigureForWOL_MouseEnter(object sender, MouseEventArgs e)
 		{
 			if (Cursor != Cursors.Wait)
 			{
@@ -364,7 +364,7 @@ namespace ObriTo
 		/// </summary>
 		/// <param name="sender">sender</param>
 		/// <param name="e">e</param>
-		private void ConfigureForWOL_MouseLeave(object sender, MouseEventArgs e)
+		internal void ConfigureForWOL_MouseLeave(object sender, MouseEventArgs e)
 		{
 			if (Cursor != Cursors.Wait)
 			{
@@ -455,7 +455,7 @@ namespace ObriTo
 		/// </summary>
 		/// <param name="sender">sender</param>
 		/// <param name="e">e</param>
-		private void Image_MouseEnter_3(object sender, MouseEventArgs e)
+		internal void Image_MouseEnter_3(object sender, MouseEventArgs e)
 		{
 			if (Cursor != Cursors.Wait)
 			{
@@ -468,7 +468,7 @@ namespace ObriTo
 		/// </summary>
 		/// <param name="sender">sender</param>
 		/// <param name="e">e</param>
-		private void Image_MouseLeave_3(object sender, MouseEventArgs e)
+		internal void Image_MouseLeave_3(object sender, MouseEventArgs e)
 		{
 			if (Cursor != Cursors.Wait)
 			{
@@ -481,7 +481,7 @@ namespace ObriTo
 		/// </summary>
 		/// <param name="sender">sender</param>
 		/// <param name="e">e</param>
-		private void Image_MouseDown(object sender, MouseButtonEventArgs e)
+		internal void Image_MouseDown(object sender, MouseButtonEventArgs e)
 		{
 			try
 			{

@@ -39,7 +39,7 @@ namespace ObriTo
 
         #region EventMethods
 
-        private void EnableEntepriseRemoteAccess_Click(object sender, RoutedEventArgs e)
+        internal void EnableEntepriseRemoteAccess_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -211,7 +211,7 @@ namespace ObriTo
             }
         }
 
-        private void enableRemoteAccess_Click(object sender, RoutedEventArgs e)
+        internal void enableRemoteAccess_Click(object sender, RoutedEventArgs e)
         {
 
             KeyDescription.Visibility = Visibility.Collapsed;

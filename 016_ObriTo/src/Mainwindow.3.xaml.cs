@@ -90,7 +90,7 @@ namespace ObriTo
             TobeRenamedList.Clear();
             e.Handled = true;
         }
-        private void UsernameDisplayStack_MouseEnter(object sender, MouseEventArgs e)
+        internal void UsernameDisplayStack_MouseEnter(object sender, MouseEventArgs e)
         {
             try
             {
@@ -175,7 +175,7 @@ namespace ObriTo
                 RPCSuiteLog.WriteLogFile($"Error in {MethodBase.GetCurrentMethod().Name} ,Error :  " + ex?.Message);
             }
         }
-        private void EnterPrisehostHostDesc_PreviewKeyDown(object sender, KeyEventArgs e)
+        internal void EnterPrisehostHostDesc_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             EntConfigErrorMessage.Visibility = Visibility.Collapsed;
             // Checked before the key is applied, so the message appears while typing the 51st
@@ -186,7 +186,7 @@ namespace ObriTo
                 EntConfigErrorMessage.Visibility = Visibility.Visible;
             }
         }
-        private void hostHostDesc_PreviewKeyDown(object sender, KeyEventArgs e)
+        internal void hostHostDesc_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             CRAErrorText.Visibility = Visibility.Collapsed;
             if (hostHostDesc.Text.Length >= 50)
@@ -855,7 +855,7 @@ namespace ObriTo
         #endregion
 
         #region Feedback
-        private void fbContactNo_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        internal void fbContactNo_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // Blocks any input that contains a character other than a digit or '+'. Pasted text is
             // not covered by this handler.
@@ -866,7 +866,7 @@ namespace ObriTo
 
         #region SSO
 
-        private void SSOButton_Click(object sender, RoutedEventArgs e)
+        internal void SSOButton_Click(object sender, RoutedEventArgs e)
         {
             bSSOLogin = true;
             SSOLoginGrid.Visibility = Visibility.Visible;
@@ -896,7 +896,7 @@ namespace ObriTo
             }
         }
 
-        private void AllowWindowsLogin_MouseEnter(object sender, MouseEventArgs e)
+        internal void AllowWindowsLogin_MouseEnter(object sender, MouseEventArgs e)
         {
             // Leaves the override cursor alone while the window shows the wait cursor, so hovering
             // does not hide a busy state.
@@ -906,7 +906,7 @@ namespace ObriTo
             }
         }
 
-        private void AllowWindowsLogin_MouseLeave(object sender, MouseEventArgs e)
+        internal void AllowWindowsLogin_MouseLeave(object sender, MouseEventArgs e)
         {
             if (this.Cursor != Cursors.Wait)
             {
@@ -920,7 +920,7 @@ namespace ObriTo
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void AllowWindowsLogin_Checked(object sender, RoutedEventArgs e)
+        internal void AllowWindowsLogin_Checked(object sender, RoutedEventArgs e)
         {
             // While preferences are loading, setting the checkbox from code raises these events;
             // this flag stops that from writing settings. It is cleared after the first event, so
@@ -932,7 +932,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void AllowWindowsLogin_Unchecked(object sender, RoutedEventArgs e)
+        internal void AllowWindowsLogin_Unchecked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -1022,7 +1022,7 @@ namespace ObriTo
             RPCSuiteLog.WriteLogFile("unable to set allow windows login event as machine is not configured or service is not running");
         }
 
-        private void SSOLabel_MouseEnter(object sender, MouseEventArgs e)
+        internal void SSOLabel_MouseEnter(object sender, MouseEventArgs e)
         {
             var brush = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#005d9b");
             if (this.Cursor != Cursors.Wait)
@@ -1032,7 +1032,7 @@ namespace ObriTo
             }
         }
 
-        private void SSOLabel_MouseLeave(object sender, MouseEventArgs e)
+        internal void SSOLabel_MouseLeave(object sender, MouseEventArgs e)
         {
             var brush = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#0071bc");
             if (this.Cursor != Cursors.Wait)
@@ -1042,7 +1042,7 @@ namespace ObriTo
             }
         }
 
-        private void NonSSOButton_Click(object sender, RoutedEventArgs e)
+        internal void NonSSOButton_Click(object sender, RoutedEventArgs e)
         {
             bSSOLogin = false;
             SSOLoginGrid.Visibility = Visibility.Collapsed;
@@ -1110,19 +1110,19 @@ namespace ObriTo
             Process.Start("https://www.vendor-portal.example/meeting.htm");
         }
         #endregion For Meeting page 
-        private void ssousername_GotFocus(object sender, RoutedEventArgs e)
+        internal void ssousername_GotFocus(object sender, RoutedEventArgs e)
         {
             IntellisenseForUsername();
             Intellisense = true;
         }
 
-        private void ssousername_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        internal void ssousername_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             IntellisenseForUsername();
             Intellisense = true;
         }
 
-        private void ssousername_LostFocus(object sender, RoutedEventArgs e)
+        internal void ssousername_LostFocus(object sender, RoutedEventArgs e)
         {
             // The suggestion list hides on every focus loss, so a mouse pick relies on
             // MouseLeftButtonDown being handled before this runs.

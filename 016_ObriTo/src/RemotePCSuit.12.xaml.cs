@@ -25,7 +25,7 @@ namespace ObriTo
     public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
 
-        private void AboutRemotePC_Click(object sender, RoutedEventArgs e)
+        internal void AboutRemotePC_Click(object sender, RoutedEventArgs e)
         {
             CommonUtilityFunctions.AboutRemotePC(this);
         }

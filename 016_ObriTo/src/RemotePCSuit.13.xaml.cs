@@ -370,19 +370,19 @@ namespace ObriTo
                 Mouse.OverrideCursor = Cursors.Arrow;
         }
 
-        private void LoginButton_MouseEnter(object sender, MouseEventArgs e)
+        internal void LoginButton_MouseEnter(object sender, MouseEventArgs e)
         {
             if (Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Hand;
         }
 
-        private void LoginButton_MouseLeave(object sender, MouseEventArgs e)
+        internal void LoginButton_MouseLeave(object sender, MouseEventArgs e)
         {
             if (Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Arrow;
         }
 
-        private void TrustedClose_Click(object sender, RoutedEventArgs e)
+        internal void TrustedClose_Click(object sender, RoutedEventArgs e)
         {
             Trustedwindow_Grid.Visibility = Visibility.Collapsed;
             SignUpNowGrid.Visibility = Visibility.Visible;

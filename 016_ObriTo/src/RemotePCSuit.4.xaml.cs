@@ -16,7 +16,7 @@ namespace ObriTo
 public partial class RemotePCSuit : Window
 {
     #region SingleSignOnLogin
-    private void SSOLoginButton_Click(object sender, RoutedEventArgs e)
+    internal void SSOLoginButton_Click(object sender, RoutedEventArgs e)
         {
             #region LoginCode
             #region validation check for Email id
@@ -209,7 +209,7 @@ public partial class RemotePCSuit : Window
             #endregion
         }
 
-        private void LoginButton_Click(object sender, RoutedEventArgs e)
+        internal void LoginButton_Click(object sender, RoutedEventArgs e)
         {
             #region validation check for Email id
             // bSSOLogin decides which form's field is validated and which error label shows the

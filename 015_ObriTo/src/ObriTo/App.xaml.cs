@@ -30,20 +30,19 @@ namespace ObriTo
         public static string LicenseType = string.Empty;
         public static bool IsWindows7orAbove, IsWindows10orAbove, IsRemoteDesktopApp;
         public static bool bFromtray, bApplicationLaunchFromStartup, bRestore, bFreshInstall, bSimulateLogin;
-        public static bool isFreshLogin, NewNewAccount, HasPasswordChanged, ShowInvalidTokenPopup, ServerDown, bCertfailed;
+        public static bool isFreshLogin, NewNewAccount, HasPasswordChanged, ShowInvalidTokenPopup, bCertfailed;
         public static bool m_bRememberAutoLogin, m_bRememberCheck, bAllowWindowsLogin, bBHSDriverInstallFromDeployementID;
-        public static bool AppBusy, showErrorMessage, IsListEmpty, isRefreshActive, isGroupColorsAdded, _result;
+        public static bool AppBusy, showErrorMessage, IsListEmpty, isRefreshActive, _result;
         public static bool IfGroupIsExpanded, IfExpandCollapseClick, IsPerformancePipeConnectionSuccess;
         public static int IsShowRecentlyAlways, nAllowedHostCount, CurrentHostCount;
         public static string m_LoginPassword = string.Empty, SSO_User_Name = string.Empty, HostAutoKey = string.Empty;
         public static string windowsUsername = string.Empty, windowsPassword = string.Empty, AWLAllowed = string.Empty;
-        public static string ConnectedHost = string.Empty, CurrentUserGroupToConnect = string.Empty, LastReadHostList = string.Empty;
+        public static string ConnectedHost = string.Empty, LastReadHostList = string.Empty;
         public static string restoreWidth = string.Empty, restoreHeight = string.Empty, maxWidth = string.Empty;
         public static string[] ViewernamesArray;
         public static Dictionary<string, string> ProxyFullList = new Dictionary<string, string>();
         public static Dictionary<string, string> ProxyRtt = new Dictionary<string, string>();
         public static Dictionary<string, int> OldHostListData = new Dictionary<string, int>();
-        public static List<GroupListDataModel> g_CombinedServerData = new List<GroupListDataModel>();
 
         private static Mutex applicationMutex;
         private static readonly Random random = new Random();

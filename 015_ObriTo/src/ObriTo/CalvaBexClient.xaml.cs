@@ -445,7 +445,7 @@ namespace ObriTo
         /// from the user, then clear PreferenceLoading. The flag is cleared even when nothing was
         /// written, so one suppressed event never swallows the next.
         /// </summary>
-        private void removeWPCheck_Checked(object sender, RoutedEventArgs e)
+        internal void removeWPCheck_Checked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -455,7 +455,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
         bool ignoreUncheck = false;
-        private void removeWPCheck_Unchecked(object sender, RoutedEventArgs e)
+        internal void removeWPCheck_Unchecked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -464,7 +464,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void aeroCheck_Checked(object sender, RoutedEventArgs e)
+        internal void aeroCheck_Checked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -473,7 +473,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void aeroCheck_Unchecked(object sender, RoutedEventArgs e)
+        internal void aeroCheck_Unchecked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -482,7 +482,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void checkBoxFont_Checked(object sender, RoutedEventArgs e)
+        internal void checkBoxFont_Checked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -491,7 +491,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void checkBoxFont_Unchecked(object sender, RoutedEventArgs e)
+        internal void checkBoxFont_Unchecked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -500,7 +500,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void enableLanCombo_Checked(object sender, RoutedEventArgs e)
+        internal void enableLanCombo_Checked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -509,7 +509,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void enableLanCombo_Unchecked(object sender, RoutedEventArgs e)
+        internal void enableLanCombo_Unchecked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -518,7 +518,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void HWAcclr_Checked(object sender, RoutedEventArgs e)
+        internal void HWAcclr_Checked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -527,7 +527,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void HWAcclr_Unchecked(object sender, RoutedEventArgs e)
+        internal void HWAcclr_Unchecked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -600,7 +600,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void enableAutoUpdate_Checked(object sender, RoutedEventArgs e)
+        internal void enableAutoUpdate_Checked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -609,7 +609,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void enableAutoUpdate_Unchecked(object sender, RoutedEventArgs e)
+        internal void enableAutoUpdate_Unchecked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -622,12 +622,12 @@ namespace ObriTo
         /// Remember Me writes on every event, including programmatic ones, because it does not
         /// check PreferenceLoading.
         /// </summary>
-        private void Rememberme_Checked(object sender, RoutedEventArgs e)
+        internal void Rememberme_Checked(object sender, RoutedEventArgs e)
         {
             ini.Write("RememberMe", "1", "General Settings");
         }
 
-        private void Rememberme_Unchecked(object sender, RoutedEventArgs e)
+        internal void Rememberme_Unchecked(object sender, RoutedEventArgs e)
         {
             ini.Write("RememberMe", "0", "General Settings");
         }
@@ -684,13 +684,13 @@ namespace ObriTo
         /// Settings are saved before the computer list is refreshed, so the list reflects the new
         /// preferences.
         /// </summary>
-        private void BackFromPreference_MouseDown(object sender, MouseButtonEventArgs e)
+        internal void BackFromPreference_MouseDown(object sender, MouseButtonEventArgs e)
         {
             PreferenceSaveClick();
             ComputerListRefresh();
         }
 
-        private void BackFromPreference_MouseEnter(object sender, MouseEventArgs e)
+        internal void BackFromPreference_MouseEnter(object sender, MouseEventArgs e)
         {
             // The hand cursor is not applied while the window shows the wait cursor, so a busy
             // indicator is not replaced on hover.
@@ -721,14 +721,14 @@ namespace ObriTo
             }
         }
 
-        private void BackFromPreference_MouseLeave(object sender, MouseEventArgs e)
+        internal void BackFromPreference_MouseLeave(object sender, MouseEventArgs e)
         {
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
             BackFromPreference.Source = new BitmapImage(new Uri("/Resources/back_btn.png", UriKind.Relative));
         }
 
-        private void Hibernate_Unchecked(object sender, RoutedEventArgs e)
+        internal void Hibernate_Unchecked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -737,7 +737,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void Hibernate_Checked(object sender, RoutedEventArgs e)
+        internal void Hibernate_Checked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -798,7 +798,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void KeyCombination_Checked(object sender, RoutedEventArgs e)
+        internal void KeyCombination_Checked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -807,7 +807,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void KeyCombination_Unchecked(object sender, RoutedEventArgs e)
+        internal void KeyCombination_Unchecked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -856,7 +856,7 @@ namespace ObriTo
             }
         }
 
-        private void ConfigureForWOL_Click(object sender, RoutedEventArgs e)
+        internal void ConfigureForWOL_Click(object sender, RoutedEventArgs e)
         {
             if ((ini.Read("ServiceType", "General Settings").Trim() == "2" ||
                 ini.Read("ServiceType", "General Settings").Trim() == "3") &&
@@ -896,23 +896,23 @@ namespace ObriTo
             CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_ConfigureLAN, 1, "");
         }
 
-        private void fbUsername_TextChanged(object sender, TextChangedEventArgs e)
+        internal void fbUsername_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Editing the address clears any earlier validation message.
             ErrorLabel.Text = "";
         }
 
-        private void fbUsername_LostFocus(object sender, RoutedEventArgs e)
+        internal void fbUsername_LostFocus(object sender, RoutedEventArgs e)
         {
             fbUsername1.Visibility = Visibility.Hidden;
         }
 
-        private void fbContactNo_LostFocus(object sender, RoutedEventArgs e)
+        internal void fbContactNo_LostFocus(object sender, RoutedEventArgs e)
         {
             fbContactNo1.Visibility = Visibility.Hidden;
         }
 
-        private void fbMsg_LostFocus(object sender, RoutedEventArgs e)
+        internal void fbMsg_LostFocus(object sender, RoutedEventArgs e)
         {
             fbMsg1.Visibility = Visibility.Hidden;
         }
@@ -921,7 +921,7 @@ namespace ObriTo
         /// Tag holds the hint text. The focused field's hint is cleared, and empty sibling fields
         /// get their hint back.
         /// </summary>
-        private void fbUsername_GotFocus(object sender, RoutedEventArgs e)
+        internal void fbUsername_GotFocus(object sender, RoutedEventArgs e)
         {
             fbUsername.Tag = string.Empty;
             fbUsername1.Visibility = Visibility.Visible;
@@ -935,7 +935,7 @@ namespace ObriTo
             }
         }
 
-        private void fbContactNo_GotFocus(object sender, RoutedEventArgs e)
+        internal void fbContactNo_GotFocus(object sender, RoutedEventArgs e)
         {
             fbContactNo.Tag = string.Empty;
             fbContactNo1.Visibility = Visibility.Visible;
@@ -949,7 +949,7 @@ namespace ObriTo
             }
         }
 
-        private void fbMsg_GotFocus(object sender, RoutedEventArgs e)
+        internal void fbMsg_GotFocus(object sender, RoutedEventArgs e)
         {
             fbMsg.Tag = string.Empty;
             if (fbContactNo.Text == "")

@@ -139,7 +139,7 @@ namespace ObriTo
         /// Same Delete, Return and arrow handling for the user name box, plus the SSO field and a
         /// login shortcut. Any exception is logged, not raised.
         /// </summary>
-        private void username_PreviewKeyDown(object sender, KeyEventArgs e)
+        internal void username_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             try
             {

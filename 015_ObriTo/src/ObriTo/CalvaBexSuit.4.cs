@@ -284,7 +284,7 @@ namespace ObriTo
             return success;
         }
 
-        private void password_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        internal void password_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
 
             // The flag swallows exactly one key press, then is cleared, so the next Enter logs in
@@ -413,7 +413,7 @@ namespace ObriTo
                 }
             }
         }
-        private void username_TextChanged(object sender, TextChangedEventArgs e) 
+        internal void username_TextChanged(object sender, TextChangedEventArgs e) 
         {
             IntellisenseForUsername();
         }
@@ -523,7 +523,7 @@ namespace ObriTo
             }
         }
 
-        private void password_PasswordChanged(object sender, RoutedEventArgs e) 
+        internal void password_PasswordChanged(object sender, RoutedEventArgs e) 
         {
             if (LoginErrorText.Visibility != System.Windows.Visibility.Collapsed)
             {
@@ -582,7 +582,7 @@ namespace ObriTo
             }
         }
 
-        private void ForgotPasswordButtonLocalized_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        internal void ForgotPasswordButtonLocalized_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
             System.Windows.Media.Color color1 = (System.Windows.Media.Color)ColorConverter.ConvertFromString("#005d9b");
             if (this.Cursor != System.Windows.Input.Cursors.Wait)
@@ -592,7 +592,7 @@ namespace ObriTo
             }
         }
 
-        private void ForgotPasswordButtonLocalized_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+        internal void ForgotPasswordButtonLocalized_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
             System.Windows.Media.Color color1 = (System.Windows.Media.Color)ColorConverter.ConvertFromString("#0071bc");
             if (this.Cursor != System.Windows.Input.Cursors.Wait)
@@ -717,7 +717,7 @@ namespace ObriTo
             }
         }
 
-        private void UpgradeAccountBtn_Click(object sender, RoutedEventArgs e)
+        internal void UpgradeAccountBtn_Click(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -288,11 +288,11 @@ namespace ObriTo
             if (!treeSearchBox.IsFocused)
                 treeSearchBox.Focus();
         }
-        private void LogoutArrow_MouseEnter(object sender, MouseEventArgs e)
+        internal void LogoutArrow_MouseEnter(object sender, MouseEventArgs e)
         {
             LogoutArrow.Source = new BitmapImage(new Uri("/Resources/dropdown_hover.png", UriKind.Relative));
         }
-        private void LogoutArrow_MouseLeave(object sender, MouseEventArgs e)
+        internal void LogoutArrow_MouseLeave(object sender, MouseEventArgs e)
         {
             LogoutArrow.Source = new BitmapImage(new Uri("/Resources/dropdown-icon.png", UriKind.Relative));
         }
@@ -375,7 +375,7 @@ namespace ObriTo
                 ObriTo.Common.CommonUtilityFunctions.AboutCalvaBex(this);
             });
         }
-        private void HelpForKey_MouseDown(object sender, MouseButtonEventArgs e)
+        internal void HelpForKey_MouseDown(object sender, MouseButtonEventArgs e)
         {
             CRAErrorText.Text = "";
             CRAErrorText2.Text = "";

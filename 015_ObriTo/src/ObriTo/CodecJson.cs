@@ -117,14 +117,6 @@ namespace ObriTo
             }
         }
 
-        public JToken GetSetting(string section, string key)
-        {
-            lock (_lockObject)
-            {
-                return Load(SettingsJsonPath)[section]?[key];
-            }
-        }
-
         public void UpdateJsonSettingRegistrationBrokerServer(string brokerServer) { Update("registration", "brokerServer", brokerServer); }
         public void UpdateJsonSettingRegistrationMachineID(string machineID) { Update("registration", "machineID", machineID); }
         public void UpdateJsonSettingRegistrationToken(string token) { Update("registration", "token", token); }

@@ -28,11 +28,6 @@ namespace ObriTo
             this.rpcSuit = rpcSuit;
         }
 
-        protected void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
         private List<GroupListDataModel> Ent_ObsColGrpHostListData
         {
             get { return rpcSuit.Ent_ObsColGrpHostListData; }

@@ -8,138 +8,139 @@ namespace ObriTo
 {
     /// <summary>
     /// The compact view's controls act through the main window: each handler that the layout
-    /// wires and this view does not define runs the main window's handler of the same name.
+    /// wires and this view does not define runs the main window's handler of the same name; the
+    /// empty ones have no such handler in any part.
     /// </summary>
     public partial class HostCompactView
     {
-        private void AboutRemotePC_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(AboutRemotePC_Click), sender, e);
-        private void AllowWindowsLogin_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(AllowWindowsLogin_Checked), sender, e);
-        private void AllowWindowsLogin_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(AllowWindowsLogin_MouseEnter), sender, e);
-        private void AllowWindowsLogin_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(AllowWindowsLogin_MouseLeave), sender, e);
-        private void AllowWindowsLogin_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(AllowWindowsLogin_Unchecked), sender, e);
-        private void BackFromPreference_MouseDown(object sender, MouseButtonEventArgs e) => rpcSuit?.RunHandler(nameof(BackFromPreference_MouseDown), sender, e);
-        private void BackFromPreference_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(BackFromPreference_MouseEnter), sender, e);
-        private void BackFromPreference_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(BackFromPreference_MouseLeave), sender, e);
-        private void ConfigureForWOL_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(ConfigureForWOL_Click), sender, e);
-        private void ConfigureForWOL_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(ConfigureForWOL_MouseEnter), sender, e);
-        private void ConfigureForWOL_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(ConfigureForWOL_MouseLeave), sender, e);
-        private void ConnectViaRDP_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(ConnectViaRDP_Checked), sender, e);
-        private void ConnectViaRDP_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(ConnectViaRDP_MouseEnter), sender, e);
-        private void ConnectViaRDP_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(ConnectViaRDP_MouseLeave), sender, e);
-        private void ConnectViaRDP_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(ConnectViaRDP_Unchecked), sender, e);
-        private void EnableEntepriseRemoteAccess_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(EnableEntepriseRemoteAccess_Click), sender, e);
-        private void EnterPrisehostHostDesc_PreviewKeyDown(object sender, KeyEventArgs e) => rpcSuit?.RunHandler(nameof(EnterPrisehostHostDesc_PreviewKeyDown), sender, e);
-        private void EnterPrisehostHostDesc_TextChanged(object sender, TextChangedEventArgs e) => rpcSuit?.RunHandler(nameof(EnterPrisehostHostDesc_TextChanged), sender, e);
-        private void ForgotPasswordButtonLocalized_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(ForgotPasswordButtonLocalized_MouseEnter), sender, e);
-        private void ForgotPasswordButtonLocalized_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(ForgotPasswordButtonLocalized_MouseLeave), sender, e);
-        private void ForgotPasswordButton_Click(object sender, MouseButtonEventArgs e) => rpcSuit?.RunHandler(nameof(ForgotPasswordButton_Click), sender, e);
-        private void GroupCombobox_SelectionChanged(object sender, SelectionChangedEventArgs e) => rpcSuit?.RunHandler(nameof(GroupCombobox_SelectionChanged), sender, e);
-        private void HWAcclr_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(HWAcclr_Checked), sender, e);
-        private void HWAcclr_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(HWAcclr_Unchecked), sender, e);
-        private void HelpForKey_MouseDown(object sender, MouseButtonEventArgs e) => rpcSuit?.RunHandler(nameof(HelpForKey_MouseDown), sender, e);
-        private void Hibernate_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(Hibernate_Checked), sender, e);
-        private void Hibernate_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(Hibernate_Unchecked), sender, e);
-        private void Image_MouseDown(object sender, MouseButtonEventArgs e) => rpcSuit?.RunHandler(nameof(Image_MouseDown), sender, e);
-        private void Image_MouseEnter_3(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(Image_MouseEnter_3), sender, e);
-        private void Image_MouseLeave_3(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(Image_MouseLeave_3), sender, e);
-        private void InstallDisplayDriver_click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(InstallDisplayDriver_click), sender, e);
-        private void InstallPrinterDriver_click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(InstallPrinterDriver_click), sender, e);
-        private void KeyCombination_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(KeyCombination_Checked), sender, e);
-        private void KeyCombination_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(KeyCombination_Unchecked), sender, e);
-        private void KnowMore_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(KnowMore_Click), sender, e);
-        private void LoginButton_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(LoginButton_Click), sender, e);
-        private void LoginButton_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(LoginButton_MouseEnter), sender, e);
-        private void LoginButton_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(LoginButton_MouseLeave), sender, e);
-        private void LogoutArrow_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(LogoutArrow_MouseEnter), sender, e);
-        private void LogoutArrow_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(LogoutArrow_MouseLeave), sender, e);
-        private void LogoutMenuItem_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(LogoutMenuItem_Click), sender, e);
-        private void LogoutMenu_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(LogoutMenu_MouseEnter), sender, e);
-        private void LogoutMenu_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(LogoutMenu_MouseLeave), sender, e);
-        private void NewToRPC_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(NewToRPC_MouseEnter), sender, e);
-        private void NewToRPC_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(NewToRPC_MouseLeave), sender, e);
-        private void NewToRPC_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) => rpcSuit?.RunHandler(nameof(NewToRPC_MouseLeftButtonDown), sender, e);
-        private void NonSSOButton_Click(object sender, MouseButtonEventArgs e) => rpcSuit?.RunHandler(nameof(NonSSOButton_Click), sender, e);
-        private void PermissionRequest_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(PermissionRequest_Checked), sender, e);
-        private void PermissionRequest_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(PermissionRequest_MouseEnter), sender, e);
-        private void PermissionRequest_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(PermissionRequest_MouseLeave), sender, e);
-        private void PermissionRequest_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(PermissionRequest_Unchecked), sender, e);
-        private void Rememberme_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(Rememberme_Checked), sender, e);
-        private void Rememberme_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(Rememberme_Unchecked), sender, e);
-        private void SSOButton_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(SSOButton_Click), sender, e);
-        private void SSOLabel_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(SSOLabel_MouseEnter), sender, e);
-        private void SSOLabel_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(SSOLabel_MouseLeave), sender, e);
-        private void SSOLoginButton_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(SSOLoginButton_Click), sender, e);
-        private void SendErrorReportMenu_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(SendErrorReportMenu_Click), sender, e);
-        private void SignUpButton_Click(object sender, MouseButtonEventArgs e) => rpcSuit?.RunHandler(nameof(SignUpButton_Click), sender, e);
-        private void TrustedClose_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(TrustedClose_Click), sender, e);
-        private void UpgradeAccountBtn_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(UpgradeAccountBtn_Click), sender, e);
-        private void UpgradeAccountBtn_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(UpgradeAccountBtn_MouseEnter), sender, e);
-        private void UpgradeAccountBtn_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(UpgradeAccountBtn_MouseLeave), sender, e);
-        private void Upgrade_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(Upgrade_Click), sender, e);
-        private void Upgrade_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(Upgrade_MouseEnter), sender, e);
-        private void Upgrade_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(Upgrade_MouseLeave), sender, e);
-        private void UsernameDisplayStack_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(UsernameDisplayStack_MouseEnter), sender, e);
-        private void Window_Closed(object sender, EventArgs e) => rpcSuit?.RunHandler(nameof(Window_Closed), sender, e);
-        private void aeroCheck_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(aeroCheck_Checked), sender, e);
-        private void aeroCheck_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(aeroCheck_Unchecked), sender, e);
-        private void allowautomatically_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(allowautomatically_Checked), sender, e);
-        private void allowautomatically_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(allowautomatically_MouseEnter), sender, e);
-        private void allowautomatically_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(allowautomatically_MouseLeave), sender, e);
-        private void allowrequestexpires_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(allowrequestexpires_Checked), sender, e);
-        private void allowrequestexpires_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(allowrequestexpires_MouseEnter), sender, e);
-        private void allowrequestexpires_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(allowrequestexpires_MouseLeave), sender, e);
-        private void checkBoxFont_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(checkBoxFont_Checked), sender, e);
-        private void checkBoxFont_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(checkBoxFont_Unchecked), sender, e);
-        private void enableAutoUpdate_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(enableAutoUpdate_Checked), sender, e);
-        private void enableAutoUpdate_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(enableAutoUpdate_Unchecked), sender, e);
-        private void enableLanCombo_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(enableLanCombo_Checked), sender, e);
-        private void enableLanCombo_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(enableLanCombo_Unchecked), sender, e);
-        private void enableRemoteAccess_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(enableRemoteAccess_Click), sender, e);
-        private void enableRemoteAccess_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(enableRemoteAccess_MouseEnter), sender, e);
-        private void enableRemoteAccess_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(enableRemoteAccess_MouseLeave), sender, e);
-        private void fbClose_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(fbClose_Click), sender, e);
-        private void fbClose_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(fbClose_MouseEnter), sender, e);
-        private void fbClose_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(fbClose_MouseLeave), sender, e);
-        private void fbContactNo_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(fbContactNo_GotFocus), sender, e);
-        private void fbContactNo_KeyDown(object sender, KeyEventArgs e) => rpcSuit?.RunHandler(nameof(fbContactNo_KeyDown), sender, e);
-        private void fbContactNo_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(fbContactNo_LostFocus), sender, e);
-        private void fbContactNo_PreviewTextInput(object sender, TextCompositionEventArgs e) => rpcSuit?.RunHandler(nameof(fbContactNo_PreviewTextInput), sender, e);
-        private void fbMsg_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(fbMsg_GotFocus), sender, e);
-        private void fbMsg_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(fbMsg_LostFocus), sender, e);
-        private void fbMsg_TextChanged(object sender, TextChangedEventArgs e) => rpcSuit?.RunHandler(nameof(fbMsg_TextChanged), sender, e);
-        private void fbSend_Click(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(fbSend_Click), sender, e);
-        private void fbSend_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(fbSend_MouseEnter), sender, e);
-        private void fbSend_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(fbSend_MouseLeave), sender, e);
-        private void fbUsername_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(fbUsername_GotFocus), sender, e);
-        private void fbUsername_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(fbUsername_LostFocus), sender, e);
-        private void fbUsername_TextChanged(object sender, TextChangedEventArgs e) => rpcSuit?.RunHandler(nameof(fbUsername_TextChanged), sender, e);
-        private void hostHostDesc_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(hostHostDesc_GotFocus), sender, e);
-        private void hostHostDesc_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(hostHostDesc_LostFocus), sender, e);
-        private void hostHostDesc_PreviewKeyDown(object sender, KeyEventArgs e) => rpcSuit?.RunHandler(nameof(hostHostDesc_PreviewKeyDown), sender, e);
-        private void hostHostDesc_TextChanged(object sender, TextChangedEventArgs e) => rpcSuit?.RunHandler(nameof(hostHostDesc_TextChanged), sender, e);
-        private void hostHostKeyConfirm_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(hostHostKeyConfirm_GotFocus), sender, e);
-        private void hostHostKeyConfirm_KeyUp(object sender, KeyEventArgs e) => rpcSuit?.RunHandler(nameof(hostHostKeyConfirm_KeyUp), sender, e);
-        private void hostHostKeyConfirm_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(hostHostKeyConfirm_LostFocus), sender, e);
-        private void hostHostKey_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(hostHostKey_GotFocus), sender, e);
-        private void hostHostKey_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(hostHostKey_LostFocus), sender, e);
-        private void hostHostKey_PasswordChanged(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(hostHostKey_PasswordChanged), sender, e);
-        private void password_KeyDown(object sender, KeyEventArgs e) => rpcSuit?.RunHandler(nameof(password_KeyDown), sender, e);
-        private void password_PasswordChanged(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(password_PasswordChanged), sender, e);
-        private void rejectautomatically_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(rejectautomatically_Checked), sender, e);
-        private void rejectautomatically_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(rejectautomatically_MouseEnter), sender, e);
-        private void rejectautomatically_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(rejectautomatically_MouseLeave), sender, e);
-        private void removeWPCheck_Checked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(removeWPCheck_Checked), sender, e);
-        private void removeWPCheck_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(removeWPCheck_MouseEnter), sender, e);
-        private void removeWPCheck_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.RunHandler(nameof(removeWPCheck_MouseLeave), sender, e);
-        private void removeWPCheck_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(removeWPCheck_Unchecked), sender, e);
-        private void ssousername_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(ssousername_GotFocus), sender, e);
-        private void ssousername_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(ssousername_LostFocus), sender, e);
-        private void ssousername_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) => rpcSuit?.RunHandler(nameof(ssousername_MouseLeftButtonDown), sender, e);
-        private void ssousername_TextChanged(object sender, TextChangedEventArgs e) => rpcSuit?.RunHandler(nameof(ssousername_TextChanged), sender, e);
-        private void username_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(username_GotFocus), sender, e);
-        private void username_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.RunHandler(nameof(username_LostFocus), sender, e);
-        private void username_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) => rpcSuit?.RunHandler(nameof(username_MouseLeftButtonDown), sender, e);
-        private void username_PreviewKeyDown(object sender, KeyEventArgs e) => rpcSuit?.RunHandler(nameof(username_PreviewKeyDown), sender, e);
-        private void username_TextChanged(object sender, TextChangedEventArgs e) => rpcSuit?.RunHandler(nameof(username_TextChanged), sender, e);
+        private void AboutRemotePC_Click(object sender, RoutedEventArgs e) => rpcSuit?.AboutRemotePC_Click(sender, e);
+        private void AllowWindowsLogin_Checked(object sender, RoutedEventArgs e) => rpcSuit?.AllowWindowsLogin_Checked(sender, e);
+        private void AllowWindowsLogin_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.AllowWindowsLogin_MouseEnter(sender, e);
+        private void AllowWindowsLogin_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.AllowWindowsLogin_MouseLeave(sender, e);
+        private void AllowWindowsLogin_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.AllowWindowsLogin_Unchecked(sender, e);
+        private void BackFromPreference_MouseDown(object sender, MouseButtonEventArgs e) => rpcSuit?.BackFromPreference_MouseDown(sender, e);
+        private void BackFromPreference_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.BackFromPreference_MouseEnter(sender, e);
+        private void BackFromPreference_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.BackFromPreference_MouseLeave(sender, e);
+        private void ConfigureForWOL_Click(object sender, RoutedEventArgs e) => rpcSuit?.ConfigureForWOL_Click(sender, e);
+        private void ConfigureForWOL_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.ConfigureForWOL_MouseEnter(sender, e);
+        private void ConfigureForWOL_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.ConfigureForWOL_MouseLeave(sender, e);
+        private void ConnectViaRDP_Checked(object sender, RoutedEventArgs e) => rpcSuit?.ConnectViaRDP_Checked(sender, e);
+        private void ConnectViaRDP_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.ConnectViaRDP_MouseEnter(sender, e);
+        private void ConnectViaRDP_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.ConnectViaRDP_MouseLeave(sender, e);
+        private void ConnectViaRDP_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.ConnectViaRDP_Unchecked(sender, e);
+        private void EnableEntepriseRemoteAccess_Click(object sender, RoutedEventArgs e) => rpcSuit?.EnableEntepriseRemoteAccess_Click(sender, e);
+        private void EnterPrisehostHostDesc_PreviewKeyDown(object sender, KeyEventArgs e) => rpcSuit?.EnterPrisehostHostDesc_PreviewKeyDown(sender, e);
+        private void EnterPrisehostHostDesc_TextChanged(object sender, TextChangedEventArgs e) { }
+        private void ForgotPasswordButtonLocalized_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.ForgotPasswordButtonLocalized_MouseEnter(sender, e);
+        private void ForgotPasswordButtonLocalized_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.ForgotPasswordButtonLocalized_MouseLeave(sender, e);
+        private void ForgotPasswordButton_Click(object sender, MouseButtonEventArgs e) => rpcSuit?.ForgotPasswordButton_Click(sender, e);
+        private void GroupCombobox_SelectionChanged(object sender, SelectionChangedEventArgs e) => rpcSuit?.GroupCombobox_SelectionChanged(sender, e);
+        private void HWAcclr_Checked(object sender, RoutedEventArgs e) => rpcSuit?.HWAcclr_Checked(sender, e);
+        private void HWAcclr_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.HWAcclr_Unchecked(sender, e);
+        private void HelpForKey_MouseDown(object sender, MouseButtonEventArgs e) => rpcSuit?.HelpForKey_MouseDown(sender, e);
+        private void Hibernate_Checked(object sender, RoutedEventArgs e) => rpcSuit?.Hibernate_Checked(sender, e);
+        private void Hibernate_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.Hibernate_Unchecked(sender, e);
+        private void Image_MouseDown(object sender, MouseButtonEventArgs e) => rpcSuit?.Image_MouseDown(sender, e);
+        private void Image_MouseEnter_3(object sender, MouseEventArgs e) => rpcSuit?.Image_MouseEnter_3(sender, e);
+        private void Image_MouseLeave_3(object sender, MouseEventArgs e) => rpcSuit?.Image_MouseLeave_3(sender, e);
+        private void InstallDisplayDriver_click(object sender, RoutedEventArgs e) => rpcSuit?.InstallDisplayDriver_click(sender, e);
+        private void InstallPrinterDriver_click(object sender, RoutedEventArgs e) => rpcSuit?.InstallPrinterDriver_click(sender, e);
+        private void KeyCombination_Checked(object sender, RoutedEventArgs e) => rpcSuit?.KeyCombination_Checked(sender, e);
+        private void KeyCombination_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.KeyCombination_Unchecked(sender, e);
+        private void KnowMore_Click(object sender, RoutedEventArgs e) => rpcSuit?.KnowMore_Click(sender, e);
+        private void LoginButton_Click(object sender, RoutedEventArgs e) => rpcSuit?.LoginButton_Click(sender, e);
+        private void LoginButton_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.LoginButton_MouseEnter(sender, e);
+        private void LoginButton_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.LoginButton_MouseLeave(sender, e);
+        private void LogoutArrow_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.LogoutArrow_MouseEnter(sender, e);
+        private void LogoutArrow_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.LogoutArrow_MouseLeave(sender, e);
+        private void LogoutMenuItem_Click(object sender, RoutedEventArgs e) => rpcSuit?.LogoutMenuItem_Click(sender, e);
+        private void LogoutMenu_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.LogoutMenu_MouseEnter(sender, e);
+        private void LogoutMenu_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.LogoutMenu_MouseLeave(sender, e);
+        private void NewToRPC_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.NewToRPC_MouseEnter(sender, e);
+        private void NewToRPC_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.NewToRPC_MouseLeave(sender, e);
+        private void NewToRPC_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) => rpcSuit?.NewToRPC_MouseLeftButtonDown(sender, e);
+        private void NonSSOButton_Click(object sender, MouseButtonEventArgs e) => rpcSuit?.NonSSOButton_Click(sender, e);
+        private void PermissionRequest_Checked(object sender, RoutedEventArgs e) { }
+        private void PermissionRequest_MouseEnter(object sender, MouseEventArgs e) { }
+        private void PermissionRequest_MouseLeave(object sender, MouseEventArgs e) { }
+        private void PermissionRequest_Unchecked(object sender, RoutedEventArgs e) { }
+        private void Rememberme_Checked(object sender, RoutedEventArgs e) => rpcSuit?.Rememberme_Checked(sender, e);
+        private void Rememberme_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.Rememberme_Unchecked(sender, e);
+        private void SSOButton_Click(object sender, RoutedEventArgs e) => rpcSuit?.SSOButton_Click(sender, e);
+        private void SSOLabel_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.SSOLabel_MouseEnter(sender, e);
+        private void SSOLabel_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.SSOLabel_MouseLeave(sender, e);
+        private void SSOLoginButton_Click(object sender, RoutedEventArgs e) => rpcSuit?.SSOLoginButton_Click(sender, e);
+        private void SendErrorReportMenu_Click(object sender, RoutedEventArgs e) { }
+        private void SignUpButton_Click(object sender, MouseButtonEventArgs e) => rpcSuit?.SignUpButton_Click(sender, e);
+        private void TrustedClose_Click(object sender, RoutedEventArgs e) => rpcSuit?.TrustedClose_Click(sender, e);
+        private void UpgradeAccountBtn_Click(object sender, RoutedEventArgs e) => rpcSuit?.UpgradeAccountBtn_Click(sender, e);
+        private void UpgradeAccountBtn_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.UpgradeAccountBtn_MouseEnter(sender, e);
+        private void UpgradeAccountBtn_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.UpgradeAccountBtn_MouseLeave(sender, e);
+        private void Upgrade_Click(object sender, RoutedEventArgs e) => rpcSuit?.Upgrade_Click(sender, e);
+        private void Upgrade_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.Upgrade_MouseEnter(sender, e);
+        private void Upgrade_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.Upgrade_MouseLeave(sender, e);
+        private void UsernameDisplayStack_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.UsernameDisplayStack_MouseEnter(sender, e);
+        private void Window_Closed(object sender, EventArgs e) { }
+        private void aeroCheck_Checked(object sender, RoutedEventArgs e) => rpcSuit?.aeroCheck_Checked(sender, e);
+        private void aeroCheck_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.aeroCheck_Unchecked(sender, e);
+        private void allowautomatically_Checked(object sender, RoutedEventArgs e) { }
+        private void allowautomatically_MouseEnter(object sender, MouseEventArgs e) { }
+        private void allowautomatically_MouseLeave(object sender, MouseEventArgs e) { }
+        private void allowrequestexpires_Checked(object sender, RoutedEventArgs e) { }
+        private void allowrequestexpires_MouseEnter(object sender, MouseEventArgs e) { }
+        private void allowrequestexpires_MouseLeave(object sender, MouseEventArgs e) { }
+        private void checkBoxFont_Checked(object sender, RoutedEventArgs e) => rpcSuit?.checkBoxFont_Checked(sender, e);
+        private void checkBoxFont_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.checkBoxFont_Unchecked(sender, e);
+        private void enableAutoUpdate_Checked(object sender, RoutedEventArgs e) => rpcSuit?.enableAutoUpdate_Checked(sender, e);
+        private void enableAutoUpdate_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.enableAutoUpdate_Unchecked(sender, e);
+        private void enableLanCombo_Checked(object sender, RoutedEventArgs e) => rpcSuit?.enableLanCombo_Checked(sender, e);
+        private void enableLanCombo_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.enableLanCombo_Unchecked(sender, e);
+        private void enableRemoteAccess_Click(object sender, RoutedEventArgs e) => rpcSuit?.enableRemoteAccess_Click(sender, e);
+        private void enableRemoteAccess_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.enableRemoteAccess_MouseEnter(sender, e);
+        private void enableRemoteAccess_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.enableRemoteAccess_MouseLeave(sender, e);
+        private void fbClose_Click(object sender, RoutedEventArgs e) => rpcSuit?.fbClose_Click_1(sender, e);
+        private void fbClose_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.fbClose_MouseEnter(sender, e);
+        private void fbClose_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.fbClose_MouseLeave(sender, e);
+        private void fbContactNo_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.fbContactNo_GotFocus(sender, e);
+        private void fbContactNo_KeyDown(object sender, KeyEventArgs e) => rpcSuit?.fbContactNo_KeyDown(sender, e);
+        private void fbContactNo_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.fbContactNo_LostFocus(sender, e);
+        private void fbContactNo_PreviewTextInput(object sender, TextCompositionEventArgs e) => rpcSuit?.fbContactNo_PreviewTextInput(sender, e);
+        private void fbMsg_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.fbMsg_GotFocus(sender, e);
+        private void fbMsg_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.fbMsg_LostFocus(sender, e);
+        private void fbMsg_TextChanged(object sender, TextChangedEventArgs e) { }
+        private void fbSend_Click(object sender, RoutedEventArgs e) => rpcSuit?.fbSend_Click(sender, e);
+        private void fbSend_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.fbSend_MouseEnter(sender, e);
+        private void fbSend_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.fbSend_MouseLeave(sender, e);
+        private void fbUsername_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.fbUsername_GotFocus(sender, e);
+        private void fbUsername_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.fbUsername_LostFocus(sender, e);
+        private void fbUsername_TextChanged(object sender, TextChangedEventArgs e) => rpcSuit?.fbUsername_TextChanged(sender, e);
+        private void hostHostDesc_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.hostHostDesc_GotFocus(sender, e);
+        private void hostHostDesc_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.hostHostDesc_LostFocus(sender, e);
+        private void hostHostDesc_PreviewKeyDown(object sender, KeyEventArgs e) => rpcSuit?.hostHostDesc_PreviewKeyDown(sender, e);
+        private void hostHostDesc_TextChanged(object sender, TextChangedEventArgs e) { }
+        private void hostHostKeyConfirm_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.hostHostKeyConfirm_GotFocus(sender, e);
+        private void hostHostKeyConfirm_KeyUp(object sender, KeyEventArgs e) => rpcSuit?.hostHostKeyConfirm_KeyUp(sender, e);
+        private void hostHostKeyConfirm_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.hostHostKeyConfirm_LostFocus(sender, e);
+        private void hostHostKey_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.hostHostKey_GotFocus(sender, e);
+        private void hostHostKey_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.hostHostKey_LostFocus(sender, e);
+        private void hostHostKey_PasswordChanged(object sender, RoutedEventArgs e) => rpcSuit?.hostHostKey_PasswordChanged(sender, e);
+        private void password_KeyDown(object sender, KeyEventArgs e) => rpcSuit?.password_KeyDown(sender, e);
+        private void password_PasswordChanged(object sender, RoutedEventArgs e) => rpcSuit?.password_PasswordChanged(sender, e);
+        private void rejectautomatically_Checked(object sender, RoutedEventArgs e) { }
+        private void rejectautomatically_MouseEnter(object sender, MouseEventArgs e) { }
+        private void rejectautomatically_MouseLeave(object sender, MouseEventArgs e) { }
+        private void removeWPCheck_Checked(object sender, RoutedEventArgs e) => rpcSuit?.removeWPCheck_Checked(sender, e);
+        private void removeWPCheck_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.removeWPCheck_MouseEnter(sender, e);
+        private void removeWPCheck_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.removeWPCheck_MouseLeave(sender, e);
+        private void removeWPCheck_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.removeWPCheck_Unchecked(sender, e);
+        private void ssousername_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.ssousername_GotFocus(sender, e);
+        private void ssousername_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.ssousername_LostFocus(sender, e);
+        private void ssousername_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) => rpcSuit?.ssousername_MouseLeftButtonDown(sender, e);
+        private void ssousername_TextChanged(object sender, TextChangedEventArgs e) => rpcSuit?.ssousername_TextChanged(sender, e);
+        private void username_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.username_GotFocus(sender, e);
+        private void username_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.username_LostFocus(sender, e);
+        private void username_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) => rpcSuit?.username_MouseLeftButtonDown(sender, e);
+        private void username_PreviewKeyDown(object sender, KeyEventArgs e) => rpcSuit?.username_PreviewKeyDown(sender, e);
+        private void username_TextChanged(object sender, TextChangedEventArgs e) => rpcSuit?.username_TextChanged(sender, e);
     }
 }

@@ -25,7 +25,7 @@ namespace ObriTo
         /// whatever process waits on the named event. Here the button is only disabled and replaced
         /// by a progress label.
         /// </summary>
-        private void InstallDisplayDriver_click(object sender, RoutedEventArgs e)
+        internal void InstallDisplayDriver_click(object sender, RoutedEventArgs e)
         {
             InstallDisplayDriver.Background = new SolidColorBrush(Colors.Gray);
             if (InstallDisplayDriver.Content.ToString() == ObriTo.Properties.strings.String_Install)
@@ -76,7 +76,7 @@ namespace ObriTo
         /// Mirrors the display-driver handler. It uses the printer labels, margins and the
         /// RPCPrinterInstall or RPCPrinterUnInstall events.
         /// </summary>
-        private void InstallPrinterDriver_click(object sender, RoutedEventArgs e)
+        internal void InstallPrinterDriver_click(object sender, RoutedEventArgs e)
         {
             InstallPrinterDriver.Background = new SolidColorBrush(Colors.Gray);
             if (InstallPrinterDriver.Content.ToString() == ObriTo.Properties.strings.String_Install)
@@ -421,7 +421,7 @@ namespace ObriTo
         /// computer id as URL-encoded query values. Otherwise, or after any exception, it opens the
         /// login page.
         /// </summary>
-        private void Upgrade_Click(object sender, RoutedEventArgs e)
+        internal void Upgrade_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -451,7 +451,7 @@ namespace ObriTo
             }
         }
 
-        private void Upgrade_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        internal void Upgrade_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
             Upgrade.Foreground = new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 186, 44, 44));
             Upgrade.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 255, 196, 196));
@@ -459,7 +459,7 @@ namespace ObriTo
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Hand;
         }
 
-        private void Upgrade_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+        internal void Upgrade_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
             Upgrade.Foreground = new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 255, 70, 82));
             Upgrade.Background = System.Windows.Media.Brushes.White;

@@ -714,7 +714,7 @@ namespace ObriTo
         /// PreferenceLoading suppresses one update while preferences are applied in code. It is
         /// cleared on the first event, so only that first Checked or Unchecked event is skipped.
         /// </summary>
-        private void ConnectViaRDP_Checked(object sender, RoutedEventArgs e)
+        internal void ConnectViaRDP_Checked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -723,7 +723,7 @@ namespace ObriTo
             PreferenceLoading = false;
         }
 
-        private void ConnectViaRDP_Unchecked(object sender, RoutedEventArgs e)
+        internal void ConnectViaRDP_Unchecked(object sender, RoutedEventArgs e)
         {
             if (!PreferenceLoading)
             {
@@ -731,14 +731,14 @@ namespace ObriTo
             }
             PreferenceLoading = false;
         }
-        private void ConnectViaRDP_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        internal void ConnectViaRDP_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
             // The hand cursor is not applied while the window shows the wait cursor, so a busy
             // indicator is not replaced.
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Hand;
         }
-        private void ConnectViaRDP_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+        internal void ConnectViaRDP_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Arrow;

@@ -798,13 +798,13 @@ namespace ObriTo
             }
         }
 
-        private void hostHostDesc_GotFocus(object sender, RoutedEventArgs e)
+        internal void hostHostDesc_GotFocus(object sender, RoutedEventArgs e)
         {
             HostNameDisplayText.Visibility = System.Windows.Visibility.Visible;
             KeyDescription.Visibility = System.Windows.Visibility.Hidden;
         }
 
-        private void hostHostDesc_LostFocus(object sender, RoutedEventArgs e)
+        internal void hostHostDesc_LostFocus(object sender, RoutedEventArgs e)
         {
             HostDescriptionLabelDisplay();
         }
@@ -818,13 +818,13 @@ namespace ObriTo
                 HostNameDisplayText.Visibility = System.Windows.Visibility.Visible;
         }
 
-        private void hostHostKey_GotFocus(object sender, RoutedEventArgs e)
+        internal void hostHostKey_GotFocus(object sender, RoutedEventArgs e)
         {
             HostKeyDisplayText.Visibility = System.Windows.Visibility.Visible;
             KeyDescription.Visibility = System.Windows.Visibility.Hidden;
         }
 
-        private void hostHostKey_LostFocus(object sender, RoutedEventArgs e)
+        internal void hostHostKey_LostFocus(object sender, RoutedEventArgs e)
         {
             HostKeyLabelDisplay();
         }
@@ -838,13 +838,13 @@ namespace ObriTo
                 HostKeyDisplayText.Visibility = System.Windows.Visibility.Visible;
         }
 
-        private void hostHostKeyConfirm_GotFocus(object sender, RoutedEventArgs e)
+        internal void hostHostKeyConfirm_GotFocus(object sender, RoutedEventArgs e)
         {
             ConfirmKeyDisplayText.Visibility = System.Windows.Visibility.Visible;
             KeyDescription.Visibility = System.Windows.Visibility.Hidden;
         }
 
-        private void hostHostKeyConfirm_LostFocus(object sender, RoutedEventArgs e)
+        internal void hostHostKeyConfirm_LostFocus(object sender, RoutedEventArgs e)
         {
             ConfirmKeyLabelDisplay();
         }
@@ -853,7 +853,7 @@ namespace ObriTo
         /// Pressing Enter in the confirm-key box submits. The finally block puts the cursor back
         /// even if EnableRemoteAccess throws.
         /// </summary>
-        private void hostHostKeyConfirm_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
+        internal void hostHostKeyConfirm_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
             if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
             {

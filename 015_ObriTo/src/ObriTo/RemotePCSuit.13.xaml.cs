@@ -431,7 +431,7 @@ namespace ObriTo
 
         #region XAML events
 
-        private void fbClose_Click_1(object sender, RoutedEventArgs e)
+        internal void fbClose_Click_1(object sender, RoutedEventArgs e)
         {
             // Closing the feedback form goes back to the normal layout, and the list is redrawn to
             // pick up any row changes made in the meantime.
@@ -439,7 +439,7 @@ namespace ObriTo
 
             GroupHostListView.Items.Refresh();
         }
-        private void username_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        internal void username_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             IntellisenseForUsername();
             Intellisense = true;

@@ -66,12 +66,12 @@ namespace ObriTo
                 Mouse.OverrideCursor = Cursors.Arrow;
         }
 
-        private void enableRemoteAccess_MouseEnter(object sender, MouseEventArgs e)
+        internal void enableRemoteAccess_MouseEnter(object sender, MouseEventArgs e)
         {
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Hand;
         }
-        private void enableRemoteAccess_MouseLeave(object sender, MouseEventArgs e)
+        internal void enableRemoteAccess_MouseLeave(object sender, MouseEventArgs e)
         {
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Arrow;
@@ -99,33 +99,33 @@ namespace ObriTo
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Arrow;
         }
-        private void UpgradeAccountBtn_MouseEnter(object sender, MouseEventArgs e)
+        internal void UpgradeAccountBtn_MouseEnter(object sender, MouseEventArgs e)
         {
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Hand;
         }
-        private void UpgradeAccountBtn_MouseLeave(object sender, MouseEventArgs e)
+        internal void UpgradeAccountBtn_MouseLeave(object sender, MouseEventArgs e)
         {
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Arrow;
         }
 
-        private void fbSend_MouseEnter(object sender, MouseEventArgs e)
+        internal void fbSend_MouseEnter(object sender, MouseEventArgs e)
         {
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Hand;
         }
-        private void fbSend_MouseLeave(object sender, MouseEventArgs e)
+        internal void fbSend_MouseLeave(object sender, MouseEventArgs e)
         {
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Arrow;
         }
-        private void fbClose_MouseEnter(object sender, MouseEventArgs e)
+        internal void fbClose_MouseEnter(object sender, MouseEventArgs e)
         {
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Hand;
         }
-        private void fbClose_MouseLeave(object sender, MouseEventArgs e)
+        internal void fbClose_MouseLeave(object sender, MouseEventArgs e)
         {
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Arrow;
@@ -198,12 +198,12 @@ namespace ObriTo
         }
 
 
-        private void removeWPCheck_MouseEnter(object sender, MouseEventArgs e)
+        internal void removeWPCheck_MouseEnter(object sender, MouseEventArgs e)
         {
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Hand;
         }
-        private void removeWPCheck_MouseLeave(object sender, MouseEventArgs e)
+        internal void removeWPCheck_MouseLeave(object sender, MouseEventArgs e)
         {
             if (this.Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Arrow;

@@ -48,9 +48,7 @@ namespace ObriTo
     {
 
         #region variables & properties
-        public string Username { get; set; }
 
-        public List<GroupNameID> lstGroupNameID { get; set; }
         public List<GroupListDataModel> ForAddEditGroupList = new List<GroupListDataModel>();
         public bool bPopupOpned = false;
 

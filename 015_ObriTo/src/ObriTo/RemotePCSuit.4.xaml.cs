@@ -518,7 +518,7 @@ namespace ObriTo
 				StartConnectStack.Visibility = Visibility.Visible;
 			}));
 		}
-        private void ForgotPasswordButton_Click(object sender, RoutedEventArgs e)
+        internal void ForgotPasswordButton_Click(object sender, RoutedEventArgs e)
 		{
 			Process.Start("https://www.service.example/rpcnew/forgotPassword");
 		}

@@ -560,7 +560,7 @@ namespace ObriTo
 		}
 
 
-		private void SignUpButton_Click(object sender, RoutedEventArgs e)
+		internal void SignUpButton_Click(object sender, RoutedEventArgs e)
 		{
 			TobeRenamedList.Clear();
 			try
@@ -574,7 +574,7 @@ namespace ObriTo
 			}
 		}
 
-		private void KnowMore_Click(object sender, RoutedEventArgs e)
+		internal void KnowMore_Click(object sender, RoutedEventArgs e)
 		{
 			Process.Start(@"https://www.vendor.example/faq_security#sec8");
 		}
@@ -660,13 +660,13 @@ namespace ObriTo
 		}
 
 
-		private void username_GotFocus(object sender, RoutedEventArgs e)
+		internal void username_GotFocus(object sender, RoutedEventArgs e)
 		{
 			IntellisenseForUsername();
 			Intellisense = true;
 		}
 
-		private void username_LostFocus(object sender, RoutedEventArgs e)
+		internal void username_LostFocus(object sender, RoutedEventArgs e)
 		{
 			UsernameIntellisense.Visibility = Visibility.Collapsed;
 		}

@@ -121,15 +121,6 @@ namespace ObriTo
             new Thread(SendMailThread) { IsBackground = true }.Start();
         }
 
-        /// <summary>
-        /// Runs this window's event handler of the given name for a control of the compact view.
-        /// </summary>
-        internal void RunHandler(string handlerName, object sender, EventArgs e)
-        {
-            System.Reflection.MethodInfo handler = GetType().GetMethod(handlerName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            handler?.Invoke(this, new object[] { sender, e });
-        }
-
         #region Windows and helpers kept open
         private HealthDataWindow HDObject;
         private HelpWindow BalloonDown;

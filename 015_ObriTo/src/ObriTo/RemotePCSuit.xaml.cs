@@ -529,6 +529,19 @@ namespace ObriTo
 
         public string VersionText { get; set; }
 
+        public string Username
+        {
+            get
+            {
+                return _username;
+            }
+            set
+            {
+                _username = value;
+                FirePropertyChangedEvent("Username");
+            }
+        }
+
         public string SessionIDEditText
         {
             get
@@ -591,6 +604,55 @@ namespace ObriTo
             {
                 _connectButtonEnabled = value;
                 FirePropertyChangedEvent("ConnectButtonEnabled");
+            }
+        }
+
+        /// <summary>
+        /// Setting this property refreshes the group combo and recomputes CanMoveComputers. A null
+        /// value is ignored, and the previous list stays in place, but the change event is still
+        /// raised.
+        /// </summary>
+        public List<GroupNameID> lstGroupNameID
+        {
+            get
+            {
+                return _lstGroupNameID;
+            }
+            set
+            {
+                if (value != null)
+                {
+                    _lstGroupNameID = value;
+                    // The combo is refreshed before CanMoveComputers is decided, so both read the
+                    // same new list.
+                    UpdateGroupComboBox();
+                    if (_lstGroupNameID != null && _lstGroupNameID.Count >= 1)
+                    {
+                        // Status G003: when each user has only one group then we need to disable the Move computer option. Only for that user
+                        if (_lstGroupNameID.Count == 1 && App.IsGroupUser)
+                        {
+                            // Only a group user who has exactly one group loses the move option. A
+                            // user with a single group who is not a group user keeps it.
+                            CanMoveComputers = false;
+                        }
+                        else
+                        {
+                            // This branch runs for any count of one or more that is not the
+                            // single-group group-user case.
+                            CanMoveComputers = true;
+                            RPCSuiteLog.WriteLogFile($"Move computer option enabled, since group count [{_lstGroupNameID.Count}]");
+                        }
+                    }
+                    else
+                    {
+                        // For error add user invitation - Hosts must be added to a group so if it is the only group, you can just move to that
+                        CanMoveComputers = false;
+
+                        // An empty list always disables moving.
+                        RPCSuiteLog.WriteLogFile("Move computer option disabled");
+                    }
+                }
+                FirePropertyChangedEvent("lstGroupNameID");
             }
         }
 

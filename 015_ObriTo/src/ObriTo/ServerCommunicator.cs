@@ -164,12 +164,16 @@ namespace ObriTo
             return true;
         }
 
+        /// <summary>
+        /// The viewer's access token; when refused, the reply's status line (for example
+        /// "AUTHENTICATION FAILED", "CANCELLED USER" or "NO INTERNET"), which the callers act on.
+        /// </summary>
         public string GetAccessTokenForViewer(string machineID, string username, string password, ref string proxyID)
         {
             string reply = Post(AuthenticateUrl, new Dictionary<string, string> { { "username", username }, { "password", password }, { "machineid", machineID }, { "type", "viewer" } });
             if (!IsSuccess(reply))
             {
-                return string.Empty;
+                return reply.Split('\n')[0].Trim();
             }
             proxyID = Field(reply, "proxy");
             return Field(reply, "AT");

@@ -116,7 +116,6 @@ namespace ObriTo
     {
         public string ViewerName { get; set; }
         public string MachineID { get; set; }
-        public string SessionType { get; set; }
     }
 
     /// <summary>

@@ -489,13 +489,10 @@ namespace ObriTo
     }
 
     /// <summary>
-    /// A shape drawn on the whiteboard, by its id.
+    /// A shape drawn on the whiteboard; the toast keeps them by id.
     /// </summary>
     public class XShape
     {
-        public string Id = Guid.NewGuid().ToString();
-        public Point StartPoint;
-        public System.Windows.Shapes.Shape OwnedShape;
     }
 
     /// <summary>
