@@ -46,7 +46,10 @@ namespace GalviRio
         /// <summary>The host's logged-in user does not allow the scheduled access now.</summary>
         private void DoNotAllowLoggedInUserPopup(RemoteHostModel hostItem)
         {
-            CommonMethods.GetInstance.ShowMessageBoxDialogWindow(strings.Access_Denied, hostItem.HostName + ": " + strings.Access_Denied, RPCMessageBoxOperation.CannotConnectIdleTimeOut);
+            if (ProductInfo.IsWebLauncher)
+                WebLauncher.GetInstance.ShowMessageBox(hostItem.HostName + ": " + strings.Access_Denied, strings.Access_Denied);
+            else
+                CommonMethods.GetInstance.ShowMessageBoxDialogWindow(strings.Access_Denied, hostItem.HostName + ": " + strings.Access_Denied, RPCMessageBoxOperation.CannotConnectIdleTimeOut);
         }
 
         private void ApplyHostLoginState(string hostLoggedStateData) => ParseWebsocketForHostLoggedInState(hostLoggedStateData);
