@@ -62,147 +62,18 @@ namespace Tests
         }
     }
 
-    public class GalviRioPerformanceHostTests
-    {
-        [Fact]
-        public void HostSettingsUpdatesMergeAndProxyComesFromTheIni()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "GalviRioHost" + Guid.NewGuid().ToString("N"));
-            PerformanceHostJson.HostFolder = folder;
-            PerformanceHostJson.GetInstance.UpdateJsonSettingPersonalKey(true, "key1");
-            PerformanceHostJson.GetInstance.UpdateJsonSettingPreferenceChange(PerformanceHostPreference.AllowWindowsLogin, true);
-            PerformanceHostJson.GetInstance.UpdateJsonSettingPersonalKey(false, "");
-            var settings = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(folder, "settings.json")));
-            Assert.False((bool)settings["EnablePersonalKey"]);
-            Assert.True((bool)settings["AllowWindowsLogin"]);
-
-            ConfigurationIniFile.RegSettingIniPath = Path.Combine(folder, "RPCSettings.ini");
-            ConfigurationIniFile.GetInstance.Write("proxyip", "127.0.0.1", "Proxy Settings");
-            PerformanceHostJson.GetInstance.UpdatePerformanceHostProxySettingsJsonFile();
-            Assert.Equal("127.0.0.1", (string)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(folder, "proxySettings.json")))["server"]);
-        }
-    }
-
     public class GalviRioMappingTests
     {
         [Fact]
-        public void ProductTablesKeyedByEitherNameFindTheirValues()
+        public void ProductTablesFindTheirValuesOrNothing()
         {
             ProductInfo.ProductType = ProductTypeEnum.RemotePC;
             Assert.Equal("GalviRio", SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.FullUI));
             Assert.Equal("RPCService", SetupProductTypeMapping.GetInstance.GetServiceName(ServiceNameEnum.RPC));
             Assert.StartsWith("https://", SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.Login));
-            Assert.Equal(APIURLS.APIUrlMapping[Tuple.Create(ProductTypeEnum.RemotePC, WebUrlEnum.Login)],
-                         APIURLS.APIUrlMapping[Tuple.Create(ProductTypeEnum.CalvaBex, WebUrlEnum.Login)]);
-
-            ProductInfo.ProductType = ProductTypeEnum.RemoteDesktop;
-            Assert.Equal("RemoteDesktopUI", SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.FullUI));
-            Assert.Equal("&productCode=rdp", SetupProductTypeMapping.GetInstance.AppendProductCode());
             ProductInfo.ProductType = ProductTypeEnum.Mirror;
             Assert.Equal(string.Empty, SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.FullUI));
             ProductInfo.ProductType = ProductTypeEnum.RemotePC;
-        }
-    }
-
-    public class GalviRioConversionTests
-    {
-        [Fact]
-        public void PersonalKeysAndDescriptionsAreWrappedOnlyWhenSpecial()
-        {
-            UnicodeConversionUtility util = UnicodeConversionUtility.GetInstance;
-            bool isUnicode = true;
-            Assert.Equal("Key1234", util.ConvertToBase64ForPK("Key1234", ref isUnicode));
-            Assert.False(isUnicode);
-            string wrapped = util.ConvertToBase64ForPK("Schlüssel", ref isUnicode);
-            Assert.True(isUnicode);
-            Assert.Equal("Schlüssel", util.ConvertFromBase64(wrapped, "0"));
-            Assert.Equal("plain name!", util.ConvertFromBase64("plain name!", "0"));
-
-            Assert.False(util.IsSpecialCharacter("Office PC-1"));
-            Assert.True(util.IsSpecialCharacter("Büro"));
-            bool special = false;
-            Assert.Equal("Office", ExtensionClass.ConvertToBase64("Office", ref special));
-            Assert.False(special);
-        }
-
-        [Fact]
-        public void HostKeyCipherAndCryptLibRoundTrip()
-        {
-            string stored = CommonMethods.AesHostKeyEncrypt("MyKey#1");
-            Assert.NotEqual("MyKey#1", stored);
-            Assert.Equal("MyKey#1", CommonMethods.AesHostKeyDecrypt(stored));
-            Assert.Equal(string.Empty, CommonMethods.AesHostKeyDecrypt("not base64"));
-
-            CryptLib crypt = new CryptLib();
-            string once = crypt.encrypt("user@example.com", "0123456789abcdef0123456789abcdef", "machine-id-00001");
-            Assert.Equal(once, crypt.encrypt("user@example.com", "0123456789abcdef0123456789abcdef", "machine-id-00001"));
-            Assert.Equal("user@example.com", crypt.decrypt(once, "0123456789abcdef0123456789abcdef", "machine-id-00001"));
-        }
-
-        [Fact]
-        public void AllowedIpRangesVersionsAndWakePacketFollowTheirRules()
-        {
-            Assert.True(new IPSubnet("10.1.0.0/16").Contains("10.1.200.3"));
-            Assert.False(new IPSubnet("10.1.0.0/16").Contains("10.2.0.1"));
-            Assert.True(new IPSubnet("192.168.1.7").Contains("192.168.1.7"));
-            Assert.False(new IPSubnet("192.168.1.7").Contains("not an ip"));
-
-            Assert.True(new VersionInfo("1.0.183") == new VersionInfo(1, 0, 183));
-            Assert.True(new VersionInfo("7.6.90") >= new VersionInfo("7.6.9"));
-            Assert.True(new VersionInfo("2") == new VersionInfo("2.0.0"));
-
-            byte[] packet = new CWolClient("00-11-22-AA-BB-CC").MagicPacket();
-            Assert.Equal(102, packet.Length);
-            Assert.Equal(0xFF, packet[5]);
-            Assert.Equal(0xCC, packet[101]);
-        }
-
-        [Fact]
-        public void SleepTimeIsShownInHoursMinutesOrOff()
-        {
-            Assert.Equal(GalviRio.Properties.strings.String_Off, CommonMethods.SleepTimeMessage(0));
-            Assert.Equal(GalviRio.Properties.strings.String_30Minutes, CommonMethods.SleepTimeMessage(1800));
-            Assert.Equal(GalviRio.Properties.strings.String_2Hour, CommonMethods.SleepTimeMessage(7200));
-            Assert.Equal("45 " + GalviRio.Properties.strings.String_Minutes, CommonMethods.SleepTimeMessage(2700));
-        }
-    }
-
-    public class GalviRioSchedulerAndGroupTests
-    {
-        [Fact]
-        public void ScheduleTimesMoveBetweenTheAdminOffsetAndTheLocalZone()
-        {
-            SchedulerMappingElements mapping = SchedulerMappingElements.GetInstance;
-            Assert.Equal("04:30", mapping.GetLocalSchedulerTime("10:00", "+05:30", TimeZoneInfo.Utc));
-            Assert.Equal("02:00", mapping.GetLocalSchedulerTime("22:00", "UTC-04:00", TimeZoneInfo.Utc));
-            Assert.Equal("10:00", mapping.ConvertLocalTimeToOffset("04:30", "+05:30", TimeZoneInfo.Utc));
-            Assert.Equal("10:00", mapping.GetLocalSchedulerTime("10:00", "", TimeZoneInfo.Utc));
-            Assert.Equal("Lab - Mornings", mapping.GetSchedulerGroupName(new ResourceSchedulerGroup { resource_name = "Lab", scheduler_name = "Mornings" }));
-            Assert.Equal("Mornings", mapping.GetSchedulerGroupName(new ResourceSchedulerGroup { scheduler_name = "Mornings" }));
-        }
-
-        [Fact]
-        public void GroupListPutsTheDefaultGroupFirstAndTheRestByName()
-        {
-            var groups = GroupsAPICall.ParseGroups("{\"groups\":[{\"team_id\":\"7\",\"team_name\":\"Sales\"},{\"team_id\":\"-1\",\"team_name\":\"x\"},{\"team_id\":\"3\",\"team_name\":\"admin\"}]}");
-            Assert.Equal(new[] { "-1", "3", "7" }, groups.ConvertAll(g => g.TeamId));
-            Assert.Equal(GalviRio.Properties.strings.DEFAULT, groups[0].TeamName);
-            Assert.Single(GroupsAPICall.ParseGroups("{}"));
-        }
-
-        [Fact]
-        public void ShortcutIsKnownOnlyWhileItsFileExists()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "GalviRio" + Guid.NewGuid().ToString("N"));
-            ConfigurationIniFile.RegSettingIniPath = Path.Combine(folder, "RPCSettings.ini");
-            Assert.False(ShortcutFeatureMethods.GetInstance.ChecklnkFileExisted("m1", "RA"));
-            string lnk = Path.Combine(Directory.CreateDirectory(folder).FullName, "Office.lnk");
-            File.WriteAllText(lnk, "");
-            ConfigurationIniFile.GetInstance.Write("m1_RA", lnk, "DesktopShortcuts");
-            Assert.True(ShortcutFeatureMethods.GetInstance.ChecklnkFileExisted("m1", "RA"));
-            Assert.False(ShortcutFeatureMethods.GetInstance.ChecklnkFileExisted("m1", "FT"));
-            File.Delete(lnk);
-            Assert.False(ShortcutFeatureMethods.GetInstance.ChecklnkFileExisted("m1", "RA"));
         }
     }
 

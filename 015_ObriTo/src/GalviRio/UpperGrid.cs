@@ -266,7 +266,7 @@ namespace GalviRio
             // bindings such as IsFilterApplied.
             this.DataContext = this;
 
-            if (ProductInfo.ProductType == ProductTypeEnum.Mirror)
+            if (ProductInfo.ProductType != ProductTypeEnum.RemotePC)
             {
                 menuAttendedAccess.Visibility = Visibility.Collapsed;
             }
