@@ -35,6 +35,8 @@ namespace GalviRio
                 return;
             }
 
+            // The suite's classes that the viewer uses (VirtualDisplay) read their settings from here.
+            ObriTo.App.dataPath = Log.LogFolder;
             RemotePCMainUI mainUI = RemotePCMainUI.GetInstance;
             MainWindow = mainUI;
             mainUI.bApplicationLaunchFromStartup = e.Args.Any(a => a.Equals("startup", StringComparison.OrdinalIgnoreCase));
