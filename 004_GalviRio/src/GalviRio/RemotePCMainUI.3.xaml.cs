@@ -653,7 +653,7 @@ namespace GalviRio
 
                             }
 
-                            PerfViewerPipeClient = new RPCPerformancePipe();
+                            PerfViewerPipeClient = new RPCPerformancePipe(value => IsPerformancePipeConnectionSuccess = value);
                             PerfViewerPipeClient.Start();
 
                             PerfViewerPipeClient.MessageNotify += OnPipeMessageReceivedFromPerfViewer;//MessageNotify which is designed to handle incoming commands from the other end

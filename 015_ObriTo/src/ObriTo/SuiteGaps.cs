@@ -300,15 +300,29 @@ namespace ObriTo
         }
     }
 
+    /// <summary>Commands to the performance viewer over its pipe ("number|data").</summary>
+    public enum RemotePCPerformanceCommand { ConnectToHost = 1, CancelConnection = 2, ConnectToFTU = 3 }
+
     /// <summary>
-    /// The pipe on which the performance viewer (RPCPerfViewer) talks to the suite: one message
-    /// a line in each direction.
+    /// The pipe on which the performance viewer (RPCPerfViewer) talks to the suite or the viewer:
+    /// one message a line in each direction. setConnected receives the connection state (the
+    /// suite's App.IsPerformancePipeConnectionSuccess by default).
     /// </summary>
     public class RPCPerformancePipe
     {
         public event Action<string> MessageNotify;
         private NamedPipeClientStream pipe;
         private StreamWriter writer;
+        private readonly Action<bool> setConnected;
+
+        public RPCPerformancePipe() : this(value => App.IsPerformancePipeConnectionSuccess = value)
+        {
+        }
+
+        public RPCPerformancePipe(Action<bool> setConnected)
+        {
+            this.setConnected = setConnected;
+        }
 
         public void Start()
         {
@@ -319,7 +333,7 @@ namespace ObriTo
                     pipe = new NamedPipeClientStream(".", "RPCPerformancePipe", PipeDirection.InOut);
                     pipe.Connect(10000);
                     writer = new StreamWriter(pipe) { AutoFlush = true };
-                    App.IsPerformancePipeConnectionSuccess = true;
+                    setConnected(true);
                     using (StreamReader reader = new StreamReader(pipe))
                     {
                         string line;
@@ -333,25 +347,47 @@ namespace ObriTo
                 {
                     RPCSuiteLog.WriteLogFile("E @ RPCPerformancePipe [" + ex.Message + "]");
                 }
-                App.IsPerformancePipeConnectionSuccess = false;
+                setConnected(false);
             }) { IsBackground = true }.Start();
+        }
+
+        public bool IsPerfPipeConnected()
+        {
+            return pipe != null && pipe.IsConnected;
+        }
+
+        /// <summary>Sends "command|machineId|handle", the command as its number.</summary>
+        public void SendPipeMessageToPerformanceViewer(string machineId, RemotePCPerformanceCommand command, string applicationHandle)
+        {
+            WriteLine((int)command + "|" + machineId + "|" + applicationHandle);
         }
 
         public void ExitApplication()
         {
-            try
-            {
-                writer?.WriteLine("Exit");
-            }
-            catch (IOException)
-            {
-            }
+            WriteLine("Exit");
+        }
+
+        public void ClosePipe()
+        {
+            writer?.Dispose();
+            pipe?.Dispose();
         }
 
         public void closePipe()
         {
-            writer?.Dispose();
-            pipe?.Dispose();
+            ClosePipe();
+        }
+
+        private void WriteLine(string message)
+        {
+            try
+            {
+                writer?.WriteLine(message);
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("E @ RPCPerformancePipe write [" + ex.Message + "]");
+            }
         }
     }
 
@@ -416,24 +452,6 @@ namespace ObriTo
             else if (parts.Length >= 3)
             {
                 mainWindow.GetPipeData(parts[0], parts[1], parts[2], parts.Length > 3 ? parts[3] : string.Empty, parts.Length > 4 ? parts[4] : string.Empty, parts.Length > 5 ? parts[5] : string.Empty);
-            }
-        }
-    }
-
-    /// <summary>
-    /// The AES used with the unlock-settings API: key and IV given by the caller, Base64 out.
-    /// </summary>
-    public class CryptLib
-    {
-        public string encrypt(string plainText, string key, string iv)
-        {
-            using (Aes aes = Aes.Create())
-            {
-                byte[] keyBytes = new byte[32], ivBytes = new byte[16];
-                Array.Copy(Encoding.UTF8.GetBytes(key), keyBytes, Math.Min(32, Encoding.UTF8.GetByteCount(key)));
-                Array.Copy(Encoding.UTF8.GetBytes(iv), ivBytes, Math.Min(16, Encoding.UTF8.GetByteCount(iv)));
-                byte[] plain = Encoding.UTF8.GetBytes(plainText);
-                return Convert.ToBase64String(aes.CreateEncryptor(keyBytes, ivBytes).TransformFinalBlock(plain, 0, plain.Length));
             }
         }
     }

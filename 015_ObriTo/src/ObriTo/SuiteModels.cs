@@ -37,6 +37,12 @@ namespace ObriTo
         public string flag3 { get; set; }
         public string flag4 { get; set; }
         public string flag5 { get; set; }
+        public string flag6 { get; set; }
+        public string flag7 { get; set; }
+        public string flag8 { get; set; }
+        public string flag9 { get; set; }
+        public string flag10 { get; set; }
+        public string flag12 { get; set; }
         public string reconnect_flag { get; set; }
         public string remotedata_status { get; set; }
         public string comments { get; set; }
@@ -45,6 +51,7 @@ namespace ObriTo
         public string viewer_session_close_time { get; set; }
         public string viewer_last_session_time { get; set; }
         public string host_register_time { get; set; }
+        public string last_access_time { get; set; }
     }
 
     /// <summary>

@@ -223,24 +223,6 @@ namespace ObriTo
     }
 
     /// <summary>
-    /// A notice about the monitors of a host; closing it clears the host's entry.
-    /// </summary>
-    public class MultipleMonitorMsg : PlainWindow
-    {
-        public MultipleMonitorMsg(string message) : base(App.ProductName, message)
-        {
-            AddButton("OK", () => Finish(true));
-        }
-
-        public MultipleMonitorMsg(string hostDesc, string message, ref Dictionary<string, bool> openMessages) : this(message)
-        {
-            Title = hostDesc;
-            Dictionary<string, bool> messages = openMessages;
-            Closed += (s, e) => messages.Remove(hostDesc);
-        }
-    }
-
-    /// <summary>
     /// A newer version of the suite is available; Update starts the downloader.
     /// </summary>
     public class VersionUpdate : PlainWindow

@@ -47,9 +47,6 @@ namespace GalviRio
 
 namespace GalviRio
 {
-    /// <summary>Commands to the performance viewer over its pipe ("number|data").</summary>
-    public enum RemotePCPerformanceCommand { ConnectToHost = 1, CancelConnection = 2, ConnectToFTU = 3 }
-
     /// <summary>Commands to a codec engine over its pipe ("number|data").</summary>
     public enum RemotePCPerformanceGeneralCommands { SessionId = 1, UserWebSettingChange = 2 }
 

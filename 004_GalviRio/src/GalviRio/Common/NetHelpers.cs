@@ -74,64 +74,6 @@ namespace GalviRio
         }
     }
 
-    /// <summary>Where a wake-on-LAN packet goes: a UDP port, and a given address or the broadcast address.</summary>
-    public class CBroadCastData
-    {
-        public int Port;
-        public bool UseAddress;
-        public string Address;
-
-        public CBroadCastData(int port, bool useAddress, string address)
-        {
-            Port = port;
-            UseAddress = useAddress;
-            Address = address;
-        }
-    }
-
-    /// <summary>Wakes a computer by its network card's MAC address with a magic packet.</summary>
-    public class CWolClient
-    {
-        readonly byte[] mac;
-
-        public CWolClient(string macAddress)
-        {
-            string hex = new string((macAddress ?? string.Empty).Where(Uri.IsHexDigit).ToArray());
-            mac = hex.Length == 12 ? Enumerable.Range(0, 6).Select(i => byte.Parse(hex.Substring(i * 2, 2), NumberStyles.HexNumber)).ToArray() : new byte[0];
-        }
-
-        /// <summary>The magic packet: six 0xFF bytes, then the MAC address sixteen times.</summary>
-        public byte[] MagicPacket()
-        {
-            return Enumerable.Repeat((byte)0xFF, 6).Concat(Enumerable.Range(0, 16).SelectMany(_ => mac)).ToArray();
-        }
-
-        public bool BroadcastMagicPacket(ref CBroadCastData data)
-        {
-            if (mac.Length != 6)
-            {
-                Log.WriteLogFile("WOL : invalid MAC address");
-                return false;
-            }
-            try
-            {
-                using (UdpClient client = new UdpClient())
-                {
-                    client.EnableBroadcast = true;
-                    IPAddress target = data.UseAddress && IPAddress.TryParse(data.Address, out IPAddress ip) ? ip : IPAddress.Broadcast;
-                    byte[] packet = MagicPacket();
-                    client.Send(packet, packet.Length, new IPEndPoint(target, data.Port));
-                }
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Log.WriteLogFile("Ex @ BroadcastMagicPacket [" + ex.Message + "]");
-                return false;
-            }
-        }
-    }
-
     // The performance host's settings file (settings.json), written through PerformanceHostJson.
 
     public class PerformanceHostLogin

@@ -17,37 +17,6 @@ namespace GalviRio
         public List<SchedulerHostDetailJson> schedule_details { get; set; }
     }
 
-    /// <summary>One computer of a broker host list.</summary>
-    public class HostDetail
-    {
-        public string machine_id { get; set; }
-        public string host_name { get; set; }
-        public string username { get; set; }
-        public string host_os { get; set; }
-        public string host_os_version { get; set; }
-        public string version { get; set; }
-        public string host_status { get; set; }
-        public string host_ip { get; set; }
-        public string group_info { get; set; }
-        public string wol { get; set; }
-        public string block { get; set; }
-        public string proxy { get; set; }
-        public string flag1 { get; set; }
-        public string flag2 { get; set; }
-        public string flag3 { get; set; }
-        public string flag4 { get; set; }
-        public string flag5 { get; set; }
-        public string flag6 { get; set; }
-        public string flag7 { get; set; }
-        public string flag8 { get; set; }
-        public string flag9 { get; set; }
-        public string flag10 { get; set; }
-        public string flag12 { get; set; }
-        public string remotedata_status { get; set; }
-        public string comments { get; set; }
-        public string last_access_time { get; set; }
-    }
-
     /// <summary>
     /// Turns broker host lists into the rows of the host list and picks their icons.
     /// </summary>

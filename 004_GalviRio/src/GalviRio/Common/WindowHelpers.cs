@@ -96,46 +96,4 @@ namespace GalviRio
         [DllImport("kernel32.dll")]
         internal static extern ErrorModes SetErrorMode(ErrorModes mode);
     }
-
-    /// <summary>A display, from the WinForms screen list.</summary>
-    public class Monitor
-    {
-        public System.Drawing.Rectangle Bounds { get; private set; }
-
-        public static IEnumerable<Monitor> AllMonitors
-        {
-            get { return System.Windows.Forms.Screen.AllScreens.Select(screen => new Monitor { Bounds = screen.Bounds }).ToList(); }
-        }
-    }
-
-    public static class VisualTreeExtensions
-    {
-        /// <summary>The first element of type T below this one, breadth first.</summary>
-        public static T GetVisualDescendent<T>(this DependencyObject element) where T : DependencyObject
-        {
-            Queue<DependencyObject> queue = new Queue<DependencyObject>();
-            queue.Enqueue(element);
-            while (queue.Count > 0)
-            {
-                DependencyObject current = queue.Dequeue();
-                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(current); i++)
-                {
-                    DependencyObject child = VisualTreeHelper.GetChild(current, i);
-                    if (child is T found)
-                        return found;
-                    queue.Enqueue(child);
-                }
-            }
-            return null;
-        }
-
-        /// <summary>The nearest element of type T above this one.</summary>
-        public static T GetVisualAncestor<T>(this DependencyObject element) where T : DependencyObject
-        {
-            DependencyObject current = element == null ? null : VisualTreeHelper.GetParent(element);
-            while (current != null && !(current is T))
-                current = VisualTreeHelper.GetParent(current);
-            return current as T;
-        }
-    }
 }

@@ -3,7 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace GalviRio
+namespace ObriTo
 {
     /// <summary>
     /// AES-256-CBC encryption of credentials sent to the web API: the key (ini "yeksea") and the
