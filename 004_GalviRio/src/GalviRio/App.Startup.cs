@@ -37,6 +37,14 @@ namespace GalviRio
 
             // The suite's classes that the viewer uses (VirtualDisplay) read their settings from here.
             ObriTo.App.dataPath = Log.LogFolder;
+            ObriTo.WhiteBoardToolbar.ToolSender = WhiteBoardToolBox.SendToCoreViewer;
+            ObriTo.UpgradeBox.OpenUpgradePage = () =>
+            {
+                if (!InternetConnectivityMonitor.GetInstance.ShowNetWorkErrorWindow())
+                    return false;
+                Upgrade.OpenAccountUpgradePage();
+                return true;
+            };
             RemotePCMainUI mainUI = RemotePCMainUI.GetInstance;
             MainWindow = mainUI;
             mainUI.bApplicationLaunchFromStartup = e.Args.Any(a => a.Equals("startup", StringComparison.OrdinalIgnoreCase));

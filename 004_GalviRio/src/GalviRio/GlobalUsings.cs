@@ -12,3 +12,6 @@ global using HostDetail = ObriTo.HostDetail;
 global using RPCPerformancePipe = ObriTo.RPCPerformancePipe;
 global using RemotePCPerformanceCommand = ObriTo.RemotePCPerformanceCommand;
 global using MultipleMonitorMsg = ObriTo.MultipleMonitorMsg;
+global using UpgradeBox = ObriTo.UpgradeBox;
+global using StickyNote = ObriTo.StickyNote;
+global using WhiteBoardToolbar = ObriTo.WhiteBoardToolbar;

@@ -131,7 +131,7 @@ namespace GalviRio
                     //To Close the sticky Note if it is not active connections
                     if (StickyNote.Instance != null)
                     {
-                        stickyNote.RemoveViewer(allConnectedViewerDetails);
+                        stickyNote.RemoveViewer(allConnectedViewerDetails?.Select(x => x.viewerName).ToList());
                     }
                 }));
 

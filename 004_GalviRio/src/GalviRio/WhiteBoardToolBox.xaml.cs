@@ -1,3 +1,5 @@
+using System;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
@@ -7,7 +9,7 @@ namespace GalviRio
 {
     /// <summary>
     /// The whiteboard tools for hosts that support the newer whiteboard (shapes as well as pens).
-    /// It hands each choice to the CoreViewer as WhiteBoardToolbar does.
+    /// It hands each choice to the CoreViewer, as WhiteBoardToolbar does through it.
     /// </summary>
     public partial class WhiteBoardToolBox : Window
     {
@@ -59,6 +61,30 @@ namespace GalviRio
         public void EnableInteraction()
         {
             spTools.IsEnabled = true;
+        }
+
+        /// <summary>
+        /// Writes the tool and colour under the host's section (its Base64 description, as the
+        /// rest of the session settings) and sets the CoreViewer's draw event for that host. The
+        /// start hands it to WhiteBoardToolbar.ToolSender.
+        /// </summary>
+        internal static void SendToCoreViewer(string hostDesc, string machineID, string tool, string color)
+        {
+            try
+            {
+                string machineName = UnicodeConversionUtility.GetInstance.ConvertToBase64(hostDesc);
+                ConfigurationIniFile.GetInstance.Write("WhiteBoardTool", tool, machineName);
+                ConfigurationIniFile.GetInstance.Write("WhiteBoardColor", color ?? string.Empty, machineName);
+                using (EventWaitHandle drawEvent = new EventWaitHandle(false, EventResetMode.AutoReset, PredefinedGlobalEvents.GetInstance.GET_EVENT_WHITEBOARD_DRAW_TO_COREVIEWER(machineName)))
+                {
+                    drawEvent.Set();
+                }
+                Log.WriteLogFile("WhiteBoard : " + tool + " sent for " + hostDesc + " [" + machineID + "]");
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLogFile("WhiteBoard : E @ SendWhiteBoardTool : " + ex.ToString());
+            }
         }
     }
 }

@@ -266,22 +266,6 @@ namespace ObriTo
         }
     }
 
-    /// <summary>
-    /// Offers the account upgrade page.
-    /// </summary>
-    public class UpgradeBox : PlainWindow
-    {
-        public UpgradeBox(Window owner) : base(App.ProductName, "This feature is available on a paid plan. Upgrade your account to use it.")
-        {
-            AddButton("Upgrade", () =>
-            {
-                Process.Start(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.AccountUpgradePage));
-                Finish(true);
-            }).IsDefault = true;
-            AddButton("Cancel", () => Finish(false)).IsCancel = true;
-        }
-    }
-
     public class DeleteGroupConfirmation : PlainWindow
     {
         public DeleteGroupConfirmation(string groupName) : base(App.ProductName, "Delete the group \"" + groupName + "\"? Its computers move to the default group.")
@@ -337,28 +321,6 @@ namespace ObriTo
     }
 
     /// <summary>
-    /// A note that the remote user leaves on this computer.
-    /// </summary>
-    public class StickyNote : PlainWindow
-    {
-        private readonly TextBox noteBox = new TextBox { Width = 260, Height = 160, AcceptsReturn = true, TextWrapping = TextWrapping.Wrap, IsReadOnly = true };
-        public string StickycomputerName { get; }
-        public event EventHandler closeStickyNote;
-
-        public StickyNote(string computerName) : base(computerName, string.Empty)
-        {
-            StickycomputerName = computerName;
-            Topmost = true;
-            Body.Children.Add(noteBox);
-            AddButton("Close", Close);
-            Closed += (s, e) => closeStickyNote?.Invoke(this, EventArgs.Empty);
-        }
-
-        public void StartEditing() { noteBox.IsReadOnly = false; noteBox.Focus(); }
-        public void StopEditing() { noteBox.IsReadOnly = true; }
-    }
-
-    /// <summary>
     /// The toolbar of a viewer session: the host, its session process and its system summary.
     /// </summary>
     public class RPCToolbar : PlainWindow
@@ -378,37 +340,6 @@ namespace ObriTo
             MessageText.Text = systemInfo;
             Show();
             Activate();
-        }
-    }
-
-    /// <summary>
-    /// The whiteboard toolbar of a viewer session; one per host.
-    /// </summary>
-    public class WhiteBoardToolbar : PlainWindow
-    {
-        private static readonly HashSet<string> openToolbars = new HashSet<string>();
-        public TextBlock Hostdesc = new TextBlock();
-        public string ViewerProcessId { get; }
-
-        public WhiteBoardToolbar(string hostDesc, string viewerPid, string flag5) : base("Whiteboard", string.Empty)
-        {
-            ViewerProcessId = viewerPid;
-            Topmost = true;
-            ShowInTaskbar = false;
-            Body.Children.Insert(0, Hostdesc);
-            lock (openToolbars)
-            {
-                openToolbars.Add(hostDesc);
-            }
-            Closed += (s, e) => { lock (openToolbars) { openToolbars.Remove(hostDesc); } };
-        }
-
-        public static bool ViewerToolbarExist(string hostDesc)
-        {
-            lock (openToolbars)
-            {
-                return openToolbars.Contains(hostDesc);
-            }
         }
     }
 

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 
-namespace GalviRio
+namespace ObriTo
 {
     /// <summary>
     /// A note on this host's screen, opened when the service reports that a connected viewer
@@ -19,11 +19,18 @@ namespace GalviRio
 
         private readonly List<string> viewerNames = new List<string>();
 
+        /// <summary>The viewer the note was opened for.</summary>
+        public string StickycomputerName { get; }
+
+        /// <summary>Raised when the note closes.</summary>
+        public event EventHandler closeStickyNote;
+
         public StickyNote(string viewerName)
         {
             RenderOptions.ProcessRenderMode = RenderMode.SoftwareOnly;
             InitializeComponent();
             Instance = this;
+            StickycomputerName = viewerName;
             AddViewer(viewerName);
             Left = SystemParameters.WorkArea.Right - Width - 20;
             Top = SystemParameters.WorkArea.Top + 20;
@@ -40,11 +47,11 @@ namespace GalviRio
         }
 
         /// <summary>Keeps only the viewers still connected; with none left the note closes.</summary>
-        public void RemoveViewer(List<ConnectedViewerInfoClass> connectedViewers)
+        public void RemoveViewer(IEnumerable<string> connectedViewerNames)
         {
             try
             {
-                viewerNames.RemoveAll(name => connectedViewers == null || !connectedViewers.Any(x => x.viewerName == name));
+                viewerNames.RemoveAll(name => connectedViewerNames == null || !connectedViewerNames.Contains(name));
                 if (viewerNames.Count == 0)
                 {
                     Close();
@@ -56,7 +63,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Log.WriteLogFile("StickyNote : E @ RemoveViewer : " + ex.ToString());
+                RPCSuiteLog.WriteLogFile("StickyNote : E @ RemoveViewer : " + ex.ToString());
             }
         }
 
@@ -65,9 +72,13 @@ namespace GalviRio
             txtViewers.Text = "Note for " + string.Join(", ", viewerNames);
         }
 
+        public void StartEditing() { txtNote.IsReadOnly = false; txtNote.Focus(); }
+        public void StopEditing() { txtNote.IsReadOnly = true; }
+
         private void Window_Closed(object sender, EventArgs e)
         {
             Instance = null;
+            closeStickyNote?.Invoke(this, EventArgs.Empty);
         }
     }
 }

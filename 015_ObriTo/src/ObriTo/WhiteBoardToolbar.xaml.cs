@@ -1,22 +1,30 @@
 using System;
-using System.Threading;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media;
 
-namespace GalviRio
+namespace ObriTo
 {
     /// <summary>
-    /// The whiteboard tools for a classic session with an older host. The chosen tool and colour
-    /// are written to the host's ini section and the CoreViewer drawing on that session is woken
-    /// through its draw event.
+    /// The whiteboard tools of a session: the viewer's for a classic session with an older host,
+    /// the suite's one per host of a viewer session. Each chosen tool and colour goes to
+    /// ToolSender, which the viewer sets at start to hand them to the CoreViewer drawing on that
+    /// session.
     /// </summary>
     public partial class WhiteBoardToolbar : Window
     {
+        /// <summary>Hands (host, machine id, tool, colour) on; unset, a choice is only logged.</summary>
+        public static Action<string, string, string, string> ToolSender;
+
+        private static readonly HashSet<string> openToolbars = new HashSet<string>();
+
         private readonly string hostDescription;
 
         private readonly string hostMachineID;
+
+        public string ViewerProcessId { get; }
 
         public WhiteBoardToolbar(string hostDesc, bool isHostSupportWhiteboardMsg, string machineID, bool isPerformance)
         {
@@ -24,8 +32,31 @@ namespace GalviRio
             InitializeComponent();
             hostDescription = hostDesc;
             hostMachineID = machineID;
-            Title = Properties.strings.String_Whiteboard + " - " + hostDesc;
+            Title = "Whiteboard - " + hostDesc;
             Loaded += (s, e) => DisplayAtRightCornerBottom();
+        }
+
+        /// <summary>The suite's toolbar of a viewer session; one per host.</summary>
+        public WhiteBoardToolbar(string hostDesc, string viewerPid, string flag5)
+        {
+            RenderOptions.ProcessRenderMode = RenderMode.SoftwareOnly;
+            InitializeComponent();
+            hostDescription = hostDesc;
+            ViewerProcessId = viewerPid;
+            Topmost = true;
+            lock (openToolbars)
+            {
+                openToolbars.Add(hostDesc);
+            }
+            Closed += (s, e) => { lock (openToolbars) { openToolbars.Remove(hostDesc); } };
+        }
+
+        public static bool ViewerToolbarExist(string hostDesc)
+        {
+            lock (openToolbars)
+            {
+                return openToolbars.Contains(hostDesc);
+            }
         }
 
         private void Tool_Click(object sender, RoutedEventArgs e)
@@ -67,27 +98,12 @@ namespace GalviRio
             spTools.IsEnabled = true;
         }
 
-        /// <summary>
-        /// Writes the tool and colour under the host's section (its Base64 description, as the
-        /// rest of the session settings) and sets the CoreViewer's draw event for that host.
-        /// </summary>
-        internal static void SendWhiteBoardTool(string hostDesc, string machineID, string tool, string color)
+        public static void SendWhiteBoardTool(string hostDesc, string machineID, string tool, string color)
         {
-            try
-            {
-                string machineName = UnicodeConversionUtility.GetInstance.ConvertToBase64(hostDesc);
-                ConfigurationIniFile.GetInstance.Write("WhiteBoardTool", tool, machineName);
-                ConfigurationIniFile.GetInstance.Write("WhiteBoardColor", color ?? string.Empty, machineName);
-                using (EventWaitHandle drawEvent = new EventWaitHandle(false, EventResetMode.AutoReset, PredefinedGlobalEvents.GetInstance.GET_EVENT_WHITEBOARD_DRAW_TO_COREVIEWER(machineName)))
-                {
-                    drawEvent.Set();
-                }
-                Log.WriteLogFile("WhiteBoard : " + tool + " sent for " + hostDesc + " [" + machineID + "]");
-            }
-            catch (Exception ex)
-            {
-                Log.WriteLogFile("WhiteBoard : E @ SendWhiteBoardTool : " + ex.ToString());
-            }
+            if (ToolSender != null)
+                ToolSender(hostDesc, machineID, tool, color);
+            else
+                RPCSuiteLog.WriteLogFile("WhiteBoard : " + tool + " chosen for " + hostDesc);
         }
     }
 }
