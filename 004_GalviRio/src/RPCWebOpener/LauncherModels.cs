@@ -34,6 +34,8 @@ namespace RPCWebOpener
         public string flag9 { get; set; }
         public string flag12 { get; set; }
         public string webLoginUser { get; set; }
+        public string ruid { get; set; }
+        public string suid { get; set; }
     }
 
     /// <summary>

@@ -698,6 +698,14 @@ namespace RPCWebOpener
 
                 App.strCmdLine = App.strCmdLine + " " + connectionType;
 
+                // the saved host login goes to the CoreViewer, as the viewer hands it on
+                string[] storedCred = VerifyStoredCred(App.HostDescription, App.IsHostKeySet, App.IsWinAuthSet);
+                if (!string.IsNullOrEmpty(storedCred[1]) && !string.IsNullOrEmpty(storedCred[2]))
+                {
+                    PKUsername = EncryptCommandLinePara(storedCred[1]);
+                    PKPassword = EncryptCommandLinePara(storedCred[2]);
+                }
+
                 if ((!string.IsNullOrEmpty(MainWindow.PKUsername) && !string.IsNullOrEmpty(MainWindow.PKPassword)))
                 {
                     App.strCmdLine = App.strCmdLine + " " + MainWindow.PKUsername + " " + MainWindow.PKPassword;

@@ -33,6 +33,7 @@ namespace RPCWebOpener
         private string SchedulerUid = string.Empty;
         private string ResourceUid = string.Empty;
         private bool IsConnectToCoreViewerPipe;
+        private bool isHostAuthenticationSaved;
 
         public MainWindow()
         {
@@ -49,7 +50,8 @@ namespace RPCWebOpener
         {
             try
             {
-                if (App.CmdLineArgs == null && string.IsNullOrEmpty(App.strCmdLine))
+                // a link whose status is not 200, or that could not be read, leaves no command line
+                if (string.IsNullOrEmpty(App.strCmdLine))
                 {
                     Log.WriteErrorLog("InitializeRPCOpener : no launch arguments, closing");
                     // closed once shown: the constructor runs before the StartupUri shows the window
@@ -68,6 +70,11 @@ namespace RPCWebOpener
                         sessionIdleTimeout = App._InactivityTimeOut, flag5 = App._Flag5, flag9 = App._Flag9, webLoginUser = App.WebLoggedinUser
                     };
                 }
+                // a scheduler host's link carries its resource and scheduler ids (Base64)
+                ResourceUid = string.IsNullOrEmpty(App.CmdLineArgs.ruid) ? string.Empty : Base64Decode(App.CmdLineArgs.ruid);
+                SchedulerUid = string.IsNullOrEmpty(App.CmdLineArgs.suid) ? string.Empty : Base64Decode(App.CmdLineArgs.suid);
+                if (!string.IsNullOrEmpty(ResourceUid) && !string.IsNullOrEmpty(SchedulerUid))
+                    ResourceSchedulerGroupItem = new ResourceSchedulerGroup { resource_unique_id = ResourceUid, scheduler_unique_id = SchedulerUid };
                 objHostDetails = new HostDetailsMessage
                 {
                     username = App.username,
@@ -119,7 +126,19 @@ namespace RPCWebOpener
                     case CodecCommands.START_VIEWER:
                         CodecEngineResponseWaitTimer?.Stop();
                         CreateCodecEngineWaitResponseTimer();
+                        SaveHostAuthenticationOnSuccess();
+                        // the proxy the host chose; GetPerformanceConnectionCommandLineArgs hands it to the CodecEngine
+                        string proxyIndex = (string)JObject.Parse(json)["proxyIndex"];
+                        new IniFile("RPCSettings.ini").Write("ProxyIndex", string.IsNullOrWhiteSpace(proxyIndex) ? "0" : proxyIndex, objHostDetails.macId);
                         StartCodecEngineViewer(phDetailsJsonObj, json);
+                        break;
+                    case CodecCommands.PASS_LOG_SESSION_ID:
+                        string sessionId = (string)JObject.Parse(json)["sessionId"];
+                        if (!string.IsNullOrEmpty(sessionId))
+                        {
+                            new IniFile("RPCSettings.ini").Write("FTSessionID", sessionId, MachineIDFromPerformanceHost(phDetailsJsonObj.from_machine_id));
+                            SendPipeDataToCodecEngine(RemotePCPerformanceGeneralCommands.SessionId, sessionId, phDetailsJsonObj.from_machine_id, phDetailsJsonObj.from_username);
+                        }
                         break;
                     case CodecCommands.START_CHAT_CLIENT:
                         ParsePerformanceHostStartChatDetails(phDetailsJsonObj, json);
@@ -130,6 +149,7 @@ namespace RPCWebOpener
                         break;
                     case CodecCommands.REQUEST_PERMISSION_NEEDED:
                         CodecEngineResponseWaitTimer?.Stop();
+                        SaveHostAuthenticationOnSuccess();
                         ParsePerformanceHostRequestPermissionNeeded(json);
                         break;
                     case CodecCommands.HOST_NOT_READY:
@@ -299,11 +319,20 @@ namespace RPCWebOpener
         }
 
         /// <summary>
-        /// The chat client takes the host OS code as the web sends it ("1" Windows, "2" Mac, "6" Linux).
+        /// The web's host OS code as the CodecEngine and the chat client number the OS.
         /// </summary>
         private string ConvertHostOSToremoteOS(string hostOS)
         {
-            return hostOS;
+            switch (hostOS)
+            {
+                case "1": return "1";   // Windows
+                case "2": return "2";   // Mac
+                case "5": return "3";   // Linux
+                case "4": return "4";   // iOS
+                case "7": return "5";   // Android
+                case "6": return "6";   // Chrome OS
+                default: return "0";    // unsupported
+            }
         }
 
         #endregion
@@ -524,6 +553,39 @@ namespace RPCWebOpener
             }
             storedCred[3] = remember == "1" ? "true" : "false";
             return storedCred;
+        }
+
+        /// <summary>
+        /// The host took the credentials (startViewer or requestPermissionNeeded): once per
+        /// connection, a remembered key and login are saved for the next launch with RM "1" (the
+        /// host XML and the Performance viewer's settings), else the saved ones go and RM is "0".
+        /// </summary>
+        private void SaveHostAuthenticationOnSuccess()
+        {
+            AuthenticationCredentials credentials = hostAuthenticationCredentials;
+            if (credentials == null || isHostAuthenticationSaved
+                || (string.IsNullOrEmpty(credentials.HostPersonalKeyEntered) && string.IsNullOrEmpty(credentials.HostProfileUsernameEntered) && string.IsNullOrEmpty(credentials.HostProfilePasswordEntered)))
+                return;
+            isHostAuthenticationSaved = true;
+            SessionSettings settings = new SessionSettings { machineID = objHostDetails.macId, authentication = new authentication { remember = credentials.IsHostAuthenticationRemembered } };
+            if (credentials.IsHostAuthenticationRemembered)
+            {
+                settings.authentication.personalKey = PerformanceCodecJson.Instance.AESEncrypted(credentials.HostPersonalKeyEntered);
+                settings.authentication.userName = PerformanceCodecJson.Instance.AESEncrypted(credentials.HostProfileUsernameEntered);
+                settings.authentication.password = PerformanceCodecJson.Instance.AESEncrypted(credentials.HostProfilePasswordEntered);
+                ReadWriteHostDetails.AddToHostDescriptionRMXML(App.HostDescription, "1");
+                if (!string.IsNullOrEmpty(credentials.HostPersonalKeyEntered))
+                    ReadWriteHostDetails.AddToHostDescriptionXML(App.HostDescription, credentials.HostPersonalKeyEntered, null, null);
+                ReadWriteHostDetails.AddToHostDescriptionXML(App.HostDescription, null, credentials.HostProfileUsernameEntered, credentials.HostProfilePasswordEntered);
+            }
+            else
+            {
+                ReadWriteHostDetails.DeleteHostDesc(App.HostDescription, string.Empty);
+                ReadWriteHostDetails.AddToHostDescriptionRMXML(App.HostDescription, "0");
+            }
+            new IniFile("RPCSettings.ini").Write("RMValue", credentials.IsHostAuthenticationRemembered ? "1" : "0", App.HostDescription);
+            PerformanceCodecJson.Instance.UpdateJsonSettingAuthentication(settings);
+            Log.WriteErrorLog("Host authentication saved, remember " + credentials.IsHostAuthenticationRemembered);
         }
 
         private bool IsRMValueExistsinXML(ref bool rememberMeChecked)

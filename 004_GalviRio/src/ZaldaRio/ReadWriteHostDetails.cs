@@ -11,7 +11,7 @@ namespace ZaldaRio
     /// <summary>
     /// The saved host credentials that the viewers share: HostDescriptions.xml (personal key and
     /// host login, AES-encrypted) and HostDescRM.xml (remember-me), both in the product's data
-    /// folder, under RemotePC/&lt;encoded account&gt;/HostDesc rows keyed by Hostname.
+    /// folder, under &lt;product name&gt;/&lt;encoded account&gt;/HostDesc rows keyed by Hostname.
     /// </summary>
     public static class ReadWriteHostDetails
     {
@@ -43,7 +43,7 @@ namespace ZaldaRio
             if (root == null)
             {
                 if (!create) return null;
-                root = doc.CreateElement("RemotePC");
+                root = doc.CreateElement(ProductInfo.Name);
                 doc.AppendChild(root);
             }
             string account = AccountNode;
