@@ -6,8 +6,8 @@ using System.Text;
 namespace ViewerHostKeyPopup
 {
     /// <summary>
-    /// Reads and writes the product's ini files (RPCSettings.ini, Path.INI) in the Windows profile format.
-    /// A name without a folder is taken from the program's folder, as the product's other programs do.
+    /// Reads and writes the product's ini files (RPCSettings.ini, HostDesc.ini, Path.INI) in the Windows profile format.
+    /// Path.INI stands in the program's folder; the others in the data folder that it names, where the suite keeps them.
     /// </summary>
     public class IniFile
     {
@@ -18,7 +18,19 @@ namespace ViewerHostKeyPopup
 
         public IniFile(string INIPath)
         {
-            path = Path.IsPathRooted(INIPath) ? INIPath : Path.Combine(Folder, INIPath);
+            path = Path.IsPathRooted(INIPath) ? INIPath : Path.Combine(string.Equals(INIPath, "Path.INI", StringComparison.OrdinalIgnoreCase) ? Folder : DataFolder, INIPath);
+        }
+
+        /// <summary>
+        /// Path.INI's [Path] path; the program's folder when it names none.
+        /// </summary>
+        public static string DataFolder
+        {
+            get
+            {
+                string dataPath = new IniFile("Path.INI").Read("path", "Path");
+                return string.IsNullOrEmpty(dataPath) ? Folder : dataPath;
+            }
         }
 
         public string Read(string Key, string Section)

@@ -246,28 +246,29 @@ namespace ObriTo
     }
 
     /// <summary>
-    /// The e-mail alerts that the account sends about its computers.
+    /// The e-mail alerts that the account sends about its computers: token, proxy_topic and computer_name,
+    /// as the host-key popup posts them to the same API.
     /// </summary>
     public class EmailAlerts
     {
         private static bool Send(APIEndpoint endpoint, Dictionary<string, string> fields, ref string result)
         {
             IniFile ini = new IniFile("RPCSettings.ini");
-            fields["at"] = ini.Read("AT", "General Settings");
-            fields["username"] = ini.Read("Username", "General Settings");
+            fields["token"] = ini.Read("ViewerAT", "AT");
+            fields["proxy_topic"] = ini.Read(ini.Read("Username", "DesktopIconClick"), "AT");
             string url;
             APIURLS.APIUrlMapping.TryGetValue(Tuple.Create(ProductInfo.ProductType, endpoint), out url);
             result = new ServerCommunicator().Post(url ?? string.Empty, fields);
             return !string.IsNullOrEmpty(result) && result != "NO INTERNET";
         }
 
-        public bool AddComputer(string computerName, ref string result) { return Send(APIEndpoint.AddComputer, new Dictionary<string, string> { { "computer", computerName } }, ref result); }
-        public bool RemoveComputer(string computerName, ref string result) { return Send(APIEndpoint.RemoveComputer, new Dictionary<string, string> { { "computer", computerName } }, ref result); }
-        public bool RenameComputer(string oldName, string newName, ref string result) { return Send(APIEndpoint.RenameComputer, new Dictionary<string, string> { { "computer", oldName }, { "newname", newName } }, ref result); }
-        public bool DisableComputer(string computerName, ref string result) { return Send(APIEndpoint.DisabledComputer, new Dictionary<string, string> { { "computer", computerName } }, ref result); }
-        public bool RestartComputer(string computerName, ref string result) { return Send(APIEndpoint.RestartComputer, new Dictionary<string, string> { { "computer", computerName } }, ref result); }
-        public bool UnistallComputer(string computerName, ref string result) { return Send(APIEndpoint.UninstallComputer, new Dictionary<string, string> { { "computer", computerName } }, ref result); }
-        public bool MoveComputer(string computerName, string group, ref string result) { return Send(APIEndpoint.MoveComputer, new Dictionary<string, string> { { "computer", computerName }, { "group", group } }, ref result); }
+        public bool AddComputer(string computerName, ref string result) { return Send(APIEndpoint.AddComputer, new Dictionary<string, string> { { "computer_name", computerName } }, ref result); }
+        public bool RemoveComputer(string computerName, ref string result) { return Send(APIEndpoint.RemoveComputer, new Dictionary<string, string> { { "computer_name", computerName } }, ref result); }
+        public bool RenameComputer(string oldName, string newName, ref string result) { return Send(APIEndpoint.RenameComputer, new Dictionary<string, string> { { "computer_name", oldName }, { "newname", newName } }, ref result); }
+        public bool DisableComputer(string computerName, ref string result) { return Send(APIEndpoint.DisabledComputer, new Dictionary<string, string> { { "computer_name", computerName } }, ref result); }
+        public bool RestartComputer(string computerName, ref string result) { return Send(APIEndpoint.RestartComputer, new Dictionary<string, string> { { "computer_name", computerName } }, ref result); }
+        public bool UnistallComputer(string computerName, ref string result) { return Send(APIEndpoint.UninstallComputer, new Dictionary<string, string> { { "computer_name", computerName } }, ref result); }
+        public bool MoveComputer(string computerName, string group, ref string result) { return Send(APIEndpoint.MoveComputer, new Dictionary<string, string> { { "computer_name", computerName }, { "group", group } }, ref result); }
     }
 
     /// <summary>
