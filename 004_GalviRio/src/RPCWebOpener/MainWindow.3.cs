@@ -34,6 +34,7 @@ namespace RPCWebOpener
         private string ResourceUid = string.Empty;
         private bool IsConnectToCoreViewerPipe;
         private bool isHostAuthenticationSaved;
+        private WhiteBoardToolBox whiteBoardToolBox;
 
         public MainWindow()
         {
@@ -278,7 +279,7 @@ namespace RPCWebOpener
                         else ShowChatErrorPopup(objHostDetails.hostDesc);
                         break;
                     case PredefinedElements.RPC_HOST_STATE_OP_WHITEBOARD:
-                        if (isLoggedIn) CloseErrorPopupForWhiteBoard();
+                        if (isLoggedIn) { CloseErrorPopupForWhiteBoard(); OpenWhiteBoardToolBox(); }
                         else ShowErrorPopupForWhiteBoard("Unlock the remote computer to access Whiteboard.", false);
                         break;
                     case PredefinedElements.RPC_HOST_STATE_OP_FT:
@@ -737,6 +738,23 @@ namespace RPCWebOpener
         private void ShowWhiteBoardPopup()
         {
             SendWhiteBoardStartMessageToRPCHost();
+        }
+
+        /// <summary>
+        /// The host is logged in: the whiteboard tools open (once), and send to the host.
+        /// </summary>
+        private void OpenWhiteBoardToolBox()
+        {
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                if (whiteBoardToolBox == null)
+                {
+                    whiteBoardToolBox = new WhiteBoardToolBox(objHostDetails.hostDesc, SendWhiteBoardDataMessageToHost);
+                    whiteBoardToolBox.Closed += (s, e) => whiteBoardToolBox = null;
+                    whiteBoardToolBox.Show();
+                }
+                whiteBoardToolBox.Activate();
+            });
         }
 
         private void ProcessScreenShotNotification(List<string> receivedCoreViewerMessageList)
