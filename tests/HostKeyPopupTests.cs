@@ -53,6 +53,21 @@ namespace Tests
         }
 
         [Fact]
+        public void IniFilesAreTakenFromTheDataFolderThatPathIniNames()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string dataFolder = Directory.CreateDirectory(Path.Combine(folder, "data")).FullName;
+            IniFile.Folder = folder;
+            File.WriteAllText(Path.Combine(folder, "Path.INI"), "[Path]\r\npath=" + dataFolder + "\r\n");
+            File.WriteAllText(Path.Combine(dataFolder, "RPCSettings.ini"), "[RegSettings]\r\nUsername=ann\r\n");
+
+            Assert.Equal("ann", new IniFile("RPCSettings.ini").Read("Username", "RegSettings"));
+            new IniFile("RPCSettings.ini").Write("ViewerHostKey", "{k}", "General Settings");
+            Assert.Contains("ViewerHostKey={k}", File.ReadAllText(Path.Combine(dataFolder, "RPCSettings.ini")));
+            Assert.False(File.Exists(Path.Combine(folder, "RPCSettings.ini")));
+        }
+
+        [Fact]
         public void StoredHostKeyDecryptsAndAnUnreadableOneGivesEmpty()
         {
             // "Key4Host" as AesHostKeyEncrypt stores it (AES-256-CBC with its placeholder key and IV, Base64).

@@ -18,7 +18,7 @@ namespace Tests
         [Fact]
         public void LinkFillsTheLaunchArguments()
         {
-            CommadLineArgs args = LaunchLink.ParseLink("RemotePC7653:?status:200,username:dXNlcg==,macId:TUFDMQ==,hostDesc:My%20PC,host_os:1,show_key_prompt:1,viewerAccessToken:tok");
+            CommadLineArgs args = LaunchLink.ParseLink("RemotePC7653:?status:200,username:dXNlcg==,macId:TUFDMQ==,hostDesc:My%20PC,host_os:1,show_key_prompt:1,viewerAccessToken:tok,ruid:UjE=,suid:UzE=");
 
             Assert.Equal("200", args.status);
             Assert.Equal("dXNlcg==", args.username);
@@ -27,6 +27,9 @@ namespace Tests
             Assert.Equal("1", args.host_os);
             Assert.Equal("1", args.show_key_prompt);
             Assert.Equal("tok", args.viewerAccessToken);
+            // a scheduler host's resource and scheduler ids
+            Assert.Equal("UjE=", args.ruid);
+            Assert.Equal("UzE=", args.suid);
         }
 
         [Fact]
