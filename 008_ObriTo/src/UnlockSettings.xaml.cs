@@ -415,7 +415,11 @@ namespace ObriTo
         public int errorsCount { get; set; }
         public List<Error> errors { get; set; }
     }
+}
 
+// The host library's version (019 CalvaBex.Host compares the remote version with it); nothing in the suite uses it.
+namespace CalvaBex.Common
+{
     public class VersionInfo
     {
         public uint major;

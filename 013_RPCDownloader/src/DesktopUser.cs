@@ -15,10 +15,21 @@ namespace RPCDownloader
         /// </summary>
         public static int RunAsDesktopUser(string exeName, string arguments, string workingDirectory)
         {
+            string path = workingDirectory + exeName;
+            return RunInSession(-1, path, "\"" + path + "\" " + arguments, workingDirectory, out _);
+        }
+
+        /// <summary>
+        /// The same in the given session (-1: the console's), with a whole command line when path is
+        /// null; processId is the new process's id, 0 when none started.
+        /// </summary>
+        public static int RunInSession(int session, string path, string commandLine, string workingDirectory, out int processId)
+        {
+            processId = 0;
             IntPtr userToken = IntPtr.Zero, primaryToken = IntPtr.Zero, environment = IntPtr.Zero;
             try
             {
-                uint sessionId = WTSGetActiveConsoleSessionId();
+                uint sessionId = session < 0 ? WTSGetActiveConsoleSessionId() : (uint)session;
                 if (sessionId == 0xFFFFFFFF || !WTSQueryUserToken(sessionId, out userToken))
                 {
                     Log.WriteErrorLog("RunAsDesktopUser: no user token for session [" + sessionId + "] error [" + Marshal.GetLastWin32Error() + "]");
@@ -28,18 +39,18 @@ namespace RPCDownloader
                     return 0;
                 CreateEnvironmentBlock(out environment, primaryToken, false);
 
-                string path = workingDirectory + exeName;
                 STARTUPINFO si = new STARTUPINFO();
                 si.cb = Marshal.SizeOf(si);
                 si.lpDesktop = @"winsta0\default";
                 PROCESS_INFORMATION pi;
-                bool created = CreateProcessAsUser(primaryToken, path, "\"" + path + "\" " + arguments, IntPtr.Zero, IntPtr.Zero, false,
+                bool created = CreateProcessAsUser(primaryToken, path, commandLine, IntPtr.Zero, IntPtr.Zero, false,
                     CREATE_UNICODE_ENVIRONMENT | NORMAL_PRIORITY_CLASS, environment, workingDirectory, ref si, out pi);
                 if (!created)
                 {
                     Log.WriteErrorLog("RunAsDesktopUser: CreateProcessAsUser [" + path + "] error [" + Marshal.GetLastWin32Error() + "]");
                     return 0;
                 }
+                processId = pi.dwProcessId;
                 CloseHandle(pi.hThread);
                 CloseHandle(pi.hProcess);
                 return 1;

@@ -44,6 +44,9 @@ namespace GalviRio
 
         public string EnocdeToBase64String(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text ?? string.Empty));
 
+        /// <summary>A credential for a command line (the host's auto-login utility): Base64 of its UTF-8 bytes.</summary>
+        public string encode(string text) => EnocdeToBase64String(text);
+
         public bool IsLatestRemoteVersion(VersionInfo remoteVersion) => remoteVersion >= LatestRemoteVersion;
 
         static string Encrypt(string text, byte[] key)
