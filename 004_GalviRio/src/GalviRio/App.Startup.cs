@@ -17,6 +17,10 @@ namespace GalviRio
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            // the launcher's PrintScreen and CoreViewer pipe classes (ZaldaRio) work in the viewer's data folder, with its event prefix
+            RPCWebOpener.IniFile.Folder = System.IO.Path.GetDirectoryName(ConfigurationIniFile.RegSettingIniPath);
+            RPCWebOpener.ProductInfo.EVENTPREFIX = PredefinedGlobalEvents.PrefixForGlobalEvents;
+            RPCWebOpener.ProductInfo.ProductType = (RPCWebOpener.ProductTypeEnum)(int)ProductInfo.ProductType;
             string protocolLine = e.Args.FirstOrDefault(a => a.Contains("://"));
             int sendToCounter = e.Args.Select(a => int.TryParse(a, out int n) ? n : -1).FirstOrDefault(n => n >= 0);
             bool hasSendTo = e.Args.Any(a => int.TryParse(a, out _));

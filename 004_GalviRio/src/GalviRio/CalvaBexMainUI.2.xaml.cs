@@ -16,7 +16,6 @@ using System.Text;
 using System.Windows.Controls;
 
 using System.Threading;
-using GalviRio.Launch;
 using System.Threading.Tasks;
 
 

@@ -14,7 +14,6 @@ using System.Windows.Media;
 using System.IO;
 using System.Management;
 using System.Windows.Media.Animation;
-using GalviRio.Launch;
 using System.Windows.Shapes;
 using Path = System.IO.Path;
 using System.Security.Cryptography;

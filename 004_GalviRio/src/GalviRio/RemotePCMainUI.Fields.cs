@@ -1,3 +1,8 @@
+// the launcher's classes (ZaldaRio.csproj) and 003's RelayCommand (ChatAppWpf.csproj), under the viewer's names
+global using Launch = RPCWebOpener;
+global using CoreViewerPipeMessageQue = RPCWebOpener.CoreViewerPipeMessageQue;
+global using PrintScreen = ZaldaRio.PrintScreen;
+global using RelayCommand = ChatAppWpf.RelayCommand;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -188,6 +188,7 @@ namespace RPCWebOpener
                 SetupProductTypeMapping.GetInstance.Initializemappings();
                 ProgramDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\"
                                 + SetupProductTypeMapping.GetInstance.GetFolderFileName(ProductInfo.SetupType) + "\\";
+                ObriTo.App.dataPath = ProgramDataPath; // the data folder of 015's PerformanceV2 (its ObriTo.IniFile)
                 bool isLogFilePermissionGranted = Log.GivePermissionToLogFile();
                 Log.WriteErrorLog("isLogFilePermissionGranted: " + isLogFilePermissionGranted.ToString());
                 if (!isLogFilePermissionGranted)

@@ -20,11 +20,14 @@ namespace RPCWebOpener
         [DllImport("kernel32", CharSet = CharSet.Ansi)]
         static extern int GetPrivateProfileString(string Section, string Key, string Default, StringBuilder RetVal, int Size, string FilePath);
 
+        /// <summary>Set by the viewer, which uses the launcher's PrintScreen with its own data folder.</summary>
+        public static string Folder;
+
         public static string DataFolder
         {
             get
             {
-                return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                return Folder ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                     SetupProductTypeMapping.GetInstance.GetFolderFileName(ProductInfo.SetupType));
             }
         }

@@ -1,3 +1,9 @@
+// 016's viewer models (built in this assembly from ../016_ObriTo/src/GalviRio) and 015's PerformanceV2 (ObriTo), under the launcher's names
+global using PerformanceHostWebsocketJson = GalviRio.PerformanceHostWebsocketJson;
+global using PerformanceHostMsgTo = GalviRio.PerformanceViewerMsgToClass;
+global using PerformanceHostMessageDetails = GalviRio.PerformanceViewerMsgToMessageDetailsClass;
+global using PerformanceHostDeatils = GalviRio.PerformanceHostDetails;
+global using PerformanceV2 = ObriTo.PerformanceV2;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO.Pipes;
@@ -289,59 +295,6 @@ namespace RPCWebOpener
         public string PolicyUniqueId { get; set; }
         public bool EnableFT { get; set; }
         public NamedPipeServerStream NamedPipeServer { get; set; }
-    }
-
-    public class PerformanceHostWebsocketJson
-    {
-        public string msg { get; set; }
-        public string from_machine_id { get; set; }
-        public string from_username { get; set; }
-    }
-
-    public class PerformanceHostMsgTo
-    {
-        public string message_type { get; set; }
-        public PerformanceHostMessageDetails message_details { get; set; }
-        public string to_machine_id { get; set; }
-        public string to_username { get; set; }
-    }
-
-    public class PerformanceHostMessageDetails
-    {
-        public string msg { get; set; } = string.Empty;
-        public string viewer_username { get; set; } = string.Empty;
-        public string viewer_topicid { get; set; } = string.Empty;
-    }
-
-    /// <summary>
-    /// The Performance host's connection reply.
-    /// </summary>
-    public class PerformanceHostDeatils
-    {
-        public string serverUrl { get; set; }
-        public string serverLatency { get; set; }
-        public bool enableUDP { get; set; }
-        public int udpSwitchingDelay { get; set; }
-        public bool enableFT { get; set; }
-        public bool enableBHS { get; set; }
-        public bool enableChat { get; set; }
-        public bool enableClipboard { get; set; }
-        public bool enableBlockInput { get; set; }
-        public bool enableTakeScreenshot { get; set; }
-        public bool enableWhiteboard { get; set; }
-        public bool enableRecording { get; set; }
-        public bool enableRestart { get; set; }
-        public bool enableRemoteSound { get; set; }
-        public bool lockOnSessionEnd { get; set; }
-        public string deploymentId { get; set; }
-        public string policyUniqueId { get; set; }
-        public string sessionKey { get; set; }
-        public long connectionId { get; set; }
-        public string hostPublicIp { get; set; }
-        public string hostVersion { get; set; }
-        public bool useSSL { get; set; } = true;
-        public string from_machine_id { get; set; }
-        public string from_username { get; set; }
     }
 
     public class ResourceSchedulerGroup

@@ -1,3 +1,5 @@
+// 011's WindowIconHelper, for the suite's windows
+global using WindowIconHelper = ViewerHostKeyPopup.WindowIconHelper;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -184,35 +186,6 @@ namespace ObriTo
 
 namespace ObriTo.Common
 {
-    /// <summary>
-    /// Takes the icon off a window's title bar; hooked to SourceInitialized.
-    /// </summary>
-    public static class WindowIconHelper
-    {
-        const int GWL_EXSTYLE = -20;
-        const int WS_EX_DLGMODALFRAME = 0x0001;
-        const uint SWP_NOSIZE = 0x0001, SWP_NOMOVE = 0x0002, SWP_NOZORDER = 0x0004, SWP_FRAMECHANGED = 0x0020;
-        const uint WM_SETICON = 0x0080;
-
-        [DllImport("user32.dll")]
-        static extern int GetWindowLong(IntPtr hwnd, int index);
-        [DllImport("user32.dll")]
-        static extern int SetWindowLong(IntPtr hwnd, int index, int newStyle);
-        [DllImport("user32.dll")]
-        static extern bool SetWindowPos(IntPtr hwnd, IntPtr hwndInsertAfter, int x, int y, int width, int height, uint flags);
-        [DllImport("user32.dll")]
-        static extern IntPtr SendMessage(IntPtr hwnd, uint msg, IntPtr wParam, IntPtr lParam);
-
-        public static void RemoveIcon(object sender, EventArgs e)
-        {
-            IntPtr hwnd = new WindowInteropHelper((Window)sender).Handle;
-            SetWindowLong(hwnd, GWL_EXSTYLE, GetWindowLong(hwnd, GWL_EXSTYLE) | WS_EX_DLGMODALFRAME);
-            SendMessage(hwnd, WM_SETICON, new IntPtr(1), IntPtr.Zero);
-            SendMessage(hwnd, WM_SETICON, IntPtr.Zero, IntPtr.Zero);
-            SetWindowPos(hwnd, IntPtr.Zero, 0, 0, 0, 0, SWP_NOMOVE | SWP_NOSIZE | SWP_NOZORDER | SWP_FRAMECHANGED);
-        }
-    }
-
     /// <summary>
     /// Starts a viewer program of the install folder in the signed-in user's session.
     /// </summary>
