@@ -1,3 +1,6 @@
+// the pipe command numbers of the launcher's first-commit enums (ZaldaRio.csproj)
+global using RemotePCPerformanceCommand = RPCWebOpener.RemotePCPerformanceCommand;
+global using RemotePCPerformanceGeneralCommands = RPCWebOpener.RemotePCPerformanceGeneralCommands;
 namespace GalviRio
 {
     // Host OS numbers of the host list (host_os): 1 Windows, 2 Mac, 4 iOS, 5 Linux, 6 Chrome, 7 Android.
@@ -47,12 +50,6 @@ namespace GalviRio
 
 namespace GalviRio
 {
-    /// <summary>Commands to the performance viewer over its pipe ("number|data").</summary>
-    public enum RemotePCPerformanceCommand { ConnectToHost = 1, CancelConnection = 2, ConnectToFTU = 3 }
-
-    /// <summary>Commands to a codec engine over its pipe ("number|data").</summary>
-    public enum RemotePCPerformanceGeneralCommands { SessionId = 1, UserWebSettingChange = 2 }
-
     /// <summary>What a performance session falls back to in the classic viewer.</summary>
     public enum RemotePCPerfSwitchCmd { LaunchClassicCoreViewer, LaunchClassicFT }
 
