@@ -60,7 +60,9 @@ namespace Tests
         public void EveryLinkThatAModeReadsIsMappedForBothProducts()
         {
             var links = new[] { WebUrlEnum.EVc64, WebUrlEnum.EVc32, WebUrlEnum.PVc64, WebUrlEnum.Vc2008x64, WebUrlEnum.PV64, WebUrlEnum.PView,
-                WebUrlEnum.SA64, WebUrlEnum.SA32, WebUrlEnum.IA64, WebUrlEnum.IA32, WebUrlEnum.ffmpeg };
+                WebUrlEnum.SA64, WebUrlEnum.SA32, WebUrlEnum.IA64, WebUrlEnum.IA32, WebUrlEnum.ffmpeg, WebUrlEnum.SpirePdf, WebUrlEnum.RemotePCViewerzip,
+                WebUrlEnum.BriveDor360, WebUrlEnum.update_host_info, WebUrlEnum.winnew, WebUrlEnum.Helpdeskwinnew, WebUrlEnum.RemotePC, WebUrlEnum.RemotePCHost,
+                WebUrlEnum.RemotePCViewer, WebUrlEnum.HelpDeskViewer };
             foreach (ProductTypeEnum product in new[] { ProductTypeEnum.RemotePC, ProductTypeEnum.RemoteDesktop })
             {
                 ProductInfo.ProductType = product;
@@ -96,6 +98,8 @@ namespace Tests
 
             Assert.Empty(CommandLine.ParseFlags(new string[0], out product));
             Assert.Equal("", product);
+            Assert.Null(CommandLine.ParseFlags(new[] { "/ServiceMonitr" }, out product));
+            Assert.Empty(CommandLine.ParseFlags(new[] { "HelpDesk" }, out product));
             Assert.Equal(CommandLine.FlagNames, CommandLine.FlagNames.Select(f => CommandLine.ParseFlags(new[] { f.StartsWith("b") ? f.Substring(1) : f }, out _).Single()));
         }
 

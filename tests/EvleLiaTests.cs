@@ -8,6 +8,9 @@ using System.Threading;
 using EvleLia;
 using Newtonsoft.Json;
 using Xunit;
+using IniFile = RPCDownloader.IniFile;
+using JsonParseModel = GalviRio.JsonParseModel;
+using JsonResultModel = GalviRio.JsonResultModel;
 
 namespace Tests
 {

@@ -81,8 +81,8 @@ namespace Tests
             });
 
             string folder = Path.Combine(Path.GetTempPath(), "lordefen-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(folder, "Tools"));
-            File.WriteAllText(Path.Combine(folder, "Tools", "Chat.exe"), "old");
+            Directory.CreateDirectory(Path.Combine(folder, "RemotePCPerformance", "RpcApp", "Tools"));
+            File.WriteAllText(Path.Combine(folder, "RemotePCPerformance", "RpcApp", "Tools", "Chat.exe"), "old");
             try
             {
                 ProductInfo.ProductType = ProductTypeEnum.RemotePC;
@@ -91,8 +91,10 @@ namespace Tests
                 SetupProductTypeMapping.APIUrlMapping[Tuple.Create(ProductTypeEnum.RemotePC, WebUrlEnum.DownloadRpcApp86)] = "http://127.0.0.1:" + port + "/missing.zip";
 
                 Assert.True(Program.Run(Program.ARG_RPCAPP, true, folder));
-                Assert.Equal("new HardwareMonitorUtility.exe", File.ReadAllText(Path.Combine(folder, "HardwareMonitorUtility.exe")));
-                Assert.Equal("new Tools/Chat.exe", File.ReadAllText(Path.Combine(folder, "Tools", "Chat.exe")));
+                // where the viewer's GetPerformanceRpcAppDir looks: <app>RemotePCPerformance\RpcApp
+                string rpcApp = Path.Combine(folder, "RemotePCPerformance", "RpcApp");
+                Assert.Equal("new HardwareMonitorUtility.exe", File.ReadAllText(Path.Combine(rpcApp, "HardwareMonitorUtility.exe")));
+                Assert.Equal("new Tools/Chat.exe", File.ReadAllText(Path.Combine(rpcApp, "Tools", "Chat.exe")));
 
                 Assert.False(Program.Run(Program.ARG_RPCAPP, false, folder));
             }

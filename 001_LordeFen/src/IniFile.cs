@@ -4,16 +4,25 @@ using System.IO;
 namespace LordeFen
 {
     /// <summary>
-    /// Reads "key=value" lines under "[section]" headers of an ini file. A relative name such as
-    /// "RPCSettings.ini" is taken from the folder of this program.
+    /// Reads "key=value" lines under "[section]" headers of an ini file. "Path.INI" is taken from
+    /// the folder of this program; any other relative name such as "RPCSettings.ini" from
+    /// DataFolder.
     /// </summary>
     public class IniFile
     {
         private readonly string Path;
 
+        /// <summary>
+        /// The data folder, by the viewer service's rule: %ProgramData%\&lt;name of this program's
+        /// folder&gt;, the folder that Path.INI names on an install.
+        /// </summary>
+        public static string DataFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+            System.IO.Path.GetFileName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/')));
+
         public IniFile(string IniPath)
         {
-            Path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, IniPath);
+            string folder = string.Equals(IniPath, "Path.INI", StringComparison.OrdinalIgnoreCase) ? AppDomain.CurrentDomain.BaseDirectory : DataFolder;
+            Path = System.IO.Path.Combine(folder, IniPath);
         }
 
         /// <summary>

@@ -10,13 +10,15 @@ namespace LordeFen
     /// <summary>
     /// Background downloader. The downloader starts it in the user's session with one argument:
     /// "rpcapp" fetches the RpcApp bundle for this machine's bitness, "zip" fetches the codec DLL
-    /// zip and then sets the codec completion events. Each bundle is unpacked into this program's
-    /// folder, where the downloader checks for its files; then the program exits.
+    /// zip and then sets the codec completion events. The RpcApp bundle is unpacked into
+    /// RemotePCPerformance\RpcApp under this program's folder, where the viewer and the downloader
+    /// look for it, the DLL zip into the folder itself; then the program exits.
     /// </summary>
     public static class Program
     {
         public const string ARG_RPCAPP = "rpcapp";
         public const string ARG_ZIP = "zip";
+        public static readonly string RPCAPP_FOLDER = Path.Combine("RemotePCPerformance", "RpcApp");
 
         private static int Main(string[] args)
         {
@@ -56,10 +58,10 @@ namespace LordeFen
         }
 
         /// <summary>
-        /// Downloads and unpacks the job's bundle into folder; after the DLL zip, sets the three
+        /// Downloads and unpacks the job's bundle under appFolder; after the DLL zip, sets the three
         /// codec completion events. Returns false when nothing could be fetched or unpacked.
         /// </summary>
-        public static bool Run(string job, bool is64BitOperatingSystem, string folder)
+        public static bool Run(string job, bool is64BitOperatingSystem, string appFolder)
         {
             string url = GetDownloadUrl(job, is64BitOperatingSystem);
             if (string.IsNullOrEmpty(url))
@@ -67,7 +69,7 @@ namespace LordeFen
                 Log.WriteErrorLog("No download link for [" + job + "] and ProductType " + ProductInfo.ProductType);
                 return false;
             }
-            if (!DownloadAndUnpack(url, folder))
+            if (!DownloadAndUnpack(url, job == ARG_RPCAPP ? Path.Combine(appFolder, RPCAPP_FOLDER) : appFolder))
                 return false;
             if (job == ARG_ZIP)
             {

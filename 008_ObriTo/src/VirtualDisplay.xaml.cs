@@ -81,7 +81,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
     {
         try
         {
-            IniFile JALVERASettings = new IniFile("JALVERASettings.ini");
+            IniFile JALVERASettings = new IniFile("RPCSettings.ini");
             // The stored state has four cases: "1" means installed, "2" means installing, "3"
             // means uninstalling, and any other value, including a missing key, is treated as not
             // installed.
@@ -230,7 +230,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
         {
             RPCSuiteLog.WriteLogFile("ModifyVirtualDriver_Click");
             ModifyVirtualDriver.IsEnabled = false;
-            IniFile JALVERASettings = new IniFile("JALVERASettings.ini");
+            IniFile JALVERASettings = new IniFile("RPCSettings.ini");
             // The action is chosen by comparing the button text with the localized install label,
             // so the Content set in UpdateAddDisplayDriver decides between install and uninstall.
             if (ModifyVirtualDriver.Content.ToString() == ObriTo.Properties.strings.VM_Install_Driver)
@@ -264,7 +264,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
 
     private void AddDisplayDriver_Click(object sender, System.Windows.RoutedEventArgs e)
     {
-        IniFile JALVERASettings = new IniFile("JALVERASettings.ini");
+        IniFile JALVERASettings = new IniFile("RPCSettings.ini");
         // The flag is written before the try and cleared after the catch, so it is reset even when
         // adding fails. The 500 ms sleep keeps it raised briefly after the change and blocks the
         // UI thread for that time.
@@ -397,7 +397,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
 
     private void RemoveDisplayDriver_Click(object sender, System.Windows.RoutedEventArgs e)
     {
-        IniFile JALVERASettings = new IniFile("JALVERASettings.ini");
+        IniFile JALVERASettings = new IniFile("RPCSettings.ini");
         // The same raise, sleep and clear bracket as in AddDisplayDriver_Click.
         JALVERASettings.Write("IgnoreResoltionChange", "1", "Virtual Monitor");
         try
@@ -565,7 +565,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
 
     private string GetVirtualMonitorList()
     {
-        IniFile JALVERASettings = new IniFile("JALVERASettings.ini");
+        IniFile JALVERASettings = new IniFile("RPCSettings.ini");
         // An empty result means no monitors are stored, and every caller treats it that way.
         return JALVERASettings.Read("Added List", "Virtual Monitor");
     }
@@ -573,14 +573,14 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
     private void WriteVirtualMonitorList(string displayMonitorList)
     {
         RPCSuiteLog.WriteLogFile("WriteVirtualMonitorList : " + displayMonitorList);
-        IniFile JALVERASettings = new IniFile("JALVERASettings.ini");
+        IniFile JALVERASettings = new IniFile("RPCSettings.ini");
         JALVERASettings.Write("Added List", displayMonitorList, "Virtual Monitor");
     }
 
     private void WriteVirtualMonitorIndexList(string indexList)
     {
         RPCSuiteLog.WriteLogFile("WriteVirtualMonitorIndexList : " + indexList);
-        IniFile JALVERASettings = new IniFile("JALVERASettings.ini");
+        IniFile JALVERASettings = new IniFile("RPCSettings.ini");
         JALVERASettings.Write("Monitor List", indexList, "Virtual Monitor");
     }
 
@@ -641,7 +641,7 @@ public partial class VirtualDisplay : Window, INotifyPropertyChanged
         RPCSuiteLog.WriteLogFile("CreateVirtualMonitorDriver json : " + virtualMonitorJson);
 
         bool isLaunched = LaunchVMDriverExe(virtualMonitorJson);
-        IniFile JALVERASettings = new IniFile("JALVERASettings.ini");
+        IniFile JALVERASettings = new IniFile("RPCSettings.ini");
         // The device name is read back from the settings file after the helper returns, even when
         // it failed, but it is used only on success.
         deviceName = JALVERASettings.Read("CurrentDeviceName", "Virtual Monitor");

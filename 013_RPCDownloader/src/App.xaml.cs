@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.ServiceProcess;
 using System.Windows;
@@ -23,9 +24,17 @@ namespace RPCDownloader
             // The same program ships as RPCDownloader and as RDDownloader.
             ProductInfo.ProductType = Process.GetCurrentProcess().ProcessName.StartsWith("RD", StringComparison.OrdinalIgnoreCase) ? ProductTypeEnum.RemoteDesktop : ProductTypeEnum.RemotePC;
             SetupProductTypeMapping.GetInstance.Initializemappings();
-            foreach (string flag in CommandLine.ParseFlags(e.Args, out strProductname))
-                typeof(App).GetField(flag).SetValue(null, true);
+            List<string> flags = CommandLine.ParseFlags(e.Args, out strProductname);
             Log.WriteErrorLog("Downloader started with [" + string.Join(" ", e.Args) + "]");
+            // A mistyped argument stops here rather than falling into the default auto-update.
+            if (flags == null)
+            {
+                Log.WriteErrorLog("No argument matched, closing downloader");
+                Shutdown();
+                return;
+            }
+            foreach (string flag in flags)
+                typeof(App).GetField(flag).SetValue(null, true);
 
             // MainWindow skips every mode for bAutoServiceStop; the stop itself is done here.
             if (bAutoServiceStop)

@@ -6,17 +6,27 @@ using System.Linq;
 namespace RPCDownloader
 {
     /// <summary>
-    /// Reads and writes "key=value" lines under "[section]" headers of an ini file. A relative
-    /// name such as "RPCSettings.ini" is taken from the folder of this program.
+    /// Reads and writes "key=value" lines under "[section]" headers of an ini file. "Path.INI" is
+    /// taken from the folder of this program; any other relative name such as "RPCSettings.ini"
+    /// from DataFolder.
     /// </summary>
     public class IniFile
     {
         private readonly string Path;
         private static readonly object _lockIniFile = new object();
 
+        /// <summary>
+        /// The data folder: the one that Path.INI's [Path] path names, unless the program's start
+        /// sets another; this program's folder when neither names one.
+        /// </summary>
+        public static string DataFolder;
+
         public IniFile(string IniPath)
         {
-            Path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, IniPath);
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            if (!string.Equals(IniPath, "Path.INI", StringComparison.OrdinalIgnoreCase))
+                folder = DataFolder ?? (DataFolder = new IniFile("Path.INI").Read("path", "Path"));
+            Path = System.IO.Path.Combine(string.IsNullOrEmpty(folder) ? AppDomain.CurrentDomain.BaseDirectory : folder, IniPath);
         }
 
         /// <summary>

@@ -143,14 +143,15 @@ namespace RPCDownloader
         }
 
         /// <summary>
-        /// Fetches the viewer service zip into the CodecViewer folder and installs ViewerService
-        /// from it; the caller has already removed the old service.
+        /// Fetches the viewer service zip into the program folder and installs ViewerService from
+        /// it (007's ViewerService.exe), so that the service's data folder is the viewer's; the
+        /// caller has already removed the old service.
         /// </summary>
         private void CallCodecViewerDownload()
         {
             RunInBackground("CallCodecViewerDownload", () =>
             {
-                string folder = AppFolder + "CodecViewer\\";
+                string folder = AppFolder;
                 if (DownloadHelper.DownloadAndExtract(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.RemotePCViewerzip), folder, HTTPTIMEOUT, ReportProgress))
                 {
                     DownloadHelper.RunAndWait("sc.exe", "create ViewerService binPath= \"" + folder + "ViewerService.exe\" start= auto");
@@ -160,7 +161,7 @@ namespace RPCDownloader
         }
 
         /// <summary>
-        /// Removes the viewer service and the files that CallCodecViewerDownload unpacked.
+        /// Removes the viewer service and its program.
         /// </summary>
         private void UninstallCodecViewer()
         {
@@ -171,8 +172,8 @@ namespace RPCDownloader
                 DownloadHelper.RunAndWait("sc.exe", "stop " + service);
                 DownloadHelper.RunAndWait("sc.exe", "delete " + service);
             }
-            if (Directory.Exists(AppFolder + "CodecViewer"))
-                Directory.Delete(AppFolder + "CodecViewer", true);
+            if (File.Exists(AppFolder + "ViewerService.exe"))
+                File.Delete(AppFolder + "ViewerService.exe");
         }
 
         /// <summary>
@@ -285,7 +286,8 @@ namespace RPCDownloader
                     return false;
                 }
                 string postData = "token=" + HttpUtility.UrlEncode(host_at) + "&proxy_topic=" + HttpUtility.UrlEncode(viewer_at)
-                    + "&machine_id=" + HttpUtility.UrlEncode(machine_id) + "&flag7=" + HttpUtility.UrlEncode(strFlag7);
+                    + "&machine_id=" + HttpUtility.UrlEncode(machine_id) + "&flag7=" + HttpUtility.UrlEncode(strFlag7)
+                    + "&productCode=" + (ProductInfo.ProductType == ProductTypeEnum.RemoteDesktop ? "rdp" : "rpc");
                 using (WebClient client = new WebClient())
                 {
                     client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
@@ -303,11 +305,14 @@ namespace RPCDownloader
         }
 
         /// <summary>
-        /// Checks that the RpcApp ("RpcApp") or codec ("zip") files stand in the program folder.
+        /// Checks that the RpcApp files stand in RemotePCPerformance\RpcApp, where LordeFen unpacks
+        /// them and the viewer looks, or the codec ("zip") files in the program folder.
         /// </summary>
         private bool CheckRPCAPPFolderDownloadStatus(string component)
         {
-            return DownloadHelper.IsFolderComplete(AppFolder, component == "RpcApp" ? RpcAppFolderStructure : ZipFolderStructure);
+            if (component == "RpcApp")
+                return DownloadHelper.IsFolderComplete(Path.Combine(AppFolder, "RemotePCPerformance", "RpcApp"), RpcAppFolderStructure);
+            return DownloadHelper.IsFolderComplete(AppFolder, ZipFolderStructure);
         }
 
         private static ServiceController FindService(string name)
@@ -453,31 +458,48 @@ namespace RPCDownloader
 
         /// <summary>
         /// The auto-update check: the first line of the "winnew" file is the latest version. When
-        /// it is newer than the installed UI, the matching setup is downloaded and run quietly.
+        /// it is newer than the UI of the installed edition (the exe its launch mode starts), the
+        /// edition's setup is downloaded and run quietly; nothing is done when that UI is missing.
         /// </summary>
         private void AutoUpdateTriggerCheck()
         {
             RunInBackground("AutoUpdateTriggerCheck", () =>
             {
                 bool helpDesk = App.strProductname == CommandLine.HelpDeskProduct || App.bhdViewerAutoUpdate;
+                SetupProductTypeMapping mapping = SetupProductTypeMapping.GetInstance;
+                WebUrlEnum setupUrl = WebUrlEnum.RemotePC;
+                string[] uis = { AppFolder + mapping.GetExeName(ExeNameEnum.FullUI) + ".exe" };
+                if (helpDesk)
+                {
+                    setupUrl = WebUrlEnum.HelpDeskViewer;
+                    uis = new[] { ProgramFilesx86() + "\\HelpDesk Viewer\\RPCHelpdeskViewer.exe" };
+                }
+                else if (new IniFile("RPCSettings.ini").Read("RPCType", "General Settings") == "host")
+                {
+                    setupUrl = WebUrlEnum.RemotePCHost;
+                    uis = new[] { AppFolder + mapping.GetExeName(ExeNameEnum.HostUI) + ".exe", AppFolder + mapping.GetExeName(ExeNameEnum.RegularHostUI) + ".exe" };
+                }
+                else if (GetProductName() == mapping.GetFolderFileName(SetupTypeEnum.ViewerOnly))
+                {
+                    setupUrl = WebUrlEnum.RemotePCViewer;
+                    uis = new[] { ProgramFilesx86() + "\\" + GetProductName() + "\\" + mapping.GetExeName(ExeNameEnum.ViewerUI) + ".exe" };
+                }
+                string ui = uis.FirstOrDefault(File.Exists);
+                if (ui == null)
+                {
+                    Log.WriteErrorLog("AutoUpdate skipped, no UI of this edition [" + string.Join(", ", uis) + "]");
+                    return;
+                }
                 string versionFile = Path.Combine(Path.GetTempPath(), "winnew.txt");
-                if (!DownloadHelper.DownloadFile(SetupProductTypeMapping.GetInstance.GetWebUrl(helpDesk ? WebUrlEnum.Helpdeskwinnew : WebUrlEnum.winnew), versionFile, HTTPTIMEOUT, null))
+                if (!DownloadHelper.DownloadFile(mapping.GetWebUrl(helpDesk ? WebUrlEnum.Helpdeskwinnew : WebUrlEnum.winnew), versionFile, HTTPTIMEOUT, null))
                     return;
                 Version latest, installed;
                 Version.TryParse(File.ReadAllLines(versionFile).FirstOrDefault()?.Trim(), out latest);
-                string ui = AppFolder + SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.FullUI) + ".exe";
-                Version.TryParse(File.Exists(ui) ? FileVersionInfo.GetVersionInfo(ui).FileVersion : "", out installed);
-                Log.WriteErrorLog("AutoUpdate latest [" + latest + "] installed [" + installed + "]");
+                Version.TryParse(FileVersionInfo.GetVersionInfo(ui).FileVersion, out installed);
+                Log.WriteErrorLog("AutoUpdate latest [" + latest + "] installed [" + installed + "] of [" + ui + "]");
                 if (latest == null || (installed != null && latest <= installed))
                     return;
 
-                WebUrlEnum setupUrl = WebUrlEnum.RemotePC;
-                if (helpDesk)
-                    setupUrl = WebUrlEnum.HelpDeskViewer;
-                else if (new IniFile("RPCSettings.ini").Read("RPCType", "General Settings") == "host")
-                    setupUrl = WebUrlEnum.RemotePCHost;
-                else if (GetProductName() == SetupProductTypeMapping.GetInstance.GetFolderFileName(SetupTypeEnum.ViewerOnly))
-                    setupUrl = WebUrlEnum.RemotePCViewer;
                 string setup = Path.Combine(Path.GetTempPath(), setupUrl + "Setup.exe");
                 if (DownloadHelper.DownloadFile(SetupProductTypeMapping.GetInstance.GetWebUrl(setupUrl), setup, HTTPTIMEOUT, ReportProgress))
                     Process.Start(new ProcessStartInfo(setup, "/quiet"));

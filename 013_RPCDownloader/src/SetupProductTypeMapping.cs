@@ -73,6 +73,15 @@ namespace RPCDownloader
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, WebUrlEnum.IA32), "https://download.vendor-two.example/downloads/rd/Viewer/Viewer32.zip"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, WebUrlEnum.ffmpeg), "https://download.vendor-two.example/downloads/rd/ffmpeg/ffmpeg.exe"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, WebUrlEnum.update_host_info), "https://web1.connecthub.example/rpcnew/api/v1/update_host_info"},
+                {Tuple.Create(ProductTypeEnum.RemoteDesktop, WebUrlEnum.SpirePdf), "https://download.vendor-two.example/downloads/rd/pdfdll/SpirePdf.zip"},
+                {Tuple.Create(ProductTypeEnum.RemoteDesktop, WebUrlEnum.RemotePCViewerzip), "https://download.vendor-two.example/downloads/rd/CodecViewer/RemoteDesktopViewer.zip"},
+                {Tuple.Create(ProductTypeEnum.RemoteDesktop, WebUrlEnum.BriveDor360), "https://download.vendor-two.example/downloads/BriveDor360/BriveDor360Setup.exe"},
+                {Tuple.Create(ProductTypeEnum.RemoteDesktop, WebUrlEnum.winnew), "https://download.vendor-two.example/downloads/rd/winnew.txt"},
+                {Tuple.Create(ProductTypeEnum.RemoteDesktop, WebUrlEnum.Helpdeskwinnew), "https://download.vendor-two.example/downloads/rdhd/winnew.txt"},
+                {Tuple.Create(ProductTypeEnum.RemoteDesktop, WebUrlEnum.RemotePC), "https://download.vendor-two.example/downloads/rd/RemoteDesktop.exe"},
+                {Tuple.Create(ProductTypeEnum.RemoteDesktop, WebUrlEnum.RemotePCHost), "https://download.vendor-two.example/downloads/rd/RemoteDesktopHost.exe"},
+                {Tuple.Create(ProductTypeEnum.RemoteDesktop, WebUrlEnum.RemotePCViewer), "https://download.vendor-two.example/downloads/rd/RemoteDesktopViewer.exe"},
+                {Tuple.Create(ProductTypeEnum.RemoteDesktop, WebUrlEnum.HelpDeskViewer), "https://download.vendor-two.example/downloads/rdhd/HelpDeskViewer.exe"},
             };
 
             ExeNameMapping = new Dictionary<Tuple<ProductTypeEnum, ExeNameEnum>, string>()

@@ -26,6 +26,8 @@ namespace RPCDownloader
             var mutex = new System.Threading.Mutex(true, "Global\\RPCPrinterDownloaderMutex2018", out createdNew);
             if (createdNew)
             {
+                // As in the downloader, an exe named RD… works as RemoteDesktop.
+                ProductInfo.ProductType = Process.GetCurrentProcess().ProcessName.StartsWith("RD", StringComparison.OrdinalIgnoreCase) ? ProductTypeEnum.RemoteDesktop : ProductTypeEnum.RemotePC;
                 ini = new IniFile("Path.INI");
                 App.dataPath = ini.Read("path", "Path");
                 ini = new IniFile("RPCSettings.ini");

@@ -5,6 +5,7 @@ using System.Management;
 using System.ServiceProcess;
 using System.Threading;
 using System.Windows;
+using RPCPrinterUninstall = PreUninstall.RPCPrinterUninstall;
 
 namespace RPCDownloader
 {
@@ -106,27 +107,12 @@ namespace RPCDownloader
         }
 
         /// <summary>
-        /// Deletes the product's printer through WMI, if it is still there after its MSI removal.
+        /// Deletes the product's printer, if it is still there after its MSI removal, as the
+        /// uninstall helper does.
         /// </summary>
         public static void UninstallPdfScribePrinter()
         {
-            string printerName = SetupProductTypeMapping.GetInstance.GetPrinterName(PrinterNameEnum.RPC);
-            try
-            {
-                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Printer"))
-                {
-                    foreach (ManagementObject printer in searcher.Get().Cast<ManagementObject>()
-                        .Where(p => string.Equals(p["Name"] as string, printerName, StringComparison.OrdinalIgnoreCase)))
-                    {
-                        printer.Delete();
-                        Log.WriteErrorLog("Printer [" + printerName + "] deleted");
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                Log.WriteErrorLog("E @ UninstallPdfScribePrinter [" + ex.ToString() + "]");
-            }
+            RPCPrinterUninstall.DeletePrinter(SetupProductTypeMapping.GetInstance.GetPrinterName(PrinterNameEnum.RPC));
         }
     }
 }

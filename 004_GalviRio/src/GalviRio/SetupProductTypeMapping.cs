@@ -243,7 +243,7 @@ namespace GalviRio
         public Dictionary<Tuple<ProductTypeEnum, FolderFileNameEnum>, string> FolderFileNameMapping = new Dictionary<Tuple<ProductTypeEnum, FolderFileNameEnum>, string>()
             {   {Tuple.Create(ProductTypeEnum.CalvaBex, FolderFileNameEnum.PerformanceErrorReportZipFile), "calvabex-performance-viewer-log.zip"},
                 {Tuple.Create(ProductTypeEnum.CalvaBex, FolderFileNameEnum.PrinterFolder), "CalvaBexPrinter"},
-                {Tuple.Create(ProductTypeEnum.CalvaBex, FolderFileNameEnum.PerformanceFolder), "CalvaBexPerformance"},
+                {Tuple.Create(ProductTypeEnum.CalvaBex, FolderFileNameEnum.PerformanceFolder), "RemotePCPerformance"},
                 {Tuple.Create(ProductTypeEnum.CalvaBex, FolderFileNameEnum.PerformanceRpcAppFolder), "RpcApp"},
                 {Tuple.Create(ProductTypeEnum.CalvaBex, FolderFileNameEnum.PerformanceDisplayFolder), "CalvaBex Performance"},
                 {Tuple.Create(ProductTypeEnum.CalvaBex, FolderFileNameEnum.PerformanceDNDLogFolder), "CalvaBex Performance"},
@@ -253,7 +253,7 @@ namespace GalviRio
 
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, FolderFileNameEnum.PerformanceErrorReportZipFile), "remotedesktop-performance-viewer-log.zip"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, FolderFileNameEnum.PrinterFolder), "RemoteDesktopPrinter"},
-                {Tuple.Create(ProductTypeEnum.RemoteDesktop, FolderFileNameEnum.PerformanceFolder), "CalvaBexPerformance"},
+                {Tuple.Create(ProductTypeEnum.RemoteDesktop, FolderFileNameEnum.PerformanceFolder), "RemotePCPerformance"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, FolderFileNameEnum.PerformanceRpcAppFolder), "RpcApp"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, FolderFileNameEnum.PerformanceDisplayFolder), "Performance"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, FolderFileNameEnum.PerformanceDNDLogFolder), "RemoteDesktop Performance Logs"},

@@ -1,3 +1,5 @@
+extern alias Downloader;
+extern alias Viewer;
 using System;
 using System.IO;
 using System.IO.Pipes;
@@ -8,6 +10,9 @@ using System.Text;
 using System.Threading;
 using GalviRio;
 using Newtonsoft.Json;
+using IniFile = Downloader::RPCDownloader.IniFile;
+using JsonParseModel = Viewer::GalviRio.JsonParseModel;
+using JsonResultModel = Viewer::GalviRio.JsonResultModel;
 
 namespace EvleLia
 {
@@ -37,6 +42,9 @@ namespace EvleLia
         protected override void OnStart(string[] args)
         {
             Log.WriteLogFile("***** Viewer Service Started *****");
+            // RPCSettings.ini is read from the log's folder: %ProgramData%\<name of the service's folder>.
+            string folderName = Path.GetFileName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/'));
+            IniFile.DataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), folderName);
             IniFile ini = new IniFile(PredefinedElements.RPC_INI_FILE_NAME);
             if (ini.Read("RPCType", PredefinedElements.RPC_INI_SEC_GEN) == "host")
             {
@@ -44,7 +52,6 @@ namespace EvleLia
             }
             string eventPrefix = ini.Read(PredefinedElements.EVENTPREFIX, PredefinedElements.RPC_INI_SEC_GEN);
             // As in the web launcher, the product follows the name of the service's folder.
-            string folderName = Path.GetFileName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\'));
             ProductInfo.ProductType = folderName.StartsWith(PredefinedElements.REMOTEDESKTOP) ? ProductTypeEnum.RemoteDesktop : folderName == PredefinedElements.MIRRORREMOTEACCESSHOST ? ProductTypeEnum.Mirror : ProductTypeEnum.RemotePC;
             Log.WriteLogFile("EventPrefix : " + eventPrefix);
             StartPipeServer(eventPrefix + PIPE_NAME_SUFFIX);
@@ -241,7 +248,9 @@ namespace EvleLia
                 {
                     using (CreateLogsZip createLogsZip = new CreateLogsZip())
                     {
-                        reply.result = createLogsZip.GetBundlePath(model.unique_id, model.log_folder_path, model.date, model.sub_folder_path, model.appdata_folder);
+                        // GetBundlePath names the zip even when it made none (no log files).
+                        string zipPath = createLogsZip.GetBundlePath(model.unique_id, model.log_folder_path, model.date, model.sub_folder_path, model.appdata_folder);
+                        reply.result = File.Exists(zipPath) ? zipPath : string.Empty;
                     }
                 }
                 else
