@@ -57,6 +57,30 @@ namespace Tests
         }
 
         [Fact]
+        public void DownloaderReadsTheFlagsTheViewerWroteInTheFolderThatPathIniNames()
+        {
+            string dataFolder = Path.Combine(Path.GetTempPath(), "RemotePC" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            string pathIni = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Path.INI");
+            string viewerIni = GalviRio.ConfigurationIniFile.RegSettingIniPath;
+            try
+            {
+                File.WriteAllText(pathIni, "[Path]\r\npath=" + dataFolder + "\r\n");
+                IniFile.DataFolder = null;
+                GalviRio.ConfigurationIniFile.RegSettingIniPath = dataFolder + "RPCSettings.ini";
+                GalviRio.ConfigurationIniFile.GetInstance.Write("InSession", "1", "General Settings");
+                Assert.Equal("1", new IniFile("RPCSettings.ini").Read("InSession", "General Settings"));
+                Assert.Equal(dataFolder, IniFile.DataFolder);
+            }
+            finally
+            {
+                File.Delete(pathIni);
+                IniFile.DataFolder = null;
+                GalviRio.ConfigurationIniFile.RegSettingIniPath = viewerIni;
+                Directory.Delete(dataFolder, true);
+            }
+        }
+
+        [Fact]
         public void EveryLinkThatAModeReadsIsMappedForBothProducts()
         {
             var links = new[] { WebUrlEnum.EVc64, WebUrlEnum.EVc32, WebUrlEnum.PVc64, WebUrlEnum.Vc2008x64, WebUrlEnum.PV64, WebUrlEnum.PView,
