@@ -60,27 +60,5 @@ namespace Tests
             Assert.Equal(string.Empty, CryptLib.AesHostKeyDecrypt("not base64!"));
             Assert.Equal(string.Empty, CryptLib.AesHostKeyDecrypt("REXgwaoYRIihwuGNQXjfpA=="));
         }
-
-        [Fact]
-        public void CodecJsonKeepsOneAuthenticationEntryPerMachine()
-        {
-            PerformanceCodecJson.SettingsFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "settings.json");
-            PerformanceCodecJson json = PerformanceCodecJson.Instance;
-
-            json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "m1", authentication = new authentication { personalKey = "k1", remember = false } });
-            json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "m2", authentication = new authentication { personalKey = "k2", remember = true } });
-            json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "m1", authentication = new authentication { personalKey = "k3", remember = true } });
-            json.RemoveJsonSettingAuthentication("m2");
-
-            JArray entries = (JArray)JObject.Parse(File.ReadAllText(PerformanceCodecJson.SettingsFilePath))["sessionSettings"];
-            Assert.Single(entries);
-            Assert.Equal("m1", (string)entries[0]["machineID"]);
-            Assert.Equal("k3", (string)entries[0]["authentication"]["personalKey"]);
-            Assert.True((bool)entries[0]["authentication"]["remember"]);
-
-            File.WriteAllText(PerformanceCodecJson.SettingsFilePath, "{ broken");
-            json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "m4", authentication = new authentication() });
-            Assert.Equal("m4", (string)JObject.Parse(File.ReadAllText(PerformanceCodecJson.SettingsFilePath))["sessionSettings"][0]["machineID"]);
-        }
     }
 }

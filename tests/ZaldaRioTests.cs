@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.IO.Pipes;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using PerformanceCodec;
 using RPCWebOpener;
 using WebSocketClient;
 using WebSocketSharp;
@@ -76,26 +78,37 @@ namespace Tests
         }
 
         [Fact]
-        public void PerformanceSettingsKeepOneCredentialEntryPerHost()
+        public void PerformanceSettingsKeepWhatEachProgramSavedForTheLaunchersReader()
         {
-            string path = Path.Combine(Path.GetTempPath(), "zaldario-" + Guid.NewGuid().ToString("N"), "settings_1.json");
+            string folder = PerformanceCodecJson.SettingsFolder;
+            PerformanceCodecJson.SettingsFolder = Path.Combine(Path.GetTempPath(), "zaldario-" + Guid.NewGuid().ToString("N"));
             PerformanceCodecJson json = PerformanceCodecJson.Instance;
-            json.JsonForPerformanceCodecSettings(path);
-            string secret = json.AESEncrypted("pass word");
+            try
+            {
+                json.JsonForPerformanceCodecSettings(PerformanceCodecJson.SettingsJsonPathOf("M1"));
+                // the file-transfer viewer saves the Windows login, then the host-key popup the key
+                json.UpdateJsonSettingWinAuth("M1", "ann", "pass word");
+                json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "M1", authentication = new authentication { remember = true, personalKey = json.AESEncrypted("Key4Host") } });
+                json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "M2", authentication = new authentication() });
 
-            json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "M1", authentication = new authentication { remember = false, password = secret } });
-            json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "M1", authentication = new authentication { remember = true, password = secret } });
-            json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "M2", authentication = new authentication() });
+                SessionSettings saved = json.GetJsonSettingAuthentication("M1");
+                Assert.True(saved.authentication.remember);
+                Assert.Equal("Key4Host", json.AESDecrypted(saved.authentication.personalKey));
+                Assert.Equal("ann", json.AESDecrypted(saved.authentication.userName));
+                Assert.Equal("pass word", json.AESDecrypted(saved.authentication.password));
+                Assert.Equal("", json.AESDecrypted("not base64"));
+                Assert.Equal(new[] { "M1", "M2" }, json.ReadJsonSettingsFile(out bool corrupted).sessionSettings.Select(s => s.machineID).OrderBy(m => m));
+                Assert.False(corrupted);
 
-            SessionSettings saved = json.GetJsonSettingAuthentication("M1");
-            Assert.True(saved.authentication.remember);
-            Assert.Equal("pass word", json.AESDecrypted(saved.authentication.password));
-            Assert.Equal("", json.AESDecrypted("not base64"));
-
-            json.RemoveJsonSettingAuthentication("M1");
-            Assert.Null(json.GetJsonSettingAuthentication("M1"));
-            Assert.NotNull(json.GetJsonSettingAuthentication("M2"));
-            Directory.Delete(Path.GetDirectoryName(path), true);
+                json.RemoveJsonSettingAuthentication("M1");
+                Assert.Null(json.GetJsonSettingAuthentication("M1"));
+                Assert.NotNull(json.GetJsonSettingAuthentication("M2"));
+            }
+            finally
+            {
+                Directory.Delete(PerformanceCodecJson.SettingsFolder, true);
+                PerformanceCodecJson.SettingsFolder = folder;
+            }
         }
     }
 

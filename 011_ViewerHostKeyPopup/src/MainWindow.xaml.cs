@@ -22,6 +22,7 @@ using System.Reflection;
 using System.Security.Principal;
 using System.Windows.Media;
 using System.Windows.Input;
+using PerformanceCodec;
 
 namespace ViewerHostKeyPopup
 {
@@ -2338,7 +2339,7 @@ namespace ViewerHostKeyPopup
                 {                    
                     ini.Write("RememberKey", "1", "Advanced Settings");
                     AddToHostDescriptionXML(App.HostDesc.ToString(), NewHostKey, "", "");
-                    sessionSetting.authentication.personalKey = NewHostKey;
+                    sessionSetting.authentication.personalKey = PerformanceCodecJson.Instance.AESEncrypted(NewHostKey);
                 }
                 else
                 {

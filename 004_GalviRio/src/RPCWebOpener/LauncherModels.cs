@@ -118,24 +118,6 @@ namespace RPCWebOpener
     }
 
     /// <summary>
-    /// The saved credentials of one host in the Performance viewer's settings file.
-    /// </summary>
-    public class SessionSettings
-    {
-        public string machineID { get; set; }
-        public authentication authentication { get; set; }
-    }
-
-    public class authentication
-    {
-        public bool remember { get; set; }
-        public string personalKey { get; set; }
-        public string personalKeyV2 { get; set; }
-        public string userName { get; set; }
-        public string password { get; set; }
-    }
-
-    /// <summary>
     /// What the user entered (or had saved) for the host's personal key and login.
     /// </summary>
     public class AuthenticationCredentials

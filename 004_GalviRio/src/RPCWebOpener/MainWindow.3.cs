@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
+using PerformanceCodec;
 using System.Text;
 using System.Threading;
 using System.Web.Script.Serialization;

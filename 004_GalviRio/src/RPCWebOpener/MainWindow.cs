@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CalvaBexAppLauncher;  
 using ZaldaRio;
+using PerformanceCodec;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
