@@ -100,7 +100,7 @@ namespace Tests
         [Fact]
         public void HostListingEntriesUnpackInTheViewersLayoutWithTheSameNodeTypes()
         {
-            var entry = new BranoVo.HtoVStruct { nType = BranoVo.HostFolderListing.DRIVE, m_name = "C:", lsize = "0", m_lmd = "", m_FullPath = @"C:\" };
+            var entry = new HtoVStruct { nType = BranoVo.HostFolderListing.DRIVE, m_name = "C:", lsize = "0", m_lmd = "", m_FullPath = @"C:\" };
             IntPtr packed = Marshal.AllocHGlobal(792);
             try
             {

@@ -10,35 +10,6 @@ using Newtonsoft.Json;
 
 namespace ObbeZa
 {
-    /// <summary>The paths of one transfer request; a folder path ends with a backslash.</summary>
-    public class CArchiveList : IEnumerable<string>
-    {
-        private readonly List<string> paths = new List<string>();
-
-        public void add(string path)
-        {
-            paths.Add(path);
-        }
-
-        public int Count
-        {
-            get { return paths.Count; }
-        }
-
-        public IEnumerator<string> GetEnumerator() => paths.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
-    /// <summary>One file or folder of the JSON enumeration both peers exchange before a transfer.</summary>
-    public class EnumeratedItem
-    {
-        public string path { get; set; }
-        public long size { get; set; }
-        public string lmd { get; set; }
-        public bool isfolder { get; set; }
-    }
-
     /// <summary>
     /// The chunk stream of a file, the same in both directions: per chunk the original length,
     /// the zlib length (0 when the chunk goes uncompressed) and the data; on LAN links the data

@@ -33,7 +33,7 @@ namespace ObbeZa
             bool isValueFound = false;
             try
             {
-                IniFile iniFile = new IniFile("JALVERASettings.ini");
+                IniFile iniFile = new IniFile("RPCSettings.ini");
                 string proxyFullNameLatencyList = iniFile.ReadLarge("ProxyFull", "General Settings");
                 string proxyRttList = iniFile.ReadLarge("ProxyRtt", "General Settings");
 
@@ -148,7 +148,7 @@ namespace ObbeZa
         {
             try
             {
-                IniFile iniFile = new IniFile("JALVERASettings.ini");
+                IniFile iniFile = new IniFile("RPCSettings.ini");
                 string hostIPAddress = iniFile.Read("FTHostIPAddress", App.hostMacID);
 
                 if (PingHostLanIP(hostIPAddress))
@@ -223,7 +223,7 @@ namespace ObbeZa
             bool isvalue = false;
             try
             {
-                IniFile iniFile = new IniFile("JALVERASettings.ini");
+                IniFile iniFile = new IniFile("RPCSettings.ini");
                 string viewerPublicIP = iniFile.Read("IP", "General Settings");
 
                 string hostIPAddress = iniFile.Read("hostpublicIP", App.hostMacID);

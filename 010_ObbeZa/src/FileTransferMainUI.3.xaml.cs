@@ -39,7 +39,7 @@ namespace ObbeZa
     {
         private int SetRetryCountForCmd()
         {
-            IniFile iniFile = new IniFile("JALVERASettings.ini");
+            IniFile iniFile = new IniFile("RPCSettings.ini");
             string strTemp = iniFile.Read(App.hostMacID + "RetryCount", "CmdUtility_Settings");
             int iRetryCount;
             if (string.IsNullOrEmpty(strTemp) || !int.TryParse(strTemp, out iRetryCount)) iRetryCount = 0;
@@ -93,7 +93,7 @@ namespace ObbeZa
             const string FMT = "yyyyMMddHHmmss";
             try
             {
-                IniFile iniFile = new IniFile("JALVERASettings.ini");
+                IniFile iniFile = new IniFile("RPCSettings.ini");
                 string iBlockTimeRemaining = iniFile.Read(App.hostMacID + "BlockTime", "CmdUtility_Settings");
                 string strStartTime = iniFile.Read(App.hostMacID + "StartTime", "CmdUtility_Settings");
                 iTimeRemaining = 0;
@@ -328,7 +328,7 @@ namespace ObbeZa
 
         public void EnterAdminCreds(string HostDesc, string error, ref bool exit)
         {
-            IniFile iniFile = new IniFile("JALVERASettings.ini");
+            IniFile iniFile = new IniFile("RPCSettings.ini");
             exit = false;
             bool bFoundWinAccount = false;
             string winUser = string.Empty;

@@ -462,7 +462,7 @@ namespace ObbeZa
                     ssIDResult = System.Text.Encoding.UTF8.GetString(bssIDString, 0, iIDlength);
                     RPCFTLog.WriteLogFile("Receive Session Id: " + ssIDResult);
 
-                    IniFile IniFrnc = new IniFile("JALVERASettings.ini");
+                    IniFile IniFrnc = new IniFile("RPCSettings.ini");
                     IniFrnc.Write("FTSessionID", ssIDResult, App.hostMacID);
                 }
                 else
@@ -640,7 +640,7 @@ namespace ObbeZa
         {
             try
             {
-                IniFile jalveraIni = new IniFile("JALVERASettings.ini");
+                IniFile jalveraIni = new IniFile("RPCSettings.ini");
                 string sViewerName = string.Empty;
                 if (App.strProductname == "Helpdesk")
                     sViewerName = jalveraIni.Read("Assignme", App.hostdesc);
@@ -792,7 +792,7 @@ namespace ObbeZa
             bool retVal = false;
             try
             {
-                IniFile jalveraIni = new IniFile("JALVERASettings.ini");
+                IniFile jalveraIni = new IniFile("RPCSettings.ini");
                 string proxyLatency = jalveraIni.Read("pno", "RegSettings");
                 if (!string.IsNullOrEmpty(proxyLatency))
                 {

@@ -109,38 +109,4 @@ namespace ObbeZa
         public int tansferindex { get; set; }
         public bool DragnDrop { get; set; }
     }
-
-    /// <summary>One entry of the host's JSON folder listing.</summary>
-    public class HostFileDetails
-    {
-        public string m_name { get; set; }
-        public string m_ShortName { get; set; }
-        public string m_FullPath { get; set; }
-        public string m_size { get; set; }
-        public string c_time { get; set; }
-        public bool isDirectory { get; set; }
-        public bool isHidden { get; set; }
-        public string driveType { get; set; }
-        public string driveFormat { get; set; }
-        public long availableFreeSpace { get; set; }
-        public long totalSize { get; set; }
-        public byte[] imageBytes { get; set; }
-    }
-
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-    public struct WIN32_FIND_DATAW
-    {
-        public FileAttributes dwFileAttributes;
-        public System.Runtime.InteropServices.ComTypes.FILETIME ftCreationTime;
-        public System.Runtime.InteropServices.ComTypes.FILETIME ftLastAccessTime;
-        public System.Runtime.InteropServices.ComTypes.FILETIME ftLastWriteTime;
-        public uint nFileSizeHigh;
-        public uint nFileSizeLow;
-        public uint dwReserved0;
-        public uint dwReserved1;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
-        public string cFileName;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 14)]
-        public string cAlternateFileName;
-    }
 }

@@ -4,27 +4,6 @@ using System.Runtime.InteropServices;
 
 namespace ObbeZa
 {
-    /// <summary>What this viewer instance serves, chosen from connType in App.OnStartup.
-    /// FT is the file-transfer viewer under its other name.</summary>
-    public enum ModuleType
-    {
-        FileTransfer,
-        FT = FileTransfer,
-        FT_Sender,
-        Printer,
-        CommandLine,
-        PerformanceTab
-    }
-
-    /// <summary>The viewer's role on a LAN link: listener for the host, or the dynamic roles agreed through opcode 72.</summary>
-    public enum LanConnectionType
-    {
-        none,
-        server,
-        dynamicserver,
-        dynamicclient
-    }
-
     /// <summary>The host's sign-in that the suite stores as AuthType in RPCSettings.ini, per host.</summary>
     public enum ConnectionAuthentication
     {
@@ -111,67 +90,4 @@ namespace ObbeZa
         DirectoryExists
     }
 
-    /// <summary>
-    /// One listing entry in the 792-byte layout the host packs: the type at 0, the name at 4, the
-    /// size text at 260, the modified date at 516 and the full path at 536.
-    /// </summary>
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
-    public struct HtoVStruct
-    {
-        public int nType;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
-        public string m_name;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
-        public string lsize;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 20)]
-        public string m_lmd;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
-        public string m_FullPath;
-    }
-
-    /// <summary>
-    /// The LAN announcement sent by UDP to the host service (port 5960) so that it starts the
-    /// host agent, which then connects to m_port (network order). 004 GalviRio sends the same
-    /// struct; both must keep this field order and these sizes.
-    /// </summary>
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 1)]
-    public struct HostDiscovery
-    {
-        public int m_msgType;
-        public int m_port;
-        public int m_ViewerType;
-        public int m_allowDenySupport;
-        public int m_reconnect;
-        public int m_WinAutoLogin;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
-        public string m_hostDesc;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
-        public string m_hostIP;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
-        public string m_userName;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
-        public string m_firstName;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
-        public string m_hostOsname;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
-        public string m_hostOspass;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
-        public string m_LocalIP;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
-        public string m_EmailID;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
-        public string m_proxyTopic;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 1024)]
-        public string m_viewerToken;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
-        public string m_viewer_u_desc;
-    }
-
-    /// <summary>A message on the web-socket string channel.</summary>
-    public class WebSockDataString
-    {
-        public int protocol { get; set; }
-        public string information { get; set; }
-        public int con { get; set; }
-    }
 }

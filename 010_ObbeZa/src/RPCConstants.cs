@@ -10,7 +10,7 @@ namespace ObbeZa
         public static string RightSourcePath = string.Empty;
 
         /// <summary>Extensions of files that are already compressed: their chunks go without zlib.</summary>
-        public const string EXCLUDE_EXTN = ".zip|.rar|.7z|.gz|.tgz|.bz2|.xz|.cab|.jpg|.jpeg|.png|.gif|.mp3|.mp4|.avi|.mkv|.mov|.wmv|.docx|.xlsx|.pptx|";
+        public const string EXCLUDE_EXTN = RPCViewerDnDUtility.CommonClasses.RPCConstants.EXCLUDE_EXTN;
 
         static readonly Random random = new Random();
 

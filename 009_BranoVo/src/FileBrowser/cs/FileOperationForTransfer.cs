@@ -32,7 +32,7 @@ namespace FileBrowser.cs
 			FileStream fileStream = null;
 			try
 			{
-				byte[] finalSourceData = this.compressTool.compressFileAndWriteToFile(fileContents);
+				byte[] finalSourceData = this.compressTool.CompressData(fileContents);
 				byte[] array = this.encryptTool.EncryptData(finalSourceData);
 				using (fileStream = new FileStream(this.finalSource, FileMode.Append, FileAccess.Write))
 				{
@@ -59,7 +59,7 @@ namespace FileBrowser.cs
 			try
 			{
 				byte[] array = this.encryptTool.DecryptData(finalSourceData);
-				byte[] array2 = this.compressTool.uncompressFileAndWriteToFile(array);
+				byte[] array2 = this.compressTool.UncompressData(array);
 				using (fileStream = new FileStream(this.finalDestination, FileMode.Append, FileAccess.Write))
 				{
 					fileStream.Write(array2, 0, array2.Length);

@@ -47,8 +47,8 @@ namespace FileBrowser.cs
     {
         /// <summary>
         /// Extensions of files that are already compressed, each followed by "|"; they are sent
-        /// without compression.
+        /// without compression. The list is the one the viewer uses too.
         /// </summary>
-        public const string EXCLUDE_EXTN = ".zip|.rar|.7z|.gz|.tgz|.bz2|.xz|.cab|.jpg|.jpeg|.png|.gif|.mp3|.mp4|.avi|.mkv|.mov|.wmv|.docx|.xlsx|.pptx|";
+        public const string EXCLUDE_EXTN = RPCViewerDnDUtility.CommonClasses.RPCConstants.EXCLUDE_EXTN;
     }
 }

@@ -2,13 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
-using FileBrowser.cs;
 
-namespace BranoVo
+namespace RPCViewerDnDUtility.CommonClasses
 {
-    /// <summary>
-    /// Posts to the web API with a timeout in milliseconds.
-    /// </summary>
+    /// <summary>Posts to the web API with a timeout in milliseconds.</summary>
     public class WEBAPICALL
     {
         private readonly int timeout;
@@ -54,7 +51,7 @@ namespace BranoVo
             }
             catch (Exception ex)
             {
-                RPCFTLog.WriteLogFile("E @ ExecutePostURL : " + ex.Message);
+                RPCViewerDnDLog.WriteLogFile("E @ ExecutePostURL : " + ex.Message);
                 return false;
             }
         }

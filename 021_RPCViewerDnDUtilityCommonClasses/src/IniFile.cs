@@ -4,7 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 
-namespace ObbeZa
+namespace RPCViewerDnDUtility.CommonClasses
 {
     /// <summary>
     /// A Windows-style ini file ([section] and key=value lines) beside the program, read and written

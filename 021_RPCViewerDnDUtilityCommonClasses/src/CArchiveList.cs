@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 
-namespace BranoVo
+namespace RPCViewerDnDUtility.CommonClasses
 {
     /// <summary>
     /// The paths a transfer or a search starts from, in the order they were added.
