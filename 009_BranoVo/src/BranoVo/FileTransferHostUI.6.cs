@@ -614,9 +614,9 @@ namespace BranoVo
 
         #region Relay receive loops
         /// <summary>
-        /// The relay's main channel: one opcode byte at a time, as ReceiveDataFromServer reads the
-        /// LAN socket, plus what only the relay carries (dynamic LAN, the second channel, file
-        /// access search, upload and session id).
+        /// The relay's main channel: one opcode byte at a time, dispatched as the LAN loop's are,
+        /// but for what the relay does its own way (close, the second channel) or alone carries
+        /// (dynamic LAN, file access search and upload, session id).
         /// </summary>
         private void ReceiveDataFromWebSocketHost()
         {
@@ -632,75 +632,6 @@ namespace BranoVo
 
                     switch (packet[0])
                     {
-                        case 68:
-                        case 171:
-                            break;
-                        case 6:
-                            UpdateStopOrClose(strings.String_Close);
-                            EnumerateExistingFolders();
-                            break;
-                        case 56:
-                            CheckIfPathIsValid();
-                            break;
-                        case 1:
-                            CreateNewRemoteFolder(0, false);
-                            break;
-                        case 40:
-                            createNewFolder();
-                            break;
-                        case 2:
-                            RenameRemoteFile();
-                            break;
-                        case 3:
-                            RenameRemoteFolder();
-                            break;
-                        case 4:
-                            DeleteRemoteFile();
-                            break;
-                        case 5:
-                            DeleteRemoteFolder();
-                            break;
-                        case 16:
-                            App.stopFTDic[0] = false;
-                            App.abortFTDic[0] = false;
-                            App.V2HStopFTDic[0] = false;
-                            App.V2HPartialTransferFailureDic[0] = false;
-                            UpdateStopOrClose(strings.String_StopFileTransfer);
-                            ReceiveFilePathFromViewer(0, false);
-                            break;
-                        case 17:
-                            UpdateStopOrClose(strings.String_StopFileTransfer);
-                            RestoreItem(false, 0, false);
-                            break;
-                        case 35:
-                            UpdateStopOrClose(strings.String_StopFileTransfer);
-                            RestoreItem(true, 0, false);
-                            break;
-                        case 21:
-                            App.stopFTDic[0] = false;
-                            App.abortFTDic[0] = false;
-                            App.V2HStopFTDic[0] = false;
-                            App.H2VPartialTransferFailureDic[0] = false;
-                            UpdateStopOrClose(strings.String_StopFileTransfer);
-                            InitiateBackupFromHost(0, false);
-                            break;
-                        case 42:
-                            UpdateStopOrClose(strings.String_StopFileTransfer);
-                            StartH2VBackup(0, false);
-                            break;
-                        case 43:
-                            UpdateStopOrClose(strings.String_StopFileTransfer);
-                            InitiateResumeBackupH2V(0, false);
-                            break;
-                        case 41:
-                            SendV2HCompleteACK(0, false);
-                            break;
-                        case 52:
-                            SendH2VCompleteACK(0, false);
-                            break;
-                        case 37:
-                            CloseFT(false);
-                            break;
                         case 47:
                             UpdateUI(strings.String_Filetransferwindowhasbeenclosed);
                             UpdateStopOrClose(strings.String_Close);
@@ -709,26 +640,8 @@ namespace BranoVo
                             App.CallEndTimeFileAccessAPI();
                             Environment.Exit(0);
                             break;
-                        case 53:
-                            break;
-                        case 54:
-                            RPCFTLog.WriteLogFile("Recieved RPC Printing request from Viewer");
-                            StartPrinting();
-                            break;
-                        case 55:
-                            RPCFTLog.WriteLogFile("Remote Print Completed.");
-                            PritingCompleted();
-                            webSockClient.CloseConnection();
-                            Environment.Exit(1);
-                            break;
                         case 72:
                             ReceiveLanConnectionRequest();
-                            break;
-                        case 73:
-                            CalculateInternetSpeed(0, false);
-                            break;
-                        case 75:
-                            GetConnectionIndex();
                             break;
                         case 76:
                             SendUPLOADJsonDataToViewer(0, false);
@@ -736,49 +649,17 @@ namespace BranoVo
                         case 78:
                             SendSearchJsonDataToViewer(0, false);
                             break;
-                        case 83:
-                            GetLisitingPathAndSendJsonDataToViewer(0, false);
-                            break;
-                        case 90:
-                            if (App.connType != 5)
-                                ShowFileTransferPopup();
-                            ReadViewerName();
-                            break;
-                        case 91:
-                            ReadRemotePath();
-                            break;
-                        case 94:
-                            ReadViewerVer_SendHostVer();
-                            break;
-                        case 172:
-                            SendAliveACK(0, false);
-                            break;
-                        case 222:
-                            HostKeyAuthentication();
-                            break;
-                        case 223:
-                            ProtocolCheck();
-                            break;
-                        case 224:
-                            ReadAndSendOSType();
-                            break;
                         case 231:
                             RPCFTLog.WriteLogFile("Received request for parallel transfer");
                             Thread secondChannel = new Thread(StartParallel_SecTCPConnection);
                             secondChannel.SetApartmentState(ApartmentState.STA);
                             secondChannel.Start();
                             break;
-                        case 233:
-                            SendSessionID();
-                            break;
                         case 234:
                             GetSessionIdFromViewer();
                             break;
-                        case 238:
-                            SendFoldersFilesToViewer(0, false);
-                            break;
                         default:
-                            RPCFTLog.WriteLogFile("Unknown message type from websocket : " + packet[0].ToString());
+                            DispatchFromViewer(packet);
                             break;
                     }
                 }
@@ -858,15 +739,6 @@ namespace BranoVo
                 RPCFTLog.WriteLogFile("E @ ReceiveDataFromWebSocket_2_Host : " + ex.ToString());
                 UpdateStopOrClose(strings.String_Close);
             }
-        }
-
-        private void ShowFileTransferPopup()
-        {
-            this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Windows.Forms.MethodInvoker)delegate
-            {
-                FTPopup = new FileTransferPopup(RPC_FT_V_OSTYPE);
-                FTPopup.Show();
-            });
         }
 
         /// <summary>

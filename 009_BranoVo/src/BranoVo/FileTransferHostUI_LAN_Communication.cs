@@ -613,6 +613,40 @@ namespace BranoVo
                         if (App.TestingLogEnable)
                             FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("LanSock 1 msg : " + packet[0].ToString());
 
+                        if (DispatchFromViewer(packet))
+                            closeremote = true;
+                    }
+                    else
+                    {
+                        if (closeremote) break;
+                        CloseLanMainSocketIfRunning();
+                        break;
+                    }
+                }
+            }
+            catch (SocketException SockExcn)
+            {
+                FileBrowser.cs.RPCFTLog.WriteLogFile("Exception 1 @ ReceiveDataFromServer : " + SockExcn.ToString());
+                CloseLanMainSocketIfRunning();
+                UpdateStopOrClose(BranoVo.Properties.strings.String_Close);
+                Environment.Exit(0);
+            }
+            catch (Exception Expn)
+            {
+                FileBrowser.cs.RPCFTLog.WriteLogFile("Exception 2 @ ReceiveDataFromServer : " + Expn.ToString());
+                CloseLanMainSocketIfRunning();
+                UpdateStopOrClose(BranoVo.Properties.strings.String_Close);
+                Environment.Exit(0);
+            }
+        }
+
+        /// <summary>
+        /// The opcodes of the main channel, as the LAN and the relay receive loops read them;
+        /// true when the viewer closed the session (47).
+        /// </summary>
+        private bool DispatchFromViewer(byte[] packet)
+        {
+            bool closeremote = false;
                         switch (packet[0])
                         {
                             case 68:
@@ -784,29 +818,7 @@ namespace BranoVo
                                 FileBrowser.cs.RPCFTLog.WriteLogFile("Unknown message type from server : " + packet[0].ToString());
                                 break;
                         }
-                    }
-                    else
-                    {
-                        if (closeremote) break;
-                        CloseLanMainSocketIfRunning();
-                        break;
-                    }
-                }
-            }
-            catch (SocketException SockExcn)
-            {
-                FileBrowser.cs.RPCFTLog.WriteLogFile("Exception 1 @ ReceiveDataFromServer : " + SockExcn.ToString());
-                CloseLanMainSocketIfRunning();
-                UpdateStopOrClose(BranoVo.Properties.strings.String_Close);
-                Environment.Exit(0);
-            }
-            catch (Exception Expn)
-            {
-                FileBrowser.cs.RPCFTLog.WriteLogFile("Exception 2 @ ReceiveDataFromServer : " + Expn.ToString());
-                CloseLanMainSocketIfRunning();
-                UpdateStopOrClose(BranoVo.Properties.strings.String_Close);
-                Environment.Exit(0);
-            }
+            return closeremote;
         }
     }
 }
