@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.IO.Pipes;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using PerformanceCodec;
 using RPCWebOpener;
 using WebSocketClient;
 using WebSocketSharp;
@@ -18,7 +20,7 @@ namespace Tests
         [Fact]
         public void LinkFillsTheLaunchArguments()
         {
-            CommadLineArgs args = LaunchLink.ParseLink("RemotePC7653:?status:200,username:dXNlcg==,macId:TUFDMQ==,hostDesc:My%20PC,host_os:1,show_key_prompt:1,viewerAccessToken:tok");
+            CommadLineArgs args = LaunchLink.ParseLink("RemotePC7653:?status:200,username:dXNlcg==,macId:TUFDMQ==,hostDesc:My%20PC,host_os:1,show_key_prompt:1,viewerAccessToken:tok,ruid:UjE=,suid:UzE=");
 
             Assert.Equal("200", args.status);
             Assert.Equal("dXNlcg==", args.username);
@@ -27,6 +29,9 @@ namespace Tests
             Assert.Equal("1", args.host_os);
             Assert.Equal("1", args.show_key_prompt);
             Assert.Equal("tok", args.viewerAccessToken);
+            // a scheduler host's resource and scheduler ids
+            Assert.Equal("UjE=", args.ruid);
+            Assert.Equal("UzE=", args.suid);
         }
 
         [Fact]
@@ -76,26 +81,37 @@ namespace Tests
         }
 
         [Fact]
-        public void PerformanceSettingsKeepOneCredentialEntryPerHost()
+        public void PerformanceSettingsKeepWhatEachProgramSavedForTheLaunchersReader()
         {
-            string path = Path.Combine(Path.GetTempPath(), "zaldario-" + Guid.NewGuid().ToString("N"), "settings_1.json");
+            string folder = PerformanceCodecJson.SettingsFolder;
+            PerformanceCodecJson.SettingsFolder = Path.Combine(Path.GetTempPath(), "zaldario-" + Guid.NewGuid().ToString("N"));
             PerformanceCodecJson json = PerformanceCodecJson.Instance;
-            json.JsonForPerformanceCodecSettings(path);
-            string secret = json.AESEncrypted("pass word");
+            try
+            {
+                json.JsonForPerformanceCodecSettings(PerformanceCodecJson.SettingsJsonPathOf("M1"));
+                // the file-transfer viewer saves the Windows login, then the host-key popup the key
+                json.UpdateJsonSettingWinAuth("M1", "ann", "pass word");
+                json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "M1", authentication = new authentication { remember = true, personalKey = json.AESEncrypted("Key4Host") } });
+                json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "M2", authentication = new authentication() });
 
-            json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "M1", authentication = new authentication { remember = false, password = secret } });
-            json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "M1", authentication = new authentication { remember = true, password = secret } });
-            json.UpdateJsonSettingAuthentication(new SessionSettings { machineID = "M2", authentication = new authentication() });
+                SessionSettings saved = json.GetJsonSettingAuthentication("M1");
+                Assert.True(saved.authentication.remember);
+                Assert.Equal("Key4Host", json.AESDecrypted(saved.authentication.personalKey));
+                Assert.Equal("ann", json.AESDecrypted(saved.authentication.userName));
+                Assert.Equal("pass word", json.AESDecrypted(saved.authentication.password));
+                Assert.Equal("", json.AESDecrypted("not base64"));
+                Assert.Equal(new[] { "M1", "M2" }, json.ReadJsonSettingsFile(out bool corrupted).sessionSettings.Select(s => s.machineID).OrderBy(m => m));
+                Assert.False(corrupted);
 
-            SessionSettings saved = json.GetJsonSettingAuthentication("M1");
-            Assert.True(saved.authentication.remember);
-            Assert.Equal("pass word", json.AESDecrypted(saved.authentication.password));
-            Assert.Equal("", json.AESDecrypted("not base64"));
-
-            json.RemoveJsonSettingAuthentication("M1");
-            Assert.Null(json.GetJsonSettingAuthentication("M1"));
-            Assert.NotNull(json.GetJsonSettingAuthentication("M2"));
-            Directory.Delete(Path.GetDirectoryName(path), true);
+                json.RemoveJsonSettingAuthentication("M1");
+                Assert.Null(json.GetJsonSettingAuthentication("M1"));
+                Assert.NotNull(json.GetJsonSettingAuthentication("M2"));
+            }
+            finally
+            {
+                Directory.Delete(PerformanceCodecJson.SettingsFolder, true);
+                PerformanceCodecJson.SettingsFolder = folder;
+            }
         }
     }
 

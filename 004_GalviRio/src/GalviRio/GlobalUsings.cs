@@ -10,7 +10,6 @@ global using CBroadCastData = ObriTo.CBroadCastData;
 global using CryptLib = ObriTo.CryptLib;
 global using HostDetail = ObriTo.HostDetail;
 global using RPCPerformancePipe = ObriTo.RPCPerformancePipe;
-global using RemotePCPerformanceCommand = ObriTo.RemotePCPerformanceCommand;
 global using MultipleMonitorMsg = ObriTo.MultipleMonitorMsg;
 global using UpgradeBox = ObriTo.UpgradeBox;
 global using StickyNote = ObriTo.StickyNote;
