@@ -850,14 +850,6 @@ namespace ObriTo
             BalloonDown.Owner = this;
             BalloonUp.Owner = this;
             VersionText = "Version 7.4.7";
-            serverHandler = new Server(this);
-            // The pipe name includes App.PipePartialName, so different instances listen on
-            // separate pipes.
-            serverHandler.PipeName = @"\\.\pipe\RPC" + App.PipePartialName;
-            serverHandler.Start();
-            // The desktop-shortcut program hands its machine IDs to this listener.
-            ShortCutServerThread = new Thread(StartServer) { IsBackground = true };
-            ShortCutServerThread.Start();
           
             string strToolBarStatus = ini.Read("ToolBar", "General Settings");
 

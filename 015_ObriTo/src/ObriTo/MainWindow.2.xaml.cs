@@ -308,6 +308,16 @@ namespace ObriTo
                 }
             }
 
+            // The pipes listen from construction: a window started in the tray is never loaded.
+            serverHandler = new Server(this);
+            // The pipe name includes App.PipePartialName, so different instances listen on
+            // separate pipes.
+            serverHandler.PipeName = @"\\.\pipe\RPC" + App.PipePartialName;
+            serverHandler.Start();
+            // The desktop-shortcut program hands its machine IDs to this listener.
+            ShortCutServerThread = new System.Threading.Thread(StartServer) { IsBackground = true };
+            ShortCutServerThread.Start();
+
             //Clear performance viewers details
             IniFileForUnicode perfINI = new IniFileForUnicode("HostDesc.ini");
             // Viewer records from a previous run are cleared. The count is set to "0" and the

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -7,11 +8,12 @@ namespace ObriTo
 {
     /// <summary>
     /// A tree of groups and computers where Ctrl+click adds items to the selection; SelectedItems
-    /// holds them in the order they were picked.
+    /// holds them in the order they were picked. The view may hand in its own list (the main
+    /// window's SelectedNodes).
     /// </summary>
     public class NewMultiSelectTreeView : TreeView
     {
-        public ObservableCollection<object> SelectedItems { get; } = new ObservableCollection<object>();
+        public IList SelectedItems { get; set; } = new ObservableCollection<object>();
 
         public NewMultiSelectTreeView()
         {
@@ -31,7 +33,11 @@ namespace ObriTo
                 SelectedItems.Clear();
                 SelectedItems.Add(data);
             }
-            else if (!SelectedItems.Remove(data))
+            else if (SelectedItems.Contains(data))
+            {
+                SelectedItems.Remove(data);
+            }
+            else
             {
                 SelectedItems.Add(data);
             }

@@ -59,6 +59,8 @@ namespace ObriTo
             trayIcon.Icon = SystemIcons.Application;
             trayIcon.Text = string.IsNullOrEmpty(tooltip) ? App.ProductName : tooltip;
             trayIcon.DoubleClick += (s, e) => openEvent?.Invoke(this, EventArgs.Empty);
+            // Shown once created; the hide-tray policy hides it again.
+            trayIcon.Visible = true;
         }
 
         private Forms.ToolStripMenuItem Add(Forms.ContextMenuStrip menu, string text, Func<EventHandler> handler)

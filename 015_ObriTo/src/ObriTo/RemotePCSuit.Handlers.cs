@@ -137,10 +137,16 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// Ends the session with the computer of the row.
+        /// Ends the session with the computer of the row; the instant-access panel's button ends
+        /// this computer's instant session.
         /// </summary>
         private void EndSessionBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (sender == EndSessionBtn)
+            {
+                CloseInstantAccessSession(false);
+                return;
+            }
             GroupListDataModel host = (sender as FrameworkElement)?.DataContext as GroupListDataModel ?? ContextMenuClickedItem;
             if (host != null)
             {

@@ -253,7 +253,7 @@ namespace ObriTo
         private static bool Send(APIEndpoint endpoint, Dictionary<string, string> fields, ref string result)
         {
             IniFile ini = new IniFile("RPCSettings.ini");
-            fields["at"] = ini.Read("AT", "General Settings");
+            fields["at"] = ini.Read("ViewerAT", "AT");
             fields["username"] = ini.Read("Username", "General Settings");
             string url;
             APIURLS.APIUrlMapping.TryGetValue(Tuple.Create(ProductInfo.ProductType, endpoint), out url);
@@ -286,7 +286,7 @@ namespace ObriTo
                 APIURLS.APIUrlMapping.TryGetValue(Tuple.Create(ProductInfo.ProductType, APIEndpoint.GroupNameIdList), out url);
                 string reply = new ServerCommunicator().Post((url ?? string.Empty).Replace("/groups", "/move"), new Dictionary<string, string>
                 {
-                    { "at", ini.Read("AT", "General Settings") }, { "group_info", groupInfo.ToString() }, { "machine_ids", string.Join(",", machineIDs) }
+                    { "at", ini.Read("ViewerAT", "AT") }, { "group_info", groupInfo.ToString() }, { "machine_ids", string.Join(",", machineIDs) }
                 });
                 try
                 {

@@ -65,7 +65,7 @@ namespace ObriTo.RPC_Components
             isNewAccount = ServerCommunicator.Field(response, "newuser") == "1";
             IniFile ini = new IniFile("RPCSettings.ini");
             ini.Write("Username", username, "General Settings");
-            ini.Write("AT", accessToken, "General Settings");
+            ini.Write("ViewerAT", accessToken, "AT");
             currentHostList = HostListJson(response);
             File.WriteAllText(CacheFile(username), currentHostList);
             List<GroupListDataModel> complete = new List<GroupListDataModel>();
