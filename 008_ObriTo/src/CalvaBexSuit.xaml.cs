@@ -269,6 +269,11 @@ namespace ObriTo
                                         ini.Write("HostIP", hostIP, host_mac);
                                         ini.Write("HostUserName", hostUsername, host_mac);
                                         ini.Write("HostOSDetails", host_os_version, host_mac);
+                                        // The state, version, public address and proxies that the session-code connect reads back.
+                                        ini.Write("HostVersion", host_version, host_mac);
+                                        ini.Write("HostStatus", host_state, host_mac);
+                                        ini.Write("HostPublicIP", attBrokerOTA, host_mac);
+                                        ini.Write("HostBestProxyList", host_proxy, host_mac);
                                         // State "0" means offline. The error is shown here and
                                         // again at line 248, and the second message replaces
                                         // "session code is invalid". Neither check returns, so

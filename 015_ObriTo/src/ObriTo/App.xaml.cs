@@ -105,11 +105,13 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// Account type kept by the login in the settings file ("1" for a personal account).
+        /// Account type that the broker's reply keeps in the signed-in user's section ("1" for a
+        /// personal account).
         /// </summary>
         public static string LAccountType()
         {
-            return new IniFile("RPCSettings.ini").Read("LAccountType", "General Settings");
+            IniFile ini = new IniFile("RPCSettings.ini");
+            return ini.Read("Account_type", ini.Read("Username", "DesktopIconClick"));
         }
 
         public static string RandomString(int length)

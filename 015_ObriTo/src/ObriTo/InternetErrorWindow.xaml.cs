@@ -40,7 +40,7 @@ namespace ObriTo
         {
             try
             {
-                rpcSuit.IEW = null;
+                if (rpcSuit != null) rpcSuit.IEW = null; // opened from the main window it has no compact view
                 if (prs != null)
                 {
                     prs.Close();
@@ -57,7 +57,7 @@ namespace ObriTo
         {
             try
             {
-                rpcSuit.IEW = null;
+                if (rpcSuit != null) rpcSuit.IEW = null; // opened from the main window it has no compact view
                 if (prs != null)
                 {
                     prs.Close();

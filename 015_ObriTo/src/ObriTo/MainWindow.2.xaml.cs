@@ -254,6 +254,10 @@ namespace ObriTo
             HandleRequestToBringIntoView = false;
             SelectedNodes = new ObservableCollection<GroupListDataModel>();
             SelectedNodes.CollectionChanged += SelectedNodes_CollectionChanged;
+            // The connection state that drag-and-drop and the group dialogs check.
+            Timer = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(5) };
+            Timer.Tick += this.IsConnectedtoInternet;
+            Timer.Start();
             // Host-list messages queued by the broker websocket are applied by the incremental refresh.
             ObriTo.Common.CQJson.GetInstance.Handler = ExecuteIncRefresh;
 
@@ -317,6 +321,7 @@ namespace ObriTo
             // The desktop-shortcut program hands its machine IDs to this listener.
             ShortCutServerThread = new System.Threading.Thread(StartServer) { IsBackground = true };
             ShortCutServerThread.Start();
+            new System.Threading.Thread(NetWorkMonitor) { IsBackground = true }.Start();
 
             //Clear performance viewers details
             IniFileForUnicode perfINI = new IniFileForUnicode("HostDesc.ini");

@@ -206,7 +206,7 @@ namespace ObriTo
 
         private void ConfigureForBlockAndAllowIP_Click(object sender, RoutedEventArgs e)
         {
-
+            new BlockAndAllowIPListWindow { Owner = this }.ShowDialog();
         }
 
         private void CloseIcon_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)

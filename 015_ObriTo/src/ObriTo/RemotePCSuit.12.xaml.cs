@@ -394,6 +394,24 @@ namespace ObriTo
                         PolicyThread.SetApartmentState(System.Threading.ApartmentState.STA);
                         PolicyThread.Start();
                         StartRemotePCService();
+                        // Shares the new computer with the account's admins after 5 s; the result
+                        // is only logged.
+                        string sharedHostID = result;
+                        new Thread(() =>
+                        {
+                            Thread.Sleep(5000);
+                            string shareResult = string.Empty;
+                            string parameter = "token=" + sharedHostID + "&proxy_topic=" + iSettings.Read("HostPT", username) + "&machine_id=" + MACID;
+                            if (ExecuteURL("https://web1.service.example/rpcnew/api/computer/share", ref shareResult, parameter))
+                            {
+                                RPCSuiteLog.WriteLogFile("Enterprise sub account response : " + shareResult);
+                                RPCSuiteLog.WriteLogFile(shareResult.Contains("\"status\":\"OK\"") ? "RPC : enterprise sub accounts configerd successful" : "RPC : enterprise sub accounts configerd failed");
+                            }
+                            else
+                            {
+                                RPCSuiteLog.WriteLogFile("Unable to get details to assign this computer to all admins; Error: " + shareResult);
+                            }
+                        }).Start();
                         // This blocks the calling thread for 8 seconds after the service start,
                         // before the plan is read.
                         System.Threading.Thread.Sleep(8000);

@@ -126,6 +126,15 @@ namespace ObriTo
             }
         }
 
+        // Hover cursors of the compact filter, the start-with-Windows box and the recordings
+        // folder button, as on the other preference controls.
+        private void FilterCompact_MouseEnter(object sender, MouseEventArgs e) => removeWPCheck_MouseEnter(sender, e);
+        private void FilterCompact_MouseLeave(object sender, MouseEventArgs e) => removeWPCheck_MouseLeave(sender, e);
+        private void RemotePCWindowsStarup_MouseEnter(object sender, MouseEventArgs e) => removeWPCheck_MouseEnter(sender, e);
+        private void RemotePCWindowsStarup_MouseLeave(object sender, MouseEventArgs e) => removeWPCheck_MouseLeave(sender, e);
+        private void SaveRecordingFilesBrowse_MouseEnter(object sender, MouseEventArgs e) => removeWPCheck_MouseEnter(sender, e);
+        private void SaveRecordingFilesBrowse_MouseLeave(object sender, MouseEventArgs e) => removeWPCheck_MouseLeave(sender, e);
+
         private void CancelInstantSessionBtn_Click_1(object sender, RoutedEventArgs e)
         {
             CancelInstantSessionBtn_MouseUp(sender, null);

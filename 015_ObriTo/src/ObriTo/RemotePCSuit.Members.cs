@@ -27,6 +27,7 @@ namespace ObriTo
         private Thread RemoveHostReceiveEventthread, RenameEmailEventthread, RenameGroupEventThread, RenameReceiveEventthread, RestartWebSocketThread, SendMessageToHostEventthread;
         private Thread ShortCutServerThread, SuitePingThread, SuiteWebsocketForRefreshThread, UserTypeThread, ViewerAutoRefreshThread;
         private Thread m_UpdateNowThread, m_accMonitorThread, m_credentialMonitorThread;
+        private System.Windows.Threading.DispatcherTimer Timer;
         #endregion
 
         #region Flags
