@@ -29,14 +29,8 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using ExtendX;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
-using RemotePCSuite.Controls;
-using RemotePCSuite.DataObjectModel;
-using RemotePCSuite.FolderList;
-using RemotePCSuite.RPCSettings;
-using RPCViewerService;
 using WebSocketSharp;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;
@@ -176,7 +170,7 @@ namespace ObriTo
 						{
 							if (string.IsNullOrEmpty(ini.Read("ID", "General Settings").Trim()))
 							{
-								MACID = GetMACAddress(MACID);
+								MACID = SetupProductTypeMapping.GetMACAddress(MACID);
 								if (!string.IsNullOrEmpty(MACID))
 								{
 									ini.Write("ID", MACID, "General Settings");
@@ -915,7 +909,7 @@ namespace ObriTo
 				Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 			}
 			GeneralRefreshForXaml();
-			UpdateAllowWindowsLogin(changeIDPWDField: true);
+			UpdateAllowWindowsLogin(autoLogin: true);
 			Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 			App.isFreshLogin = false;
 		}

@@ -56,16 +56,32 @@ namespace ObriTo.RPC_Components
         public int LoginAndDisplayHostList(string machineID, string username, string password, ref List<GroupListDataModel> online, ref List<GroupListDataModel> inSession,
             ref List<GroupListDataModel> offline, ref bool isNewAccount, ref string currentHostList, string proxyUser, string proxyPassword, bool rememberMe, bool ssoLogin)
         {
+            return Login(string.Empty, username, password, ref online, ref inSession, ref offline, ref isNewAccount, ref currentHostList);
+        }
+
+        /// <summary>
+        /// Single sign-on: the same login with the access token that the sign-on gave this machine
+        /// ([AT] ViewerAT) in place of a password.
+        /// </summary>
+        public int LoginAndDisplayHostListWithSSO(string machineID, string username, ref List<GroupListDataModel> online, ref List<GroupListDataModel> inSession,
+            ref List<GroupListDataModel> offline, ref bool isNewAccount, ref string currentHostList, string computerName, string listType, bool freeTrialExpired, bool ssoLogin)
+        {
+            return Login(new IniFile("RPCSettings.ini").Read("ViewerAT", "AT"), username, string.Empty, ref online, ref inSession, ref offline, ref isNewAccount, ref currentHostList);
+        }
+
+        private int Login(string token, string username, string password, ref List<GroupListDataModel> online, ref List<GroupListDataModel> inSession,
+            ref List<GroupListDataModel> offline, ref bool isNewAccount, ref string currentHostList)
+        {
             ServerCommunicator server = new ServerCommunicator();
             string accessToken = string.Empty, response = string.Empty, status = string.Empty;
-            if (!server.GetHostList(string.Empty, username, password, ref accessToken, ref response, ref status))
+            if (!server.GetHostList(token, username, password, ref accessToken, ref response, ref status))
             {
                 return response == "NO INTERNET" ? -1 : 0;
             }
             isNewAccount = ServerCommunicator.Field(response, "newuser") == "1";
             IniFile ini = new IniFile("RPCSettings.ini");
             ini.Write("Username", username, "General Settings");
-            ini.Write("ViewerAT", accessToken, "AT");
+            ini.Write("ViewerAT", string.IsNullOrEmpty(accessToken) ? token : accessToken, "AT");
             currentHostList = HostListJson(response);
             File.WriteAllText(CacheFile(username), currentHostList);
             List<GroupListDataModel> complete = new List<GroupListDataModel>();
