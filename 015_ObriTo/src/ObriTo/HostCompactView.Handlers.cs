@@ -28,7 +28,7 @@ namespace ObriTo
         private void ConnectViaRDP_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.ConnectViaRDP_MouseEnter(sender, e);
         private void ConnectViaRDP_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.ConnectViaRDP_MouseLeave(sender, e);
         private void ConnectViaRDP_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.ConnectViaRDP_Unchecked(sender, e);
-        private void EnableEntepriseRemoteAccess_Click(object sender, RoutedEventArgs e) => rpcSuit?.EnableEntepriseRemoteAccess_Click(sender, e);
+        private void EnableEntepriseRemoteAccess_Click(object sender, RoutedEventArgs e) { HandOverToMainWindow(); rpcSuit?.EnableEntepriseRemoteAccess_Click(sender, e); }
         private void EnterPrisehostHostDesc_PreviewKeyDown(object sender, KeyEventArgs e) => rpcSuit?.EnterPrisehostHostDesc_PreviewKeyDown(sender, e);
         private void EnterPrisehostHostDesc_TextChanged(object sender, TextChangedEventArgs e) { }
         private void ForgotPasswordButtonLocalized_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.ForgotPasswordButtonLocalized_MouseEnter(sender, e);
@@ -48,7 +48,7 @@ namespace ObriTo
         private void KeyCombination_Checked(object sender, RoutedEventArgs e) => rpcSuit?.KeyCombination_Checked(sender, e);
         private void KeyCombination_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.KeyCombination_Unchecked(sender, e);
         private void KnowMore_Click(object sender, RoutedEventArgs e) => rpcSuit?.KnowMore_Click(sender, e);
-        private void LoginButton_Click(object sender, RoutedEventArgs e) => rpcSuit?.LoginButton_Click(sender, e);
+        private void LoginButton_Click(object sender, RoutedEventArgs e) { HandOverToMainWindow(); rpcSuit?.LoginButton_Click(sender, e); }
         private void LoginButton_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.LoginButton_MouseEnter(sender, e);
         private void LoginButton_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.LoginButton_MouseLeave(sender, e);
         private void LogoutArrow_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.LogoutArrow_MouseEnter(sender, e);
@@ -60,17 +60,16 @@ namespace ObriTo
         private void NewToRPC_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.NewToRPC_MouseLeave(sender, e);
         private void NewToRPC_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) => rpcSuit?.NewToRPC_MouseLeftButtonDown(sender, e);
         private void NonSSOButton_Click(object sender, MouseButtonEventArgs e) => rpcSuit?.NonSSOButton_Click(sender, e);
-        private void PermissionRequest_Checked(object sender, RoutedEventArgs e) { }
-        private void PermissionRequest_MouseEnter(object sender, MouseEventArgs e) { }
-        private void PermissionRequest_MouseLeave(object sender, MouseEventArgs e) { }
-        private void PermissionRequest_Unchecked(object sender, RoutedEventArgs e) { }
+        private void PermissionRequest_Checked(object sender, RoutedEventArgs e) => UpdatePermissionRequest(true);
+        private void PermissionRequest_MouseEnter(object sender, MouseEventArgs e) => removeWPCheck_MouseEnter(sender, e);
+        private void PermissionRequest_MouseLeave(object sender, MouseEventArgs e) => removeWPCheck_MouseLeave(sender, e);
+        private void PermissionRequest_Unchecked(object sender, RoutedEventArgs e) => UpdatePermissionRequest(false);
         private void Rememberme_Checked(object sender, RoutedEventArgs e) => rpcSuit?.Rememberme_Checked(sender, e);
         private void Rememberme_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.Rememberme_Unchecked(sender, e);
         private void SSOButton_Click(object sender, RoutedEventArgs e) => rpcSuit?.SSOButton_Click(sender, e);
         private void SSOLabel_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.SSOLabel_MouseEnter(sender, e);
         private void SSOLabel_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.SSOLabel_MouseLeave(sender, e);
-        private void SSOLoginButton_Click(object sender, RoutedEventArgs e) => rpcSuit?.SSOLoginButton_Click(sender, e);
-        private void SendErrorReportMenu_Click(object sender, RoutedEventArgs e) { }
+        private void SSOLoginButton_Click(object sender, RoutedEventArgs e) { HandOverToMainWindow(); rpcSuit?.SSOLoginButton_Click(sender, e); }
         private void SignUpButton_Click(object sender, MouseButtonEventArgs e) => rpcSuit?.SignUpButton_Click(sender, e);
         private void TrustedClose_Click(object sender, RoutedEventArgs e) => rpcSuit?.TrustedClose_Click(sender, e);
         private void UpgradeAccountBtn_Click(object sender, RoutedEventArgs e) => rpcSuit?.UpgradeAccountBtn_Click(sender, e);
@@ -80,22 +79,21 @@ namespace ObriTo
         private void Upgrade_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.Upgrade_MouseEnter(sender, e);
         private void Upgrade_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.Upgrade_MouseLeave(sender, e);
         private void UsernameDisplayStack_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.UsernameDisplayStack_MouseEnter(sender, e);
-        private void Window_Closed(object sender, EventArgs e) { }
         private void aeroCheck_Checked(object sender, RoutedEventArgs e) => rpcSuit?.aeroCheck_Checked(sender, e);
         private void aeroCheck_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.aeroCheck_Unchecked(sender, e);
-        private void allowautomatically_Checked(object sender, RoutedEventArgs e) { }
-        private void allowautomatically_MouseEnter(object sender, MouseEventArgs e) { }
-        private void allowautomatically_MouseLeave(object sender, MouseEventArgs e) { }
-        private void allowrequestexpires_Checked(object sender, RoutedEventArgs e) { }
-        private void allowrequestexpires_MouseEnter(object sender, MouseEventArgs e) { }
-        private void allowrequestexpires_MouseLeave(object sender, MouseEventArgs e) { }
+        private void allowautomatically_Checked(object sender, RoutedEventArgs e) => UpdateRequestAction("2", rejectautomatically, allowrequestexpires);
+        private void allowautomatically_MouseEnter(object sender, MouseEventArgs e) => removeWPCheck_MouseEnter(sender, e);
+        private void allowautomatically_MouseLeave(object sender, MouseEventArgs e) => removeWPCheck_MouseLeave(sender, e);
+        private void allowrequestexpires_Checked(object sender, RoutedEventArgs e) => UpdateRequestAction("3", rejectautomatically, allowautomatically);
+        private void allowrequestexpires_MouseEnter(object sender, MouseEventArgs e) => removeWPCheck_MouseEnter(sender, e);
+        private void allowrequestexpires_MouseLeave(object sender, MouseEventArgs e) => removeWPCheck_MouseLeave(sender, e);
         private void checkBoxFont_Checked(object sender, RoutedEventArgs e) => rpcSuit?.checkBoxFont_Checked(sender, e);
         private void checkBoxFont_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.checkBoxFont_Unchecked(sender, e);
         private void enableAutoUpdate_Checked(object sender, RoutedEventArgs e) => rpcSuit?.enableAutoUpdate_Checked(sender, e);
         private void enableAutoUpdate_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.enableAutoUpdate_Unchecked(sender, e);
         private void enableLanCombo_Checked(object sender, RoutedEventArgs e) => rpcSuit?.enableLanCombo_Checked(sender, e);
         private void enableLanCombo_Unchecked(object sender, RoutedEventArgs e) => rpcSuit?.enableLanCombo_Unchecked(sender, e);
-        private void enableRemoteAccess_Click(object sender, RoutedEventArgs e) => rpcSuit?.enableRemoteAccess_Click(sender, e);
+        private void enableRemoteAccess_Click(object sender, RoutedEventArgs e) { HandOverToMainWindow(); rpcSuit?.enableRemoteAccess_Click(sender, e); }
         private void enableRemoteAccess_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.enableRemoteAccess_MouseEnter(sender, e);
         private void enableRemoteAccess_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.enableRemoteAccess_MouseLeave(sender, e);
         private void fbClose_Click(object sender, RoutedEventArgs e) => rpcSuit?.fbClose_Click_1(sender, e);
@@ -108,7 +106,7 @@ namespace ObriTo
         private void fbMsg_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.fbMsg_GotFocus(sender, e);
         private void fbMsg_LostFocus(object sender, RoutedEventArgs e) => rpcSuit?.fbMsg_LostFocus(sender, e);
         private void fbMsg_TextChanged(object sender, TextChangedEventArgs e) { }
-        private void fbSend_Click(object sender, RoutedEventArgs e) => rpcSuit?.fbSend_Click(sender, e);
+        private void fbSend_Click(object sender, RoutedEventArgs e) { HandOverToMainWindow(); rpcSuit?.fbSend_Click(sender, e); }
         private void fbSend_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.fbSend_MouseEnter(sender, e);
         private void fbSend_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.fbSend_MouseLeave(sender, e);
         private void fbUsername_GotFocus(object sender, RoutedEventArgs e) => rpcSuit?.fbUsername_GotFocus(sender, e);
@@ -126,9 +124,9 @@ namespace ObriTo
         private void hostHostKey_PasswordChanged(object sender, RoutedEventArgs e) => rpcSuit?.hostHostKey_PasswordChanged(sender, e);
         private void password_KeyDown(object sender, KeyEventArgs e) => rpcSuit?.password_KeyDown(sender, e);
         private void password_PasswordChanged(object sender, RoutedEventArgs e) => rpcSuit?.password_PasswordChanged(sender, e);
-        private void rejectautomatically_Checked(object sender, RoutedEventArgs e) { }
-        private void rejectautomatically_MouseEnter(object sender, MouseEventArgs e) { }
-        private void rejectautomatically_MouseLeave(object sender, MouseEventArgs e) { }
+        private void rejectautomatically_Checked(object sender, RoutedEventArgs e) => UpdateRequestAction("1", allowautomatically, allowrequestexpires);
+        private void rejectautomatically_MouseEnter(object sender, MouseEventArgs e) => removeWPCheck_MouseEnter(sender, e);
+        private void rejectautomatically_MouseLeave(object sender, MouseEventArgs e) => removeWPCheck_MouseLeave(sender, e);
         private void removeWPCheck_Checked(object sender, RoutedEventArgs e) => rpcSuit?.removeWPCheck_Checked(sender, e);
         private void removeWPCheck_MouseEnter(object sender, MouseEventArgs e) => rpcSuit?.removeWPCheck_MouseEnter(sender, e);
         private void removeWPCheck_MouseLeave(object sender, MouseEventArgs e) => rpcSuit?.removeWPCheck_MouseLeave(sender, e);
@@ -142,5 +140,89 @@ namespace ObriTo
         private void username_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) => rpcSuit?.username_MouseLeftButtonDown(sender, e);
         private void username_PreviewKeyDown(object sender, KeyEventArgs e) => rpcSuit?.username_PreviewKeyDown(sender, e);
         private void username_TextChanged(object sender, TextChangedEventArgs e) => rpcSuit?.username_TextChanged(sender, e);
+
+        /// <summary>
+        /// The main window's handlers read the main window's own boxes: this view's values are
+        /// handed over before one of them runs.
+        /// </summary>
+        private void HandOverToMainWindow()
+        {
+            if (rpcSuit == null)
+            {
+                return;
+            }
+            rpcSuit.username.Text = username.Text;
+            rpcSuit.password.Password = password.Password;
+            rpcSuit.Remember_CheckBox.IsChecked = Remember_CheckBox.IsChecked;
+            rpcSuit.ssousername.Text = ssousername.Text;
+            rpcSuit.SSORemember_CheckBox.IsChecked = SSORemember_CheckBox.IsChecked;
+            rpcSuit.hostHostDesc.Text = hostHostDesc.Text;
+            rpcSuit.hostHostKey.Password = hostHostKey.Password;
+            rpcSuit.hostHostKeyConfirm.Password = hostHostKeyConfirm.Password;
+            rpcSuit.EnterPrisehostHostDesc.Text = EnterPrisehostHostDesc.Text;
+            rpcSuit.GroupCombobox.SelectedIndex = GroupCombobox.SelectedIndex;
+            rpcSuit.fbUsername.Text = fbUsername.Text;
+            rpcSuit.fbContactNo.Text = fbContactNo.Text;
+            rpcSuit.fbMsg.Text = fbMsg.Text;
+        }
+
+        /// <summary>
+        /// Whether a connection request needs this user's permission ([UserAccess] HostAllowDeny);
+        /// the three choices of what an unanswered request does follow it.
+        /// </summary>
+        private void UpdatePermissionRequest(bool isChecked)
+        {
+            if (PreferenceLoading)
+            {
+                return;
+            }
+            ini.Write("HostAllowDeny", isChecked ? "1" : "0", "UserAccess");
+            rejectautomatically.IsEnabled = allowautomatically.IsEnabled = allowrequestexpires.IsEnabled = isChecked;
+        }
+
+        /// <summary>
+        /// What an unanswered connection request does: "1" reject, "2" allow, "3" allow when it
+        /// expires ([UserAccess] HostAllowDenyAction); the other two choices are cleared.
+        /// </summary>
+        private void UpdateRequestAction(string action, RadioButton other1, RadioButton other2)
+        {
+            if (PreferenceLoading)
+            {
+                return;
+            }
+            other1.IsChecked = false;
+            other2.IsChecked = false;
+            ini.Write("HostAllowDenyAction", action, "UserAccess");
+        }
+
+        /// <summary>
+        /// Shows the feedback form with the signed-in user's address.
+        /// </summary>
+        private void SendErrorReportMenu_Click(object sender, RoutedEventArgs e)
+        {
+            string user = ini.Read("Username", "DesktopIconClick");
+            if (!string.IsNullOrEmpty(user))
+            {
+                UsernameForDisplayLabel.Text = user.Substring(0, 1).ToUpper();
+            }
+            fbUsername.Text = user;
+            LoginGrid.Visibility = SignUpNowGrid.Visibility = ConfigureRemoteAccess.Visibility = EnterPriseConfigureRemoteAccess.Visibility = Visibility.Hidden;
+            FreeTrialGrid.Visibility = FreeTrialWithoutConfigureGrid.Visibility = PreferenceGrid.Visibility = Visibility.Hidden;
+            FeedbackGrid.Visibility = LogoutMenu.Visibility = Visibility.Visible;
+            fbMsg.Text = fbContactNo.Text = string.Empty;
+            fbContactNo.Focus();
+            Show();
+        }
+
+        /// <summary>
+        /// A closed window cannot be shown again: the main window makes a new view next time.
+        /// </summary>
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            if (rpcSuit != null && rpcSuit.hostCompactView == this)
+            {
+                rpcSuit.hostCompactView = null;
+            }
+        }
     }
 }
