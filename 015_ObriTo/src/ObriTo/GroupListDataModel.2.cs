@@ -6,12 +6,14 @@ namespace ObriTo
     public partial class GroupListDataModel
     {
         /// <summary>
-        /// The session step that the desktop-shortcut program last reported for this host.
+        /// The shortcut pipe (StartServer) connects a host only when this is 4 or 15 and isStatus
+        /// is "3". Neither the host list reply nor any other part of the tree carries these two
+        /// values, so they stay 0 and null and a desktop-shortcut request connects nothing.
         /// </summary>
         public int SessionNo { get; set; }
 
         /// <summary>
-        /// "3" while a desktop shortcut of this host is connecting.
+        /// See SessionNo: "3" is the state that the shortcut pipe requires.
         /// </summary>
         public string isStatus { get; set; }
 
