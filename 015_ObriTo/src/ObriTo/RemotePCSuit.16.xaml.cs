@@ -70,8 +70,10 @@ namespace ObriTo
         {
             try
             {
-                // The wait runs on whichever thread calls this method, before the dispatcher call
+                // The groups (SortedGroups) are rebuilt from the host lists on a pool thread; the
+                // wait runs on whichever thread calls this method, before the dispatcher call
                 // below.
+                UpdateHostListSearch(HostStatus, SearchPattern);
                 Thread.Sleep(1000); // Added sleep time to sync selected groupinfo as well as host count in group
 
                 // Getting the selected group info which needs to be shown
