@@ -126,6 +126,15 @@ namespace ObriTo
             }
         }
 
+        // Hover cursors of the compact filter, the start-with-Windows box and the recordings
+        // folder button, as on the other preference controls.
+        private void FilterCompact_MouseEnter(object sender, MouseEventArgs e) => removeWPCheck_MouseEnter(sender, e);
+        private void FilterCompact_MouseLeave(object sender, MouseEventArgs e) => removeWPCheck_MouseLeave(sender, e);
+        private void RemotePCWindowsStarup_MouseEnter(object sender, MouseEventArgs e) => removeWPCheck_MouseEnter(sender, e);
+        private void RemotePCWindowsStarup_MouseLeave(object sender, MouseEventArgs e) => removeWPCheck_MouseLeave(sender, e);
+        private void SaveRecordingFilesBrowse_MouseEnter(object sender, MouseEventArgs e) => removeWPCheck_MouseEnter(sender, e);
+        private void SaveRecordingFilesBrowse_MouseLeave(object sender, MouseEventArgs e) => removeWPCheck_MouseLeave(sender, e);
+
         private void CancelInstantSessionBtn_Click_1(object sender, RoutedEventArgs e)
         {
             CancelInstantSessionBtn_MouseUp(sender, null);
@@ -137,10 +146,16 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// Ends the session with the computer of the row.
+        /// Ends the session with the computer of the row; the instant-access panel's button ends
+        /// this computer's instant session.
         /// </summary>
         private void EndSessionBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (sender == EndSessionBtn)
+            {
+                CloseInstantAccessSession(false);
+                return;
+            }
             GroupListDataModel host = (sender as FrameworkElement)?.DataContext as GroupListDataModel ?? ContextMenuClickedItem;
             if (host != null)
             {

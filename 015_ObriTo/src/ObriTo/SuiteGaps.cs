@@ -287,7 +287,7 @@ namespace ObriTo
                 APIURLS.APIUrlMapping.TryGetValue(Tuple.Create(ProductInfo.ProductType, APIEndpoint.GroupNameIdList), out url);
                 string reply = new ServerCommunicator().Post((url ?? string.Empty).Replace("/groups", "/move"), new Dictionary<string, string>
                 {
-                    { "at", ini.Read("AT", "General Settings") }, { "group_info", groupInfo.ToString() }, { "machine_ids", string.Join(",", machineIDs) }
+                    { "at", ini.Read("ViewerAT", "AT") }, { "group_info", groupInfo.ToString() }, { "machine_ids", string.Join(",", machineIDs) }
                 });
                 try
                 {
