@@ -5,15 +5,15 @@ using System.Runtime.InteropServices;
 namespace ObbeZa
 {
     /// <summary>What this viewer instance serves, chosen from connType in App.OnStartup.
-    /// FT is the file-transfer viewer under its other name.</summary>
+    /// FT, FT_Sender and PerformanceTab are the file-transfer viewer under its other names.</summary>
     public enum ModuleType
     {
         FileTransfer,
         FT = FileTransfer,
-        FT_Sender,
+        FT_Sender = FileTransfer,
         Printer,
         CommandLine,
-        PerformanceTab
+        PerformanceTab = FileTransfer
     }
 
     /// <summary>The viewer's role on a LAN link: listener for the host, or the dynamic roles agreed through opcode 72.</summary>
