@@ -78,6 +78,29 @@ namespace Tests
         }
     }
 
+    public class BranoVoHostKeyTests
+    {
+        [Fact]
+        public void SuiteSessionIsServedOnlyAfterAValidKey_AndARefusedKeyStopsTransfersWherever()
+        {
+            Assert.True(HostKeyCheck.IsValid("s3cr", "s3cr", "", "anna@example.com"));
+            Assert.True(HostKeyCheck.IsValid(Convert.ToBase64String(Encoding.UTF8.GetBytes("k\u00e9y!")), "k\u00e9y!", "", "anna"));
+            Assert.True(HostKeyCheck.IsValid("anna", "", "", "anna@example.com"));
+            Assert.False(HostKeyCheck.IsValid("wrong", "s3cr", "", "anna@example.com"));
+
+            bool suite = HostKeyCheck.IsRequired(4, "RPC");
+            Assert.True(suite);
+            Assert.False(HostKeyCheck.IsRequired(4, "Helpdesk"));
+            Assert.False(HostKeyCheck.IsRequired(2, "RPC"));
+            Assert.True(HostKeyCheck.Allows(222, null, suite));
+            Assert.True(HostKeyCheck.Allows(223, false, suite));
+            Assert.False(HostKeyCheck.Allows(238, null, suite));
+            Assert.False(HostKeyCheck.Allows(16, false, false));
+            Assert.True(HostKeyCheck.Allows(16, true, suite));
+            Assert.True(HostKeyCheck.Allows(21, null, false));
+        }
+    }
+
     public class BranoVoSocketTests
     {
         // The host end is registered in SocketCommunication as channel con; the viewer end is returned.
@@ -91,6 +114,23 @@ namespace Tests
             listener.Stop();
             viewer.Client.ReceiveTimeout = 5000;
             return viewer.Client;
+        }
+
+        [Fact]
+        public void ChannelConnect_RetriesUntilTheViewerListens_AndGivesUpAfterTheLastAttempt()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var viewerEnd = (IPEndPoint)probe.LocalEndpoint;
+            probe.Stop();
+            Assert.Throws<SocketException>(() => SocketCommunication.ConnectWithRetry(viewerEnd, 2, 50));
+
+            var listener = new TcpListener(viewerEnd);
+            var lateListen = new System.Threading.Thread(() => { System.Threading.Thread.Sleep(300); listener.Start(); });
+            lateListen.Start();
+            using (Socket channel = SocketCommunication.ConnectWithRetry(viewerEnd, 20, 100))
+                Assert.True(channel.Connected);
+            listener.Stop();
         }
 
         [Fact]

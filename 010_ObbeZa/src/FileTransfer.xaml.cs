@@ -617,10 +617,9 @@ namespace ObbeZa
             string strConnName = string.Empty;
             string strHostKey = App.hostkey;
 
-            // RetryCount stays 0 and is never increased here, so with appMaxRetryCount 3 the
-            // "RetryCount == 2" checks below are never true and those fail statuses fall through
-            // to return true.
-            Int32 RetryCount = 0;
+            // One key attempt per call: a failed or mismatched key is the last try and ends the
+            // session.
+            Int32 RetryCount = appMaxRetryCount - 1;
             /**
              * Send "Request" to host for authentication
              */

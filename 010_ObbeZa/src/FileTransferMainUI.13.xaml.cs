@@ -780,7 +780,7 @@ namespace ObbeZa
                     {
                         App.connType = 4; //for websocket
                     }
-                    else
+                    else if (App.ViewerModule != ModuleType.Printer)
                     {
                         App.connType = 2; //for websocket
                     }
@@ -849,13 +849,18 @@ namespace ObbeZa
                 tokenowner = "&token_owner=" + stokenowner;
             }
 
-            // conindex "" gives "_ft" and "2" gives "_ft2" ("_ftcl"/"_ftcl2" for command line). It
+            // conindex "" gives "_ft" and "2" gives "_ft2" ("_ftcl"/"_ftcl2" for command line,
+            // "_print" for the printer, as the host registers it). It
             // is appended with no separator, so machine_id "M1" is sent as "M1_ft2".
             _ft = "_ft" + conindex;
 
             if (App.ViewerModule == ModuleType.CommandLine)
             {
                 _ft = "_ftcl" + conindex;
+            }
+            else if (App.ViewerModule == ModuleType.Printer)
+            {
+                _ft = "_print";
             }
 
             ping = "&ping=yes";

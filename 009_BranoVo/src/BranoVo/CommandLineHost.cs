@@ -40,6 +40,8 @@ namespace BranoVo
         private Process shell;
         private Thread receiveThread;
         private readonly object sendLock = new object();
+        /// <summary>The last tag-222 result: null before any key.</summary>
+        private bool? keyValid;
 
         public void StartCommandLine(FileTransferHostUI hostUI, string connectionKind)
         {
@@ -57,11 +59,17 @@ namespace BranoVo
                 {
                     byte[] tag = new byte[1];
                     SocketCommunication.GetInstance.Receive(ref tag, 1, -1, 0, false);
+                    if (!HostKeyCheck.Allows(tag[0], keyValid, HostKeyCheck.IsRequired(App.connType, App.Productname)) && tag[0] != CMD_OS_VERSION && tag[0] != CMD_VIEWER_NAME)
+                    {
+                        RPCFTLog.WriteLogFile("Command line tag " + tag[0].ToString() + " refused without a valid host key");
+                        Environment.Exit(0);
+                    }
                     switch (tag[0])
                     {
                         case CMD_AUTH:
                             string key = Encoding.UTF8.GetString(ReadPayload());
-                            SendStatus(FileTransferHostUI.IsValidHostKey(key) ? 0 : 2);
+                            keyValid = HostKeyCheck.IsValid(key, App.hostkey, App.althostkey, App.username);
+                            SendStatus(keyValid == true ? 0 : 2);
                             break;
                         case CMD_PROTOCOL:
                             SendStatus(ReadInt() >= 1 ? 1 : 0);

@@ -38,6 +38,7 @@ namespace BranoVo
                         //Receive the server Command.
                         comcodebuffer = new byte[1];
                         SocketCommunication.GetInstance.Receive(ref comcodebuffer, 1, -1, 2);
+                        if (!HostKeyAllows(comcodebuffer[0])) continue;
                         if (App.TestingLogEnable) {
                             RPCFTLog.WriteLogFileWSstring("Lan socket 2 msg : " + comcodebuffer[0].ToString());
                         }

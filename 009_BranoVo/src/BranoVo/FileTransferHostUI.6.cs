@@ -28,6 +28,8 @@ namespace BranoVo
         /// </summary>
         internal const int HOST_FT_VERSION = 23;
         internal const byte HOST_OS_TYPE = 1;
+        /// <summary>The last opcode-222 result: null before any key.</summary>
+        private bool? hostKeyValid;
 
         /// <summary>
         /// A listing entry on the wire is 792 bytes; relay listings go in frames of 75 entries.
@@ -221,8 +223,7 @@ namespace BranoVo
         /// <summary>
         /// Opcode 222: a key attempt (length, UTF-8 key, Base64 when it holds special characters)
         /// answered with 0 when it matches this host's key and 1 when not. "EXIT" ends the
-        /// attempts and gets no answer. Without a personal key the first four letters of the user
-        /// name are the key, as the viewer sends them.
+        /// attempts, gets no answer and ends the session.
         /// </summary>
         private void HostKeyAuthentication()
         {
@@ -233,10 +234,11 @@ namespace BranoVo
                 if (receivedKey == "EXIT")
                 {
                     RPCFTLog.WriteLogFile("Viewer ended host key authentication");
-                    UpdateUI(strings.String_Filetransferwindowhasbeenclosed);
+                    EndSessionForHostKey();
                     return;
                 }
-                bool valid = IsValidHostKey(receivedKey);
+                bool valid = HostKeyCheck.IsValid(receivedKey, App.hostkey, App.althostkey, App.username);
+                hostKeyValid = valid;
                 RPCFTLog.WriteLogFile("Host key authentication : " + (valid ? "valid" : "invalid"));
                 SendDataAsInt(valid ? 0 : 1, 0, false);
             }
@@ -246,26 +248,26 @@ namespace BranoVo
             }
         }
 
-        internal static bool IsValidHostKey(string receivedKey)
+        /// <summary>
+        /// The opcode gate of both receive loops: an opcode past the handshake, before a valid
+        /// key where one is required or after a refused one, ends the session.
+        /// </summary>
+        internal bool HostKeyAllows(byte opcode)
         {
-            string expectedKey = App.hostkey;
-            if (string.IsNullOrEmpty(expectedKey))
-            {
-                if (App.username.Length < 4)
-                    return false;
-                expectedKey = App.username.Substring(0, 4);
-            }
-            if (receivedKey == expectedKey || (!string.IsNullOrEmpty(App.althostkey) && receivedKey == App.althostkey))
+            if (HostKeyCheck.Allows(opcode, hostKeyValid, HostKeyCheck.IsRequired(App.connType, App.Productname)))
                 return true;
-            try
-            {
-                string decodedKey = Encoding.UTF8.GetString(Convert.FromBase64String(receivedKey));
-                return decodedKey == expectedKey || (!string.IsNullOrEmpty(App.althostkey) && decodedKey == App.althostkey);
-            }
-            catch (FormatException)
-            {
-                return false;
-            }
+            RPCFTLog.WriteLogFile("Opcode " + opcode.ToString() + " refused without a valid host key");
+            EndSessionForHostKey();
+            return false;
+        }
+
+        private void EndSessionForHostKey()
+        {
+            UpdateUI(strings.String_Filetransferwindowhasbeenclosed);
+            if (webSockClient != null)
+                webSockClient.CloseConnection();
+            CloseLANSockets();
+            Environment.Exit(0);
         }
 
         /// <summary>
@@ -627,6 +629,7 @@ namespace BranoVo
                 {
                     byte[] packet = new byte[1];
                     SocketCommunication.GetInstance.Receive(ref packet, 1, -1, 0, false);
+                    if (!HostKeyAllows(packet[0])) continue;
                     if (App.TestingLogEnable)
                         RPCFTLog.WriteLogFileWSstring("WebSock msg : " + packet[0].ToString());
 
@@ -807,6 +810,7 @@ namespace BranoVo
                 {
                     byte[] packet = new byte[1];
                     SocketCommunication.GetInstance.Receive(ref packet, 1, -1, 2, false);
+                    if (!HostKeyAllows(packet[0])) continue;
                     if (App.TestingLogEnable)
                         RPCFTLog.WriteLogFileWSstring("WebSock 2 msg : " + packet[0].ToString());
 

@@ -610,6 +610,7 @@ namespace BranoVo
 
                         byte[] packet = new byte[1];
                         SocketCommunication.GetInstance.Receive(ref packet, 1, -1, 0, false);
+                        if (!HostKeyAllows(packet[0])) continue;
                         if (App.TestingLogEnable)
                             FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("LanSock 1 msg : " + packet[0].ToString());
 

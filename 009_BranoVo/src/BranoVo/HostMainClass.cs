@@ -51,8 +51,7 @@ namespace BranoVo
                     else
                     {
                         string viewerIP = hostUI.lanConnectionType == LanConnectionType.dynamicclient ? hostUI.DynamicServerViewerIPAdd : App.IP;
-                        lanSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                        lanSocket.Connect(new IPEndPoint(IPAddress.Parse(viewerIP), FreePort));
+                        lanSocket = SocketCommunication.ConnectWithRetry(new IPEndPoint(IPAddress.Parse(viewerIP), FreePort), SocketCommunication.CONNECT_ATTEMPTS, SocketCommunication.CONNECT_RETRY_MS);
                     }
                     SocketCommunication.GetInstance.SetSocketObject(lanSocket, con);
                     RPCFTLog.WriteLogFile(con.ToString() + " -> LAN channel connected on port " + FreePort.ToString());
@@ -147,6 +146,7 @@ namespace BranoVo
                 {
                     byte[] packet = new byte[1];
                     SocketCommunication.GetInstance.Receive(ref packet, 1, -1, con, transfer);
+                    if (!hostUI.HostKeyAllows(packet[0])) continue;
                     switch (packet[0])
                     {
                         case 68:

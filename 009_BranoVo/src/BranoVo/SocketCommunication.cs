@@ -157,5 +157,32 @@ namespace BranoVo
             else
                 throw new InvalidOperationException("No connection for channel " + con);
         }
+
+        /// <summary>
+        /// The viewer listens on the channel's port only after it has sent opcode 75 and the port,
+        /// so the first tries may find nothing there yet.
+        /// </summary>
+        public const int CONNECT_ATTEMPTS = 20;
+        public const int CONNECT_RETRY_MS = 500;
+
+        public static Socket ConnectWithRetry(System.Net.IPEndPoint viewer, int attempts, int retryMs)
+        {
+            for (int attempt = 1; ; attempt++)
+            {
+                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                try
+                {
+                    socket.Connect(viewer);
+                    return socket;
+                }
+                catch (SocketException)
+                {
+                    socket.Close();
+                    if (attempt >= attempts)
+                        throw;
+                    System.Threading.Thread.Sleep(retryMs);
+                }
+            }
+        }
     }
 }
