@@ -154,6 +154,31 @@ namespace Tests
         }
     }
 
+    public class ObbeZaOverwritePromptTests
+    {
+        [Fact]
+        public void ExistingFilesAreAskedOneByOneUntilAForAllAnswer()
+        {
+            var asked = new System.Collections.Generic.List<string>();
+            var answers = new System.Collections.Generic.Queue<(bool yes, bool all, bool skip)>(new[] { (false, false, false), (true, false, false), (true, false, true) });
+            var prompt = new OverwritePrompt((string path, ref bool overwriteAll, ref bool skipAll) =>
+            {
+                asked.Add(path);
+                var answer = answers.Dequeue();
+                overwriteAll = answer.all;
+                skipAll = answer.skip;
+                return answer.yes;
+            });
+
+            Assert.True(prompt.ShouldWrite("new.txt", false));
+            Assert.False(prompt.ShouldWrite("a.txt", true));
+            Assert.True(prompt.ShouldWrite("b.txt", true));
+            Assert.False(prompt.ShouldWrite("c.txt", true));
+            Assert.False(prompt.ShouldWrite("d.txt", true));
+            Assert.Equal(new[] { "a.txt", "b.txt", "c.txt" }, asked);
+        }
+    }
+
     public class ObbeZaTransferQueueTests
     {
         [Fact]

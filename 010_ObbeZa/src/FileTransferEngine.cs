@@ -134,6 +134,35 @@ namespace ObbeZa
         }
     }
 
+    /// <summary>
+    /// The overwrite question of one transfer, asked per file that already stands at the
+    /// destination: ask gets the path and answers yes (overwrite) or no, with the dialog's two
+    /// "for all" boxes (overwrite all, skip all), which then answer for the rest of the transfer.
+    /// </summary>
+    public class OverwritePrompt
+    {
+        public delegate bool Ask(string path, ref bool overwriteAll, ref bool skipAll);
+
+        private readonly Ask ask;
+        private bool overwriteAll;
+        private bool skipAll;
+
+        public OverwritePrompt(Ask ask)
+        {
+            this.ask = ask;
+        }
+
+        public bool ShouldWrite(string path, bool exists)
+        {
+            if (!exists || overwriteAll)
+                return true;
+            if (skipAll)
+                return false;
+            bool overwrite = ask(path, ref overwriteAll, ref skipAll);
+            return overwrite && !skipAll;
+        }
+    }
+
     /// <summary>The state and helpers both transfer directions share (see FileTransferProtocol).</summary>
     public abstract class FileTransferEngine : IDisposable
     {
@@ -153,7 +182,7 @@ namespace ObbeZa
         /// <summary>Relay links carry chunks in clear (TLS); LAN links encrypt them with the LAN data key read from RPCSettings.ini.</summary>
         protected static AESEncryptionTool LanCipher => App.connType == 2 || App.connType == 4 || App.connType == 6 ? null : new AESEncryptionTool(App.LanDatayek, App.LanDataIV);
 
-        protected bool Stopped => App.GetstopFT(transferIndex) || App.GetabortFT(transferIndex);
+        protected bool Stopped => App.GetstopFT(transferIndex) || App.GetabortFT(transferIndex) || App.GetH2VStop(transferIndex);
 
         protected void SendInt(int value) => SocketCommunication.GetInstance.Send(BitConverter.GetBytes(value), 4, con, transfer);
 
@@ -191,13 +220,13 @@ namespace ObbeZa
         /// The acknowledgement rule of the host's version: one per chunk with big chunks, one per
         /// 25 chunks where the host supports that, one per chunk otherwise, none for old hosts.
         /// </summary>
-        protected bool IsAckDue(int blockCount)
+        protected bool IsAckDue(int blockCount, bool v2hResume = false)
         {
             if (owner.VersionCheckForBigChunkTransfer())
                 return true;
             if (owner.VersionCheckForAckFix() < 0)
                 return false;
-            if (owner.VersionCheckForAckAfter25Chunk() >= 0)
+            if ((v2hResume ? owner.VersionCheckForAckAfter25ChunkForV2HResume() : owner.VersionCheckForAckAfter25Chunk()) >= 0)
                 return blockCount % 25 == 0;
             return true;
         }
@@ -218,6 +247,33 @@ namespace ObbeZa
         }
 
         protected void Comment(string text, bool error) => owner.UpdateMultipleTransferCommentsUI(transferIndex, text, error);
+
+        /// <summary>
+        /// A link lost mid-file: the window reconnects (InitiateReconnection) and this waits for it
+        /// (CheckForReconnection); true when the transfer may resume on the new link.
+        /// </summary>
+        protected bool Reconnected(string step, Exception ex)
+        {
+            if (!(ex is System.Net.Sockets.SocketException || ex is ObjectDisposedException) || Stopped)
+                return false;
+            owner.InitiateReconnection(step, con, ex.ToString());
+            owner.CheckForReconnection(step, con);
+            return owner.GetResumeTransfer(con) && !Stopped;
+        }
+
+        /// <summary>The overwrite question with the viewer's own dialog (021 RPCMessageBoxWithRemAll).</summary>
+        protected OverwritePrompt NewOverwritePrompt(string computer)
+        {
+            return new OverwritePrompt((string path, ref bool overwriteAll, ref bool skipAll) =>
+            {
+                bool all = overwriteAll, skip = skipAll, answer = false;
+                owner.Dispatcher.Invoke(() => answer = RPCViewerDnDUtility.CommonClasses.CommonUtilityFunctions.ShowMsgBoxWithRemAll(owner,
+                    path + " exists in " + computer + " Computer. Do you want to overwrite the existing file?", ref all, ref skip, 3, string.Format(Properties.strings.CalvaBexHeader, ProductInfo.Name)));
+                overwriteAll = all;
+                skipAll = skip;
+                return answer;
+            });
+        }
 
         public void Dispose()
         {
@@ -276,25 +332,74 @@ namespace ObbeZa
                 return;
             }
 
+            HashSet<string> onHost = new HashSet<string>(existing.Select(e => e.path), StringComparer.OrdinalIgnoreCase);
+            OverwritePrompt prompt = NewOverwritePrompt("Remote");
             stopwatch.Start();
             foreach (EnumeratedItem item in items)
             {
                 if (Stopped)
                     break;
-                SocketCommunication.GetInstance.Send(new byte[] { 17 }, 1, con, transfer);
-                SendString(item.path);
-                if (!item.isfolder)
-                    UploadFile(sources[item.path], item);
+                if (!item.isfolder && !prompt.ShouldWrite(item.path, onHost.Contains(item.path)))
+                {
+                    App.V2HSkippedFilesDic[transferIndex] = true;
+                    continue;
+                }
+                try
+                {
+                    SendItem(item, sources);
+                }
+                catch (Exception ex)
+                {
+                    if (!Reconnected("V2H " + item.path, ex))
+                        throw;
+                    ResumeUpload(item, sources);
+                }
             }
             SocketCommunication.GetInstance.Send(new byte[] { 41 }, 1, con, transfer);
             if (ReceiveInt() != 0)
                 App.V2HPartialTransferFailureDic[transferIndex] = true;
         }
 
-        private void UploadFile(string localPath, EnumeratedItem item)
+        private void SendItem(EnumeratedItem item, Dictionary<string, string> sources)
         {
-            SendLong(item.size);
-            SendString(item.lmd);
+            SocketCommunication.GetInstance.Send(new byte[] { 17 }, 1, con, transfer);
+            SendString(item.path);
+            if (!item.isfolder)
+                UploadFile(sources[item.path], item);
+        }
+
+        /// <summary>
+        /// 35 after a reconnection: the host names the file it was writing (nothing when it has
+        /// none) and the length it holds; the rest of that file follows, then the item that was
+        /// going when the link was lost, when it was another.
+        /// </summary>
+        private void ResumeUpload(EnumeratedItem item, Dictionary<string, string> sources)
+        {
+            SocketCommunication.GetInstance.Send(new byte[] { 35 }, 1, con, transfer);
+            string hostPath = ReceiveString();
+            RPCFTLog.WriteLogFile(con + " -> V2H : resume of [" + hostPath + "]");
+            if (!string.IsNullOrEmpty(hostPath))
+            {
+                long offset = ReceiveLong();
+                string key = sources.Keys.FirstOrDefault(k => string.Equals(k, hostPath, StringComparison.OrdinalIgnoreCase)) ?? (item.isfolder ? null : item.path);
+                if (key != null)
+                    UploadFile(sources[key], new EnumeratedItem { path = key }, offset);
+                else
+                    SendInt(-5);
+                if (string.Equals(key, item.path, StringComparison.OrdinalIgnoreCase))
+                    return;
+            }
+            SendItem(item, sources);
+        }
+
+        /// <summary>From offset on, with no size and date, when it resumes a file.</summary>
+        private void UploadFile(string localPath, EnumeratedItem item, long offset = -1)
+        {
+            if (offset < 0)
+            {
+                SendLong(item.size);
+                SendString(item.lmd);
+            }
             bool compress = !RPCConstants.EXCLUDE_EXTN.Contains(Path.GetExtension(localPath).ToLower() + "|");
             int bufferSize = owner.GetBufferSize();
             int blockCount = 0;
@@ -302,6 +407,8 @@ namespace ObbeZa
             {
                 using (FileStream file = new FileStream(localPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
+                    if (offset > 0)
+                        file.Seek(offset, SeekOrigin.Begin);
                     byte[] buffer = new byte[bufferSize];
                     int read;
                     while ((read = file.Read(buffer, 0, bufferSize)) > 0)
@@ -313,7 +420,7 @@ namespace ObbeZa
                         }
                         SendChunk(buffer, read, compress);
                         blockCount++;
-                        if (IsAckDue(blockCount))
+                        if (IsAckDue(blockCount, offset >= 0))
                             ReceiveBytes(1, 60000);
                         ReportProgress(localPath, read);
                     }
@@ -361,6 +468,7 @@ namespace ObbeZa
             SetTotals(totalSize, items.Count(i => !i.isfolder));
             RPCFTLog.WriteLogFile(con + " -> H2V : " + items.Count + " items, " + totalSize + " bytes");
 
+            OverwritePrompt prompt = NewOverwritePrompt("Local");
             stopwatch.Start();
             foreach (EnumeratedItem item in items)
             {
@@ -372,28 +480,53 @@ namespace ObbeZa
                     Directory.CreateDirectory(localPath);
                     continue;
                 }
-                SocketCommunication.GetInstance.Send(new byte[] { 42 }, 1, con, transfer);
-                SendString(item.path);
-                int answer = ReceiveInt();
-                if (answer == 22)
-                    DownloadFile(localPath);
-                else
-                    RPCFTLog.WriteLogFile(con + " -> H2V : not a file on the host " + item.path + " (" + answer + ")");
+                if (!prompt.ShouldWrite(localPath, File.Exists(localPath)))
+                {
+                    App.H2VSkippedFilesDic[transferIndex] = true;
+                    continue;
+                }
+                try
+                {
+                    SocketCommunication.GetInstance.Send(new byte[] { 42 }, 1, con, transfer);
+                    SendString(item.path);
+                    int answer = ReceiveInt();
+                    if (answer == 22)
+                        DownloadFile(localPath);
+                    else
+                        RPCFTLog.WriteLogFile(con + " -> H2V : not a file on the host " + item.path + " (" + answer + ")");
+                }
+                catch (Exception ex)
+                {
+                    if (!Reconnected("H2V " + item.path, ex))
+                        throw;
+                    // 43: the host answers 36 with the file's size and date, and sends it from the
+                    // length of the part already here.
+                    SocketCommunication.GetInstance.Send(new byte[] { 43 }, 1, con, transfer);
+                    SendString(item.path);
+                    int answer = ReceiveInt();
+                    if (answer == 36)
+                        DownloadFile(localPath, true);
+                    else
+                        RPCFTLog.WriteLogFile(con + " -> H2V : no resume of " + item.path + " (" + answer + ")");
+                }
             }
             SocketCommunication.GetInstance.Send(new byte[] { 52 }, 1, con, transfer);
             if (ReceiveInt() != 0)
                 App.H2VSourcePerIssueDic[transferIndex] = true;
         }
 
-        private void DownloadFile(string localPath)
+        /// <summary>Into localPath.rpctemp<con>; a resume asks for the rest from the length already there.</summary>
+        private void DownloadFile(string localPath, bool resume = false)
         {
             long size = ReceiveLong();
             string lmd = ReceiveString();
             Directory.CreateDirectory(Path.GetDirectoryName(localPath));
             string tempPath = localPath + ".rpctemp" + con;
+            if (resume)
+                SendLong(File.Exists(tempPath) ? new FileInfo(tempPath).Length : 0);
             int blockCount = 0;
             int endCode;
-            using (FileStream file = new FileStream(tempPath, FileMode.Create, FileAccess.Write))
+            using (FileStream file = new FileStream(tempPath, resume ? FileMode.Append : FileMode.Create, FileAccess.Write))
             {
                 while (true)
                 {

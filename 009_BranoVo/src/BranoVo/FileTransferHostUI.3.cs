@@ -78,7 +78,7 @@ namespace BranoVo
 
                     FileStream strRead = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     strRead.Seek(seekPos, SeekOrigin.Begin);
-                    long CHUNK_SIZE = Math.Min(_bufferSize, strRead.Length);
+                    long CHUNK_SIZE = Math.Min(_bufferSize, strRead.Length - seekPos);
                     byte[] buffer = new byte[CHUNK_SIZE];
                     int charsRead = 0;
                     try
@@ -704,6 +704,20 @@ namespace BranoVo
             {
                 FileBrowser.cs.RPCFTLog.WriteLogFile("E @ StopGoingTransfer : " + ex.ToString());
             }
+        }
+
+        /// <summary>
+        /// The viewer's bare 45 on the string channel names no channel: it stops the download
+        /// on every channel, the main and dual engines and each extra transfer channel.
+        /// </summary>
+        private void StopAllH2VChannels()
+        {
+            System.Collections.Generic.List<int> channels = new System.Collections.Generic.List<int>(App.stopFTDic.Keys) { 0, 2 };
+            foreach (int con in channels)
+                App.stopFTDic[con] = true;
+            Thread.Sleep(100);
+            foreach (int con in channels.Distinct())
+                DeleteLastTempFile(con);
         }
 
         /// <summary>

@@ -562,6 +562,7 @@ namespace BranoVo
                         // could this be a VH1 file transfer which got interrupted, hence initiate over write
                         // the lack of temp file is not a reason to abort and declare error and not transfer any file
                         fileLen = 0;
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(fileLen), sizeof(long), con, transfer);
                     }
                 }
                 else

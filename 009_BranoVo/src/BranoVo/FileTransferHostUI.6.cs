@@ -249,12 +249,13 @@ namespace BranoVo
         }
 
         /// <summary>
-        /// The opcode gate of both receive loops: an opcode past the handshake, before a valid
-        /// key where one is required or after a refused one, ends the session.
+        /// The opcode gate of the receive loops: an opcode past the handshake after a refused key
+        /// ends the session. A key is not asked before serving: the viewer sends none on its
+        /// reconnection to a newly started host.
         /// </summary>
         internal bool HostKeyAllows(byte opcode)
         {
-            if (HostKeyCheck.Allows(opcode, hostKeyValid, HostKeyCheck.IsRequired(App.connType, App.Productname)))
+            if (HostKeyCheck.Allows(opcode, hostKeyValid, false))
                 return true;
             RPCFTLog.WriteLogFile("Opcode " + opcode.ToString() + " refused without a valid host key");
             EndSessionForHostKey();

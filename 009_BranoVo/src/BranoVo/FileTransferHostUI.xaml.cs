@@ -300,10 +300,7 @@ namespace BranoVo
 						{
 							case 45:
 								FileBrowser.cs.RPCFTLog.WriteLogFile("Stop H2V file transfer received.");
-								App.stopFTDic[0] = true;
-								App.stopFTDic[2] = true;
-								this.DeleteLastTempFile(0);
-								this.DeleteLastTempFile(2);
+								this.StopAllH2VChannels();
 								continue;
 							case 71:
 								this.ReadLanSecondJsonData();
@@ -331,11 +328,7 @@ namespace BranoVo
 								if (text == (45).ToString())
 								{
 									FileBrowser.cs.RPCFTLog.WriteLogFile("Stop H2V file transfer received.");
-									App.stopFTDic[0] = true;
-									App.stopFTDic[2] = true;
-									Thread.Sleep(100);
-									this.DeleteLastTempFile(0);
-									this.DeleteLastTempFile(2);
+									this.StopAllH2VChannels();
 								}
 								else
 								{

@@ -43,8 +43,9 @@ namespace BranoVo
         }
 
         /// <summary>
-        /// The viewer sends the key on suite connections (3 LAN, 4 relay) of every product but
-        /// Helpdesk; elsewhere the viewer's own session has checked it.
+        /// The command-line viewer sends the key on suite connections (3 LAN, 4 relay) of every
+        /// product but Helpdesk, first and on each reconnection; elsewhere the viewer's own
+        /// session has checked it.
         /// </summary>
         public static bool IsRequired(int connType, string productName)
         {
