@@ -184,6 +184,8 @@ namespace Tests
 
                 client.CloseConnection();
                 Assert.False(client.isConnected);
+                // A lost relay fails as a LAN socket does, so the transfer's reconnection and resume run.
+                Assert.Throws<SocketException>(() => client.ReceiveData(ref received, 1, 500));
             }
             finally
             {

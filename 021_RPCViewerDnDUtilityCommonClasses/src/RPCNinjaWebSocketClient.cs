@@ -75,8 +75,8 @@ namespace RPCViewerDnDUtility.CommonClasses
 
         /// <summary>
         /// Fills data with exactly len bytes of the binary stream. timeout is in milliseconds;
-        /// 0 or less waits without limit. Throws TimeoutException or, once closed,
-        /// InvalidOperationException.
+        /// 0 or less waits without limit. Throws SocketException on a timeout or once closed, as a
+        /// LAN socket does, so that the callers' reconnection handlers run on the relay too.
         /// </summary>
         public void ReceiveData(ref byte[] data, int len, int timeout = 0)
         {
@@ -88,11 +88,11 @@ namespace RPCViewerDnDUtility.CommonClasses
                     if (pending == null || pendingOffset >= pending.Length)
                     {
                         if (!isConnected && binaryQueue.Count == 0)
-                            throw new InvalidOperationException("Web socket closed");
+                            throw new System.Net.Sockets.SocketException((int)System.Net.Sockets.SocketError.ConnectionReset);
                         if (!binaryQueue.TryTake(out pending, timeout > 0 ? timeout : 1000))
                         {
                             if (timeout > 0)
-                                throw new TimeoutException("No data within " + timeout + " ms");
+                                throw new System.Net.Sockets.SocketException((int)System.Net.Sockets.SocketError.TimedOut);
                             continue;
                         }
                         pendingOffset = 0;
