@@ -81,7 +81,7 @@ namespace Tests
     public class BranoVoHostKeyTests
     {
         [Fact]
-        public void SuiteSessionIsServedOnlyAfterAValidKey_AndARefusedKeyStopsTransfersWherever()
+        public void SuiteCommandLineIsServedOnlyAfterAValidKey_AndARefusedKeyStopsTransfers()
         {
             Assert.True(HostKeyCheck.IsValid("s3cr", "s3cr", "", "anna@example.com"));
             Assert.True(HostKeyCheck.IsValid(Convert.ToBase64String(Encoding.UTF8.GetBytes("k\u00e9y!")), "k\u00e9y!", "", "anna"));
