@@ -2,14 +2,16 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Windows;
+using System.Windows.Interop;
 
 namespace GalviRio
 {
     /// <summary>
-    /// The viewer's start: one instance per user. A second start hands its work to the running
-    /// one (a protocol link, a "Send To" counter) and ends. Arguments: a link "…://?k:v,…"
-    /// starts that connection, "startup" marks a start with Windows, a number is a "Send To"
-    /// counter of SendToFiles{n}.json.
+    /// The viewer's start: one instance per user. A link "…://?k:v,…" runs as a process of its
+    /// own, one per host (WebLauncher's mutex), which ends with its session. A second start hands
+    /// its "Send To" counter to the running one, or brings its window up, and ends. Arguments:
+    /// "startup" marks a start with Windows, "lfmsi" a start by the installer, a number is a
+    /// "Send To" counter of SendToFiles{n}.json.
     /// </summary>
     public partial class App
     {
@@ -21,16 +23,21 @@ namespace GalviRio
             int sendToCounter = e.Args.Select(a => int.TryParse(a, out int n) ? n : -1).FirstOrDefault(n => n >= 0);
             bool hasSendTo = e.Args.Any(a => int.TryParse(a, out _));
 
+            if (protocolLine != null)
+            {
+                if (!WebLauncher.GetInstance.ProcessCommandLineAndStartConnection(protocolLine))
+                    Shutdown();
+                return;
+            }
+
             singleInstanceMutex = new Mutex(true, "Global\\" + PredefinedGlobalEvents.PrefixForGlobalEvents + "GalviRio" + Environment.UserName, out bool isFirstInstance);
             if (!isFirstInstance)
             {
                 Log.WriteLogFile("Another instance is running; handing over [" + string.Join(" ", e.Args) + "]");
                 if (hasSendTo)
                     new InterProcessSender().SendToCompactUI(sendToCounter);
-                else if (protocolLine == null)
-                    SetUIOpenEvent();
                 else
-                    WebLauncher.GetInstance.ProcessCommandLineAndStartConnection(protocolLine);
+                    SetUIOpenEvent();
                 Shutdown();
                 return;
             }
@@ -42,8 +49,13 @@ namespace GalviRio
             mainUI.IsLaunchedDuringFreshInstallation = ConfigurationIniFile.GetInstance.Read("FreshInstall", "General Settings") == "1";
             mainUI.IsLaunchedDuringOverrideInstallation = ConfigurationIniFile.GetInstance.Read("OverrideInstall", "General Settings") == "1";
             mainUI.IsLaunchedFromMSIInstallation = ConfigurationIniFile.GetInstance.Read("InstallationFromMsi", "RPCEnterpriseMSI") == "1";
-            mainUI.TrayNotifyIconObj = new TrayNotifyIcon();
-            mainUI.TrayNotifyIconObj.Show();
+            mainUI.IsLaunchedfromLFMSI = e.Args.Any(a => a.Equals("lfmsi", StringComparison.OrdinalIgnoreCase));
+            mainUI.ToggleNotifyIconVisibility();
+            // The window's handle, its message hook and the handle in the ini exist from the start,
+            // so a "Send To" reaches a viewer that is only in the tray.
+            IntPtr handle = new WindowInteropHelper(mainUI).EnsureHandle();
+            ConfigurationIniFile.GetInstance.Write("CompactUIHandle", handle.ToString(), "General Settings");
+            new Thread(WaitForUIOpenEvent) { IsBackground = true }.Start();
 
             if (hasSendTo)
             {
@@ -51,9 +63,7 @@ namespace GalviRio
                 SendToCounterQueue.Enqueue(sendToCounter);
             }
 
-            if (protocolLine != null)
-                WebLauncher.GetInstance.ProcessCommandLineAndStartConnection(protocolLine);
-            else if (!mainUI.bApplicationLaunchFromStartup)
+            if (!mainUI.bApplicationLaunchFromStartup)
                 mainUI.OpenMainUI(false);
         }
 

@@ -22,6 +22,29 @@ namespace GalviRio
         /// <summary>The host list last read from the service's file.</summary>
         public static string LastReadHostList = string.Empty;
 
+        /// <summary>
+        /// The first instance's side of SetUIOpenEvent: creates the open event and brings the window
+        /// up each time another start sets it.
+        /// </summary>
+        static void WaitForUIOpenEvent()
+        {
+            try
+            {
+                using (EventWaitHandle openEvent = new EventWaitHandle(false, EventResetMode.AutoReset, PredefinedGlobalEvents.GetInstance.EVENT_OPEN_SUITE))
+                {
+                    while (openEvent.WaitOne())
+                    {
+                        Log.WriteLogFile("Open event received : " + PredefinedGlobalEvents.GetInstance.EVENT_OPEN_SUITE);
+                        Current?.Dispatcher.Invoke(() => RemotePCMainUI.GetInstance.OpenMainUI(false));
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLogFile("Ex @ WaitForUIOpenEvent [" + ex.ToString() + "]");
+            }
+        }
+
         /// <summary>Asks the running viewer to show its window, through the suite's open event.</summary>
         public static void SetUIOpenEvent()
         {

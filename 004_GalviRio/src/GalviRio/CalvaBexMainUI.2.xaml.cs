@@ -72,11 +72,11 @@ namespace GalviRio
             }
         }
 
-        public void LaunchConnectionToHost(RemoteHostModel hostItem, bool isPerformanceConnect, string shortcutHandle = "", bool isConnectionPool = false, bool isSendMsgToForSchHost = true, bool isSwitchFromPerformance = false, ActiveConnectionDetails activeConnectionDetails = null)
+        public void LaunchConnectionToHost(RemoteHostModel hostItem, bool isPerformanceConnect, string shortcutHandle = "", bool isConnectionPool = false, bool isSendMsgToForSchHost = true, bool isSwitchFromPerformance = false, ActiveConnectionDetails activeConnectionDetails = null, bool isWebLauncherConnection = false)
         {
             try
             {
-                Log.WriteLogFile("CoreViewer Launch Host : " + hostItem.HostName + ", PerfViewer: " + isPerformanceConnect);
+                Log.WriteLogFile("CoreViewer Launch Host : " + hostItem.HostName + ", PerfViewer: " + isPerformanceConnect + ", Link: " + isWebLauncherConnection);
                 int blockTimeInSeconds = 0;
 
                 // Blocked hosts get a message and stop here, before any validation or INI write.

@@ -364,7 +364,7 @@ namespace GalviRio
 
                 Log.WriteLogFile("Update Loaded Threads");
                 //creating thread for launching Core viewer for trigger communication
-                CreateCoreviewerPipe(string.Empty);
+                CreateCoreviewerPipe(ConfigurationIniFile.GetInstance.Read("Pipe", "General Settings"));
 
                 if (IsPerformanceViewerDeepIntegration)
                 {

@@ -258,6 +258,7 @@ namespace GalviRio
                                                         jsonUpdate.jsondata = strTemp;
 
                                                         CQJson.GetInstance.EnqueJson(jsonUpdate, fullHostListCount);
+                                                        App.LastReadHostList = strGetNewList.Trim();
                                                     }
                                                 }
 

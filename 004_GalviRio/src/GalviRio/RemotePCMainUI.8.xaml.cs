@@ -21,6 +21,7 @@ namespace GalviRio
         #region Public Section
         public bool IsDualConnectButton = false;
         private Launch.CoreViewerPipeServer CoreViewerPipeServer;
+        private readonly HashSet<string> coreViewerPipeNames = new HashSet<string>();
 
         #endregion Public Section
 
@@ -537,15 +538,16 @@ namespace GalviRio
         {
             try
             {
-                // Only the first call builds the pipe, so a pipeName passed to any later call is
-                // ignored.
-                if (CoreViewerPipeServer == null)
+                // The name suffix comes from the argument only for the web launcher. Otherwise
+                // it comes from "Pipe" under "General Settings".
+                var pipe = ProductInfo.IsWebLauncher ? pipeName : ConfigurationIniFile.GetInstance.Read("Pipe", "General Settings");
+                bool isNewPipe;
+                lock (coreViewerPipeNames)
+                    isNewPipe = coreViewerPipeNames.Add(pipe);
+                // One server for each name (each launcher connection has its own), built once:
+                // if Start throws, later calls for the name log "already created".
+                if (isNewPipe)
                 {
-                    // The name suffix comes from the argument only for the web launcher. Otherwise
-                    // it comes from "Pipe" under "General Settings".
-                    var pipe = ProductInfo.IsWebLauncher ? pipeName : ConfigurationIniFile.GetInstance.Read("Pipe", "General Settings");
-                    // The field is assigned before Start, so if Start throws, later calls see a
-                    // non-null server, log "already created" and never start the reader thread.
                     CoreViewerPipeServer = new Launch.CoreViewerPipeServer() { PipeName = @"\\.\pipe\RPC" + pipe };
                     CoreViewerPipeServer.Start();
                     Log.WriteLogFile("CreateCoreviewerPipe created [" + pipe + "]");

@@ -25,28 +25,53 @@ namespace GalviRio
         /// <summary>The host allowed the scheduled connection: it is launched without asking again.</summary>
         private void ProcessLaunchCodeEngineOperation(RemoteHostModel hostItem, bool isPerformanceHost, bool isSchedulerAllowed)
         {
-            LaunchConnectionToHost(hostItem, isPerformanceHost, isSendMsgToForSchHost: !isSchedulerAllowed);
+            GetHostStateDetails details = TakeSchedulerRequest(hostItem, ResponseFromHostMessageTo.SchedulerConnection);
+            LaunchConnectionToHost(hostItem, isPerformanceHost, isConnectionPool: details.IsConnectionPool, isSendMsgToForSchHost: !isSchedulerAllowed);
         }
 
         private void ProcessSchedulerFileTransferOperation(RemoteHostModel hostItem)
         {
+            TakeSchedulerRequest(hostItem, ResponseFromHostMessageTo.SchedulerFileTransfer);
             LaunchFileTransferToHost(hostItem, false, string.Empty, false, ResponseFromHostMessageTo.SchedulerFileTransfer);
         }
 
         private void ProcessSchedulerCommandLineOperation(RemoteHostModel hostItem)
         {
+            TakeSchedulerRequest(hostItem, ResponseFromHostMessageTo.SchedulerCommandLine);
             LaunchCommandLineToHost(hostItem, ResponseFromHostMessageTo.SchedulerCommandLine);
         }
 
         private void ProcessSchedulerVideoChatOperation(RemoteHostModel hostItem)
         {
+            TakeSchedulerRequest(hostItem, ResponseFromHostMessageTo.SchedulerVideoChat);
             LaunchVideoChat(hostItem, ResponseFromHostMessageTo.SchedulerVideoChat);
+        }
+
+        /// <summary>
+        /// The host's reply ends the pending scheduler request, so a later action on the host can ask
+        /// again; a key or Windows credentials saved with the request go to the host item.
+        /// </summary>
+        private GetHostStateDetails TakeSchedulerRequest(RemoteHostModel hostItem, ResponseFromHostMessageTo operation)
+        {
+            GetHostStateDetails details = GetDetailsFromHostStateListWithMachineID(hostItem.MachineID, operation) ?? new GetHostStateDetails();
+            RemoveDetailsFromGetHostStateListWithMachineID(hostItem.MachineID, operation);
+            if (!string.IsNullOrEmpty(details.PersonalKey))
+                hostItem.HostKey = details.PersonalKey;
+            if (!string.IsNullOrEmpty(details.WinAuthUserName))
+            {
+                hostItem.HostOSUser = details.WinAuthUserName;
+                hostItem.HostOSPass = details.WinAuthPassword;
+            }
+            return details;
         }
 
         /// <summary>The host's logged-in user does not allow the scheduled access now.</summary>
         private void DoNotAllowLoggedInUserPopup(RemoteHostModel hostItem)
         {
-            if (ProductInfo.IsWebLauncher)
+            foreach (ResponseFromHostMessageTo operation in new[] { ResponseFromHostMessageTo.SchedulerConnection, ResponseFromHostMessageTo.SchedulerFileTransfer, ResponseFromHostMessageTo.SchedulerCommandLine, ResponseFromHostMessageTo.SchedulerVideoChat })
+                RemoveDetailsFromGetHostStateListWithMachineID(hostItem.MachineID, operation);
+            // Only a link's own process has the launcher's window to show the message in.
+            if (ProductInfo.IsWebLauncher && WebLauncher.GetInstance.hostItem != null)
                 WebLauncher.GetInstance.ShowMessageBox(hostItem.HostName + ": " + strings.Access_Denied, strings.Access_Denied);
             else
                 CommonMethods.GetInstance.ShowMessageBoxDialogWindow(strings.Access_Denied, hostItem.HostName + ": " + strings.Access_Denied, RPCMessageBoxOperation.CannotConnectIdleTimeOut);

@@ -391,7 +391,7 @@ namespace GalviRio
 
                 CreateThread(RemotePCMainUI.GetInstance.GetAndSetAutoRecordingPath, ref RemotePCMainUI.GetInstance.objListOfThreads.PopulateAutoRecordingPathThread);
 
-                System.Windows.Application.Current?.Dispatcher?.Invoke(() => RemotePCMainUI.GetInstance.LaunchConnectionToHost(hostItem, isPerformanceConnection, "", isConnectionPool: false));
+                System.Windows.Application.Current?.Dispatcher?.Invoke(() => RemotePCMainUI.GetInstance.LaunchConnectionToHost(hostItem, isPerformanceConnection, "", isConnectionPool: false, isWebLauncherConnection: true));
 
             }
             catch (Exception ex)

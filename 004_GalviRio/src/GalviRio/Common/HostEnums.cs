@@ -47,11 +47,11 @@ namespace GalviRio
 
 namespace GalviRio
 {
-    /// <summary>Commands to the performance viewer over its pipe ("number|data").</summary>
-    public enum RemotePCPerformanceCommand { ConnectToHost = 1, CancelConnection = 2, ConnectToFTU = 3 }
+    /// <summary>Commands to the performance viewer over its pipe ("number|data"); the launcher's numbers.</summary>
+    public enum RemotePCPerformanceCommand { ConnectToHost = 1017, CancelConnection = 1023, ConnectToFTU = 1020 }
 
     /// <summary>Commands to a codec engine over its pipe ("number|data").</summary>
-    public enum RemotePCPerformanceGeneralCommands { SessionId = 1, UserWebSettingChange = 2 }
+    public enum RemotePCPerformanceGeneralCommands { SessionId = 2001, UserWebSettingChange = 2003 }
 
     /// <summary>What a performance session falls back to in the classic viewer.</summary>
     public enum RemotePCPerfSwitchCmd { LaunchClassicCoreViewer, LaunchClassicFT }

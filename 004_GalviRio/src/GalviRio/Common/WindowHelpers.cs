@@ -79,14 +79,14 @@ namespace GalviRio
     public static class ImpersonationUtils
     {
         /// <summary>
-        /// Starts the program through the shell, which runs it as the signed-in user; the id of
-        /// the new process, or 0.
+        /// Starts the program in the session of the user at the console, with that user's token
+        /// (013's DesktopUser); the id of the new process, or 0.
         /// </summary>
         public static int LaunchAsCurrentUser(string commandLine, string exeName, string exePath)
         {
             string arguments = commandLine.StartsWith(exeName) ? commandLine.Substring(exeName.Length).Trim() : commandLine;
-            using (Process process = Process.Start(new ProcessStartInfo(exePath, arguments) { UseShellExecute = true, WorkingDirectory = Path.GetDirectoryName(exePath) ?? string.Empty }))
-                return process?.Id ?? 0;
+            RPCDownloader.DesktopUser.RunInSession(-1, exePath, "\"" + exePath + "\" " + arguments, Path.GetDirectoryName(exePath), out int processId);
+            return processId;
         }
     }
 
