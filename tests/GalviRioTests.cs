@@ -77,6 +77,19 @@ namespace Tests
         }
     }
 
+    public class GalviRioPerformanceCommandTests
+    {
+        [Fact]
+        public void ViewerSendsTheLaunchersCommandNumbers()
+        {
+            // The performance viewer and the codec engine read the same numbers from both programs.
+            foreach (RemotePCPerformanceCommand command in Enum.GetValues(typeof(RemotePCPerformanceCommand)))
+                Assert.Equal((int)Enum.Parse(typeof(RPCWebOpener.RemotePCPerformanceCommand), command.ToString()), (int)command);
+            foreach (RemotePCPerformanceGeneralCommands command in Enum.GetValues(typeof(RemotePCPerformanceGeneralCommands)))
+                Assert.Equal((int)Enum.Parse(typeof(RPCWebOpener.RemotePCPerformanceGeneralCommands), command.ToString()), (int)command);
+        }
+    }
+
     public class GalviRioPolicyAndReportTests
     {
         [Fact]
