@@ -983,6 +983,9 @@ namespace GalviRio
                         }
                         else
                         {
+                            // Notifications were turned off in session: the toast is kept hidden,
+                            // and shown again as it was once they are turned back on.
+                            HideToastPopUpObj = HostToastPopUPObj;
                             if (HostToastPopUPObj.IsVisible)
                             {
                                 HostToastPopUPObj.Hide();
@@ -1009,6 +1012,10 @@ namespace GalviRio
                         {
                             HideToastPopUpObj.Hide();
                             Log.WriteLogFile("Hide Toast PopUp hide");
+                        }
+                        if (isShowToastPopup)
+                        {
+                            HideToastPopUpObj = null;
                         }
                     }
                     // The tray menu is updated after the popup state changes, so its items match

@@ -4,15 +4,21 @@ namespace GalviRio
 {
     /// <summary>
     /// Shown instead of the main window on a configured host: the description this computer is
-    /// reachable under. One instance at a time, kept in GetInstance.
+    /// reachable under. One instance at a time, kept in GetInstance, which makes one (not yet
+    /// shown) on first use.
     /// </summary>
     public partial class HostConfigurationStatusWindow : Window
     {
-        public static HostConfigurationStatusWindow GetInstance { get; private set; }
+        private static HostConfigurationStatusWindow instance;
+
+        public static HostConfigurationStatusWindow GetInstance
+        {
+            get { return instance ?? (instance = new HostConfigurationStatusWindow()); }
+        }
 
         public static void SetInstance(HostConfigurationStatusWindow window)
         {
-            GetInstance = window;
+            instance = window;
         }
 
         public HostConfigurationStatusWindow()

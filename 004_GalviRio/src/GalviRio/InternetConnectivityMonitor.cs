@@ -7,6 +7,7 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Win32;
 using CoreDispatcher = System.Windows.Threading.Dispatcher;
 namespace GalviRio
 {
@@ -26,6 +27,7 @@ namespace GalviRio
         {
             NetworkChange.NetworkAvailabilityChanged += OnNetworkChanged;
             NetworkChange.NetworkAddressChanged += OnNetworkChanged;
+            SystemEvents.PowerModeChanged += OnPowerModeChanged;
             // Trigger an initial evaluation.
             ScheduleEvaluation();
         }
@@ -59,6 +61,66 @@ namespace GalviRio
         private void OnNetworkChanged(object sender, EventArgs e)
         {
             ScheduleEvaluation();
+        }
+
+        private static readonly Random _jitterRandom = new Random();
+
+        private void TryFastWebSocketReconnect(string source)
+        {
+            Task.Run(() =>
+            {
+                try
+                {
+                    // Jitter prevents all hosts hitting the server at the same
+                    // millisecond after restoring from sleep
+                    Thread.Sleep(_jitterRandom.Next(100, 1500));
+
+                    if (ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true")
+                    {
+                        Log.WriteLogFile("######### " + source + " before launching websocket");
+                        RemotePCMainUI.GetInstance.LaunchWebSocketThread(source);
+                    }
+                }
+                catch (Exception ex) { Log.WriteLogFile("E @ TryFastWebSocketReconnect (" + source + ") [" + ex.ToString() + "]"); }
+            });
+        }
+
+        private void OnPowerModeChanged(object sender, PowerModeChangedEventArgs e)
+        {
+            try
+            {
+                if (e.Mode == PowerModes.Resume)
+                {
+                    Log.WriteLogFile("System resumed from sleep - scheduling network evaluation and websocket reconnect");
+                    lock (_sync)
+                    {
+                        // Cancels a pending debounced evaluation on resume without scheduling a
+                        // new one, so a fresh evaluation after sleep depends on a later network
+                        // event.
+                        _debounceCts?.Cancel();
+                    }
+
+                    // Web Launcher check
+                    if (ProductInfo.IsWebLauncher)
+                    {
+                        return;
+                    }
+
+                    // Only do this if not QS Mode
+                    if (ProductInfo.SetupType == SetupTypeEnum.HostOnly || ProductInfo.SetupType == SetupTypeEnum.ViewerOnly)
+                    {
+                        TryFastWebSocketReconnect("SystemResume");
+                    }
+                }
+                else if (e.Mode == PowerModes.Suspend)
+                {
+                    Log.WriteLogFile("System going to sleep/suspend");
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLogFile("E @ OnPowerModeChanged [" + ex.ToString() + "]");
+            }
         }
 
         // tasks
@@ -559,6 +621,7 @@ namespace GalviRio
             // NetworkChange events are static and keep this instance alive until it unsubscribes.
             NetworkChange.NetworkAvailabilityChanged -= OnNetworkChanged;
             NetworkChange.NetworkAddressChanged -= OnNetworkChanged;
+            SystemEvents.PowerModeChanged -= OnPowerModeChanged;
             if (_debounceCts != null)
             {
                 _debounceCts.Cancel();

@@ -100,7 +100,13 @@ namespace GalviRio
                     APIResponse apiResponse = api.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.MoveComputer), postData);
                     response = apiResponse.response;
                     Log.WriteLogFile("MoveHost : move to " + targetGroupName + " [" + apiResponse.IsSuccess + "] " + response);
-                    return apiResponse.IsSuccess && Newtonsoft.Json.Linq.JObject.Parse(response).Value<string>("status") == "OK";
+                    if (apiResponse.IsSuccess && Newtonsoft.Json.Linq.JObject.Parse(response).Value<string>("status") == "OK")
+                    {
+                        var movedNames = RemotePCMainUI.GetInstance.CompleteHostList.Where(x => machineIDList.Contains(x.MachineID)).Select(x => x.HostName).Distinct();
+                        CommonMethods.GetInstance.MoveComputerEmailAlert(string.Join(", ", movedNames), targetGroupName);
+                        return true;
+                    }
+                    return false;
                 }
             }
             catch (Exception ex)

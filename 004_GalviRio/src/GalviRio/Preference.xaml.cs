@@ -227,6 +227,7 @@ namespace GalviRio
                         if (ProductInfo.ProductType == ProductTypeEnum.Full && RemotePCMainUI.GetInstance.IsWindows10orAbove && Environment.Is64BitOperatingSystem && !SystemArch.IsArmSystem() && !RemotePCMainUI.GetInstance.IsMachineConfigured())
                         {
                             var objini = ConfigurationIniFile.GetInstance.Read("DriverInstallState", "Virtual Monitor");
+                            preferenceUIOptions.VirtualDisplay = true;
                         }
                     }
                 }
@@ -546,8 +547,7 @@ namespace GalviRio
                 tglDarkTheme.IsEnabled = !(bool)chkSystemDefaultTheme.IsChecked;
             }
 
-            // VirtualDisplay is never set in GetPreferenceUIOptionsVisibility, so this card stays
-            // collapsed unless PreferenceUIOptions defaults it to true.
+            // VirtualDisplay is set in GetPreferenceUIOptionsVisibility only where the virtual display applies.
             if (preferenceUIOptions.VirtualDisplay)
             {
                 brdVirtualDisplay.Visibility = Visibility.Visible;

@@ -311,6 +311,11 @@ namespace GalviRio
         public string operation { get; set; }
         public string connection_type { get; set; }
         public string scheduler_uid { get; set; }
+        /// <summary>The host's name, in a restart ("restart", "saferestart"); left out of the other messages when unset.</summary>
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public string hostdesc { get; set; }
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public string viewer_pt { get; set; }
     }
 
     public class ChatMessageTO

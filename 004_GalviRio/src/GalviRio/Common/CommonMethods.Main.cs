@@ -26,9 +26,11 @@ namespace GalviRio
             return Application.Current.Dispatcher.Invoke(() => new RPCMsgBox(title, message, true, operation).ShowDialogExtention());
         }
 
+        /// <summary>Asks in the LoggingOut window whether to log out; the message goes to the log.</summary>
         public bool ShowLogOutMessageBoxDialogWindow(string message)
         {
-            return ShowMessageBoxDialogWindow(string.Format(strings.String_Confirmation, ProductInfo.Name), message, RPCMessageBoxOperation.Default);
+            Log.WriteLogFile("Logout confirmation : " + message);
+            return Application.Current.Dispatcher.Invoke(() => new LoggingOut().ShowDialogExtention());
         }
 
         /// <summary>Shows a message in a non-modal box that closes by itself after the given seconds.</summary>
@@ -87,6 +89,10 @@ namespace GalviRio
         public void RemoveComputerEmailAlert(string hostDescription) => SendComputerEmailAlert(WebUrlEnum.RemoveComputerEmailAlerts, "host_desc=" + HttpUtility.UrlEncode(hostDescription));
 
         public void RenameComputerEmailAlert(string oldName, string newName) => SendComputerEmailAlert(WebUrlEnum.RenameComputerEmailAlerts, "old_host_desc=" + HttpUtility.UrlEncode(oldName) + "&host_desc=" + HttpUtility.UrlEncode(newName));
+
+        public void RestartComputerEmailAlert(string hostDescription) => SendComputerEmailAlert(WebUrlEnum.RestartComputerEmailAlerts, "host_desc=" + HttpUtility.UrlEncode(hostDescription));
+
+        public void MoveComputerEmailAlert(string hostDescriptions, string groupName) => SendComputerEmailAlert(WebUrlEnum.MoveComputerEmailAlerts, "host_desc=" + HttpUtility.UrlEncode(hostDescriptions) + "&group_name=" + HttpUtility.UrlEncode(groupName));
 
         public void DisableComputerEmailAlert(string hostDescription, bool isPerformanceHost) => SendComputerEmailAlert(WebUrlEnum.DisabledComputerEmailAlerts, "host_desc=" + HttpUtility.UrlEncode(hostDescription) + "&performance=" + (isPerformanceHost ? "1" : "0"));
 

@@ -193,7 +193,7 @@ namespace GalviRio.PopUpWindows
         {
             try
             {
-                if (!InternetConnectivityMonitor.GetInstance.ShowNetWorkErrorWindow())
+                if (!NetWorkMonitor.GetInstance.ShowNetWorkErrorWindow())
                     return;
 
                 RemoteHostModel selectedItem = (RemoteHostModel)lstSendToHostList?.SelectedItem;

@@ -84,18 +84,22 @@ namespace GalviRio.PopUpWindows
             {
                 string userName = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
                 string restartType = operation == ContextMenuMachineOperation.RestartSafe ? "saferestart" : "restart";
-                string restartMsg = "{\"message_type\":\"MESSAGE_TO\"" +
-                        ",\"to_machine_id\":\"" + hostItem.MachineID + "\"" +
-                        ",\"to_username\":\"" + hostItem.UserName + "\"" +
-                        ",\"message_details\":{" +
-                            "\"type\":\"" + restartType + "\"" +
-                            ",\"hostdesc\":\"" + hostItem.HostName + "\"" +
-                            ",\"viewer_pt\":\"" + ConfigurationIniFile.GetInstance.Read(userName, "AT") + "\"" +
-                        "}" +
-                    "}";
+                string restartMsg = Newtonsoft.Json.JsonConvert.SerializeObject(new HostLoggInStateMessageTo
+                {
+                    message_type = "MESSAGE_TO",
+                    to_machine_id = hostItem.MachineID,
+                    to_username = hostItem.UserName,
+                    message_details = new HostLoggInStateMessageToDetails
+                    {
+                        type = restartType,
+                        hostdesc = hostItem.HostName,
+                        viewer_pt = ConfigurationIniFile.GetInstance.Read(userName, "AT")
+                    }
+                });
                 if (RemotePCMainUI.GetInstance.SendBroadCastMessage(restartMsg, true))
                 {
                     Log.WriteLogFile("HostOperations : " + restartType + " sent to " + hostItem.HostName);
+                    CommonMethods.GetInstance.RestartComputerEmailAlert(hostItem.HostName);
                     return true;
                 }
             }

@@ -65,6 +65,10 @@ namespace GalviRio.PopUpWindows
         {
             try
             {
+                if (!CommonMethods.GetInstance.ShowMessageBoxDialogWindow(string.Format(Properties.strings.String_Confirmation, ProductInfo.Name), Properties.strings.String_AreYouSure, RPCMessageBoxOperation.RemovePersonalKey))
+                {
+                    return;
+                }
                 RemotePCMainUI.GetInstance.UpdatePersonalKey(string.Empty);
                 hostItem.Flag1 = "0";
                 Log.WriteLogFile("PersonalKey : personal key removed for " + hostItem.HostName);

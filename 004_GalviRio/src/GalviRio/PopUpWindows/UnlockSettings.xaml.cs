@@ -44,7 +44,7 @@ namespace GalviRio.PopUpWindows
                 this.EmailLoginError.Visibility = Visibility.Hidden;
                 // If the network check fails, the method returns before anything is logged or
                 // validated.
-                if (!InternetConnectivityMonitor.GetInstance.ShowNetWorkErrorWindow())
+                if (!NetWorkMonitor.GetInstance.ShowNetWorkErrorWindow())
                 {
                     return;
                 }
