@@ -115,5 +115,16 @@ namespace Tests
                 Assert.Equal(string.Empty, reader.ReadLogFile(log + ".missing"));
             }
         }
+
+        [Fact]
+        public void RestartMessageCarriesAnyHostNameAndOtherMessagesKeepTheirKeys()
+        {
+            string restart = Newtonsoft.Json.JsonConvert.SerializeObject(new HostLoggInStateMessageTo { message_type = "MESSAGE_TO", to_machine_id = "m1",
+                message_details = new HostLoggInStateMessageToDetails { type = "saferestart", hostdesc = "Ann's \"Office\" C:\\PC", viewer_pt = "pt" } });
+            Assert.Equal("Ann's \"Office\" C:\\PC", (string)Newtonsoft.Json.Linq.JObject.Parse(restart)["message_details"]["hostdesc"]);
+            string chat = Newtonsoft.Json.JsonConvert.SerializeObject(new HostLoggInStateMessageToDetails { type = "2", operation = "chat" });
+            Assert.DoesNotContain("hostdesc", chat);
+            Assert.DoesNotContain("viewer_pt", chat);
+        }
     }
 }

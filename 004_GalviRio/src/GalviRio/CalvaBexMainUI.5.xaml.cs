@@ -983,11 +983,11 @@ namespace GalviRio
                         }
                         else
                         {
-                            // Notifications were turned off in session: the toast is kept hidden,
-                            // and shown again as it was once they are turned back on.
-                            HideToastPopUpObj = HostToastPopUPObj;
                             if (HostToastPopUPObj.IsVisible)
                             {
+                                // Notifications were turned off in session: the toast is kept
+                                // hidden, and shown again once they are turned back on.
+                                HideToastPopUpObj = HostToastPopUPObj;
                                 HostToastPopUPObj.Hide();
                                 Log.WriteLogFile("HostToastPopUPObj hide");
                             }
