@@ -102,7 +102,7 @@ namespace GalviRio
                     Log.WriteLogFile("MoveHost : move to " + targetGroupName + " [" + apiResponse.IsSuccess + "] " + response);
                     if (apiResponse.IsSuccess && Newtonsoft.Json.Linq.JObject.Parse(response).Value<string>("status") == "OK")
                     {
-                        var movedNames = RemotePCMainUI.GetInstance.CompleteHostList.Where(x => machineIDList.Contains(x.MachineID)).Select(x => x.HostName).Distinct();
+                        var movedNames = RemotePCMainUI.GetInstance.CompleteHostList.ToArray().Where(x => machineIDList.Contains(x.MachineID)).Select(x => x.HostName).Distinct();
                         CommonMethods.GetInstance.MoveComputerEmailAlert(string.Join(", ", movedNames), targetGroupName);
                         return true;
                     }
