@@ -48,7 +48,7 @@ namespace GalviRio
 
             // The suite's classes that the viewer uses (VirtualDisplay) read their settings from here.
             ObriTo.App.dataPath = Log.LogFolder;
-            ObriTo.WhiteBoardToolbar.ToolSender = WhiteBoardToolBox.SendToCoreViewer;
+            ObriTo.WhiteBoardToolbar.ToolSender = WhiteBoardSender.SendToHost;
             ObriTo.UpgradeBox.OpenUpgradePage = () =>
             {
                 if (!InternetConnectivityMonitor.GetInstance.ShowNetWorkErrorWindow())

@@ -379,19 +379,6 @@ namespace ObriTo
     }
 
     /// <summary>
-    /// The drawing surface of the whiteboard in the toast of a session.
-    /// </summary>
-    public class WhiteboardCanvas : Grid
-    {
-        public InkCanvas InkCanvas = new InkCanvas { Background = System.Windows.Media.Brushes.Transparent };
-
-        public WhiteboardCanvas(ToastPopUp_New toast)
-        {
-            Children.Add(InkCanvas);
-        }
-    }
-
-    /// <summary>
     /// The picture of the whiteboard just captured, with where it was saved.
     /// </summary>
     public class WhiteboardCapturePopUp : NotificationWindow
@@ -399,13 +386,6 @@ namespace ObriTo
         public WhiteboardCapturePopUp(string savedPath) : base("Whiteboard", "The whiteboard was saved to " + savedPath, true)
         {
         }
-    }
-
-    /// <summary>
-    /// A shape drawn on the whiteboard; the toast keeps them by id.
-    /// </summary>
-    public class XShape
-    {
     }
 
     /// <summary>

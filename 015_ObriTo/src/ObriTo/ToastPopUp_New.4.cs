@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -9,13 +10,10 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using GalviRio;
 
 namespace ObriTo
 {
-    /// <summary>
-    /// The toast's members that its code-built view wires and no piece defines: window and
-    /// viewer-row handlers, and the host's whiteboard tools drawn on the whiteboard's ink canvas.
-    /// </summary>
     public partial class ToastPopUp_New
     {
         public ToastPopUp_New(string title) : this()
@@ -28,10 +26,10 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// A notice without a main window: many-to-one and custom-message flags only.
+        /// A notice or a session toast of the suite's main window.
         /// </summary>
-        public ToastPopUp_New(string title, string text, NotificationType notificationType, bool isManyToOne, bool bCustomMessage)
-            : this(title, text, notificationType, isManyToOne, null, bCustomMessage)
+        public ToastPopUp_New(string title, string text, NotificationType notificationType, bool bCustomMessage, bool linux)
+            : this(title, text, notificationType, false, Application.Current?.MainWindow as RemotePCSuit, bCustomMessage, linux)
         {
         }
 
@@ -74,30 +72,90 @@ namespace ObriTo
         #region Service events
         private void WaitForOpenWhiteBoardEvent()
         {
-            WaitForGlobalEvent("OpenWhiteBoard", () => ShowHideToggleButton.IsChecked = true);
+            WaitForGlobalEvent(PredefinedGlobalEvents.GetInstance.EVENT_OPEN_WHITE_BOARD_EVENT, () => ShowHideToggleButton.IsChecked = true);
         }
 
         private void WaitEndSessionEvent()
         {
-            WaitForGlobalEvent("EndSessionToast", Close);
+            WaitForGlobalEvent(PredefinedGlobalEvents.GetInstance.EVENT_END_SESSION_EVENT, Close);
         }
 
         private void ViewerWhiteBoardReadEvent()
         {
-            WaitForGlobalEvent("ViewerWhiteBoardRead", DrawClickHost);
+            WaitForGlobalEvent(PredefinedGlobalEvents.GetInstance.EVENT_WHITEBOARD_FROM_SERVICE, ReadViewerWhiteBoard);
+        }
+
+        private bool isToastClosed;
+
+        /// <summary>
+        /// Runs the action on the toast's thread each time the service sets the event, until the
+        /// toast closes.
+        /// </summary>
+        private void WaitForGlobalEvent(string eventName, Action action)
+        {
+            Thread.CurrentThread.IsBackground = true;
+            using (EventWaitHandle signal = new EventWaitHandle(false, EventResetMode.AutoReset, eventName))
+            {
+                while (!isToastClosed)
+                {
+                    try
+                    {
+                        if (signal.WaitOne(1000) && !isToastClosed)
+                        {
+                            Dispatcher.Invoke(action);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        RPCSuiteLog.WriteLogFile("Exception @ ToastPopUp_New " + eventName + " [" + ex.ToString() + "]");
+                    }
+                }
+            }
         }
 
         /// <summary>
-        /// Runs the action on the toast's thread each time the service sets the event.
+        /// Applies what the viewer chose on its whiteboard, which the service leaves in
+        /// RPCWhiteboard.txt: RPCPaint's tool and shape codes, the colour, and whether the canvas
+        /// shows ("1") or hides ("0").
         /// </summary>
-        private void WaitForGlobalEvent(string name, Action action)
+        private void ReadViewerWhiteBoard()
         {
-            using (EventWaitHandle signal = new EventWaitHandle(false, EventResetMode.AutoReset, @"Global\" + App.PrefixForGlobalEvents + name))
+            string toolCode = json.Read("tool", "Whiteboard");
+            string shapeCode = json.Read("shape", "Whiteboard");
+            string color = json.Read("color", "Whiteboard");
+            if (!string.IsNullOrEmpty(shapeCode))
             {
-                while (signal.WaitOne())
+                shape = shapeCode;
+            }
+            if (!string.IsNullOrEmpty(color))
+            {
+                try
                 {
-                    Dispatcher.Invoke(action);
+                    selectedColor = (Color)ColorConverter.ConvertFromString(color);
                 }
+                catch (FormatException)
+                {
+                    RPCSuiteLog.WriteLogFile("Whiteboard colour not known: " + color);
+                }
+            }
+            if (json.Read("canvas", "Whiteboard") == "0" || toolCode == "5")
+            {
+                ShowHideToggleButton.IsChecked = false;
+                return;
+            }
+            ShowHideToggleButton.IsChecked = true;
+            switch (toolCode)
+            {
+                case "1": SelectTool("Cursor"); break;
+                case "2": SelectTool("Pen"); break;
+                case "3": SelectTool("Eraser"); break;
+                case "4": Clear_Click(null, null); break;
+                case "6": Capture_Click(null, null); break;
+                case "7": SelectTool("Text"); break;
+                case "8": SelectTool("Shape"); break;
+                case "9": SelectTool("HighLighter"); break;
+                case "10": SelectTool("EditCursor"); break;
+                default: DrawClickHost(); break;
             }
         }
 
@@ -117,7 +175,7 @@ namespace ObriTo
         private void ToastPopUpNew_Window_LocationChanged(object sender, EventArgs e) { }
         private void ToastPopUpNew_Window_MouseEnter(object sender, MouseEventArgs e) { Timer?.Stop(); }
         private void ToastPopUpNew_Window_MouseLeave(object sender, MouseEventArgs e) { Timer?.Start(); }
-        private void ToastPopUpNew_Window_Closed(object sender, EventArgs e) { Timer?.Stop(); }
+        private void ToastPopUpNew_Window_Closed(object sender, EventArgs e) { Timer?.Stop(); isToastClosed = true; Whiteboard?.Close(); }
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { DragMove(); }
         private void MinimizeIcon_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { WindowState = WindowState.Minimized; }
         private void CloseIcon_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { Close(); }
@@ -155,7 +213,7 @@ namespace ObriTo
         private void Viewer2CloseButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { DisconnectViewer(Viewer2.Text); }
 
         /// <summary>
-        /// Asks the service to end the session of a connected viewer.
+        /// Ends the session through the main window, which subscribes CloseConnectionEvent.
         /// </summary>
         private void DisconnectViewer(string viewerName)
         {
@@ -163,11 +221,7 @@ namespace ObriTo
             {
                 return;
             }
-            new IniFile("RPCSettings.ini").Write("DisconnectViewer", viewerName, "General Settings");
-            using (EventWaitHandle endEvent = new EventWaitHandle(false, EventResetMode.AutoReset, @"Global\" + App.PrefixForGlobalEvents + "DisconnectViewer"))
-            {
-                endEvent.Set();
-            }
+            CloseConnectionEvent?.Invoke(this, EventArgs.Empty);
         }
 
         private void Viewer3ViewAllLabel_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -180,10 +234,7 @@ namespace ObriTo
 
         private void ChatButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            using (EventWaitHandle chatEvent = new EventWaitHandle(false, EventResetMode.AutoReset, @"Global\RPCChatOpenFromHost"))
-            {
-                chatEvent.Set();
-            }
+            StartChatEvent?.Invoke(this, EventArgs.Empty);
         }
         #endregion
 
@@ -227,7 +278,7 @@ namespace ObriTo
         private void DrawClickHost()
         {
             InkCanvas ink = Ink;
-            ink.EditingMode = style == "Eraser" ? InkCanvasEditingMode.EraseByPoint : style == "Cursor" || style == "Text" ? InkCanvasEditingMode.None : InkCanvasEditingMode.Ink;
+            ink.EditingMode = style == "Eraser" ? InkCanvasEditingMode.EraseByPoint : style == "EditCursor" ? InkCanvasEditingMode.Select : style == "Cursor" || style == "Text" || style == "Shape" ? InkCanvasEditingMode.None : InkCanvasEditingMode.Ink;
             Color color = selectedColor;
             color.A = (byte)(255 * Math.Max(0.1, Math.Min(1, ShapeOpacity)));
             ink.DefaultDrawingAttributes = new DrawingAttributes
@@ -320,6 +371,80 @@ namespace ObriTo
             Ink.Strokes.Clear();
             Ink.Children.Clear();
             Objects.Clear();
+        }
+
+        /// <summary>
+        /// Path data of the shapes that no X class draws, by RPCPaint's ShapeType code (triangle,
+        /// arrow head, pentagon, hexagon, star, rhombus, big O), in a 100 x 100 box.
+        /// </summary>
+        private static readonly Dictionary<int, string> CustomShapeData = new Dictionary<int, string>
+        {
+            { 2, "M50,0 L100,100 L0,100 Z" },
+            { 6, "M0,0 L100,50 L0,100 Z" },
+            { 7, "M50,0 L100,38 L81,100 L19,100 L0,38 Z" },
+            { 8, "M25,0 L75,0 L100,50 L75,100 L25,100 L0,50 Z" },
+            { 9, "M50,0 L61,35 L98,35 L68,57 L79,91 L50,70 L21,91 L32,57 L2,35 L39,35 Z" },
+            { 10, "M50,0 L100,50 L50,100 L0,50 Z" },
+            { 11, "M0,50 A50,50 0 1 1 100,50 A50,50 0 1 1 0,50 Z M20,50 A30,30 0 1 0 80,50 A30,30 0 1 0 20,50 Z" }
+        };
+
+        private XShape drawingShape;
+
+        /// <summary>
+        /// With the Shape tool, a press on the whiteboard starts the chosen shape (ShapeType code in
+        /// shape): 0 ellipse, 1 rectangle, 3 and 4 arrows, 5 line, the others from their path data.
+        /// </summary>
+        internal void StartShape(Point point)
+        {
+            if (style != "Shape")
+            {
+                return;
+            }
+            int code;
+            int.TryParse(shape, out code);
+            IShape created;
+            switch (code)
+            {
+                case 0: created = new XEllipse(this); break;
+                case 1: created = new XRectangle(this); break;
+                case 3:
+                case 4: created = new XArrow(this); break;
+                case 5: created = new XLine(this); break;
+                default: created = new XCustom(this, CustomShapeData.ContainsKey(code) ? CustomShapeData[code] : CustomShapeData[2]); break;
+            }
+            IsDrawEnded = false;
+            drawingShape = (XShape)created;
+            created.Create(point);
+        }
+
+        internal void UpdateShape(Point point)
+        {
+            (drawingShape as IShape)?.Update(point);
+        }
+
+        /// <summary>
+        /// Ends the shape being drawn and keeps it in Objects by its id.
+        /// </summary>
+        internal void EndShape()
+        {
+            if (drawingShape == null)
+            {
+                return;
+            }
+            if (drawingShape is XArrow arrow)
+            {
+                arrow.Finish();
+            }
+            else if (drawingShape is XLine line)
+            {
+                line.Finish();
+            }
+            else
+            {
+                drawingShape.Finish();
+            }
+            Objects[drawingShape.Id] = drawingShape;
+            drawingShape = null;
         }
 
         /// <summary>
