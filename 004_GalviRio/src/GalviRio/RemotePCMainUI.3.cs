@@ -254,6 +254,7 @@ namespace GalviRio
                 ThreadFunctions.CreateThread(WaitForReconnectionEvent, ref objListOfThreads.WaitForReconnectionFromServiceThread);
                 ThreadFunctions.CreateThread(WaitForReconnectionSuccessEvent, ref objListOfThreads.WaitForReconnectionSuccessfulFromServiceThread);
                 ThreadFunctions.CreateThread(WaitForReconnectionEndEvent, ref objListOfThreads.WaitForReconnectionEndFromServiceThread);
+                ThreadFunctions.CreateThread(ToastPopUP.WaitForWhiteBoardToolEvent, ref objListOfThreads.WhiteBoardToolFromServiceThread);
                 ThreadFunctions.CreateThread(RemotePrinterOperationEvent, ref objListOfThreads.RemotePrinterOperationEventThread);
                 ThreadFunctions.CreateThread(WaitingForLeaveNoteEvent, ref objListOfThreads.StickyNoteThread);
                 ThreadFunctions.CreateThread(EnterPrisePolicySettings.GetInstance.AwaitPolicySettingUpdateForComputerEvent, ref objListOfThreads.AwaitPolicySettingUpdateForComputerEventThread);
@@ -361,6 +362,7 @@ namespace GalviRio
                 ThreadFunctions.AbortThread(ref objListOfThreads.WaitForReconnectionFromServiceThread);
                 ThreadFunctions.AbortThread(ref objListOfThreads.WaitForReconnectionSuccessfulFromServiceThread);
                 ThreadFunctions.AbortThread(ref objListOfThreads.WaitForReconnectionEndFromServiceThread);
+                ThreadFunctions.AbortThread(ref objListOfThreads.WhiteBoardToolFromServiceThread);
                 // BlankHostScreenOperationEventThread is aborted here although
                 // StartConfiguredCaseThreads does not start it.
                 ThreadFunctions.AbortThread(ref objListOfThreads.BlankHostScreenOperationEventThread);                

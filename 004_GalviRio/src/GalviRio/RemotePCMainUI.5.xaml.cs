@@ -172,6 +172,7 @@ namespace GalviRio
                             wbReconnection.WaitOne();
                             Log.WriteLogFile("WaitForReconnectionEvent Received : " + PredefinedGlobalEvents.GetInstance.EVENT_WB_RECONNECTION_FROM_SERVICE);
                             wbReconnection.Reset();
+                            Application.Current?.Dispatcher.Invoke(new Action(() => HostToastPopUPObj?.SaveWhiteBoardDrawing()));
                         }
                         catch (ThreadAbortException)
                         {

@@ -11,6 +11,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using GalviRio;
+using Newtonsoft.Json.Linq;
 
 namespace ObriTo
 {
@@ -115,14 +116,19 @@ namespace ObriTo
 
         /// <summary>
         /// Applies what the viewer chose on its whiteboard, which the service leaves in
-        /// RPCWhiteboard.txt: RPCPaint's tool and shape codes, the colour, and whether the canvas
-        /// shows ("1") or hides ("0").
+        /// RPCWhiteboard.txt as the whiteboard data's JSON: RPCPaint's tool and shape codes, the
+        /// colour, and whether the canvas shows ("1") or hides ("0").
         /// </summary>
         private void ReadViewerWhiteBoard()
         {
-            string toolCode = json.Read("tool", "Whiteboard");
-            string shapeCode = json.Read("shape", "Whiteboard");
-            string color = json.Read("color", "Whiteboard");
+            if (!File.Exists(json.path))
+            {
+                return;
+            }
+            JObject data = JObject.Parse(File.ReadAllText(json.path));
+            string toolCode = (string)data["tool"];
+            string shapeCode = (string)data["shape"];
+            string color = (string)data["color"];
             if (!string.IsNullOrEmpty(shapeCode))
             {
                 shape = shapeCode;
@@ -138,7 +144,7 @@ namespace ObriTo
                     RPCSuiteLog.WriteLogFile("Whiteboard colour not known: " + color);
                 }
             }
-            if (json.Read("canvas", "Whiteboard") == "0" || toolCode == "5")
+            if ((string)data["canvas"] == "0" || toolCode == "5")
             {
                 ShowHideToggleButton.IsChecked = false;
                 return;

@@ -132,6 +132,7 @@ namespace GalviRio
         public Thread WaitForReconnectionEndFromServiceThread;
         public Thread WaitForReconnectionFromServiceThread;
         public Thread WaitForReconnectionSuccessfulFromServiceThread;
+        public Thread WhiteBoardToolFromServiceThread;
         public Thread WaitForVirtualDriverModifiedThread;
         public Thread WebDashBoardMachineRemovedFromServiceThread;
     }
