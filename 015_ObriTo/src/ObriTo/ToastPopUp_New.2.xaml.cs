@@ -115,6 +115,7 @@ namespace ObriTo
         public ToastPopUp_New()
         {
             InitializeComponent();
+            ArrangeToast();
             // The window sits flush against the bottom-right corner of the work area, not the full
             // screen, so it never covers the taskbar. Here Width and Height are still the values
             // from the XAML, because this constructor does not resize the window.

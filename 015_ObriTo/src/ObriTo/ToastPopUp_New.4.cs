@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -32,6 +33,182 @@ namespace ObriTo
         public ToastPopUp_New(string title, string text, NotificationType notificationType, bool bCustomMessage, bool linux)
             : this(title, text, notificationType, false, Application.Current?.MainWindow as RemotePCSuit, bCustomMessage, linux)
         {
+        }
+
+        /// <summary>
+        /// Puts the elements that InitializeComponent makes into the window: the title bar, the
+        /// message and the connected viewers with the chat and whiteboard buttons, the host's
+        /// whiteboard tools, and the tools' pop-ups.
+        /// </summary>
+        private void ArrangeToast()
+        {
+            WindowStyle = WindowStyle.None;
+            ResizeMode = ResizeMode.NoResize;
+            Topmost = true;
+            ShowInTaskbar = false;
+            Width = 370;
+            Height = 200;
+            Background = Brushes.White;
+            foreach (Image image in new[] { MinimizeIcon, CloseIcon, LogoutArrow, ChatButton, LessThanSymbol, LogoSymbol, HostWhiteboardToolbarIcon, PressedHostWhiteboardToolbarIcon, Viewer1CloseButton, Viewer2CloseButton, HostToolbarClose })
+            {
+                image.Width = image.Height = 20;
+                image.Margin = new Thickness(2);
+            }
+            MinimizeIcon.ToolTip = "Minimize";
+            CloseIcon.ToolTip = HostToolbarClose.ToolTip = "Close";
+            ChatButton.ToolTip = "Chat";
+            HostWhiteboardToolbarIcon.ToolTip = PressedHostWhiteboardToolbarIcon.ToolTip = "Whiteboard";
+            Viewer1CloseButton.ToolTip = Viewer2CloseButton.ToolTip = "End session";
+            Viewer3ViewAllLabel.Text = "View all";
+            PressedHostWhiteboardToolbarIcon.Visibility = Visibility.Collapsed;
+
+            UsernameDisplayStack.Orientation = Orientation.Horizontal;
+            UsernameDisplayStack.Children.Add(Dot);
+            UsernameDisplayStack.Children.Add(UsernameForDisplayLabel);
+            MenuItem accountMenu = new MenuItem { Header = LogoutArrow };
+            SendErrorReportMenu.Header = "Send error report";
+            AboutRemotePC1.Header = "About";
+            logoutStripMenuItem.Header = "Logout";
+            foreach (MenuItem item in new[] { SendErrorReportMenu, AboutRemotePC1, logoutStripMenuItem })
+            {
+                accountMenu.Items.Add(item);
+            }
+            LogoutMenu.Items.Add(accountMenu);
+            StackPanel titleRight = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
+            foreach (UIElement element in new UIElement[] { UsernameDisplayStack, LogoutMenu, MinimizeIcon, CloseIcon })
+            {
+                titleRight.Children.Add(element);
+            }
+            ToastTitlebar.Children.Add(titleRight);
+            ToastTitlebarBorder.Child = ToastTitlebar;
+
+            TextBoxShortDescription.TextWrapping = TextWrapping.Wrap;
+            TextBoxShortDescription.Margin = new Thickness(6);
+            ShowViewer1Toastpop.Child = Row(Viewer1, Viewer1CloseButton);
+            ShowViewer2Toastpop.Child = Row(Viewer2, Viewer2CloseButton);
+            Viewer3Border.Child = Viewer3;
+            ShowViewerViewAllToastpop.Orientation = Orientation.Horizontal;
+            ShowViewerViewAllToastpop.Children.Add(Viewer3Border);
+            ShowViewerViewAllToastpop.Children.Add(Viewer3ViewAllLabel);
+            StackPanel message = new StackPanel();
+            foreach (UIElement element in new UIElement[] { TextBoxShortDescription, ShowViewer1Toastpop, ShowViewer2Toastpop, ShowViewerViewAllToastpop })
+            {
+                message.Children.Add(element);
+            }
+            MainGrid.Child = message;
+            StackPanel side = new StackPanel();
+            foreach (UIElement element in new UIElement[] { ChatButton, HostWhiteboardToolbarIcon, PressedHostWhiteboardToolbarIcon, LessThanSymbol, LogoSymbol })
+            {
+                side.Children.Add(element);
+            }
+            Sidebar.Child = side;
+            DockPanel body = new DockPanel();
+            DockPanel.SetDock(Sidebar, Dock.Right);
+            body.Children.Add(Sidebar);
+            body.Children.Add(MainGrid);
+            ToastPopUpBorder.Child = body;
+
+            PenHost.Content = "Pen";
+            HighLighter.Content = "Highlighter";
+            EraserHost.Content = "Eraser";
+            AddText.Content = "Text";
+            CursorHost.Content = "Cursor";
+            Shape.Content = "Shape";
+            RadioEditButton.Content = "Edit";
+            ((ToggleButton)FillButton.Children[0]).Content = "Fill";
+            SizeDropDownButton.Content = "Size";
+            ColourDropDownButton.Content = "Colour";
+            CaptureButton.Content = "Capture";
+            ClearButton.Content = "Clear";
+            opacitySlider.Minimum = 10;
+            opacitySlider.Maximum = 100;
+            opacitySlider.Width = 80;
+            foreach (RadioButton tool in new[] { PenHost, HighLighter, EraserHost, AddText, CursorHost, Shape, RadioEditButton })
+            {
+                tool.GroupName = "HostTools";
+            }
+            PenBorderHost.Child = PenHost;
+            HighLighterBorder.Child = HighLighter;
+            EraserBorderHost.Child = EraserHost;
+            AddTextBorder.Child = AddText;
+            CursorBorderHost.Child = CursorHost;
+            ShapeBorder.Child = Shape;
+            EditBorder.Child = RadioEditButton;
+            SizeDropDownBorder.Child = SizeDropDownButton;
+            ColorBorder.Child = ColourDropDownButton;
+            CloseButtonGrid.Child = HostToolbarClose;
+            OpacitySliderBorder.Child = opacitySlider;
+            WrapPanel tools = new WrapPanel();
+            foreach (UIElement element in new UIElement[] { CursorBorderHost, PenBorderHost, HighLighterBorder, EraserBorderHost, AddTextBorder, ShapeBorder, EditBorder, FillButton, OpacitySliderBorder, SizeDropDownBorder, ColorBorder, CaptureButton, ClearButton, CloseButtonGrid })
+            {
+                tools.Children.Add(element);
+            }
+            WBoardGrid.Child = tools;
+            WBoardGrid.Visibility = Visibility.Collapsed;
+
+            colorList.ItemsSource = solidColorList;
+            colorList.ItemTemplate = Template(typeof(System.Windows.Shapes.Rectangle), true);
+            SizeList.ItemsSource = sizeItemList;
+            SizeList.ItemTemplate = Template(typeof(System.Windows.Shapes.Ellipse), false);
+            ShapeList.ItemsSource = new[] { "Ellipse", "Rectangle", "Triangle", "Arrow", "Solid arrow", "Line", "Arrow head", "Pentagon", "Hexagon", "Star", "Rhombus", "Big O" };
+            cmbFontFamily.ItemsSource = Fonts.SystemFontFamilies.Select(f => f.Source).OrderBy(f => f).ToList();
+            cmbFontSize.ItemsSource = new[] { 10, 12, 14, 18, 24, 32, 48 };
+            btnBold.Content = "B";
+            btnItalic.Content = "I";
+            btnUnderline.Content = "U";
+            btnLeftAlign0.Content = "Left";
+            btnCenterAlign1.Content = "Centre";
+            btnRightAlign2.Content = "Right";
+            foreach (UIElement element in new UIElement[] { cmbFontFamily, cmbFontSize, btnBold, btnItalic, btnUnderline, btnLeftAlign0, btnCenterAlign1, btnRightAlign2 })
+            {
+                AddTextToolBar.Items.Add(element);
+            }
+            ColorPopUpGrid.Children.Add(colorList);
+            SizePopUpGrid.Children.Add(SizeList);
+            ShapePopUpGrid.Children.Add(ShapeList);
+            foreach (Popup popup in new[] { ColorPopUp, SizePopUp, TextFeaturePopUp, ShapePopUp })
+            {
+                popup.StaysOpen = false;
+                popup.PlacementTarget = WBoardGrid;
+                popup.Placement = PlacementMode.Top;
+            }
+            ColorPopUp.Child = ColorPopUpGrid;
+            SizePopUp.Child = SizePopUpGrid;
+            TextFeaturePopUp.Child = AddTextToolBar;
+            ShapePopUp.Child = ShapePopUpGrid;
+
+            ToastStackPanel.Children.Add(ToastTitlebarBorder);
+            ToastStackPanel.Children.Add(ToastPopUpBorder);
+            ToastStackPanel.Children.Add(WBoardGrid);
+            MainToastPopupGrid.Children.Add(ToastStackPanel);
+        }
+
+        private static DockPanel Row(TextBlock name, Image closeButton)
+        {
+            DockPanel row = new DockPanel();
+            DockPanel.SetDock(closeButton, Dock.Right);
+            row.Children.Add(closeButton);
+            row.Children.Add(name);
+            return row;
+        }
+
+        /// <summary>A list item drawn as a shape: its fill the item (a colour) or black, its size the item's diameter or 16.</summary>
+        private static DataTemplate Template(Type shapeType, bool fillIsItem)
+        {
+            FrameworkElementFactory shape = new FrameworkElementFactory(shapeType);
+            if (fillIsItem)
+            {
+                shape.SetBinding(System.Windows.Shapes.Shape.FillProperty, new Binding());
+                shape.SetValue(WidthProperty, 16.0);
+                shape.SetValue(HeightProperty, 16.0);
+            }
+            else
+            {
+                shape.SetValue(System.Windows.Shapes.Shape.FillProperty, Brushes.Black);
+                shape.SetBinding(WidthProperty, new Binding("diameter"));
+                shape.SetBinding(HeightProperty, new Binding("diameter"));
+            }
+            return new DataTemplate { VisualTree = shape };
         }
 
         /// <summary>
@@ -176,13 +353,19 @@ namespace ObriTo
         #endregion
 
         #region Window
-        private void Window_Loaded(object sender, RoutedEventArgs e) { AdjustWindow(); }
+        private void Window_Loaded(object sender, RoutedEventArgs e) { SizeToContent = SizeToContent.Height; AdjustWindow(); }
         private void ToastPopUpNew_Window_SizeChanged(object sender, SizeChangedEventArgs e) { AdjustWindow(); }
         private void ToastPopUpNew_Window_LocationChanged(object sender, EventArgs e) { }
         private void ToastPopUpNew_Window_MouseEnter(object sender, MouseEventArgs e) { Timer?.Stop(); }
         private void ToastPopUpNew_Window_MouseLeave(object sender, MouseEventArgs e) { Timer?.Start(); }
         private void ToastPopUpNew_Window_Closed(object sender, EventArgs e) { Timer?.Stop(); isToastClosed = true; Whiteboard?.Close(); }
-        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { DragMove(); }
+        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (IsVisible && e.ButtonState == MouseButtonState.Pressed)
+            {
+                DragMove();
+            }
+        }
         private void MinimizeIcon_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { WindowState = WindowState.Minimized; }
         private void CloseIcon_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { Close(); }
         private void Image_MouseLeftButtonDown_1(object sender, MouseButtonEventArgs e) { Close(); }
@@ -267,6 +450,7 @@ namespace ObriTo
             WBoardGrid.Visibility = Visibility.Visible;
             Whiteboard = Whiteboard ?? new WhiteboardCanvas(this);
             Whiteboard.Visibility = Visibility.Visible;
+            Activate();
         }
 
         private void ShowHideToggleButton_Unchecked(object sender, RoutedEventArgs e)
