@@ -120,8 +120,9 @@ namespace ObriTo
             ColourDropDownButton.Content = "Colour";
             CaptureButton.Content = "Capture";
             ClearButton.Content = "Clear";
-            opacitySlider.Minimum = 10;
             opacitySlider.Maximum = 100;
+            opacitySlider.Value = 100;
+            opacitySlider.Minimum = 10;
             opacitySlider.Width = 80;
             foreach (RadioButton tool in new[] { PenHost, HighLighter, EraserHost, AddText, CursorHost, Shape, RadioEditButton })
             {
@@ -146,6 +147,8 @@ namespace ObriTo
             WBoardGrid.Child = tools;
             WBoardGrid.Visibility = Visibility.Collapsed;
 
+            selectedColor = selectedColorHost = solidColorList[0].Color;
+            thickness = thicknessHost = (int)sizeItemList[0].value;
             colorList.ItemsSource = solidColorList;
             colorList.ItemTemplate = Template(typeof(System.Windows.Shapes.Rectangle), true);
             SizeList.ItemsSource = sizeItemList;
@@ -498,7 +501,7 @@ namespace ObriTo
         {
             if (((ListBox)sender).SelectedItem is SolidColorBrush brush)
             {
-                selectedColor = brush.Color;
+                selectedColor = selectedColorHost = brush.Color;
                 DrawClickHost();
             }
         }
@@ -507,7 +510,7 @@ namespace ObriTo
         {
             if (((ListBox)sender).SelectedItem is SizeItem size)
             {
-                thickness = (int)size.value;
+                thickness = thicknessHost = (int)size.value;
                 DrawClickHost();
             }
         }
@@ -520,12 +523,12 @@ namespace ObriTo
 
         private void opacitySlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            ShapeOpacity = e.NewValue > 1 ? e.NewValue / 100 : e.NewValue;
+            ShapeOpacity = ShapeOpacityHost = e.NewValue > 1 ? e.NewValue / 100 : e.NewValue;
             DrawClickHost();
         }
 
-        private void FillShape_Checked(object sender, RoutedEventArgs e) { fillShape = true; }
-        private void FillShape_Unchecked(object sender, RoutedEventArgs e) { fillShape = false; }
+        private void FillShape_Checked(object sender, RoutedEventArgs e) { fillShape = fillShapeHost = true; }
+        private void FillShape_Unchecked(object sender, RoutedEventArgs e) { fillShape = fillShapeHost = false; }
 
         private void btnAlign_Click(object sender, RoutedEventArgs e)
         {
