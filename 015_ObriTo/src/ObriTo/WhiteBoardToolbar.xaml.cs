@@ -48,12 +48,15 @@ namespace ObriTo
             Loaded += (s, e) => DisplayAtRightCornerBottom();
         }
 
-        /// <summary>The suite's toolbar of a viewer session; one per host.</summary>
+        /// <summary>
+        /// The suite's toolbar of a viewer session; one per host. With flag5 "" or "0" the host's
+        /// description comes Base64-encoded.
+        /// </summary>
         public WhiteBoardToolbar(string hostDesc, string viewerPid, string flag5)
         {
             RenderOptions.ProcessRenderMode = RenderMode.SoftwareOnly;
             InitializeComponent();
-            hostDescription = hostDesc;
+            hostDescription = flag5 == "" || flag5 == "0" ? Encoding.UTF8.GetString(Convert.FromBase64String(hostDesc)) : hostDesc;
             ViewerProcessId = viewerPid;
             Topmost = true;
             lock (openToolbars)
