@@ -1,21 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using GalviRio;
+using Newtonsoft.Json.Linq;
 
 namespace ObriTo
 {
-    /// <summary>
-    /// The toast's members that its code-built view wires and no piece defines: window and
-    /// viewer-row handlers, and the host's whiteboard tools drawn on the whiteboard's ink canvas.
-    /// </summary>
     public partial class ToastPopUp_New
     {
         public ToastPopUp_New(string title) : this()
@@ -28,11 +28,190 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// A notice without a main window: many-to-one and custom-message flags only.
+        /// A notice or a session toast of the suite's main window.
         /// </summary>
-        public ToastPopUp_New(string title, string text, NotificationType notificationType, bool isManyToOne, bool bCustomMessage)
-            : this(title, text, notificationType, isManyToOne, null, bCustomMessage)
+        public ToastPopUp_New(string title, string text, NotificationType notificationType, bool bCustomMessage, bool linux)
+            : this(title, text, notificationType, false, Application.Current?.MainWindow as RemotePCSuit, bCustomMessage, linux)
         {
+        }
+
+        /// <summary>
+        /// Puts the elements that InitializeComponent makes into the window: the title bar, the
+        /// message and the connected viewers with the chat and whiteboard buttons, the host's
+        /// whiteboard tools, and the tools' pop-ups.
+        /// </summary>
+        private void ArrangeToast()
+        {
+            WindowStyle = WindowStyle.None;
+            ResizeMode = ResizeMode.NoResize;
+            Topmost = true;
+            ShowInTaskbar = false;
+            Width = 370;
+            Height = 200;
+            Background = Brushes.White;
+            foreach (Image image in new[] { MinimizeIcon, CloseIcon, LogoutArrow, ChatButton, LessThanSymbol, LogoSymbol, HostWhiteboardToolbarIcon, PressedHostWhiteboardToolbarIcon, Viewer1CloseButton, Viewer2CloseButton, HostToolbarClose })
+            {
+                image.Width = image.Height = 20;
+                image.Margin = new Thickness(2);
+            }
+            MinimizeIcon.ToolTip = "Minimize";
+            CloseIcon.ToolTip = HostToolbarClose.ToolTip = "Close";
+            ChatButton.ToolTip = "Chat";
+            HostWhiteboardToolbarIcon.ToolTip = PressedHostWhiteboardToolbarIcon.ToolTip = "Whiteboard";
+            Viewer1CloseButton.ToolTip = Viewer2CloseButton.ToolTip = "End session";
+            Viewer3ViewAllLabel.Text = "View all";
+            PressedHostWhiteboardToolbarIcon.Visibility = Visibility.Collapsed;
+
+            UsernameDisplayStack.Orientation = Orientation.Horizontal;
+            UsernameDisplayStack.Children.Add(Dot);
+            UsernameDisplayStack.Children.Add(UsernameForDisplayLabel);
+            MenuItem accountMenu = new MenuItem { Header = LogoutArrow };
+            SendErrorReportMenu.Header = "Send error report";
+            AboutRemotePC1.Header = "About";
+            logoutStripMenuItem.Header = "Logout";
+            foreach (MenuItem item in new[] { SendErrorReportMenu, AboutRemotePC1, logoutStripMenuItem })
+            {
+                accountMenu.Items.Add(item);
+            }
+            LogoutMenu.Items.Add(accountMenu);
+            StackPanel titleRight = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
+            foreach (UIElement element in new UIElement[] { UsernameDisplayStack, LogoutMenu, MinimizeIcon, CloseIcon })
+            {
+                titleRight.Children.Add(element);
+            }
+            ToastTitlebar.Children.Add(titleRight);
+            ToastTitlebarBorder.Child = ToastTitlebar;
+
+            TextBoxShortDescription.TextWrapping = TextWrapping.Wrap;
+            TextBoxShortDescription.Margin = new Thickness(6);
+            ShowViewer1Toastpop.Child = Row(Viewer1, Viewer1CloseButton);
+            ShowViewer2Toastpop.Child = Row(Viewer2, Viewer2CloseButton);
+            Viewer3Border.Child = Viewer3;
+            ShowViewerViewAllToastpop.Orientation = Orientation.Horizontal;
+            ShowViewerViewAllToastpop.Children.Add(Viewer3Border);
+            ShowViewerViewAllToastpop.Children.Add(Viewer3ViewAllLabel);
+            StackPanel message = new StackPanel();
+            foreach (UIElement element in new UIElement[] { TextBoxShortDescription, ShowViewer1Toastpop, ShowViewer2Toastpop, ShowViewerViewAllToastpop })
+            {
+                message.Children.Add(element);
+            }
+            MainGrid.Child = message;
+            StackPanel side = new StackPanel();
+            foreach (UIElement element in new UIElement[] { ChatButton, HostWhiteboardToolbarIcon, PressedHostWhiteboardToolbarIcon, LessThanSymbol, LogoSymbol })
+            {
+                side.Children.Add(element);
+            }
+            Sidebar.Child = side;
+            DockPanel body = new DockPanel();
+            DockPanel.SetDock(Sidebar, Dock.Right);
+            body.Children.Add(Sidebar);
+            body.Children.Add(MainGrid);
+            ToastPopUpBorder.Child = body;
+
+            PenHost.Content = "Pen";
+            HighLighter.Content = "Highlighter";
+            EraserHost.Content = "Eraser";
+            AddText.Content = "Text";
+            CursorHost.Content = "Cursor";
+            Shape.Content = "Shape";
+            RadioEditButton.Content = "Edit";
+            ((ToggleButton)FillButton.Children[0]).Content = "Fill";
+            SizeDropDownButton.Content = "Size";
+            ColourDropDownButton.Content = "Colour";
+            CaptureButton.Content = "Capture";
+            ClearButton.Content = "Clear";
+            opacitySlider.Maximum = 100;
+            opacitySlider.Value = 100;
+            opacitySlider.Minimum = 10;
+            opacitySlider.Width = 80;
+            foreach (RadioButton tool in new[] { PenHost, HighLighter, EraserHost, AddText, CursorHost, Shape, RadioEditButton })
+            {
+                tool.GroupName = "HostTools";
+            }
+            PenBorderHost.Child = PenHost;
+            HighLighterBorder.Child = HighLighter;
+            EraserBorderHost.Child = EraserHost;
+            AddTextBorder.Child = AddText;
+            CursorBorderHost.Child = CursorHost;
+            ShapeBorder.Child = Shape;
+            EditBorder.Child = RadioEditButton;
+            SizeDropDownBorder.Child = SizeDropDownButton;
+            ColorBorder.Child = ColourDropDownButton;
+            CloseButtonGrid.Child = HostToolbarClose;
+            OpacitySliderBorder.Child = opacitySlider;
+            WrapPanel tools = new WrapPanel();
+            foreach (UIElement element in new UIElement[] { CursorBorderHost, PenBorderHost, HighLighterBorder, EraserBorderHost, AddTextBorder, ShapeBorder, EditBorder, FillButton, OpacitySliderBorder, SizeDropDownBorder, ColorBorder, CaptureButton, ClearButton, CloseButtonGrid })
+            {
+                tools.Children.Add(element);
+            }
+            WBoardGrid.Child = tools;
+            WBoardGrid.Visibility = Visibility.Collapsed;
+
+            selectedColor = selectedColorHost = solidColorList[0].Color;
+            thickness = thicknessHost = (int)sizeItemList[0].value;
+            colorList.ItemsSource = solidColorList;
+            colorList.ItemTemplate = Template(typeof(System.Windows.Shapes.Rectangle), true);
+            SizeList.ItemsSource = sizeItemList;
+            SizeList.ItemTemplate = Template(typeof(System.Windows.Shapes.Ellipse), false);
+            ShapeList.ItemsSource = new[] { "Ellipse", "Rectangle", "Triangle", "Arrow", "Solid arrow", "Line", "Arrow head", "Pentagon", "Hexagon", "Star", "Rhombus", "Big O" };
+            cmbFontFamily.ItemsSource = Fonts.SystemFontFamilies.Select(f => f.Source).OrderBy(f => f).ToList();
+            cmbFontSize.ItemsSource = new[] { 10, 12, 14, 18, 24, 32, 48 };
+            btnBold.Content = "B";
+            btnItalic.Content = "I";
+            btnUnderline.Content = "U";
+            btnLeftAlign0.Content = "Left";
+            btnCenterAlign1.Content = "Centre";
+            btnRightAlign2.Content = "Right";
+            foreach (UIElement element in new UIElement[] { cmbFontFamily, cmbFontSize, btnBold, btnItalic, btnUnderline, btnLeftAlign0, btnCenterAlign1, btnRightAlign2 })
+            {
+                AddTextToolBar.Items.Add(element);
+            }
+            ColorPopUpGrid.Children.Add(colorList);
+            SizePopUpGrid.Children.Add(SizeList);
+            ShapePopUpGrid.Children.Add(ShapeList);
+            foreach (Popup popup in new[] { ColorPopUp, SizePopUp, TextFeaturePopUp, ShapePopUp })
+            {
+                popup.StaysOpen = false;
+                popup.PlacementTarget = WBoardGrid;
+                popup.Placement = PlacementMode.Top;
+            }
+            ColorPopUp.Child = ColorPopUpGrid;
+            SizePopUp.Child = SizePopUpGrid;
+            TextFeaturePopUp.Child = AddTextToolBar;
+            ShapePopUp.Child = ShapePopUpGrid;
+
+            ToastStackPanel.Children.Add(ToastTitlebarBorder);
+            ToastStackPanel.Children.Add(ToastPopUpBorder);
+            ToastStackPanel.Children.Add(WBoardGrid);
+            MainToastPopupGrid.Children.Add(ToastStackPanel);
+        }
+
+        private static DockPanel Row(TextBlock name, Image closeButton)
+        {
+            DockPanel row = new DockPanel();
+            DockPanel.SetDock(closeButton, Dock.Right);
+            row.Children.Add(closeButton);
+            row.Children.Add(name);
+            return row;
+        }
+
+        /// <summary>A list item drawn as a shape: its fill the item (a colour) or black, its size the item's diameter or 16.</summary>
+        private static DataTemplate Template(Type shapeType, bool fillIsItem)
+        {
+            FrameworkElementFactory shape = new FrameworkElementFactory(shapeType);
+            if (fillIsItem)
+            {
+                shape.SetBinding(System.Windows.Shapes.Shape.FillProperty, new Binding());
+                shape.SetValue(WidthProperty, 16.0);
+                shape.SetValue(HeightProperty, 16.0);
+            }
+            else
+            {
+                shape.SetValue(System.Windows.Shapes.Shape.FillProperty, Brushes.Black);
+                shape.SetBinding(WidthProperty, new Binding("diameter"));
+                shape.SetBinding(HeightProperty, new Binding("diameter"));
+            }
+            return new DataTemplate { VisualTree = shape };
         }
 
         /// <summary>
@@ -74,30 +253,95 @@ namespace ObriTo
         #region Service events
         private void WaitForOpenWhiteBoardEvent()
         {
-            WaitForGlobalEvent("OpenWhiteBoard", () => ShowHideToggleButton.IsChecked = true);
+            WaitForGlobalEvent(PredefinedGlobalEvents.GetInstance.EVENT_OPEN_WHITE_BOARD_EVENT, () => ShowHideToggleButton.IsChecked = true);
         }
 
         private void WaitEndSessionEvent()
         {
-            WaitForGlobalEvent("EndSessionToast", Close);
+            WaitForGlobalEvent(PredefinedGlobalEvents.GetInstance.EVENT_END_SESSION_EVENT, Close);
         }
 
         private void ViewerWhiteBoardReadEvent()
         {
-            WaitForGlobalEvent("ViewerWhiteBoardRead", DrawClickHost);
+            WaitForGlobalEvent(PredefinedGlobalEvents.GetInstance.EVENT_WHITEBOARD_FROM_SERVICE, ReadViewerWhiteBoard);
+        }
+
+        private bool isToastClosed;
+
+        /// <summary>
+        /// Runs the action on the toast's thread each time the service sets the event, until the
+        /// toast closes.
+        /// </summary>
+        private void WaitForGlobalEvent(string eventName, Action action)
+        {
+            Thread.CurrentThread.IsBackground = true;
+            using (EventWaitHandle signal = new EventWaitHandle(false, EventResetMode.AutoReset, eventName))
+            {
+                while (!isToastClosed)
+                {
+                    try
+                    {
+                        if (signal.WaitOne(1000) && !isToastClosed)
+                        {
+                            Dispatcher.Invoke(action);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        RPCSuiteLog.WriteLogFile("Exception @ ToastPopUp_New " + eventName + " [" + ex.ToString() + "]");
+                    }
+                }
+            }
         }
 
         /// <summary>
-        /// Runs the action on the toast's thread each time the service sets the event.
+        /// Applies what the viewer chose on its whiteboard, which the service leaves in
+        /// RPCWhiteboard.txt as the whiteboard data's JSON: RPCPaint's tool and shape codes, the
+        /// colour, and whether the canvas shows ("1") or hides ("0").
         /// </summary>
-        private void WaitForGlobalEvent(string name, Action action)
+        private void ReadViewerWhiteBoard()
         {
-            using (EventWaitHandle signal = new EventWaitHandle(false, EventResetMode.AutoReset, @"Global\" + App.PrefixForGlobalEvents + name))
+            if (!File.Exists(json.path))
             {
-                while (signal.WaitOne())
+                return;
+            }
+            JObject data = JObject.Parse(File.ReadAllText(json.path));
+            string toolCode = (string)data["tool"];
+            string shapeCode = (string)data["shape"];
+            string color = (string)data["color"];
+            if (!string.IsNullOrEmpty(shapeCode))
+            {
+                shape = shapeCode;
+            }
+            if (!string.IsNullOrEmpty(color))
+            {
+                try
                 {
-                    Dispatcher.Invoke(action);
+                    selectedColor = (Color)ColorConverter.ConvertFromString(color);
                 }
+                catch (FormatException)
+                {
+                    RPCSuiteLog.WriteLogFile("Whiteboard colour not known: " + color);
+                }
+            }
+            if ((string)data["canvas"] == "0" || toolCode == "5")
+            {
+                ShowHideToggleButton.IsChecked = false;
+                return;
+            }
+            ShowHideToggleButton.IsChecked = true;
+            switch (toolCode)
+            {
+                case "1": SelectTool("Cursor"); break;
+                case "2": SelectTool("Pen"); break;
+                case "3": SelectTool("Eraser"); break;
+                case "4": Clear_Click(null, null); break;
+                case "6": Capture_Click(null, null); break;
+                case "7": SelectTool("Text"); break;
+                case "8": SelectTool("Shape"); break;
+                case "9": SelectTool("HighLighter"); break;
+                case "10": SelectTool("EditCursor"); break;
+                default: DrawClickHost(); break;
             }
         }
 
@@ -112,13 +356,19 @@ namespace ObriTo
         #endregion
 
         #region Window
-        private void Window_Loaded(object sender, RoutedEventArgs e) { AdjustWindow(); }
+        private void Window_Loaded(object sender, RoutedEventArgs e) { SizeToContent = SizeToContent.Height; AdjustWindow(); }
         private void ToastPopUpNew_Window_SizeChanged(object sender, SizeChangedEventArgs e) { AdjustWindow(); }
         private void ToastPopUpNew_Window_LocationChanged(object sender, EventArgs e) { }
         private void ToastPopUpNew_Window_MouseEnter(object sender, MouseEventArgs e) { Timer?.Stop(); }
         private void ToastPopUpNew_Window_MouseLeave(object sender, MouseEventArgs e) { Timer?.Start(); }
-        private void ToastPopUpNew_Window_Closed(object sender, EventArgs e) { Timer?.Stop(); }
-        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { DragMove(); }
+        private void ToastPopUpNew_Window_Closed(object sender, EventArgs e) { Timer?.Stop(); isToastClosed = true; Whiteboard?.Close(); }
+        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (IsVisible && e.ButtonState == MouseButtonState.Pressed)
+            {
+                DragMove();
+            }
+        }
         private void MinimizeIcon_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { WindowState = WindowState.Minimized; }
         private void CloseIcon_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { Close(); }
         private void Image_MouseLeftButtonDown_1(object sender, MouseButtonEventArgs e) { Close(); }
@@ -155,7 +405,7 @@ namespace ObriTo
         private void Viewer2CloseButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { DisconnectViewer(Viewer2.Text); }
 
         /// <summary>
-        /// Asks the service to end the session of a connected viewer.
+        /// Ends the session through the main window, which subscribes CloseConnectionEvent.
         /// </summary>
         private void DisconnectViewer(string viewerName)
         {
@@ -163,11 +413,7 @@ namespace ObriTo
             {
                 return;
             }
-            new IniFile("RPCSettings.ini").Write("DisconnectViewer", viewerName, "General Settings");
-            using (EventWaitHandle endEvent = new EventWaitHandle(false, EventResetMode.AutoReset, @"Global\" + App.PrefixForGlobalEvents + "DisconnectViewer"))
-            {
-                endEvent.Set();
-            }
+            CloseConnectionEvent?.Invoke(this, EventArgs.Empty);
         }
 
         private void Viewer3ViewAllLabel_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -180,10 +426,7 @@ namespace ObriTo
 
         private void ChatButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            using (EventWaitHandle chatEvent = new EventWaitHandle(false, EventResetMode.AutoReset, @"Global\RPCChatOpenFromHost"))
-            {
-                chatEvent.Set();
-            }
+            StartChatEvent?.Invoke(this, EventArgs.Empty);
         }
         #endregion
 
@@ -210,6 +453,7 @@ namespace ObriTo
             WBoardGrid.Visibility = Visibility.Visible;
             Whiteboard = Whiteboard ?? new WhiteboardCanvas(this);
             Whiteboard.Visibility = Visibility.Visible;
+            Activate();
         }
 
         private void ShowHideToggleButton_Unchecked(object sender, RoutedEventArgs e)
@@ -227,7 +471,7 @@ namespace ObriTo
         private void DrawClickHost()
         {
             InkCanvas ink = Ink;
-            ink.EditingMode = style == "Eraser" ? InkCanvasEditingMode.EraseByPoint : style == "Cursor" || style == "Text" ? InkCanvasEditingMode.None : InkCanvasEditingMode.Ink;
+            ink.EditingMode = style == "Eraser" ? InkCanvasEditingMode.EraseByPoint : style == "EditCursor" ? InkCanvasEditingMode.Select : style == "Cursor" || style == "Text" || style == "Shape" ? InkCanvasEditingMode.None : InkCanvasEditingMode.Ink;
             Color color = selectedColor;
             color.A = (byte)(255 * Math.Max(0.1, Math.Min(1, ShapeOpacity)));
             ink.DefaultDrawingAttributes = new DrawingAttributes
@@ -257,7 +501,7 @@ namespace ObriTo
         {
             if (((ListBox)sender).SelectedItem is SolidColorBrush brush)
             {
-                selectedColor = brush.Color;
+                selectedColor = selectedColorHost = brush.Color;
                 DrawClickHost();
             }
         }
@@ -266,7 +510,7 @@ namespace ObriTo
         {
             if (((ListBox)sender).SelectedItem is SizeItem size)
             {
-                thickness = (int)size.value;
+                thickness = thicknessHost = (int)size.value;
                 DrawClickHost();
             }
         }
@@ -279,12 +523,12 @@ namespace ObriTo
 
         private void opacitySlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            ShapeOpacity = e.NewValue > 1 ? e.NewValue / 100 : e.NewValue;
+            ShapeOpacity = ShapeOpacityHost = e.NewValue > 1 ? e.NewValue / 100 : e.NewValue;
             DrawClickHost();
         }
 
-        private void FillShape_Checked(object sender, RoutedEventArgs e) { fillShape = true; }
-        private void FillShape_Unchecked(object sender, RoutedEventArgs e) { fillShape = false; }
+        private void FillShape_Checked(object sender, RoutedEventArgs e) { fillShape = fillShapeHost = true; }
+        private void FillShape_Unchecked(object sender, RoutedEventArgs e) { fillShape = fillShapeHost = false; }
 
         private void btnAlign_Click(object sender, RoutedEventArgs e)
         {
@@ -320,6 +564,80 @@ namespace ObriTo
             Ink.Strokes.Clear();
             Ink.Children.Clear();
             Objects.Clear();
+        }
+
+        /// <summary>
+        /// Path data of the shapes that no X class draws, by RPCPaint's ShapeType code (triangle,
+        /// arrow head, pentagon, hexagon, star, rhombus, big O), in a 100 x 100 box.
+        /// </summary>
+        private static readonly Dictionary<int, string> CustomShapeData = new Dictionary<int, string>
+        {
+            { 2, "M50,0 L100,100 L0,100 Z" },
+            { 6, "M0,0 L100,50 L0,100 Z" },
+            { 7, "M50,0 L100,38 L81,100 L19,100 L0,38 Z" },
+            { 8, "M25,0 L75,0 L100,50 L75,100 L25,100 L0,50 Z" },
+            { 9, "M50,0 L61,35 L98,35 L68,57 L79,91 L50,70 L21,91 L32,57 L2,35 L39,35 Z" },
+            { 10, "M50,0 L100,50 L50,100 L0,50 Z" },
+            { 11, "M0,50 A50,50 0 1 1 100,50 A50,50 0 1 1 0,50 Z M20,50 A30,30 0 1 0 80,50 A30,30 0 1 0 20,50 Z" }
+        };
+
+        private XShape drawingShape;
+
+        /// <summary>
+        /// With the Shape tool, a press on the whiteboard starts the chosen shape (ShapeType code in
+        /// shape): 0 ellipse, 1 rectangle, 3 and 4 arrows, 5 line, the others from their path data.
+        /// </summary>
+        internal void StartShape(Point point)
+        {
+            if (style != "Shape")
+            {
+                return;
+            }
+            int code;
+            int.TryParse(shape, out code);
+            IShape created;
+            switch (code)
+            {
+                case 0: created = new XEllipse(this); break;
+                case 1: created = new XRectangle(this); break;
+                case 3:
+                case 4: created = new XArrow(this); break;
+                case 5: created = new XLine(this); break;
+                default: created = new XCustom(this, CustomShapeData.ContainsKey(code) ? CustomShapeData[code] : CustomShapeData[2]); break;
+            }
+            IsDrawEnded = false;
+            drawingShape = (XShape)created;
+            created.Create(point);
+        }
+
+        internal void UpdateShape(Point point)
+        {
+            (drawingShape as IShape)?.Update(point);
+        }
+
+        /// <summary>
+        /// Ends the shape being drawn and keeps it in Objects by its id.
+        /// </summary>
+        internal void EndShape()
+        {
+            if (drawingShape == null)
+            {
+                return;
+            }
+            if (drawingShape is XArrow arrow)
+            {
+                arrow.Finish();
+            }
+            else if (drawingShape is XLine line)
+            {
+                line.Finish();
+            }
+            else
+            {
+                drawingShape.Finish();
+            }
+            Objects[drawingShape.Id] = drawingShape;
+            drawingShape = null;
         }
 
         /// <summary>
