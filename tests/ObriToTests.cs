@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -50,6 +51,18 @@ namespace Tests
             string unicode = Utilities.ConvertToBase64("電脳", ref isUnicode);
             Assert.True(isUnicode);
             Assert.Equal("電脳", Utilities.ConvertFromBase64(unicode, "1"));
+        }
+
+        [Fact]
+        public void PersonalKeyIsEncodedOnlyWhenItNeedsToBeAndReadsBackByItsFlag()
+        {
+            foreach (string key in new[] { "Secret-123", "Schlüssel|電" })
+            {
+                bool isPKUnicode = false;
+                string stored = RPCRegitryAPIs.AesHostKeyDecrypt(RPCRegitryAPIs.AesHostKeyEncrypt(Utilities.ConvertToBase64ForPK(key, ref isPKUnicode)));
+                Assert.Equal(key != "Secret-123", isPKUnicode);
+                Assert.Equal(key, isPKUnicode ? Utilities.ConvertFromBase64(stored, "0") : stored);
+            }
         }
 
         [Fact]
@@ -131,6 +144,30 @@ namespace Tests
             new Timer(_ => frame.Continue = false, null, 5000, Timeout.Infinite);
             Dispatcher.PushFrame(frame);
             Assert.Equal(new object[] { "second" }, calls);
+        }
+    }
+
+    public class ObriToSuitePipeTests
+    {
+        [Fact]
+        public void SuitePipeServesASecondClientWhileTheFirstStaysConnected()
+        {
+            string name = "RPCtest" + Guid.NewGuid().ToString("N");
+            List<string> lines = new List<string>();
+            SemaphoreSlim received = new SemaphoreSlim(0);
+            SuitePipeListener.Start(@"\\.\pipe\" + name, line => { lock (lines) lines.Add(line); received.Release(); });
+            using (System.IO.Pipes.NamedPipeClientStream first = new System.IO.Pipes.NamedPipeClientStream(".", name, System.IO.Pipes.PipeDirection.Out))
+            using (System.IO.Pipes.NamedPipeClientStream second = new System.IO.Pipes.NamedPipeClientStream(".", name, System.IO.Pipes.PipeDirection.Out))
+            {
+                first.Connect(5000);
+                StreamWriter firstWriter = new StreamWriter(first) { AutoFlush = true };
+                firstWriter.WriteLine("1|first");
+                second.Connect(5000);
+                new StreamWriter(second) { AutoFlush = true }.WriteLine("2|second");
+                firstWriter.WriteLine("3|first again");
+                Assert.True(received.Wait(5000) && received.Wait(5000) && received.Wait(5000));
+                lock (lines) Assert.Equal(new[] { "1|first", "2|second", "3|first again" }, lines.OrderBy(l => l));
+            }
         }
     }
 }

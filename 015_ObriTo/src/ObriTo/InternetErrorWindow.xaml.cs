@@ -109,6 +109,7 @@ namespace ObriTo
                 if (prs == null)
                 {
                     prs = new ProxySettings();
+                    prs.Closed += (s, args) => prs = null;
                     prs.ShowInTaskbar = false;
                     prs.Owner = this;
                     prs.WindowStartupLocation = WindowStartupLocation.CenterScreen;

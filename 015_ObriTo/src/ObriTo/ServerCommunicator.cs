@@ -57,7 +57,7 @@ namespace ObriTo
         {
             IniFile ini = new IniFile("RPCSettings.ini");
             string proxyType = ini.Read("proxytype", "Proxy Settings");
-            proxyName = ini.Read("proxyname", "Proxy Settings");
+            proxyName = ini.Read("proxyip", "Proxy Settings");
             if (string.IsNullOrEmpty(proxyType) || proxyType == "0" || string.IsNullOrEmpty(proxyName))
             {
                 return false;

@@ -405,35 +405,7 @@ namespace ObriTo
 
         public void Start()
         {
-            new Thread(Listen) { IsBackground = true, Name = "SuitePipe" }.Start();
-        }
-
-        private void Listen()
-        {
-            string name = PipeName.StartsWith(@"\\.\pipe\") ? PipeName.Substring(9) : PipeName;
-            while (true)
-            {
-                try
-                {
-                    using (NamedPipeServerStream pipe = new NamedPipeServerStream(name, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances))
-                    {
-                        pipe.WaitForConnection();
-                        using (StreamReader reader = new StreamReader(pipe))
-                        {
-                            string line;
-                            while ((line = reader.ReadLine()) != null)
-                            {
-                                Dispatch(line);
-                            }
-                        }
-                    }
-                }
-                catch (Exception ex)
-                {
-                    RPCSuiteLog.WriteLogFile("E @ Suite pipe [" + ex.Message + "]");
-                    Thread.Sleep(1000);
-                }
-            }
+            SuitePipeListener.Start(PipeName, Dispatch);
         }
 
         /// <summary>
@@ -450,6 +422,58 @@ namespace ObriTo
             else if (parts.Length >= 3)
             {
                 mainWindow.GetPipeData(parts[0], parts[1], parts[2], parts.Length > 3 ? parts[3] : string.Empty, parts.Length > 4 ? parts[4] : string.Empty, parts.Length > 5 ? parts[5] : string.Empty);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The listening side of the suite's pipe: a new pipe instance waits for the next client as
+    /// soon as one connects, since clients keep their connection open; each is read on its own
+    /// thread, a line at a time.
+    /// </summary>
+    public static class SuitePipeListener
+    {
+        public static void Start(string pipeName, Action<string> onLine)
+        {
+            string name = pipeName.StartsWith(@"\\.\pipe\") ? pipeName.Substring(9) : pipeName;
+            new Thread(() => Listen(name, onLine)) { IsBackground = true, Name = "SuitePipe" }.Start();
+        }
+
+        private static void Listen(string name, Action<string> onLine)
+        {
+            while (true)
+            {
+                try
+                {
+                    NamedPipeServerStream pipe = new NamedPipeServerStream(name, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
+                    pipe.WaitForConnection();
+                    new Thread(() => Serve(pipe, onLine)) { IsBackground = true, Name = "SuitePipeClient" }.Start();
+                }
+                catch (Exception ex)
+                {
+                    RPCSuiteLog.WriteLogFile("E @ Suite pipe [" + ex.Message + "]");
+                    Thread.Sleep(1000);
+                }
+            }
+        }
+
+        private static void Serve(NamedPipeServerStream pipe, Action<string> onLine)
+        {
+            try
+            {
+                using (pipe)
+                using (StreamReader reader = new StreamReader(pipe))
+                {
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
+                    {
+                        onLine(line);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("E @ Suite pipe client [" + ex.Message + "]");
             }
         }
     }

@@ -122,18 +122,25 @@ namespace ObriTo
             return Convert.ToBase64String((isUnicode ? Encoding.Unicode : Encoding.ASCII).GetBytes(text));
         }
 
+        /// <summary>
+        /// A key with a character outside printable ASCII, or with the '|' that separates stored
+        /// fields, is kept as Base64 of its UTF-8 bytes and isUnicode is set (stored as
+        /// isPKUnicode, which tells the reader to decode it); any other key as it is.
+        /// </summary>
         public static string ConvertToBase64ForPK(string key, ref bool isUnicode)
         {
-            return ConvertToBase64(key, ref isUnicode);
+            isUnicode = key.Any(c => c < 0x20 || c > 0x7E || c == '|');
+            return isUnicode ? Convert.ToBase64String(Encoding.UTF8.GetBytes(key)) : key;
         }
 
         /// <summary>
-        /// The reverse of ConvertToBase64: unicodeFlag "1" reads UTF-16, anything else ASCII.
+        /// The reverse of ConvertToBase64 and ConvertToBase64ForPK: unicodeFlag "1" reads UTF-16,
+        /// anything else UTF-8 (which reads ASCII alike).
         /// </summary>
         public static string ConvertFromBase64(string base64, string unicodeFlag)
         {
             byte[] bytes = Convert.FromBase64String(base64);
-            return (unicodeFlag == "1" ? Encoding.Unicode : Encoding.ASCII).GetString(bytes);
+            return (unicodeFlag == "1" ? Encoding.Unicode : Encoding.UTF8).GetString(bytes);
         }
 
         /// <summary>

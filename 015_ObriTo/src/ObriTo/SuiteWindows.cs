@@ -428,36 +428,6 @@ namespace ObriTo
             get { return instance ?? (instance = new DisplayConnectedViewerWindow()); }
         }
     }
-
-    /// <summary>
-    /// The proxy of the "Proxy Settings" section that every web call uses.
-    /// </summary>
-    public class ProxySettings : PlainWindow
-    {
-        public ProxySettings() : base(App.ProductName, "Proxy settings")
-        {
-            IniFile ini = new IniFile("RPCSettings.ini");
-            CheckBox useProxy = new CheckBox { Content = "Use a proxy server", IsChecked = ini.Read("proxytype", "Proxy Settings") is string t && t != "" && t != "0" };
-            TextBox name = new TextBox { Text = ini.Read("proxyname", "Proxy Settings"), Width = 260 };
-            TextBox port = new TextBox { Text = ini.Read("proxyport", "Proxy Settings"), Width = 80 };
-            TextBox user = new TextBox { Text = ini.Read("username", "Proxy Settings"), Width = 260 };
-            PasswordBox password = new PasswordBox { Password = ini.Read("password", "Proxy Settings"), Width = 260 };
-            foreach (UIElement element in new UIElement[] { useProxy, new Label { Content = "Server" }, name, new Label { Content = "Port" }, port, new Label { Content = "User name" }, user, new Label { Content = "Password" }, password })
-            {
-                Body.Children.Add(element);
-            }
-            AddButton("Save", () =>
-            {
-                ini.Write("proxytype", useProxy.IsChecked == true ? "1" : "0", "Proxy Settings");
-                ini.Write("proxyname", name.Text.Trim(), "Proxy Settings");
-                ini.Write("proxyport", port.Text.Trim(), "Proxy Settings");
-                ini.Write("username", user.Text.Trim(), "Proxy Settings");
-                ini.Write("password", password.Password, "Proxy Settings");
-                Close();
-            });
-            AddButton("Cancel", Close);
-        }
-    }
 }
 
 namespace ObriTo
