@@ -790,6 +790,7 @@ namespace ObriTo
 					notifyIcon.OpenStatusUIEvent += OpenStatusWindow;
 					notifyIcon.RenameEvent += RenameThisComputer;
 					notifyIcon.SetPersonalKeyEvent += SetPersonalKeyFromTray;
+					WireSessionMenuItems();
 				}
 				else
 				{
@@ -834,6 +835,7 @@ namespace ObriTo
 				notifyIcon.OpenStatusUIEvent += OpenStatusWindow;
 				notifyIcon.RenameEvent += RenameThisComputer;
 				notifyIcon.SetPersonalKeyEvent += SetPersonalKeyFromTray;
+				WireSessionMenuItems();
 			}
 			else
 			{

@@ -6,22 +6,22 @@ using Forms = System.Windows.Forms;
 namespace ObriTo
 {
     /// <summary>
-    /// The suite's tray icon: its status (online, in session, offline, logged out) and the menu
+    /// The suite's tray icon: its status (offline, online, in session, logged out) and the menu
     /// whose items raise the events that the main window handles.
     /// </summary>
     public class NotifyIcon
     {
-        public enum NotifyIconType { Online, InSession, Offline, NotLoggedIn }
+        public enum NotifyIconType { Offline, Online, InSession, NotLoggedIn }
 
         public enum IconType { eServiceRunningGenericOption, eServiceRunningOpenAccessOption, eServiceStoppedLoggedIn, eServiceStoppedNotLoggedIn }
 
         public event EventHandler openEvent, enableDisableRPCEvent, PreferenceRPCEvent, SendErrorRPCEvent, closeEvent, UpdateEvent,
-            OpenHostUIEvent, OpenStatusUIEvent, RenameEvent, SetPersonalKeyEvent;
+            OpenHostUIEvent, OpenStatusUIEvent, RenameEvent, SetPersonalKeyEvent, ChatEvent, WhiteboardEvent, EndSessionEvent;
 
         private readonly Forms.NotifyIcon trayIcon = new Forms.NotifyIcon();
         private readonly Forms.ToolStripMenuItem openItem, preferenceItem, enableDisableItem, addComputersItem, renameItem, personalKeyItem,
-            hostUIItem, statusItem, upgradeItem, sendErrorItem, exitItem;
-        private readonly Forms.ToolStripSeparator separator = new Forms.ToolStripSeparator();
+            hostUIItem, statusItem, chatItem, whiteboardItem, endSessionItem, upgradeItem, sendErrorItem, exitItem;
+        private readonly Forms.ToolStripSeparator separator = new Forms.ToolStripSeparator(), sessionSeparator = new Forms.ToolStripSeparator();
         private readonly RemotePCSuit mainWindow;
 
         public NotifyIcon(NotifyIconType type, RemotePCSuit rpcSuit, string tooltip) : this(rpcSuit, tooltip)
@@ -31,7 +31,8 @@ namespace ObriTo
 
         public NotifyIcon(IconType type, RemotePCSuit rpcSuit, string tooltip) : this(rpcSuit, tooltip)
         {
-            UpdateNotifyIcon(type == IconType.eServiceStoppedNotLoggedIn ? (int)NotifyIconType.NotLoggedIn : type == IconType.eServiceStoppedLoggedIn ? (int)NotifyIconType.Offline : (int)NotifyIconType.Online);
+            UpdateNotifyIcon(type == IconType.eServiceStoppedNotLoggedIn ? (int)NotifyIconType.NotLoggedIn : type == IconType.eServiceStoppedLoggedIn ? (int)NotifyIconType.Offline
+                : type == IconType.eServiceRunningOpenAccessOption ? (int)NotifyIconType.InSession : (int)NotifyIconType.Online);
             if (type == IconType.eServiceRunningGenericOption)
             {
                 HideInsessionMenuItems();
@@ -50,11 +51,16 @@ namespace ObriTo
             personalKeyItem = Add(menu, "Set personal key", () => SetPersonalKeyEvent);
             hostUIItem = Add(menu, "Host settings", () => OpenHostUIEvent);
             statusItem = Add(menu, "Status", () => OpenStatusUIEvent);
+            menu.Items.Add(sessionSeparator);
+            chatItem = Add(menu, "Chat", () => ChatEvent);
+            whiteboardItem = Add(menu, "Whiteboard", () => WhiteboardEvent);
+            endSessionItem = Add(menu, "End session", () => EndSessionEvent);
             upgradeItem = Add(menu, "Upgrade", () => UpdateEvent);
             sendErrorItem = Add(menu, "Send error report", () => SendErrorRPCEvent);
             menu.Items.Add(separator);
             exitItem = Add(menu, "Exit", () => closeEvent);
             upgradeItem.Visible = false;
+            sessionSeparator.Visible = chatItem.Visible = whiteboardItem.Visible = endSessionItem.Visible = false;
             trayIcon.ContextMenuStrip = menu;
             trayIcon.Icon = SystemIcons.Application;
             trayIcon.Text = string.IsNullOrEmpty(tooltip) ? App.ProductName : tooltip;
@@ -78,14 +84,15 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// 0 online, 1 in session (connected), 2 offline, 3 logged out; shown in the tooltip.
+        /// 0 offline (service not started), 1 online (connected), 2 in session, 3 logged out;
+        /// shown in the tooltip.
         /// </summary>
         public void UpdateNotifyIcon(int status)
         {
-            string[] states = { "Online", "In session", "Offline", "Not logged in" };
+            string[] states = { "Offline", "Online", "In session", "Not logged in" };
             string text = App.ProductName + " - " + states[Math.Max(0, Math.Min(status, states.Length - 1))];
             trayIcon.Text = text.Length > 63 ? text.Substring(0, 63) : text;
-            trayIcon.Icon = status == 1 ? SystemIcons.Shield : status >= 2 ? SystemIcons.Warning : SystemIcons.Application;
+            trayIcon.Icon = status == 2 ? SystemIcons.Shield : status == 1 ? SystemIcons.Application : SystemIcons.Warning;
         }
 
         public void ShowNotifyIcon() { trayIcon.Visible = true; }
@@ -108,11 +115,13 @@ namespace ObriTo
         public void HideSeparator() { separator.Visible = false; }
 
         /// <summary>
-        /// The items that act on this computer as a host.
+        /// The items that act on this computer as a host, and those on the session in progress
+        /// (shown when its toast is not).
         /// </summary>
         public void ShowInsessionMenuItems()
         {
             enableDisableItem.Visible = renameItem.Visible = personalKeyItem.Visible = hostUIItem.Visible = statusItem.Visible = true;
+            sessionSeparator.Visible = chatItem.Visible = whiteboardItem.Visible = endSessionItem.Visible = true;
         }
 
         /// <summary>
@@ -127,6 +136,7 @@ namespace ObriTo
         public void HideInsessionMenuItems()
         {
             enableDisableItem.Visible = renameItem.Visible = personalKeyItem.Visible = hostUIItem.Visible = statusItem.Visible = false;
+            sessionSeparator.Visible = chatItem.Visible = whiteboardItem.Visible = endSessionItem.Visible = false;
         }
     }
 }
