@@ -44,6 +44,15 @@ namespace ObriTo
             if (RenameComputer == null)
             {
                 RenameComputer = new HostDescForAutoEnable(lastComputerName, error, this);
+                RenameComputer.Closed += (s, e) =>
+                {
+                    RenameComputer = null;
+                    if (parent != null)
+                    {
+                        parent.Opacity = 1;
+                        parent.IsHitTestVisible = true;
+                    }
+                };
 
                 RenameComputer.ShowInTaskbar = false;
                 // With no parent the window is centred on screen and gets its own taskbar entry.

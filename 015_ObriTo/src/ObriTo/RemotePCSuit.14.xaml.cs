@@ -541,74 +541,16 @@ namespace ObriTo
                                 string broadcastMsg = string.Empty;
                                 if (ContextMenuClickedItem.SelfComputer == Visibility.Visible)
                                 {
-                                    string currHostAT = string.Empty;
-                                    currHostAT = ini.Read("HostAT", ini.Read("Username", "DesktopIconClick"));
                                     int rowid = 0;
-                                    string rserror = string.Empty;
-
                                     // For this computer, the new name is sent to the server first.
                                     // A false result with rowid 2 means the name is already taken,
                                     // and any other failure shows a retry message.
-                                    if (serverCommunicator.UpdateHostInfoScript(true, currHostAT, MachineDesc.Trim(), ref rowid, ref rserror))
+                                    if (SaveSelfHostName(MachineDesc, ref rowid, ref broadcastMsg))
                                     {
                                         OnlineGridExpanded = false;
                                         ContextMenuClickedItem.RenameGrid = System.Windows.Visibility.Collapsed;
                                         ContextMenuClickedItem.GridHeight = 32;
                                         ContextMenuClickedItem.RenameError = "";
-                                        broadcastMsg = "{\"message_type\":\"HOST_DETAILS_UPDATE\",\"details\":{\"host_name\":\"" + MachineDesc.Trim() + "\"}}";
-
-                                        //if Service already Stopped bcz of Personal Key Change ,SErvice type would be 2
-                                        if (ini.Read("ServiceType", "General Settings").Trim() == "3" && (ini.Read("ServiceStarted", "General Settings") == "1")) // the reason for having this is when you change host name two times the service need to be restarted on second attempt
-                                        {
-                                            ini.Write("ServiceType", "1", "General Settings");
-                                        }
-                                        else if (ini.Read("ServiceType", "General Settings").Trim() == "2" && (ini.Read("ServiceStarted", "General Settings") == "1"))
-                                        {
-                                            ini.Write("ServiceStarted", "0", "General Settings");
-                                            ini.Write("ServiceType", "0", "General Settings");
-                                            RPCSuiteLog.WriteLogFile("@@@@@@ Stopping Service 15");
-                                        }
-                                        // The name is stored as base64 in the main ini and as raw
-                                        // Unicode in HostDesc.ini, so both readers have a copy.
-                                        ini.Write("ScriptHostDesc", Utilities.ConvertToBase64(MachineDesc.Trim(), ref rtn), "RegSettings");
-                                        ini.Write("Host Description", Utilities.ConvertToBase64(MachineDesc.Trim(), ref rtn), "RegSettings");
-
-                                        var Diffrentunicode = new IniFileForUnicode("HostDesc.ini");
-                                        Diffrentunicode.WriteUnicode("ScriptHostDesc", MachineDesc.Trim(), "RegSettings");
-                                        Diffrentunicode.WriteUnicode("Host Description", MachineDesc.Trim(), "RegSettings");
-
-                                        // "1" moves to "3". Anything else becomes "2" and started.
-                                        // For RemotePC, the codec settings are also marked as a
-                                        // registered, configured host.
-                                        if (ini.Read("ServiceStarted", "General Settings") == "1")
-                                        {
-                                            if (ini.Read("ServiceType", "General Settings").Trim() == "1")
-                                            {
-                                                ini.Write("ServiceType", "3", "General Settings");
-                                            }
-                                            else
-                                            {
-                                                ini.Write("ServiceType", "2", "General Settings");
-                                                ini.Write("ServiceStarted", "1", "General Settings");
-                                                if ("RemotePC" == App.ProductName)
-                                                {
-                                                    CodecJson.Instance.UpdateJsonSettingIsRegistrationValid(true);
-                                                    CodecJson.Instance.UpdateJsonSettingConfiguredAsHost(true);
-                                                    RPCSuiteLog.WriteLogFile("Codec Host Enabled, Registration Valid from Rename Host Service Started");
-                                                }
-                                            }
-                                        }
-                                        else
-                                        {
-                                            ini.Write("ServiceType", "2", "General Settings");
-                                            ini.Write("ServiceStarted", "1", "General Settings");
-                                            if ("RemotePC" == App.ProductName)
-                                            {
-                                                CodecJson.Instance.UpdateJsonSettingIsRegistrationValid(true);
-                                                CodecJson.Instance.UpdateJsonSettingConfiguredAsHost(true);
-                                                RPCSuiteLog.WriteLogFile("Codec Host Enabled, Registration Valid from Rename Host");
-                                            }
-                                        }
                                         try
                                         {
                                             // The same-named child inside the clicked item's group
@@ -670,17 +612,8 @@ namespace ObriTo
                                     // AT page value.
                                     broadcastMsg = "{\"message_type\":\"MESSAGE_TO\",\"to_machine_id\":\"" + ContextMenuClickedItem.MachineID + "\",\"to_username\":\"" + ContextMenuClickedItem.UserTopic + "\",message_details: {\"type\":\"updatename\",\"hostdesc\":\"" + Utilities.ConvertToBase64(ContextMenuClickedItem.MachineName, ref rtn) + "\",\"newname\":\"" + Utilities.ConvertToBase64(MachineDesc.Trim(), ref rtn) + "\",\"viewer_pt\":\"" + currPageName + "\"}}";
                                 }
-                                IniFileForUnicode HDInitForUnicode = new IniFileForUnicode("HostDesc.ini");
-                                // The broadcast message must be written before the event is set,
-                                // because the service reads it from "Rename Broadcast" when it is
-                                // signalled.
-                                HDInitForUnicode.WriteUnicode(ini.Read("Username", "DesktopIconClick"), broadcastMsg, "Rename Broadcast");
-
-                                // This is signalled for both self and remote renames. The event is
-                                // ManualReset and is not reset here.
-                                EventWaitHandle RenameHostEvent = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCRenameHost");
-                                RenameHostEvent.Set();
-                                RPCSuiteLog.WriteLogFile("Rename event set");
+                                // This is signalled for both self and remote renames.
+                                SendRenameBroadcast(broadcastMsg);
                                 try
                                 {
                                     var AllData = Ent_ObsColGrpHostListData.ToList().Where(x => x.Groupinfonumber == Convert.ToInt32(ContextMenuClickedItem.group_info)).ToList();
@@ -710,6 +643,97 @@ namespace ObriTo
                     RPCSuiteLog.WriteLogFile("error in rename: " + ex.ToString());
                     CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_UnableRenameTry, CommonUtilityFunctions.StyleClass.Alert, "");
                 }
+            }
+            /// <summary>
+            /// Renames this computer on the server and, when it takes the name, stores it and
+            /// sets the service to restart with it; broadcastMsg is the host-details update for
+            /// the service to send. rowid 2: the name is taken.
+            /// </summary>
+            internal bool SaveSelfHostName(string MachineDesc, ref int rowid, ref string broadcastMsg)
+            {
+                ServerCommunicator serverCommunicator = new ServerCommunicator(this);
+                bool rtn = false;
+                string currHostAT = string.Empty;
+                currHostAT = ini.Read("HostAT", ini.Read("Username", "DesktopIconClick"));
+                string rserror = string.Empty;
+                if (!serverCommunicator.UpdateHostInfoScript(true, currHostAT, MachineDesc.Trim(), ref rowid, ref rserror))
+                {
+                    return false;
+                }
+                broadcastMsg = "{\"message_type\":\"HOST_DETAILS_UPDATE\",\"details\":{\"host_name\":\"" + MachineDesc.Trim() + "\"}}";
+
+                //if Service already Stopped bcz of Personal Key Change ,SErvice type would be 2
+                if (ini.Read("ServiceType", "General Settings").Trim() == "3" && (ini.Read("ServiceStarted", "General Settings") == "1")) // the reason for having this is when you change host name two times the service need to be restarted on second attempt
+                {
+                    ini.Write("ServiceType", "1", "General Settings");
+                }
+                else if (ini.Read("ServiceType", "General Settings").Trim() == "2" && (ini.Read("ServiceStarted", "General Settings") == "1"))
+                {
+                    ini.Write("ServiceStarted", "0", "General Settings");
+                    ini.Write("ServiceType", "0", "General Settings");
+                    RPCSuiteLog.WriteLogFile("@@@@@@ Stopping Service 15");
+                }
+                // The name is stored as base64 in the main ini and as raw
+                // Unicode in HostDesc.ini, so both readers have a copy.
+                ini.Write("ScriptHostDesc", Utilities.ConvertToBase64(MachineDesc.Trim(), ref rtn), "RegSettings");
+                ini.Write("Host Description", Utilities.ConvertToBase64(MachineDesc.Trim(), ref rtn), "RegSettings");
+
+                var Diffrentunicode = new IniFileForUnicode("HostDesc.ini");
+                Diffrentunicode.WriteUnicode("ScriptHostDesc", MachineDesc.Trim(), "RegSettings");
+                Diffrentunicode.WriteUnicode("Host Description", MachineDesc.Trim(), "RegSettings");
+
+                // "1" moves to "3". Anything else becomes "2" and started.
+                // For RemotePC, the codec settings are also marked as a
+                // registered, configured host.
+                if (ini.Read("ServiceStarted", "General Settings") == "1")
+                {
+                    if (ini.Read("ServiceType", "General Settings").Trim() == "1")
+                    {
+                        ini.Write("ServiceType", "3", "General Settings");
+                    }
+                    else
+                    {
+                        ini.Write("ServiceType", "2", "General Settings");
+                        ini.Write("ServiceStarted", "1", "General Settings");
+                        if ("RemotePC" == App.ProductName)
+                        {
+                            CodecJson.Instance.UpdateJsonSettingIsRegistrationValid(true);
+                            CodecJson.Instance.UpdateJsonSettingConfiguredAsHost(true);
+                            RPCSuiteLog.WriteLogFile("Codec Host Enabled, Registration Valid from Rename Host Service Started");
+                        }
+                    }
+                }
+                else
+                {
+                    ini.Write("ServiceType", "2", "General Settings");
+                    ini.Write("ServiceStarted", "1", "General Settings");
+                    if ("RemotePC" == App.ProductName)
+                    {
+                        CodecJson.Instance.UpdateJsonSettingIsRegistrationValid(true);
+                        CodecJson.Instance.UpdateJsonSettingConfiguredAsHost(true);
+                        RPCSuiteLog.WriteLogFile("Codec Host Enabled, Registration Valid from Rename Host");
+                    }
+                }
+                return true;
+            }
+
+            /// <summary>
+            /// Hands a rename message to the service: written to "Rename Broadcast" first, then
+            /// the service is signalled.
+            /// </summary>
+            internal void SendRenameBroadcast(string broadcastMsg)
+            {
+                IniFileForUnicode HDInitForUnicode = new IniFileForUnicode("HostDesc.ini");
+                // The broadcast message must be written before the event is set,
+                // because the service reads it from "Rename Broadcast" when it is
+                // signalled.
+                HDInitForUnicode.WriteUnicode(ini.Read("Username", "DesktopIconClick"), broadcastMsg, "Rename Broadcast");
+
+                // This is signalled for both self and remote renames. The event is
+                // ManualReset and is not reset here.
+                EventWaitHandle RenameHostEvent = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCRenameHost");
+                RenameHostEvent.Set();
+                RPCSuiteLog.WriteLogFile("Rename event set");
             }
         #endregion RenameHost
     }

@@ -344,29 +344,6 @@ namespace ObriTo
     }
 
     /// <summary>
-    /// Asks for another name for this computer when the last one was refused.
-    /// </summary>
-    public class HostDescForAutoEnable : PlainWindow
-    {
-        private readonly TextBox nameBox = new TextBox { Width = 300 };
-        public string message;
-        public string computerName;
-
-        public HostDescForAutoEnable(string lastComputerName, string error, Window owner = null) : base(App.ProductName, error)
-        {
-            message = error;
-            nameBox.Text = lastComputerName;
-            Body.Children.Insert(1, nameBox);
-            AddButton("OK", () =>
-            {
-                computerName = nameBox.Text.Trim();
-                Finish(!string.IsNullOrEmpty(computerName));
-            }).IsDefault = true;
-            AddButton("Cancel", () => Finish(false)).IsCancel = true;
-        }
-    }
-
-    /// <summary>
     /// A video chat with the remote user: its page opens in the web browser.
     /// </summary>
     public class VideoChat : PlainWindow
