@@ -1000,11 +1000,13 @@ namespace ObriTo
                             {
                                 // If showing the upgrade box with this window as owner throws, it
                                 // is retried without an owner.
-                                CommonUtilityFunctions.UpgradeForMaxHostReached(this);
+                                if (CommonUtilityFunctions.UpgradeForMaxHostReached(this))
+                                    Upgrade_Click(null, null);
                             }
                             catch (Exception)
                             {
-                                CommonUtilityFunctions.UpgradeForMaxHostReached(null);
+                                if (CommonUtilityFunctions.UpgradeForMaxHostReached(null))
+                                    Upgrade_Click(null, null);
                             }
                             Mouse.OverrideCursor = Cursors.Arrow;
                         }));

@@ -59,55 +59,6 @@ namespace ObriTo
     }
 
     /// <summary>
-    /// The suite's message box. displayType 1: OK; 3: Yes / No; 4 and 5: print-screen notices
-    /// for a host, whose serial number is shown under the message.
-    /// </summary>
-    public class RPCMessageBox : PlainWindow
-    {
-        public RPCMessageBox(string displayString, int displayType, string header, string note) : base(header, displayString)
-        {
-            if (!string.IsNullOrEmpty(note))
-            {
-                Body.Children.Add(new TextBlock { Text = note, Margin = new Thickness(0, 0, 0, 12) });
-            }
-            if (displayType == 3)
-            {
-                AddButton("Yes", () => Finish(true)).IsDefault = true;
-                AddButton("No", () => Finish(false)).IsCancel = true;
-            }
-            else
-            {
-                AddButton("OK", () => Finish(true)).IsDefault = true;
-            }
-        }
-
-        public RPCMessageBox(string displayString, string note, int displayType, string header) : this(displayString, displayType, header, note)
-        {
-        }
-
-        public RPCMessageBox(string displayString, int displayType, string header) : this(displayString, displayType, header, string.Empty)
-        {
-        }
-
-        /// <summary>
-        /// 1: the account has as many computers as its plan allows (Upgrade / Cancel); 2: about.
-        /// </summary>
-        public RPCMessageBox(int kind) : base(App.ProductName,
-            kind == 2 ? App.ProductName + " " + App.Version : "You have reached the maximum number of computers for your account. Upgrade to add more computers.")
-        {
-            if (kind == 1)
-            {
-                AddButton("Upgrade", () => Finish(true)).IsDefault = true;
-                AddButton("Cancel", () => Finish(false)).IsCancel = true;
-            }
-            else
-            {
-                AddButton("OK", () => Close()).IsDefault = true;
-            }
-        }
-    }
-
-    /// <summary>
     /// A notice shown at the bottom right of the work area that closes itself after a while.
     /// </summary>
     public class NotificationWindow : PlainWindow

@@ -13,10 +13,13 @@ namespace ObriTo
     /// </summary>
     public partial class UpgradeBox : Window, IDisposable
     {
-        /// <summary>Opens the upgrade page; false when it cannot. The viewer sets its own at start.</summary>
+        /// <summary>
+        /// Opens the upgrade page, signed in, as the suite's Upgrade does; false when it cannot.
+        /// The viewer sets its own at start.
+        /// </summary>
         public static Func<bool> OpenUpgradePage = () =>
         {
-            Process.Start(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.AccountUpgradePage));
+            (Application.Current.MainWindow as RemotePCSuit)?.Upgrade_Click(null, null);
             return true;
         };
 

@@ -183,6 +183,7 @@ namespace ObriTo.Common
                     {
                         RPCSuiteLog.WriteLogFile("AboutBox is going to show");
                         AboutBox = new RPCMessageBox(2);
+                        AboutBox.Closed += (sender, args) => AboutBox = null;
                         if (parent == null)
                         {
                             AboutBox.WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -235,6 +236,7 @@ namespace ObriTo.Common
                     if (AboutBox == null)
                     {
                         AboutBox = new RPCMessageBox(2);
+                        AboutBox.Closed += (sender, args) => AboutBox = null;
                         AboutBox.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                         AboutBox.Show();
                         AboutBox.Activate();
