@@ -43,6 +43,7 @@ namespace ObriTo
         Upgrade,
         RemoveLastAccessInfo,
         CommentsDelete, 
+        PostComments,
         RegisterHostPost,
         GetInstantAccessDetailsPost,
         OtaRegisterMachine,

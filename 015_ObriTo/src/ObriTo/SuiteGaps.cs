@@ -247,11 +247,11 @@ namespace ObriTo
 
     /// <summary>
     /// The e-mail alerts that the account sends about its computers: token, proxy_topic and computer_name,
-    /// as the host-key popup posts them to the same API.
+    /// as the host-key popup posts them to the same API. Send also posts a computer's comment.
     /// </summary>
     public class EmailAlerts
     {
-        private static bool Send(APIEndpoint endpoint, Dictionary<string, string> fields, ref string result)
+        internal static bool Send(APIEndpoint endpoint, Dictionary<string, string> fields, ref string result)
         {
             IniFile ini = new IniFile("RPCSettings.ini");
             fields["token"] = ini.Read("ViewerAT", "AT");

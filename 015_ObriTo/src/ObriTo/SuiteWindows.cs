@@ -227,27 +227,6 @@ namespace ObriTo
     }
 
     /// <summary>
-    /// Edits the note kept with a computer of the list.
-    /// </summary>
-    public class Comments : PlainWindow
-    {
-        private readonly TextBox commentBox = new TextBox { Width = 360, Height = 90, AcceptsReturn = true, TextWrapping = TextWrapping.Wrap };
-
-        public Comments(GroupListDataModel computer, Window owner) : base(computer.MachineName, "Comments")
-        {
-            IniFileForUnicode hostIni = new IniFileForUnicode("HostDesc.ini");
-            commentBox.Text = hostIni.ReadUnicodeData(computer.MachineID, "Comments");
-            Body.Children.Add(commentBox);
-            AddButton("Save", () =>
-            {
-                hostIni.WriteUnicode(computer.MachineID, commentBox.Text.Trim(), "Comments");
-                Finish(true);
-            }).IsDefault = true;
-            AddButton("Cancel", () => Finish(false)).IsCancel = true;
-        }
-    }
-
-    /// <summary>
     /// The state of this computer as a host, with the button that disables remote access.
     /// </summary>
     public class StatusWindow : PlainWindow
