@@ -98,27 +98,6 @@ namespace ObriTo
     }
 
     /// <summary>
-    /// Asks whether Windows may sign the remote user in to the host session of the profile.
-    /// </summary>
-    public class WinAutoLoginPopup : NotificationWindow
-    {
-        public string HostDescription { get; }
-        public string ProfileName { get; }
-        public string ViewerProcessId { get; }
-
-        public WinAutoLoginPopup(string hostDesc, string profileName, string viewerPid) : base(hostDesc, "Signing in to Windows on " + hostDesc + " with the profile " + profileName + ".", true)
-        {
-            HostDescription = hostDesc;
-            ProfileName = profileName;
-            ViewerProcessId = viewerPid;
-        }
-
-        public WinAutoLoginPopup(string hostDesc, string profileName, int viewerPid) : this(hostDesc, profileName, viewerPid.ToString())
-        {
-        }
-    }
-
-    /// <summary>
     /// Tells that the remote computer runs an old version: "1" it can be updated from here, "2"
     /// it must be updated on the computer itself.
     /// </summary>
