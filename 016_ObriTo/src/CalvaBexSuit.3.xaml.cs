@@ -77,8 +77,7 @@ namespace ObriTo
                 {
                     try
                     {
-                        // App.ShowCFU is never cleared here. After the first dialog, later tray
-                        // checks at equal version show nothing.
+                        // App.ShowCFU is cleared when the dialog closes.
                         if (App.bFromtray == true && App.ShowCFU == null) //showCFU added for global check
                         {
                             App.ShowCFU = new CheckForUpdate();

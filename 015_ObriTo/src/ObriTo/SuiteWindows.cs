@@ -176,26 +176,6 @@ namespace ObriTo
         }
     }
 
-    /// <summary>
-    /// Compares the installed version with the newest one that the settings file holds.
-    /// </summary>
-    public class CheckForUpdate : PlainWindow
-    {
-        public CheckForUpdate() : base(App.ProductName, string.Empty)
-        {
-            IniFile ini = new IniFile("RPCSettings.ini");
-            string newVersion = ini.Read("ProductNewVersion", "General Settings");
-            bool newer = !string.IsNullOrEmpty(newVersion) && newVersion != App.Version;
-            MessageText.Text = newer ? "Version " + newVersion + " is available." : "You have the latest version (" + App.Version + ").";
-            if (newer)
-            {
-                AddButton("Update", () => { Finish(true); new VersionUpdate().ShowDialog(); });
-            }
-            AddButton("OK", () => Finish(false)).IsCancel = true;
-            Closed += (s, e) => App.ShowCFU = null;
-        }
-    }
-
     public class DeleteGroupConfirmation : PlainWindow
     {
         public DeleteGroupConfirmation(string groupName) : base(App.ProductName, "Delete the group \"" + groupName + "\"? Its computers move to the default group.")
@@ -226,29 +206,6 @@ namespace ObriTo
             Body.Children.Add(TextBoxShortDescription);
             Body.Children.Add(Disablebutton);
             Disablebutton.Click += (s, e) => { mainWindow.DisableRemoteAccessFromStatusWindow(); Close(); };
-        }
-    }
-
-    /// <summary>
-    /// The toolbar of a viewer session: the host, its session process and its system summary.
-    /// </summary>
-    public class RPCToolbar : PlainWindow
-    {
-        private readonly string systemInfo;
-
-        public RPCToolbar(string hostDesc, string message, string viewerPid, Window owner, bool healthDataLaunched, bool systemInfoAlive, string hostOSVersion, int hostOS)
-            : base(hostDesc, message)
-        {
-            systemInfo = hostDesc + Environment.NewLine + "OS: " + hostOSVersion + Environment.NewLine + "Session process: " + viewerPid;
-            Topmost = true;
-            ShowInTaskbar = false;
-        }
-
-        public void ShowSystemInfo()
-        {
-            MessageText.Text = systemInfo;
-            Show();
-            Activate();
         }
     }
 

@@ -25,6 +25,5 @@ namespace ObriTo
         public WinAutoLoginPopup(string hostDesc, string profileName, int viewerPid) : this(hostDesc, profileName, viewerPid.ToString())
         {
         }
-
     }
 }
