@@ -437,6 +437,7 @@ namespace ObriTo
             // flag can still be true here. It is lowered explicitly so the user's first real
             // toggle is saved.
             PreferenceLoading = false;
+            UpdateUnlockSettingsUI();
             BackFromPreference.Focus();
         }
 
