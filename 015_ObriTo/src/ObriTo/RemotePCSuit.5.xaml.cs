@@ -208,6 +208,7 @@ namespace ObriTo
             }
             Intellisense = false;
             UsernameIntellisense.Visibility = System.Windows.Visibility.Hidden;
+            IsUserUnlockedSettings = false;
 
             if (notifyIcon != null)
             {
@@ -885,6 +886,7 @@ namespace ObriTo
             }
             Intellisense = false;
             UsernameIntellisense.Visibility = System.Windows.Visibility.Hidden;
+            IsUserUnlockedSettings = false;
 
             if (notifyIcon != null)
             {

@@ -9,7 +9,7 @@ using System.Windows.Input;
 namespace ObriTo
 {
     /// <summary>
-    /// Handlers that the main view wires and no piece defines.
+    /// Handlers of the main view: dragging, closing, and its smaller controls.
     /// </summary>
     public partial class RemotePCSuit
     {
