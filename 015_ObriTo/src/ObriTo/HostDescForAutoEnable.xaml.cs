@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using ObriTo.Common;
 using System.Windows.Input;
 
 namespace ObriTo
@@ -74,25 +75,12 @@ namespace ObriTo
             {
                 Mouse.OverrideCursor = null;
             }
-            Finish(message == "success");
+            this.Finish(message == "success");
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
-            Finish(false);
-        }
-
-        /// <summary>Ends a modal window with the result; a modeless one just closes.</summary>
-        private void Finish(bool result)
-        {
-            try
-            {
-                DialogResult = result;
-            }
-            catch (InvalidOperationException)
-            {
-                Close();
-            }
+            this.Finish(false);
         }
     }
 }

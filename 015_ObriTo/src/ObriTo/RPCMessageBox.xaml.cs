@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using ObriTo.Common;
 
 namespace ObriTo
 {
@@ -48,25 +49,12 @@ namespace ObriTo
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
-            Finish(true);
+            this.Finish(true);
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
-            Finish(false);
-        }
-
-        /// <summary>Ends a modal box with the result; a modeless one just closes.</summary>
-        private void Finish(bool result)
-        {
-            try
-            {
-                DialogResult = result;
-            }
-            catch (InvalidOperationException)
-            {
-                Close();
-            }
+            this.Finish(false);
         }
     }
 }

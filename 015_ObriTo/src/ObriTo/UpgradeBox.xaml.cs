@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Windows;
+using ObriTo.Common;
 using System.Windows.Interop;
 using System.Windows.Media;
 
@@ -47,26 +48,13 @@ namespace ObriTo
         {
             if (OpenUpgradePage())
             {
-                Finish(true);
+                this.Finish(true);
             }
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            Finish(false);
-        }
-
-        /// <summary>Ends a modal box with the result; a modeless one just closes.</summary>
-        private void Finish(bool result)
-        {
-            try
-            {
-                DialogResult = result;
-            }
-            catch (InvalidOperationException)
-            {
-                Close();
-            }
+            this.Finish(false);
         }
 
         /// <summary>Closes the box if it is still open; the caller drops it afterwards.</summary>
