@@ -77,8 +77,7 @@ namespace ObriTo
                 {
                     try
                     {
-                        // App.ShowCFU is never cleared here. After the first dialog, later tray
-                        // checks at equal version show nothing.
+                        // App.ShowCFU is cleared when the dialog closes.
                         if (App.bFromtray == true && App.ShowCFU == null) //showCFU added for global check
                         {
                             App.ShowCFU = new CheckForUpdate();
@@ -1000,11 +999,13 @@ namespace ObriTo
                             {
                                 // If showing the upgrade box with this window as owner throws, it
                                 // is retried without an owner.
-                                CommonUtilityFunctions.UpgradeForMaxHostReached(this);
+                                if (CommonUtilityFunctions.UpgradeForMaxHostReached(this))
+                                    Upgrade_Click(null, null);
                             }
                             catch (Exception)
                             {
-                                CommonUtilityFunctions.UpgradeForMaxHostReached(null);
+                                if (CommonUtilityFunctions.UpgradeForMaxHostReached(null))
+                                    Upgrade_Click(null, null);
                             }
                             Mouse.OverrideCursor = Cursors.Arrow;
                         }));

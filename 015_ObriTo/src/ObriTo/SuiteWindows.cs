@@ -59,55 +59,6 @@ namespace ObriTo
     }
 
     /// <summary>
-    /// The suite's message box. displayType 1: OK; 3: Yes / No; 4 and 5: print-screen notices
-    /// for a host, whose serial number is shown under the message.
-    /// </summary>
-    public class RPCMessageBox : PlainWindow
-    {
-        public RPCMessageBox(string displayString, int displayType, string header, string note) : base(header, displayString)
-        {
-            if (!string.IsNullOrEmpty(note))
-            {
-                Body.Children.Add(new TextBlock { Text = note, Margin = new Thickness(0, 0, 0, 12) });
-            }
-            if (displayType == 3)
-            {
-                AddButton("Yes", () => Finish(true)).IsDefault = true;
-                AddButton("No", () => Finish(false)).IsCancel = true;
-            }
-            else
-            {
-                AddButton("OK", () => Finish(true)).IsDefault = true;
-            }
-        }
-
-        public RPCMessageBox(string displayString, string note, int displayType, string header) : this(displayString, displayType, header, note)
-        {
-        }
-
-        public RPCMessageBox(string displayString, int displayType, string header) : this(displayString, displayType, header, string.Empty)
-        {
-        }
-
-        /// <summary>
-        /// 1: the account has as many computers as its plan allows (Upgrade / Cancel); 2: about.
-        /// </summary>
-        public RPCMessageBox(int kind) : base(App.ProductName,
-            kind == 2 ? App.ProductName + " " + App.Version : "You have reached the maximum number of computers for your account. Upgrade to add more computers.")
-        {
-            if (kind == 1)
-            {
-                AddButton("Upgrade", () => Finish(true)).IsDefault = true;
-                AddButton("Cancel", () => Finish(false)).IsCancel = true;
-            }
-            else
-            {
-                AddButton("OK", () => Close()).IsDefault = true;
-            }
-        }
-    }
-
-    /// <summary>
     /// A notice shown at the bottom right of the work area that closes itself after a while.
     /// </summary>
     public class NotificationWindow : PlainWindow
@@ -142,27 +93,6 @@ namespace ObriTo
     public class ScreenShotNotification : NotificationWindow
     {
         public ScreenShotNotification(string title, string message, NotificationType type, bool autoClose) : base(App.ProductName, message, autoClose)
-        {
-        }
-    }
-
-    /// <summary>
-    /// Asks whether Windows may sign the remote user in to the host session of the profile.
-    /// </summary>
-    public class WinAutoLoginPopup : NotificationWindow
-    {
-        public string HostDescription { get; }
-        public string ProfileName { get; }
-        public string ViewerProcessId { get; }
-
-        public WinAutoLoginPopup(string hostDesc, string profileName, string viewerPid) : base(hostDesc, "Signing in to Windows on " + hostDesc + " with the profile " + profileName + ".", true)
-        {
-            HostDescription = hostDesc;
-            ProfileName = profileName;
-            ViewerProcessId = viewerPid;
-        }
-
-        public WinAutoLoginPopup(string hostDesc, string profileName, int viewerPid) : this(hostDesc, profileName, viewerPid.ToString())
         {
         }
     }
@@ -246,52 +176,11 @@ namespace ObriTo
         }
     }
 
-    /// <summary>
-    /// Compares the installed version with the newest one that the settings file holds.
-    /// </summary>
-    public class CheckForUpdate : PlainWindow
-    {
-        public CheckForUpdate() : base(App.ProductName, string.Empty)
-        {
-            IniFile ini = new IniFile("RPCSettings.ini");
-            string newVersion = ini.Read("ProductNewVersion", "General Settings");
-            bool newer = !string.IsNullOrEmpty(newVersion) && newVersion != App.Version;
-            MessageText.Text = newer ? "Version " + newVersion + " is available." : "You have the latest version (" + App.Version + ").";
-            if (newer)
-            {
-                AddButton("Update", () => { Finish(true); new VersionUpdate().ShowDialog(); });
-            }
-            AddButton("OK", () => Finish(false)).IsCancel = true;
-            Closed += (s, e) => App.ShowCFU = null;
-        }
-    }
-
     public class DeleteGroupConfirmation : PlainWindow
     {
         public DeleteGroupConfirmation(string groupName) : base(App.ProductName, "Delete the group \"" + groupName + "\"? Its computers move to the default group.")
         {
             AddButton("Delete", () => Finish(true));
-            AddButton("Cancel", () => Finish(false)).IsCancel = true;
-        }
-    }
-
-    /// <summary>
-    /// Edits the note kept with a computer of the list.
-    /// </summary>
-    public class Comments : PlainWindow
-    {
-        private readonly TextBox commentBox = new TextBox { Width = 360, Height = 90, AcceptsReturn = true, TextWrapping = TextWrapping.Wrap };
-
-        public Comments(GroupListDataModel computer, Window owner) : base(computer.MachineName, "Comments")
-        {
-            IniFileForUnicode hostIni = new IniFileForUnicode("HostDesc.ini");
-            commentBox.Text = hostIni.ReadUnicodeData(computer.MachineID, "Comments");
-            Body.Children.Add(commentBox);
-            AddButton("Save", () =>
-            {
-                hostIni.WriteUnicode(computer.MachineID, commentBox.Text.Trim(), "Comments");
-                Finish(true);
-            }).IsDefault = true;
             AddButton("Cancel", () => Finish(false)).IsCancel = true;
         }
     }
@@ -317,52 +206,6 @@ namespace ObriTo
             Body.Children.Add(TextBoxShortDescription);
             Body.Children.Add(Disablebutton);
             Disablebutton.Click += (s, e) => { mainWindow.DisableRemoteAccessFromStatusWindow(); Close(); };
-        }
-    }
-
-    /// <summary>
-    /// The toolbar of a viewer session: the host, its session process and its system summary.
-    /// </summary>
-    public class RPCToolbar : PlainWindow
-    {
-        private readonly string systemInfo;
-
-        public RPCToolbar(string hostDesc, string message, string viewerPid, Window owner, bool healthDataLaunched, bool systemInfoAlive, string hostOSVersion, int hostOS)
-            : base(hostDesc, message)
-        {
-            systemInfo = hostDesc + Environment.NewLine + "OS: " + hostOSVersion + Environment.NewLine + "Session process: " + viewerPid;
-            Topmost = true;
-            ShowInTaskbar = false;
-        }
-
-        public void ShowSystemInfo()
-        {
-            MessageText.Text = systemInfo;
-            Show();
-            Activate();
-        }
-    }
-
-    /// <summary>
-    /// Asks for another name for this computer when the last one was refused.
-    /// </summary>
-    public class HostDescForAutoEnable : PlainWindow
-    {
-        private readonly TextBox nameBox = new TextBox { Width = 300 };
-        public string message;
-        public string computerName;
-
-        public HostDescForAutoEnable(string lastComputerName, string error, Window owner = null) : base(App.ProductName, error)
-        {
-            message = error;
-            nameBox.Text = lastComputerName;
-            Body.Children.Insert(1, nameBox);
-            AddButton("OK", () =>
-            {
-                computerName = nameBox.Text.Trim();
-                Finish(!string.IsNullOrEmpty(computerName));
-            }).IsDefault = true;
-            AddButton("Cancel", () => Finish(false)).IsCancel = true;
         }
     }
 
@@ -406,36 +249,6 @@ namespace ObriTo
         public static DisplayConnectedViewerWindow Instance
         {
             get { return instance ?? (instance = new DisplayConnectedViewerWindow()); }
-        }
-    }
-
-    /// <summary>
-    /// The proxy of the "Proxy Settings" section that every web call uses.
-    /// </summary>
-    public class ProxySettings : PlainWindow
-    {
-        public ProxySettings() : base(App.ProductName, "Proxy settings")
-        {
-            IniFile ini = new IniFile("RPCSettings.ini");
-            CheckBox useProxy = new CheckBox { Content = "Use a proxy server", IsChecked = ini.Read("proxytype", "Proxy Settings") is string t && t != "" && t != "0" };
-            TextBox name = new TextBox { Text = ini.Read("proxyname", "Proxy Settings"), Width = 260 };
-            TextBox port = new TextBox { Text = ini.Read("proxyport", "Proxy Settings"), Width = 80 };
-            TextBox user = new TextBox { Text = ini.Read("username", "Proxy Settings"), Width = 260 };
-            PasswordBox password = new PasswordBox { Password = ini.Read("password", "Proxy Settings"), Width = 260 };
-            foreach (UIElement element in new UIElement[] { useProxy, new Label { Content = "Server" }, name, new Label { Content = "Port" }, port, new Label { Content = "User name" }, user, new Label { Content = "Password" }, password })
-            {
-                Body.Children.Add(element);
-            }
-            AddButton("Save", () =>
-            {
-                ini.Write("proxytype", useProxy.IsChecked == true ? "1" : "0", "Proxy Settings");
-                ini.Write("proxyname", name.Text.Trim(), "Proxy Settings");
-                ini.Write("proxyport", port.Text.Trim(), "Proxy Settings");
-                ini.Write("username", user.Text.Trim(), "Proxy Settings");
-                ini.Write("password", password.Password, "Proxy Settings");
-                Close();
-            });
-            AddButton("Cancel", Close);
         }
     }
 }

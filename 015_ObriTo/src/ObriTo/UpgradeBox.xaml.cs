@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Windows;
+using ObriTo.Common;
 using System.Windows.Interop;
 using System.Windows.Media;
 
@@ -13,10 +14,13 @@ namespace ObriTo
     /// </summary>
     public partial class UpgradeBox : Window, IDisposable
     {
-        /// <summary>Opens the upgrade page; false when it cannot. The viewer sets its own at start.</summary>
+        /// <summary>
+        /// Opens the upgrade page, signed in, as the suite's Upgrade does; false when it cannot.
+        /// The viewer sets its own at start.
+        /// </summary>
         public static Func<bool> OpenUpgradePage = () =>
         {
-            Process.Start(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.AccountUpgradePage));
+            (Application.Current.MainWindow as RemotePCSuit)?.Upgrade_Click(null, null);
             return true;
         };
 
@@ -44,26 +48,13 @@ namespace ObriTo
         {
             if (OpenUpgradePage())
             {
-                Finish(true);
+                this.Finish(true);
             }
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            Finish(false);
-        }
-
-        /// <summary>Ends a modal box with the result; a modeless one just closes.</summary>
-        private void Finish(bool result)
-        {
-            try
-            {
-                DialogResult = result;
-            }
-            catch (InvalidOperationException)
-            {
-                Close();
-            }
+            this.Finish(false);
         }
 
         /// <summary>Closes the box if it is still open; the caller drops it afterwards.</summary>
