@@ -62,6 +62,8 @@ namespace Tests
                 string stored = RPCRegitryAPIs.AesHostKeyDecrypt(RPCRegitryAPIs.AesHostKeyEncrypt(Utilities.ConvertToBase64ForPK(key, ref isPKUnicode)));
                 Assert.Equal(key != "Secret-123", isPKUnicode);
                 Assert.Equal(key, isPKUnicode ? Utilities.ConvertFromBase64(stored, "0") : stored);
+                // The saved-host-key list (HostDescriptions.xml) decodes every key it reads.
+                Assert.Equal(key, Utilities.ConvertFromBase64(stored, "0"));
             }
         }
 

@@ -135,12 +135,21 @@ namespace ObriTo
 
         /// <summary>
         /// The reverse of ConvertToBase64 and ConvertToBase64ForPK: unicodeFlag "1" reads UTF-16,
-        /// anything else UTF-8 (which reads ASCII alike).
+        /// anything else UTF-8 (which reads ASCII alike). A key that ConvertToBase64ForPK kept as it
+        /// is (not Base64, or not decoding to text) comes back unchanged.
         /// </summary>
         public static string ConvertFromBase64(string base64, string unicodeFlag)
         {
-            byte[] bytes = Convert.FromBase64String(base64);
-            return (unicodeFlag == "1" ? Encoding.Unicode : Encoding.UTF8).GetString(bytes);
+            try
+            {
+                string text = (unicodeFlag == "1" ? Encoding.Unicode : Encoding.UTF8).GetString(Convert.FromBase64String(base64));
+                if (unicodeFlag == "1" || text.All(c => c != '\uFFFD' && (!char.IsControl(c) || char.IsWhiteSpace(c))))
+                    return text;
+            }
+            catch (FormatException)
+            {
+            }
+            return base64;
         }
 
         /// <summary>
