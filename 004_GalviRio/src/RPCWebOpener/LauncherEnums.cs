@@ -1,21 +1,15 @@
 namespace RPCWebOpener
 {
     /// <summary>
-    /// Message types sent by the CoreViewer on its pipe; the names are the pipe text.
+    /// Message types sent by the CoreViewer on its pipe; the names are the pipe text (the viewer also sends the numbers).
     /// </summary>
     public enum CoreViewerPipeMsg
     {
-        LaunchClassicChat,
-        ShowWhiteBoardPopup,
-        ShowScreenShotNotification,
-        CoreViewerClosed,
-        ShowWhiteBoardErrorPopup,
-        CloseWhiteBoardErrorPopup,
-        CancellConnection,
-        ConnectionFailureError,
-        ShowSessionStartEndNotification,
-        LinuxHeadLess,
-        ShowPrintScreenPopup
+        DefaultValue, WaitingForRemoteUser, RefusedConnection, Connecting, Authenticated, CoreViewerClosed, ConnectionFailureError, CancellConnection, Authenticating, UnableToConnectTryAgainError,
+        UnableToConnectError, TokenValidationFailedLogout, RetryConnection, EnterValidKeyError, CoreViewerExited, TooManyFailedAttemptsError, ShowWhiteBoardPopup, ShowWhiteBoardErrorPopup, ShowSessionStartEndNotification, ShowScreenShotNotification,
+        ShowPrintScreenPopup, ShareMyScreen, Rtt, RedirectUSB, RedirectMic, Reconnection, ReConnectAsAdmin, MultiMonitor, LinuxHeadLess, LaunchClassicChat,
+        IPBlockError, FileTransferBroadCastMsg, CloseWhiteBoardErrorPopup, BroadCastMsg, BlockTimeError, BRI, BHS, AttendedBroadCastMsg, DefaultAuthCompletedMessage, DefaultASyncReceivedMessage,
+        AbortConnection
     }
 
     /// <summary>

@@ -11,6 +11,10 @@ namespace RPCWebOpener
         FileTransfer = 2,
         WhiteBoard = 3,
         Chat = 4,
-        SchedulerConnection = 5
+        SchedulerConnection = 5,
+        SchedulerFileTransfer = 6,
+        SchedulerCommandLine = 7,
+        SchedulerVideoChat = 8,
+        SendTo = 9
     }
 }

@@ -55,15 +55,6 @@ namespace GalviRio
     /// </summary>
     public enum CQType { FullRefreshForList, IncrementalRefreshForList, IncrementalSelfOnlineRefreshForList, IncrementalSelfOfflineRefreshForList, RemoveHostMachinesFromList, GroupOperationForList, SchedulerOperationForList }
 
-    public enum CoreViewerPipeMsg
-    {
-        DefaultValue, WaitingForRemoteUser, RefusedConnection, Connecting, Authenticated, CoreViewerClosed, ConnectionFailureError, CancellConnection, Authenticating, UnableToConnectTryAgainError,
-        UnableToConnectError, TokenValidationFailedLogout, RetryConnection, EnterValidKeyError, CoreViewerExited, TooManyFailedAttemptsError, ShowWhiteBoardPopup, ShowWhiteBoardErrorPopup, ShowSessionStartEndNotification, ShowScreenShotNotification,
-        ShowPrintScreenPopup, ShareMyScreen, Rtt, RedirectUSB, RedirectMic, Reconnection, ReConnectAsAdmin, MultiMonitor, LinuxHeadLess, LaunchClassicChat,
-        IPBlockError, FileTransferBroadCastMsg, CloseWhiteBoardErrorPopup, BroadCastMsg, BlockTimeError, BRI, BHS, AttendedBroadCastMsg, DefaultAuthCompletedMessage, DefaultASyncReceivedMessage,
-        AbortConnection
-    }
-
     public enum ComputerFilter { Default, Online, Offline, Insession }
 
     public enum OSFilter { Windows, macOS, Linux, Android }

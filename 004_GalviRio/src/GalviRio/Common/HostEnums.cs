@@ -1,4 +1,6 @@
-// the pipe command numbers of the launcher's first-commit enums (ZaldaRio.csproj)
+// the launcher's enums (ZaldaRio.csproj): pipe command numbers, host reply kinds, CoreViewer pipe messages
+global using ResponseFromHostMessageTo = RPCWebOpener.ResponseFromHostMessageTo;
+global using CoreViewerPipeMsg = RPCWebOpener.CoreViewerPipeMsg;
 global using RemotePCPerformanceCommand = RPCWebOpener.RemotePCPerformanceCommand;
 global using RemotePCPerformanceGeneralCommands = RPCWebOpener.RemotePCPerformanceGeneralCommands;
 namespace GalviRio

@@ -334,21 +334,4 @@ namespace GalviRio
             return ((MachineID ?? string.Empty) + "|" + UserTopic + "|" + CurrentGroupName + "|" + group_info + "|" + IsGroup).GetHashCode();
         }
     }
-
-    /// <summary>
-    /// The session kinds that a host's reply is for.
-    /// </summary>
-    public enum ResponseFromHostMessageTo
-    {
-        Default = 0,
-        PerformanceConnection = 1,
-        FileTransfer = 2,
-        WhiteBoard = 3,
-        Chat = 4,
-        SchedulerConnection = 5,
-        SchedulerFileTransfer = 6,
-        SchedulerCommandLine = 7,
-        SchedulerVideoChat = 8,
-        SendTo = 9
-    }
 }
