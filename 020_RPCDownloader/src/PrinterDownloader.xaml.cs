@@ -1,3 +1,6 @@
+extern alias Downloader;
+global using DownloadHelper = Downloader::RPCDownloader.DownloadHelper;
+global using IniFile = Downloader::RPCDownloader.IniFile;
 using System;
 using System.IO;
 using System.Linq;
@@ -22,6 +25,7 @@ namespace RPCDownloader
         static PrinterDownloader()
         {
             SetupProductTypeMapping.GetInstance.Initializemappings();
+            Downloader::RPCDownloader.Log.dataPath = App.dataPath; // DownloadHelper's lines: RPCDownloaderLogFile.txt, as Log's exception lines
         }
 
         public PrinterDownloader()
