@@ -66,11 +66,7 @@ namespace RPCWebOpener
         SwitchToRegularAsNoSuchHost
     }
 
-    public enum PerformanceHostConnectionState
-    {
-        None,
-        CodecEngineLaunched
-    }
+    public enum PerformanceHostConnectionState { Default, Connecting, CodecEngineLaunched, Authenticating, AuthenticationSuccess, AuthenticationCancelled }
 
     public enum MessageBoxOperationType
     {

@@ -130,9 +130,9 @@ namespace RPCWebOpener
     /// </summary>
     public class AuthenticationCredentials
     {
-        public string HostPersonalKeyEntered { get; set; }
-        public string HostProfileUsernameEntered { get; set; }
-        public string HostProfilePasswordEntered { get; set; }
+        public string HostPersonalKeyEntered { get; set; } = string.Empty;
+        public string HostProfileUsernameEntered { get; set; } = string.Empty;
+        public string HostProfilePasswordEntered { get; set; } = string.Empty;
         public bool IsHostAuthenticationRemembered { get; set; }
     }
 
@@ -177,6 +177,7 @@ namespace RPCWebOpener
         public string type { get; set; }
         public string operation { get; set; }
         public string connection_type { get; set; }
+        public string scheduler_uid { get; set; }
     }
 
     public class PerformanceWhiteBoardDataMessageTO
@@ -269,16 +270,26 @@ namespace RPCWebOpener
     /// </summary>
     public class CodeEngineConnectionDetails
     {
-        public string MachineID { get; set; }
-        public string UserTopic { get; set; }
+        public string MachineID { get; set; } = string.Empty;
+        public string UserTopic { get; set; } = string.Empty;
         public PerformanceHostConnectionState ConnectionState { get; set; }
         public int ProccessID { get; set; }
         public bool IsConnected { get; set; }
-        public string ProxyServer { get; set; }
+        public string ProxyServer { get; set; } = string.Empty;
         public Process ViewerProcess { get; set; }
-        public string PolicyUniqueId { get; set; }
+        public string PolicyUniqueId { get; set; } = string.Empty;
         public bool EnableFT { get; set; }
         public NamedPipeServerStream NamedPipeServer { get; set; }
+        public string HostName { get; set; } = string.Empty;
+        public string Resource_Scheduler_Id { get; set; } = string.Empty;
+        public int HostOS { get; set; }
+        public int HostVersion { get; set; }
+        public bool isHostServiceDeepIntegrated { get; set; }
+        public bool IsCredentialsSaved { get; set; }
+        public bool IsRememberTicked { get; set; }
+        public string PersonalKey { get; set; } = string.Empty;
+        public string WinUserName { get; set; } = string.Empty;
+        public string WinPassword { get; set; } = string.Empty;
     }
 
     public class ResourceSchedulerGroup

@@ -297,60 +297,6 @@ namespace GalviRio
 
     // Messages to hosts ("MessageTo"): an envelope and its details
 
-    public class HostLoggInStateMessageTo
-    {
-        public string message_type { get; set; }
-        public string to_machine_id { get; set; }
-        public string to_username { get; set; }
-        public HostLoggInStateMessageToDetails message_details { get; set; }
-    }
-
-    public class HostLoggInStateMessageToDetails
-    {
-        public string type { get; set; }
-        public string operation { get; set; }
-        public string connection_type { get; set; }
-        public string scheduler_uid { get; set; }
-    }
-
-    public class ChatMessageTO
-    {
-        public string message_type { get; set; }
-        public string to_machine_id { get; set; }
-        public string to_username { get; set; }
-        public ChatDataMessageToDetails message_details { get; set; }
-    }
-
-    public class ChatDataMessageToDetails
-    {
-        public string type { get; set; }
-        /// <summary>The ChatDetails JSON in Base64.</summary>
-        public string chat_details { get; set; }
-    }
-
-    public class ChatDetails
-    {
-        public string machine_id { get; set; }
-        public string connection_id { get; set; }
-        public string best_proxy { get; set; }
-        public string remote_machine_name { get; set; }
-        public string remote_os { get; set; }
-    }
-
-    public class PerformanceWhiteBoardDataMessageTO
-    {
-        public string message_type { get; set; }
-        public string to_machine_id { get; set; }
-        public string to_username { get; set; }
-        public PerformanceWhiteBoardDataMessageToDetails message_details { get; set; }
-    }
-
-    public class PerformanceWhiteBoardDataMessageToDetails
-    {
-        public string type { get; set; }
-        public string whiteboard_data { get; set; }
-    }
-
     public class RenameSelfHostBrodcastMsg
     {
         public string message_type { get; set; }
@@ -364,20 +310,6 @@ namespace GalviRio
     }
 
     // Performance viewer messages
-
-    public class PerformanceAuthFailMsgDetails
-    {
-        public bool isAuthenticated { get; set; }
-        public bool isLocked { get; set; }
-        public bool hostLoggedInDifferentAccount { get; set; }
-        public int waitTime { get; set; }
-        public string authenticatedType { get; set; }
-    }
-
-    public class PerformanceRequestPermissionMsgDetails
-    {
-        public string permissionStatus { get; set; }
-    }
 
     public class PerformanceSessionIDMsgDetails
     {

@@ -105,8 +105,6 @@ namespace GalviRio
 
     public enum AuthenticationPopupStatus { None, LoadedSavedCred, Success, PopupClosed, Closed }
 
-    public enum PerformanceHostConnectionState { Default, Connecting, CodecEngineLaunched, Authenticating, AuthenticationSuccess, AuthenticationCancelled }
-
     /// <summary>
     /// Progress messages sent by the codec engine as "Name|value"; parsed by name.
     /// </summary>

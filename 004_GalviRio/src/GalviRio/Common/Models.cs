@@ -1,3 +1,18 @@
+// the launcher's models (ZaldaRio.csproj), which the viewer shares
+global using ChatDataMessageToDetails = RPCWebOpener.ChatDataMessageToDetails;
+global using ChatDetails = RPCWebOpener.ChatDetails;
+global using ChatMessageTO = RPCWebOpener.ChatMessageTO;
+global using HostLoggInStateMessageTo = RPCWebOpener.HostLoggInStateMessageTo;
+global using HostLoggInStateMessageToDetails = RPCWebOpener.HostLoggInStateMessageToDetails;
+global using PerformanceAuthFailMsgDetails = RPCWebOpener.PerformanceAuthFailMsgDetails;
+global using PerformanceRequestPermissionMsgDetails = RPCWebOpener.PerformanceRequestPermissionMsgDetails;
+global using PerformanceWhiteBoardDataMessageTO = RPCWebOpener.PerformanceWhiteBoardDataMessageTO;
+global using PerformanceWhiteBoardDataMessageToDetails = RPCWebOpener.PerformanceWhiteBoardDataMessageToDetails;
+global using AuthenticationCredentials = RPCWebOpener.AuthenticationCredentials;
+global using PerformanceReconnection = RPCWebOpener.PerformanceReconnection;
+global using PerformanceStartChatClientMsgDetails = RPCWebOpener.PerformanceStartChatClientMsgDetails;
+global using CodeEngineConnectionDetails = RPCWebOpener.CodeEngineConnectionDetails;
+global using PerformanceHostConnectionState = RPCWebOpener.PerformanceHostConnectionState;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -51,33 +66,6 @@ namespace GalviRio
     }
 
     /// <summary>
-    /// A performance session run by a codec engine process, with its pipe.
-    /// </summary>
-    public class CodeEngineConnectionDetails
-    {
-        public string MachineID { get; set; } = string.Empty;
-        public string UserTopic { get; set; } = string.Empty;
-        public string HostName { get; set; } = string.Empty;
-        public string Resource_Scheduler_Id { get; set; } = string.Empty;
-        public string PolicyUniqueId { get; set; } = string.Empty;
-        public string ProxyServer { get; set; } = string.Empty;
-        public int HostOS { get; set; }
-        public int HostVersion { get; set; }
-        public bool IsConnected { get; set; }
-        public bool EnableFT { get; set; }
-        public bool isHostServiceDeepIntegrated { get; set; }
-        public PerformanceHostConnectionState ConnectionState { get; set; }
-        public Process ViewerProcess { get; set; }
-        public NamedPipeServerStream NamedPipeServer { get; set; }
-        public int ProccessID { get; set; }
-        public bool IsCredentialsSaved { get; set; }
-        public bool IsRememberTicked { get; set; }
-        public string PersonalKey { get; set; } = string.Empty;
-        public string WinUserName { get; set; } = string.Empty;
-        public string WinPassword { get; set; } = string.Empty;
-    }
-
-    /// <summary>
     /// Body of a classic connect request sent to a host; the names are the JSON keys.
     /// </summary>
     public class ClassicConnectionMessageDetails
@@ -114,17 +102,6 @@ namespace GalviRio
         public string RDP { get; set; } = string.Empty;
         public string lut { get; set; } = string.Empty;
         public string lst { get; set; } = string.Empty;
-    }
-
-    /// <summary>
-    /// Credentials entered for a host in the authentication popup.
-    /// </summary>
-    public class AuthenticationCredentials
-    {
-        public string HostPersonalKeyEntered { get; set; } = string.Empty;
-        public string HostProfileUsernameEntered { get; set; } = string.Empty;
-        public string HostProfilePasswordEntered { get; set; } = string.Empty;
-        public bool IsHostAuthenticationRemembered { get; set; }
     }
 
     /// <summary>
@@ -291,20 +268,6 @@ namespace GalviRio
         public string machine_id { get; set; }
         public string scheduler_uid { get; set; }
         public string resource_uid { get; set; }
-    }
-
-    public class PerformanceStartChatClientMsgDetails
-    {
-        public string serverUrl { get; set; }
-        public string connectionId { get; set; }
-        public string hostVersion { get; set; }
-    }
-
-    public class PerformanceReconnection
-    {
-        public string sessionKey { get; set; }
-        public string connectionId { get; set; }
-        public string bestProxy { get; set; }
     }
 
     public class WhiteListedIPMessage
