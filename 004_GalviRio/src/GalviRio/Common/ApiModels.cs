@@ -1,3 +1,10 @@
+// 008's first-commit models and the suite's AttendedAccessMessage (ObriTo.csproj)
+global using SubscriptionDetails = ObriTo.SubscriptionDetails;
+global using Flag7Result = ObriTo.Flag7Result;
+global using ValidateBackupCloudID = ObriTo.ValidateBackupCloudID;
+global using UserDeploymentInfo = ObriTo.UserDeploymentInfo;
+global using AttendedAccessAPIResponse = ObriTo.Common.AttendedJsonDetails;
+global using AttendedAccessMessage = ObriTo.Common.AttendedAccessMessage;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
@@ -39,20 +46,6 @@ namespace GalviRio
     {
         public string host_description { get; set; }
         public string message { get; set; }
-    }
-
-    public class AttendedAccessAPIResponse
-    {
-        public string status { get; set; }
-        public int code { get; set; }
-        public AttendedAccessMessage message { get; set; }
-    }
-
-    public class AttendedAccessMessage
-    {
-        public string access_token { get; set; }
-        public string broker_server { get; set; }
-        public string host_desc { get; set; }
     }
 
     public class AutoConfigureHostResponseMessage
@@ -106,29 +99,12 @@ namespace GalviRio
         public SubscriptionDetails subscription_details { get; set; }
     }
 
-    public class SubscriptionDetails
-    {
-        public string type { get; set; }
-        public int optionId { get; set; }
-    }
-
     public class DeploymentInfo
     {
         public DeploymentComputerSettings deploymentComputerSettings { get; set; }
         public UserDeploymentInfo userDeploymentInfo { get; set; }
         public PolicySettings policySettings { get; set; }
         public PolicyInfo rpcCompPolicyInfo { get; set; }
-    }
-
-    public class Flag7Result
-    {
-        public int code { get; set; }
-        public Flag7Message message { get; set; }
-    }
-
-    public class Flag7Message
-    {
-        public string message { get; set; }
     }
 
     public class FreeTraiAPIlResponse
@@ -177,19 +153,6 @@ namespace GalviRio
         public string parent_user_creation_date { get; set; }
         public string display_plan_details { get; set; }
         public bool status_2FA { get; set; }
-    }
-
-    public class ValidateBackupCloudID
-    {
-        public string status { get; set; }
-        public int code { get; set; }
-        public ValidateBackupCloudIDMessage message { get; set; }
-    }
-
-    public class ValidateBackupCloudIDMessage
-    {
-        public string desc { get; set; }
-        public string deviceId { get; set; }
     }
 
     public class VideoChatAPIResponse

@@ -34,18 +34,6 @@ namespace GalviRio
     {
     }
 
-    /// <summary>The deployment that installed this host.</summary>
-    public class UserDeploymentInfo
-    {
-        public bool defaultDeploymentPackage { get; set; }
-        public int computer_name_type { get; set; }
-        public string computer_name { get; set; }
-        public string deployment_id { get; set; }
-        public string deployment_name { get; set; }
-        public string created_date { get; set; }
-        public string policy_unique_id { get; set; }
-    }
-
     /// <summary>Account preferences pushed by the web.</summary>
     public class UpdateUserSettings
     {
