@@ -5,6 +5,7 @@ global using ValidateBackupCloudID = ObriTo.ValidateBackupCloudID;
 global using UserDeploymentInfo = ObriTo.UserDeploymentInfo;
 global using AttendedAccessAPIResponse = ObriTo.Common.AttendedJsonDetails;
 global using AttendedAccessMessage = ObriTo.Common.AttendedAccessMessage;
+global using VideoChatHostJson = ObriTo.VideoChatHostJson;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
@@ -171,11 +172,6 @@ namespace GalviRio
     {
         public string guest_url { get; set; }
         public string host_url { get; set; }
-    }
-
-    public class VideoChatHostJson
-    {
-        public string guest_url { get; set; }
     }
 
     public class WhiteListedIPRoot

@@ -1,3 +1,5 @@
+// ContainsWithIgnoreCase: 008's first-commit ExtensionClass (ObriTo.csproj)
+global using static ObriTo.Common.ExtensionClass;
 using System;
 using System.Windows;
 using System.Windows.Input;
@@ -7,11 +9,6 @@ namespace GalviRio
 {
     public static class ExtensionMethodsHelper
     {
-        public static bool ContainsWithIgnoreCase(this string source, string toCheck, StringComparison comp = StringComparison.OrdinalIgnoreCase)
-        {
-            return source != null && toCheck != null && source.IndexOf(toCheck, comp) >= 0;
-        }
-
         /// <summary>The text decoded from Base64 when it is Base64 (UnicodeConversionUtility.ConvertFromBase64).</summary>
         public static string ConvertFromBase64(this string text, string isUnicode)
         {
