@@ -4,16 +4,6 @@ using System.Runtime.InteropServices;
 
 namespace ObbeZa
 {
-    /// <summary>The host's sign-in that the suite stores as AuthType in RPCSettings.ini, per host.</summary>
-    public enum ConnectionAuthentication
-    {
-        None,
-        PersonalKey,
-        WindowsLogin,
-        PersonalKeyAndWindowsLogin,
-        HostLogOff
-    }
-
     /// <summary>App.connType values: viewer LAN/relay and suite LAN/relay.</summary>
     public enum ConnType
     {

@@ -21,3 +21,5 @@ global using FTMessageTO = GalviRio.FTMessageTO;
 global using FTMessageToDetails = GalviRio.FTMessageToDetails;
 // The LAN announcement to the host service, in the first-commit field order of both viewers.
 global using HostDiscovery = GalviRio.HostDiscovery;
+// The host's sign-in kind (AuthType in RPCSettings.ini), the viewer's enum.
+global using ConnectionAuthentication = GalviRio.ConnectionAuthentication;
