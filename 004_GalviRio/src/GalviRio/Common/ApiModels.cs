@@ -183,17 +183,6 @@ namespace GalviRio
 
     // Broker and service messages
 
-    public class WebsocketJson
-    {
-        public string type { get; set; }
-        public string op { get; set; }
-        public string msg { get; set; }
-        public string account_type { get; set; }
-        public string new_broker_server { get; set; }
-        public string isenabled { get; set; }
-        public List<JObject> host_details { get; set; }
-    }
-
     public class MachineRemoved
     {
         public List<RemovedHostDetail> host_details { get; set; }

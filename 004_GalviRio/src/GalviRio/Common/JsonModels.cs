@@ -1,33 +1,12 @@
+// the launcher's broker message and computer settings (ZaldaRio.csproj)
+global using WebsocketJson = ZaldaRio.WebsocketJson;
+global using UserComputerSettingsJson = ZaldaRio.UserComputerSettingsJson;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace GalviRio
 {
     // Bodies of the web API and service messages; the property names are the JSON keys.
-
-    /// <summary>Computer settings of the account pushed by the web (strings "0"/"1" or values).</summary>
-    public class UserComputerSettingsJson
-    {
-        public string file_transfer { get; set; }
-        public string concurrent_remote_sessions { get; set; }
-        public string remote_reboot { get; set; }
-        public string session_recording { get; set; }
-        public string video_chat_presession { get; set; }
-        public string remote_print { get; set; }
-        public string in_session_indicator { get; set; }
-        public string remote_sound { get; set; }
-        public string access_control_viewonly { get; set; }
-        public string send_key_combinations { get; set; }
-        public string stop_pause_session_recording { get; set; }
-        public string show_partner_cursor { get; set; }
-        public string copy_paste { get; set; }
-        public string autostart_session_recording_manage { get; set; }
-        public string autostart_session_recording { get; set; }
-        public string session_quality_enabled { get; set; }
-        public string session_quality_mode { get; set; }
-        public string block_remote_input { get; set; }
-        public string sys_auth { get; set; }
-    }
 
     /// <summary>Settings of a deployment package: the same settings as a policy's.</summary>
     public class DeploymentComputerSettings : DeployementSettings
