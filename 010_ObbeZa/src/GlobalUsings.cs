@@ -23,3 +23,6 @@ global using FTMessageToDetails = GalviRio.FTMessageToDetails;
 global using HostDiscovery = GalviRio.HostDiscovery;
 // The host's sign-in kind (AuthType in RPCSettings.ini), the viewer's enum.
 global using ConnectionAuthentication = GalviRio.ConnectionAuthentication;
+// The broker's host list: the viewer's HostsJsonData, whose entries are the suite's HostDetail.
+global using HostsJsonData = GalviRio.HostsJsonData;
+global using RemoteHostModel = ObriTo.HostDetail;
