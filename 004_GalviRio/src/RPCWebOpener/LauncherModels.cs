@@ -4,6 +4,8 @@ global using PerformanceHostMsgTo = GalviRio.PerformanceViewerMsgToClass;
 global using PerformanceHostMessageDetails = GalviRio.PerformanceViewerMsgToMessageDetailsClass;
 global using PerformanceHostDeatils = GalviRio.PerformanceHostDetails;
 global using PerformanceV2 = ObriTo.PerformanceV2;
+// 008's first-commit web error reply (ObriTo)
+global using WebExceptionResponse = ObriTo.WebExceptionResponse;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO.Pipes;
@@ -298,20 +300,6 @@ namespace RPCWebOpener
         public string resource_name { get; set; }
         public string scheduler_unique_id { get; set; }
         public string scheduler_name { get; set; }
-    }
-
-    public class WebExceptionResponse
-    {
-        public string status { get; set; }
-        public int code { get; set; }
-        public int errorsCount { get; set; }
-        public List<WebExceptionError> errors { get; set; }
-    }
-
-    public class WebExceptionError
-    {
-        public string code { get; set; }
-        public string description { get; set; }
     }
 }
 
