@@ -21,3 +21,8 @@ global using FTMessageTO = GalviRio.FTMessageTO;
 global using FTMessageToDetails = GalviRio.FTMessageToDetails;
 // The LAN announcement to the host service, in the first-commit field order of both viewers.
 global using HostDiscovery = GalviRio.HostDiscovery;
+// The host's sign-in kind (AuthType in RPCSettings.ini), the viewer's enum.
+global using ConnectionAuthentication = GalviRio.ConnectionAuthentication;
+// The broker's host list: the viewer's HostsJsonData, whose entries are the suite's HostDetail.
+global using HostsJsonData = GalviRio.HostsJsonData;
+global using RemoteHostModel = ObriTo.HostDetail;

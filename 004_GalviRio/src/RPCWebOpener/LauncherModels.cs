@@ -4,6 +4,8 @@ global using PerformanceHostMsgTo = GalviRio.PerformanceViewerMsgToClass;
 global using PerformanceHostMessageDetails = GalviRio.PerformanceViewerMsgToMessageDetailsClass;
 global using PerformanceHostDeatils = GalviRio.PerformanceHostDetails;
 global using PerformanceV2 = ObriTo.PerformanceV2;
+// 008's first-commit web error reply (ObriTo)
+global using WebExceptionResponse = ObriTo.WebExceptionResponse;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO.Pipes;
@@ -130,9 +132,9 @@ namespace RPCWebOpener
     /// </summary>
     public class AuthenticationCredentials
     {
-        public string HostPersonalKeyEntered { get; set; }
-        public string HostProfileUsernameEntered { get; set; }
-        public string HostProfilePasswordEntered { get; set; }
+        public string HostPersonalKeyEntered { get; set; } = string.Empty;
+        public string HostProfileUsernameEntered { get; set; } = string.Empty;
+        public string HostProfilePasswordEntered { get; set; } = string.Empty;
         public bool IsHostAuthenticationRemembered { get; set; }
     }
 
@@ -177,6 +179,12 @@ namespace RPCWebOpener
         public string type { get; set; }
         public string operation { get; set; }
         public string connection_type { get; set; }
+        public string scheduler_uid { get; set; }
+        /// <summary>The host's name, in a restart ("restart", "saferestart"); left out of the other messages when unset.</summary>
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public string hostdesc { get; set; }
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public string viewer_pt { get; set; }
     }
 
     public class PerformanceWhiteBoardDataMessageTO
@@ -269,16 +277,26 @@ namespace RPCWebOpener
     /// </summary>
     public class CodeEngineConnectionDetails
     {
-        public string MachineID { get; set; }
-        public string UserTopic { get; set; }
+        public string MachineID { get; set; } = string.Empty;
+        public string UserTopic { get; set; } = string.Empty;
         public PerformanceHostConnectionState ConnectionState { get; set; }
         public int ProccessID { get; set; }
         public bool IsConnected { get; set; }
-        public string ProxyServer { get; set; }
+        public string ProxyServer { get; set; } = string.Empty;
         public Process ViewerProcess { get; set; }
-        public string PolicyUniqueId { get; set; }
+        public string PolicyUniqueId { get; set; } = string.Empty;
         public bool EnableFT { get; set; }
         public NamedPipeServerStream NamedPipeServer { get; set; }
+        public string HostName { get; set; } = string.Empty;
+        public string Resource_Scheduler_Id { get; set; } = string.Empty;
+        public int HostOS { get; set; }
+        public int HostVersion { get; set; }
+        public bool isHostServiceDeepIntegrated { get; set; }
+        public bool IsCredentialsSaved { get; set; }
+        public bool IsRememberTicked { get; set; }
+        public string PersonalKey { get; set; } = string.Empty;
+        public string WinUserName { get; set; } = string.Empty;
+        public string WinPassword { get; set; } = string.Empty;
     }
 
     public class ResourceSchedulerGroup
@@ -287,20 +305,6 @@ namespace RPCWebOpener
         public string resource_name { get; set; }
         public string scheduler_unique_id { get; set; }
         public string scheduler_name { get; set; }
-    }
-
-    public class WebExceptionResponse
-    {
-        public string status { get; set; }
-        public int code { get; set; }
-        public int errorsCount { get; set; }
-        public List<WebExceptionError> errors { get; set; }
-    }
-
-    public class WebExceptionError
-    {
-        public string code { get; set; }
-        public string description { get; set; }
     }
 }
 

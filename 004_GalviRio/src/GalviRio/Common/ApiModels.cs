@@ -1,3 +1,11 @@
+// 008's first-commit models and the suite's AttendedAccessMessage (ObriTo.csproj)
+global using SubscriptionDetails = ObriTo.SubscriptionDetails;
+global using Flag7Result = ObriTo.Flag7Result;
+global using ValidateBackupCloudID = ObriTo.ValidateBackupCloudID;
+global using UserDeploymentInfo = ObriTo.UserDeploymentInfo;
+global using AttendedAccessAPIResponse = ObriTo.Common.AttendedJsonDetails;
+global using AttendedAccessMessage = ObriTo.Common.AttendedAccessMessage;
+global using VideoChatHostJson = ObriTo.VideoChatHostJson;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
@@ -39,20 +47,6 @@ namespace GalviRio
     {
         public string host_description { get; set; }
         public string message { get; set; }
-    }
-
-    public class AttendedAccessAPIResponse
-    {
-        public string status { get; set; }
-        public int code { get; set; }
-        public AttendedAccessMessage message { get; set; }
-    }
-
-    public class AttendedAccessMessage
-    {
-        public string access_token { get; set; }
-        public string broker_server { get; set; }
-        public string host_desc { get; set; }
     }
 
     public class AutoConfigureHostResponseMessage
@@ -106,29 +100,12 @@ namespace GalviRio
         public SubscriptionDetails subscription_details { get; set; }
     }
 
-    public class SubscriptionDetails
-    {
-        public string type { get; set; }
-        public int optionId { get; set; }
-    }
-
     public class DeploymentInfo
     {
         public DeploymentComputerSettings deploymentComputerSettings { get; set; }
         public UserDeploymentInfo userDeploymentInfo { get; set; }
         public PolicySettings policySettings { get; set; }
         public PolicyInfo rpcCompPolicyInfo { get; set; }
-    }
-
-    public class Flag7Result
-    {
-        public int code { get; set; }
-        public Flag7Message message { get; set; }
-    }
-
-    public class Flag7Message
-    {
-        public string message { get; set; }
     }
 
     public class FreeTraiAPIlResponse
@@ -179,19 +156,6 @@ namespace GalviRio
         public bool status_2FA { get; set; }
     }
 
-    public class ValidateBackupCloudID
-    {
-        public string status { get; set; }
-        public int code { get; set; }
-        public ValidateBackupCloudIDMessage message { get; set; }
-    }
-
-    public class ValidateBackupCloudIDMessage
-    {
-        public string desc { get; set; }
-        public string deviceId { get; set; }
-    }
-
     public class VideoChatAPIResponse
     {
         public string status { get; set; }
@@ -210,11 +174,6 @@ namespace GalviRio
         public string host_url { get; set; }
     }
 
-    public class VideoChatHostJson
-    {
-        public string guest_url { get; set; }
-    }
-
     public class WhiteListedIPRoot
     {
         public string status { get; set; }
@@ -223,17 +182,6 @@ namespace GalviRio
     }
 
     // Broker and service messages
-
-    public class WebsocketJson
-    {
-        public string type { get; set; }
-        public string op { get; set; }
-        public string msg { get; set; }
-        public string account_type { get; set; }
-        public string new_broker_server { get; set; }
-        public string isenabled { get; set; }
-        public List<JObject> host_details { get; set; }
-    }
 
     public class MachineRemoved
     {
@@ -297,65 +245,6 @@ namespace GalviRio
 
     // Messages to hosts ("MessageTo"): an envelope and its details
 
-    public class HostLoggInStateMessageTo
-    {
-        public string message_type { get; set; }
-        public string to_machine_id { get; set; }
-        public string to_username { get; set; }
-        public HostLoggInStateMessageToDetails message_details { get; set; }
-    }
-
-    public class HostLoggInStateMessageToDetails
-    {
-        public string type { get; set; }
-        public string operation { get; set; }
-        public string connection_type { get; set; }
-        public string scheduler_uid { get; set; }
-        /// <summary>The host's name, in a restart ("restart", "saferestart"); left out of the other messages when unset.</summary>
-        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
-        public string hostdesc { get; set; }
-        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
-        public string viewer_pt { get; set; }
-    }
-
-    public class ChatMessageTO
-    {
-        public string message_type { get; set; }
-        public string to_machine_id { get; set; }
-        public string to_username { get; set; }
-        public ChatDataMessageToDetails message_details { get; set; }
-    }
-
-    public class ChatDataMessageToDetails
-    {
-        public string type { get; set; }
-        /// <summary>The ChatDetails JSON in Base64.</summary>
-        public string chat_details { get; set; }
-    }
-
-    public class ChatDetails
-    {
-        public string machine_id { get; set; }
-        public string connection_id { get; set; }
-        public string best_proxy { get; set; }
-        public string remote_machine_name { get; set; }
-        public string remote_os { get; set; }
-    }
-
-    public class PerformanceWhiteBoardDataMessageTO
-    {
-        public string message_type { get; set; }
-        public string to_machine_id { get; set; }
-        public string to_username { get; set; }
-        public PerformanceWhiteBoardDataMessageToDetails message_details { get; set; }
-    }
-
-    public class PerformanceWhiteBoardDataMessageToDetails
-    {
-        public string type { get; set; }
-        public string whiteboard_data { get; set; }
-    }
-
     public class RenameSelfHostBrodcastMsg
     {
         public string message_type { get; set; }
@@ -369,20 +258,6 @@ namespace GalviRio
     }
 
     // Performance viewer messages
-
-    public class PerformanceAuthFailMsgDetails
-    {
-        public bool isAuthenticated { get; set; }
-        public bool isLocked { get; set; }
-        public bool hostLoggedInDifferentAccount { get; set; }
-        public int waitTime { get; set; }
-        public string authenticatedType { get; set; }
-    }
-
-    public class PerformanceRequestPermissionMsgDetails
-    {
-        public string permissionStatus { get; set; }
-    }
 
     public class PerformanceSessionIDMsgDetails
     {
