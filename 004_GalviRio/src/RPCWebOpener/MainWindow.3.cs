@@ -584,6 +584,8 @@ namespace RPCWebOpener
             {
                 ReadWriteHostDetails.DeleteHostDesc(App.HostDescription, string.Empty);
                 ReadWriteHostDetails.AddToHostDescriptionRMXML(App.HostDescription, "0");
+                // the entry is written again below with remember false and no credentials
+                PerformanceCodecJson.Instance.RemoveJsonSettingAuthentication(objHostDetails.macId);
             }
             new IniFile("RPCSettings.ini").Write("RMValue", credentials.IsHostAuthenticationRemembered ? "1" : "0", App.HostDescription);
             PerformanceCodecJson.Instance.UpdateJsonSettingAuthentication(settings);
