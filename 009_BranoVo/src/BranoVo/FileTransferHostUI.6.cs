@@ -251,7 +251,7 @@ namespace BranoVo
         /// <summary>
         /// The opcode gate of the receive loops: an opcode past the handshake after a refused key
         /// ends the session. A key is not asked before serving: the viewer sends none on its
-        /// reconnection to a newly started host.
+        /// reconnection to a newly started host, nor for the Performance viewer's transfer.
         /// </summary>
         internal bool HostKeyAllows(byte opcode)
         {
