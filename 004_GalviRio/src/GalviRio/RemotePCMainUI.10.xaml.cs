@@ -163,7 +163,7 @@ namespace GalviRio
                 {
                     (new Thread(() => ClearCredentialsOfHost(hostItem.MachineID, hostItem.HostName))).Start();
                 }
-                if (ProductInfo.IsWebLauncher)
+                if (WebLauncher.IsLinkProcess)
                 {
                     WebLauncher.GetInstance.ShowMessageBox(errorMsg, "");
                 }

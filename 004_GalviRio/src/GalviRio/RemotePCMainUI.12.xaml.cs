@@ -550,7 +550,7 @@ namespace GalviRio
             {
                 var hostAuthenticationWindow = new HostAuthentication(connectionAuthenticationType, hostAuthenticationComputer, isPerformaceAuth, isRememberMeTicked, errorMsg, waitTime, bIsHostLogOff);
 
-                var isWebLauncher = ProductInfo.IsWebLauncher;
+                var isWebLauncher = WebLauncher.IsLinkProcess;
                 if (isWebLauncher)
                 {
                     WebLauncher.GetInstance.HideAnimationWindow();

@@ -706,7 +706,7 @@ namespace GalviRio
         {
             if (!VersionCheckForSchedulerHostSupport(hostItem.HostOS, hostItem.iHostVersion))
             {
-                if (ProductInfo.IsWebLauncher)
+                if (WebLauncher.IsLinkProcess)
                 {
                     WebLauncher.GetInstance.ShowMessageBox(string.Format(GalviRio.Properties.strings.Scheduled_Remote_Notice, ProductInfo.Name), GalviRio.Properties.strings.String_Confirmation);
                 }

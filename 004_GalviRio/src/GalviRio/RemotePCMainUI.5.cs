@@ -858,7 +858,7 @@ namespace GalviRio
                 {
                     Log.WriteLogFile("Error getting user type response: [" + response + "] and webExecptionResponse [" + webExecptionResponse + "]");
 
-                    if(ProductInfo.IsWebLauncher)
+                    if(WebLauncher.IsLinkProcess)
                     {
                         string message = string.Empty;
 

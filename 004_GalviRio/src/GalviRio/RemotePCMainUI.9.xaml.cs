@@ -247,7 +247,7 @@ namespace GalviRio
                         // In the browser-launched flow, only a message box is shown and the method
                         // returns. The token-failure handling and HandleWebLauncherSpecifics do
                         // not run in that case.
-                        if (ProductInfo.IsWebLauncher)
+                        if (WebLauncher.IsLinkProcess)
                         {
                             WebLauncher.GetInstance.ShowMessageBox(GalviRio.Properties.strings.String_UnableToConnectTry, string.Empty);
                             return;
@@ -387,7 +387,7 @@ namespace GalviRio
                 }
                 // This runs after every branch that finishes with break. It does not run after the
                 // early returns, and it does not run if the switch throws.
-                if (ProductInfo.IsWebLauncher)
+                if (WebLauncher.IsLinkProcess)
                 {
                     HandleWebLauncherSpecifics(statusType);
                 }

@@ -71,7 +71,7 @@ namespace GalviRio
             foreach (ResponseFromHostMessageTo operation in new[] { ResponseFromHostMessageTo.SchedulerConnection, ResponseFromHostMessageTo.SchedulerFileTransfer, ResponseFromHostMessageTo.SchedulerCommandLine, ResponseFromHostMessageTo.SchedulerVideoChat })
                 RemoveDetailsFromGetHostStateListWithMachineID(hostItem.MachineID, operation);
             // Only a link's own process has the launcher's window to show the message in.
-            if (ProductInfo.IsWebLauncher && WebLauncher.GetInstance.hostItem != null)
+            if (WebLauncher.IsLinkProcess)
                 WebLauncher.GetInstance.ShowMessageBox(hostItem.HostName + ": " + strings.Access_Denied, strings.Access_Denied);
             else
                 CommonMethods.GetInstance.ShowMessageBoxDialogWindow(strings.Access_Denied, hostItem.HostName + ": " + strings.Access_Denied, RPCMessageBoxOperation.CannotConnectIdleTimeOut);

@@ -58,7 +58,7 @@ namespace GalviRio
                 CloseFileTransferErrorPopup(hostName);
             }
                         
-            if (ProductInfo.IsWebLauncher)
+            if (WebLauncher.IsLinkProcess)
             {
                 WebLauncher.GetInstance.ConnectionClosed();
             }
@@ -351,7 +351,7 @@ namespace GalviRio
                     OnPipeMessageReceivedFromPerfViewer(cmd2);
                     break;
             }
-            if (ProductInfo.IsWebLauncher)
+            if (WebLauncher.IsLinkProcess)
             {
                 HandleWebLauncherSpecifics(coreMsg);
             }

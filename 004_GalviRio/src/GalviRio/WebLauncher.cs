@@ -27,6 +27,9 @@ namespace GalviRio
 
         private Mutex _applicationLauncherMutex;
 
+        /// <summary>True only in a link's own process, which has the launcher's window and ends with its session.</summary>
+        public static bool IsLinkProcess => ProductInfo.IsWebLauncher && _singletonInstance?.hostItem != null;
+
         #region Public properties
         public string proxyTopic { get; set; }
         public string brokerServer { get; set; }
