@@ -23,6 +23,16 @@ namespace GalviRio
             RPCWebOpener.IniFile.Folder = System.IO.Path.GetDirectoryName(ConfigurationIniFile.RegSettingIniPath);
             RPCWebOpener.ProductInfo.EVENTPREFIX = PredefinedGlobalEvents.PrefixForGlobalEvents;
             RPCWebOpener.ProductInfo.ProductType = (RPCWebOpener.ProductTypeEnum)(int)ProductInfo.ProductType;
+            // The suite's classes that the viewer uses (VirtualDisplay) read their settings from here.
+            ObriTo.App.dataPath = Log.LogFolder;
+            ObriTo.WhiteBoardToolbar.ToolSender = WhiteBoardSender.SendToHost;
+            ObriTo.UpgradeBox.OpenUpgradePage = () =>
+            {
+                if (!InternetConnectivityMonitor.GetInstance.ShowNetWorkErrorWindow())
+                    return false;
+                Upgrade.OpenAccountUpgradePage();
+                return true;
+            };
             string protocolLine = e.Args.FirstOrDefault(a => a.Contains("://"));
             int sendToCounter = e.Args.Select(a => int.TryParse(a, out int n) ? n : -1).FirstOrDefault(n => n >= 0);
             bool hasSendTo = e.Args.Any(a => int.TryParse(a, out _));
@@ -46,16 +56,6 @@ namespace GalviRio
                 return;
             }
 
-            // The suite's classes that the viewer uses (VirtualDisplay) read their settings from here.
-            ObriTo.App.dataPath = Log.LogFolder;
-            ObriTo.WhiteBoardToolbar.ToolSender = WhiteBoardSender.SendToHost;
-            ObriTo.UpgradeBox.OpenUpgradePage = () =>
-            {
-                if (!InternetConnectivityMonitor.GetInstance.ShowNetWorkErrorWindow())
-                    return false;
-                Upgrade.OpenAccountUpgradePage();
-                return true;
-            };
             RemotePCMainUI mainUI = RemotePCMainUI.GetInstance;
             MainWindow = mainUI;
             mainUI.bApplicationLaunchFromStartup = e.Args.Any(a => a.Equals("startup", StringComparison.OrdinalIgnoreCase));

@@ -953,12 +953,11 @@ namespace GalviRio
         }
 
         /// <summary>
-        /// These getters read the settings file on desktop builds and the web launcher session
-        /// otherwise.
+        /// These getters read the settings file, and the link's session in a link's own process.
         /// </summary>
         public string GetLoggedInUserName()
         {
-            if (!ProductInfo.IsWebLauncher)
+            if (!WebLauncher.IsLinkProcess)
                 return ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
             else
                 return WebLauncher.GetInstance.webLoginEmailID;
@@ -967,7 +966,7 @@ namespace GalviRio
 
         public string GetLoggedInFirstName()
         {
-            if (!ProductInfo.IsWebLauncher)
+            if (!WebLauncher.IsLinkProcess)
                 return ConfigurationIniFile.GetInstance.Read("FirstName", "General Settings");
             else
                 return WebLauncher.GetInstance.firstName;
@@ -976,7 +975,7 @@ namespace GalviRio
 
         public string GetLoggedInToken()
         {
-            if (!ProductInfo.IsWebLauncher)
+            if (!WebLauncher.IsLinkProcess)
                 return ConfigurationIniFile.GetInstance.Read("ViewerAT", "AT");
             else
                 return WebLauncher.GetInstance.accessToken;
@@ -985,20 +984,20 @@ namespace GalviRio
 
         public string GetLoggedInBroker()
         {
-            if (!ProductInfo.IsWebLauncher)
+            if (!WebLauncher.IsLinkProcess)
                 return ConfigurationIniFile.GetInstance.Read("WB", "Broker");
             else
                 return WebLauncher.GetInstance.brokerServer;
 
         }
         /// <summary>
-        /// The web launcher is always treated as logged in. Otherwise the stored "Login" value must
+        /// A link's own process is always treated as logged in. Otherwise the stored "Login" value must
         /// be exactly "true".
         /// </summary>
         public bool IsUserLoggedIn()
         {
             return ((ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true")
-                || ProductInfo.IsWebLauncher);
+                || WebLauncher.IsLinkProcess);
         }
 
         #endregion Methods
