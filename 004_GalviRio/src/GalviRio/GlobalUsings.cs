@@ -1,4 +1,4 @@
-// Classes of the suite (008's first-commit files and the ones both programs share), built in ObriTo.csproj.
+// Classes of the suite (008's files and the ones both programs share), built in ObriTo.csproj.
 global using DebounceDispatcher = ObriTo.DebounceDispatcher;
 global using NonUIDebounceDispatcher = ObriTo.NonUIDebounceDispatcher;
 global using SystemArch = ObriTo.Common.SystemArch;

@@ -1,4 +1,4 @@
-// the pipe command numbers of the launcher's first-commit enums (ZaldaRio.csproj)
+// the pipe command numbers of the launcher's enums (ZaldaRio.csproj)
 global using RemotePCPerformanceCommand = RPCWebOpener.RemotePCPerformanceCommand;
 global using RemotePCPerformanceGeneralCommands = RPCWebOpener.RemotePCPerformanceGeneralCommands;
 namespace GalviRio
