@@ -602,7 +602,7 @@ namespace GalviRio
 
 		private void GetAutoRecordingInfo(string userName, ref bool isEnableAutoSessionRecording, ref string recordingQuota)
         {
-            if (ProductInfo.IsWebLauncher)
+            if (WebLauncher.IsLinkProcess)
             {
                 //In case of web launcher session recording option may configured in desktop icon(old RPC code first configue this so we still using it ...)
                 if (ProductInfo.IsApplicationLauncher && ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true" && ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick") == WebLauncher.GetInstance.accessToken)

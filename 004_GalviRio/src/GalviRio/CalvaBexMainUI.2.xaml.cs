@@ -602,7 +602,7 @@ namespace GalviRio
 
                 bool isWebLauncher = ProductInfo.IsWebLauncher;
 
-                if (isWebLauncher && hostUserTopic != WebLauncher.GetInstance.proxyTopic)
+                if (WebLauncher.IsLinkProcess && hostUserTopic != WebLauncher.GetInstance.proxyTopic)
                 {
                     // In the web launcher, when the host topic differs from the proxy topic, the
                     // first argument becomes "encryptedProxyTopic|encryptedHostTopic". Each part

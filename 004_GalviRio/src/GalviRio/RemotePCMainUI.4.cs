@@ -235,7 +235,7 @@ namespace GalviRio
                 string uname = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
                 // check whether weblogin expires (or) Same user have trying to use application launcher
 
-                if (ProductInfo.IsApplicationLauncher && uname != WebLauncher.GetInstance.webLoginEmailID)
+                if (WebLauncher.IsLinkProcess && uname != WebLauncher.GetInstance.webLoginEmailID)
                 {
                     return;
                 }

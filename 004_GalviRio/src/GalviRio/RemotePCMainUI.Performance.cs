@@ -19,7 +19,7 @@ namespace GalviRio
         {
             string agentId = ConfigurationIniFile.GetInstance.Read("ID", "General Settings");
             string userToken = GetLoggedInToken();
-            string sessionIdleTimeOut = ProductInfo.IsWebLauncher ? WebLauncher.GetInstance.sessionIdleTimeOut : ConfigurationIniFile.GetInstance.Read("Inactivity", "General Settings");
+            string sessionIdleTimeOut = WebLauncher.IsLinkProcess ? WebLauncher.GetInstance.sessionIdleTimeOut : ConfigurationIniFile.GetInstance.Read("Inactivity", "General Settings");
             string userName = GetLoggedInUserName();
 
             bool autoStartRec = false;
