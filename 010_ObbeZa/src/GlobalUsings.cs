@@ -19,7 +19,7 @@ global using DebounceDispatcher = ObriTo.DebounceDispatcher;
 // The broker's message-to envelope of 004 GalviRio, built here from its file.
 global using FTMessageTO = GalviRio.FTMessageTO;
 global using FTMessageToDetails = GalviRio.FTMessageToDetails;
-// The LAN announcement to the host service, in the first-commit field order of both viewers.
+// The LAN announcement to the host service, in the field order of both viewers.
 global using HostDiscovery = GalviRio.HostDiscovery;
 // The host's sign-in kind (AuthType in RPCSettings.ini), the viewer's enum.
 global using ConnectionAuthentication = GalviRio.ConnectionAuthentication;

@@ -4,7 +4,7 @@ global using PerformanceHostMsgTo = GalviRio.PerformanceViewerMsgToClass;
 global using PerformanceHostMessageDetails = GalviRio.PerformanceViewerMsgToMessageDetailsClass;
 global using PerformanceHostDeatils = GalviRio.PerformanceHostDetails;
 global using PerformanceV2 = ObriTo.PerformanceV2;
-// 008's first-commit web error reply (ObriTo)
+// 008's web error reply (ObriTo)
 global using WebExceptionResponse = ObriTo.WebExceptionResponse;
 using System.Collections.Generic;
 using System.Diagnostics;
