@@ -532,8 +532,7 @@ namespace ObriTo
 
         private void btnAlign_Click(object sender, RoutedEventArgs e)
         {
-            string name = ((FrameworkElement)sender).Name;
-            tAlignment = name.Substring(name.Length - 1);
+            tAlignment = sender == btnCenterAlign1 || sender == btnCenterAlign11 ? "1" : sender == btnRightAlign2 || sender == btnRightAlign22 ? "2" : "0";
         }
 
         private void btnBold_Click(object sender, RoutedEventArgs e) { TextStyleChanged(); }
