@@ -176,15 +176,6 @@ namespace ObriTo
         }
     }
 
-    public class DeleteGroupConfirmation : PlainWindow
-    {
-        public DeleteGroupConfirmation(string groupName) : base(App.ProductName, "Delete the group \"" + groupName + "\"? Its computers move to the default group.")
-        {
-            AddButton("Delete", () => Finish(true));
-            AddButton("Cancel", () => Finish(false)).IsCancel = true;
-        }
-    }
-
     /// <summary>
     /// The state of this computer as a host, with the button that disables remote access.
     /// </summary>
@@ -228,27 +219,6 @@ namespace ObriTo
     {
         public WhiteboardCapturePopUp(string savedPath) : base("Whiteboard", "The whiteboard was saved to " + savedPath, true)
         {
-        }
-    }
-
-    /// <summary>
-    /// The list of the viewers connected to this computer; one window for the suite.
-    /// </summary>
-    public class DisplayConnectedViewerWindow : PlainWindow
-    {
-        private static DisplayConnectedViewerWindow instance;
-        public readonly ListBox Viewers = new ListBox { MinWidth = 280, MinHeight = 120 };
-
-        private DisplayConnectedViewerWindow() : base(App.ProductName, "Connected viewers")
-        {
-            Body.Children.Add(Viewers);
-            AddButton("Close", Hide);
-            Closing += (s, e) => { e.Cancel = true; Hide(); };
-        }
-
-        public static DisplayConnectedViewerWindow Instance
-        {
-            get { return instance ?? (instance = new DisplayConnectedViewerWindow()); }
         }
     }
 }
