@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using ObriTo.Properties;
 
 namespace ObriTo
 {
@@ -173,30 +172,6 @@ namespace ObriTo
             }).IsDefault = true;
             AddButton("Later", () => Finish(false)).IsCancel = true;
             Closed += (s, e) => App.VU = null;
-        }
-    }
-
-    /// <summary>
-    /// The state of this computer as a host, with the button that disables remote access.
-    /// </summary>
-    public class StatusWindow : PlainWindow
-    {
-        public TextBlock HostDescription = new TextBlock { FontWeight = FontWeights.Bold };
-        public Image PopupLogo = new Image { Width = 32, Height = 32 };
-        public TextBlock TextBoxShortDescription = new TextBlock();
-        public TextBlock TextBoxShortDescription1 = new TextBlock();
-        public Button Disablebutton = new Button { Content = strings.DISABLE_NOW_BUTTON_TITLE, Margin = new Thickness(0, 12, 0, 0) };
-        public bool bLogout;
-
-        public StatusWindow(RemotePCSuit mainWindow) : base(App.ProductName, string.Empty)
-        {
-            Body.Children.Clear();
-            Body.Children.Add(PopupLogo);
-            Body.Children.Add(TextBoxShortDescription1);
-            Body.Children.Add(HostDescription);
-            Body.Children.Add(TextBoxShortDescription);
-            Body.Children.Add(Disablebutton);
-            Disablebutton.Click += (s, e) => { mainWindow.DisableRemoteAccessFromStatusWindow(); Close(); };
         }
     }
 
