@@ -1028,7 +1028,7 @@ namespace ObriTo
             if (this.Cursor != Cursors.Wait)
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Hand;
-                (sender as System.Windows.Controls.Label).Foreground = new SolidColorBrush(brush);
+                (sender as System.Windows.Controls.TextBlock).Foreground = new SolidColorBrush(brush);
             }
         }
 
@@ -1038,7 +1038,7 @@ namespace ObriTo
             if (this.Cursor != Cursors.Wait)
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
-                (sender as System.Windows.Controls.Label).Foreground = new SolidColorBrush(brush);
+                (sender as System.Windows.Controls.TextBlock).Foreground = new SolidColorBrush(brush);
             }
         }
 
