@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using ObriTo.Properties;
 
 namespace ObriTo
 {
@@ -176,39 +175,6 @@ namespace ObriTo
         }
     }
 
-    public class DeleteGroupConfirmation : PlainWindow
-    {
-        public DeleteGroupConfirmation(string groupName) : base(App.ProductName, "Delete the group \"" + groupName + "\"? Its computers move to the default group.")
-        {
-            AddButton("Delete", () => Finish(true));
-            AddButton("Cancel", () => Finish(false)).IsCancel = true;
-        }
-    }
-
-    /// <summary>
-    /// The state of this computer as a host, with the button that disables remote access.
-    /// </summary>
-    public class StatusWindow : PlainWindow
-    {
-        public TextBlock HostDescription = new TextBlock { FontWeight = FontWeights.Bold };
-        public Image PopupLogo = new Image { Width = 32, Height = 32 };
-        public TextBlock TextBoxShortDescription = new TextBlock();
-        public TextBlock TextBoxShortDescription1 = new TextBlock();
-        public Button Disablebutton = new Button { Content = strings.DISABLE_NOW_BUTTON_TITLE, Margin = new Thickness(0, 12, 0, 0) };
-        public bool bLogout;
-
-        public StatusWindow(RemotePCSuit mainWindow) : base(App.ProductName, string.Empty)
-        {
-            Body.Children.Clear();
-            Body.Children.Add(PopupLogo);
-            Body.Children.Add(TextBoxShortDescription1);
-            Body.Children.Add(HostDescription);
-            Body.Children.Add(TextBoxShortDescription);
-            Body.Children.Add(Disablebutton);
-            Disablebutton.Click += (s, e) => { mainWindow.DisableRemoteAccessFromStatusWindow(); Close(); };
-        }
-    }
-
     /// <summary>
     /// A video chat with the remote user: its page opens in the web browser.
     /// </summary>
@@ -228,27 +194,6 @@ namespace ObriTo
     {
         public WhiteboardCapturePopUp(string savedPath) : base("Whiteboard", "The whiteboard was saved to " + savedPath, true)
         {
-        }
-    }
-
-    /// <summary>
-    /// The list of the viewers connected to this computer; one window for the suite.
-    /// </summary>
-    public class DisplayConnectedViewerWindow : PlainWindow
-    {
-        private static DisplayConnectedViewerWindow instance;
-        public readonly ListBox Viewers = new ListBox { MinWidth = 280, MinHeight = 120 };
-
-        private DisplayConnectedViewerWindow() : base(App.ProductName, "Connected viewers")
-        {
-            Body.Children.Add(Viewers);
-            AddButton("Close", Hide);
-            Closing += (s, e) => { e.Cancel = true; Hide(); };
-        }
-
-        public static DisplayConnectedViewerWindow Instance
-        {
-            get { return instance ?? (instance = new DisplayConnectedViewerWindow()); }
         }
     }
 }
