@@ -1,7 +1,5 @@
 using System;
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using System.Windows.Threading;
 
 namespace ObbeZa
@@ -17,35 +15,23 @@ namespace ObbeZa
     /// The place where NotificationManager shows toasts: it registers itself under its Name and
     /// shows each notice as a card that goes away when its time is up.
     /// </summary>
-    public class NotificationArea : UserControl
+    public partial class NotificationArea : UserControl
     {
-        readonly StackPanel items = new StackPanel();
-
         public NotificationArea()
         {
-            Content = items;
+            InitializeComponent();
             NotificationManager.AddArea(this);
         }
 
         public void Show(object content, TimeSpan expirationTime)
         {
-            var notice = content as NotificationContent;
-            var card = new Border
-            {
-                Background = Brushes.WhiteSmoke,
-                BorderBrush = Brushes.Gray,
-                BorderThickness = new Thickness(1),
-                Padding = new Thickness(10),
-                Margin = new Thickness(0, 4, 0, 0),
-                MaxWidth = 320,
-                Child = new TextBlock { Text = notice != null ? notice.Message : Convert.ToString(content), TextWrapping = TextWrapping.Wrap }
-            };
-            items.Children.Add(card);
+            var notice = content as NotificationContent ?? new NotificationContent { Message = Convert.ToString(content) };
+            items.Items.Add(notice);
             var timer = new DispatcherTimer { Interval = expirationTime };
             timer.Tick += (s, e) =>
             {
                 timer.Stop();
-                items.Children.Remove(card);
+                items.Items.Remove(notice);
             };
             timer.Start();
         }
