@@ -774,6 +774,22 @@ namespace BranoVo
             return Encoding.UTF8.GetString(ReceivePayload(length, con, transfer));
         }
 
+        /// <summary>
+        /// A transfer's JSON list: a 4-byte length, then the UTF-8 JSON. A length of 0 or less
+        /// gives null, and -5 also stops the transfer.
+        /// </summary>
+        public List<T> ReceiveJsonList<T>(int con, bool transfer)
+        {
+            int length = ReadDataAsInt(con, transfer);
+            if (length <= 0)
+            {
+                if (length == -5)
+                    App.V2HStopFTDic[con] = true;
+                return null;
+            }
+            return JsonConvert.DeserializeObject<List<T>>(Encoding.UTF8.GetString(ReceivePayload(length, con, transfer))) ?? new List<T>();
+        }
+
         private void SendAcknowledgment(int iAck)
         {
             try

@@ -31,27 +31,16 @@ namespace BranoVo
         {
             try
             {
-                byte[] lengthBuffer = new byte[4];
-                SocketCommunication.GetInstance.Receive(ref lengthBuffer, 4, 0, con, transfer);
-                int length = BitConverter.ToInt32(lengthBuffer, 0);
-                if (length <= 0)
-                {
-                    if (length == -5)
-                        App.V2HStopFTDic[con] = true;
+                List<string> selected = hostUI.ReceiveJsonList<string>(con, transfer);
+                if (selected == null)
                     return;
-                }
-                byte[] jsonBytes = new byte[length];
-                SocketCommunication.GetInstance.Receive(ref jsonBytes, length, 0, con, transfer);
-                List<string> selected = JsonConvert.DeserializeObject<List<string>>(Encoding.UTF8.GetString(jsonBytes, 0, length)) ?? new List<string>();
 
                 List<EnumeratedItem> items = new List<EnumeratedItem>();
                 long totalSize = 0;
                 foreach (string path in selected)
                     totalSize += AddItems(hostUI.WindowsPath(path), items);
 
-                byte[] reply = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(items));
-                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(reply.Length), 4, con, transfer);
-                SocketCommunication.GetInstance.Send(reply, reply.Length, con, transfer);
+                hostUI.SendJsonByteArray(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(items)), con, transfer);
                 SocketCommunication.GetInstance.Send(BitConverter.GetBytes(totalSize), 8, con, transfer);
                 RPCFTLog.WriteLogFile(con.ToString() + " -> H2V enumeration sent : " + items.Count.ToString() + ", size : " + totalSize.ToString());
             }

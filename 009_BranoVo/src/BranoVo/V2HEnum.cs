@@ -36,18 +36,9 @@ namespace BranoVo
         {
             try
             {
-                byte[] lengthBuffer = new byte[4];
-                SocketCommunication.GetInstance.Receive(ref lengthBuffer, 4, 0, con, transfer);
-                int length = BitConverter.ToInt32(lengthBuffer, 0);
-                if (length <= 0)
-                {
-                    if (length == -5)
-                        App.V2HStopFTDic[con] = true;
+                List<EnumeratedItem> items = hostUI.ReceiveJsonList<EnumeratedItem>(con, transfer);
+                if (items == null)
                     return false;
-                }
-                byte[] jsonBytes = new byte[length];
-                SocketCommunication.GetInstance.Receive(ref jsonBytes, length, 0, con, transfer);
-                List<EnumeratedItem> items = JsonConvert.DeserializeObject<List<EnumeratedItem>>(Encoding.UTF8.GetString(jsonBytes, 0, length)) ?? new List<EnumeratedItem>();
 
                 List<EnumeratedItem> existing = new List<EnumeratedItem>();
                 long totalSize = 0;
@@ -65,9 +56,7 @@ namespace BranoVo
                 }
                 TotalV2HFileSize = totalSize;
 
-                byte[] reply = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(existing));
-                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(reply.Length), 4, con, transfer);
-                SocketCommunication.GetInstance.Send(reply, reply.Length, con, transfer);
+                hostUI.SendJsonByteArray(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(existing)), con, transfer);
                 RPCFTLog.WriteLogFile(con.ToString() + " -> V2H enumeration : " + items.Count.ToString() + " items, " + existing.Count.ToString() + " existing");
                 return true;
             }
