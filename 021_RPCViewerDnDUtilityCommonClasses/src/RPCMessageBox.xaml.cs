@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 
 namespace RPCViewerDnDUtility.CommonClasses
 {
@@ -10,12 +11,20 @@ namespace RPCViewerDnDUtility.CommonClasses
         public RPCMessageBox(string displayString, int displayType, string header)
         {
             InitializeComponent();
-            Title = header;
-            MessageText.Text = displayString;
-            OkButton.Content = displayType == 3 ? "Yes" : "OK";
-            CancelButton.Content = "No";
+            Fill(this, MessageText, OkButton, CancelButton, displayString, displayType, header);
+        }
+
+        /// <summary>
+        /// The header, the text and the buttons of either message box.
+        /// </summary>
+        internal static void Fill(Window box, TextBlock messageText, Button okButton, Button cancelButton, string displayString, int displayType, string header)
+        {
+            box.Title = header;
+            messageText.Text = displayString;
+            okButton.Content = displayType == 3 ? "Yes" : "OK";
+            cancelButton.Content = "No";
             if (displayType != 3)
-                CancelButton.Visibility = Visibility.Collapsed;
+                cancelButton.Visibility = Visibility.Collapsed;
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e)

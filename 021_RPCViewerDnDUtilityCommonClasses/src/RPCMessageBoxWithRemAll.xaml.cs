@@ -14,12 +14,7 @@ namespace RPCViewerDnDUtility.CommonClasses
         public RPCMessageBoxWithRemAll(string displayString, int displayType, string header)
         {
             InitializeComponent();
-            Title = header;
-            MessageText.Text = displayString;
-            OkButton.Content = displayType == 3 ? "Yes" : "OK";
-            CancelButton.Content = "No";
-            if (displayType != 3)
-                CancelButton.Visibility = Visibility.Collapsed;
+            RPCMessageBox.Fill(this, MessageText, OkButton, CancelButton, displayString, displayType, header);
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
