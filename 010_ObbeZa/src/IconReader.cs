@@ -5,6 +5,8 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using ObbeZa;
+using SHFILEINFO = ObbeZa.FileTransferMainUI.SHFILEINFO;
 
 namespace Etier.IconHelper
 {
@@ -23,18 +25,6 @@ namespace Etier.IconHelper
             Closed = 1
         }
 
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-        private struct SHFILEINFO
-        {
-            public IntPtr hIcon;
-            public int iIcon;
-            public uint dwAttributes;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
-            public string szDisplayName;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
-            public string szTypeName;
-        }
-
         private const uint SHGFI_ICON = 0x100;
         private const uint SHGFI_LARGEICON = 0x0;
         private const uint SHGFI_SMALLICON = 0x1;
@@ -46,9 +36,6 @@ namespace Etier.IconHelper
         [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
         private static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbFileInfo, uint uFlags);
 
-        [DllImport("user32.dll")]
-        private static extern bool DestroyIcon(IntPtr hIcon);
-
         private static Icon GetIcon(string path, uint attributes, uint flags, IconSize size)
         {
             SHFILEINFO info = new SHFILEINFO();
@@ -57,7 +44,7 @@ namespace Etier.IconHelper
             if (info.hIcon == IntPtr.Zero)
                 return SystemIcons.WinLogo;
             Icon icon = (Icon)Icon.FromHandle(info.hIcon).Clone();
-            DestroyIcon(info.hIcon);
+            FileTransferMainUI.DestroyIcon(info.hIcon);
             return icon;
         }
 
