@@ -12,23 +12,10 @@ namespace GalviRio
     /// </summary>
     public partial class SendErrorReport : UserControl, IDisposable
     {
-        #region IDisposable Support
-        private bool disposedValue = false;
-
-        protected virtual void Dispose(bool disposing)
-        {
-            if (!disposedValue)
-            {
-                disposedValue = true;
-            }
-        }
-
+        /// <summary>Holds nothing to release; the main window calls it when it takes the control down.</summary>
         public void Dispose()
         {
-            Dispose(true);
-            GC.SuppressFinalize(this);
         }
-        #endregion
 
         private object previousUserControl;
 

@@ -12,26 +12,8 @@ namespace GalviRio
     /// Second sign-in step with a Google Authenticator code: the login fields and the code go to the
     /// TwoFAVerification web API, and a reply with an access token completes the login.
     /// </summary>
-    public partial class TwoStepVerificationViaGoogle : UserControl, IDisposable
+    public partial class TwoStepVerificationViaGoogle : UserControl
     {
-        #region IDisposable Support
-        private bool disposedValue = false;
-
-        protected virtual void Dispose(bool disposing)
-        {
-            if (!disposedValue)
-            {
-                disposedValue = true;
-            }
-        }
-
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-        #endregion
-
         private readonly List<string> loginParams;
 
         public TwoStepVerificationViaGoogle(List<string> paramsList)

@@ -12,26 +12,8 @@ namespace GalviRio
     /// Shown while the account's email address is not verified: resends the verification link
     /// (ResendVerificationEmail web API) or goes back to the sign-in view.
     /// </summary>
-    public partial class VerifyYourAccount : UserControl, IDisposable
+    public partial class VerifyYourAccount : UserControl
     {
-        #region IDisposable Support
-        private bool disposedValue = false;
-
-        protected virtual void Dispose(bool disposing)
-        {
-            if (!disposedValue)
-            {
-                disposedValue = true;
-            }
-        }
-
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-        #endregion
-
         private readonly string email;
 
         public VerifyYourAccount(List<string> paramsList)
