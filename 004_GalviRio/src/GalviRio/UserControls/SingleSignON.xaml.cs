@@ -45,7 +45,7 @@ namespace GalviRio
             ShowText(txtError, UserLogin.GetParam(paramsList, "Message"));
         }
 
-        private static void ShowText(TextBlock block, string text)
+        internal static void ShowText(TextBlock block, string text)
         {
             block.Text = text ?? string.Empty;
             block.Visibility = string.IsNullOrEmpty(text) ? Visibility.Collapsed : Visibility.Visible;

@@ -25,21 +25,29 @@ namespace GalviRio
         {
             InitializeComponent();
             loginParams = paramsList ?? new List<string>();
-            ShowError(UserLogin.GetParam(loginParams, "Message"));
-        }
-
-        private void ShowError(string message)
-        {
-            txtError.Text = message ?? string.Empty;
-            txtError.Visibility = string.IsNullOrEmpty(message) ? Visibility.Collapsed : Visibility.Visible;
+            SingleSignON.ShowText(txtError, UserLogin.GetParam(loginParams, "Message"));
         }
 
         private void btnVerify_Click(object sender, RoutedEventArgs e)
         {
+            SendCode(loginParams, txtVerificationCode, chkTrustDevice, btnVerify, txtError, "email", RemotePCMainUI.SubscribeBy.Login);
+        }
+
+        private void btnBack_Click(object sender, RoutedEventArgs e)
+        {
+            RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.UserLogin, null, true);
+        }
+
+        /// <summary>
+        /// Verify of both second-step views (this one and TwoStepVerificationViaGoogle): checks the
+        /// code, sends it off the UI thread and shows the error of the answer ("" once logged in).
+        /// </summary>
+        internal static void SendCode(List<string> loginParams, TextBox txtVerificationCode, CheckBox chkTrustDevice, Button btnVerify, TextBlock txtError, string tfaType, RemotePCMainUI.SubscribeBy subscribeBy)
+        {
             string code = txtVerificationCode.Text.Trim();
             if (string.IsNullOrEmpty(code))
             {
-                ShowError(strings.String_EnterValidKey);
+                SingleSignON.ShowText(txtError, strings.String_EnterValidKey);
                 txtVerificationCode.Focus();
                 return;
             }
@@ -49,18 +57,13 @@ namespace GalviRio
             bool trust = chkTrustDevice.IsChecked == true;
             new Thread(() =>
             {
-                string error = Verify(loginParams, code, trust, "email", RemotePCMainUI.SubscribeBy.Login);
+                string error = Verify(loginParams, code, trust, tfaType, subscribeBy);
                 Application.Current?.Dispatcher.Invoke(() =>
                 {
                     btnVerify.IsEnabled = true;
-                    ShowError(error);
+                    SingleSignON.ShowText(txtError, error);
                 });
             }) { IsBackground = true }.Start();
-        }
-
-        private void btnBack_Click(object sender, RoutedEventArgs e)
-        {
-            RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.UserLogin, null, true);
         }
 
         /// <summary>

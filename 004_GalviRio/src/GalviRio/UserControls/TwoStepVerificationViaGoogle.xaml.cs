@@ -1,10 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.Threading;
-using System.Web;
 using System.Windows;
 using System.Windows.Controls;
-using GalviRio.Properties;
 
 namespace GalviRio
 {
@@ -20,37 +16,12 @@ namespace GalviRio
         {
             InitializeComponent();
             loginParams = paramsList ?? new List<string>();
-            ShowError(UserLogin.GetParam(loginParams, "Message"));
-        }
-
-        private void ShowError(string message)
-        {
-            txtError.Text = message ?? string.Empty;
-            txtError.Visibility = string.IsNullOrEmpty(message) ? Visibility.Collapsed : Visibility.Visible;
+            SingleSignON.ShowText(txtError, UserLogin.GetParam(loginParams, "Message"));
         }
 
         private void btnVerify_Click(object sender, RoutedEventArgs e)
         {
-            string code = txtVerificationCode.Text.Trim();
-            if (string.IsNullOrEmpty(code))
-            {
-                ShowError(strings.String_EnterValidKey);
-                txtVerificationCode.Focus();
-                return;
-            }
-            if (!InternetConnectivityMonitor.GetInstance.ShowNetWorkErrorWindow())
-                return;
-            btnVerify.IsEnabled = false;
-            bool trust = chkTrustDevice.IsChecked == true;
-            new Thread(() =>
-            {
-                string error = TwoStepVerification.Verify(loginParams, code, trust, "google", RemotePCMainUI.SubscribeBy.TwoFAGoogleAuthenticator);
-                Application.Current?.Dispatcher.Invoke(() =>
-                {
-                    btnVerify.IsEnabled = true;
-                    ShowError(error);
-                });
-            }) { IsBackground = true }.Start();
+            TwoStepVerification.SendCode(loginParams, txtVerificationCode, chkTrustDevice, btnVerify, txtError, "google", RemotePCMainUI.SubscribeBy.TwoFAGoogleAuthenticator);
         }
 
         private void btnBack_Click(object sender, RoutedEventArgs e)
