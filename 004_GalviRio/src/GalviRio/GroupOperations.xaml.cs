@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using System.Threading;
 using System.Web;
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 
@@ -61,30 +59,7 @@ namespace GalviRio
                 ShowError(errorMsg);
                 return;
             }
-            btnOK.IsEnabled = false;
-            btnCancel.IsEnabled = false;
-            Mouse.OverrideCursor = Cursors.Wait;
-            Thread groupThread = new Thread(() =>
-            {
-                bool isDone = PostGroupOperation(newGroupName);
-                Dispatcher.Invoke(() =>
-                {
-                    Mouse.OverrideCursor = null;
-                    if (isDone)
-                    {
-                        DialogResult = true;
-                        Close();
-                    }
-                    else
-                    {
-                        ShowError(Properties.strings.String_UnableToError);
-                        btnOK.IsEnabled = true;
-                        btnCancel.IsEnabled = true;
-                    }
-                });
-            });
-            groupThread.SetApartmentState(ApartmentState.STA);
-            groupThread.Start();
+            DialogRequest.Run(this, new[] { btnOK, btnCancel }, txtError, () => PostGroupOperation(newGroupName));
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Web;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 
@@ -47,33 +45,11 @@ namespace GalviRio
             if (string.IsNullOrEmpty(targetGroup))
                 return;
             List<string> machineIDs = hostsToMove.Select(x => x.MachineID).ToList();
-            btnMove.IsEnabled = false;
-            btnCancel.IsEnabled = false;
-            Mouse.OverrideCursor = Cursors.Wait;
-            Thread moveThread = new Thread(() =>
+            DialogRequest.Run(this, new[] { btnMove, btnCancel }, txtError, () =>
             {
                 string response = string.Empty;
-                bool isMoved = MoveOperationPostRequest(targetGroup, machineIDs, ref response);
-                Dispatcher.Invoke(() =>
-                {
-                    Mouse.OverrideCursor = null;
-                    if (isMoved)
-                    {
-                        CommonMethods.GetInstance.DisplayNotification(Properties.strings.String_ComputerMoved + ' ' + targetGroup, true);
-                        DialogResult = true;
-                        Close();
-                    }
-                    else
-                    {
-                        txtError.Text = Properties.strings.String_UnableToError;
-                        txtError.Visibility = Visibility.Visible;
-                        btnMove.IsEnabled = true;
-                        btnCancel.IsEnabled = true;
-                    }
-                });
-            });
-            moveThread.SetApartmentState(ApartmentState.STA);
-            moveThread.Start();
+                return MoveOperationPostRequest(targetGroup, machineIDs, ref response);
+            }, isMoved => CommonMethods.GetInstance.DisplayNotification(Properties.strings.String_ComputerMoved + ' ' + targetGroup, true));
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)

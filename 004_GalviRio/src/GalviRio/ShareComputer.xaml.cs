@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Web;
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 
@@ -43,30 +41,7 @@ namespace GalviRio
                 ShowError(Properties.strings.String_EnterValidEmail);
                 return;
             }
-            btnShare.IsEnabled = false;
-            btnCancel.IsEnabled = false;
-            Mouse.OverrideCursor = Cursors.Wait;
-            Thread shareThread = new Thread(() =>
-            {
-                bool isShared = ShareHost(string.Join(",", emails));
-                Dispatcher.Invoke(() =>
-                {
-                    Mouse.OverrideCursor = null;
-                    if (isShared)
-                    {
-                        DialogResult = true;
-                        Close();
-                    }
-                    else
-                    {
-                        ShowError(Properties.strings.String_UnableToError);
-                        btnShare.IsEnabled = true;
-                        btnCancel.IsEnabled = true;
-                    }
-                });
-            });
-            shareThread.SetApartmentState(ApartmentState.STA);
-            shareThread.Start();
+            DialogRequest.Run(this, new[] { btnShare, btnCancel }, txtError, () => ShareHost(string.Join(",", emails)));
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)

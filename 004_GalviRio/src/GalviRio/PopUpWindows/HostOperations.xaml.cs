@@ -1,8 +1,6 @@
 using System;
-using System.Threading;
 using System.Web;
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 
@@ -45,32 +43,10 @@ namespace GalviRio.PopUpWindows
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
-            btnOK.IsEnabled = false;
-            btnCancel.IsEnabled = false;
-            Mouse.OverrideCursor = Cursors.Wait;
-            Thread operationThread = new Thread(() =>
-            {
-                bool isDone = operation == ContextMenuMachineOperation.Remove ? RemoveHost() : RestartHost();
-                Dispatcher.Invoke(() =>
-                {
-                    Mouse.OverrideCursor = null;
-                    if (isDone || operation == ContextMenuMachineOperation.Remove)
-                    {
-                        IsDeleteFailed = !isDone;
-                        DialogResult = isDone;
-                        Close();
-                    }
-                    else
-                    {
-                        txtError.Text = Properties.strings.String_UnableToError;
-                        txtError.Visibility = Visibility.Visible;
-                        btnOK.IsEnabled = true;
-                        btnCancel.IsEnabled = true;
-                    }
-                });
-            });
-            operationThread.SetApartmentState(ApartmentState.STA);
-            operationThread.Start();
+            // A failed removal closes too; the caller shows its error after the dialog.
+            bool isRemove = operation == ContextMenuMachineOperation.Remove;
+            DialogRequest.Run(this, new[] { btnOK, btnCancel }, txtError, () => isRemove ? RemoveHost() : RestartHost(),
+                isDone => IsDeleteFailed = !isDone, isRemove);
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
