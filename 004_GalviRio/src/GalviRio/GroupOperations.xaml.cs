@@ -90,32 +90,24 @@ namespace GalviRio
         {
             try
             {
-                string userName = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
-                string postData = "token=" + HttpUtility.UrlEncode(RemotePCMainUI.GetInstance.GetLoggedInToken())
-                    + "&proxy_topic=" + HttpUtility.UrlEncode(ConfigurationIniFile.GetInstance.Read(userName, "AT"));
+                string extraData;
                 WebUrlEnum url;
                 switch (operation)
                 {
                     case ContextMenuGroupOperation.RenameGroup:
                         url = WebUrlEnum.RenameGroup;
-                        postData += "&oldgroup_name=" + HttpUtility.UrlEncode(selectedGroupName) + "&newgroup_name=" + HttpUtility.UrlEncode(newGroupName) + "&mch=";
+                        extraData = "&oldgroup_name=" + HttpUtility.UrlEncode(selectedGroupName) + "&newgroup_name=" + HttpUtility.UrlEncode(newGroupName) + "&mch=";
                         break;
                     case ContextMenuGroupOperation.DeleteGroup:
                         url = WebUrlEnum.DeleteGroup;
-                        postData += "&group_name=" + HttpUtility.UrlEncode(selectedGroupName);
+                        extraData = "&group_name=" + HttpUtility.UrlEncode(selectedGroupName);
                         break;
                     default:
                         url = WebUrlEnum.AddGroup;
-                        postData += "&group_name=" + HttpUtility.UrlEncode(newGroupName) + "&mch=";
+                        extraData = "&group_name=" + HttpUtility.UrlEncode(newGroupName) + "&mch=";
                         break;
                 }
-                postData += SetupProductTypeMapping.GetInstance.AppendProductCode();
-                using (WEBAPI api = new WEBAPI(30000))
-                {
-                    APIResponse apiResponse = api.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(url), postData);
-                    Log.WriteLogFile("GroupOperations : " + operation + " [" + apiResponse.IsSuccess + "] " + apiResponse.response);
-                    return apiResponse.IsSuccess && Newtonsoft.Json.Linq.JObject.Parse(apiResponse.response).Value<string>("status") == "OK";
-                }
+                return DialogRequest.PostAccountRequest(url, extraData, "GroupOperations : " + operation, out _, out _);
             }
             catch (Exception ex)
             {

@@ -84,22 +84,10 @@ namespace GalviRio
             sharedUsers = new List<string>();
             try
             {
-                string userName = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
-                string postData = "token=" + HttpUtility.UrlEncode(RemotePCMainUI.GetInstance.GetLoggedInToken())
-                    + "&proxy_topic=" + HttpUtility.UrlEncode(ConfigurationIniFile.GetInstance.Read(userName, "AT"))
-                    + "&mch=" + HttpUtility.UrlEncode(hostItem.MachineID)
-                    + extraData
-                    + SetupProductTypeMapping.GetInstance.AppendProductCode();
-                using (WEBAPI api = new WEBAPI(30000))
-                {
-                    APIResponse apiResponse = api.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(url), postData);
-                    Log.WriteLogFile("ManageShareComputer : " + url + " [" + apiResponse.IsSuccess + "] " + apiResponse.response);
-                    if (!apiResponse.IsSuccess)
-                        return false;
-                    JObject result = JObject.Parse(apiResponse.response);
+                bool isOK = DialogRequest.PostAccountRequest(url, "&mch=" + HttpUtility.UrlEncode(hostItem.MachineID) + extraData, "ManageShareComputer : " + url, out _, out JObject result);
+                if (result != null)
                     sharedUsers = result.SelectTokens("$..email").Select(x => (string)x).Where(x => !string.IsNullOrEmpty(x)).Distinct().ToList();
-                    return result.Value<string>("status") == "OK";
-                }
+                return isOK;
             }
             catch (Exception ex)
             {

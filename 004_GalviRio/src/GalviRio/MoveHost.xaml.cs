@@ -65,24 +65,13 @@ namespace GalviRio
         {
             try
             {
-                string userName = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
-                string postData = "token=" + HttpUtility.UrlEncode(RemotePCMainUI.GetInstance.GetLoggedInToken())
-                    + "&proxy_topic=" + HttpUtility.UrlEncode(ConfigurationIniFile.GetInstance.Read(userName, "AT"))
-                    + "&group_name=" + HttpUtility.UrlEncode(targetGroupName)
-                    + "&mch=" + HttpUtility.UrlEncode(string.Join(",", machineIDList.Distinct()))
-                    + SetupProductTypeMapping.GetInstance.AppendProductCode();
-                using (WEBAPI api = new WEBAPI(30000))
+                string extraData = "&group_name=" + HttpUtility.UrlEncode(targetGroupName)
+                    + "&mch=" + HttpUtility.UrlEncode(string.Join(",", machineIDList.Distinct()));
+                if (DialogRequest.PostAccountRequest(WebUrlEnum.MoveComputer, extraData, "MoveHost : move to " + targetGroupName, out response, out _))
                 {
-                    APIResponse apiResponse = api.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.MoveComputer), postData);
-                    response = apiResponse.response;
-                    Log.WriteLogFile("MoveHost : move to " + targetGroupName + " [" + apiResponse.IsSuccess + "] " + response);
-                    if (apiResponse.IsSuccess && Newtonsoft.Json.Linq.JObject.Parse(response).Value<string>("status") == "OK")
-                    {
-                        var movedNames = RemotePCMainUI.GetInstance.CompleteHostList.ToArray().Where(x => machineIDList.Contains(x.MachineID)).Select(x => x.HostName).Distinct();
-                        CommonMethods.GetInstance.MoveComputerEmailAlert(string.Join(", ", movedNames), targetGroupName);
-                        return true;
-                    }
-                    return false;
+                    var movedNames = RemotePCMainUI.GetInstance.CompleteHostList.ToArray().Where(x => machineIDList.Contains(x.MachineID)).Select(x => x.HostName).Distinct();
+                    CommonMethods.GetInstance.MoveComputerEmailAlert(string.Join(", ", movedNames), targetGroupName);
+                    return true;
                 }
             }
             catch (Exception ex)

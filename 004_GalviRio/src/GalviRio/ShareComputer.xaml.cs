@@ -59,18 +59,8 @@ namespace GalviRio
         {
             try
             {
-                string userName = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
-                string postData = "token=" + HttpUtility.UrlEncode(RemotePCMainUI.GetInstance.GetLoggedInToken())
-                    + "&proxy_topic=" + HttpUtility.UrlEncode(ConfigurationIniFile.GetInstance.Read(userName, "AT"))
-                    + "&mch=" + HttpUtility.UrlEncode(hostItem.MachineID)
-                    + "&emails=" + HttpUtility.UrlEncode(emails)
-                    + SetupProductTypeMapping.GetInstance.AppendProductCode();
-                using (WEBAPI api = new WEBAPI(30000))
-                {
-                    APIResponse apiResponse = api.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.ShareHost), postData);
-                    Log.WriteLogFile("ShareComputer : " + hostItem.HostName + " [" + apiResponse.IsSuccess + "] " + apiResponse.response);
-                    return apiResponse.IsSuccess && Newtonsoft.Json.Linq.JObject.Parse(apiResponse.response).Value<string>("status") == "OK";
-                }
+                string extraData = "&mch=" + HttpUtility.UrlEncode(hostItem.MachineID) + "&emails=" + HttpUtility.UrlEncode(emails);
+                return DialogRequest.PostAccountRequest(WebUrlEnum.ShareHost, extraData, "ShareComputer : " + hostItem.HostName, out _, out _);
             }
             catch (Exception ex)
             {

@@ -90,25 +90,15 @@ namespace GalviRio.PopUpWindows
         {
             try
             {
-                string userName = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
-                string postData = "token=" + HttpUtility.UrlEncode(RemotePCMainUI.GetInstance.GetLoggedInToken())
-                    + "&proxy_topic=" + HttpUtility.UrlEncode(ConfigurationIniFile.GetInstance.Read(userName, "AT"))
-                    + "&mch=" + HttpUtility.UrlEncode(hostItem.MachineID)
-                    + SetupProductTypeMapping.GetInstance.AppendProductCode();
-                using (WEBAPI api = new WEBAPI(30000))
+                if (DialogRequest.PostAccountRequest(WebUrlEnum.RemoveHost, "&mch=" + HttpUtility.UrlEncode(hostItem.MachineID), "HostOperations : Remove " + hostItem.HostName, out _, out _))
                 {
-                    APIResponse response = api.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.RemoveHost), postData);
-                    Log.WriteLogFile("HostOperations : Remove " + hostItem.HostName + " [" + response.IsSuccess + "] " + response.response);
-                    if (response.IsSuccess && Newtonsoft.Json.Linq.JObject.Parse(response.response).Value<string>("status") == "OK")
-                    {
-                        // This machine also stops hosting here; DisableHost sends the removal alert.
-                        if (hostItem.ShowSelfComputer == Visibility.Visible)
-                            RemotePCMainUI.GetInstance.DisableHost(DeactivateHostSystem.Remove);
-                        else
-                            CommonMethods.GetInstance.RemoveComputerEmailAlert(hostItem.HostName);
-                        AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.remove_computer, hostItem, "0", "1", "Success");
-                        return true;
-                    }
+                    // This machine also stops hosting here; DisableHost sends the removal alert.
+                    if (hostItem.ShowSelfComputer == Visibility.Visible)
+                        RemotePCMainUI.GetInstance.DisableHost(DeactivateHostSystem.Remove);
+                    else
+                        CommonMethods.GetInstance.RemoveComputerEmailAlert(hostItem.HostName);
+                    AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.remove_computer, hostItem, "0", "1", "Success");
+                    return true;
                 }
             }
             catch (Exception ex)
