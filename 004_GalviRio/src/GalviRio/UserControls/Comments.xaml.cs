@@ -71,7 +71,7 @@ namespace GalviRio
                 Application.Current?.Dispatcher.Invoke(() =>
                 {
                     lstComments.ItemsSource = comments;
-                    ShowError(apiResponse.IsSuccess ? string.Empty : apiResponse.WebExceptionResponse);
+                    SingleSignON.ShowText(txtError, apiResponse.IsSuccess ? string.Empty : apiResponse.WebExceptionResponse);
                 });
             }) { IsBackground = true }.Start();
         }
@@ -98,7 +98,7 @@ namespace GalviRio
                     }
                     else
                     {
-                        ShowError(apiResponse.WebExceptionResponse);
+                        SingleSignON.ShowText(txtError, apiResponse.WebExceptionResponse);
                     }
                 });
             }) { IsBackground = true }.Start();
@@ -147,12 +147,6 @@ namespace GalviRio
                 Log.WriteLogFile("Comments : E @ ParseComments : " + ex.ToString());
             }
             return new List<string>();
-        }
-
-        private void ShowError(string message)
-        {
-            txtError.Text = message ?? string.Empty;
-            txtError.Visibility = string.IsNullOrEmpty(message) ? Visibility.Collapsed : Visibility.Visible;
         }
     }
 }
