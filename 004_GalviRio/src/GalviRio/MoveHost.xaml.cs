@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Web;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 
@@ -47,33 +45,11 @@ namespace GalviRio
             if (string.IsNullOrEmpty(targetGroup))
                 return;
             List<string> machineIDs = hostsToMove.Select(x => x.MachineID).ToList();
-            btnMove.IsEnabled = false;
-            btnCancel.IsEnabled = false;
-            Mouse.OverrideCursor = Cursors.Wait;
-            Thread moveThread = new Thread(() =>
+            DialogRequest.Run(this, new[] { btnMove, btnCancel }, txtError, () =>
             {
                 string response = string.Empty;
-                bool isMoved = MoveOperationPostRequest(targetGroup, machineIDs, ref response);
-                Dispatcher.Invoke(() =>
-                {
-                    Mouse.OverrideCursor = null;
-                    if (isMoved)
-                    {
-                        CommonMethods.GetInstance.DisplayNotification(Properties.strings.String_ComputerMoved + ' ' + targetGroup, true);
-                        DialogResult = true;
-                        Close();
-                    }
-                    else
-                    {
-                        txtError.Text = Properties.strings.String_UnableToError;
-                        txtError.Visibility = Visibility.Visible;
-                        btnMove.IsEnabled = true;
-                        btnCancel.IsEnabled = true;
-                    }
-                });
-            });
-            moveThread.SetApartmentState(ApartmentState.STA);
-            moveThread.Start();
+                return MoveOperationPostRequest(targetGroup, machineIDs, ref response);
+            }, isMoved => CommonMethods.GetInstance.DisplayNotification(Properties.strings.String_ComputerMoved + ' ' + targetGroup, true));
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -89,24 +65,13 @@ namespace GalviRio
         {
             try
             {
-                string userName = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
-                string postData = "token=" + HttpUtility.UrlEncode(RemotePCMainUI.GetInstance.GetLoggedInToken())
-                    + "&proxy_topic=" + HttpUtility.UrlEncode(ConfigurationIniFile.GetInstance.Read(userName, "AT"))
-                    + "&group_name=" + HttpUtility.UrlEncode(targetGroupName)
-                    + "&mch=" + HttpUtility.UrlEncode(string.Join(",", machineIDList.Distinct()))
-                    + SetupProductTypeMapping.GetInstance.AppendProductCode();
-                using (WEBAPI api = new WEBAPI(30000))
+                string extraData = "&group_name=" + HttpUtility.UrlEncode(targetGroupName)
+                    + "&mch=" + HttpUtility.UrlEncode(string.Join(",", machineIDList.Distinct()));
+                if (DialogRequest.PostAccountRequest(WebUrlEnum.MoveComputer, extraData, "MoveHost : move to " + targetGroupName, out response, out _))
                 {
-                    APIResponse apiResponse = api.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.MoveComputer), postData);
-                    response = apiResponse.response;
-                    Log.WriteLogFile("MoveHost : move to " + targetGroupName + " [" + apiResponse.IsSuccess + "] " + response);
-                    if (apiResponse.IsSuccess && Newtonsoft.Json.Linq.JObject.Parse(response).Value<string>("status") == "OK")
-                    {
-                        var movedNames = RemotePCMainUI.GetInstance.CompleteHostList.ToArray().Where(x => machineIDList.Contains(x.MachineID)).Select(x => x.HostName).Distinct();
-                        CommonMethods.GetInstance.MoveComputerEmailAlert(string.Join(", ", movedNames), targetGroupName);
-                        return true;
-                    }
-                    return false;
+                    var movedNames = RemotePCMainUI.GetInstance.CompleteHostList.ToArray().Where(x => machineIDList.Contains(x.MachineID)).Select(x => x.HostName).Distinct();
+                    CommonMethods.GetInstance.MoveComputerEmailAlert(string.Join(", ", movedNames), targetGroupName);
+                    return true;
                 }
             }
             catch (Exception ex)

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Web;
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 
@@ -43,30 +41,7 @@ namespace GalviRio
                 ShowError(Properties.strings.String_EnterValidEmail);
                 return;
             }
-            btnShare.IsEnabled = false;
-            btnCancel.IsEnabled = false;
-            Mouse.OverrideCursor = Cursors.Wait;
-            Thread shareThread = new Thread(() =>
-            {
-                bool isShared = ShareHost(string.Join(",", emails));
-                Dispatcher.Invoke(() =>
-                {
-                    Mouse.OverrideCursor = null;
-                    if (isShared)
-                    {
-                        DialogResult = true;
-                        Close();
-                    }
-                    else
-                    {
-                        ShowError(Properties.strings.String_UnableToError);
-                        btnShare.IsEnabled = true;
-                        btnCancel.IsEnabled = true;
-                    }
-                });
-            });
-            shareThread.SetApartmentState(ApartmentState.STA);
-            shareThread.Start();
+            DialogRequest.Run(this, new[] { btnShare, btnCancel }, txtError, () => ShareHost(string.Join(",", emails)));
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -84,18 +59,8 @@ namespace GalviRio
         {
             try
             {
-                string userName = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
-                string postData = "token=" + HttpUtility.UrlEncode(RemotePCMainUI.GetInstance.GetLoggedInToken())
-                    + "&proxy_topic=" + HttpUtility.UrlEncode(ConfigurationIniFile.GetInstance.Read(userName, "AT"))
-                    + "&mch=" + HttpUtility.UrlEncode(hostItem.MachineID)
-                    + "&emails=" + HttpUtility.UrlEncode(emails)
-                    + SetupProductTypeMapping.GetInstance.AppendProductCode();
-                using (WEBAPI api = new WEBAPI(30000))
-                {
-                    APIResponse apiResponse = api.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.ShareHost), postData);
-                    Log.WriteLogFile("ShareComputer : " + hostItem.HostName + " [" + apiResponse.IsSuccess + "] " + apiResponse.response);
-                    return apiResponse.IsSuccess && Newtonsoft.Json.Linq.JObject.Parse(apiResponse.response).Value<string>("status") == "OK";
-                }
+                string extraData = "&mch=" + HttpUtility.UrlEncode(hostItem.MachineID) + "&emails=" + HttpUtility.UrlEncode(emails);
+                return DialogRequest.PostAccountRequest(WebUrlEnum.ShareHost, extraData, "ShareComputer : " + hostItem.HostName, out _, out _);
             }
             catch (Exception ex)
             {

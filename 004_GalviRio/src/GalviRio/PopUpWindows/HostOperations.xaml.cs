@@ -1,8 +1,6 @@
 using System;
-using System.Threading;
 using System.Web;
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 
@@ -45,32 +43,10 @@ namespace GalviRio.PopUpWindows
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
-            btnOK.IsEnabled = false;
-            btnCancel.IsEnabled = false;
-            Mouse.OverrideCursor = Cursors.Wait;
-            Thread operationThread = new Thread(() =>
-            {
-                bool isDone = operation == ContextMenuMachineOperation.Remove ? RemoveHost() : RestartHost();
-                Dispatcher.Invoke(() =>
-                {
-                    Mouse.OverrideCursor = null;
-                    if (isDone || operation == ContextMenuMachineOperation.Remove)
-                    {
-                        IsDeleteFailed = !isDone;
-                        DialogResult = isDone;
-                        Close();
-                    }
-                    else
-                    {
-                        txtError.Text = Properties.strings.String_UnableToError;
-                        txtError.Visibility = Visibility.Visible;
-                        btnOK.IsEnabled = true;
-                        btnCancel.IsEnabled = true;
-                    }
-                });
-            });
-            operationThread.SetApartmentState(ApartmentState.STA);
-            operationThread.Start();
+            // A failed removal closes too; the caller shows its error after the dialog.
+            bool isRemove = operation == ContextMenuMachineOperation.Remove;
+            DialogRequest.Run(this, new[] { btnOK, btnCancel }, txtError, () => isRemove ? RemoveHost() : RestartHost(),
+                isDone => IsDeleteFailed = !isDone, isRemove);
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -114,25 +90,15 @@ namespace GalviRio.PopUpWindows
         {
             try
             {
-                string userName = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
-                string postData = "token=" + HttpUtility.UrlEncode(RemotePCMainUI.GetInstance.GetLoggedInToken())
-                    + "&proxy_topic=" + HttpUtility.UrlEncode(ConfigurationIniFile.GetInstance.Read(userName, "AT"))
-                    + "&mch=" + HttpUtility.UrlEncode(hostItem.MachineID)
-                    + SetupProductTypeMapping.GetInstance.AppendProductCode();
-                using (WEBAPI api = new WEBAPI(30000))
+                if (DialogRequest.PostAccountRequest(WebUrlEnum.RemoveHost, "&mch=" + HttpUtility.UrlEncode(hostItem.MachineID), "HostOperations : Remove " + hostItem.HostName, out _, out _))
                 {
-                    APIResponse response = api.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.RemoveHost), postData);
-                    Log.WriteLogFile("HostOperations : Remove " + hostItem.HostName + " [" + response.IsSuccess + "] " + response.response);
-                    if (response.IsSuccess && Newtonsoft.Json.Linq.JObject.Parse(response.response).Value<string>("status") == "OK")
-                    {
-                        // This machine also stops hosting here; DisableHost sends the removal alert.
-                        if (hostItem.ShowSelfComputer == Visibility.Visible)
-                            RemotePCMainUI.GetInstance.DisableHost(DeactivateHostSystem.Remove);
-                        else
-                            CommonMethods.GetInstance.RemoveComputerEmailAlert(hostItem.HostName);
-                        AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.remove_computer, hostItem, "0", "1", "Success");
-                        return true;
-                    }
+                    // This machine also stops hosting here; DisableHost sends the removal alert.
+                    if (hostItem.ShowSelfComputer == Visibility.Visible)
+                        RemotePCMainUI.GetInstance.DisableHost(DeactivateHostSystem.Remove);
+                    else
+                        CommonMethods.GetInstance.RemoveComputerEmailAlert(hostItem.HostName);
+                    AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.remove_computer, hostItem, "0", "1", "Success");
+                    return true;
                 }
             }
             catch (Exception ex)

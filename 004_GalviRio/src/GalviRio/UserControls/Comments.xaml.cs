@@ -16,23 +16,10 @@ namespace GalviRio
     /// </summary>
     public partial class Comments : UserControl, IDisposable
     {
-        #region IDisposable Support
-        private bool disposedValue = false;
-
-        protected virtual void Dispose(bool disposing)
-        {
-            if (!disposedValue)
-            {
-                disposedValue = true;
-            }
-        }
-
+        /// <summary>Holds nothing to release; the main window calls it when it takes the control down.</summary>
         public void Dispose()
         {
-            Dispose(true);
-            GC.SuppressFinalize(this);
         }
-        #endregion
 
         /// <summary>The computer whose comments are shown (the first selected one).</summary>
         public RemoteHostModel hostDetails;
@@ -84,7 +71,7 @@ namespace GalviRio
                 Application.Current?.Dispatcher.Invoke(() =>
                 {
                     lstComments.ItemsSource = comments;
-                    ShowError(apiResponse.IsSuccess ? string.Empty : apiResponse.WebExceptionResponse);
+                    SingleSignON.ShowText(txtError, apiResponse.IsSuccess ? string.Empty : apiResponse.WebExceptionResponse);
                 });
             }) { IsBackground = true }.Start();
         }
@@ -111,7 +98,7 @@ namespace GalviRio
                     }
                     else
                     {
-                        ShowError(apiResponse.WebExceptionResponse);
+                        SingleSignON.ShowText(txtError, apiResponse.WebExceptionResponse);
                     }
                 });
             }) { IsBackground = true }.Start();
@@ -160,12 +147,6 @@ namespace GalviRio
                 Log.WriteLogFile("Comments : E @ ParseComments : " + ex.ToString());
             }
             return new List<string>();
-        }
-
-        private void ShowError(string message)
-        {
-            txtError.Text = message ?? string.Empty;
-            txtError.Visibility = string.IsNullOrEmpty(message) ? Visibility.Collapsed : Visibility.Visible;
         }
     }
 }
