@@ -890,6 +890,7 @@ namespace ObriTo
         }
         private void UpgradeRemotePC(object sender, EventArgs args)
         {
+            App.bFromtray = true;
             Thread verthread = new Thread(GetCalvaBexVersion);
             verthread.SetApartmentState(ApartmentState.STA);
             verthread.Start();

@@ -95,7 +95,6 @@ namespace ObriTo
             MainWindow = mainWindow;
             if (bApplicationLaunchFromStartup)
             {
-                bFromtray = true;
                 mainWindow.LaunchNotifyIconForTray(mainWindow);
             }
             else
