@@ -65,6 +65,10 @@ namespace ObriTo
                 // and is reset straight after it. Code that reads the flag can then tell a
                 // logout-driven disable from a user-driven one.
                 Logout_AlwaysON_Disable = true;
+                if (sw != null)
+                {
+                    sw.bLogout = true;
+                }
                 DisableUnAttendedAccess(false, true);
                 Logout_AlwaysON_Disable = false;
 
@@ -758,6 +762,10 @@ namespace ObriTo
             if ((ini.Read("ServiceType", "General Settings").Trim() == "2" || ini.Read("ServiceType", "General Settings").Trim() == "3") && ini.Read("ServiceStarted", "General Settings").Trim() == "1")
             {
                 Logout_AlwaysON_Disable = true;
+                if (sw != null)
+                {
+                    sw.bLogout = true;
+                }
 
                 // The only difference on this path is the first argument to
                 // DisableUnAttendedAccess, which depends on whether there is a UI sender.
