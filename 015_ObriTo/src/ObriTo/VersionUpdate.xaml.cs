@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Windows;
+using ObriTo.Common;
 
 namespace ObriTo
 {
@@ -26,27 +27,12 @@ namespace ObriTo
             {
                 RPCSuiteLog.WriteLogFile("E @ VersionUpdate [" + ex.Message + "]");
             }
-            Finish(true);
+            this.Finish(true);
         }
 
         private void Later_Click(object sender, RoutedEventArgs e)
         {
-            Finish(false);
-        }
-
-        /// <summary>
-        /// Ends a modal window with the result; a modeless one just closes.
-        /// </summary>
-        private void Finish(bool result)
-        {
-            try
-            {
-                DialogResult = result;
-            }
-            catch (InvalidOperationException)
-            {
-                Close();
-            }
+            this.Finish(false);
         }
 
         private void Window_Closed(object sender, EventArgs e)

@@ -51,13 +51,7 @@ namespace ObriTo.Common
         /// </summary>
         public static void AboutCalvaBex(Window parent)
         {
-            RPCMessageBox about = new RPCMessageBox(2);
-            if (parent != null && parent.IsVisible)
-            {
-                about.Owner = parent;
-                about.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            }
-            about.ShowDialog();
+            AboutRemotePC(parent);
         }
     }
 }
