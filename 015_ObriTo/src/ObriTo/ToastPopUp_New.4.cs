@@ -49,10 +49,12 @@ namespace ObriTo
             Width = 370;
             Height = 200;
             Background = Brushes.White;
-            foreach (Image image in new[] { MinimizeIcon, CloseIcon, LogoutArrow, ChatButton, LessThanSymbol, LogoSymbol, HostWhiteboardToolbarIcon, PressedHostWhiteboardToolbarIcon, Viewer1CloseButton, Viewer2CloseButton, HostToolbarClose })
+            foreach (KeyValuePair<Image, string> image in new Dictionary<Image, string> { { MinimizeIcon, "windowsminimize_button" }, { CloseIcon, "windows_close-btn" }, { LogoutArrow, "dropdown-icon" }, { ChatButton, "chat" }, { LessThanSymbol, "left-icon" }, { LogoSymbol, "logo" },
+                { HostWhiteboardToolbarIcon, "whiteboard" }, { PressedHostWhiteboardToolbarIcon, "whiteboard" }, { Viewer1CloseButton, "endsession" }, { Viewer2CloseButton, "endsession" }, { HostToolbarClose, "windows_close-btn" } })
             {
-                image.Width = image.Height = 20;
-                image.Margin = new Thickness(2);
+                image.Key.Width = image.Key.Height = 20;
+                image.Key.Margin = new Thickness(2);
+                image.Key.Source = new BitmapImage(new Uri("/Resources/" + image.Value + ".png", UriKind.Relative));
             }
             MinimizeIcon.ToolTip = "Minimize";
             CloseIcon.ToolTip = HostToolbarClose.ToolTip = "Close";
@@ -150,9 +152,9 @@ namespace ObriTo
             selectedColor = selectedColorHost = solidColorList[0].Color;
             thickness = thicknessHost = (int)sizeItemList[0].value;
             colorList.ItemsSource = solidColorList;
-            colorList.ItemTemplate = Template(typeof(System.Windows.Shapes.Rectangle), true);
+            colorList.ItemTemplate = ShapeTemplate(typeof(System.Windows.Shapes.Rectangle), true);
             SizeList.ItemsSource = sizeItemList;
-            SizeList.ItemTemplate = Template(typeof(System.Windows.Shapes.Ellipse), false);
+            SizeList.ItemTemplate = ShapeTemplate(typeof(System.Windows.Shapes.Ellipse), false);
             ShapeList.ItemsSource = new[] { "Ellipse", "Rectangle", "Triangle", "Arrow", "Solid arrow", "Line", "Arrow head", "Pentagon", "Hexagon", "Star", "Rhombus", "Big O" };
             cmbFontFamily.ItemsSource = Fonts.SystemFontFamilies.Select(f => f.Source).OrderBy(f => f).ToList();
             cmbFontSize.ItemsSource = new[] { 10, 12, 14, 18, 24, 32, 48 };
@@ -196,7 +198,7 @@ namespace ObriTo
         }
 
         /// <summary>A list item drawn as a shape: its fill the item (a colour) or black, its size the item's diameter or 16.</summary>
-        private static DataTemplate Template(Type shapeType, bool fillIsItem)
+        private static DataTemplate ShapeTemplate(Type shapeType, bool fillIsItem)
         {
             FrameworkElementFactory shape = new FrameworkElementFactory(shapeType);
             if (fillIsItem)
@@ -337,7 +339,7 @@ namespace ObriTo
                 case "3": SelectTool("Eraser"); break;
                 case "4": Clear_Click(null, null); break;
                 case "6": Capture_Click(null, null); break;
-                case "7": SelectTool("Text"); break;
+                case "7": SelectTool("AddText"); break;
                 case "8": SelectTool("Shape"); break;
                 case "9": SelectTool("HighLighter"); break;
                 case "10": SelectTool("EditCursor"); break;
@@ -452,7 +454,7 @@ namespace ObriTo
         {
             WBoardGrid.Visibility = Visibility.Visible;
             Whiteboard = Whiteboard ?? new WhiteboardCanvas(this);
-            Whiteboard.Visibility = Visibility.Visible;
+            Whiteboard.Visibility = Whiteboard.InkCanvas.Visibility = Visibility.Visible;
             Activate();
         }
 
@@ -471,7 +473,7 @@ namespace ObriTo
         private void DrawClickHost()
         {
             InkCanvas ink = Ink;
-            ink.EditingMode = style == "Eraser" ? InkCanvasEditingMode.EraseByPoint : style == "EditCursor" ? InkCanvasEditingMode.Select : style == "Cursor" || style == "Text" || style == "Shape" ? InkCanvasEditingMode.None : InkCanvasEditingMode.Ink;
+            ink.EditingMode = style == "Eraser" ? InkCanvasEditingMode.EraseByPoint : style == "EditCursor" ? InkCanvasEditingMode.Select : style == "Cursor" || style == "AddText" || style == "Shape" ? InkCanvasEditingMode.None : InkCanvasEditingMode.Ink;
             Color color = selectedColor;
             color.A = (byte)(255 * Math.Max(0.1, Math.Min(1, ShapeOpacity)));
             ink.DefaultDrawingAttributes = new DrawingAttributes
@@ -493,7 +495,7 @@ namespace ObriTo
         private void HighLighter_Click(object sender, RoutedEventArgs e) { SelectTool("HighLighter"); }
         private void EraserHost_Click(object sender, RoutedEventArgs e) { SelectTool("Eraser"); }
         private void CursorHost_Click(object sender, RoutedEventArgs e) { SelectTool("Cursor"); }
-        private void AddText_Click(object sender, RoutedEventArgs e) { SelectTool("Text"); TextFeaturePopUp.IsOpen = true; }
+        private void AddText_Click(object sender, RoutedEventArgs e) { SelectTool("AddText"); TextFeaturePopUp.IsOpen = true; }
         private void ColorDropDownButton_Click(object sender, RoutedEventArgs e) { ColorPopUp.IsOpen = !ColorPopUp.IsOpen; }
         private void SizeDropDownButton_Click(object sender, RoutedEventArgs e) { SizePopUp.IsOpen = !SizePopUp.IsOpen; }
 
@@ -555,7 +557,10 @@ namespace ObriTo
 
         private void TextStyleChanged()
         {
-            SelectTool("Text");
+            tBold = tBoldHost = btnBold.IsChecked == true;
+            tItalic = tItalicHost = btnItalic.IsChecked == true;
+            tUnderline = tUnderlineHost = btnUnderline.IsChecked == true;
+            SelectTool("AddText");
         }
 
         private void Clear_Click(object sender, RoutedEventArgs e)
@@ -585,9 +590,20 @@ namespace ObriTo
         /// <summary>
         /// With the Shape tool, a press on the whiteboard starts the chosen shape (ShapeType code in
         /// shape): 0 ellipse, 1 rectangle, 3 and 4 arrows, 5 line, the others from their path data.
+        /// With the text tool, a press off the text boxes puts a new one there in the text settings.
         /// </summary>
         internal void StartShape(Point point)
         {
+            if (style == "AddText" && !Ink.Children.OfType<TextBox>().Any(t => t.IsMouseOver))
+            {
+                selectedTextBox = new TextBox { FontFamily = new FontFamily(tFont), FontSize = tSize, FontWeight = tBold ? FontWeights.Bold : FontWeights.Normal, FontStyle = tItalic ? FontStyles.Italic : FontStyles.Normal,
+                    TextDecorations = tUnderline ? TextDecorations.Underline : null, TextAlignment = tAlignment == "1" ? TextAlignment.Center : tAlignment == "2" ? TextAlignment.Right : TextAlignment.Left,
+                    Foreground = new SolidColorBrush(selectedColor), Background = Brushes.Transparent, MinWidth = 100, AcceptsReturn = true };
+                selectedTextBox.Loaded += (s, e) => ((TextBox)s).Focus();
+                InkCanvas.SetLeft(selectedTextBox, point.X);
+                InkCanvas.SetTop(selectedTextBox, point.Y);
+                Ink.Children.Add(selectedTextBox);
+            }
             if (style != "Shape")
             {
                 return;
