@@ -135,7 +135,6 @@ namespace ObriTo
 
         public void HideInsessionMenuItems()
         {
-            enableDisableItem.Visible = renameItem.Visible = personalKeyItem.Visible = hostUIItem.Visible = statusItem.Visible = false;
             sessionSeparator.Visible = chatItem.Visible = whiteboardItem.Visible = endSessionItem.Visible = false;
         }
     }
