@@ -836,6 +836,8 @@ namespace ObriTo
                 {
                     ViewerWhiteboardToolbar = new WhiteBoardToolbar(HostDesc, PID, flag5);
                     ViewerWhiteboardToolbarThreadDict.Add(HostDesc, ViewerWhiteboardToolbar);
+                    string toolbarHostDesc = HostDesc;
+                    ViewerWhiteboardToolbar.Closed += (s, e) => ViewerWhiteboardToolbarThreadDict.Remove(toolbarHostDesc);
 
                     // 15/10/2018 : To Resolve B04482:If ‘Accept’ the whiteboard dialog more than two times, an exception will occur in ‘Partner Notes’ window .
                     if (flag5 == "" || flag5 == "0")

@@ -63,7 +63,7 @@ namespace ObriTo
             {
                 openToolbars.Add(hostDesc);
             }
-            Closed += (s, e) => { lock (openToolbars) { openToolbars.Remove(hostDesc); } };
+            Closed += (s, e) => { lock (openToolbars) { openToolbars.Remove(hostDesc); } SendWhiteBoardCloseMessage(); };
         }
 
         public static bool ViewerToolbarExist(string hostDesc)
