@@ -11,14 +11,12 @@ namespace ObriTo
     {
         private readonly string hostDesc;
         private readonly RemotePCSuit mainWindow;
-        public string ViewerProcessId { get; }
 
         public RPCToolbar(string hostDesc, string message, string viewerPid, Window owner, bool healthDataLaunched, bool systemInfoAlive, string hostOSVersion, int hostOS)
         {
             InitializeComponent();
             this.hostDesc = hostDesc;
             mainWindow = owner as RemotePCSuit;
-            ViewerProcessId = viewerPid;
             Title = hostDesc;
             HostText.Text = hostDesc;
             OSText.Text = ((hostOS == 1 ? "Windows " : hostOS == 2 ? "Mac " : hostOS == 6 ? "Linux " : string.Empty) + hostOSVersion).Trim();

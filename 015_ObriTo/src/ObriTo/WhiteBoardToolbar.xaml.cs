@@ -35,8 +35,6 @@ namespace ObriTo
 
         private readonly string hostMachineID;
 
-        public string ViewerProcessId { get; }
-
         public WhiteBoardToolbar(string hostDesc, bool isHostSupportWhiteboardMsg, string machineID, bool isPerformance)
         {
             RenderOptions.ProcessRenderMode = RenderMode.SoftwareOnly;
@@ -57,7 +55,6 @@ namespace ObriTo
             RenderOptions.ProcessRenderMode = RenderMode.SoftwareOnly;
             InitializeComponent();
             hostDescription = flag5 == "" || flag5 == "0" ? Encoding.UTF8.GetString(Convert.FromBase64String(hostDesc)) : hostDesc;
-            ViewerProcessId = viewerPid;
             Topmost = true;
             lock (openToolbars)
             {

@@ -8,22 +8,11 @@ namespace ObriTo
     /// </summary>
     public partial class WinAutoLoginPopup : Window
     {
-        public string HostDescription { get; }
-        public string ProfileName { get; }
-        public string ViewerProcessId { get; }
-
         public WinAutoLoginPopup(string hostDesc, string profileName, string viewerPid)
         {
             InitializeComponent();
-            HostDescription = hostDesc;
-            ProfileName = profileName;
-            ViewerProcessId = viewerPid;
             Title = hostDesc;
             MessageText.Text = "Signing in to Windows on " + hostDesc + " with the profile " + profileName + ".";
-        }
-
-        public WinAutoLoginPopup(string hostDesc, string profileName, int viewerPid) : this(hostDesc, profileName, viewerPid.ToString())
-        {
         }
     }
 }
