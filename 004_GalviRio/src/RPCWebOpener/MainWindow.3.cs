@@ -321,7 +321,7 @@ namespace RPCWebOpener
         }
 
         /// <summary>
-        /// The web's host OS code as the CodecEngine and the chat client number the OS.
+        /// The link's host OS code (PredefinedElements) as the CodecEngine and the chat client number the OS.
         /// </summary>
         private string ConvertHostOSToremoteOS(string hostOS)
         {
@@ -329,10 +329,9 @@ namespace RPCWebOpener
             {
                 case "1": return "1";   // Windows
                 case "2": return "2";   // Mac
-                case "5": return "3";   // Linux
-                case "4": return "4";   // iOS
-                case "7": return "5";   // Android
-                case "6": return "6";   // Chrome OS
+                case "6": return "3";   // Linux
+                case "5": return "4";   // iOS
+                case "4": return "5";   // Android
                 default: return "0";    // unsupported
             }
         }
@@ -917,9 +916,16 @@ namespace RPCWebOpener
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(plainPwd ?? string.Empty));
         }
 
+        /// <summary>
+        /// The suite's EncryptHostKey format from the host builds that take it (OS "1" from 7649,
+        /// "2" from 7634, "6" from 440), as the viewer sends it; older hosts get the Base64 form.
+        /// </summary>
         private string GetEncrHostKey(string machineOS, int hostVersion, string hostKey)
         {
-            return EncryptCommandLinePara(hostKey);
+            string encryptedText = EncryptCommandLinePara(hostKey);
+            if ((machineOS == "1" && hostVersion >= 7649) || (machineOS == "2" && hostVersion >= 7634) || (machineOS == "6" && hostVersion >= 440))
+                ObriTo.Utilities.EncryptHostKey(hostKey, ref encryptedText);
+            return encryptedText;
         }
 
         /// <summary>

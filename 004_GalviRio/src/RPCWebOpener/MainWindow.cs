@@ -648,9 +648,7 @@ namespace RPCWebOpener
                 // token.
                 Log.WriteErrorLog("CMD for chat " + MaskChatArgsForLog(chatArgs));
                 Log.WriteErrorLog("appPath: " + appPath);
-                // appPath ends with a backslash, as set in InitializePerformanceViewer, so plain
-                // concatenation forms a valid folder here.
-                string chatPath = Path.Combine(appPath + @"CalvaBexPerformance\RpcApp", @"Tools", SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.Chat));
+                string chatPath = Path.Combine(GetPerformanceRpcAppDir(), @"Tools", SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.Chat));
                 Log.WriteErrorLog("CodecPath: " + chatPath);
                 ProcessStartInfo procinfo = new ProcessStartInfo(chatPath, chatArgs);
                 ChatProcess = Process.Start(procinfo);
@@ -897,6 +895,7 @@ namespace RPCWebOpener
                     App.hostfeatures.enableBlockInput = true;
                     App.hostfeatures.enableBHS = true;
                 }
+                PopulatePerformanceViewerJson();
 
                 // Connects on a separate STA thread so this caller is not blocked.
                 Thread PVThread = new Thread(() =>

@@ -127,12 +127,10 @@ namespace ZaldaRio
                     if (row == null)
                         return false;
                     string key = AesHostKeyDecrypt(row.GetAttribute("Hostkey"));
-                    // a key with special characters was stored as Base64 of its text
+                    // a key with special characters was stored as Base64 of its text: the text that encodes to it
                     bool isPKEmpty = false;
-                    if (!string.IsNullOrEmpty(key) && Utilities.ConvertToBase64ForPK(key, ref isPKEmpty) == key)
-                        personalKey = key;
-                    else if (!string.IsNullOrEmpty(key))
-                        personalKey = Encoding.UTF8.GetString(Convert.FromBase64String(key));
+                    string decoded = ObriTo.Utilities.ConvertFromBase64(key, "0");
+                    personalKey = Utilities.ConvertToBase64ForPK(decoded, ref isPKEmpty) == key ? decoded : key;
                     winUser = AesHostKeyDecrypt(row.GetAttribute("Hostwinuser"));
                     winPass = AesHostKeyDecrypt(row.GetAttribute("Hostwinpass"));
                     return !string.IsNullOrEmpty(personalKey) || !string.IsNullOrEmpty(winUser);
