@@ -44,7 +44,7 @@ namespace ViewerHostKeyPopup
             {
                 ProductInfo.ProductType = ProductTypeEnum.RemoteDesktop;
             }
-            dataPath = new IniFile("Path.INI").Read("path", "Path");
+            dataPath = IniFile.DataFolder;
             if (dataPath.Length > 0 && !dataPath.EndsWith("\\") && !dataPath.EndsWith("/"))
             {
                 dataPath += Path.DirectorySeparatorChar;

@@ -4,7 +4,7 @@ using System.IO;
 namespace ViewerHostKeyPopup
 {
     /// <summary>
-    /// Appends the popup's log lines to ViewerHostKeyPopup.txt in the data folder named by Path.INI.
+    /// Appends the popup's log lines to ViewerHostKeyPopup.txt in the data folder (IniFile.DataFolder).
     /// </summary>
     public static class Log
     {
@@ -19,8 +19,7 @@ namespace ViewerHostKeyPopup
                 {
                     if (logFile == null)
                     {
-                        logFile = new IniFile("Path.INI").Read("path", "Path");
-                        logFile = string.IsNullOrEmpty(logFile) ? string.Empty : Path.Combine(logFile, "ViewerHostKeyPopup.txt");
+                        logFile = Path.Combine(IniFile.DataFolder, "ViewerHostKeyPopup.txt");
                     }
                     if (logFile.Length > 0)
                     {

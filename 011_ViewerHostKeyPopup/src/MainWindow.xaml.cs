@@ -161,6 +161,10 @@ namespace ViewerHostKeyPopup
                 {
 
                 }
+                // the host login goes after the key, or in place of an empty one
+                int hostEntry = temp.FindIndex(t => t.Split('|')[0] == HostDes.Trim());
+                if (hostEntry >= 0 && !string.IsNullOrEmpty(WinUser))
+                    temp[hostEntry] = temp[hostEntry].TrimEnd('|') + "|" + AesHostKeyEncrypt(WinUser) + "|" + AesHostKeyEncrypt(WinPass);
                 try
                 {
                     MainWindow.WriteHostDescriptionsXML(temp, "modifyUser", hostDesUnChanged);
@@ -2344,6 +2348,17 @@ namespace ViewerHostKeyPopup
                 else
                 {
                     ini.Write("RememberKey", "0", "Advanced Settings");
+                }
+            }
+            if (WindowsAuthenticationGrid.Visibility == Visibility.Visible)
+            {
+                NewWinUser = WAUsernameTB.Text.Trim();
+                NewWinPass = WAPasswordTB.Password;
+                if (RememberMe_CheckBox.IsChecked == true)
+                {
+                    AddToHostDescriptionXML(App.HostDesc.ToString(), NewHostKey, NewWinUser, NewWinPass);
+                    sessionSetting.authentication.userName = PerformanceCodecJson.Instance.AESEncrypted(NewWinUser);
+                    sessionSetting.authentication.password = PerformanceCodecJson.Instance.AESEncrypted(NewWinPass);
                 }
             }
 
