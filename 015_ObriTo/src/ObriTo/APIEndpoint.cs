@@ -62,6 +62,7 @@ namespace ObriTo
         DeactivatePreviousToken,
         SSOLogin,
         SSOIDP,
+        GetSSOToken,
         /// <summary>
         /// Member names are matched by the compiler and by reflection as spelled, so renaming one
         /// changes any text produced from it.

@@ -69,6 +69,7 @@ namespace ObriTo
             { Tuple.Create(ProductTypeEnum.RemotePC, APIEndpoint.LoginAPI), "https://web1.primary-service.example/rpcnew/api/login/v3/validateLogin" }, 
             { Tuple.Create(ProductTypeEnum.RemotePC, APIEndpoint.CaptureAppErrorsJsp), "https://web1.primary-service.example/rpcnew/api/captureAppErrors" }, 
             { Tuple.Create(ProductTypeEnum.RemotePC, APIEndpoint.Support), "https://www.secondary-service.example/support" }, 
+            { Tuple.Create(ProductTypeEnum.RemotePC, APIEndpoint.GetSSOToken), "https://web1.primary-service.example/rpcnew/api/sso/token?email=" },
             { Tuple.Create(ProductTypeEnum.RemotePC, APIEndpoint.SSOLogin), "https://sso.primary-service.example/rpcnew/api/sso/token/" }, 
             { Tuple.Create(ProductTypeEnum.RemotePC, APIEndpoint.SSOIDP), "https://www.primary-service.example/rpcnew/sso/token/" },
             
@@ -117,6 +118,7 @@ namespace ObriTo
             { Tuple.Create(ProductTypeEnum.RemoteDesktop, APIEndpoint.LoginAPI), "https://web1.secondary-service.example/rpcnew/api/login/v3/validateLogin" }, 
             { Tuple.Create(ProductTypeEnum.RemoteDesktop, APIEndpoint.CaptureAppErrorsJsp), "https://web1.secondary-service.example/rpcnew/api/captureAppErrors" }, 
             { Tuple.Create(ProductTypeEnum.RemoteDesktop, APIEndpoint.Support), "https://www.secondary-service.example/support" }, 
+            { Tuple.Create(ProductTypeEnum.RemoteDesktop, APIEndpoint.GetSSOToken), "https://web1.secondary-service.example/rpcnew/api/sso/token?email=" },
             { Tuple.Create(ProductTypeEnum.RemoteDesktop, APIEndpoint.SSOLogin), "https://sso.secondary-service.example/rpcnew/api/sso/token/" }, 
             { Tuple.Create(ProductTypeEnum.RemoteDesktop, APIEndpoint.SSOIDP), "https://web1.secondary-service.example/rpcnew/sso/token/" }
 

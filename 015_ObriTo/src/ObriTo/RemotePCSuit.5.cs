@@ -440,7 +440,7 @@ namespace ObriTo
             Mouse.OverrideCursor = Cursors.Arrow;
         }
 
-        private string GetFormattedDateTime(string dateTimeString)
+        internal string GetFormattedDateTime(string dateTimeString)
         {
             string dateTimeStr = string.Empty;
 
@@ -464,7 +464,7 @@ namespace ObriTo
             return dateTimeStr;
         }
 
-        private DateTime GetDateFormateForHRATime(string strRecentAccessTime)
+        internal DateTime GetDateFormateForHRATime(string strRecentAccessTime)
         {
             DateTime HRATime;
             HRATime = new DateTime();

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
+using ObriTo.Common;
 
 namespace ObriTo.RPC_Components
 {
@@ -52,11 +53,12 @@ namespace ObriTo.RPC_Components
 
         /// <summary>
         /// Logs in and fills the lists from the reply. 1: logged in; 0: refused; -1: no network.
+        /// Without a password (a remembered sign-in) the saved access token ([AT] ViewerAT) is sent.
         /// </summary>
         public int LoginAndDisplayHostList(string machineID, string username, string password, ref List<GroupListDataModel> online, ref List<GroupListDataModel> inSession,
             ref List<GroupListDataModel> offline, ref bool isNewAccount, ref string currentHostList, string proxyUser, string proxyPassword, bool rememberMe, bool ssoLogin)
         {
-            return Login(string.Empty, username, password, ref online, ref inSession, ref offline, ref isNewAccount, ref currentHostList);
+            return Login(username, password, ref online, ref inSession, ref offline, ref isNewAccount, ref currentHostList);
         }
 
         /// <summary>
@@ -66,12 +68,14 @@ namespace ObriTo.RPC_Components
         public int LoginAndDisplayHostListWithSSO(string machineID, string username, ref List<GroupListDataModel> online, ref List<GroupListDataModel> inSession,
             ref List<GroupListDataModel> offline, ref bool isNewAccount, ref string currentHostList, string computerName, string listType, bool freeTrialExpired, bool ssoLogin)
         {
-            return Login(new IniFile("RPCSettings.ini").Read("ViewerAT", "AT"), username, string.Empty, ref online, ref inSession, ref offline, ref isNewAccount, ref currentHostList);
+            return Login(username, string.Empty, ref online, ref inSession, ref offline, ref isNewAccount, ref currentHostList);
         }
 
-        private int Login(string token, string username, string password, ref List<GroupListDataModel> online, ref List<GroupListDataModel> inSession,
+        private int Login(string username, string password, ref List<GroupListDataModel> online, ref List<GroupListDataModel> inSession,
             ref List<GroupListDataModel> offline, ref bool isNewAccount, ref string currentHostList)
         {
+            IniFile ini = new IniFile("RPCSettings.ini");
+            string token = string.IsNullOrEmpty(password) ? ini.Read("ViewerAT", "AT") : string.Empty;
             ServerCommunicator server = new ServerCommunicator();
             string accessToken = string.Empty, response = string.Empty, status = string.Empty;
             if (!server.GetHostList(token, username, password, ref accessToken, ref response, ref status))
@@ -79,9 +83,10 @@ namespace ObriTo.RPC_Components
                 return response == "NO INTERNET" ? -1 : 0;
             }
             isNewAccount = ServerCommunicator.Field(response, "newuser") == "1";
-            IniFile ini = new IniFile("RPCSettings.ini");
             ini.Write("Username", username, "General Settings");
             ini.Write("ViewerAT", string.IsNullOrEmpty(accessToken) ? token : accessToken, "AT");
+            // The account's proxy topic, which the group requests send, under the user's name.
+            ini.Write(username, ServerCommunicator.Field(response, "proxy"), "AT");
             currentHostList = HostListJson(response);
             File.WriteAllText(CacheFile(username), currentHostList);
             List<GroupListDataModel> complete = new List<GroupListDataModel>();
@@ -117,7 +122,10 @@ namespace ObriTo.RPC_Components
             ref List<GroupListDataModel> complete, string status, ref bool isHostAvailable, ref Dictionary<string, string> changes, ref bool selfOnline, ref bool selfInSession)
         {
             DeatilsOfHosts hosts = string.IsNullOrEmpty(hostListJson) ? null : JsonConvert.DeserializeObject<DeatilsOfHosts>(HostListJson(hostListJson));
-            string selfID = new IniFile("RPCSettings.ini").Read("ID", "General Settings");
+            IniFile ini = new IniFile("RPCSettings.ini");
+            string selfID = ini.Read("ID", "General Settings");
+            Dictionary<string, string> hostDesc;
+            CommonUtilityFunctions.ReadHostDescriptionsXML(out hostDesc);
             Dictionary<string, int> previous = ComleteListViewer.Where(h => h.MachineID != null).GroupBy(h => h.MachineID).ToDictionary(g => g.Key, g => g.First().MachineStatus);
             online = new List<GroupListDataModel>();
             inSession = new List<GroupListDataModel>();
@@ -127,16 +135,47 @@ namespace ObriTo.RPC_Components
             {
                 GroupListDataModel item = new GroupListDataModel();
                 item.MachineID = host.machine_id;
-                item.MachineName = host.host_name;
+                item.MachineName = host.flag5 == "1" ? Utilities.ConvertFromBase64(host.host_name, "0") : host.host_name;
                 item.HostVersion = host.version;
                 item.HostIPAddress = host.host_ip;
                 item.group_info = host.group_info;
-                int os, state;
+                int os, state, version;
                 int.TryParse(host.host_os, out os);
                 int.TryParse(host.host_status, out state);
+                int.TryParse((host.version ?? string.Empty).Replace(".", ""), out version);
                 item.MachineOS = os;
                 item.MachineStatus = state;
                 item.IsOnline = state == STATUS_ONLINE;
+                // The rest as the broker's update fills a row (RemotePCSuit.ExecuteIncRefresh).
+                item.MachineIcon = GetMachineIcon(os - 1, state == STATUS_ONLINE || state == STATUS_INSESSION ? state : 3);
+                item.UserTopic = host.username;
+                item.HostOSDetail = host.host_os_version;
+                item.HostProxyAddress = host.proxy;
+                item.HostPublicIP = host.flag2;
+                item.MachineEthernetID = host.flag4;
+                item.AllowPasswordChange = host.flag1;
+                item.AllowWindowsLogin = host.flag3;
+                item.Flag5 = host.flag5;
+                item.BlockMessage = host.block;
+                item.SupportsIntegratedSound = CheckForSoundSupport(version, os);
+                item.AllowRename = state == STATUS_ONLINE && CheckForRenameSupport(version, os);
+                item.ShowEndSession = state == STATUS_INSESSION ? CheckForEndSession(version, os) : System.Windows.Visibility.Collapsed;
+                item.WOLEnabled = state != STATUS_ONLINE && state != STATUS_INSESSION && !string.IsNullOrWhiteSpace(host.wol) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+                item.WOLString = host.wol ?? string.Empty;
+                item.HostLastAccessStartTime = mainWindow.GetFormattedDateTime(host.viewer_last_session_time ?? string.Empty);
+                item.HostLastAccessEndTime = mainWindow.GetFormattedDateTime(host.viewer_session_close_time ?? string.Empty);
+                item.HostRecentAccessTime = mainWindow.GetDateFormateForHRATime(host.viewer_last_session_time ?? string.Empty);
+                // Saved host keys and, with Windows login allowed, Windows credentials, by host name.
+                string saved;
+                if (ini.Read("RememberKey", "Advanced Settings") == "1" && hostDesc.TryGetValue(item.MachineName ?? string.Empty, out saved))
+                {
+                    item.HostKey = saved;
+                }
+                if (host.flag3 == "1" && ini.Read("SaveWinCred", "Advanced Settings") == "1")
+                {
+                    item.HostOSUser = hostDesc.TryGetValue(item.MachineName + "OSUser", out saved) ? saved : string.Empty;
+                    item.HostOSPass = hostDesc.TryGetValue(item.MachineName + "OSPass", out saved) ? saved : string.Empty;
+                }
                 (state == STATUS_ONLINE ? online : state == STATUS_INSESSION ? inSession : offline).Add(item);
                 if (host.machine_id == selfID)
                 {
