@@ -14,16 +14,13 @@ namespace ObriTo
         /// <summary>
         /// Rebuilds SortedGroups from the status-filtered host dictionaries. HostStatus "0" means
         /// offline, "1" online, "2" in session, and anything else, including null or empty, means
-        /// all hosts. The method is async void, so callers cannot await it, and an exception that
-        /// escapes the try blocks below goes to the synchronization context rather than back to the
-        /// caller.
+        /// all hosts. The rebuild runs on the caller's thread and has finished when the method
+        /// returns; an exception that escapes the try blocks below goes back to the caller.
         /// </summary>
-        public async void UpdateHostListSearch(string HostStatus, string SearchPattern = "")
+        public void UpdateHostListSearch(string HostStatus, string SearchPattern = "")
         {
-            // The whole rebuild runs on a thread-pool thread. Only the setup-prompt visibility
-            // changes near the end are marshalled back through the Dispatcher, so any other UI
-            // element touched in here is reached off the UI thread.
-            await Task.Run(() =>
+            // The setup-prompt visibility changes near the end go through the Dispatcher, so the
+            // caller may be on any thread.
             {
                 // Holds _grouplockObject for the entire rebuild, so two overlapping calls cannot
                 // interleave their writes to GroupNamesList, SortedGroups and the toSearch
@@ -621,7 +618,7 @@ namespace ObriTo
                     }
 
                 }
-            });
+            }
         }
     }
 }

@@ -70,11 +70,9 @@ namespace ObriTo
         {
             try
             {
-                // The groups (SortedGroups) are rebuilt from the host lists on a pool thread; the
-                // wait runs on whichever thread calls this method, before the dispatcher call
+                // The groups (SortedGroups) are rebuilt from the host lists before they are read
                 // below.
                 UpdateHostListSearch(HostStatus, SearchPattern);
-                Thread.Sleep(1000); // Added sleep time to sync selected groupinfo as well as host count in group
 
                 // Getting the selected group info which needs to be shown
                 Application.Current?.Dispatcher?.Invoke(() => {
