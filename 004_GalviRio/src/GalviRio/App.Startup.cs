@@ -77,6 +77,12 @@ namespace GalviRio
                 SendToCounterQueue.Enqueue(sendToCounter);
             }
 
+            // As OpenMainUI's sign-in branch: a saved sign-in logs in, else the sign-in view; a
+            // "startup" start does the same behind the tray.
+            if (mainUI.IsUserLoggedIn())
+                ThreadFunctions.CreateThread(mainUI.CallAutoLogin, ref mainUI.objListOfThreads.LoginSucessThread);
+            else
+                mainUI.DisplayUserControl(UserControlTypes.UserLogin);
             if (!mainUI.bApplicationLaunchFromStartup)
                 mainUI.OpenMainUI(false);
         }

@@ -244,8 +244,7 @@ namespace GalviRio
 
         /// <summary>
         /// Each step runs inside one try, so a failure in an early step (for example the version
-        /// read) skips every later step, including writing the window handle; the exception is only
-        /// logged.
+        /// read) skips every later step; the exception is only logged.
         /// </summary>
         private void MainUI_Loaded(object sender, RoutedEventArgs e)
         {
@@ -263,12 +262,6 @@ namespace GalviRio
                 FTSendToShortCut(true);
                 string currentTheme = ConfigurationIniFile.GetInstance.Read("CurrentTheme", "General Settings");
                 SetThemeToTitleBar(System.Windows.Application.Current.MainWindow, currentTheme);
-
-                // The handle exists only after the window has been shown, which is why this is
-                // read in Loaded and not in the constructor. It is stored as its decimal string in
-                // the shared ini so other processes can locate this window.
-                IntPtr handle = new WindowInteropHelper(this).Handle;
-                ConfigurationIniFile.GetInstance.Write("CompactUIHandle", handle.ToString(), "General Settings");
             }
             catch (Exception ex)
             {
