@@ -70,7 +70,7 @@ namespace GalviRio
                                 Log.WriteLogFile("E @ date parsing [" + de.ToString() + "]");
                             }
 
-                            if (!ProductInfo.IsWebLauncher)
+                            if (!WebLauncher.IsLinkProcess)
                             {
                                 if (!string.IsNullOrEmpty(usertypeJson.message.isRmmEnabled))
                                 {
@@ -120,7 +120,7 @@ namespace GalviRio
                 }
                 catch (Exception e)
                 {
-                    if (ProductInfo.IsWebLauncher)
+                    if (WebLauncher.IsLinkProcess)
                     {
                         Log.WriteLogFile("E @ ParseGetUserTypeURLResponse For Web Launcher : " + e.ToString());
                         return;
@@ -348,7 +348,7 @@ namespace GalviRio
                                 ConfigurationIniFile.GetInstance.Write("FreeSubUser", "1", strLoggedInUser);
                             }
 
-                            if (!ProductInfo.IsWebLauncher)
+                            if (!WebLauncher.IsLinkProcess)
                             {
                                 if (!string.IsNullOrEmpty(strEnterPrise))
                                 {
@@ -422,7 +422,7 @@ namespace GalviRio
             {
                 string strLoggedInUser = GetLoggedInUserName();
                 List<string> lstWriteSection = new List<string>() { strLoggedInUser };
-                if (ProductInfo.IsWebLauncher)
+                if (WebLauncher.IsLinkProcess)
                 {
                     lstWriteSection.Add("WebLauncher");
                 }
@@ -476,7 +476,7 @@ namespace GalviRio
                         {
                             ConfigurationIniFile.GetInstance.Write("remote_print", userComputerSettings.remote_print, strSection);
 
-                            if (!ProductInfo.IsWebLauncher && ConfigurationIniFile.GetInstance.Read("User", strLoggedInUser) != "1")
+                            if (!WebLauncher.IsLinkProcess && ConfigurationIniFile.GetInstance.Read("User", strLoggedInUser) != "1")
                             {
                                 // Outside the web launcher, non-plain users also copy remote_print
                                 // into the enterprise section.
@@ -586,7 +586,7 @@ namespace GalviRio
                     {
                     }
 
-                    if (ProductInfo.IsWebLauncher)
+                    if (WebLauncher.IsLinkProcess)
                     {
                         ConfigurationIniFile.GetInstance.Write("BHS", "1", "WebLauncher");
                         ConfigurationIniFile.GetInstance.Write("BRI", "1", "WebLauncher");
@@ -604,7 +604,7 @@ namespace GalviRio
                     }
                 }
 
-                if (!ProductInfo.IsWebLauncher)
+                if (!WebLauncher.IsLinkProcess)
                 {
                     UpdatePreferenceUIToReload();
                 }
@@ -647,7 +647,7 @@ namespace GalviRio
                     // This throws if sso_flag is null; the catch logs it and the method still
                     // returns true.
                     UpdatedMRASettings = userPreferences.sso_flag.ToString();
-                    if (!string.IsNullOrEmpty(UpdatedMRASettings) && !ProductInfo.IsWebLauncher)
+                    if (!string.IsNullOrEmpty(UpdatedMRASettings) && !WebLauncher.IsLinkProcess)
                     {
                         // An unset or unchanged sso_flag is stored and clears LogoutRequired; any
                         // other value forces a sign-out below.
@@ -788,7 +788,7 @@ namespace GalviRio
             try
             {
                 string _ip = ConfigurationIniFile.GetInstance.Read("IP", "General Settings");
-                if (string.IsNullOrEmpty(_ip) || _ip == "1.1.1.1" || ProductInfo.IsWebLauncher)
+                if (string.IsNullOrEmpty(_ip) || _ip == "1.1.1.1" || WebLauncher.IsLinkProcess)
                 {
                     string IP = CommonMethods.GetInstance.GetPublicIP();
                     Log.WriteLogFile("PublicIP from JSP [" + IP + "]");

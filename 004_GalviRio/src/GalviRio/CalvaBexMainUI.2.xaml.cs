@@ -356,7 +356,7 @@ namespace GalviRio
                 {
                 }
 
-                if (ProductInfo.IsWebLauncher)
+                if (WebLauncher.IsLinkProcess)
                 {
                     ConfigurationIniFile.GetInstance.Write("TokenOwner", accessToken, encHostDesc);
 
@@ -600,7 +600,7 @@ namespace GalviRio
 
                 string encUserTopic = EncryptCommandLinePara(hostUserTopic);
 
-                bool isWebLauncher = ProductInfo.IsWebLauncher;
+                bool isWebLauncher = WebLauncher.IsLinkProcess;
 
                 if (WebLauncher.IsLinkProcess && hostUserTopic != WebLauncher.GetInstance.proxyTopic)
                 {

@@ -474,7 +474,7 @@ namespace GalviRio
                     hostIP = "1.1.1.1";
                 }
 
-                if (ProductInfo.IsWebLauncher)
+                if (WebLauncher.IsLinkProcess)
                 {
                     ConfigurationIniFile.GetInstance.Write("FTAppLauncher", "1", hostMachineID);
                     ConfigurationIniFile.GetInstance.Write("FTAppLauncherEmailID", hostUntrustedID, hostMachineID);

@@ -101,13 +101,13 @@ namespace GalviRio
                     }
 
                     // Web Launcher check
-                    if (ProductInfo.IsWebLauncher)
+                    if (WebLauncher.IsLinkProcess)
                     {
                         return;
                     }
 
                     // Only do this if not QS Mode
-                    if (ProductInfo.SetupType == SetupTypeEnum.HostOnly || ProductInfo.SetupType == SetupTypeEnum.ViewerOnly)
+                    if (ProductInfo.SetupType == SetupTypeEnum.HostOnly || ProductInfo.SetupType == SetupTypeEnum.ViewerOnly || ProductInfo.SetupType == SetupTypeEnum.FullSuite)
                     {
                         TryFastWebSocketReconnect("SystemResume");
                     }
@@ -852,7 +852,7 @@ namespace GalviRio
                 }
 
                 //Set NetWorkErrorWindowObj start location
-                if (ProductInfo.IsWebLauncher)
+                if (WebLauncher.IsLinkProcess)
                 {
                     RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
                 }

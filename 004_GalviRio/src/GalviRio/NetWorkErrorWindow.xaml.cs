@@ -16,7 +16,7 @@ namespace GalviRio
       // The proxy button is hidden when the local proxy is automated, when the user is logged out,
       // or in the web launcher.
       if (ConfigurationIniFile.GetInstance.Read("Is_LocalProxy_Automated", "General Settings") == "1" ||
-        ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "false" || ProductInfo.IsWebLauncher)
+        ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "false" || WebLauncher.IsLinkProcess)
       {
           btnProxySettings.Visibility = Visibility.Collapsed;
       }

@@ -177,7 +177,7 @@ namespace GalviRio
                     var hostAuthenticationCredentials = new AuthenticationCredentials();
 
                     var isFTAndAllowedUser = string.Empty;
-                    if (!ProductInfo.IsWebLauncher)
+                    if (!WebLauncher.IsLinkProcess)
                     {
                         isFTAndAllowedUser = ConfigurationIniFileForUnicode.GetInstance.ReadUnicodeData("FTConnect", hostItem.MachineID);
                     }

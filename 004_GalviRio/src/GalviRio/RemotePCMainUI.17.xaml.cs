@@ -1084,7 +1084,7 @@ namespace GalviRio
         }
 
         /// <summary>
-        /// Does nothing in the web launcher build. Otherwise it follows the deletion rules, and the
+        /// Does nothing in a link's own process. Otherwise it follows the deletion rules, and the
         /// message depends on whether ecomflag is exactly "S".
         /// </summary>
         public void HandleAccountCancelNotification()
@@ -1092,7 +1092,7 @@ namespace GalviRio
             string strEcomflag;
             try
             {
-                if (ProductInfo.IsWebLauncher)
+                if (WebLauncher.IsLinkProcess)
                 {
                     return;
                 }

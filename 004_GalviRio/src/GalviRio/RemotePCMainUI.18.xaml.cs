@@ -205,7 +205,7 @@ namespace GalviRio
         {
             // In web-launcher mode the isRetry flag is ignored and the launcher's own wait loop is
             // used instead.
-            if (ProductInfo.IsWebLauncher)
+            if (WebLauncher.IsLinkProcess)
             {
                 return SendBroadCastMessageForAppLauncher(broadCastMsg);
             }

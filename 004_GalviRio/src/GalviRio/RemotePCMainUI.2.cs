@@ -33,7 +33,7 @@ namespace GalviRio
         {
             try
             {
-                if (ProductInfo.IsWebLauncher)
+                if (WebLauncher.IsLinkProcess)
                 {
                     // A web launcher whose connection is being exited must not be reopened in the
                     // classic viewer.
@@ -321,7 +321,7 @@ namespace GalviRio
 
             // #5 : Ignore Allow Screen for FT / RPrint
             string ignoreAllowScreen = string.Empty;  
-            if (!ProductInfo.IsWebLauncher)
+            if (!WebLauncher.IsLinkProcess)
             {
                 // The allow-screen skip applies only when both per-machine flags are "1".
                 // IsAllowedUser is cleared only in that case.

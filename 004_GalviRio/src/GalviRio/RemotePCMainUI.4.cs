@@ -111,7 +111,7 @@ namespace GalviRio
                     }
 
                     // save best proxies to be used by web-launcher for the case of auto-redirection of connections when initial proxy is un-available
-                    if (ProductInfo.IsWebLauncher)
+                    if (WebLauncher.IsLinkProcess)
                     {
                         // The web launcher keeps at most five proxies, each stored without its
                         // port. Slots past the list length are written as empty so older values

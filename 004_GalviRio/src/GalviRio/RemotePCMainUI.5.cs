@@ -932,7 +932,7 @@ namespace GalviRio
 
                 // The web launcher stops here, so it never updates the performance viewer or
                 // triggers a new login pass.
-                if (ProductInfo.IsWebLauncher)
+                if (WebLauncher.IsLinkProcess)
                 {
                     return;
                 }

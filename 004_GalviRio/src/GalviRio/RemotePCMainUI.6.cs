@@ -329,7 +329,7 @@ namespace GalviRio
             {
                 // For the web launcher nothing is written, so GetPreviousTriggerTime keeps
                 // returning whatever was stored before, or empty.
-                if (ProductInfo.IsWebLauncher)
+                if (WebLauncher.IsLinkProcess)
                 {
                     return; //#45715: Removed trigger properties from ini == IsWebLauncher check exists
                 }

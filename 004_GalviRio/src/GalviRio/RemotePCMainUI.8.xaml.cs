@@ -540,7 +540,7 @@ namespace GalviRio
             {
                 // The name suffix comes from the argument only for the web launcher. Otherwise
                 // it comes from "Pipe" under "General Settings".
-                var pipe = ProductInfo.IsWebLauncher ? pipeName : ConfigurationIniFile.GetInstance.Read("Pipe", "General Settings");
+                var pipe = WebLauncher.IsLinkProcess ? pipeName : ConfigurationIniFile.GetInstance.Read("Pipe", "General Settings");
                 bool isNewPipe;
                 lock (coreViewerPipeNames)
                     isNewPipe = coreViewerPipeNames.Add(pipe);

@@ -99,7 +99,7 @@ namespace GalviRio
 
                         UpdateSchedulerPreviousConnectionPoolForPerformance(machineId);
 
-                        if (ProductInfo.IsWebLauncher)
+                        if (WebLauncher.IsLinkProcess)
                         {
                             WebLauncher.GetInstance.HideAnimationWindow();
                         }

@@ -1221,7 +1221,7 @@ namespace GalviRio
                 // match exactly.
                 if (sErrorType.ToLower() == "ip blocked")
                 {
-                    if (ProductInfo.IsWebLauncher)
+                    if (WebLauncher.IsLinkProcess)
                     {
                         response = "ip blocked";
                     }
