@@ -168,7 +168,7 @@ namespace GalviRio
                                 {
                                     Application.Current?.Dispatcher.Invoke(() =>
                                     {
-                                        DoNotAllowLoggedInUserPopup(item);//Launch Error popup                                
+                                        DoNotAllowLoggedInUserPopup(item, operationTypeEnum);//Launch Error popup                                
                                     });
                                 }
                             }
@@ -196,7 +196,7 @@ namespace GalviRio
                             {
                                 Application.Current?.Dispatcher.Invoke(() =>
                                 {
-                                    DoNotAllowLoggedInUserPopup(item);//Launch Error popup
+                                    DoNotAllowLoggedInUserPopup(item, operationTypeEnum);//Launch Error popup
                                 });
                             }
                             break;
@@ -212,7 +212,7 @@ namespace GalviRio
                             {
                                 Application.Current?.Dispatcher.Invoke(() =>
                                 {
-                                    DoNotAllowLoggedInUserPopup(item);//Launch Error popup
+                                    DoNotAllowLoggedInUserPopup(item, operationTypeEnum);//Launch Error popup
                                 });
                             }
                             break;
@@ -228,7 +228,7 @@ namespace GalviRio
                             {
                                 Application.Current?.Dispatcher.Invoke(() =>
                                 {
-                                    DoNotAllowLoggedInUserPopup(item);//Launch Error popup
+                                    DoNotAllowLoggedInUserPopup(item, operationTypeEnum);//Launch Error popup
                                 });
                             }
                             break;

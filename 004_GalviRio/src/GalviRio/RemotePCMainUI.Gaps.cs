@@ -66,10 +66,9 @@ namespace GalviRio
         }
 
         /// <summary>The host's logged-in user does not allow the scheduled access now.</summary>
-        private void DoNotAllowLoggedInUserPopup(RemoteHostModel hostItem)
+        private void DoNotAllowLoggedInUserPopup(RemoteHostModel hostItem, ResponseFromHostMessageTo operation)
         {
-            foreach (ResponseFromHostMessageTo operation in new[] { ResponseFromHostMessageTo.SchedulerConnection, ResponseFromHostMessageTo.SchedulerFileTransfer, ResponseFromHostMessageTo.SchedulerCommandLine, ResponseFromHostMessageTo.SchedulerVideoChat })
-                RemoveDetailsFromGetHostStateListWithMachineID(hostItem.MachineID, operation);
+            RemoveDetailsFromGetHostStateListWithMachineID(hostItem.MachineID, operation);
             // Only a link's own process has the launcher's window to show the message in.
             if (WebLauncher.IsLinkProcess)
                 WebLauncher.GetInstance.ShowMessageBox(hostItem.HostName + ": " + strings.Access_Denied, strings.Access_Denied);

@@ -2,7 +2,6 @@
 global using WhiteBoardToolBox = RPCWebOpener.WhiteBoardToolBox;
 
 using System;
-using System.Threading;
 
 namespace GalviRio
 {
@@ -13,9 +12,8 @@ namespace GalviRio
     {
         /// <summary>
         /// To a performance host that takes whiteboard messages: its whiteboard data through the web
-        /// socket. Else the tool, shape and colour codes go under the host's section (its Base64
-        /// description, as the rest of the session settings) and the CoreViewer's draw event for
-        /// that host is set.
+        /// socket. Else the suite's sender hands the codes to the CoreViewer; it calls back here
+        /// while this sender is set, so that is cleared around the call.
         /// </summary>
         internal static void SendToHost(string hostDesc, string machineID, bool toPerformanceHost, string tool, int shape, string color)
         {
@@ -26,15 +24,9 @@ namespace GalviRio
                     RemotePCMainUI.GetInstance.SendWhiteBoardDataMessageToPerformanceHost(WhiteBoardToolbar.WhiteBoardData(tool, shape, color), machineID);
                     return;
                 }
-                string machineName = UnicodeConversionUtility.GetInstance.ConvertToBase64(hostDesc);
-                ConfigurationIniFile.GetInstance.Write("WhiteBoardTool", tool, machineName);
-                ConfigurationIniFile.GetInstance.Write("WhiteBoardShape", shape.ToString(), machineName);
-                ConfigurationIniFile.GetInstance.Write("WhiteBoardColor", color ?? string.Empty, machineName);
-                using (EventWaitHandle drawEvent = new EventWaitHandle(false, EventResetMode.AutoReset, PredefinedGlobalEvents.GetInstance.GET_EVENT_WHITEBOARD_DRAW_TO_COREVIEWER(machineName)))
-                {
-                    drawEvent.Set();
-                }
-                Log.WriteLogFile("WhiteBoard : " + tool + " sent for " + hostDesc + " [" + machineID + "]");
+                WhiteBoardToolbar.ToolSender = null;
+                WhiteBoardToolbar.SendWhiteBoardTool(hostDesc, machineID, false, tool, shape, color);
+                WhiteBoardToolbar.ToolSender = SendToHost;
             }
             catch (Exception ex)
             {

@@ -26,11 +26,11 @@ namespace GalviRio
             return Application.Current.Dispatcher.Invoke(() => new RPCMsgBox(title, message, true, operation).ShowDialogExtention());
         }
 
-        /// <summary>Asks in the LoggingOut window whether to log out; the message goes to the log.</summary>
+        /// <summary>Asks in the LoggingOut window, with the message, whether to log out.</summary>
         public bool ShowLogOutMessageBoxDialogWindow(string message)
         {
             Log.WriteLogFile("Logout confirmation : " + message);
-            return Application.Current.Dispatcher.Invoke(() => new LoggingOut().ShowDialogExtention());
+            return Application.Current.Dispatcher.Invoke(() => new LoggingOut { txtMessage = { Text = message } }.ShowDialogExtention());
         }
 
         /// <summary>Shows a message in a non-modal box that closes by itself after the given seconds.</summary>
