@@ -12,21 +12,13 @@ namespace GalviRio
     {
         /// <summary>
         /// To a performance host that takes whiteboard messages: its whiteboard data through the web
-        /// socket. Else the suite's sender hands the codes to the CoreViewer; it calls back here
-        /// while this sender is set, so that is cleared around the call.
+        /// socket (the suite's SendWhiteBoardTool hands the other tools to the CoreViewer).
         /// </summary>
         internal static void SendToHost(string hostDesc, string machineID, bool toPerformanceHost, string tool, int shape, string color)
         {
             try
             {
-                if (toPerformanceHost)
-                {
-                    RemotePCMainUI.GetInstance.SendWhiteBoardDataMessageToPerformanceHost(WhiteBoardToolbar.WhiteBoardData(tool, shape, color), machineID);
-                    return;
-                }
-                WhiteBoardToolbar.ToolSender = null;
-                WhiteBoardToolbar.SendWhiteBoardTool(hostDesc, machineID, false, tool, shape, color);
-                WhiteBoardToolbar.ToolSender = SendToHost;
+                RemotePCMainUI.GetInstance.SendWhiteBoardDataMessageToPerformanceHost(WhiteBoardToolbar.WhiteBoardData(tool, shape, color), machineID);
             }
             catch (Exception ex)
             {

@@ -18,8 +18,8 @@ namespace ObriTo
     public partial class WhiteBoardToolbar : Window
     {
         /// <summary>
-        /// The viewer's sender, set at its start: (host, machine id, to a performance host, tool,
-        /// shape, colour). Unset (the suite), SendWhiteBoardTool hands the tool to the CoreViewer.
+        /// The viewer's sender to performance hosts, set at its start: (host, machine id, to a
+        /// performance host, tool, shape, colour). Other tools go to the CoreViewer.
         /// </summary>
         public static Action<string, string, bool, string, int, string> ToolSender;
 
@@ -122,12 +122,12 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// Through ToolSender where the viewer set it; else writes the tool, shape and colour under
+        /// To a performance host through ToolSender where the viewer set it; else writes the tool, shape and colour under
         /// the host's section (its Base64 description) and sets the CoreViewer's draw event.
         /// </summary>
         public static void SendWhiteBoardTool(string hostDesc, string machineID, bool toPerformanceHost, string tool, int shape, string color)
         {
-            if (ToolSender != null)
+            if (ToolSender != null && toPerformanceHost)
             {
                 ToolSender(hostDesc, machineID, toPerformanceHost, tool, shape, color);
                 return;
