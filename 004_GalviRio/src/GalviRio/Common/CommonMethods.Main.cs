@@ -71,7 +71,7 @@ namespace GalviRio
         void ShowAbout()
         {
             string version = ConfigurationIniFile.GetInstance.Read("ProductNewVersion", IniSections.General_Settings);
-            ShowMessageBoxDialogWindow(strings.String_AboutRPC, ProductInfo.Name + " " + version, RPCMessageBoxOperation.Default);
+            ShowMessageBoxDialogWindow(string.Format(strings.String_AboutRPC, ProductInfo.Name), ProductInfo.Name + " " + version, RPCMessageBoxOperation.Default);
         }
 
         /// <summary>Redraws the element now.</summary>
