@@ -221,7 +221,8 @@ namespace ObbeZa
 
         /// <summary>
         /// A link lost mid-file: the window reconnects (InitiateReconnection) and this waits for it
-        /// (CheckForReconnection); true when the transfer may resume on the new link.
+        /// (CheckForReconnection), then marks the link busy again, which the reconnection's handshake
+        /// freed for the keep-alive; true when the transfer may resume on the new link.
         /// </summary>
         protected bool Reconnected(string step, Exception ex)
         {
@@ -229,6 +230,7 @@ namespace ObbeZa
                 return false;
             owner.InitiateReconnection(step, con, ex.ToString());
             owner.CheckForReconnection(step, con);
+            App.IsWebSocketFreeDic[con] = false;
             return owner.GetResumeTransfer(con) && !Stopped;
         }
 

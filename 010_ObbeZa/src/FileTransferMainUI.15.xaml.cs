@@ -89,11 +89,11 @@ namespace ObbeZa
                                     // normal transfer data.
                                     App.H2VStopDic[itansferindex] = true;
                                     Thread.Sleep(100);
-                                    // The LAN channel carries the code as a single raw byte, while
-                                    // the websocket channel sends it as the text "45".
-                                    byte[] data = { 45 };
+                                    // The LAN channel carries the code as raw bytes, while the
+                                    // websocket channel sends it as text (StopMessage).
+                                    byte[] data = LanStopMessage(itansferindex);
                                     // 45 Is OperationAbortedByUser
-                                    LANStringSocket.Send(data, 1, SocketFlags.None);
+                                    LANStringSocket.Send(data, data.Length, SocketFlags.None);
                                     RPCFTLog.WriteLogFile("LAN: H2V FileTransfer aborted by user");
                                 }
                             }
@@ -106,7 +106,7 @@ namespace ObbeZa
                                 {
                                     App.H2VStopDic[itansferindex] = true;
                                     Thread.Sleep(100);
-                                    webSock.SendData(45.ToString());
+                                    webSock.SendData(StopMessage(itansferindex));
                                     RPCFTLog.WriteLogFile("WS: H2V FileTransfer aborted by user");
                                 }
                             }
@@ -129,9 +129,9 @@ namespace ObbeZa
                             {
                                 if (LANStringSocket.Connected)
                                 {
-                                    byte[] data = { 45 };
+                                    byte[] data = LanStopMessage(itansferindex);
                                     // 45 Is OperationAbortedByUser
-                                    LANStringSocket.Send(data, 1, SocketFlags.None);
+                                    LANStringSocket.Send(data, data.Length, SocketFlags.None);
                                     RPCFTLog.WriteLogFile("LAN: V2H FileTransfer aborted by user");
                                 }
                             }
@@ -142,7 +142,7 @@ namespace ObbeZa
                             {
                                 if (webSock.isConnected)
                                 {
-                                    webSock.SendData(45.ToString());
+                                    webSock.SendData(StopMessage(itansferindex));
                                     RPCFTLog.WriteLogFile("WS: V2H FileTransfer aborted by user");
                                 }
                             }
@@ -168,6 +168,24 @@ namespace ObbeZa
                 Thread.Sleep(100);
                 Mouse.OverrideCursor = Cursors.Arrow;
             }
+        }
+
+        /// <summary>
+        /// The stop of one transfer for the host's string channel: the bare 45 stops the main
+        /// channel's engines; a transfer on an extra channel names it, {protocol 45, con} as JSON
+        /// text on the relay and after 71 and its length on LAN, so the host stops that channel only.
+        /// </summary>
+        private string StopMessage(int itansferindex)
+        {
+            int con = GetChannelWithIndex(itansferindex);
+            return con == 0 ? 45.ToString() : JsonConvert.SerializeObject(new WebSockDataString { protocol = 45, con = con });
+        }
+
+        private byte[] LanStopMessage(int itansferindex)
+        {
+            string message = StopMessage(itansferindex);
+            byte[] json = Encoding.UTF8.GetBytes(message);
+            return message == 45.ToString() ? new byte[] { 45 } : new byte[] { 71 }.Concat(BitConverter.GetBytes(json.Length)).Concat(json).ToArray();
         }
 
         /// <summary>

@@ -43,6 +43,38 @@ namespace BranoVo
                             RPCFTLog.WriteLogFileWSstring("Lan socket 2 msg : " + comcodebuffer[0].ToString());
                         }
                         comcode = comcodebuffer[0];
+                        DispatchFromSecondChannel(comcode);
+                    }
+                    else
+                    {
+                        CloseLANDualSocketIfRunning();
+                        RPCFTLog.WriteLogFile("error rcv in con 2");
+                        break;
+                    }
+                }
+            }
+            catch (System.Net.Sockets.SocketException sktExc)
+            {
+                RPCFTLog.WriteLogFile("Exception 1 @ ReceiveDataFromLanSocket_2_Host : " + sktExc.ToString());
+                CloseLANDualSocketIfRunning();
+                UpdateStopOrClose(BranoVo.Properties.strings.String_Close);
+                System.Environment.Exit(0);
+            }
+            catch (Exception ex)
+            {
+                RPCFTLog.WriteLogFile("Exception 2 @ ReceiveDataFromLanSocket_2_Host : " + ex.ToString());
+                CloseLANDualSocketIfRunning();
+                UpdateStopOrClose(BranoVo.Properties.strings.String_Close);
+                System.Environment.Exit(0);
+            }
+        }
+
+        /// <summary>
+        /// The opcodes of the second (dual-engine) channel, channel 2, as the LAN and the relay
+        /// receive loops read them.
+        /// </summary>
+        private void DispatchFromSecondChannel(int comcode)
+        {
                         switch (comcode)
                         {
                             case 68:
@@ -81,32 +113,9 @@ namespace BranoVo
                                 CalculateInternetSpeed(2);
                                 break;
                             default:
-                                RPCFTLog.WriteLogFile("Unknown message type server conn 2 " + comcodebuffer[0]);
+                                RPCFTLog.WriteLogFile("Unknown message type server conn 2 " + comcode);
                                 break;
                         }
-                    }
-                    else
-                    {
-                        CloseLANDualSocketIfRunning();
-                        RPCFTLog.WriteLogFile("error rcv in con 2");
-                        break;
-                    }
-                }
-            }
-            catch (System.Net.Sockets.SocketException sktExc)
-            {
-                RPCFTLog.WriteLogFile("Exception 1 @ ReceiveDataFromLanSocket_2_Host : " + sktExc.ToString());
-                CloseLANDualSocketIfRunning();
-                UpdateStopOrClose(BranoVo.Properties.strings.String_Close);
-                System.Environment.Exit(0);
-            }
-            catch (Exception ex)
-            {
-                RPCFTLog.WriteLogFile("Exception 2 @ ReceiveDataFromLanSocket_2_Host : " + ex.ToString());
-                CloseLANDualSocketIfRunning();
-                UpdateStopOrClose(BranoVo.Properties.strings.String_Close);
-                System.Environment.Exit(0);
-            }
         }
         #endregion LANSocket_2_Client_Methotds
 

@@ -681,7 +681,7 @@ namespace BranoVo
         }
 
         /// <summary>
-        /// The relay's second (dual-engine) channel, registered as channel 2.
+        /// The relay's second (dual-engine) channel, registered as channel 2, dispatched as the LAN's.
         /// </summary>
         private void ReceiveDataFromWebSocket_2_Host()
         {
@@ -696,43 +696,7 @@ namespace BranoVo
                     if (App.TestingLogEnable)
                         RPCFTLog.WriteLogFileWSstring("WebSock 2 msg : " + packet[0].ToString());
 
-                    switch (packet[0])
-                    {
-                        case 68:
-                        case 171:
-                            break;
-                        case 17:
-                            UpdateStopOrClose(strings.String_StopFileTransfer);
-                            RestoreItem(false, 2, false);
-                            break;
-                        case 35:
-                            UpdateStopOrClose(strings.String_StopFileTransfer);
-                            RestoreItem(true, 2, false);
-                            break;
-                        case 42:
-                            UpdateStopOrClose(strings.String_StopFileTransfer);
-                            StartH2VBackup(2, false);
-                            break;
-                        case 43:
-                            UpdateStopOrClose(strings.String_StopFileTransfer);
-                            InitiateResumeBackupH2V(2, false);
-                            break;
-                        case 1:
-                            CreateNewRemoteFolder(2, false);
-                            break;
-                        case 37:
-                            CloseFT(false);
-                            break;
-                        case 172:
-                            SendAliveACK(2, false);
-                            break;
-                        case 73:
-                            CalculateInternetSpeed(2, false);
-                            break;
-                        default:
-                            RPCFTLog.WriteLogFile("Unknown message type websocket conn 2 " + packet[0].ToString());
-                            break;
-                    }
+                    DispatchFromSecondChannel(packet[0]);
                 }
             }
             catch (ThreadAbortException)
