@@ -417,7 +417,7 @@ namespace ObriTo
     }
 }
 
-// The host library's version (019 CalvaBex.Host compares the remote version with it); nothing in the suite uses it.
+// The host library's version (019 CalvaBex.Host and the viewer compare remote versions with it); nothing in the suite uses it.
 namespace CalvaBex.Common
 {
     public class VersionInfo
@@ -432,7 +432,7 @@ namespace CalvaBex.Common
             fromString(version, '.');
         }
 
-        public VersionInfo(uint major, uint minor, uint build, uint rev)
+        public VersionInfo(uint major, uint minor, uint build, uint rev = 0)
         {
             this.major = major;
             this.minor = minor;

@@ -18,6 +18,7 @@ using System.Linq;
 using System.Management;
 using Microsoft.Win32;
 using System.Threading.Tasks;
+using CalvaBex.Common;
 
 
 namespace GalviRio
@@ -546,7 +547,7 @@ namespace GalviRio
 		{
 			VersionInfo remoteVersionInfo = new VersionInfo(remoteVersion);
 			VersionInfo currentVersion = new VersionInfo(1, 0, 183);
-			if (!string.IsNullOrEmpty(remoteVersion) && remoteVersionInfo == currentVersion)
+			if (!string.IsNullOrEmpty(remoteVersion) && !(remoteVersionInfo > currentVersion) && !(remoteVersionInfo < currentVersion))
 			{
 				args = args + "&remote_version=" + remoteVersion;
 			}

@@ -17,6 +17,7 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using GalviRio.PopUpWindows;
+using CalvaBex.Common;
 
 namespace GalviRio
 {

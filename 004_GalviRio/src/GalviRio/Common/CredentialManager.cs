@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
+using CalvaBex.Common;
 
 namespace GalviRio
 {
@@ -47,7 +48,7 @@ namespace GalviRio
         /// <summary>A credential for a command line (the host's auto-login utility): Base64 of its UTF-8 bytes.</summary>
         public string encode(string text) => EnocdeToBase64String(text);
 
-        public bool IsLatestRemoteVersion(VersionInfo remoteVersion) => remoteVersion >= LatestRemoteVersion;
+        public bool IsLatestRemoteVersion(VersionInfo remoteVersion) => !(remoteVersion < LatestRemoteVersion);
 
         static string Encrypt(string text, byte[] key)
         {

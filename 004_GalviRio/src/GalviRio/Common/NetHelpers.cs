@@ -6,45 +6,6 @@ using System.Net.Sockets;
 
 namespace GalviRio
 {
-    /// <summary>A dotted version such as 1.0.183; compared part by part, missing parts count as 0.</summary>
-    public class VersionInfo : IEquatable<VersionInfo>, IComparable<VersionInfo>
-    {
-        readonly int[] parts;
-
-        public VersionInfo(params int[] parts)
-        {
-            this.parts = parts ?? new int[0];
-        }
-
-        public VersionInfo(string version)
-        {
-            parts = (version ?? string.Empty).Split('.').Select(p => int.TryParse(p.Trim(), out int n) ? n : 0).ToArray();
-        }
-
-        public int CompareTo(VersionInfo other)
-        {
-            int length = Math.Max(parts.Length, other?.parts.Length ?? 0);
-            for (int i = 0; i < length; i++)
-            {
-                int mine = i < parts.Length ? parts[i] : 0;
-                int theirs = other != null && i < other.parts.Length ? other.parts[i] : 0;
-                if (mine != theirs)
-                    return mine.CompareTo(theirs);
-            }
-            return 0;
-        }
-
-        public bool Equals(VersionInfo other) => !(other is null) && CompareTo(other) == 0;
-        public override bool Equals(object obj) => Equals(obj as VersionInfo);
-        public override int GetHashCode() => string.Join(".", parts.Reverse().SkipWhile(p => p == 0).Reverse()).GetHashCode();
-        public override string ToString() => string.Join(".", parts);
-
-        public static bool operator ==(VersionInfo a, VersionInfo b) => a is null ? b is null : a.Equals(b);
-        public static bool operator !=(VersionInfo a, VersionInfo b) => !(a == b);
-        public static bool operator >=(VersionInfo a, VersionInfo b) => a.CompareTo(b) >= 0;
-        public static bool operator <=(VersionInfo a, VersionInfo b) => a.CompareTo(b) <= 0;
-    }
-
     /// <summary>An IPv4 address or CIDR range ("10.0.0.0/8"); Contains tells whether an address lies in it.</summary>
     public class IPSubnet
     {
