@@ -598,9 +598,9 @@ namespace ObbeZa
         /// <summary>
         /// Runs the authentication exchange on the socket. It sends byte 222, then the personal key
         /// as a 4-byte length followed by the UTF-8 bytes, then reads a 4-byte status code. It
-        /// returns true for success or for a fail status below the retry limit, and false after an
-        /// OS-credential mismatch once a new attempt has been started. Blocked or refused access,
-        /// and a final key failure, end the process.
+        /// returns true for success, and false after an OS-credential mismatch once a new attempt
+        /// has been started. Blocked or refused access, and a key failure (the one attempt is at
+        /// the retry limit), end the process.
         /// </summary>
         private Boolean AdminCredAuthentication(bool reconnection = false)
         {
