@@ -514,8 +514,8 @@ namespace GalviRio
         }
 
         /// <summary>
-        /// Older form that reports through ref parameters. On a non-200 status it returns the
-        /// unformatted String_UnableConnectRemotePCServerTry, without ProductInfo.Name filled in.
+        /// Older form that reports through ref parameters. On a non-200 status it returns
+        /// String_UnableConnectRemotePCServerTry with ProductInfo.Name filled in.
         /// </summary>
         public bool ExecuteGetUrl_old(string sUrl, string postData, ref string response, ref string webAPIExecption, ref string accountStatus, RemotePCMainUI.SubscribeBy subscribeBy = RemotePCMainUI.SubscribeBy.Deafult)
         {
@@ -606,7 +606,7 @@ namespace GalviRio
                         }
                         else
                         {
-                            response = strings.String_UnableConnectRemotePCServerTry;
+                            response = string.Format(strings.String_UnableConnectRemotePCServerTry, ProductInfo.Name);
                             return false;
                         }
                     }
