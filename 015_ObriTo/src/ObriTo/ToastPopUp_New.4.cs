@@ -598,7 +598,7 @@ namespace ObriTo
             {
                 selectedTextBox = new TextBox { FontFamily = new FontFamily(tFont), FontSize = tSize, FontWeight = tBold ? FontWeights.Bold : FontWeights.Normal, FontStyle = tItalic ? FontStyles.Italic : FontStyles.Normal,
                     TextDecorations = tUnderline ? TextDecorations.Underline : null, TextAlignment = tAlignment == "1" ? TextAlignment.Center : tAlignment == "2" ? TextAlignment.Right : TextAlignment.Left,
-                    Foreground = new SolidColorBrush(selectedColor), Background = Brushes.Transparent, MinWidth = 100, AcceptsReturn = true };
+                    Foreground = new SolidColorBrush(selectedColor), MinWidth = 100 };
                 selectedTextBox.Loaded += (s, e) => ((TextBox)s).Focus();
                 InkCanvas.SetLeft(selectedTextBox, point.X);
                 InkCanvas.SetTop(selectedTextBox, point.Y);
