@@ -319,7 +319,7 @@ namespace GalviRio
                     StartGetSchedulerDetailsTask();
                 }
 
-                UpdateUpperGrid(); // refereing objUt
+                Dispatcher.Invoke(UpdateUpperGrid); // refereing objUt
 
                 if (IsMachineConfigured())
                 {

@@ -172,7 +172,6 @@ namespace GalviRio
                 return false;
             RemotePCMainUI.GetInstance.ValidateCurrentUserSameAsPrevious(loginMsg.username);
             RemotePCMainUI.GetInstance.UpdateLoginResultToINI(loginMsg);
-            // LoginSuccess updates the list header directly, so it runs on the UI thread.
             Application.Current?.Dispatcher.Invoke(() => RemotePCMainUI.GetInstance.LoginSuccess(false));
             return true;
         }
