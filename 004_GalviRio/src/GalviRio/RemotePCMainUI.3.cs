@@ -708,13 +708,13 @@ namespace GalviRio
             {
                 if (WebLauncher.IsLinkProcess)
                 {
-                    WebLauncher.GetInstance.ShowMessageBox(string.Format(GalviRio.Properties.strings.Scheduled_Remote_Notice, ProductInfo.Name), GalviRio.Properties.strings.String_Confirmation);
+                    WebLauncher.GetInstance.ShowMessageBox(string.Format(GalviRio.Properties.strings.Scheduled_Remote_Notice, ProductInfo.Name), string.Format(GalviRio.Properties.strings.String_Confirmation, ProductInfo.Name));
                 }
                 else
                 {
                     System.Windows.Application.Current?.Dispatcher.Invoke(() =>
                     {
-                        CommonMethods.GetInstance.ShowMessageBoxDialogWindow(GalviRio.Properties.strings.String_Confirmation, string.Format(GalviRio.Properties.strings.Scheduled_Remote_Notice, ProductInfo.Name),
+                        CommonMethods.GetInstance.ShowMessageBoxDialogWindow(string.Format(GalviRio.Properties.strings.String_Confirmation, ProductInfo.Name), string.Format(GalviRio.Properties.strings.Scheduled_Remote_Notice, ProductInfo.Name),
                             RPCMessageBoxOperation.CannotConnectOldSchHost);
                     });
                 }
@@ -767,7 +767,7 @@ namespace GalviRio
             {
                 System.Windows.Application.Current?.Dispatcher.Invoke(() =>
                 {
-                    CommonMethods.GetInstance.ShowMessageBoxDialogWindow(GalviRio.Properties.strings.String_Confirmation, string.Format(GalviRio.Properties.strings.Scheduled_Remote_Notice, ProductInfo.Name),
+                    CommonMethods.GetInstance.ShowMessageBoxDialogWindow(string.Format(GalviRio.Properties.strings.String_Confirmation, ProductInfo.Name), string.Format(GalviRio.Properties.strings.Scheduled_Remote_Notice, ProductInfo.Name),
                             RPCMessageBoxOperation.CannotConnectOldSchHost);
                 });
                 return false;
