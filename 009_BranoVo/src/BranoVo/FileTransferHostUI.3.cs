@@ -707,20 +707,6 @@ namespace BranoVo
         }
 
         /// <summary>
-        /// The viewer's bare 45 on the string channel names no channel: it stops the download
-        /// on every channel, the main and dual engines and each extra transfer channel.
-        /// </summary>
-        private void StopAllH2VChannels()
-        {
-            System.Collections.Generic.List<int> channels = new System.Collections.Generic.List<int>(App.stopFTDic.Keys) { 0, 2 };
-            foreach (int con in channels)
-                App.stopFTDic[con] = true;
-            Thread.Sleep(100);
-            foreach (int con in channels.Distinct())
-                DeleteLastTempFile(con);
-        }
-
-        /// <summary>
         /// clean temps files created after file transfer completion
         /// </summary>
         public void DeleteLastTempFile(int con)

@@ -300,7 +300,10 @@ namespace BranoVo
 						{
 							case 45:
 								FileBrowser.cs.RPCFTLog.WriteLogFile("Stop H2V file transfer received.");
-								this.StopAllH2VChannels();
+								App.stopFTDic[0] = true;
+								App.stopFTDic[2] = true;
+								this.DeleteLastTempFile(0);
+								this.DeleteLastTempFile(2);
 								continue;
 							case 71:
 								this.ReadLanSecondJsonData();
@@ -328,7 +331,11 @@ namespace BranoVo
 								if (text == (45).ToString())
 								{
 									FileBrowser.cs.RPCFTLog.WriteLogFile("Stop H2V file transfer received.");
-									this.StopAllH2VChannels();
+									App.stopFTDic[0] = true;
+									App.stopFTDic[2] = true;
+									Thread.Sleep(100);
+									this.DeleteLastTempFile(0);
+									this.DeleteLastTempFile(2);
 								}
 								else
 								{
