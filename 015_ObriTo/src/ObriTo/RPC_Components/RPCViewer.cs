@@ -124,6 +124,7 @@ namespace ObriTo.RPC_Components
             DeatilsOfHosts hosts = string.IsNullOrEmpty(hostListJson) ? null : JsonConvert.DeserializeObject<DeatilsOfHosts>(HostListJson(hostListJson));
             IniFile ini = new IniFile("RPCSettings.ini");
             string selfID = ini.Read("ID", "General Settings");
+            bool rememberKey = ini.Read("RememberKey", "Advanced Settings") == "1", saveWinCred = ini.Read("SaveWinCred", "Advanced Settings") == "1";
             Dictionary<string, string> hostDesc;
             CommonUtilityFunctions.ReadHostDescriptionsXML(out hostDesc);
             Dictionary<string, int> previous = ComleteListViewer.Where(h => h.MachineID != null).GroupBy(h => h.MachineID).ToDictionary(g => g.Key, g => g.First().MachineStatus);
@@ -167,11 +168,11 @@ namespace ObriTo.RPC_Components
                 item.HostRecentAccessTime = mainWindow.GetDateFormateForHRATime(host.viewer_last_session_time ?? string.Empty);
                 // Saved host keys and, with Windows login allowed, Windows credentials, by host name.
                 string saved;
-                if (ini.Read("RememberKey", "Advanced Settings") == "1" && hostDesc.TryGetValue(item.MachineName ?? string.Empty, out saved))
+                if (rememberKey && hostDesc.TryGetValue(item.MachineName ?? string.Empty, out saved))
                 {
                     item.HostKey = saved;
                 }
-                if (host.flag3 == "1" && ini.Read("SaveWinCred", "Advanced Settings") == "1")
+                if (host.flag3 == "1" && saveWinCred)
                 {
                     item.HostOSUser = hostDesc.TryGetValue(item.MachineName + "OSUser", out saved) ? saved : string.Empty;
                     item.HostOSPass = hostDesc.TryGetValue(item.MachineName + "OSPass", out saved) ? saved : string.Empty;
