@@ -239,8 +239,8 @@ namespace GalviRio
                                                             ref objListOfThreads.UpdateSystemMacIDWithSerialNumberthread, true);
 
                 // BeginInvoke queues this block and returns at once, and this thread carries on
-                // without waiting. The later UpdateUpperGrid call on this thread may therefore run
-                // before this block does.
+                // without waiting. The later UpdateUpperGrid call waits for the UI thread, but at
+                // Send priority, so it may still run before this block does.
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                 {
                     MainWindowBackgroundControl = UserControlTypes.ComputerLoading;
