@@ -322,6 +322,12 @@ namespace ObriTo
             ShortCutServerThread = new System.Threading.Thread(StartServer) { IsBackground = true };
             ShortCutServerThread.Start();
             new System.Threading.Thread(NetWorkMonitor) { IsBackground = true }.Start();
+            // The session toast, tray and leave-note listeners wait on the service's events.
+            new System.Threading.Thread(HostGoingToInsession) { IsBackground = true }.Start();
+            new System.Threading.Thread(HostComingOutOfInsession) { IsBackground = true }.Start();
+            new System.Threading.Thread(HideTrayEvent) { IsBackground = true }.Start();
+            new System.Threading.Thread(ShowTrayEvent) { IsBackground = true }.Start();
+            new System.Threading.Thread(WaitingForLeaveNoteEvent) { IsBackground = true }.Start();
 
             //Clear performance viewers details
             IniFileForUnicode perfINI = new IniFileForUnicode("HostDesc.ini");
