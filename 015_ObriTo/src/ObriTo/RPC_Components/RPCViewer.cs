@@ -123,7 +123,11 @@ namespace ObriTo.RPC_Components
         {
             DeatilsOfHosts hosts = string.IsNullOrEmpty(hostListJson) ? null : JsonConvert.DeserializeObject<DeatilsOfHosts>(HostListJson(hostListJson));
             IniFile ini = new IniFile("RPCSettings.ini");
-            string selfID = ini.Read("ID", "General Settings");
+            // This computer's row is marked as the broker's update marks it (RemotePCSuit.ExecuteIncRefresh):
+            // service type 2 or 3 and started, the account the desktop user, the machine id the stored ID or else the MAC address.
+            string selfID = ini.Read("ID", "General Settings").Trim(), serviceType = ini.Read("ServiceType", "General Settings").Trim();
+            selfID = selfID == string.Empty ? SetupProductTypeMapping.GetMACAddress(selfID) : selfID;
+            bool selfRow = (serviceType == "2" || serviceType == "3") && ini.Read("ServiceStarted", "General Settings").Trim() == "1" && ini.Read("Username", "RegSettings").Trim() == ini.Read("Username", "DesktopIconClick").Trim();
             bool rememberKey = ini.Read("RememberKey", "Advanced Settings") == "1", saveWinCred = ini.Read("SaveWinCred", "Advanced Settings") == "1";
             Dictionary<string, string> hostDesc;
             CommonUtilityFunctions.ReadHostDescriptionsXML(out hostDesc);
@@ -139,7 +143,8 @@ namespace ObriTo.RPC_Components
                 item.MachineName = host.flag5 == "1" ? Utilities.ConvertFromBase64(host.host_name, "0") : host.host_name;
                 item.HostVersion = host.version;
                 item.HostIPAddress = host.host_ip;
-                item.group_info = host.group_info;
+                // As the broker's update: empty when the key is missing, "-1" when its value is empty.
+                item.group_info = host.group_info == string.Empty ? "-1" : host.group_info ?? string.Empty;
                 int os, state, version;
                 int.TryParse(host.host_os, out os);
                 int.TryParse(host.host_status, out state);
@@ -178,10 +183,16 @@ namespace ObriTo.RPC_Components
                     item.HostOSPass = hostDesc.TryGetValue(item.MachineName + "OSPass", out saved) ? saved : string.Empty;
                 }
                 (state == STATUS_ONLINE ? online : state == STATUS_INSESSION ? inSession : offline).Add(item);
-                if (host.machine_id == selfID)
+                if ((host.machine_id ?? string.Empty).Trim() == selfID)
                 {
                     selfOnline = state == STATUS_ONLINE;
                     selfInSession = state == STATUS_INSESSION;
+                    if (selfRow && (selfOnline || selfInSession))
+                    {
+                        item.ConnectionStatus = "You’re on this computer!";
+                        item.ShowConnectionStatus = item.ShowEndSession = System.Windows.Visibility.Collapsed;
+                        item.SelfComputer = System.Windows.Visibility.Visible;
+                    }
                 }
                 int before;
                 if (previous.TryGetValue(host.machine_id ?? string.Empty, out before) && before != state)
