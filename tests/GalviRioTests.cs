@@ -45,6 +45,17 @@ namespace Tests
         }
     }
 
+    public class GalviRioHostKeyTests
+    {
+        [Fact]
+        public void KeyWithBackslashStaysPlainAndOnlyTheBarIsSpecial()
+        {
+            // the launcher reads a stored key back by the first commit's rule, which takes \ as plain
+            Assert.False(UnicodeConversionUtility.GetInstance.IsSpecialCharacterForPK(@"C:\key"));
+            Assert.True(UnicodeConversionUtility.GetInstance.IsSpecialCharacterForPK("a|b"));
+        }
+    }
+
     public class GalviRioHostListTests
     {
         [Fact]

@@ -662,14 +662,14 @@ namespace GalviRio
         /// Return the HostDescription based on the product type for saving credentials in xml
         /// In RemotePC, MachineName is used as key
         /// In RemoteDesktop, MachineID is used as key
-        /// In Web Launcher, MachineID is used as key
+        /// In a web launcher link's own process, MachineID is used as key
         /// </summary>
         /// <param name="machineName">The Host Computer's MachineName</param>
         /// <param name="machineID">The Host Computer's MachineID</param>
         /// <returns></returns>
         public string GetHostDescriptionXMLKey(string machineName, string machineID)
         {
-            if (ProductInfo.ProductType == ProductTypeEnum.RemotePC && !ProductInfo.IsWebLauncher)
+            if (ProductInfo.ProductType == ProductTypeEnum.RemotePC && !WebLauncher.IsLinkProcess)
             {
                 return machineName;
             }

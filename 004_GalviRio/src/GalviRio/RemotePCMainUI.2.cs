@@ -749,9 +749,9 @@ namespace GalviRio
                         UpdatePerformanceViewerJsonCredentials(codecHostItem);
                     }
 
-                    // The XML copy is skipped only for the TenantCloud product when it is not
-                    // running as a web launcher.
-                    if (ProductInfo.ProductType != ProductTypeEnum.RemotePC || ProductInfo.IsWebLauncher)
+                    // The XML copy is skipped only for the RemotePC product outside a web
+                    // launcher link's own process.
+                    if (ProductInfo.ProductType != ProductTypeEnum.RemotePC || WebLauncher.IsLinkProcess)
                     {
                         // save to Xml file
                         if (codecHostItem != null)

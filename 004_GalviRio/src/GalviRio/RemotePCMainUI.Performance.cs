@@ -120,9 +120,9 @@ namespace GalviRio
             }
 
             string wl_param = string.Empty;
-            if (ProductInfo.IsApplicationLauncher)
+            if (WebLauncher.IsLinkProcess && ProductInfo.IsApplicationLauncher)
                 wl_param = "1";
-            else if (ProductInfo.IsZipLauncher)
+            else if (WebLauncher.IsLinkProcess && ProductInfo.IsZipLauncher)
                 wl_param = "2";
 
             string displayQualityMode = GetDisplayQualityMode(userName, isEntSubUser);

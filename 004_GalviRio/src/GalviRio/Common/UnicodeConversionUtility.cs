@@ -22,10 +22,14 @@ namespace GalviRio
             return !string.IsNullOrEmpty(text) && (!Regex.IsMatch(text, "^[a-zA-Z0-9_ '-]+$") || text.Any(IsUnicodeLetter));
         }
 
-        /// <summary>True when a personal key holds a character outside printable ASCII, or | or \.</summary>
+        /// <summary>
+        /// True when a personal key holds a character outside the pattern's class, which takes all
+        /// printable ASCII but '|' ('\' included), or a '|', which separates fields in the stored
+        /// rows; the launcher reads a stored key back by the same rule. An empty key is not special.
+        /// </summary>
         public bool IsSpecialCharacterForPK(string key)
         {
-            return !string.IsNullOrEmpty(key) && key.Any(c => c < 0x20 || c > 0x7E || c == '|' || c == '\\');
+            return !string.IsNullOrEmpty(key) && (!Regex.IsMatch(key, @"^[a-zA-Z0-9-/!/@/#/$/%/^/&/*""/(/)/{/}/;/'\/:/'/<\[\]/,/>/?/ /./=/+/`/~/_//-s]+$") || key.Contains("|"));
         }
 
         /// <summary>True when the name holds a character that a Windows file name cannot.</summary>
