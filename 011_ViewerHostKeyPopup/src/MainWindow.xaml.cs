@@ -102,7 +102,8 @@ namespace ViewerHostKeyPopup
                                         }
                                         else
                                         {
-                                            string OTP = string.Empty;
+                                            // a login saved without a key keeps the stored key; the call with all four empty clears it
+                                            string OTP = string.IsNullOrEmpty(WinUser + WinPass) ? string.Empty : node.Attributes.GetNamedItem("Hostkey")?.Value.Trim();
                                             temp.Add(HostDes.Trim() + "|" + OTP);
                                         }
                                         hdskEntertedWhileConn = true;
