@@ -11,8 +11,9 @@ namespace LordeFen
 
 
         /// <summary>
-        /// Each event name below reads this value once, when the instance is built. Changing it
-        /// later does not alter names an existing instance already holds.
+        /// Each event name below reads this value when the instance is built, and again when
+        /// ReadGlobalEventPrefix applies a new prefix. Changing it directly does not alter names
+        /// an existing instance already holds.
         /// </summary>
         public static string PrefixForGlobalEvents = "RPC";
         /// <summary>
@@ -61,6 +62,11 @@ namespace LordeFen
             if (!string.IsNullOrEmpty(eventPrefix))
             {
                 PrefixForGlobalEvents = eventPrefix;
+                EVENT_AVFILTER_EVENT_DCOMPLETED = @"Global\" + PrefixForGlobalEvents + "avfilterEventDcompleted";
+                EVENT_AVFORMAT_EVENT_DCOMPLETED = @"Global\" + PrefixForGlobalEvents + "avformatEventDcompleted";
+                EVENT_AVCODE_EVENT_DCOMPLETED = @"Global\" + PrefixForGlobalEvents + "avcodeEventDcompleted";
+                EVENT_RPC_ZIP_DOWNLOAD_AGAIN = @"Global\" + PrefixForGlobalEvents + "RPCZipDownloadAgain";
+                EVENT_TO_SUITE_VM_MODIFIED = @"Global\" + PrefixForGlobalEvents + "VirtualMonitorDriverModifiedEvent";
             }
         }
 
