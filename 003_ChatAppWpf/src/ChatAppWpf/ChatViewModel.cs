@@ -214,6 +214,18 @@ namespace ChatAppWpf
                 // A new file-transfer session is created and subscribed on every enable request.
                 // Its message events go to the same handlers as the chat session, so ids from both
                 // links share one message list.
+                FileTransferSession previousSession = fileTransferSession;
+                if (previousSession != null)
+                {
+                    previousSession.Connected -= fileTransfer_Connected;
+                    previousSession.MessageReceived -= chat_MessageReceived;
+                    previousSession.MessageDeliveryNotification -= chat_MessageDeliveryNotification;
+                    previousSession.MessageSendNotification -= chat_MessageSendNotification;
+                    previousSession.AttachmentProgressBarUpdate -= attachmentProgressBarUpdate;
+                    previousSession.MessageUnsuccessfulUpdate -= messageIsUnsuccessfulUpdate;
+                    previousSession.Disconnect -= fileTransfer_Disconnected;
+                    previousSession.Close();
+                }
                 fileTransferSession = new FileTransferSession(Settings.Instance.IsServer);
                 fileTransferSession.Connected += fileTransfer_Connected;
                 fileTransferSession.MessageReceived += chat_MessageReceived;
