@@ -204,10 +204,13 @@ namespace GalviRio
             // it runs alongside the settings writes below.
             ThreadFunctions.CreateThread(new Action(GetUserInformation), ref objListOfThreads.GetUserTypeThread);
 
+            bool bLaunchedFromMSI = IsLaunchedFromMSIInstallation;
             HandleAutoConfigureSuccess(responseClass, username, hostdesc);
+            IsLaunchedFromMSIInstallation = bLaunchedFromMSI;
             // The personal key is applied after HandleAutoConfigureSuccess has stored the proxy
             // topic under AT, because the default key is built from that topic.
             ApplyPersonalKey();
+            IsLaunchedFromMSIInstallation = false;
 
             //call common methods to start
             StartConfiguredCaseThreads();
@@ -485,8 +488,9 @@ namespace GalviRio
             ConfigurationIniFile.GetInstance.Write("Access Password", personalKeyAfter118N, "RegSettings");
             ConfigurationPKIniFile.GetInstance.Write("Access Password", personalKeyAfter118N, "RegSettings");
 
-            // isPKUnicode is not written on this path, so decoding later depends on whatever value
-            // is already stored.
+            // isPKUnicode records how the key was encoded so that GetSelfMachinePersonalKey can
+            // decode it the same way.
+            ConfigurationIniFile.GetInstance.Write("isPKUnicode", b118N ? "1" : "0", "RegSettings");
             ConfigurationIniFile.GetInstance.Write("IsDefaultkey", "0", "RegSettings");
           }
         }
