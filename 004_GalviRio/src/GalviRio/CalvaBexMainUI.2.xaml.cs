@@ -819,7 +819,7 @@ namespace GalviRio
             // name and path are used.
             if (CoreviewerClassicMenu == "1")
             {
-                string legacyCoreViewerName = GetCoreViewerExeName(false) + ".exe";
+                string legacyCoreViewerName = GetCoreViewerExeName(true) + ".exe";
                 string legacyCoreViewerPath = GetRPCCoreviewerPath(legacyCoreViewerName, coreViewerEXEPath);
                 if (File.Exists(legacyCoreViewerPath))
                 {
