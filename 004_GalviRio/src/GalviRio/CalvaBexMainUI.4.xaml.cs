@@ -846,6 +846,7 @@ namespace GalviRio
                             {
                                 Log.WriteLogFile("Hostdescription [" + strHostDescription + " ] Shortcut profile [" + strShortCutMachineProfileName +
                                     "] and current profiles[" + Environment.UserName + "] are different so ignoring connection.");
+                                continue;
                             }
 
                             Log.WriteLogFile("resourceSchID [" + strResourceSchID + "]");
