@@ -301,8 +301,8 @@ namespace GalviRio
 
 
         /// <summary>
-        /// This returns false when a tool window is already open for the host, or when the block
-        /// time has not yet expired. Any exception counts as allowed.
+        /// This returns false when a tool window is already open for the host, when the block
+        /// time has not yet expired, or when the account is suspended. Any exception counts as allowed.
         /// </summary>
         private bool ValidateFTToHost(RemoteHostModel hostItem, bool isSuiteMsgTo, bool isSkipAuth, bool isCommandLineViewer = false)
         {
@@ -341,6 +341,7 @@ namespace GalviRio
                 {
                     // Your account has been suspended
                     PopulateErrorMsgForHost(hostItem, GalviRio.Properties.strings.String_YourAccountHasBeenSuspendedMessage, hostItem.GroupInfo == "-2", false);
+                    return false;
                 }
             }
             catch (Exception ex)
