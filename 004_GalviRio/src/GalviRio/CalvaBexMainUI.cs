@@ -162,8 +162,7 @@ namespace GalviRio
 
         /// <summary>
         /// OverrideMetadata on FrameworkElement.LanguageProperty can be registered only once per
-        /// type in a process. A second call to this method throws from that line, after the thread
-        /// cultures have already changed.
+        /// type in a process. On later calls the language is set on the open windows instead.
         /// </summary>
         public static void ChangeLanguage(string cultureCode)
         {
@@ -173,8 +172,21 @@ namespace GalviRio
             Thread.CurrentThread.CurrentCulture = culture;
             Thread.CurrentThread.CurrentUICulture = culture;
 
-            FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement),
-                new FrameworkPropertyMetadata(System.Windows.Markup.XmlLanguage.GetLanguage(culture.IetfLanguageTag)));
+            try
+            {
+                FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement),
+                    new FrameworkPropertyMetadata(System.Windows.Markup.XmlLanguage.GetLanguage(culture.IetfLanguageTag)));
+            }
+            catch (ArgumentException)
+            {
+                if (System.Windows.Application.Current != null)
+                {
+                    foreach (Window window in System.Windows.Application.Current.Windows)
+                    {
+                        window.Language = System.Windows.Markup.XmlLanguage.GetLanguage(culture.IetfLanguageTag);
+                    }
+                }
+            }
 
             System.Windows.MessageBox.Show("Language changed to: " + culture.DisplayName);
         }
@@ -543,10 +555,9 @@ namespace GalviRio
                             break;
                     }
 
-                    // With more than two items in the wrap container, the container is shown with
-                    // a count of 3. Otherwise visibility follows only the ListBox. This can
-                    // collapse a container that holds one or two wrap items when the list is
-                    // empty.
+                    // The wrap container always holds its two fixed children, so more than two
+                    // means a banner was added: the container is shown with a count of 3.
+                    // Otherwise visibility follows only the ListBox.
                     if (wrpBannersContainer.Children.Count > 2)
                     {
                         ToShowBannersContainer = System.Windows.Visibility.Visible;
