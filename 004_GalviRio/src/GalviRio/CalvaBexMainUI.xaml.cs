@@ -753,9 +753,10 @@ namespace GalviRio
                 string encryptedHostDesc = UnicodeConversionUtility.GetInstance.ConvertToBase64(hostDesc);
                 string HostOS = ConfigurationIniFile.GetInstance.Read("HostOS", encryptedHostDesc);
                 // Dots are stripped from the stored version so it compares as one integer; for
-                // example "7.6.94" becomes 7694. A missing or non-numeric value throws here and
-                // skips the rest of the cleanup.
-                int hostVersionNumber = Convert.ToInt32(ConfigurationIniFile.GetInstance.Read("HostVersion", encryptedHostDesc).Replace(".", ""));
+                // example "7.6.94" becomes 7694. A missing or non-numeric value leaves the
+                // version at 0 and the rest of the cleanup still runs.
+                int hostVersionNumber = 0;
+                int.TryParse(ConfigurationIniFile.GetInstance.Read("HostVersion", encryptedHostDesc)?.Replace(".", ""), out hostVersionNumber);
 
                 // A HostOS value that does not parse sets hostMachineOS to 0 rather than keeping
                 // the Windows default assigned above.
