@@ -346,8 +346,8 @@ namespace GalviRio
                 string webExceptionResponse = string.Empty;
 
                 // An empty response means the request failed. Only the server's "Enter a valid
-                // session code" reply is shown to the user; any other failure has already been
-                // reported inside ValidateSessionID or is left silent.
+                // session code" reply is shown to the user as is; any other failure is reported
+                // with the general connection failed message.
                 string response = ValidateSessionID(ref webExceptionResponse);
 
                 if (!string.IsNullOrWhiteSpace(response))
@@ -373,6 +373,10 @@ namespace GalviRio
                 else if (webExceptionResponse.ContainsWithIgnoreCase("Enter a valid session code", StringComparison.OrdinalIgnoreCase))
                 {
                     UpdateConnectionFailedStatus(webExceptionResponse);
+                }
+                else
+                {
+                    UpdateConnectionFailedStatus(string.Format(GalviRio.Properties.strings.String_InstantConnectionFailed, ProductInfo.Name));
                 }
             }
             catch (Exception ex)
