@@ -124,8 +124,8 @@ namespace GalviRio
                                         //Save Policy information in ini file
                                         ConfigurationIniFile.GetInstance.Write("policy_created_date", rpClass.message.policyInfo.created_date.ToString(), UserName);
                                         ConfigurationIniFile.GetInstance.Write("policy_modified_date", rpClass.message.policyInfo.modified_date.ToString(), UserName);
-                                        ConfigurationIniFile.GetInstance.Write("policy_description", rpClass.message.policyInfo.policy_description.ToString(), UserName);
-                                        ConfigurationIniFile.GetInstance.Write("policy_name", rpClass.message.policyInfo.policy_name.ToString(), UserName);
+                                        ConfigurationIniFile.GetInstance.Write("policy_description", rpClass.message.policyInfo.policy_description?.ToString() ?? string.Empty, UserName);
+                                        ConfigurationIniFile.GetInstance.Write("policy_name", rpClass.message.policyInfo.policy_name?.ToString() ?? string.Empty, UserName);
                                         ConfigurationIniFile.GetInstance.Write("policy_unique_id", rpClass.message.policyInfo.policy_unique_id.ToString(), UserName);
                                     }
                                     catch (Exception)
