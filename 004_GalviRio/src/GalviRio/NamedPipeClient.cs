@@ -114,7 +114,7 @@ namespace GalviRio
             try
             {
                 int iterationCount = 0;
-                while (!PipeData.ContainsKey(unique_id) && IsConnected())
+                while (!HasReply(unique_id) && IsConnected())
                 {
                     System.Threading.Thread.Sleep(2000);
                     iterationCount++;
@@ -126,13 +126,13 @@ namespace GalviRio
                 }
 
                 // A reply that arrived just before the pipe dropped is still returned.
-                if (PipeData.TryGetValue(unique_id, out string resultData))
+                lock (pipeDataLock)
                 {
-                    lock (pipeDataLock)
+                    if (PipeData.TryGetValue(unique_id, out string resultData))
                     {
                         PipeData.Remove(unique_id);
+                        return resultData;
                     }
-                    return resultData;
                 }
                 return null;
             }
@@ -185,6 +185,14 @@ namespace GalviRio
             catch (Exception ex)
             {
                 Log.WriteLogFile("NamedPipeClient: Exception while receiving data - " + ex.ToString());
+            }
+        }
+
+        private bool HasReply(string unique_id)
+        {
+            lock (pipeDataLock)
+            {
+                return PipeData.ContainsKey(unique_id);
             }
         }
 
