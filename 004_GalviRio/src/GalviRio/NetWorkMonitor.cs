@@ -694,9 +694,9 @@ namespace GalviRio
                 {
                     if (RemotePCMainUI.GetInstance.NetWorkErrorWindowObj != null)
                     {
-                        // In this branch IsVisible is read off the UI thread before dispatching,
-                        // unlike the first branch, which reads it inside Invoke.
-                        if (RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.IsVisible)
+                        // In this branch IsVisible is read through a separate Invoke before
+                        // dispatching, unlike the first branch, which reads it inside one Invoke.
+                        if (System.Windows.Application.Current?.Dispatcher.Invoke(() => RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.IsVisible) == true)
                         {
                             System.Windows.Application.Current?.Dispatcher.Invoke(() =>
                             {
