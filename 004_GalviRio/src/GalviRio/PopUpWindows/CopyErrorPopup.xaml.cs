@@ -64,6 +64,7 @@ namespace GalviRio.PopUpWindows
         private void Border_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             this.PopupControl.IsOpen = false;
+            SetCurrentValue(IsOpenProperty, false);
         }
     }
 }
