@@ -127,6 +127,13 @@ namespace GalviRio.PopUpWindows
             catch (Exception ex)
             {
                 Log.WriteLogFile("UnlockSettings : E @ ValidateUserCredentials : " + ex.ToString());
+                RemotePCMainUI.GetInstance.ClearCursor();
+                Application.Current?.Dispatcher?.Invoke(() =>
+                {
+                    this.btnOK.IsEnabled = true;
+                    this.EmailLoginError.Text = this.GetFailedErrorMsg(string.Empty);
+                    this.EmailLoginError.Visibility = Visibility.Visible;
+                });
             }
         }
 
