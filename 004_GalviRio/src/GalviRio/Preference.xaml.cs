@@ -1307,6 +1307,9 @@ namespace GalviRio
                                 this.LastSliderValue = 100;
                             }
                             break;
+                        default:
+                            this.LastSliderValue = sliderIndex;
+                            break;
                     }
 
                     // this condition will not pass in above cases, so "Inactivity" will not get updated
