@@ -314,7 +314,7 @@ namespace GalviRio
                             string targetSessionID = string.Empty;
 
                             // Prefer resolving targetSessionID by machine id embedded in the message
-                            var macID = receivedCoreViewerMessageList.Count >= 2 ? receivedCoreViewerMessageList[1] : string.Empty;
+                            var macID = receivedCoreViewerMessageList.Count >= 3 ? receivedCoreViewerMessageList[2] : string.Empty;
                             if (!String.IsNullOrEmpty(macID))
                             {
                                 // The machine ID is compared without regard to case against the
