@@ -39,10 +39,14 @@ namespace GalviRio
 							'|'
 						});
 						// Matched ignoring case here; the removal below compares names exactly.
-						if (!string.IsNullOrEmpty(hostDesc) && temp[0].ToLower() == hostDesc.ToLower())
+						if (!string.IsNullOrEmpty(hostDesc) && temp[0].ToLower() == hostDesc.Trim().ToLower())
 						{
 							break;
 						}
+					}
+					if (temp != null && (string.IsNullOrEmpty(hostDesc) || temp[0].ToLower() != hostDesc.Trim().ToLower()))
+					{
+						return;
 					}
 				}
 				XmlDocument xmlDocument = new XmlDocument();
@@ -397,7 +401,7 @@ namespace GalviRio
 											// below.
 											flag = true;
 										}
-										else if (xmlNode3.Attributes.Count == 3 && !string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostkey").Value.Trim()))
+										else if (xmlNode3.Attributes.Count == 3 && xmlNode3.Attributes.GetNamedItem("Hostkey") != null && !string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostkey").Value.Trim()))
 										{
 											string empty8 = string.Empty;
 											XmlNode xmlNode7 = xmlNode3.Attributes.GetNamedItem("Hostkey");
