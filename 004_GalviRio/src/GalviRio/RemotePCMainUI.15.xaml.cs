@@ -139,7 +139,7 @@ namespace GalviRio
                 else
                 {
                     // If a Parent group of host item press in left key then it should set focus to Group
-                    var obsCollectionItem = RemoteHostObsColDataScheduler.Where(x => (x.CurrentGroupName == currentSelectedItem.CurrentGroupName)).FirstOrDefault();
+                    var obsCollectionItem = RemoteHostObsColDataScheduler.Where(x => (x.ResourceSchedulerUid == currentSelectedItem.ResourceSchedulerUid)).FirstOrDefault();
                     if (obsCollectionItem != null)
                     {
                         nextItem = obsCollectionItem;
