@@ -1094,7 +1094,7 @@ namespace GalviRio
         {
             try
             {
-                string msgBroadCast = "{\"message_type\":\"MESSAGE_TO\",\"to_machine_id\":\"" + selectedItem.MachineID + "\",\"to_username\":\"" + selectedItem.UserName + "\",\"message_details\":{\"type\":\"VideoMeeting\",\"guest_url\":\"" + guestUrl + "\",\"viewername\":\"" + Environment.MachineName + "\"}}";
+                string msgBroadCast = "{\"message_type\":\"MESSAGE_TO\",\"to_machine_id\":\"" + selectedItem.MachineID + "\",\"to_username\":\"" + HttpUtility.JavaScriptStringEncode(selectedItem.UserName) + "\",\"message_details\":{\"type\":\"VideoMeeting\",\"guest_url\":\"" + HttpUtility.JavaScriptStringEncode(guestUrl) + "\",\"viewername\":\"" + Environment.MachineName + "\"}}";
 
                 // The message goes through the service when the suite websocket is off and the
                 // machine is configured. In every other case it is sent directly.
