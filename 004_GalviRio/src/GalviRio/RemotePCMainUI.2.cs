@@ -626,7 +626,7 @@ namespace GalviRio
             var dict = new Dictionary<string, string>();
             foreach (string pair in queryString.Split('&'))
             {
-                string[] split = pair.Split('=');
+                string[] split = pair.Split(new[] { '=' }, 2);
                 dict[split[0]] = split.Length > 1 ? split[1] : string.Empty;
             }
             return JsonConvert.SerializeObject(dict, Formatting.Indented);
