@@ -125,7 +125,7 @@ namespace GalviRio
                 {
                     ConfigurationIniFile.GetInstance.Write("group_info", root.message.group_info, root.message.username);
                 }
-                string sJson = "{\"message_type\":\"HOST_DETAILS_UPDATE\",\"details\":{\"group_info\":\"" + (root.message.group_info).Trim() + "\"}}";
+                string sJson = "{\"message_type\":\"HOST_DETAILS_UPDATE\",\"details\":{\"group_info\":\"" + (root.message.group_info)?.Trim() + "\"}}";
                 ConfigurationIniFile.GetInstance.Write(root.message.username, sJson, "GroupInfo Broadcast");
                 Log.WriteLogFile($"Groupname received from msi [{sGroupname_}] group_info [{root.message.group_info}] GroupInfo Broadcast [{sJson}]");
             }
