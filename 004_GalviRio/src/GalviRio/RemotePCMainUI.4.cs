@@ -378,11 +378,10 @@ namespace GalviRio
                         if (recordingSizeLimitInBytes > 0 && usedSpace > recordingSizeLimitInBytes && sortedcollection.Any())
 						{
                             // Deletes oldest first but always keeps the newest recording: the loop
-                            // stops at Count - 1. It deletes every older file once the limit is
-                            // exceeded, not only enough to get back under it. With 3 files of 400
-                            // MB each and a 1000 MB limit, 1200 MB is used, so the two oldest go
-                            // and one 400 MB file stays.
-                            for (int i = 0; i < sortedcollection.Count() - 1; i++)
+                            // stops at Count - 1. It deletes only enough older files to get back
+                            // under the limit. With 3 files of 400 MB each and a 1000 MB limit,
+                            // 1200 MB is used, so the oldest goes and two 400 MB files stay.
+                            for (int i = 0; i < sortedcollection.Count() - 1 && usedSpace > recordingSizeLimitInBytes; i++)
 							{
 								try
 								{
@@ -390,6 +389,7 @@ namespace GalviRio
 									{
 										File.Delete(sortedcollection[i].location);
 									}
+									usedSpace -= sortedcollection[i].size;
 								}
 								catch (Exception er)
 								{
