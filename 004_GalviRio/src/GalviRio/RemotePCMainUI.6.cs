@@ -78,7 +78,7 @@ namespace GalviRio
                                 string id_bg = programfilesx86 + "\\BriveDorWindows\\id_bglaunch.exe";
                                 string arg = String.Empty;
                                 arg = String.Copy("mini");
-                                arg = args + " ";
+                                arg += " ";
 
                                 try
                                 {
