@@ -78,6 +78,8 @@ namespace GalviRio
             request.ContentLength = byteArray.Length;
             request.UserAgent = "RemotePC Windows:" + rpcVersion;
 
+            try
+            {
             // Get the request stream.  
             Stream dataStream = request.GetRequestStream();
             // Write the data to the request stream.  
@@ -85,8 +87,6 @@ namespace GalviRio
             // Close the Stream object.  
             dataStream.Close();
 
-            try
-            {
                 // With AllowAutoRedirect off, only an HTTP error status or a transport failure
                 // throws here; other statuses fall through to the status check.
                 using (var response = (HttpWebResponse)request.GetResponse())
@@ -333,6 +333,8 @@ namespace GalviRio
                 responsejson = mfaOptions.response;
                 webExceptionResponse = mfaOptions.WebExceptionResponse;
             }
+            try
+            {
             var jsonogj = JsonConvert.DeserializeObject<ValidateBackupCloudID>(responsejson);
             if (jsonogj != null && jsonogj.status == "OK" && jsonogj.code == 200)
             {
@@ -350,6 +352,12 @@ namespace GalviRio
                     // section; the method still returns false.
                     ConfigurationIniFile.GetInstance.Write("flag7", "0", usernameInIni);
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLogFile("E @ ValidateExistingBackupCloudID [" + ex.ToString() + "]");
+                bException = true;
             }
             // This check runs even after a successful parse, so bException can be true while the
             // device was confirmed.
