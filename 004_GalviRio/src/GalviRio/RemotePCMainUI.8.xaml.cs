@@ -591,9 +591,9 @@ namespace GalviRio
             if (!Enum.TryParse(messageArray.ElementAtOrDefault(0) ?? string.Empty, out CoreViewerPipeMsg protocolMsg))
             {
                 Log.WriteLogFile("CoreViewer Pipe Message : Invalid protocol received: " + (messageArray.ElementAtOrDefault(0) ?? string.Empty));
-                // A missing or unrecognised first field leaves the while loop, so this thread
-                // reads no later messages.
-                break;
+                // A missing or unrecognised first field skips this message, and the thread
+                // goes on to read later messages.
+                continue;
             }
                     
                     // The whole split list, first field included, is passed on.
