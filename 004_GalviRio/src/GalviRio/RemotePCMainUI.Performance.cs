@@ -516,7 +516,7 @@ namespace GalviRio
                             if (!string.IsNullOrWhiteSpace(line))
                             {
                                 // Message received from CodecEngine
-                                Log.WriteLogFile("Pipe Data from CodecEngine : " + line);
+                                Log.WriteLogFile("Pipe Data from CodecEngine : " + MaskPipeDataForLog(line));
                                 ProcessPipeDataFromCodecEngine(line);
                             }
                             else
@@ -678,7 +678,7 @@ namespace GalviRio
                     }
                     break;
                 case CodeEngineConnectionProgressStatus.ReconnectionAttempt:
-                    Log.WriteLogFile("Reconnection Attempt Request Received : " + pipeMsg);
+                    Log.WriteLogFile("Reconnection Attempt Request Received : " + MaskPipeDataForLog(pipeMsg));
                     var reconnectParts = pipeMsg.Split('|');
                     var reconnectSessionKey = reconnectParts.Length > 2 ? reconnectParts[2] : string.Empty;
                     var reconnectConnectionId = reconnectParts.Length > 3 ? reconnectParts[3] : string.Empty;
@@ -757,6 +757,14 @@ namespace GalviRio
                     //Ignore these messages for now
                     break;
             }
+        }
+
+        private string MaskPipeDataForLog(string line)
+        {
+            var tokens = line.Split('|');
+            if (tokens.Length > 2 && Enum.TryParse(tokens[0], out CodeEngineConnectionProgressStatus status) && status == CodeEngineConnectionProgressStatus.ReconnectionAttempt)
+                tokens[2] = "***";
+            return string.Join("|", tokens);
         }
 
         private void ProcessConnectionFlowUpdateMessage(string hostMachineID, string pipeMsg)
