@@ -219,7 +219,7 @@ namespace GalviRio
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.FullUI), "RemoteDesktopUI"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.ViewerUI), "RemoteDesktopViewerUI"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.RegularHostUI), "RemoteDesktopHostUI"},
-                {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.ViewerHostKeyPopup), "RDViewerHostKeyPopup.exe"},
+                {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.ViewerHostKeyPopup), "RDViewerHostKeyPopup"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.WebLauncher), "RemoteDesktopLauncher.exe"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.ViewerUIU), "RDViewerUIU"},
                 {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.DND_Console), "RDDND_Console"}
