@@ -97,9 +97,9 @@ namespace GalviRio
                     {
                         if (instance == null)
                         {
-                            // Assigned before path setup, which has no catch; if setup throws, the
-                            // instance remains and later calls skip setup.
-                            instance = new SharMyDesktopConfigurationIniFile();
+                            // Published only after path setup completes; if setup throws, a later
+                            // call runs setup again.
+                            SharMyDesktopConfigurationIniFile created = new SharMyDesktopConfigurationIniFile();
                             // Default location: ApplicationData folder, then FolderName, then
                             // ShareMyDesktop, then RPCSettings.ini.
                             RegSettingIniPath = Path.Combine(RemotePCMainUI.GetInstance.strApplicationDataFolderPath, RemotePCMainUI.GetInstance.FolderName, "ShareMyDesktop", "RPCSettings.ini");
@@ -132,19 +132,23 @@ namespace GalviRio
                                     string packagesDir = Path.Combine(ApplicationdataPath, "Packages");
 
                                     // The first existing package folder wins. Its RPCSettings.ini
-                                    // is not created, so Read and Write log not found until that
-                                    // file exists.
+                                    // is created empty when missing, as with the default path.
                                     foreach (string packagesPath in STRARRY)
                                     {
                                         string PackagePath = Path.Combine(packagesDir, packagesPath);
                                         if (Directory.Exists(PackagePath))
                                         {
                                             RegSettingIniPath = Path.Combine(PackagePath, "RPCSettings.ini");
+                                            if (!File.Exists(RegSettingIniPath))
+                                            {
+                                                File.Create(RegSettingIniPath).Dispose();
+                                            }
                                             break;
                                         }
                                     }
                                 }
                             }
+                            instance = created;
                         }
                     }
                 }
