@@ -809,8 +809,8 @@ namespace GalviRio
         }
 
         /// <summary>
-        /// Older ref-parameter form. On a WebException it returns success, which was set to true at
-        /// the top of the loop, so the caller gets true while webAPIExecption holds the error text.
+        /// Older ref-parameter form. On a WebException it returns false, while webAPIExecption holds
+        /// the error text.
         /// </summary>
         public bool ExecuteGetURLWithoutURLEncoded_old(string url, ref string result, ref string webAPIExecption, ref string accountStatus, RemotePCMainUI.SubscribeBy subscribeBy = RemotePCMainUI.SubscribeBy.Deafult)
         {
@@ -921,7 +921,7 @@ namespace GalviRio
                             accountStatus = webExceptionResponse.accountStatus;
                         }
                     }
-                    return success;
+                    return false;
                 }
                 catch (Exception ex)
                 {
