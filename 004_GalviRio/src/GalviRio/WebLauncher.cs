@@ -788,7 +788,7 @@ namespace GalviRio
                     RegistryWrite("", ProductInfo.Name, baseRegistryKey, protocol + "\\Shell");
                 }
                 RegistryWrite("", "", baseRegistryKey, protocol + "\\Shell\\Open");
-                RegistryWrite("", path + " %1", baseRegistryKey, protocol + "\\Shell\\Open\\command");
+                RegistryWrite("", "\"" + path + "\" \"%1\"", baseRegistryKey, protocol + "\\Shell\\Open\\command");
                 Log.WriteLogFile("CreateAppCustomProtocol End");
             }
             catch (Exception ex)
