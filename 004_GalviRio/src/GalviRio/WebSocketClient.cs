@@ -120,6 +120,7 @@ namespace GalviRio
                 _connectEvent = new ManualResetEventSlim(false);
 
                 ws.SslConfiguration.EnabledSslProtocols = sslProtocol;
+                ws.SslConfiguration.ServerCertificateValidationCallback = System.Net.ServicePointManager.ServerCertificateValidationCallback;
 
                 if (!string.IsNullOrEmpty(urlProxy))
                 {
@@ -260,7 +261,10 @@ namespace GalviRio
                 }
                 else
                 {
-                    _textMessageQueue.Enqueue(e.Data);
+                    lock (_handle)
+                    {
+                        _textMessageQueue.Enqueue(e.Data);
+                    }
                     return;
                 }
             }
@@ -317,7 +321,10 @@ namespace GalviRio
 
             if (_textMessageQueue != null)
             {
-                return _textMessageQueue.Dequeue();
+                lock (_handle)
+                {
+                    return _textMessageQueue.Dequeue();
+                }
             }
             else
             {
