@@ -105,7 +105,7 @@ namespace GalviRio
 
         private string CreateArrowHeadGeometry(double size)
         {
-            return string.Format("M0,0 L-{0},{1} L-{2},-{3} Z", size / 2, size / 3, size / 2, size / 3);
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "M0,0 L-{0},{1} L-{2},-{3} Z", size / 2, size / 3, size / 2, size / 3);
         }
 
         private void CombineIntoSingleObject()
