@@ -66,6 +66,8 @@ namespace GalviRio
                 Drawing.Width = Math.Abs(width);
                 Drawing.Height = Math.Abs(height);
             }
+            InkCanvas.SetLeft(Drawing, width < 0 ? StartPoint.X - Drawing.Width : StartPoint.X);
+            InkCanvas.SetTop(Drawing, height < 0 ? StartPoint.Y - Drawing.Height : StartPoint.Y);
         }
 
         private double CalculateAngle(Point previousPosition, Point currentPosition)
