@@ -215,7 +215,7 @@ namespace RPCWebOpener
                     // if windows is 32bit	
                     if (string.IsNullOrEmpty(sPf86) || sPf86.Equals("%ProgramFiles(x86)%"))
                     {
-                        App.RPCInstallationPath = System.Environment.ExpandEnvironmentVariables("%ProgramW6432%") + "\\" + ProductInfo.Name + " Viewer\\";
+                        App.RPCInstallationPath = System.Environment.ExpandEnvironmentVariables("%ProgramFiles%") + "\\" + ProductInfo.Name + " Viewer\\";
                     }
                     else
                     {
