@@ -264,7 +264,7 @@ namespace RPCWebOpener
 
             foreach (var param in queryString.Split('&'))
             {
-                var keyValue = param.Split('=');
+                var keyValue = param.Split(new[] { '=' }, 2);
                 // A later duplicate key overwrites an earlier one. A pair without '=' maps to an
                 // empty value, and only the first '=' separates key from value. Values are not
                 // URL-decoded.
