@@ -61,8 +61,11 @@ namespace RPCWebOpener
                                     {
                                         fs.Seek(-lines, SeekOrigin.End);
                                         byte[] buffer = new byte[lines];
-                                        fs.Read(buffer, 0, lines);
-                                        ms.Write(buffer, 0, lines);
+                                        int read = fs.Read(buffer, 0, lines);
+                                        ms.Write(buffer, 0, read);
+                                        fs.Seek(0, SeekOrigin.Begin);
+                                        fs.Write(buffer, 0, read);
+                                        fs.SetLength(read);
                                     }
                                 }
                             }
