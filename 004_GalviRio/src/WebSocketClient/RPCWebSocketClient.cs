@@ -164,7 +164,10 @@ namespace WebSocketClient
                     Thread.Sleep(100);
             }
 
-            return _binaryMessageQueue.Dequeue();
+            lock (_handle)
+            {
+                return _binaryMessageQueue.Dequeue();
+            }
         }
 
         public string RecieveDataAsString()
