@@ -78,7 +78,7 @@ namespace ObriTo
 
             // The window closes only when no validation error is showing. A failed entry keeps it
             // open.
-            if (ErrorLabel.Visibility == Visibility.Collapsed)
+            if (ErrorLabel.Visibility != Visibility.Visible)
                 this.Close();
         }
 
@@ -414,9 +414,9 @@ namespace ObriTo
                 string BlockedIPId = ini.Read("BlockedIP", username);
                 if (!string.IsNullOrEmpty(BlockedIPId))
                 {
-                    // The duplicate test is String.Contains on the whole '|'-joined value. A value
-                    // that appears anywhere inside the stored text counts as already added.
-                    if (BlockedIPId.Contains(value))
+                    // The duplicate test compares the value against each '|'-separated stored
+                    // entry. Only an exact entry match counts as already added.
+                    if (Array.IndexOf(BlockedIPId.Split('|'), value) >= 0)
                     {
                         ErrorLabel.Text = strings.error_ThisIPoremailaddressisalreadyaddedtothelist;
                         ErrorLabel.Visibility = Visibility.Visible;
@@ -747,6 +747,7 @@ namespace ObriTo
                                     BlockedIPListBox.Items.Remove(str1);
                                     string joinedBlockedList = string.Join("|", li);
                                     ini.Write("BlockedIP", joinedBlockedList, username);
+                                    blockedIPid = joinedBlockedList;
                                 }
                                 else
                                 {
@@ -754,6 +755,7 @@ namespace ObriTo
                                     BlockedIPListBox.Items.Remove(str1);
                                     string joinedBlockedEmailId = string.Join("|", li1);
                                     ini.Write("BlockedEmailId", joinedBlockedEmailId, username);
+                                    blockedEmailId = joinedBlockedEmailId;
                                 }
                             }
                         }
@@ -811,6 +813,7 @@ namespace ObriTo
                                     AllowIPListBox.Items.Remove(str1);
                                     string joinedAllowedList = string.Join("|", allowedIPs);
                                     ini.Write("AllowedIP", joinedAllowedList, username);
+                                    allowedIPid = joinedAllowedList;
                                 }
                                 else
                                 {
@@ -818,6 +821,7 @@ namespace ObriTo
                                     AllowIPListBox.Items.Remove(str1);
                                     string joinedAllowedEmailId = string.Join("|", allowedEmailIDs);
                                     ini.Write("AllowedEmailid", joinedAllowedEmailId, username);
+                                    allowedEmailId = joinedAllowedEmailId;
                                 }
                             }
 
