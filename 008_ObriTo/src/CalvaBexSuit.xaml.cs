@@ -132,16 +132,24 @@ namespace ObriTo
                 }
                 catch (Exception err)
                 {
-                    // An exception while building the socket is only logged. Control then falls
-                    // through into the read loop, so webSockForInstant may be null there.
+                    // An exception while building the socket is logged and counted as a failed
+                    // connect, so it is retried the same way before giving up.
                     RPCSuiteLog.WriteLogFile("E @ GetInstantID [" + err.ToString() + "]");
+                    iRetryCount = iRetryCount + 1;
+                    if (iRetryCount < 21)
+                    {
+                        Thread.Sleep(500);
+                        continue;
+                    }
+                    return retValue;
                 }
                 RPCSuiteLog.WriteLogFile("WebsockBroker Created Instant");
                 // The retry counter is reset so a later reconnect after a dropped connection gets
                 // its own full set of attempts.
                 iRetryCount = 0;
-                // isComplete is never set, so this loop ends only through one of the breaks below.
-                // After a host_details or incremental message is handled, it goes back to reading.
+                // isComplete is set once a host_details message is handled. Otherwise this loop
+                // ends only through one of the breaks below, or a return when the host is unusable.
+                // After an incremental message is handled, it goes back to reading.
                 while (!isComplete)
                 {
                     string comingOutput = string.Empty;
@@ -276,9 +284,9 @@ namespace ObriTo
                                         ini.Write("HostBestProxyList", host_proxy, host_mac);
                                         // State "0" means offline. The error is shown here and
                                         // again at line 248, and the second message replaces
-                                        // "session code is invalid". Neither check returns, so
-                                        // execution still goes on to build arguments and start the
-                                        // viewer.
+                                        // "session code is invalid". The second check returns, so
+                                        // the arguments are not built and the viewer is not
+                                        // started.
                                         if (host_state == "0")
                                         {
                                             RPCSuiteLog.WriteLogFile(hostUsername + "- Recived as offline");
@@ -301,6 +309,7 @@ namespace ObriTo
                                                     {
                                                         RPCSuiteLog.WriteLogFile("System is in In-Session state. Aborting Instant Connection");
                                                         this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Forms.MethodInvoker(() => { ErrorText.Visibility = Visibility.Collapsed; ErrorText.Text = ObriTo.Properties.strings.Strings_ConnAlreadyRun; ErrorText.Visibility = Visibility.Visible; SessionIdBox.IsEnabled = true; SessionBtn.Visibility = Visibility.Visible; instantConnectClose.Visibility = Visibility.Visible; StartConnectStack.Visibility = Visibility.Collapsed; ConnectingMsg.Content = string.Empty; ProgessRing1.Visibility = Visibility.Collapsed; CancelInstantSessionBtn.Visibility = Visibility.Collapsed; DisableConnect.Visibility = Visibility.Collapsed; ViewerUnableToConnect.Text = string.Empty; ViewerUnableToConnect.Visibility = Visibility.Collapsed; this.Cursor = Cursors.Arrow; if (OTAThread != null && OTAThread.IsAlive == true) { OTAThread.Abort(); } }));
+                                                        return retValue;
                                                     }
                                                 }
                                             }
@@ -309,13 +318,15 @@ namespace ObriTo
                                         {
                                             RPCSuiteLog.WriteLogFile("System is in offline state. Aborting Instant Connection");
                                             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Forms.MethodInvoker(() => { ErrorText.Visibility = Visibility.Collapsed; ErrorText.Text = "The remote computer is offline at the moment"; ErrorText.Visibility = Visibility.Visible; SessionIdBox.IsEnabled = true; SessionBtn.Visibility = Visibility.Visible; instantConnectClose.Visibility = Visibility.Visible; StartConnectStack.Visibility = Visibility.Collapsed; ConnectingMsg.Content = string.Empty; ProgessRing1.Visibility = Visibility.Collapsed; CancelInstantSessionBtn.Visibility = Visibility.Collapsed; DisableConnect.Visibility = Visibility.Collapsed; this.Cursor = Cursors.Arrow; if (OTAThread != null && OTAThread.IsAlive == true) { OTAThread.Abort(); } }));
+                                            return retValue;
                                         }
-                                        // A missing machine id is reported to the user but does
-                                        // not stop the launch below. A null host_mac would make
-                                        // the ini writes and the encryption use null.
+                                        // A missing machine id is reported to the user and stops
+                                        // the launch below. A null host_mac has already been used
+                                        // by the ini writes above.
                                         if (host_mac == null || host_mac == string.Empty)
                                         {
                                             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Forms.MethodInvoker(() => { ErrorText.Visibility = Visibility.Collapsed; ErrorText.Text = "Unable to get Attended Access Host Details"; ErrorText.Visibility = Visibility.Visible; SessionIdBox.IsEnabled = true; SessionBtn.Visibility = Visibility.Visible; instantConnectClose.Visibility = Visibility.Visible; StartConnectStack.Visibility = Visibility.Collapsed; ConnectingMsg.Content = string.Empty; ProgessRing1.Visibility = Visibility.Collapsed; CancelInstantSessionBtn.Visibility = Visibility.Collapsed; DisableConnect.Visibility = Visibility.Collapsed; RPCSuiteLog.WriteLogFile("Unable to fetch macid of host. Aborting Instant Connection"); this.Cursor = Cursors.Arrow; if (OTAThread != null && OTAThread.IsAlive == true) { OTAThread.Abort(); } }));
+                                            return retValue;
                                         }
                                         if (!string.IsNullOrEmpty(host_proxy))
                                         {
@@ -646,6 +657,7 @@ namespace ObriTo
                                             }
                                         }));
                                     }
+                                    isComplete = true;
                                     break;
                                 // An incremental update with state "2" means the host is now in
                                 // session. Any open whiteboard toolbar for the current pipe host
@@ -740,8 +752,8 @@ namespace ObriTo
                         RPCSuiteLog.WriteLogFile("writing HostList from viewer broker call[GetInstant ID]: " + err.Message);
                     }
                 }
-                // Only the breaks that set retryConnection go back to reconnect. No other path
-                // reaches this point with it false, because the inner loop has no other exit.
+                // Only the breaks that set retryConnection go back to reconnect. A handled
+                // host_details message ends the inner loop with it false, and the method returns.
                 if (retryConnection)
                 {
                     continue;
