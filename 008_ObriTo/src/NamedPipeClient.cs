@@ -119,7 +119,7 @@ namespace ObriTo
       {
         int retryCount = 0;
         
-        while (!PipeData.ContainsKey(unique_id) && IsConnected())
+        while (!HasReply(unique_id) && IsConnected())
         {
           Thread.Sleep(2000);
 
@@ -131,15 +131,14 @@ namespace ObriTo
           }
         }
 
-        if (PipeData.TryGetValue(unique_id, out string data))
+        lock (pipeDataLock)
         {
-          lock (pipeDataLock)
+          if (PipeData.TryGetValue(unique_id, out string data))
           {
             // Each reply is removed once read, so a second call for the same id waits again.
             PipeData.Remove(unique_id);
+            return data;
           }
-
-          return data;
         }
 
         return null;
@@ -148,6 +147,14 @@ namespace ObriTo
       {
         RPCSuiteLog.WriteLogFile($"NamedPipeClient: Exception while receiving data for unique_id {unique_id} - " + ex.ToString());
         return null;
+      }
+    }
+
+    private bool HasReply(string unique_id)
+    {
+      lock (pipeDataLock)
+      {
+        return PipeData.ContainsKey(unique_id);
       }
     }
 
@@ -161,10 +168,10 @@ namespace ObriTo
       {
         RPCSuiteLog.WriteLogFile("NamedPipeClient: Starting to receive data from server pipe.");
 
-        while (IsConnected())
+        using (var clientReader = new StreamReader(namedPipeClient, Encoding.UTF8, false, 65536, leaveOpen: true))
         {
-          // A new reader per line with leaveOpen, so disposing it does not close the pipe.
-          using (var clientReader = new StreamReader(namedPipeClient, Encoding.UTF8, false, 65536, leaveOpen: true))
+          // One reader for all lines, with leaveOpen, so disposing it does not close the pipe.
+          while (IsConnected())
           {
             string readData = await clientReader.ReadLineAsync();
             RPCSuiteLog.WriteLogFile("NamedPipeClient: Received: " + readData);
