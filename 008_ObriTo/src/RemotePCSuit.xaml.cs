@@ -50,7 +50,6 @@ namespace ObriTo
                             RPCSuiteLog.WriteLogFile("RemotePCShortcut killed [" + machineId + "]");
                         }
                     }
-                    RClientAppProcesses.Kill();
                 }
             }
             catch (Exception ex)
@@ -395,6 +394,8 @@ namespace ObriTo
                     }
                     catch (Exception ex)
                     {
+                        pipeServer?.Dispose();
+                        pipeServer = null;
                     }
                 }
             });
@@ -863,7 +864,7 @@ namespace ObriTo
 
                     // Only viewers launched in integration mode by this window are closed. Other
                     // RPCPerfViewer instances are left running.
-                    if (strCommandLineArgsForCoreViewer == "integrationMode=true xPos=50 yPos=500  integrationLevel=1")
+                    if (strCommandLineArgsForCoreViewer.StartsWith("integrationMode=true xPos=50 yPos=500  integrationLevel=1", StringComparison.Ordinal))
                     {
                         // The main window is asked to close first, and the process is killed only
                         // if that request could not be sent.
