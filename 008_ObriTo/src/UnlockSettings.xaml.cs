@@ -105,6 +105,13 @@ namespace ObriTo
             catch(Exception ex)
             {
                 RPCSuiteLog.WriteLogFile("UnlockSettings : E @ ValidateUserCredentials : " + ex.ToString());
+                Application.Current?.Dispatcher?.Invoke(new Action(() =>
+                {
+                    Mouse.OverrideCursor = null;
+                    this.btnOK.IsEnabled = true;
+                    this.EmailLoginError.Text = GetFailedErrorMsg(string.Empty);
+                    this.EmailLoginError.Visibility = Visibility.Visible;
+                }));
             }
         }
 
