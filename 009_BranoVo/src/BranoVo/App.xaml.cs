@@ -1177,8 +1177,7 @@ namespace BranoVo
             {
                 DecryptPasswords(cmdArgs[3].ToString(), ref commRequiredMode);
             }
-            // In printer mode (5) no ids are read, so a printer launch gets an empty identity, or
-            // just the suffixes.
+            // In printer mode (5) no ids are read, so a printer launch gets an empty identity.
             if (commRequiredMode != "5")
             {
                 if (cmdArgs.Length > 9)
@@ -1198,13 +1197,13 @@ namespace BranoVo
                 result = viewManid + "_" + macid;
             }
 
-            // The suffixes are appended even when the ids are empty. In that case the result is
-            // only "_FA" or "_CMD".
-            if (bIsFileAccess)
+            // The suffixes are appended only when both ids are present. Otherwise the result stays
+            // empty.
+            if (bIsFileAccess && !string.IsNullOrEmpty(result))
             {
                 result = result + "_FA";
             }
-            if (commRequiredMode == "9" || commRequiredMode == "10")
+            if ((commRequiredMode == "9" || commRequiredMode == "10") && !string.IsNullOrEmpty(result))
             {
                 result = result + "_CMD";
             }
