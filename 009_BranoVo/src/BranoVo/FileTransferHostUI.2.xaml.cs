@@ -743,7 +743,7 @@ namespace BranoVo
                 int filesNotDeleted = 0;
                 try {
                     recFileName = System.Text.Encoding.UTF8.GetString(buffer);
-                    if (recFileName.Contains('|')) {
+                    if (!string.IsNullOrEmpty(recFileName)) {
                         string[] filesToDelete = recFileName.Split('|');
                         foreach (string eachfile in filesToDelete) {
                             string eachRecFileName = eachfile.Trim();
@@ -910,6 +910,7 @@ namespace BranoVo
                     }
                     Thread.Sleep(200);
                 }
+                GC.KeepAlive(TimerWSconnStatus);
                 if (!WSFailed)
                 {
                     IsWSConnSuccess = true;
