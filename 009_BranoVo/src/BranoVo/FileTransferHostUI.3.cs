@@ -139,11 +139,11 @@ namespace BranoVo
 
                             if (!bIsExtnSkip)
                             {
-                                SendChunkForProcessingWithCompression(buffer, buffer.Length, con, transfer);
+                                SendChunkForProcessingWithCompression(buffer, charsRead, con, transfer);
                             }
                             else
                             {
-                                SendChunkForProcessingWithoutCompression(buffer, buffer.Length, con, transfer);
+                                SendChunkForProcessingWithoutCompression(buffer, charsRead, con, transfer);
                             }
 
                             blockCount++;
@@ -223,6 +223,7 @@ namespace BranoVo
                                 strRead.Dispose();
                                 FileBrowser.cs.RPCFTLog.WriteLogFile("E @ InitiateResumeBackupH2V charsRead 1 con : " + con.ToString());
                                 charsRead = 0;
+                                throw;
                             }
                             //Send last leftout piece
                             if (charsRead < _bufferSize && charsRead > 0)
