@@ -595,6 +595,10 @@ namespace BranoVo
                         SendV2HAcknowledgementForChunk(con, transfer, count, bBigChuckTransfer, b25AckTransfer);
                         outputFile = ReadDataAndWriteInFile(con, transfer, filePath, resLen, outputFile);
                     }
+                    if (outputFile != null && !outputFile.CanWrite)
+                    {
+                        istransfersuccess = false;
+                    }
                 }
                 catch (Exception e)
                 {
