@@ -986,6 +986,7 @@ namespace BranoVo
                     Thread.Sleep(200);
                 }
 
+                GC.KeepAlive(WebSockTimeOutlTimer);
                 WebSockTimeOutlTimer = new Timer(TimeOutForWS, null, 20 * 1000, -1);
 
                 // Failure here means the 20 s timer fired first. The whole host process exits
@@ -1129,11 +1130,11 @@ namespace BranoVo
         }
 
         /// <summary>
-        /// Shares WSFailed and IsWSConnSuccess with the first channel's timeout.
+        /// Shares WSFailed with the first channel's timeout.
         /// </summary>
         private void TimeOutForWS_Con2(object state)
         {
-            if (!IsWSConnSuccess)
+            if (webSockClient2 == null || webSockClient2.isConnected == false)
             {
                 FileBrowser.cs.RPCFTLog.WriteLogFile("WebSock 2 Timeout");
                 WSFailed = true;
@@ -1299,6 +1300,8 @@ namespace BranoVo
                     { break; }
                     Thread.Sleep(200);
                 }
+
+                GC.KeepAlive(WebSockTimeOutlTimer2);
 
                 if (WSFailed == false)
                 {
