@@ -39,8 +39,9 @@ namespace BranoVo
         {
             // Returns false only when the viewer's acknowledgement signals failure or a big chunk
             // wait fails. Completion, stops, file access errors and any other exception, which is
-            // only logged, all return true.
+            // logged and recorded as a failure for the connection, all return true.
             int bufferSize = GetBufferSize();
+            bool bHeaderSent = false;
             try
             {
                 if (App.TestingLogEnable)
@@ -93,6 +94,7 @@ namespace BranoVo
                 // sent twice or not at all.
                 if (App.m_iFTViewerVersion >= 5 && !App.ISViewerMAC && RPC_FT_V_OSTYPE != 6)
                 {
+                    bHeaderSent = true;
                     SocketCommunication.GetInstance.Send(fileSizeBytearray, 8, con, transfer);
                     SocketCommunication.GetInstance.Send(datalenbyte, 4, con, transfer);
                     SocketCommunication.GetInstance.Send(date, datelen, con, transfer);
@@ -128,10 +130,11 @@ namespace BranoVo
                         catch (Exception e)
                         {
                             RPCFTLog.WriteLogFile("E @ StartFileTransfer charsRead 1, con : " + con);
-                            // A failed first read leaves charsRead at 0, so it takes the
-                            // empty-file path below and is reported as complete.
+                            // A failed first read is passed on to the access error handling
+                            // below.
                             charsRead = 0;
                             objFileStream.Dispose();
+                            throw;
                         }
                         //stop file transfer if the file has no contents                        
                         if (charsRead == 0)
@@ -188,6 +191,7 @@ namespace BranoVo
 
                         if (App.m_iFTViewerVersion < 5 || RPC_FT_V_OSTYPE == 6 || App.ISViewerMAC)
                         {
+                            bHeaderSent = true;
                             SocketCommunication.GetInstance.Send(fileSizeBytearray, 8, con, transfer);
                             SocketCommunication.GetInstance.Send(datalenbyte, 4, con, transfer);
                             SocketCommunication.GetInstance.Send(date, datelen, con, transfer);
@@ -319,15 +323,15 @@ namespace BranoVo
 
                             try
                             {
-                                // A read failure mid-file ends the loop as end of file does: the
-                                // terminator 0 is sent and the transfer is reported complete.
+                                // A read failure mid-file is passed on to the access error
+                                // handling below.
                                 charsRead = objFileStream.Read(fileContents, 0, Convert.ToInt32(maxBufferSize));
                             }
                             catch (Exception e)
                             {
                                 RPCFTLog.WriteLogFile("E @ StartFileTransfer charsRead 2, con : " + con);
                                 charsRead = 0;
-                                break;
+                                throw;
                             }
                             // A short read that still returned data is the last chunk of a file
                             // larger than one buffer. It is copied into an array of exactly
@@ -601,12 +605,20 @@ namespace BranoVo
                 catch (UnauthorizedAccessException exception1)
                 {
                     // Records the failure for this connection so SendH2VCompleteACK later reports
-                    // -1 for the whole upload. A -1 also goes out at once in the 4-byte slot. The
+                    // -1 for the whole upload. A -1 also goes out at once in the 4-byte slot, or in
+                    // the 8-byte file size slot when the header has not been sent yet. The
                     // method still returns true, so the return value does not tell this apart from
                     // success.
                     App.H2VPartialTransferFailureDic[con] = true;
                     int stopValueUAE = -1;
-                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(stopValueUAE), 4, con, transfer);
+                    if (bHeaderSent)
+                    {
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(stopValueUAE), 4, con, transfer);
+                    }
+                    else
+                    {
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes((long)stopValueUAE), 8, con, transfer);
+                    }
                     UpdateUI(strSourceFilePath + Properties.strings.String_cannotbeaccessedduetopermissionissue);
                     return true;
                 }
@@ -615,7 +627,14 @@ namespace BranoVo
                     // Handled the same way as an access error, with a different message.
                     App.H2VPartialTransferFailureDic[con] = true;
                     int stopValueIOE = -1;
-                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(stopValueIOE), 4, con, transfer);
+                    if (bHeaderSent)
+                    {
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(stopValueIOE), 4, con, transfer);
+                    }
+                    else
+                    {
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes((long)stopValueIOE), 8, con, transfer);
+                    }
                     UpdateUI(strSourceFilePath + Properties.strings.String_cannotbeaccessedduetofilepermissionissue);
                     return true;
                 }
@@ -624,6 +643,19 @@ namespace BranoVo
             catch (Exception ex)
             {
                 RPCFTLog.WriteLogFile("Exception in StartFIleTransfer " + ex.ToString());
+                App.H2VPartialTransferFailureDic[con] = true;
+                if (!bHeaderSent)
+                {
+                    try
+                    {
+                        long stopValueEx = -1;
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(stopValueEx), 8, con, transfer);
+                    }
+                    catch (Exception sendEx)
+                    {
+                        RPCFTLog.WriteLogFile("Exception in StartFIleTransfer " + sendEx.ToString());
+                    }
+                }
             }
             return true;
         }
