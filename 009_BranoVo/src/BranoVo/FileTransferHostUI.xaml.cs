@@ -420,6 +420,10 @@ namespace BranoVo
 			{
 				int offset = len - num;
 				int num2 = this.LANStringSocket.Receive(buffer, offset, num, SocketFlags.None);
+				if (num2 == 0)
+				{
+					throw new IOException("LAN second connection closed by peer.");
+				}
 				num -= num2;
 			}
 			while (num > 0 && this.LANStringSocket.Connected);
