@@ -87,6 +87,7 @@ namespace BranoVo
                         RPCFTLog.WriteLogFile("E @ StartFileTransfer charsRead 1, con : " + con);
                         charsRead = 0;
                         mFIleStream.Dispose();
+                        throw new IOException(ex.Message, ex);
                     }
   
                     if (charsRead == 0)
@@ -220,8 +221,12 @@ namespace BranoVo
                         catch (Exception ex)
                         {
                             RPCFTLog.WriteLogFile("E @ StartFileTransfer charsRead 2, con : " + con);
-                            charsRead = 0;
-                            break;
+                            App.H2VPartialTransferFailure = true;
+                            mFIleStream.Dispose();
+                            SocketCommunication.GetInstance.Send(BitConverter.GetBytes(-5), 4, con, transfer);
+                            UpdateUI(strSourceFilePath + Properties.strings.String_cannotbeaccessedduetofilepermissionissue);
+                            UpdateFTSizeInIni();
+                            return bContinueTransfer;
                         }
                         if (charsRead < bufferSize && charsRead > 0)
                         {
@@ -457,6 +462,7 @@ namespace BranoVo
             catch (Exception ex)
             {
                 RPCFTLog.WriteLogFile("Exception in StartFIleTransfer "+ex.ToString());
+                return false;
             }
             return bContinueTransfer;
         }
