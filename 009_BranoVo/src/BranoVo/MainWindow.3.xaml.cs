@@ -228,6 +228,7 @@ namespace BranoVo
                                         fw.Close();
                                         App.V2HPartialTransferFailure = true;
                                         FileBrowser.cs.RPCFTLog.WriteLogFile("Couldnot write the file at " + strPath + ".rpctemp\n e1 : " + e.Message);
+                                        isProceed = false;
                                     }
                                 }
                                 Array.Clear(arr, 0, arr.Length);
@@ -247,6 +248,7 @@ namespace BranoVo
                                     FileBrowser.cs.RPCFTLog.WriteLogFile("Exception in DeCompress true case [ " + e + "]");
                                     FileBrowser.cs.RPCFTLog.WriteLogFile("Couldnot write the file at " + strPath + ".rpctemp\n e2 : " + e.Message);
                                     App.V2HPartialTransferFailure = true;
+                                    isProceed = false;
                                 }
                                 Array.Clear(bytes, 0, bytes.Length);
                             }
@@ -276,6 +278,7 @@ namespace BranoVo
                                         fw.Close();
                                         App.V2HPartialTransferFailure = true;
                                         FileBrowser.cs.RPCFTLog.WriteLogFile("Couldnot write the file at " + strPath + ".rpctemp\n e3 : " + e.Message);
+                                        isProceed = false;
                                     }
                                 }                                
                             }
@@ -295,6 +298,7 @@ namespace BranoVo
                                     fw.Close();
                                     App.V2HPartialTransferFailure = true;
                                     FileBrowser.cs.RPCFTLog.WriteLogFile("Couldnot write the file at " + strPath + ".rpctemp\n e4 : " + e.Message);
+                                    isProceed = false;
                                 }                                
                             }
                         }
@@ -724,6 +728,7 @@ namespace BranoVo
                     catch (Exception e1)
                     {
                         FileBrowser.cs.RPCFTLog.WriteLogFile("Exeception in renaming temp name for file at " + strPath + ": " + e1.ToString());
+                        return;
                     }
 
                     try
