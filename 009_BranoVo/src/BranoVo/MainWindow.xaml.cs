@@ -78,7 +78,7 @@ namespace BranoVo
 
                     //Seek Position to send Reamining Part
                     inFile.Seek(seekPos, SeekOrigin.Begin);
-                    long count = Math.Min(_bufferSize, inFile.Length);
+                    long count = Math.Min(_bufferSize, inFile.Length - seekPos);
 
                     byte[] _buffer = new byte[count];
 
@@ -128,11 +128,11 @@ namespace BranoVo
                         }
                         if (!retVal)
                         {
-                            this.SendChunkForProcessingWithCompression(_buffer, _buffer.Length, con, transfer);
+                            this.SendChunkForProcessingWithCompression(_buffer, charsRead, con, transfer);
                         }
                         else
                         {
-                            SendChunkForProcessingWithoutCompression(_buffer, _buffer.Length, con, transfer);
+                            SendChunkForProcessingWithoutCompression(_buffer, charsRead, con, transfer);
                         }
                         blockCount++;
 
