@@ -9,21 +9,26 @@ namespace FileBrowser.cs
 		{
 			try
 			{
-				FileStream fileStream = File.OpenRead(this.modifiedSource);
-				byte[] array = new byte[4096];
-				long num = Math.Min((long)this._bufferSize, fileStream.Length);
-				int num2 = fileStream.Read(array, 0, Convert.ToInt32(num));
-				if (num2 == 0)
+				using (FileStream fileStream = File.OpenRead(this.modifiedSource))
 				{
-					while (num2 > 0)
+					byte[] array = new byte[this._bufferSize];
+					long num = Math.Min((long)this._bufferSize, fileStream.Length);
+					int num2 = fileStream.Read(array, 0, Convert.ToInt32(num));
+					if (num2 > 0)
 					{
-						this.SendChunkForProcessing(array);
-						num2 = fileStream.Read(array, 0, this._bufferSize);
+						while (num2 > 0)
+						{
+							byte[] chunk = new byte[num2];
+							Array.Copy(array, chunk, num2);
+							this.SendChunkForProcessing(chunk);
+							num2 = fileStream.Read(array, 0, this._bufferSize);
+						}
 					}
 				}
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 		}
 
@@ -46,6 +51,7 @@ namespace FileBrowser.cs
 				{
 					fileStream.Close();
 				}
+				throw;
 			}
 		}
 
@@ -71,6 +77,7 @@ namespace FileBrowser.cs
 				{
 					fileStream.Close();
 				}
+				throw;
 			}
 		}
 
