@@ -964,7 +964,7 @@ namespace ObbeZa
                 }
                 else if (int.Parse(servType) == 8)
                 {
-                    if (NoOfArguements >= 13)
+                    if (NoOfArguements > 13)
                     {
                         DecryptPasswords(e.Args[13].ToString(), ref CopiedItemsPath);
                         RPCFTLog.WriteLogFile("ObbeZa launched with CopiedItemsPath " + CopiedItemsPath.ToString());
