@@ -105,10 +105,12 @@ namespace ObbeZa
                 RightTopTopbar.IsEnabled = false;
             }));
 
-            RFilesList = new System.Collections.ObjectModel.ObservableCollection<FolderItem>();
-            RFoldersList = new System.Collections.ObjectModel.ObservableCollection<FolderItem>();
             do
             {
+                RFilesList = new System.Collections.ObjectModel.ObservableCollection<FolderItem>();
+                RFoldersList = new System.Collections.ObjectModel.ObservableCollection<FolderItem>();
+                Foldercount = 0;
+                FileCount = 0;
                 Dispatcher.Invoke(DispatcherPriority.Normal, new MethodInvoker(
                 delegate
                 {
