@@ -90,6 +90,7 @@ namespace ObbeZa
                                 {
                                     objPrintImage = System.Drawing.Image.FromFile(strFilePath);
                                     objDimension = new FrameDimension(Guid.Empty);
+                                    intPage = 0;
 
                                     PrintDocument objPrintDoc = new PrintDocument();
                                     objPrintDoc.PrinterSettings.PrinterName = App.SelectedPrinter;
@@ -138,6 +139,7 @@ namespace ObbeZa
                                         else
                                         {
                                             Xpsfile = File.ReadAllBytes(strFilePath.Trim());
+                                            temppath = strFilePath.Trim();
                                         }
 
                                         RPCFTLog.WriteLogFile("rpc xps path [" + strFilePath.Trim() + "]");
