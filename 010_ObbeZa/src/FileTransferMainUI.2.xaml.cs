@@ -109,10 +109,10 @@ namespace ObbeZa
             {
                 iAttempts = 0;
             }
-            // Only the position inside the current block of three counts here. A stored count of 4
+            // Only the position inside the current block of loopCount attempts counts here. A stored count of 4
             // makes the loop start at i = 1, which leaves two tries; a stored count of 3 or 6
             // starts a fresh set of three.
-            iAttempts %= 3;
+            iAttempts %= loopCount;
             RPCFTLog.WriteLogFile(string.Format("Attempts at start =  {0}, preveerror = {1} blocktime = {2} Start time = {3}", iAttempts, preserror, strFTBlockTimeS, strFTStartCounter));
             for (int i = iAttempts; i < loopCount; i++)
             {
