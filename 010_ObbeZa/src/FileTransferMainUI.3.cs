@@ -167,7 +167,7 @@ namespace ObbeZa
                             FileSizeBytes = GetHostFileSizeBytes(x.m_size),
                             Path = x.m_FullPath,
                             FileOrFolderImage = GetHostFileImage(filePath + "\\" + x.m_ShortName, 0, x.imageBytes),
-                            DateTimeDesc = string.Format("{0:dd/MM/yyyy hh:mm:ss tt}", Convert.ToDateTime(x.c_time.ToString())),
+                            DateTimeDesc = string.Compare("01/01/1601 - 00:00", x.c_time.ToString()) != 0 ? string.Format("{0:dd/MM/yyyy hh:mm:ss tt}", Convert.ToDateTime(x.c_time.ToString())) : string.Empty,
                             isHidden = false,
                             FolderItemType = strings.String_Files,
                             isDirectory = false,
@@ -178,6 +178,10 @@ namespace ObbeZa
                     RemoteFilesAndFolderList.AddRange(RemoteFoldersList);
                     RemoteFilesAndFolderList.AddRange(RemoteDrivesList);
                     RemoteFilesAndFolderList.AddRange(RemoteFilesList);
+
+                    RFoldersList = new ObservableCollection<FolderItem>(RemoteFoldersList.Concat(RemoteDrivesList));
+                    RFilesList = new ObservableCollection<FolderItem>(RemoteFilesList);
+                    RefreshRemoteListview((int)hv_node_type.end_of_data);
 
                     if (filePath == "\\")
                     {
@@ -510,6 +514,7 @@ namespace ObbeZa
             catch (Exception E)
             {
                 RPCFTLog.WriteLogFile("E @ RecieveJsonByteArray : " + E.ToString());
+                throw;
             }
                 return FileNameBytes.ToArray();
         }
