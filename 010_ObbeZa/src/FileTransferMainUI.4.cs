@@ -360,7 +360,6 @@ namespace ObbeZa
                     RightEdit = false;
                     RemoteRename(sender);
                     RightCurrentCellEditMode = false;
-                    App.IsWebSocketFreeDic[0] = true;
 
                     // Moving focus away ends the cell edit. The resulting focus loss is ignored
                     // because isEnterpressed is set.
@@ -439,6 +438,7 @@ namespace ObbeZa
             if (RightCurrentContextItem == null)
             {
                 RPCFTLog.WriteLogFile("RightCurrentContextItem is null @ RemoteRename");
+                App.IsWebSocketFreeDic[0] = true;
                 return;
             }
 
@@ -563,6 +563,8 @@ namespace ObbeZa
             RPCFTLog.WriteLogFile("Refresh RemoteList for   [" + RPCConstants.RightSourcePath + "] - " + bRefreshList);
             // The refresh and reselection run on an STA thread after every path above, including
             // the error ones.
+            // Freed before the refresh thread starts, as the refresh marks the socket busy itself.
+            App.IsWebSocketFreeDic[0] = true;
             System.Threading.Thread thread = new Thread(() => { RenameFileFolderRemoteListingAsync(bRefreshList, RenameSuccess, updateMsgFlag, sourceDirectory, destinationDirectory); });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
@@ -719,7 +721,7 @@ namespace ObbeZa
                     if (ack == 13 && string.IsNullOrEmpty(RemotefolderNewName) == false)
                     {
                         UpdateMultipleTransferLogsUI("Folder path " + oldName + " already exists at remote computer");
-                        if (CommonUtilityFunctions.ShowMsgBox(this, "An item with this name already exists in the path '" + newName.Trim() + "'", 1, ""))
+                        if (Application.Current.Dispatcher.Invoke(new Func<bool>(() => CommonUtilityFunctions.ShowMsgBox(this, "An item with this name already exists in the path '" + newName.Trim() + "'", 1, ""))))
                         {
                             RPCFTLog.WriteLogFile("This destination already contains a folder named :'" + newName + "   Rename operation ignored.");
                         }
@@ -745,21 +747,24 @@ namespace ObbeZa
 
                         // A distinct permission message is shown only for host OS type "4" with
                         // acknowledgement -8. Every other failure shows the generic message.
-                        if (App.hostOsType == "4")
+                        Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            if (ack == -8)
+                            if (App.hostOsType == "4")
                             {
-                                CommonUtilityFunctions.ShowMsgBox(this, "Action could not be completed as you do not have the required permissions." + oldName, 1, "");
+                                if (ack == -8)
+                                {
+                                    CommonUtilityFunctions.ShowMsgBox(this, "Action could not be completed as you do not have the required permissions." + oldName, 1, "");
+                                }
+                                else
+                                {
+                                    CommonUtilityFunctions.ShowSmallMsgBox(this, strings.Message_CouldnotrenametheRemotefolder);
+                                }
                             }
                             else
                             {
                                 CommonUtilityFunctions.ShowSmallMsgBox(this, strings.Message_CouldnotrenametheRemotefolder);
                             }
-                        }
-                        else
-                        {
-                            CommonUtilityFunctions.ShowSmallMsgBox(this, strings.Message_CouldnotrenametheRemotefolder);
-                        }
+                        }));
                     }
                     // Any answered acknowledgement ends the loop. Only socket and disposed-object
                     // exceptions repeat the whole request after reconnection.
