@@ -187,6 +187,8 @@ namespace ObbeZa
             return commandHistory.GetPrevious();
         }
 
+        private readonly object sendFrameLock = new object();
+
         /// <summary>
         /// Sends one command to the remote side as three writes in a fixed order: a one-byte
         /// COMMAND tag, a 4-byte length, then the UTF-8 bytes. The length is written with
@@ -217,9 +219,12 @@ namespace ObbeZa
                 int inputdatalength = byCmd.Length;
                 // The three writes form one frame. Another sender writing between them would
                 // corrupt the framing.
-                SocketCommunication.GetInstance.Send(bData, (int)bData.Length, 0, false);
-                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(inputdatalength), 4, 0, false);
-                SocketCommunication.GetInstance.Send(byCmd, (int)inputdatalength, 0, false);
+                lock (sendFrameLock)
+                {
+                    SocketCommunication.GetInstance.Send(bData, (int)bData.Length, 0, false);
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(inputdatalength), 4, 0, false);
+                    SocketCommunication.GetInstance.Send(byCmd, (int)inputdatalength, 0, false);
+                }
             }
 
 
@@ -269,12 +274,15 @@ namespace ObbeZa
         {
             byte[] bData = new byte[1];
             bData[0] = (byte)RPC_FT_H_TO_M_TAGTYPE.RPC_FT_H_CANCEL;
-            SocketCommunication.GetInstance.Send(bData, (int)bData.Length, 0, false);
             string Command = "C";
             byte[] Cmd = System.Text.Encoding.UTF8.GetBytes(Command);
             int inputdatalength = Cmd.Length;
-            SocketCommunication.GetInstance.Send(BitConverter.GetBytes(inputdatalength), 4, 0, false);
-            SocketCommunication.GetInstance.Send(Cmd, (int)inputdatalength, 0, false);
+            lock (sendFrameLock)
+            {
+                SocketCommunication.GetInstance.Send(bData, (int)bData.Length, 0, false);
+                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(inputdatalength), 4, 0, false);
+                SocketCommunication.GetInstance.Send(Cmd, (int)inputdatalength, 0, false);
+            }
         }
 
         private void ContextMenu_Opening(object sender, ContextMenuEventArgs args)
