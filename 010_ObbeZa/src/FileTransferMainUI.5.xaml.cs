@@ -226,6 +226,16 @@ namespace ObbeZa
                     SavePopup obj = new SavePopup();
                     obj.Savedpath.Text = filePath;
                     obj.ShowDialog();
+                    if (bConnected)
+                    {
+                        UpdateSessionEndTime(false);
+                    }
+                    UserClose(false);
+                    if (webSock != null)
+                    {
+                        webSock.CloseConnection();
+                        webSock = null;
+                    }
                     cleanUpWebView();
                     bIsSafeToClose = true;
                     this.Dispatcher.InvokeAsync(() => { this.Close(); });
@@ -233,6 +243,16 @@ namespace ObbeZa
                 }
                 else if (Rmchk == "2")
                 {
+                    if (bConnected)
+                    {
+                        UpdateSessionEndTime(false);
+                    }
+                    UserClose(false);
+                    if (webSock != null)
+                    {
+                        webSock.CloseConnection();
+                        webSock = null;
+                    }
                     cleanUpWebView();
                     bIsSafeToClose = true;
                     this.Dispatcher.InvokeAsync(() => { this.Close(); });
