@@ -138,6 +138,8 @@ namespace ObbeZa
                         break;
                     int Size = 0;
                     Size = LANMainSocket.Receive(bData, curPendSize, readData, SocketFlags.None);
+                    if (Size <= 0)
+                        break;
                     readData -= Size;
                 } while (readData > 0);
 
@@ -187,6 +189,7 @@ namespace ObbeZa
                         // caller starts this method on its own thread. Only this single accepted
                         // socket is handed to SocketCommunication as the second channel.
                         LANDualSocket = LANMainSocket.Accept();
+                        LANMainSocket.Close();
                         RPCFTLog.WriteLogFile("Dual Engine Lan Connection Status : " + LANDualSocket.Connected.ToString());
                         SocketCommunication.GetInstance.SetSocketSecondObject(LANDualSocket);
                     }
