@@ -119,7 +119,7 @@ namespace ObbeZa
                                         {
                                             string eachRow = string.Empty;
                                             // Exact match after trimming, case included; the
-                                            // writer then matches the same name ignoring case.
+                                            // writer then matches the same name the same way.
                                             if (HostDes.Trim() == xNode.Attributes.GetNamedItem("Hostname").Value.Trim())
                                             {
                                                 // A host key takes precedence over Windows sign-in.
@@ -153,7 +153,7 @@ namespace ObbeZa
 
                                                 AddOrReplace = true;
                                             }
-                                            else if (xNode.Attributes.Count == 3 && !string.IsNullOrEmpty(xNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
+                                            else if (xNode.Attributes.Count == 3 && xNode.Attributes.GetNamedItem("Hostkey") != null && !string.IsNullOrEmpty(xNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
                                             {
                                                 eachRow = xNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + xNode.Attributes.GetNamedItem("Hostkey").Value.Trim();
                                             }
@@ -326,11 +326,11 @@ namespace ObbeZa
             {
                 foreach (string row in hDList)
                 {
-                    // The loop stops at the row whose name equals hostDesc, ignoring case; if none
-                    // matches, temp keeps the last row of the list. Only that one row is written,
-                    // and other hosts' elements stay as they already are in the file.
+                    // The loop stops at the row whose name equals the trimmed hostDesc, case
+                    // included; if none matches, temp keeps the last row of the list. Only that one
+                    // row is written, and other hosts' elements stay as they already are in the file.
                     temp = row.Split('|');
-                    if ((!string.IsNullOrEmpty(hostDesc)) && (temp[0].ToLower() == hostDesc.ToLower()))
+                    if ((!string.IsNullOrEmpty(hostDesc)) && (temp[0] == hostDesc.Trim()))
                         break;
                 }
             }
@@ -584,7 +584,7 @@ namespace ObbeZa
                 {
                     temp = row.Split('|');
                     // As in the main writer, no match leaves temp at the last row.
-                    if ((!string.IsNullOrEmpty(hostDesc)) && (temp[0].ToLower() == hostDesc.ToLower()))
+                    if ((!string.IsNullOrEmpty(hostDesc)) && (temp[0] == hostDesc.Trim()))
                         break;
                 }
 
