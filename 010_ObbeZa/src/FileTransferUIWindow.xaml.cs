@@ -258,6 +258,7 @@ namespace ObbeZa
                 {
                     if (_lastSortedColumn != null)
                     {
+                        _lastSortedColumn.SortDirection = null;
                         DataGrid_Sorting(LeftFolderListing, new DataGridSortingEventArgs(_lastSortedColumn));
                     }
                     // Selected only after any re-sort, because sorting replaces ItemsSource and
@@ -351,6 +352,7 @@ namespace ObbeZa
                     oCollection.Add(item as FolderItem);
                 }
                 oCollection.Add(result1);
+                LeftFolderList.Add(result1);
                 LeftFolderListing.ItemsSource = oCollection;
                 UpdateMultipleTransferLogsUI("Folder path " + proposedCleanNewFolder + " created");
                 return result1;
@@ -392,6 +394,7 @@ namespace ObbeZa
                 {
                     if (_lastSortedColumn != null)
                     {
+                        _lastSortedColumn.SortDirection = null;
                         DataGrid_Sorting(LeftFolderListing, new DataGridSortingEventArgs(_lastSortedColumn));
                     }
                     LeftFolderListing.SelectedItem = newItem;
