@@ -214,14 +214,14 @@ namespace ObbeZa
                                     ini.Write(strPreviousEndTimeindex, "", "General Settings");
                                     ini.Write(strPreviousSessionIdindex, "", "General Settings");
                                 }
-                                else
+                                else if (!PreviousUpdateTime)
                                 {
                                     RPCFTLog.WriteLogFile("No Internet conntion. Save Session Id and End time in ini");
                                     // The end time is stored as the current UTC time, formatted
                                     // for the current culture, together with a session id. A later
                                     // call with PreviousUpdateTime reads both back.
                                     ini.Write(strPreviousEndTimeindex, DateTime.UtcNow.ToString(), "General Settings");
-                                    strtemp = ini.Read("FTSessionID", App.hostMacID);
+                                    strtemp = ini.Read(App.ViewerModule == ModuleType.CommandLine ? "CMDSessionID" : "FTSessionID", App.hostMacID);
                                     ini.Write(strPreviousSessionIdindex, strtemp, "General Settings");
                                 }
                                 RPCFTLog.WriteLogFile("response = " + strResponse + " APIException = " + strApiException + " Execution error = " + strExecutionError);
