@@ -297,6 +297,7 @@ namespace ObbeZa
 
                 //First packet transfer from UDP host to UDP Viewer
                 p2pSessionHandle = handle;
+                bool handshakeok = true;
 
                 //If This is Host Machine
                 if (bishost)
@@ -316,6 +317,7 @@ namespace ObbeZa
                     }
                     catch (Exception ex)
                     {
+                        handshakeok = false;
                         RPCFTLog.WriteLogFileWSstring(con.ToString() + ", E @ P2P S msg : " + ex.ToString());
                     }
 
@@ -332,6 +334,7 @@ namespace ObbeZa
                     }
                     catch (Exception ex)
                     {
+                        handshakeok = false;
                         RPCFTLog.WriteLogFileWSstring(con.ToString() + ", E @ P2P R msg : " + ex.ToString());
                     }
 
@@ -351,6 +354,7 @@ namespace ObbeZa
                     }
                     catch (Exception ex)
                     {
+                        handshakeok = false;
                         RPCFTLog.WriteLogFileWSstring(con.ToString() + ", E @ P2P R msg : " + ex.ToString());
                     }
 
@@ -367,12 +371,13 @@ namespace ObbeZa
                     }
                     catch (Exception ex)
                     {
+                        handshakeok = false;
                         RPCFTLog.WriteLogFileWSstring(con.ToString() + ", E @ P2P S msg : " + ex.ToString());
                     }
                 }
 
-                //UDP Connection Established Successfully
-                _p2ploopcallbacksuccess = true;
+                //UDP Connection Established Successfully only if the exchange succeeded
+                _p2ploopcallbacksuccess = handshakeok;
 
                 RPCFTLog.WriteLogFileWSstring(con.ToString() + ", _p2ploopcallbacksuccess : " + _p2ploopcallbacksuccess.ToString());
 
@@ -584,6 +589,10 @@ namespace ObbeZa
         {
             if (!disposedValue)
             {
+                if (p2pHandle != 0)
+                {
+                    p2p_close(p2pHandle);
+                }
                 disposedValue = true;
             }
         }
