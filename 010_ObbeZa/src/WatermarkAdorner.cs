@@ -24,6 +24,7 @@ namespace ObbeZa
             contentPresenter = new ContentPresenter();
             contentPresenter.Content = watermark;
             contentPresenter.Opacity = 0.3;
+            this.IsHitTestVisible = false;
             contentPresenter.Margin = new Thickness(
                 Control.Margin.Left + Control.Padding.Left,
                 Control.Margin.Top + Control.Padding.Top,
