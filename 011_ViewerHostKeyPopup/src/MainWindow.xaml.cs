@@ -768,14 +768,22 @@ namespace ViewerHostKeyPopup
                         {
                             foreach (XmlNode node in ChildNode.ChildNodes)
                             {
-                                if (node.Attributes.Count == 2)
+                                if (node.Attributes.Count >= 2 && node.Attributes.GetNamedItem("Hostkey") != null)
                                 {
                                    actHostDesUNChange = node.Attributes.GetNamedItem("Hostname").Value.Trim();
                                    actHostKeyB64 = node.Attributes.GetNamedItem("Hostkey").Value.Trim();
                                    if (!string.IsNullOrEmpty(actHostKeyB64)) 
                                    {
-                                       byte[] data2 = Convert.FromBase64String(actHostKeyB64);
-                                       HostDic.Add(actHostDesUNChange, System.Text.Encoding.UTF8.GetString(data2));
+                                       // WriteHostDescriptionsXML stores the key AES-encrypted and marks it IsEnabled="1"
+                                       if (node.Attributes.GetNamedItem("IsEnabled")?.Value.Trim() == "1")
+                                       {
+                                           HostDic.Add(actHostDesUNChange, GetValues(actHostKeyB64));
+                                       }
+                                       else
+                                       {
+                                           byte[] data2 = Convert.FromBase64String(actHostKeyB64);
+                                           HostDic.Add(actHostDesUNChange, System.Text.Encoding.UTF8.GetString(data2));
+                                       }
                                    }                                    
                                 } 
                             }
