@@ -466,15 +466,24 @@ namespace RPCDownloader
                     Thread.Sleep(1000);
                     try
                     {
-                        // Kills every process named cmd on the machine, not only the ones
-                        // ExecuteCommand started. Keep this in mind before adding other work that
-                        // runs through cmd while this branch can run.
+                        // Kills only the cmd processes whose parent is this process, that is the
+                        // ones ExecuteCommand started.
                         Process[] processes = Process.GetProcessesByName("cmd");                       
                         if (processes.Length > 0)
                         {                            
+                            int currentId = Process.GetCurrentProcess().Id;
                             foreach (var process in processes)
                             {
-                                process.Kill();
+                                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT ParentProcessId FROM Win32_Process WHERE ProcessId=" + process.Id))
+                                {
+                                    foreach (ManagementObject mo in searcher.Get())
+                                    {
+                                        if (Convert.ToInt32(mo["ParentProcessId"]) == currentId)
+                                        {
+                                            process.Kill();
+                                        }
+                                    }
+                                }
                             }
                         }
                     }
