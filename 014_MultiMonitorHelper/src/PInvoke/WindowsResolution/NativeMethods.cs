@@ -45,19 +45,19 @@ namespace PInvoke.WindowsResolution
         /// The header of the packet must carry type, size, adapterId and source id before the call.
         /// </summary>
         [DllImport("user32.dll")]
-        internal static extern Int64 DisplayConfigGetDeviceInfo(ref DISPLAYCONFIG_SOURCE_DPI_SCALE_GET displayPacket);
+        internal static extern Int32 DisplayConfigGetDeviceInfo(ref DISPLAYCONFIG_SOURCE_DPI_SCALE_GET displayPacket);
         
         /// <summary>
         /// Size both arrays with GetDisplayConfigBufferSizes using the same flags. The counts come
         /// back as the number of entries actually filled.
         /// </summary>
         [DllImport("user32.dll")]
-        internal static extern Int64 QueryDisplayConfig(UInt32 flags, ref UInt32 numPathArrayElements, 
+        internal static extern Int32 QueryDisplayConfig(UInt32 flags, ref UInt32 numPathArrayElements, 
             [Out] DISPLAYCONFIG_PATH_INFO[] pathArray, ref UInt32 numModeInfoArrayElements,
             [Out] DISPLAYCONFIG_MODE_INFO[] modeInfoArray, IntPtr currentTopologyId);
 
         [DllImport("user32.dll")]
-        internal static extern Int64 GetDisplayConfigBufferSizes(UInt32 flags, ref UInt32 numPathArrayElements,
+        internal static extern Int32 GetDisplayConfigBufferSizes(UInt32 flags, ref UInt32 numPathArrayElements,
             ref UInt32 numModeInfoArrayElements);
 
         /// <summary>
