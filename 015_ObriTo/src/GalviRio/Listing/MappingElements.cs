@@ -466,9 +466,9 @@ namespace GalviRio.Listing
             // whole step is skipped.
             if (expandedGroups != null || selectedItemsSet != null)
             {
-                // ToDictionary throws if two groups share a GroupInfo, and the catch in
-                // MapComputersToGroups then returns an empty list.
-                var groupInfoToGroup = result.ToDictionary(g => g.GroupInfo, g => g);
+                // Groups that share a GroupInfo are collapsed to the first one, so ToDictionary
+                // cannot throw on a repeated key.
+                var groupInfoToGroup = result.GroupBy(g => g.GroupInfo).ToDictionary(g => g.Key, g => g.First());
 
                 if (expandedGroups != null && expandedGroups.Count > 0)
                 {
