@@ -31,7 +31,7 @@ namespace GalviRio
                     case CoreViewerPipeMsg.BroadCastMsg:
                         // The broadcast is sent on a separate STA thread so that the pipe handler
                         // is not held up while it is sent.
-                        Thread threadBC = new Thread(new ThreadStart(() => SendBroadCastMessage(Properties.strings.String_Connect)));
+                        Thread threadBC = new Thread(new ThreadStart(() => ProcessBroadCastMessage(receivedCoreViewerMessageList)));
                         threadBC.SetApartmentState(ApartmentState.STA);
                         threadBC.Start();
                         break;
@@ -661,8 +661,6 @@ namespace GalviRio
                         else if (shareMyDesktopWindow.GetStopSharingBorderVisibility() == Visibility.Collapsed)
                         {
                             InitiateStartSharing();
-                            Thread thread = new Thread(new ThreadStart(() => SendShareMyScreenBroadcastToHost(hostItem, isAttended)));
-                            thread.Start();
                         }
                     }
                     catch (Exception ex)
