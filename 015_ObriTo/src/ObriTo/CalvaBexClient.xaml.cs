@@ -855,6 +855,7 @@ namespace ObriTo
             {
                 ini.Write("WOLMID", "", "RegSettings");
             }
+            ignoreUncheck = false;
         }
 
         internal void ConfigureForWOL_Click(object sender, RoutedEventArgs e)
