@@ -151,10 +151,9 @@ namespace ObriTo
                                 newFlag5 = Flag5?.ToString();
                             }
 
-                            // TryGetValue sets Flag5 to null when the key is absent. Calling
-                            // ToString on that null throws, so a host without flag5 ends in the
-                            // per-host catch.
-                            hd.flag5 = Flag5.ToString();
+                            // TryGetValue sets Flag5 to null when the key is absent, so the
+                            // checked newFlag5 is stored instead.
+                            hd.flag5 = newFlag5;
 
                             object HostNameVal = new object();
                             string finalHostNm = string.Empty;
@@ -286,14 +285,14 @@ namespace ObriTo
                             object block = new object();
                             string blockString = string.Empty;
                             // block, host_ip, proxy and flag1 are read with a presence check.
-                            // Their hd fields, however, are still set through ToString on the out
-                            // value, which is null when the key is absent.
+                            // Their hd fields are set from the checked strings, which stay empty
+                            // when the key is absent.
                             if (((System.Collections.Generic.Dictionary<string, object>)dictionary).TryGetValue("block", out block))
                             {
                                 blockString = block.ToString();
                             }
 
-                            hd.block = block.ToString();
+                            hd.block = blockString;
                             #endregion block access
 
                             #region HostIP
@@ -304,7 +303,7 @@ namespace ObriTo
                                 machineIP = hostIP.ToString();
                             }
 
-                            hd.host_ip = hostIP.ToString();
+                            hd.host_ip = machineIP;
                             #endregion
 
                             #region Host Proxy
@@ -315,7 +314,7 @@ namespace ObriTo
                                 machineProxy = hProxy.ToString();
                             }
 
-                            hd.proxy = hProxy.ToString();
+                            hd.proxy = machineProxy;
                             #endregion
 
                             #region password allowed?
@@ -326,7 +325,7 @@ namespace ObriTo
                                 AllowPasswordChange = val1.ToString();
                             }
 
-                            hd.flag1 = val1.ToString();
+                            hd.flag1 = AllowPasswordChange;
                             #endregion
 
                             #region public ip
@@ -337,7 +336,7 @@ namespace ObriTo
                                 flag2Val = val2?.ToString();
                             }
 
-                            hd.flag2 = val2.ToString();
+                            hd.flag2 = flag2Val;
                             #endregion
 
                             #region AWL
@@ -349,7 +348,7 @@ namespace ObriTo
                                 AWL = val3.ToString();
                             }
 
-                            hd.flag3 = val3.ToString();
+                            hd.flag3 = AWL;
                             #endregion
 
                             // Windows login (AWL) is taken from a host only on the enterprise
@@ -367,11 +366,13 @@ namespace ObriTo
                                         // non-numeric part throws, and the per-host catch skips
                                         // the host.
                                         int[] winVersionSplit = hd.version.Split('.').Select(n => Convert.ToInt32(n)).ToArray();
-                                        // The minimum is major 7 with minor 6 or higher, plus
-                                        // build 34 or higher on Windows or build 26 or higher on
-                                        // Mac. For example, 7.6.34 qualifies on Windows and 7.6.30
-                                        // does not.
-                                        if (winVersionSplit[0] == 7 && winVersionSplit[1] >= 6)
+                                        // The minimum is 7.6 plus build 34 or higher on Windows or
+                                        // build 26 or higher on Mac; any later minor or major
+                                        // version qualifies. For example, 7.6.34 qualifies on
+                                        // Windows and 7.6.30 does not.
+                                        if (winVersionSplit[0] > 7 || (winVersionSplit[0] == 7 && winVersionSplit[1] > 6))
+                                            vMinAWLVersion = true;
+                                        else if (winVersionSplit[0] == 7 && winVersionSplit[1] == 6)
                                         {
                                             if ( hd.host_os == "1" && winVersionSplit[2] >= 34) //Windows
                                                 vMinAWLVersion = true;
@@ -408,7 +409,7 @@ namespace ObriTo
                                 flag4Val = val4?.ToString();
                             }
 
-                            hd.flag4 = val4.ToString();
+                            hd.flag4 = flag4Val;
                             #endregion
 
                             #region statistics
@@ -863,7 +864,7 @@ namespace ObriTo
                 bool isOnline = false;
                 bool isOffline = false;
 
-                foreach (GroupListDataModel DOnlinelist in InSession)
+                foreach (GroupListDataModel DOnlinelist in InSession.Where(x => x.MachineStatus == 1))
                 {
                     // FirstOrDefault gives null when there is no match, and IndexOf(null) then
                     // gives -1. The range check turns that into no removal.
@@ -886,7 +887,7 @@ namespace ObriTo
                     isOnline = true;
                 }
 
-                foreach (GroupListDataModel DInsessionlist in InSession)
+                foreach (GroupListDataModel DInsessionlist in InSession.Where(x => x.MachineStatus == 2))
                 {
                     int index2 = InsessionList.IndexOf(InsessionList.Where(p => p.MachineID == DInsessionlist.MachineID).FirstOrDefault());
                     if (index2 > -1 && index2 < InsessionList.Count)
