@@ -481,13 +481,13 @@ namespace ObriTo
                         {
                             // A failure while reordering only resets the cursor. SortedGroups
                             // keeps whatever order it had reached at that point.
-                            Mouse.OverrideCursor = Cursors.Arrow;
+                            Dispatcher.Invoke(() => { Mouse.OverrideCursor = Cursors.Arrow; });
                         }
                     }
                     catch (Exception oEx)
                     {
                         RPCSuiteLog.WriteLogFile("Exception while accessing recent access computers - [" + oEx.ToString() + "]");
-                        Mouse.OverrideCursor = Cursors.Arrow;
+                        Dispatcher.Invoke(() => { Mouse.OverrideCursor = Cursors.Arrow; });
                     }
 
                     // A single remaining group is auto-expanded, so the user does not face one
@@ -500,11 +500,11 @@ namespace ObriTo
 
                     try
                     {
-                        var currentchecking = EnterPriseConfigureRemoteAccess.Visibility;
+                        var currentchecking = Dispatcher.Invoke(() => EnterPriseConfigureRemoteAccess.Visibility);
                     }
                     catch (Exception)
                     {
-                        Mouse.OverrideCursor = Cursors.Arrow;
+                        Dispatcher.Invoke(() => { Mouse.OverrideCursor = Cursors.Arrow; });
                     }
 
 
