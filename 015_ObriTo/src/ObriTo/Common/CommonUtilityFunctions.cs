@@ -738,6 +738,7 @@ namespace ObriTo.Common
                                             // keys under suffixed keys. For host "PC1" the keys
                                             // are "PC1OSUser" and "PC1OSPass". A host key is
                                             // stored under "PC1" itself.
+                                            hKeyStr = string.Empty;
                                             string enUserkey = hDes + "OSUser";
                                             string enPasskey = hDes + "OSPass";
 
