@@ -210,13 +210,13 @@ namespace ObriTo
 
         public GroupListDataModel Ent_DeepCopy(string CurrentGroupName)
         {
-            // MemberwiseClone is shallow: the copy shares the same Children collection and
-            // reference-typed values with this entry, so adding to or clearing the copy's Children
-            // also changes the original's.
+            // MemberwiseClone is shallow, so the copy is given its own Children collection
+            // (holding the same entries) and none of this entry's PropertyChanged subscribers.
             GroupListDataModel retEntity = (GroupListDataModel)this.MemberwiseClone();
-            // The copy's own CurrentGroupName and IsSelected are set after cloning;
-            // PropertyChanged handlers copied with the event field still fire on the copy's
-            // IsSelected change.
+            retEntity.PropertyChanged = null;
+            retEntity.Children = new ObservableCollection<GroupListDataModel>(this.Children);
+            // The copy's own CurrentGroupName and IsSelected are set after cloning; no
+            // PropertyChanged handlers are attached to the copy at this point.
             retEntity.CurrentGroupName = CurrentGroupName;
             // Clearing selection here means a copied entry never starts out selected, whatever the
             // source's state was.
@@ -805,9 +805,7 @@ namespace ObriTo
         {
             get
             {
-                // The getter returns _machineNameMargin, not _selfMachineImageMargin, so the value
-                // set here is stored but never read back.
-                return _machineNameMargin;
+                return _selfMachineImageMargin;
             }
             set
             {
