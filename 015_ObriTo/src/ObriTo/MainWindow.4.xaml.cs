@@ -506,8 +506,11 @@ namespace ObriTo
                 }
                 catch (Exception e)
                 {
-                    hostCompactView.CRAErrorText.Visibility = System.Windows.Visibility.Visible;
-                    hostCompactView.CRAErrorText.Text = ObriTo.Properties.strings.String_FailedToConfigure;
+                    if (hostCompactView != null)
+                    {
+                        hostCompactView.CRAErrorText.Visibility = System.Windows.Visibility.Visible;
+                        hostCompactView.CRAErrorText.Text = ObriTo.Properties.strings.String_FailedToConfigure;
+                    }
                     RPCSuiteLog.WriteLogFile("RPCSuite : Setup Unattaneded Access : Exception ( " + e.ToString() + " )");
                     return;
                 }
@@ -756,6 +759,10 @@ namespace ObriTo
                 {
                     RPCSuiteLog.WriteLogFile("Exception @ HttpWebResponseHandler : " + exp.ToString());
                 }
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("Exception @ HttpWebResponseHandler : " + ex.ToString());
             }
         }
         #region Public Methods
