@@ -177,7 +177,7 @@ namespace ObriTo
                         this.Dispatcher.Invoke(() =>
                         {
                             LaunchNotifyIconForTray(this);
-                            notifyIcon.Visibility = System.Windows.Visibility.Collapsed;
+                            notifyIcon.Visibility = System.Windows.Visibility.Visible;
                         });
                     }
                     catch (Exception ex)
