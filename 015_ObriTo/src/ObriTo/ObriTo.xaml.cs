@@ -79,12 +79,18 @@ namespace ObriTo
                     int cHostOS = ContextMenuClickedItem.MachineOS;
                     // HostVersion has its dots removed before parsing, so "7.6.15" becomes 7615,
                     // which passes the "> 7614" checks below. Different digit counts compare as
-                    // plain integers: "7.7" becomes 77 and fails "> 7614". If parsing fails,
+                    // plain integers, so any version of 7.7 or above is set to the largest value
+                    // and passes every version check. If parsing fails,
                     // Converted_HostVersion stays 0 and every version-gated reboot item stays
                     // hidden.
                     string CHostVersion = ContextMenuClickedItem.HostVersion.Replace(".", "");
                     int Converted_HostVersion = 0;
                     Int32.TryParse(CHostVersion, out Converted_HostVersion);
+                    Version ParsedHostVersion;
+                    if (Version.TryParse(ContextMenuClickedItem.HostVersion, out ParsedHostVersion) && ParsedHostVersion >= new Version(7, 7))
+                    {
+                        Converted_HostVersion = int.MaxValue;
+                    }
 
                     // This stays 0 for any MachineOS other than 1, so the ">= 61" checks fail for
                     // those machines.
