@@ -441,6 +441,25 @@ namespace ObriTo
             var username = ini.Read("Username", "DesktopIconClick");
             String uName = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(username));
             uName = System.Xml.XmlConvert.EncodeName(uName);
+            List<XmlNode> otherUsers = new List<XmlNode>();
+            try
+            {
+                if (File.Exists(sFilePath))
+                {
+                    XmlDocument existing = new XmlDocument();
+                    existing.Load(sFilePath);
+                    XmlNode existingRoot = existing.SelectSingleNode("/RemotePC");
+                    if (existingRoot != null)
+                    {
+                        foreach (XmlNode child in existingRoot.ChildNodes)
+                        {
+                            if (child.NodeType == XmlNodeType.Element && child.Name != uName)
+                                otherUsers.Add(child);
+                        }
+                    }
+                }
+            }
+            catch (Exception) { }
             try
             {
                 if (File.Exists(sFilePath))
@@ -470,6 +489,10 @@ namespace ObriTo
                     textWritter.WriteEndElement();
                 }
                 textWritter.WriteEndElement();
+                foreach (XmlNode other in otherUsers)
+                {
+                    other.WriteTo(textWritter);
+                }
                 textWritter.WriteEndElement();
                 textWritter.WriteEndDocument();
                 textWritter.Flush();
@@ -844,7 +867,7 @@ namespace ObriTo
         {
             try
             {
-                App._result = false;
+                App._result = DialogResult == true;
                 HidePersonalKey();
                 this.Error.Text = string.Empty;
                 this.Error.ToolTip = string.Empty;
