@@ -113,6 +113,8 @@ namespace ObriTo
                     string h = ContextMenuClickedItem.HostVersion.Replace(".", "");
                     int HostVersion = 0;
                     Int32.TryParse(h, out HostVersion);
+                    Version hostVer;
+                    Version.TryParse(ContextMenuClickedItem.HostVersion, out hostVer);
                     // Status 2 opens no menu. The null test here can never be true, because a null
                     // item already returned above.
                     if (ContextMenuClickedItem == null || ContextMenuClickedItem.MachineStatus == 2)
@@ -227,14 +229,14 @@ namespace ObriTo
                             else
                             {
                                 // OS 2 hosts only get normal restart, and only when the agent
-                                // version is above 769. Safe-mode restart is always hidden for
+                                // version is above 7.6.9. Safe-mode restart is always hidden for
                                 // them.
                                 if (OS == 2)
                                 {
                                     ContextMenuRemove.Width = 120;
                                     ContextMenuRename.Width = 120;
                                     ContextMenuPersonalKey.Width = 120;
-                                    if (HostVersion > 769)
+                                    if (hostVer != null ? hostVer > new Version(7, 6, 9) : HostVersion > 769)
                                     {
                                         // An empty RemoteReboot setting counts as enabled, the
                                         // same as "1". Any other value hides restart.
@@ -250,7 +252,7 @@ namespace ObriTo
                                     }
                                     ContextMenuRemoteRebootSafe.Visibility = Visibility.Collapsed;
                                 }
-                                else if (HostVersion > 7614 && MachineOS >= 61)
+                                else if ((hostVer != null ? hostVer > new Version(7, 6, 14) : HostVersion > 7614) && MachineOS >= 61)
                                 {
                                     ContextMenuRemove.Width = 200;
                                     ContextMenuRename.Width = 200;
