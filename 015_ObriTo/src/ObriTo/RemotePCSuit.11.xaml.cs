@@ -177,7 +177,7 @@ namespace ObriTo
             // blocks. The user's section name is itself read from the DesktopIconClick section.
             if ((strPasswordAdded != "S" || string.IsNullOrEmpty(strPasswordAdded)) && MyPcHostCount != "0")
             {
-                ContextMenuClickedItem = (e.OriginalSource as FrameworkElement).DataContext as GroupListDataModel;
+                ContextMenuClickedItem = (e.OriginalSource as FrameworkElement)?.DataContext as GroupListDataModel;
                 if (ContextMenuClickedItem == null)
                 {
                     try
