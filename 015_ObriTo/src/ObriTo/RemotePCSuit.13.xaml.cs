@@ -248,7 +248,7 @@ namespace ObriTo
 
                     // The sign-up bar stays hidden while the trusted prompt is open in either this
                     // window or the compact view.
-                    if (Trustedwindow_Grid.Visibility == Visibility.Visible || hostCompactView.Trustedwindow_Grid.Visibility == Visibility.Visible)
+                    if (Trustedwindow_Grid.Visibility == Visibility.Visible || (hostCompactView != null && hostCompactView.Trustedwindow_Grid.Visibility == Visibility.Visible))
                     {
                         SignUpNowGrid.Visibility = Visibility.Collapsed;
                     }
