@@ -704,13 +704,12 @@ namespace ObriTo
                 req_get.UserAgent = "RemotePC Windows:" + App.Version;
                 req_get.ContentType = "application/x-www-form-urlencoded";
                 
-                using (HttpWebResponse resp = (HttpWebResponse)req_get.GetResponse())
+                HttpWebResponse resp = (HttpWebResponse)req_get.GetResponse();
                 {
                     if ((resp != null) && (resp.StatusCode == HttpStatusCode.OK))
                     {
                         StreamReader sr = new StreamReader(resp.GetResponseStream());
                         result = sr.ReadToEnd();
-                        resp.Close();
                         sr.Close();
                     }
                     else
@@ -719,8 +718,8 @@ namespace ObriTo
                         // non-200 codes. The exception reaches the caller.
                         result = "NO INTERNET";
                     }
-                    // The using block closes the response once it is returned, so callers can use
-                    // its status and headers. The body is only in result.
+                    // The response is returned open, so callers can use its status and headers.
+                    // The body is only in result.
                     return resp;
                 }
             }
