@@ -882,44 +882,46 @@ namespace ObriTo
             {
                 // The resolver is cleared so external entities and DTDs in the file are not
                 // fetched.
-                XmlTextReader xmlReader = new XmlTextReader(App.dataPath + "StoredValues.xml");
-                xmlReader.XmlResolver = null;
-
-                xmlReader.Read();
-
-                // val carries the last element name seen, so the text node that follows is filed
-                // under it. Text seen before any known element counts as a session ID.
-                int val = 1;
-                StoredSessionIDCompleteList.Clear();
-                StoredUsernameCompleteList.Clear();
-                while (xmlReader.Read())
+                using (XmlTextReader xmlReader = new XmlTextReader(App.dataPath + "StoredValues.xml"))
                 {
-                    //Element
-                    if (xmlReader.Name == "sessionID")
-                    {
-                        val = 1;
-                    }
-                    else if (xmlReader.Name == "Username")
-                    {
-                        val = 2;
-                    }
+                    xmlReader.XmlResolver = null;
 
-                    //check the type of value
-                    if (!(xmlReader.Value.Trim() == string.Empty))
+                    xmlReader.Read();
+
+                    // val carries the last element name seen, so the text node that follows is filed
+                    // under it. Text seen before any known element counts as a session ID.
+                    int val = 1;
+                    StoredSessionIDCompleteList.Clear();
+                    StoredUsernameCompleteList.Clear();
+                    while (xmlReader.Read())
                     {
-                        if (val == 1)
+                        //Element
+                        if (xmlReader.Name == "sessionID")
                         {
-                            // Both lists skip duplicates.
-                            if (!(StoredSessionIDCompleteList.Contains(xmlReader.Value)))
-                            {
-                                StoredSessionIDCompleteList.Add(xmlReader.Value);
-                            }
+                            val = 1;
                         }
-                        else
+                        else if (xmlReader.Name == "Username")
                         {
-                            if (!(StoredUsernameCompleteList.Contains(xmlReader.Value)))
+                            val = 2;
+                        }
+
+                        //check the type of value
+                        if (!(xmlReader.Value.Trim() == string.Empty))
+                        {
+                            if (val == 1)
                             {
-                                StoredUsernameCompleteList.Add(xmlReader.Value);
+                                // Both lists skip duplicates.
+                                if (!(StoredSessionIDCompleteList.Contains(xmlReader.Value)))
+                                {
+                                    StoredSessionIDCompleteList.Add(xmlReader.Value);
+                                }
+                            }
+                            else
+                            {
+                                if (!(StoredUsernameCompleteList.Contains(xmlReader.Value)))
+                                {
+                                    StoredUsernameCompleteList.Add(xmlReader.Value);
+                                }
                             }
                         }
                     }
