@@ -187,10 +187,9 @@ namespace ObriTo
                                 ws = null;
                                 if (this.ini.Read("Login", "DesktopIconClick") == "true")
                                 {
-                                    // Each ServiceType term fails only for one value, and the
-                                    // value cannot be both "2" and "3", so this condition always
-                                    // holds. A ping failure while logged in always reconnects.
-                                    if (this.ini.Read("ServiceType", "General Settings").Trim() != "2" || this.ini.Read("ServiceType", "General Settings").Trim() != "3" || this.ini.Read("ServiceStarted", "General Settings").Trim() == "0")
+                                    // Reconnects when the service type is neither "2" nor "3",
+                                    // or when the service has not started.
+                                    if (this.ini.Read("ServiceType", "General Settings").Trim() != "2" && this.ini.Read("ServiceType", "General Settings").Trim() != "3" || this.ini.Read("ServiceStarted", "General Settings").Trim() == "0")
                                     {
                                         Thread.Sleep(10000);
                                         bReconnect = true;
@@ -229,6 +228,7 @@ namespace ObriTo
                                         return;
                                     }
                                 }
+                                return;
                             }
                             else if (strQueueData.ToLower().Contains("\"error\""))
                             {
@@ -254,6 +254,7 @@ namespace ObriTo
                                     bReconnect = true;
                                     break;
                                 }
+                                return;
                             }
                         }
 
