@@ -970,10 +970,15 @@ namespace ObriTo
 
             // Runs for every path that reaches here, but not for the two suspended branches, which
             // return early.
-            ShowOneTimeRPCGrid = Visibility.Collapsed;
-            ShowConnectOneTimeRPCGrid = Visibility.Visible;
-            Grid.SetColumnSpan(AlwaysOnRPCGrid, 2);
-            Grid.SetColumnSpan(AlwaysOnRPCGridCompact, 2);
+            this.Dispatcher.BeginInvoke(
+               System.Windows.Threading.DispatcherPriority.Normal,
+              new System.Windows.Forms.MethodInvoker(delegate
+              {
+                  ShowOneTimeRPCGrid = Visibility.Collapsed;
+                  ShowConnectOneTimeRPCGrid = Visibility.Visible;
+                  Grid.SetColumnSpan(AlwaysOnRPCGrid, 2);
+                  Grid.SetColumnSpan(AlwaysOnRPCGridCompact, 2);
+              }));
 
         }
     }
