@@ -152,9 +152,17 @@ namespace ObriTo
 				
 				JavaScriptSerializer js = new JavaScriptSerializer();
 				js.MaxJsonLength = int.MaxValue;
-				// The reply is cast to a dictionary. A JSON array or a non-object reply makes this
-				// cast throw outside any try block in this handler.
-				ICollection d1 = js.DeserializeObject(result2) as ICollection;
+				// The reply is read as a dictionary. A JSON array, a non-object or an unreadable
+				// reply is logged and leaves the token, broker and description empty.
+				ICollection d1 = null;
+				try
+				{
+					d1 = js.DeserializeObject(result2) as ICollection;
+				}
+				catch (Exception ex)
+				{
+					RPCSuiteLog.WriteLogFile("Exception @ StartConnection [" + ex.ToString() + "]");
+				}
 				object STATUS = new object();
 				String Access_token = String.Empty;
 				String Broker_server = String.Empty;
@@ -162,16 +170,26 @@ namespace ObriTo
 				// The token, broker and description are filled only when the status is "OK" and
 				// the code is 200. Otherwise they stay empty, and the lookup and command line go
 				// ahead with empty strings.
-				if (((Dictionary<string, object>)d1).TryGetValue("status", out STATUS))
+				try
 				{
-					ObriTo.Common.AttendedJsonDetails jdata = js.Deserialize<ObriTo.Common.AttendedJsonDetails>(result2.ToString());
-					if (jdata.status == "OK" && jdata.code == 200)
+					if (d1 is Dictionary<string, object> && ((Dictionary<string, object>)d1).TryGetValue("status", out STATUS))
 					{
-						Access_token = jdata.message.access_token.Trim();
-						Broker_server = jdata.message.broker_server.Trim();
-						Message = jdata.message.host_desc.Trim();
-						RPCSuiteLog.WriteLogFile("Recieved Borker Address [" + Broker_server + "]");
+						ObriTo.Common.AttendedJsonDetails jdata = js.Deserialize<ObriTo.Common.AttendedJsonDetails>(result2.ToString());
+						if (jdata.status == "OK" && jdata.code == 200)
+						{
+							Access_token = jdata.message.access_token.Trim();
+							Broker_server = jdata.message.broker_server.Trim();
+							Message = jdata.message.host_desc.Trim();
+							RPCSuiteLog.WriteLogFile("Recieved Borker Address [" + Broker_server + "]");
+						}
 					}
+				}
+				catch (Exception ex)
+				{
+					Access_token = String.Empty;
+					Broker_server = String.Empty;
+					Message = string.Empty;
+					RPCSuiteLog.WriteLogFile("Exception @ StartConnection [" + ex.ToString() + "]");
 				}
 				try
 				{
@@ -248,6 +266,7 @@ namespace ObriTo
 						ViewerUnableToConnect.Text = string.Empty;
 						ViewerUnableToConnect.Visibility = Visibility.Collapsed;
 						this.Cursor = Cursors.Arrow;
+						Mouse.OverrideCursor = Cursors.Arrow;
 						return;
 					}
 					if (InstantStatus == "0")
@@ -263,6 +282,7 @@ namespace ObriTo
 						SessionIdBox.IsEnabled = true;
 						DisableConnect.Visibility = Visibility.Collapsed;
 						this.Cursor = Cursors.Arrow;
+						Mouse.OverrideCursor = Cursors.Arrow;
 						return;
 					}
 					
@@ -304,6 +324,7 @@ namespace ObriTo
 						SessionIdBox.IsEnabled = true;
 						DisableConnect.Visibility = Visibility.Collapsed;
 						this.Cursor = Cursors.Arrow;
+						Mouse.OverrideCursor = Cursors.Arrow;
 						return;
 					}
 					string viewerType = "GO_TCP";
@@ -496,8 +517,7 @@ namespace ObriTo
 					RPCSuiteLog.WriteLogFile("Exception @ InstallRemoteControl [" + ex.ToString() + "]");
 				}
 				// This cursor reset runs only on paths that reach the end. The early returns reset
-				// the cursor themselves, some through Mouse.OverrideCursor and some only through
-				// this.Cursor.
+				// the cursor themselves through Mouse.OverrideCursor.
 				Mouse.OverrideCursor = Cursors.Arrow;
 			}));
 		}
