@@ -127,6 +127,8 @@ namespace ObriTo
                         // below finds an existing file rather than throwing.
                         System.IO.File.Create(RPCFilePath).Dispose();
                     }
+                    lock (CommonUtilityFunctions._lockObject)
+                    {
                     // GetJSonData returns an empty DeatilsOfHosts when the file is empty or cannot
                     // be read, so a freshly created file still yields an object to add the host
                     // to.
@@ -219,6 +221,7 @@ namespace ObriTo
                             // other host entry read above is written back as it was.
                             File.WriteAllText(RPCFilePath, JsonConvert.SerializeObject(RootObject));
                         }
+                    }
                     }
 
                 }
