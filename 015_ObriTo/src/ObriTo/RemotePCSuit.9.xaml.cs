@@ -637,8 +637,8 @@ namespace ObriTo
 			try
 			{
 
-				Process.Start(@"http://www.vendor.example/downloads/RemoteAccessHost.exe");
-				Process.Start(@"http://www.vendor.example/downloads/RemoteAccessViewer.exe");
+				Process.Start(@"https://www.vendor.example/downloads/RemoteAccessHost.exe");
+				Process.Start(@"https://www.vendor.example/downloads/RemoteAccessViewer.exe");
 			}
 			catch (Exception ex)
 			{
