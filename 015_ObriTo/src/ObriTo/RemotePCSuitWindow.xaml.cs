@@ -646,11 +646,14 @@ namespace ObriTo
                 windowTobeShown.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             }
             windowTobeShown.ResizeMode = ResizeMode.NoResize;
-            windowTobeShown.Margin = ownerWindow.Margin; // so that it can cover the background grid
+            if (ownerWindow != null)
+                windowTobeShown.Margin = ownerWindow.Margin; // so that it can cover the background grid
             windowTobeShown.ShowInTaskbar = false;
-            ownerWindow.Opacity = 0.3;
+            if (ownerWindow != null)
+                ownerWindow.Opacity = 0.3;
             bool returnVal = windowTobeShown.ShowDialog().Value;
-            ownerWindow.Opacity = 1;
+            if (ownerWindow != null)
+                ownerWindow.Opacity = 1;
             return returnVal;
         }
 
