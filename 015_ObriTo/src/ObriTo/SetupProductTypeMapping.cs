@@ -51,7 +51,7 @@ namespace ObriTo
             {Tuple.Create(ProductTypeEnum.RemotePC, ExeNameEnum.DnDConsole),"RpcDND_Console" },
             {Tuple.Create(ProductTypeEnum.RemotePC, ExeNameEnum.Downloader), "RPCDownloader"},
             {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.DnDConsole), "RDDND_Console"},
-            {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.BHS), " RemoteDesktopBHS"},
+            {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.BHS), "RemoteDesktopBHS"},
             {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.UI), "RemoteDesktopHostUI"},
             {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.Printer),"RemoteDesktopPrinter" },
             {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.ZaldaRio),"RemoteDesktopLauncher" },
