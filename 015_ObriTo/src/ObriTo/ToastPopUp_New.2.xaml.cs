@@ -399,8 +399,8 @@ namespace ObriTo
                     {
                         viewerConnectedString = viewerConnectedString.Substring(0, 11) + "..";
                     }
-                    TextBoxShortDescription.Text = ObriTo.Properties.strings.String_RemotelyAccessedBy;
-                    TextBoxShortDescription.ToolTip = TextBoxShortDescription.Text;
+                    TextBoxShortDescription.Text = ObriTo.Properties.strings.String_RemotelyAccessedBy + " " + viewerConnectedString;
+                    TextBoxShortDescription.ToolTip = ObriTo.Properties.strings.String_RemotelyAccessedBy + " " + text;
                 }
 
                 Sidebar.Visibility = Visibility.Visible;
