@@ -209,7 +209,7 @@ namespace ObriTo
 					{
 						text3 = text3.Substring(0, 11) + "..";
 					}
-					this.TextBoxShortDescription.Text = strings.String_RemotelyAccessedBy;
+					this.TextBoxShortDescription.Text = strings.String_RemotelyAccessedBy + " " + text3;
 					this.TextBoxShortDescription.ToolTip = this.TextBoxShortDescription.Text;
 				}
 				this.Sidebar.Visibility = Visibility.Visible;
