@@ -817,16 +817,16 @@ namespace ObriTo
                     if (!webSockForHostList.isConnected)
                     {
                         connectionRetryAttemptCount++;
-                        // Connection retries: the first 20 failures wait 1 s each. Every later
-                        // failure waits 120 s, and no upper limit applies, so the dialog can hang
-                        // for as long as the broker is unreachable.
+                        // Connection retries: the first 20 failures wait 1 s each. The next
+                        // failure ends the fetch with false.
                         if (connectionRetryAttemptCount < 21)
                         {
                             System.Threading.Thread.Sleep(1000);
                         }
                         else
                         {
-                            System.Threading.Thread.Sleep(120000);
+                            RPCSuiteLog.WriteLogFile("Unable to connect to broker for WOL host list");
+                            return retVal; // false;
                         }
                         continue;
                     }
