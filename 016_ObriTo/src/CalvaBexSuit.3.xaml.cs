@@ -825,7 +825,7 @@ namespace ObriTo
 
         /// <summary>
         /// The image is encoded as BMP into a memory stream that is disposed when the using block
-        /// ends. The returned Bitmap is built from that stream.
+        /// ends. The returned Bitmap is a copy that does not depend on that stream.
         /// </summary>
         private System.Drawing.Bitmap BitmapFromSource(BitmapSource bitmapsource)
         {
@@ -835,7 +835,10 @@ namespace ObriTo
                 BitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
-                bitmap = new System.Drawing.Bitmap(outStream);
+                using (System.Drawing.Bitmap streamBitmap = new System.Drawing.Bitmap(outStream))
+                {
+                    bitmap = new System.Drawing.Bitmap(streamBitmap);
+                }
             }
             return bitmap;
         }
