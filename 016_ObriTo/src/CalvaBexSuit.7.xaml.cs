@@ -145,7 +145,7 @@ namespace ObriTo
                     string _loginAPIAT = RPCSettingsIniFile.Read(_desktopIconUsername.Trim(), "AT");
 
                     // Auto sign-in is attempted only when two-factor is recorded as "NO" for the
-                    // desktop-icon user. For any other value nothing is opened at all.
+                    // desktop-icon user. For any other value the plain meeting page is opened.
                     if (ini.Read("2FAEnable", _desktopIconUsername.Trim()) == "NO")
                     {
                         string _postParameter = "";
@@ -156,6 +156,10 @@ namespace ObriTo
                         _postParameter = _postParameter + "&" + HttpUtility.UrlEncode("op") + "=" + HttpUtility.UrlEncode("login");
 
                         Process.Start("https://www.meetinghost.example/rpcnew/auto?" + _postParameter);
+                    }
+                    else
+                    {
+                        Process.Start("https://www.meetinghost.example/meeting.htm");
                     }
                 }
                 else
