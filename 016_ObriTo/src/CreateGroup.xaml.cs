@@ -332,14 +332,13 @@ namespace ObriTo
             request.ContentType = "application/x-www-form-urlencoded";
             request.ContentLength = data.Length;
 
-            // Only GetResponse is inside the try below. Errors while opening or writing the
-            // request stream leave this method, and KeyOk_Click never restores the cursor.
-            var stream = request.GetRequestStream();
-            stream.Write(data, 0, data.Length);
-            stream.Close();
-
+            // Opening and writing the request stream and GetResponse are all inside the try below.
             try
             {
+                var stream = request.GetRequestStream();
+                stream.Write(data, 0, data.Length);
+                stream.Close();
+
                 HttpWebResponse httpResponse = (HttpWebResponse)request.GetResponse();
 
                 Stream httpResponseStream = httpResponse.GetResponseStream();
@@ -545,12 +544,12 @@ namespace ObriTo
             request.ContentType = "application/x-www-form-urlencoded";
             request.ContentLength = data.Length;
 
-            var stream = request.GetRequestStream();
-            stream.Write(data, 0, data.Length);
-            stream.Close();
-
             try
             {
+                var stream = request.GetRequestStream();
+                stream.Write(data, 0, data.Length);
+                stream.Close();
+
                 HttpWebResponse httpResponse = (HttpWebResponse)request.GetResponse();
 
                 Stream httpResponseStream = httpResponse.GetResponseStream();
@@ -667,8 +666,8 @@ namespace ObriTo
                 catch (Exception ex)
                 {
                     // If the error body can't be read or WebExcp.Response is null, the rename is
-                    // reported as a success and the dialog closes.
-                    this.DialogResult = true;
+                    // reported as not done and the dialog closes.
+                    this.DialogResult = false;
                     this.Close();
                     RPCSuiteLog.WriteLogFile("Exception while Renaming group: " + ex.Data);
                 }
