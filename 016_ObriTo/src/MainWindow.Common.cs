@@ -242,17 +242,16 @@ namespace ObriTo
                                 blockString = block.ToString();
                             }
                             // block is assigned even when the key is absent. In that case block is
-                            // null here, ToString throws, and the host is skipped by the outer
-                            // catch. host_ip, proxy, flag1, flag2, flag3 and flag4 below follow
-                            // the same pattern.
-                            Hostdetails.block = block.ToString();
+                            // null here and Hostdetails.block is left null. host_ip, proxy, flag1,
+                            // flag2, flag3 and flag4 below follow the same pattern.
+                            Hostdetails.block = block?.ToString();
                             object hostip = new object();
                             string hostipString = string.Empty;
                             if (((Dictionary<string, object>)hostobj).TryGetValue("host_ip", out hostip))
                             {
                                 hostipString = hostip.ToString();
                             }
-                            Hostdetails.host_ip = hostip.ToString();
+                            Hostdetails.host_ip = hostip?.ToString();
 
                             object hostProxy = new object();
                             string hostProxyString = string.Empty;
@@ -260,7 +259,7 @@ namespace ObriTo
                             {
                                 hostProxyString = hostProxy.ToString();
                             }
-                            Hostdetails.proxy = hostProxy.ToString();
+                            Hostdetails.proxy = hostProxy?.ToString();
 
                             object flag1 = new object();
                             string flag1string = string.Empty;
@@ -268,7 +267,7 @@ namespace ObriTo
                             {
                                 flag1string = flag1.ToString();
                             }
-                            Hostdetails.flag1 = flag1.ToString();
+                            Hostdetails.flag1 = flag1?.ToString();
 
                             object flag2 = new object();
                             string flag2string = string.Empty;
@@ -276,7 +275,7 @@ namespace ObriTo
                             {
                                 flag2string = flag2?.ToString();
                             }
-                            Hostdetails.flag2 = flag2.ToString();
+                            Hostdetails.flag2 = flag2?.ToString();
 
                             // Host AWL 
                             object flag3 = new object();
@@ -285,7 +284,7 @@ namespace ObriTo
                             {
                                 AWL = flag3.ToString();
                             }
-                            Hostdetails.flag3 = flag3.ToString();
+                            Hostdetails.flag3 = flag3?.ToString();
                             // Windows-login permission from the host is only honoured on the
                             // enterprise plan. It applies to Windows or Linux hosts that are not
                             // offline and that run a new enough host version.
@@ -333,7 +332,7 @@ namespace ObriTo
                             {
                                 hostEthernetID = getHostEthernetID?.ToString();
                             }
-                            Hostdetails.flag4 = getHostEthernetID.ToString();
+                            Hostdetails.flag4 = getHostEthernetID?.ToString();
 
                             object hostLastAccessEndTime = new object();
                             string hostLastAccessEndTime1 = string.Empty;
