@@ -80,6 +80,8 @@ namespace ObriTo
                     EnterPrisehostHostDesc.Focus();
                     EntConfigErrorMessage.Visibility = Visibility.Visible;
                     this.EntConfigErrorMessage.Text = "Computer name cannot be blank";
+                    EnableNowDisableButton.Visibility = Visibility.Collapsed;
+                    EnableNow.Visibility = Visibility.Visible;
                     return;
                 }
                 // Length is checked on the raw text first, and on the trimmed text after the
@@ -89,6 +91,8 @@ namespace ObriTo
                 {
                     EntConfigErrorMessage.Visibility = Visibility.Visible;
                     this.EntConfigErrorMessage.Text = "Computer name should be between 1-50 characters";
+                    EnableNowDisableButton.Visibility = Visibility.Collapsed;
+                    EnableNow.Visibility = Visibility.Visible;
                     return;
                 }
                 if (!isAlphaNumericSpaceOrUnderscore(EnterPrisehostHostDesc.Text))
@@ -96,6 +100,8 @@ namespace ObriTo
                     EnterPrisehostHostDesc.Focus();
                     EntConfigErrorMessage.Visibility = Visibility.Visible;
                     EntConfigErrorMessage.Text = "Computer Name Can Only Contain 'a-z', 'A-Z', '0-9',  _, ' and -. ";
+                    EnableNowDisableButton.Visibility = Visibility.Collapsed;
+                    EnableNow.Visibility = Visibility.Visible;
                     return;
                 }
                 // The trimmed text is written back so that the user sees what would be submitted.
@@ -105,6 +111,8 @@ namespace ObriTo
                     EntConfigErrorMessage.Visibility = Visibility.Visible;
                     this.EntConfigErrorMessage.Text = "Computer name should be between 1-50 characters";
                     EnterPrisehostHostDesc.Text = EnterPrisehostHostDesc.Text.Trim();
+                    EnableNowDisableButton.Visibility = Visibility.Collapsed;
+                    EnableNow.Visibility = Visibility.Visible;
                     return;
                 }
                 SelectedGroupInfo = SelectedGrop.team_id;
@@ -373,6 +381,7 @@ namespace ObriTo
                 finally
                 {
                     Mouse.OverrideCursor = Cursors.Arrow;
+                    IgnoreAutoRefresh = false;
                 }
                 IgnoreAutoRefresh = false;
             }
