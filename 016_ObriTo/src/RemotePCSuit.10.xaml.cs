@@ -818,7 +818,8 @@ namespace ObriTo
 								ssousername.Text = "";
 								ssousername.Focus();
 							}
-							Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
+							Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+							App.isFreshLogin = false;
 							GeneralRefreshForXaml();
 							string text9 = "RPCSuite : Login : Failed : Exception {0}";
 							text9 = string.Format(text9, ex9.ToString());
