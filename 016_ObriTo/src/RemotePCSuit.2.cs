@@ -258,12 +258,14 @@ namespace ObriTo
                     ContextMenuRemoteReboot.Visibility = System.Windows.Visibility.Collapsed;
                     ContextMenuRemoteRebootSafe.Visibility = System.Windows.Visibility.Collapsed;
 
-                    // The host version also has its dots removed before parsing. "7.6.15" becomes
-                    // 7615, which passes the later "> 7614" test. A version that won't parse
-                    // leaves Version at 0, which disables every version-gated reboot option.
+                    // The host version is parsed part by part, so "7.6.15" passes the later
+                    // "> 7.6.14" test. A version that won't parse leaves hostVersion null, which
+                    // disables every version-gated reboot option.
                     var vrsn = ContextMenuClickedItem.HostVersion.Replace(".", "");
                     int Version = 0;
                     int.TryParse(vrsn, out Version);
+                    System.Version hostVersion;
+                    System.Version.TryParse(ContextMenuClickedItem.HostVersion, out hostVersion);
 
                     // The null test here never fires, because the null case already returned
                     // above. MachineStatus 2 always suppresses the menu.
@@ -373,9 +375,9 @@ namespace ObriTo
                                         ContextMenuRename.Width = 120;
                                         ContextMenuPersonalKey.Width = 120;
                                         // For OS type 2, remote reboot needs a host version above
-                                        // 769. The safe-mode reboot entry is never offered for
+                                        // 7.6.9. The safe-mode reboot entry is never offered for
                                         // this OS type.
-                                        if (Version > 769)
+                                        if (hostVersion != null && hostVersion > new System.Version(7, 6, 9))
                                         {
                                             string AllowRemoteReboot = string.Empty;
                                             AllowRemoteReboot = ini.Read("RemoteReboot", ini.Read("Username", "DesktopIconClick"));
@@ -396,7 +398,7 @@ namespace ObriTo
                                         }
                                         ContextMenuRemoteRebootSafe.Visibility = System.Windows.Visibility.Collapsed;
                                     }
-                                    else if (Version > 7614 && HostOS >= 61)
+                                    else if (hostVersion != null && hostVersion > new System.Version(7, 6, 14) && HostOS >= 61)
                                     {
                                         ContextMenuRemove.Width = 200;
                                         ContextMenuRename.Width = 200;
