@@ -172,7 +172,7 @@ namespace ObriTo
             var dic = jsonResp.DeserializeObject(response) as Dictionary<string, object>;
             object obj = new object();
             string status = string.Empty;
-            if (dic.TryGetValue("status", out obj))
+            if (dic != null && dic.TryGetValue("status", out obj))
                 status = obj.ToString();
             if (status == "OK" && dic.TryGetValue("message", out obj))
                 result2 = obj.ToString();
