@@ -32,8 +32,8 @@ namespace ObriTo
         /// <summary>
         /// Builds the grouped computer view for the current search. searchList holds matching
         /// machines; SearchedGroups holds matching groups whose Children the status cases filter in
-        /// place. isRemoveOffline is not read here. Every case iterates SearchedGroups, so a null
-        /// SearchedGroups with a non-empty searchList throws inside the switch.
+        /// place. isRemoveOffline is not read here. Every case iterates SearchedGroups; a null
+        /// SearchedGroups with a non-empty searchList is treated as an empty list.
         /// </summary>
         private void DisplayFinalSearchList(List<GroupListDataModel> searchList, bool isRemoveOffline, string searchText = "", List<GroupListDataModel> SearchedGroups = null)
         {
@@ -56,6 +56,7 @@ namespace ObriTo
             if (allList.Count > 0 || SearchedGroups != null)
             {
                 string displayType = "0";
+                SearchedGroups = SearchedGroups ?? new List<GroupListDataModel>();
                 // The stored list view setting picks the case below. A value other than "0" to "3"
                 // matches no case, so only the shared tail of the method runs.
                 displayType = ini.Read("List", "General Settings");
