@@ -103,7 +103,7 @@ namespace ObriTo
 								List<GroupListDataModel> list2 = ((list != null) ? list.Where(delegate(GroupListDataModel gLData)
 								{
 									string hostColorID = gLData.HostColorID;
-									return hostColorID != null || string.IsNullOrWhiteSpace(hostColorID);
+									return hostColorID == null || string.IsNullOrWhiteSpace(hostColorID);
 								}).ToList<GroupListDataModel>() : null).ToList<GroupListDataModel>();
 								if (list2 != null && list2.Any<GroupListDataModel>())
 								{
