@@ -84,7 +84,7 @@ namespace ObriTo
                         default:
                             obj = GetAllGroupsInfo(SearchPattern.ToLower());
                             toSearchFulldict = obj;
-                            RPCSuiteLog.WriteLogFile("GetAllGroupsInfo - [" + HostStatus.ToString() + "]");
+                            RPCSuiteLog.WriteLogFile("GetAllGroupsInfo - [" + HostStatus + "]");
                             break;
                     }
 
@@ -342,7 +342,7 @@ namespace ObriTo
                                 if (!this.GroupNamesList.Contains("Default"))
                                     this.GroupNamesList.Add("Default");
                                 group.IsGroup = true;
-                                TopGroups = SortedGroups.Where(a => a.group_name == "Recently Accessed").ToList();
+                                TopGroups = SortedGroups.Where(a => a.group_name == "Default").ToList();
 
 
                                 // If that placeholder is the only group, its visibility is turned
