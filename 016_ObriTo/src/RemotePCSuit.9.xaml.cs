@@ -180,7 +180,7 @@ namespace ObriTo
                         // The return value is a status code. 1 and -3 mean signed in, and each
                         // negative value handled below selects one message or prompt. The host
                         // lists are filled through the ref parameters.
-                        loginStatus = m_rpcViewer.LoginAndDisplayHostList(MACID, username.Text, App.m_LoginPassword, ref OnlineList, ref InsessionList, ref OfflineList, ref m_isNewAccount, ref m_currentHostList, proxyUserValue, proxyPasswordValue, showRememberMe, bSSOLogin);
+                        loginStatus = m_rpcViewer.LoginAndDisplayHostList(MACID, bSSOLogin ? ssousername.Text : username.Text, App.m_LoginPassword, ref OnlineList, ref InsessionList, ref OfflineList, ref m_isNewAccount, ref m_currentHostList, proxyUserValue, proxyPasswordValue, showRememberMe, bSSOLogin);
                         RPCSuiteLog.WriteLogFile("Application login end");
                         bool connectSuccessfull = false;
                         // 1 and -3 are both treated as success. Only 1 goes on to load groups and
