@@ -318,6 +318,9 @@ namespace ObriTo
                             ResultDes.Visibility = Visibility.Visible;
                             ResultDes.Text = "Unable to Rename, please try later";
                         }
+                        EditHostComputerBox.Focus();
+                        Mouse.OverrideCursor = Cursors.Hand;
+                        return;
                         
                     }
                 }
