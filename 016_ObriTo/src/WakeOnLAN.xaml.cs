@@ -1025,7 +1025,7 @@ namespace ObriTo
         {
             int temp;
             bool isInt = int.TryParse(e.Text, out temp);
-            if (!isInt && !ValidateIPv4(e.Text) && e.Text != ".")
+            if (!isInt && !ValidateIPv4(e.Text) && e.Text != "." && !e.Text.All(c => char.IsLetterOrDigit(c) || c == '-'))
                 e.Handled = true;
         }
         private void PublicIpAddress_PreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -1129,8 +1129,11 @@ namespace ObriTo
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            this.DialogResult = false;
-            this.Close();
+            if (this.DialogResult == null)
+            {
+                this.DialogResult = false;
+                this.Close();
+            }
         }
     }
 }
