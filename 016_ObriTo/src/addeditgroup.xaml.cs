@@ -974,11 +974,11 @@ namespace ObriTo
             byte[] byteArray = Encoding.ASCII.GetBytes(postData);
             webRequest.ContentType = "application/x-www-form-urlencoded";
             webRequest.ContentLength = byteArray.Length;
-            Stream datastream = webRequest.GetRequestStream();
-            datastream.Write(byteArray, 0, byteArray.Length);
-            datastream.Close();
             try
             {
+                Stream datastream = webRequest.GetRequestStream();
+                datastream.Write(byteArray, 0, byteArray.Length);
+                datastream.Close();
                 HttpWebResponse httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
                 Stream stream = httpWebResponse.GetResponseStream();
                 StreamReader reader = new StreamReader(stream, Encoding.Default);
@@ -1017,25 +1017,24 @@ namespace ObriTo
                                 EventWaitHandle Rpc_Refresh = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCRefresh");
                                 Rpc_Refresh.Set();
                                 AddGroupGrid.Opacity = 1;
+                                // The switch to edit mode below runs only on OK/200, together
+                                // with the local group cache updates above.
+                                descriptionstring = "Group " + groupname + " has been created";
+                                ResultDes.Text = descriptionstring;
+                                ResultDes.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 0, 113, 188));
+                                ResultDes.Visibility = Visibility.Visible;
+                                AddButton.Visibility = Visibility.Hidden;
+                                EditGroupImage.Visibility = Visibility.Visible;
+                                DeleteGroupImage.Visibility = Visibility.Visible;
+                                EditGroupImage.IsEnabled = true;
+                                EditGroupImage.IsDefault = true;
+                                EditGroupNameBox.IsEnabled = false;
+                                editGroupName = groupname;
+                                rpcSuite.GroupNamesList.Add(groupname);
+                                OperationType.Text = "Edit Group";
+                                EditAddInformation.Text = "Add or remove computers from the group:";
+                                DisableEnableGrid(false);
                             }
-                            // The switch to edit mode below runs whenever the reply has a "status"
-                            // key, not only on OK/200. The local group caches are updated only
-                            // inside the success branch above.
-                            descriptionstring = "Group " + groupname + " has been created";
-                            ResultDes.Text = descriptionstring;
-                            ResultDes.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 0, 113, 188));
-                            ResultDes.Visibility = Visibility.Visible;
-                            AddButton.Visibility = Visibility.Hidden;
-                            EditGroupImage.Visibility = Visibility.Visible;
-                            DeleteGroupImage.Visibility = Visibility.Visible;
-                            EditGroupImage.IsEnabled = true;
-                            EditGroupImage.IsDefault = true;
-                            EditGroupNameBox.IsEnabled = false;
-                            editGroupName = groupname;
-                            rpcSuite.GroupNamesList.Add(groupname);
-                            OperationType.Text = "Edit Group";
-                            EditAddInformation.Text = "Add or remove computers from the group:";
-                            DisableEnableGrid(false);
                         }
 
 
@@ -1162,11 +1161,11 @@ namespace ObriTo
             byte[] byteArray = Encoding.ASCII.GetBytes(postData);
             webRequest.ContentType = "application/x-www-form-urlencoded";
             webRequest.ContentLength = byteArray.Length;
-            Stream datastream = webRequest.GetRequestStream();
-            datastream.Write(byteArray, 0, byteArray.Length);
-            datastream.Close();
             try
             {
+                Stream datastream = webRequest.GetRequestStream();
+                datastream.Write(byteArray, 0, byteArray.Length);
+                datastream.Close();
                 HttpWebResponse httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
                 Stream stream = httpWebResponse.GetResponseStream();
                 StreamReader reader = new StreamReader(stream, Encoding.Default);
@@ -1596,7 +1595,7 @@ namespace ObriTo
 
         private void EditGroupNameBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            e.Handled = true;
+            e.Handled = e.Key == Key.Space;
         }
 
         private void GroupHostListView_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
