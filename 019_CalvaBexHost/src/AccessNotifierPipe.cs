@@ -456,7 +456,9 @@ namespace CalvaBex.Host
             {
                 if (processId != 0)
                 {
-                    var process = System.Diagnostics.Process.GetProcessById(processId);
+                    var id = processId;
+                    processId = 0;
+                    var process = System.Diagnostics.Process.GetProcessById(id);
                     if (!process.CloseMainWindow())
                     {
                         process.Kill();
