@@ -68,6 +68,7 @@ namespace RPCViewerDnDUtility.CommonClasses
             MainWindow.ViewerToHost = true;
             bool m_bRetry = false;
             int nRetryCount = 0;
+            bool bCancelled = false;
             do
             { // do while retry
 
@@ -82,7 +83,11 @@ namespace RPCViewerDnDUtility.CommonClasses
                     int ctype = send_upload_list_info_to_hostForDragAndDrop();
                     if (ctype == 1)
                     {
-                        get_upload_list_ack();
+                        if (get_upload_list_ack() == 0)
+                        {
+                            bCancelled = true;
+                            break;
+                        }
                         ////# Send Transfered Set Size
                         byte[] bTotal_Upload_set_size = BitConverter.GetBytes(this.BInstance.TotalBackupSetSize);
                         SocketCommunication.GetInstance.Send(bTotal_Upload_set_size, 8, false);
@@ -91,6 +96,7 @@ namespace RPCViewerDnDUtility.CommonClasses
                     else
                     {
                         //# Cancelled Upload 
+                        bCancelled = true;
                         break;
                     }
                     m_bRetry = false;
@@ -123,12 +129,14 @@ namespace RPCViewerDnDUtility.CommonClasses
                 catch (Exception)
                 {
                     App.abortFT = true;
+                    bCancelled = true;
                     break;
                 }
             }//do while retry
             while (m_bRetry);
             //# Start uploading selected data
-            upload_dataForDragAndDrop(ref m_stopwatch);
+            if (bCancelled == false)
+                upload_dataForDragAndDrop(ref m_stopwatch);
         }
 
         private bool ExecuteWithDelay(ref bool Retry, ref int nRetryCount)
