@@ -792,7 +792,7 @@ namespace GalviRio
             {
                 // Logged Until case
                 if (networkStatus&& RemotePCMainUI.GetInstance.NetWorkErrorWindowObj != null &&
-                    RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.IsVisible)
+                    System.Windows.Application.Current?.Dispatcher.Invoke(() => RemotePCMainUI.GetInstance.NetWorkErrorWindowObj.IsVisible) == true)
                 {
                     System.Windows.Application.Current?.Dispatcher.Invoke(() =>
                     {
