@@ -649,7 +649,7 @@ namespace GalviRio
             {
                 // When the user is not logged in, nothing is shown on going offline; only a
                 // visible error dialog is closed once the network returns.
-                if (networkStatus && CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj != null && CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj.IsVisible)
+                if (networkStatus && CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj != null && System.Windows.Application.Current?.Dispatcher.Invoke(() => CalvaBexMainUI.GetInstance.NetWorkErrorWindowObj.IsVisible) == true)
                 {
                     System.Windows.Application.Current?.Dispatcher.Invoke(() =>
                     {
