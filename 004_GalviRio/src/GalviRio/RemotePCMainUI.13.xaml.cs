@@ -487,9 +487,8 @@ namespace GalviRio
 								}
 							}
 						}
-						// A new host is appended last; when the name match in
-						// WriteHostDescriptionsXML misses (it compares untrimmed hostDes), its
-						// loop ends on the last line, which is still this one.
+						// A new host is appended last; WriteHostDescriptionsXML matches it by the
+						// trimmed hostDes.
 						if (!flag)
 						{
 							if (!string.IsNullOrEmpty(personalKey))
@@ -559,11 +558,15 @@ namespace GalviRio
 						{
 							'|'
 						});
-						// Without a match the loop ends holding the last line's fields.
-						if (!string.IsNullOrEmpty(hostDesc) && temp[0].ToLower() == hostDesc.ToLower())
+						if (!string.IsNullOrEmpty(hostDesc) && temp[0].ToLower() == hostDesc.Trim().ToLower())
 						{
 							break;
 						}
+					}
+					// Without a matching line nothing is written, so no other host's entry is touched.
+					if (temp != null && (string.IsNullOrEmpty(hostDesc) || temp[0].ToLower() != hostDesc.Trim().ToLower()))
+					{
+						return;
 					}
 				}
 				// num stays 0 when hDList is empty; no case below matches then.
