@@ -238,7 +238,7 @@ namespace GalviRio
                 // This is addressed to one host by machine ID and user name, and the local
                 // computer name is carried in message_details. The method returns an empty string
                 // if building fails, and the caller then sends nothing.
-                message = "{\"message_type\":\"MESSAGE_TO\",\"to_machine_id\":\"" + endSessionHostItem.MachineID + "\",\"to_username\":\"" + endSessionHostItem.UserName + "\"," +
+                message = "{\"message_type\":\"MESSAGE_TO\",\"to_machine_id\":\"" + endSessionHostItem.MachineID + "\",\"to_username\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(endSessionHostItem.UserName) + "\"," +
                             "message_details:{\"type\":\"EndInsession\",\"hostdesc\":\"" + endSessionHostItem.HostName + "\",\"computerName\":\"" + Environment.MachineName + "\"}}";
             }
             catch (Exception ex)
@@ -481,7 +481,7 @@ namespace GalviRio
                             }
                             foreach (string machineId in hostUserDic.Keys)
                             {
-                                string broadcastMsg = "{\"message_type\":\"MESSAGE_TO\",\"to_machine_id\":\"" + machineId + "\",\"to_username\":\"" + hostUserDic[machineId] + "\",message_details:{\"type\":\"WolDetails\",\"wolData\":\"" + wolstring + "\"}}";
+                                string broadcastMsg = "{\"message_type\":\"MESSAGE_TO\",\"to_machine_id\":\"" + machineId + "\",\"to_username\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(hostUserDic[machineId]) + "\",message_details:{\"type\":\"WolDetails\",\"wolData\":\"" + wolstring + "\"}}";
                                 privateMsgs.Add(broadcastMsg);
                             }
                             if (privateMsgs.Count > 0)
