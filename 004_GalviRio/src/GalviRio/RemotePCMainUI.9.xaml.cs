@@ -678,12 +678,12 @@ namespace GalviRio
                     return;
                 }
 
-                // The JSON is built by joining strings together, so a quote or backslash in the
-                // machine ID, the user name or the link becomes part of the JSON text as it is.
+                // The JSON is built by joining strings together; the user name and the link are
+                // escaped, the machine ID goes in as it is.
                 string shareMyScreenMsg = "{\"message_type\":\"MESSAGE_TO\",\"to_machine_id\":\"" + hostItem.
-                    MachineID + "\",\"to_username\":\"" + hostItem.UserName +
+                    MachineID + "\",\"to_username\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(hostItem.UserName) +
                     "\",\"message_details\":{\"type\":\"ShareMyScreen\",\"sharemyscreen_url\":\"" +
-                    uploadLink + "\",\"viewername\":\"" + Environment.MachineName + "\"}}";
+                    System.Web.HttpUtility.JavaScriptStringEncode(uploadLink) + "\",\"viewername\":\"" + Environment.MachineName + "\"}}";
 
                 if (isAttended)
                 {
