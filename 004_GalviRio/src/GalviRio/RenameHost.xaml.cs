@@ -471,12 +471,11 @@ namespace GalviRio
                 }
 
 
-                // The JSON is built by string concatenation, so names, usernames and ports go in
-                // without escaping; a quote or backslash in any of them changes the message
-                // structure.
+                // The JSON is built by string concatenation; only the user name is escaped, so a
+                // quote or backslash in a name or port changes the message structure.
                 strBroadcastMsg = "{\"message_type\":\"MESSAGE_TO\"" +
                         ",\"to_machine_id\":\"" + RenameComputerHostItem.MachineID + "\"" +
-                        ",\"to_username\":\"" + RenameComputerHostItem.UserName + "\"" +
+                        ",\"to_username\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(RenameComputerHostItem.UserName) + "\"" +
                         ",message_details:{" +
                             "\"type\":\"updatename\"" +
                             ",\"hostdesc\":\"" + existedHostDescription + "\"" +
