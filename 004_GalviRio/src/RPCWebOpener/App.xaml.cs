@@ -598,7 +598,7 @@ namespace RPCWebOpener
                     registryObj.Write("", ProductInfo.Name, RegisteryKey, applauncherProtocol + "\\Shell");
 
                 registryObj.Write("", "", RegisteryKey, applauncherProtocol + "\\Shell\\Open");
-                registryObj.Write("", applicationExePath + " %1", RegisteryKey, applauncherProtocol + "\\Shell\\Open\\command");
+                registryObj.Write("", "\"" + applicationExePath + "\" \"%1\"", RegisteryKey, applauncherProtocol + "\\Shell\\Open\\command");
 
                 Log.WriteErrorLog("CreateCustomProtocol End");
             }
