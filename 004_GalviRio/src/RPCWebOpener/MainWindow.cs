@@ -172,8 +172,8 @@ namespace RPCWebOpener
         {
             Log.WriteErrorLog("CoreViewer Pipe Message : ReadCoreViewerPipeMessages Started");
 
-            // This loop ends only when a message type fails to parse. Any other exception is
-            // logged and reading carries on, so one bad message does not stop the reader thread.
+            // This loop never ends: a message type that fails to parse is skipped, and any other
+            // exception is logged, so one bad message does not stop the reader thread.
             while (true)
             {
                 try
@@ -208,12 +208,11 @@ namespace RPCWebOpener
                     CoreViewerPipeMsg statusType;
 
                     // The type field has to match a CoreViewerPipeMsg name, because Enum.TryParse
-                    // is case-sensitive here. Any other value ends the reader for good.
+                    // is case-sensitive here. Any other value skips this message only.
                     if (!Enum.TryParse<CoreViewerPipeMsg>(receivedCoreViewerMessageType, out statusType))
                     {
                         Log.WriteErrorLog("CoreViewer Pipe Message : Invalid protocol received: " + receivedCoreViewerMessageType);
-                        //This break is intentional (Because this should not happen)
-                        break;
+                        continue;
                     }
 
                     ProcessStatusMessageFromCoreViewer(statusType, receivedCoreViewerMessageList);
