@@ -397,7 +397,7 @@ namespace RPCWebOpener
                             string clientMessage = reader.ReadLine();
                             if (!string.IsNullOrWhiteSpace(clientMessage))
                             {
-                                Log.WriteErrorLog("Pipe Data from CodecEngine : " + clientMessage);
+                                Log.WriteErrorLog("Pipe Data from CodecEngine : " + MaskPipeDataForLog(clientMessage));
                                 ProccessPipeDataFromCodecEngine(clientMessage);
                             }
                             else
@@ -438,7 +438,7 @@ namespace RPCWebOpener
                     if (!string.IsNullOrEmpty(hostMachineID))
                     {
                         string msgToPerfViewer = messageArray[2];
-                        Log.WriteErrorLog("Pipe Message " + msgToPerfViewer);
+                        Log.WriteErrorLog("Pipe Message " + MaskPipeDataForLog(message).Split('|')[2]);
                         // Enum.Parse throws on an unknown status name. The catch below then drops
                         // the whole message, so the viewer can only send names this enum defines.
                         CodeEngineConnectionProgressStatus statusType = (CodeEngineConnectionProgressStatus)Enum.Parse(typeof(CodeEngineConnectionProgressStatus), msgStatusType);
@@ -451,6 +451,14 @@ namespace RPCWebOpener
                 Log.WriteErrorLog("E@ProccessPipeDataFromCodecEngine: " + ex.Message);
             }
         }
+        private string MaskPipeDataForLog(string line)
+        {
+            var tokens = line.Split('|');
+            if (tokens.Length > 2 && Enum.TryParse(tokens[0], out CodeEngineConnectionProgressStatus status) && status == CodeEngineConnectionProgressStatus.ReconnectionAttempt)
+                tokens[2] = "***";
+            return string.Join("|", tokens);
+        }
+
         private void ProcessCodecEngineConnectionStatus(CodeEngineConnectionProgressStatus statusType, string hostMachineID, string msg, string pipeMsg)
         {
             switch (statusType)
@@ -493,7 +501,7 @@ namespace RPCWebOpener
                     DisplaySessionEndNotification(App.HostDescription, msg);
                     break;
                 case CodeEngineConnectionProgressStatus.ReconnectionAttempt:
-                    Log.WriteErrorLog("Reconnection Attempt Request Received : " + pipeMsg);
+                    Log.WriteErrorLog("Reconnection Attempt Request Received : " + MaskPipeDataForLog(pipeMsg));
                     string[] messageArray = pipeMsg.Split('|');
                     // Reconnection fields come from fixed positions after the status and pipe
                     // name. A missing field is sent as an empty string.
