@@ -52,7 +52,10 @@ namespace WebSocketClient
 
                 // this websocket-sharp has an SSL configuration only for a wss:// address
                 if (ws.IsSecure)
+                {
                     ws.SslConfiguration.EnabledSslProtocols = sslProtocols;
+                    ws.SslConfiguration.ServerCertificateValidationCallback = System.Net.ServicePointManager.ServerCertificateValidationCallback;
+                }
                 if (urlProxy != null)
                 {
                     ws.SetProxy(urlProxy, username, password);
