@@ -55,7 +55,7 @@ namespace ObriTo
             {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.UI), "RemoteDesktopHostUI"},
             {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.Printer),"RemoteDesktopPrinter" },
             {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.ZaldaRio),"RemoteDesktopLauncher" },
-            {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.ViewerHostKeyPopup), "RDViewerHostKeyPopup.exe"},
+            {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.ViewerHostKeyPopup), "RDViewerHostKeyPopup"},
             {Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.Downloader),"RDDownloader.exe" }
         };
 
