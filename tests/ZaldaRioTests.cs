@@ -115,6 +115,33 @@ namespace Tests
         }
     }
 
+    public class ZaldaRioLogTests
+    {
+        [Fact]
+        public void LogPastOneMegabyteKeepsItsLastHalfMegabyte()
+        {
+            string folder = IniFile.Folder;
+            IniFile.Folder = Path.Combine(Path.GetTempPath(), "zaldario-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(IniFile.Folder);
+            try
+            {
+                File.WriteAllText(ProductInfo.LogFileName, new string('a', 1024 * 1024) + new string('b', 1024));
+
+                RPCWebOpener.Log.WriteErrorLog("next");
+
+                string log = File.ReadAllText(ProductInfo.LogFileName);
+                Assert.Equal(new string('a', 511 * 1024) + new string('b', 1024), log.Substring(0, 512 * 1024));
+                Assert.EndsWith("--> next" + Environment.NewLine, log);
+                Assert.True(log.Length < 513 * 1024);
+            }
+            finally
+            {
+                Directory.Delete(IniFile.Folder, true);
+                IniFile.Folder = folder;
+            }
+        }
+    }
+
     public class ZaldaRioCoreViewerPipeTests
     {
         private static void SendLine(string pipeName, string line)
