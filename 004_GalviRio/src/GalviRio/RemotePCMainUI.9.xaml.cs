@@ -445,10 +445,9 @@ namespace GalviRio
         }
 
         /// <summary>
-        /// The broadcast is started on a new thread after the dispatcher work. When sharing had
-        /// been stopped, the dispatcher branch also starts one, so that path sends two broadcasts.
-        /// When the share window is missing, only the window is opened and the broadcast comes from
-        /// the outer thread.
+        /// The broadcast is started once, on a new thread after the dispatcher work, whatever the
+        /// share window's state was. When the share window is missing, only the window is opened
+        /// there; when sharing had been stopped, sharing is started again.
         /// </summary>
         private void ProcessShareMyScreen(RemoteHostModel hostItem, bool isAttended)
         {
@@ -465,10 +464,6 @@ namespace GalviRio
                         else if (shareMyDesktopWindow.GetStopSharingBorderVisibility() == Visibility.Collapsed)
                         {
                             InitiateStartSharing();
-                            new Thread(() =>
-                            {
-                                SendShareMyScreenBroadcastToHost(hostItem, isAttended);
-                            }).Start();
                         }
                     }
                     catch (Exception ex)
