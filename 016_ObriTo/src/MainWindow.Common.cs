@@ -299,10 +299,12 @@ namespace ObriTo
                                         // indexing throws and the host is skipped. For example,
                                         // "7.6.34" gives [7, 6, 34]. That is compatible for
                                         // Windows (third part at least 34) but not for Linux
-                                        // unless the third part is at least 26. Only major version
-                                        // 7 with minor at least 6 qualifies.
+                                        // unless the third part is at least 26. Any later minor
+                                        // or major version qualifies.
                                         int[] versionNumbers = Hostdetails.version.Split('.').Select(n => Convert.ToInt32(n)).ToArray();
-                                        if (versionNumbers[0] == 7 && versionNumbers[1] >= 6)
+                                        if (versionNumbers[0] > 7 || (versionNumbers[0] == 7 && versionNumbers[1] > 6))
+                                            iscompatible = true;
+                                        else if (versionNumbers[0] == 7 && versionNumbers[1] == 6)
                                         {
                                             if (Hostdetails.host_os == "1" && versionNumbers[2] >= 34) //for windows
                                                 iscompatible = true;
