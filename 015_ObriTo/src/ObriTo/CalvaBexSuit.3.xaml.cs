@@ -115,10 +115,17 @@ namespace ObriTo
                     ContextMenuClickedItem.ShowContextMenuRemoteReboot = Visibility.Collapsed;
                     ContextMenuClickedItem.ShowContextMenuRemoteRebootSafe = Visibility.Collapsed;
                     // HostVersion must be non-null here. TryParse leaves 0 for unparseable text,
-                    // so an odd version string ends up on the lowest-version paths.
+                    // so an odd version string ends up on the lowest-version paths. Any version of
+                    // 7.7 or above, whatever its digit count, is set to the largest value and
+                    // passes every version check.
                     string HostVerion = ContextMenuClickedItem.HostVersion.Replace(".", "");
                     int hostVersionint = 0;
                     int.TryParse(HostVerion, out hostVersionint); //6.1.1.0 wil be 6110
+                    Version ParsedHostVersion;
+                    if (Version.TryParse(ContextMenuClickedItem.HostVersion, out ParsedHostVersion) && ParsedHostVersion >= new Version(7, 7))
+                    {
+                        hostVersionint = int.MaxValue;
+                    }
 
                     if (ContextMenuClickedItem == null)
                     {
