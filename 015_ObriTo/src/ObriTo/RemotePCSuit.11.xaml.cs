@@ -252,10 +252,16 @@ namespace ObriTo
                     // The host version is compared as a dot-free integer: "7.6.15" becomes 7615,
                     // which passes the check of more than 7614. A version that does not parse
                     // leaves 0, which fails both the 769 and the 7614 checks, so no reboot entries
-                    // are offered.
+                    // are offered. Any version of 7.7 or above, whatever its digit count, is set to
+                    // the largest value and passes every version check.
                     string strVersion = ContextMenuClickedItem.HostVersion.Replace(".", "");
                     int version = 0;
                     int.TryParse(strVersion, out version);
+                    Version ParsedHostVersion;
+                    if (Version.TryParse(ContextMenuClickedItem.HostVersion, out ParsedHostVersion) && ParsedHostVersion >= new Version(7, 7))
+                    {
+                        version = int.MaxValue;
+                    }
                     if (ContextMenuClickedItem == null)
                     {
                         e.Handled = true;
