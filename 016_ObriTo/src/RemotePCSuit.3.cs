@@ -89,10 +89,16 @@ namespace ObriTo
                         ContextMenuClickedItem.ShowContextMenuRemoteRebootSafe = System.Windows.Visibility.Collapsed;
                         // Dots are removed the same way: for example "7.6.15" becomes 7615.
                         // TryParse leaves hostver at 0 on failure, so an unparsable version fails
-                        // every "hostver >" test below.
+                        // every "hostver >" test below. Any version of 7.7 or above, whatever its
+                        // digit count, is set to the largest value and passes every such test.
                         string fhostver = ContextMenuClickedItem.HostVersion.Replace(".", "");
                         int hostver = 0;
                         Int32.TryParse(fhostver, out hostver);
+                        Version ParsedHostVersion;
+                        if (Version.TryParse(ContextMenuClickedItem.HostVersion, out ParsedHostVersion) && ParsedHostVersion >= new Version(7, 7))
+                        {
+                            hostver = int.MaxValue;
+                        }
                         // By this point the item has already been dereferenced, so this check
                         // never sees null.
                         if (ContextMenuClickedItem == null)
