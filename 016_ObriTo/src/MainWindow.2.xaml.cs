@@ -286,10 +286,16 @@ namespace ObriTo
                         ContextMenuClickedItem.ShowContextMenuRemoteRebootSafe = Visibility.Collapsed;
                         // The host version is flattened the same way, so "7.6.15" becomes 7615. If
                         // TryParse fails, hostver stays 0 and the version-gated reboot items stay
-                        // hidden.
+                        // hidden. Any version of 7.7 or above, whatever its digit count, is set to
+                        // the largest value and passes every version check.
                         string Ver = ContextMenuClickedItem.HostVersion.Replace(".", "");
                         hostver = 0;
                         int.TryParse(Ver, out hostver);                        
+                        Version ParsedHostVersion;
+                        if (Version.TryParse(ContextMenuClickedItem.HostVersion, out ParsedHostVersion) && ParsedHostVersion >= new Version(7, 7))
+                        {
+                            hostver = int.MaxValue;
+                        }
                         if (ContextMenuClickedItem == null)
                         {
                             e.Handled = true;
