@@ -584,8 +584,8 @@ namespace ObriTo.Common
         public static void WriteHostDescriptionsXML(List<String> hDList)
         {
             // The file is deleted and then written again from scratch, so hDList must hold every
-            // entry to keep for the current user. Only the current user's element is written under
-            // RemotePC, so elements for other user names in the old file are not carried over.
+            // entry to keep for the current user. The elements of other user names in the old file
+            // are read first and written back after the current user's element.
             // This method takes no lock of its own, and the callers shown here call it while
             // holding _lockObject.
             var filePath = App.dataPath + "\\HostDescriptions.xml";
@@ -594,6 +594,25 @@ namespace ObriTo.Common
             String UserName = settings.Read("Username", "DesktopIconClick");
             String EncodedUserName = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(UserName));
             EncodedUserName = XmlConvert.EncodeName(EncodedUserName);
+            List<XmlNode> otherUsers = new List<XmlNode>();
+            try
+            {
+                if (File.Exists(filePath))
+                {
+                    XmlDocument existing = new XmlDocument();
+                    existing.Load(filePath);
+                    XmlNode existingRoot = existing.SelectSingleNode("/RemotePC");
+                    if (existingRoot != null)
+                    {
+                        foreach (XmlNode child in existingRoot.ChildNodes)
+                        {
+                            if (child.NodeType == XmlNodeType.Element && child.Name != EncodedUserName)
+                                otherUsers.Add(child);
+                        }
+                    }
+                }
+            }
+            catch (Exception) { }
             try
             {
                 if (File.Exists(filePath))
@@ -657,6 +676,10 @@ namespace ObriTo.Common
                 }
 
                 removePCWriter.WriteEndElement();
+                foreach (XmlNode other in otherUsers)
+                {
+                    other.WriteTo(removePCWriter);
+                }
                 removePCWriter.WriteEndElement();
                 removePCWriter.WriteEndDocument();
                 removePCWriter.Flush();
