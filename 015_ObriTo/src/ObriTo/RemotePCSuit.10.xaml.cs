@@ -57,8 +57,8 @@ namespace ObriTo
                 {
                     // OriginalSource is the element hit inside the item template. A click on empty
                     // list space has no GroupListDataModel context, and the null check below
-                    // cancels the menu.
-                    ContextMenuClickedItem = (e.OriginalSource as FrameworkElement).DataContext as GroupListDataModel;
+                    // cancels the menu, as does a source that is not a FrameworkElement.
+                    ContextMenuClickedItem = (e.OriginalSource as FrameworkElement)?.DataContext as GroupListDataModel;
 
                     if (ContextMenuClickedItem == null)
                     {
