@@ -207,7 +207,7 @@ namespace ObriTo
 
                     // The "as" cast yields null for a non-FrameworkElement source. The fallback
                     // below then retries through FrameworkContentElement.
-                    ContextMenuClickedItem = (e.OriginalSource as FrameworkElement).DataContext as GroupListDataModel;
+                    ContextMenuClickedItem = (e.OriginalSource as FrameworkElement)?.DataContext as GroupListDataModel;
 
 
                     if (ContextMenuClickedItem == null)
