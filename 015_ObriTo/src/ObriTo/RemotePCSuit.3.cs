@@ -194,10 +194,9 @@ namespace ObriTo
 
                                         if (ini.Read("Login", "DesktopIconClick") == "true")
                                         {
-                                            // With || this test is true for every ServiceType
-                                            // value, so a logged-in user always reconnects after a
-                                            // ping failure.
-                                            if (ini.Read("ServiceType", "General Settings").Trim() != "2" || ini.Read("ServiceType", "General Settings").Trim() != "3" || ini.Read("ServiceStarted", "General Settings").Trim() == "0")
+                                            // Reconnects when the service type is neither "2" nor
+                                            // "3", or when the service has not started.
+                                            if (ini.Read("ServiceType", "General Settings").Trim() != "2" && ini.Read("ServiceType", "General Settings").Trim() != "3" || ini.Read("ServiceStarted", "General Settings").Trim() == "0")
                                             {
                                                 System.Threading.Thread.Sleep(10000);
                                                 restartConnection = true;
@@ -205,8 +204,9 @@ namespace ObriTo
                                             }
                                         }
 
-                                        // Reached only when the user is logged out; the method
-                                        // ends with no socket open.
+                                        // Reached when the user is logged out, or for service
+                                        // type "2" or "3" once the service has started; the
+                                        // method ends with no socket open.
                                         RPCSuiteLog.WriteLogFile("User Websocket Creation failed, bcoz of not logged in to application.");
                                         return;
                                     }
