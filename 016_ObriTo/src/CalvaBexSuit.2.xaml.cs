@@ -203,10 +203,9 @@ namespace ObriTo
                             webSockForHostList = null;
                             if (ini.Read("Login", "DesktopIconClick") == "true")
                             {
-                                // This test holds for any ServiceType value, because it can never
-                                // equal both "2" and "3". So a logged-in user always reconnects
-                                // after a ping failure.
-                                if (ini.Read("ServiceType", "General Settings").Trim() != "2" || ini.Read("ServiceType", "General Settings").Trim() != "3" || ini.Read("ServiceStarted", "General Settings").Trim() == "0")
+                                // Reconnects when the service type is neither "2" nor "3", or when
+                                // the service has not started.
+                                if (ini.Read("ServiceType", "General Settings").Trim() != "2" && ini.Read("ServiceType", "General Settings").Trim() != "3" || ini.Read("ServiceStarted", "General Settings").Trim() == "0")
                                 {
                                     Thread.Sleep(10000);
                                     bReconnect = true;
