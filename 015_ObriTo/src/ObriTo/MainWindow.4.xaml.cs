@@ -616,8 +616,8 @@ namespace ObriTo
         }
         private void OldUserTextBtn_Click(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://www.vendor.example/downloads/RemoteAccessHost.exe");
-            System.Diagnostics.Process.Start("http://www.vendor.example/downloads/RemoteAccessViewer.exe");
+            System.Diagnostics.Process.Start("https://www.vendor.example/downloads/RemoteAccessHost.exe");
+            System.Diagnostics.Process.Start("https://www.vendor.example/downloads/RemoteAccessViewer.exe");
         }
 
         private void SignUpForNewAccount_Click(object sender, RoutedEventArgs e)
