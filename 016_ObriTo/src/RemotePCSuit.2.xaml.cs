@@ -387,11 +387,14 @@ namespace ObriTo
                 windowTobeShown.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             }
             windowTobeShown.ResizeMode = ResizeMode.NoResize;
-            windowTobeShown.Margin = ownerWindow.Margin;
+            if (ownerWindow != null)
+                windowTobeShown.Margin = ownerWindow.Margin;
             windowTobeShown.ShowInTaskbar = false;
-            ownerWindow.Opacity = 0.3;
+            if (ownerWindow != null)
+                ownerWindow.Opacity = 0.3;
             bool result = windowTobeShown.ShowDialog().Value;
-            ownerWindow.Opacity = 1;
+            if (ownerWindow != null)
+                ownerWindow.Opacity = 1;
             return result;
         }
 
