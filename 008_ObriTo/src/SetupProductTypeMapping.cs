@@ -40,7 +40,7 @@ namespace ObriTo
 
             // RemoteDesktop
             { Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.DnDConsole), "RDDND_Console" },
-            { Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.BHS), " RemoteDesktopBHS" },
+            { Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.BHS), "RemoteDesktopBHS" },
             { Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.UI), "RemoteDesktopUIU" },
             { Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.CodecEngine), "RemoteDesktopCodecEngine" },
             { Tuple.Create(ProductTypeEnum.RemoteDesktop, ExeNameEnum.CoreViewer), "RemoteDesktopClient" },
