@@ -568,14 +568,14 @@ namespace ObriTo
             // Set the content length of the string being posted
             webRequest.ContentLength = postBytes.Length;
 
-            Stream requestStream = webRequest.GetRequestStream();
-
-            // Write the data bytes in the request stream
-            requestStream.Write(postBytes, 0, postBytes.Length);
-            requestStream.Close();
-
             try
             {
+                Stream requestStream = webRequest.GetRequestStream();
+
+                // Write the data bytes in the request stream
+                requestStream.Write(postBytes, 0, postBytes.Length);
+                requestStream.Close();
+
                 // GetResponse throws WebException for non-success status codes, so the server's
                 // error body is read in the catch below.
                 HttpWebResponse response = (HttpWebResponse)webRequest.GetResponse();
