@@ -1469,7 +1469,9 @@ namespace GalviRio
                     // The stream position is at the end after Save, so it has to be rewound before
                     // the Bitmap reads it.
                     outStream.Seek(0, SeekOrigin.Begin);
-                    return new Bitmap(outStream);
+                    using (var streamBitmap = new Bitmap(outStream)) {
+                        return new Bitmap(streamBitmap);
+                    }
                 }
             }
             catch (Exception ex) {
