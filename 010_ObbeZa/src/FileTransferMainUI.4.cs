@@ -391,7 +391,6 @@ namespace ObbeZa
                     anyWhereClick = true;
                     App.IsWebSocketFreeDic[0] = false;
                     this.RemoteRename(sender);
-                    App.IsWebSocketFreeDic[0] = true;
                 }
             }
             catch (Exception ex)
