@@ -859,7 +859,7 @@ namespace ObbeZa
                     if (ack == 13 && string.IsNullOrEmpty(RemotefolderNewName) == false)
                     {
                         UpdateMultipleTransferLogsUI("File path " + oldName + " already exists at remote computer");
-                        if (CommonUtilityFunctions.ShowMsgBox(this, "An item with this name already exists in the path '" + newName.Trim() + "'", 1, ""))
+                        if (Application.Current.Dispatcher.Invoke(new Func<bool>(() => CommonUtilityFunctions.ShowMsgBox(this, "An item with this name already exists in the path '" + newName.Trim() + "'", 1, ""))))
                         {
                             RPCFTLog.WriteLogFile(strings.Message_Thisdestinationalreadycontainsafilenamed + newName + "   " + strings.Message_Renameoperationignored);
                         }
@@ -881,21 +881,24 @@ namespace ObbeZa
 
                         UpdateMultipleTransferLogsUI("File path " + oldName + " could not be renamed at remote computer to " + newName);
 
-                        if (App.hostOsType == "4")
+                        Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            if (ack == -8)
+                            if (App.hostOsType == "4")
                             {
-                                CommonUtilityFunctions.ShowMsgBox(this, "Action could not be completed as you do not have the required permissions." + oldName, 1, "");
+                                if (ack == -8)
+                                {
+                                    CommonUtilityFunctions.ShowMsgBox(this, "Action could not be completed as you do not have the required permissions." + oldName, 1, "");
+                                }
+                                else
+                                {
+                                    CommonUtilityFunctions.ShowSmallMsgBox(this, strings.Message_CouldnotRenametheRemoteFile);
+                                }
                             }
                             else
                             {
                                 CommonUtilityFunctions.ShowSmallMsgBox(this, strings.Message_CouldnotRenametheRemoteFile);
                             }
-                        }
-                        else
-                        {
-                            CommonUtilityFunctions.ShowSmallMsgBox(this, strings.Message_CouldnotRenametheRemoteFile);
-                        }
+                        }));
                     }
 
                     // Unlike the folder path, IsFolderAndFileInEditMode is not changed here.
