@@ -490,6 +490,7 @@ namespace ObbeZa
                     // chosen order.
                     if (_lastSortedColumn != null)
                     {
+                        _lastSortedColumn.SortDirection = null;
                         DataGrid_Sorting(LeftFolderListing, new DataGridSortingEventArgs(_lastSortedColumn));
                     }
                 }
