@@ -108,7 +108,7 @@ namespace ViewerHostKeyPopup
                                         }
                                         hdskEntertedWhileConn = true;
                                     }
-                                    else if (node.Attributes.Count == 3 && !string.IsNullOrEmpty(node.Attributes.GetNamedItem("Hostkey").Value.Trim()))
+                                    else if (node.Attributes.Count == 3 && node.Attributes.GetNamedItem("Hostkey") != null && !string.IsNullOrEmpty(node.Attributes.GetNamedItem("Hostkey").Value.Trim()))
                                     {
                                         temp_hostKey = node.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + node.Attributes.GetNamedItem("Hostkey").Value.Trim();
                                     }
@@ -203,7 +203,7 @@ namespace ViewerHostKeyPopup
                         temp = iList.Split('|');
                         if (!(String.IsNullOrEmpty(hostDesc)))
                         {
-                            if (temp[0].ToLower() == hostDesc.ToLower())
+                            if (temp[0] == hostDesc.Trim())
                             {
                                 break;
                             }
@@ -460,7 +460,7 @@ namespace ViewerHostKeyPopup
                     temp = iList.Split('|');
                     if (!(String.IsNullOrEmpty(hostDesc)))
                     {
-                        if (temp[0].ToLower() == hostDesc.ToLower())
+                        if (temp[0] == hostDesc.Trim())
                         {
                             break;
                         }
