@@ -898,7 +898,7 @@ namespace ObbeZa
                                             }
                                             strvalueofhostdesc = true;
                                         }
-                                        else if (xRemoteAPI.Attributes.Count == 3 && !string.IsNullOrEmpty(xRemoteAPI.Attributes.GetNamedItem("Hostkey").Value.Trim()))//hostkey
+                                        else if (xRemoteAPI.Attributes.Count == 3 && xRemoteAPI.Attributes.GetNamedItem("Hostkey") != null && !string.IsNullOrEmpty(xRemoteAPI.Attributes.GetNamedItem("Hostkey").Value.Trim()))//hostkey
                                         {
                                             hostnamevalyepluskeyvalue = xRemoteAPI.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + xRemoteAPI.Attributes.GetNamedItem("Hostkey").Value.Trim();
                                         }
