@@ -598,6 +598,7 @@ namespace BranoVo
                                         fw.Close();
                                         App.V2HPartialTransferFailure = true;
                                         FileBrowser.cs.RPCFTLog.WriteLogFile("Couldnot write the file at " + strPath + ".rpctemp\n e1 : " + e.Message);
+                                        isProceed = false;
                                     }
                                 }
                             }
@@ -615,6 +616,7 @@ namespace BranoVo
                                     fw.Close();
                                     App.V2HPartialTransferFailure = true;
                                     FileBrowser.cs.RPCFTLog.WriteLogFile("Couldnot write the file at " + strDataFilePath + "\n e2 : " + e.Message);
+                                    isProceed = false;
                                 }
                             }
                         }
@@ -643,6 +645,7 @@ namespace BranoVo
                                         fw.Close();
                                         App.V2HPartialTransferFailure = true;
                                         FileBrowser.cs.RPCFTLog.WriteLogFile("Couldnot write the file at " + strDataFilePath + "\n e3 : " + e.Message);
+                                        isProceed = false;
                                     }
 
                                 }
@@ -662,6 +665,7 @@ namespace BranoVo
                                     fw.Close();
                                     App.V2HPartialTransferFailure = true;
                                     FileBrowser.cs.RPCFTLog.WriteLogFile("Couldnot write the file at " + strPath + ".rpctemp\n e4 : " + e.Message);
+                                    isProceed = false;
                                 }
                             }
                         }
