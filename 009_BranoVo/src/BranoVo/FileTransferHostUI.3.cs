@@ -93,6 +93,7 @@ namespace BranoVo
                         //stream fetches the length before actual complete length has been resolved             
                         charsRead = 0;
                         strRead.Dispose();
+                        throw;
                     }
                     //return in less than chunk or zero reads itself
                     if (charsRead == 0)
