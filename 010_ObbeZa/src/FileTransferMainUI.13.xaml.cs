@@ -936,7 +936,7 @@ namespace ObbeZa
         {
             // Runs once on a thread-pool timer 20 s after the second connection starts. Setting
             // WSFailed is what breaks the wait loop in StartParallel_SecTCPConnection.
-            if (IsWSConnSuccess == false)
+            if (webSock2 == null || webSock2.isConnected == false)
             {
                 RPCFTLog.WriteLogFile("WebSock Timeout");
                 WSFailed = true;
@@ -1000,8 +1000,8 @@ namespace ObbeZa
                 RPCFTLog.WriteLogFile("Waiting for websocket 2 connection.");
                 System.Threading.Timer TimeOutTimer = new System.Threading.Timer(TimeOutForWS_Con2, null, 20000, System.Threading.Timeout.Infinite);
                 // The loop ends only when webSock2 connects or WSFailed becomes true.
-                // TimeOutForWS_Con2 sets WSFailed after 20000 ms, and only if IsWSConnSuccess is
-                // still false at that point.
+                // TimeOutForWS_Con2 sets WSFailed after 20000 ms, and only if webSock2 is still
+                // not connected at that point.
                 while (webSock2.isConnected == false)
                 {
                     if (WSFailed)
@@ -1012,6 +1012,7 @@ namespace ObbeZa
                     //wait for proper connection in 20 secs.
                     Thread.Sleep(150);
                 }
+                GC.KeepAlive(TimeOutTimer);
 
                 if (WSFailed == false)
                 {
