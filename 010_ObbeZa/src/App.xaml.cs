@@ -1434,11 +1434,11 @@ namespace ObbeZa
             {
                 result = pairingId;
             }
-            if (connType == "9" || connType == "10")
+            if ((connType == "9" || connType == "10") && !string.IsNullOrEmpty(result))
             {
                 result = result + "_CMD";
             }
-            else if (connType == "13")
+            else if (connType == "13" && !string.IsNullOrEmpty(result))
             {
                 result = result + "_ST";
             }
