@@ -34,7 +34,7 @@ namespace PInvoke.WindowsResolution
         internal static extern Boolean EnumDisplayDevices([In] String lpDevice, [In] UInt32 iDevNum, [In, Out, MarshalAs(UnmanagedType.Struct)] ref DISPLAY_DEVICE lpDisplayDevice, [In] UInt32 dwFlags);
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-        internal static extern Int64 SetDisplayConfig(
+        internal static extern Int32 SetDisplayConfig(
             UInt32 numPathArrayElements,
             IntPtr pathArray,
             UInt32 numModeArrayElements,
@@ -64,7 +64,7 @@ namespace PInvoke.WindowsResolution
         /// Only a header is passed by ref. Its size field states how large the whole packet is.
         /// </summary>
         [DllImport("user32.dll")]
-        internal static extern Int64 DisplayConfigSetDeviceInfo(ref DISPLAYCONFIG_DEVICE_INFO_HEADER setPacket);
+        internal static extern Int32 DisplayConfigSetDeviceInfo(ref DISPLAYCONFIG_DEVICE_INFO_HEADER setPacket);
         #endregion
     }
 }
