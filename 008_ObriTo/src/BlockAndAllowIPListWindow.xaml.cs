@@ -452,7 +452,7 @@ namespace ObriTo
                 string BlockedIPId = ini.Read("BlockedIP", username);
                 // A duplicate on the allowed list is rejected before the blocked-list check, so no
                 // confirmation is shown for it.
-                if (!string.IsNullOrEmpty(AllowedIPid) && AllowedIPid.Contains(value))
+                if (!string.IsNullOrEmpty(AllowedIPid) && Array.IndexOf(AllowedIPid.Split('|'), value) >= 0)
                 {
                     ErrorLabel.Text = strings.error_ThisIPoremailaddressisalreadyaddedtothelist;
                     ErrorLabel.Visibility = Visibility.Visible;
@@ -461,7 +461,7 @@ namespace ObriTo
                 // Adding an address that is already on the blocked list needs confirmation.
                 // Declining clears and hides the entry box and stores nothing. Accepting adds the
                 // address to the allowed list and leaves it in the blocked list.
-                if (!string.IsNullOrEmpty(BlockedIPId) && BlockedIPId.Contains(value))
+                if (!string.IsNullOrEmpty(BlockedIPId) && Array.IndexOf(BlockedIPId.Split('|'), value) >= 0)
                 {
                     var dialog = new RPCMessageBox(strings.Message_YouareaddingablockedIPoremailaddresstotheAllowedListDoyouwanttocontinue, 3, string.Format(strings.String_RemotePCConfirmation, ProductInfo.Name))
                     {
@@ -536,7 +536,7 @@ namespace ObriTo
                 string BlockedEmailId = ini.Read("BlockedEmailid", username);
                 if (!string.IsNullOrEmpty(BlockedEmailId))
                 {
-                    if (BlockedEmailId.Contains(value))
+                    if (Array.IndexOf(BlockedEmailId.Split('|'), value) >= 0)
                     {
                         ErrorLabel.Text = strings.error_ThisIPoremailaddressisalreadyaddedtothelist;
                         ErrorLabel.Visibility = Visibility.Visible;
@@ -568,7 +568,7 @@ namespace ObriTo
                 string BlockedEmailId = ini.Read("BlockedEmailid", username);
                 // Same order as AddIP: the allowed duplicate check comes first, then the
                 // blocked-list confirmation.
-                if (!string.IsNullOrEmpty(AllowedEmailId) && AllowedEmailId.Contains(value))
+                if (!string.IsNullOrEmpty(AllowedEmailId) && Array.IndexOf(AllowedEmailId.Split('|'), value) >= 0)
                 {
 
                     ErrorLabel.Text = strings.error_ThisIPoremailaddressisalreadyaddedtothelist;
@@ -576,7 +576,7 @@ namespace ObriTo
                     return;
                 }
 
-                if (!string.IsNullOrEmpty(BlockedEmailId) && BlockedEmailId.Contains(value))
+                if (!string.IsNullOrEmpty(BlockedEmailId) && Array.IndexOf(BlockedEmailId.Split('|'), value) >= 0)
                 {
                     var dialog = new RPCMessageBox(strings.Message_YouareaddingablockedIPoremailaddresstotheAllowedListDoyouwanttocontinue, 3, string.Format(strings.String_RemotePCConfirmation, ProductInfo.Name))
                     {
