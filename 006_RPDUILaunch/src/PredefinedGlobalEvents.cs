@@ -30,8 +30,7 @@ namespace RPDUILaunch
         }
         
         /// <summary>
-        /// This only replaces the static prefix. It affects the event names only if it runs before
-        /// GetInstance first constructs the singleton.
+        /// Replaces the static prefix and rebuilds this instance's event names with it.
         /// </summary>
         public void ReadGlobalEventPrefix()
         {
@@ -45,12 +44,17 @@ namespace RPDUILaunch
             if (!String.IsNullOrEmpty(eventPrefix))
             {
                 PrefixForGlobalEvents = eventPrefix;
+                EVENT_AVFILTER_EVENT_DCOMPLETED = @"Global\" + PrefixForGlobalEvents + "avfilterEventDcompleted";
+                EVENT_AVFORMAT_EVENT_DCOMPLETED = @"Global\" + PrefixForGlobalEvents + "avformatEventDcompleted";
+                EVENT_AVCODE_EVENT_DCOMPLETED = @"Global\" + PrefixForGlobalEvents + "avcodeEventDcompleted";
+                EVENT_RPC_ZIP_DOWNLOAD_AGAIN = @"Global\" + PrefixForGlobalEvents + "RPCZipDownloadAgain";
             }
         }
 
         /// <summary>
-        /// These names are built once, when the instance is constructed, from the prefix at that
-        /// moment. A later change to PrefixForGlobalEvents does not update an existing instance.
+        /// These names are built when the instance is constructed, from the prefix at that moment,
+        /// and again when ReadGlobalEventPrefix applies a new prefix. Changing PrefixForGlobalEvents
+        /// directly does not update an existing instance.
         /// With the default prefix this gives "Global\RPCavfilterEventDcompleted". The Global\
         /// namespace makes the named object visible across Windows sessions, so the service and the
         /// UI processes can share it.
