@@ -36,7 +36,7 @@ using MethodInvoker = System.Windows.Forms.MethodInvoker;
 namespace ObbeZa
 {
     /// <summary>
-    /// Interaction logic for FileTransfer.xaml
+    /// Interaction logic for FileTransferMainUI.xaml
     /// </summary>
     public partial class FileTransferMainUI : Window, IDragSource, INotifyPropertyChanged, IDropTarget
     {

@@ -26,7 +26,7 @@ using System.Timers;
 namespace ObbeZa
 {
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// Interaction logic for FileTransferMainUI.xaml
     /// </summary>
     public partial class FileTransferMainUI : Window, IDragSource, INotifyPropertyChanged, IDropTarget
     {

@@ -14,7 +14,7 @@ using System.Windows.Input;
 namespace ObbeZa
 {
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// Interaction logic for FileTransferMainUI.xaml
     /// </summary>
     public partial class FileTransferMainUI : Window, IDragSource, System.ComponentModel.INotifyPropertyChanged, IDropTarget
     {

@@ -27,7 +27,7 @@ using MethodInvoker = System.Windows.Forms.MethodInvoker;
 namespace ObbeZa
 {
     /// <summary>
-    /// Logique d'interaction pour FileTransfer.xaml
+    /// Logique d'interaction pour FileTransferMainUI.xaml
     /// </summary>
     public partial class FileTransferMainUI : Window, IDragSource, INotifyPropertyChanged,IDropTarget
     {
