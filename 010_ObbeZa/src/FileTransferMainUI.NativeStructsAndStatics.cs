@@ -160,7 +160,7 @@ namespace ObbeZa
         /// Hides the hidden-items view toggles on both panels and shifts the remaining toolbar
         /// controls left to close the gap they leave.
         /// </summary>
-        private void ng()
+        private void CollapseHiddenItemsToggles()
         {
             LeftTopPanelHideViewBtn.Visibility = Visibility.Collapsed;
             LeftTopViewHideSeparator.Visibility = Visibility.Collapsed;
