@@ -178,8 +178,7 @@ namespace ObbeZa
             // The toggle was just collapsed but its IsChecked state still decides the message:
             // checked shows the total count including hidden items, otherwise the non-hidden
             // count. A null toggle counts as unchecked.
-            var result_1 = (LeftTopPanelHideViewBtn?.IsChecked ?? false) ? _totalLeftFileFolderCountMsg : _nonHiddenLeftFileFolderCountMsg;
-            LocalItemsCountMsg = result_1;
+            LocalItemsCountMsg = (LeftTopPanelHideViewBtn?.IsChecked ?? false) ? _totalLeftFileFolderCountMsg : _nonHiddenLeftFileFolderCountMsg;
         }
             public static readonly object _lockObject_size = new object();
             public static readonly object _lockObject_filecount = new object();
