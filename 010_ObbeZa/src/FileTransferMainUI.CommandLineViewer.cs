@@ -730,7 +730,7 @@ namespace ObbeZa
 
                     // Byte 47 is sent before closing, as it is in the other failure paths.
                     byte[] bytesTest = new byte[1];
-                    bytesTest[0] = 47;
+                    bytesTest[0] = Convert.ToByte(CommandType.USER_CLOSE);
                     SocketCommunication.GetInstance.Send(bytesTest, 1, 0, false);
 
                     App.AuthFailed = true;
@@ -780,7 +780,7 @@ namespace ObbeZa
                     }
 
                     byte[] bytesTest = new byte[1];
-                    bytesTest[0] = 47;
+                    bytesTest[0] = Convert.ToByte(CommandType.USER_CLOSE);
                     SocketCommunication.GetInstance.Send(bytesTest, 1, 0, false);
 
                     App.AuthFailed = true;
@@ -798,7 +798,7 @@ namespace ObbeZa
             {
                 RPCFTLog.WriteLogFile("Sending user close");
                 byte[] bytesTest = new byte[1];
-                bytesTest[0] = 47;
+                bytesTest[0] = Convert.ToByte(CommandType.USER_CLOSE);
                 SocketCommunication.GetInstance.Send(bytesTest, 1, 0, false);
                 Thread.Sleep(1000);
                 App.AuthFailed = true;
