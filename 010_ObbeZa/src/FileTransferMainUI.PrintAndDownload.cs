@@ -459,16 +459,16 @@ namespace ObbeZa
                             m_bIsDragSingle = false;
                             m_iRightListIndex = -1;
 
-                            MultipleSelectedJson drag1 = new MultipleSelectedJson();
-                            drag1.TransferType = "h2v";
-                            drag1.tansferindex = iTransferIndex;
-                            drag1.SelectedInputList = selectedItems;
-                            drag1.LeftPath = RPCConstants.LeftSourcePath;
-                            drag1.RightPath = RPCConstants.RightSourcePath;
+                            MultipleSelectedJson msCommand = new MultipleSelectedJson();
+                            msCommand.TransferType = "h2v";
+                            msCommand.tansferindex = iTransferIndex;
+                            msCommand.SelectedInputList = selectedItems;
+                            msCommand.LeftPath = RPCConstants.LeftSourcePath;
+                            msCommand.RightPath = RPCConstants.RightSourcePath;
                             if (sender == null)
-                                drag1.DragnDrop = true;
+                                msCommand.DragnDrop = true;
 
-                            MultipleTransferQue.GetInstance.EnqueMessage(drag1);
+                            MultipleTransferQue.GetInstance.EnqueMessage(msCommand);
                             if (App.bSupportMultipleFT)
                             {
                                 AddtoTotalNumberOfJobs(iTransferIndex);

@@ -335,14 +335,14 @@ namespace ObbeZa
                     CommonUtilityFunctions.ShowSmallMsgBox(this, "Could not create the folder", 1, "");
                     return null;
                 }
-                FolderItem result1 = new FolderItem();
+                FolderItem newFolderItem = new FolderItem();
                 // Folder receives only the leaf name, while Path holds the full path.
-                result1.Folder = proposedNewFolderName;
-                result1.isFolder = true;
-                result1.Path = proposedCleanNewFolder;
-                result1.Image = Etier.IconHelper.IconReader.GetFolderIcon(result1.Path, Etier.IconHelper.IconReader.IconSize.Small, Etier.IconHelper.IconReader.FolderType.Closed);
+                newFolderItem.Folder = proposedNewFolderName;
+                newFolderItem.isFolder = true;
+                newFolderItem.Path = proposedCleanNewFolder;
+                newFolderItem.Image = Etier.IconHelper.IconReader.GetFolderIcon(newFolderItem.Path, Etier.IconHelper.IconReader.IconSize.Small, Etier.IconHelper.IconReader.FolderType.Closed);
                 // Stored as text in the current culture's date format.
-                result1.ModifiedDate = DateTime.Now.ToString();
+                newFolderItem.ModifiedDate = DateTime.Now.ToString();
 
                 // The grid gets a new collection holding its current rows with the new folder
                 // appended at the end.
@@ -351,11 +351,11 @@ namespace ObbeZa
                 {
                     oCollection.Add(item as FolderItem);
                 }
-                oCollection.Add(result1);
-                LeftFolderList.Add(result1);
+                oCollection.Add(newFolderItem);
+                LeftFolderList.Add(newFolderItem);
                 LeftFolderListing.ItemsSource = oCollection;
                 UpdateMultipleTransferLogsUI("Folder path " + proposedCleanNewFolder + " created");
-                return result1;
+                return newFolderItem;
 
 
             }

@@ -744,19 +744,19 @@ namespace ObbeZa
         /// </summary>
         public bool IsSpecialCharacterForPK(string PK)
         {
-            bool istemp2 = false;
+            bool patternFailed = false;
             bool ret = false;
             System.Text.RegularExpressions.Regex regx;
             regx = new System.Text.RegularExpressions.Regex(@"^[a-zA-Z0-9-/!/@/#/$/%/^/&/*""/(/)/{/}/;/'\/:/'/<\[\]/,/>/?/ /./=/+/`/~/_//-s]+$");
             if (!regx.IsMatch(PK))
             {
-                istemp2 = true;
+                patternFailed = true;
             }
             // Once the pattern has failed, the test holds for the first character. So the loop
             // only inspects characters one by one when the pattern matched.
             foreach (char c in PK.ToCharArray())
             {
-                if (char.GetUnicodeCategory(c) == System.Globalization.UnicodeCategory.OtherLetter || istemp2 || IsLetterWithDiacritics(c) || PK.Contains("|"))
+                if (char.GetUnicodeCategory(c) == System.Globalization.UnicodeCategory.OtherLetter || patternFailed || IsLetterWithDiacritics(c) || PK.Contains("|"))
                 {
                     ret = true;
                     break;
