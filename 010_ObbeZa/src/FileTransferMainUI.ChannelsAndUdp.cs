@@ -1048,7 +1048,7 @@ namespace ObbeZa
                 // seconds, but only while the socket is flagged free. A busy socket is skipped,
                 // not a reason to stop. The loop ends when the window closes, when the socket is
                 // found disconnected, or on the first exception.
-                Thread.Sleep(20 * 1000);
+                Thread.Sleep(WAIT_20_SECONDS);
 
                 while (App.IsFTUIOpen)
                 {
@@ -1079,7 +1079,7 @@ namespace ObbeZa
                         RPCFTLog.WriteLogFile("E @ DummyThreadForUdpsocket : " + e.ToString());
                         break;
                     }
-                    Thread.Sleep(20 * 1000);
+                    Thread.Sleep(WAIT_20_SECONDS);
                 }
             }
             catch (Exception)

@@ -1065,7 +1065,7 @@ namespace ObbeZa
             {
                 // The first probe waits 20 s, because StartParallel_SecTCPConnection has just sent
                 // one.
-                Thread.Sleep(20000);
+                Thread.Sleep(WAIT_20_SECONDS);
                 while (App.IsFTUIOpen)
                 {
                     try
@@ -1099,7 +1099,7 @@ namespace ObbeZa
 
                     if (App.TestingLogEnable)
                         RPCFTLog.WriteLogFileWSstring("IsWebSocket2Free : " + App.GetIsWebSocketFree(1).ToString());
-                    Thread.Sleep(20000);
+                    Thread.Sleep(WAIT_20_SECONDS);
                 }
             }
             catch (Exception ex) { }
@@ -1220,7 +1220,7 @@ namespace ObbeZa
         {
             try
             {
-                Thread.Sleep(20000);
+                Thread.Sleep(WAIT_20_SECONDS);
                 while (App.IsFTUIOpen)
                 {
                     try
@@ -1251,7 +1251,7 @@ namespace ObbeZa
                     }
                     if (App.TestingLogEnable)
                         RPCFTLog.WriteLogFileWSstring("IsWebSocket1Free : " + App.GetIsWebSocketFree(0).ToString());
-                    Thread.Sleep(20000);
+                    Thread.Sleep(WAIT_20_SECONDS);
                 }
             }
             catch (Exception ex) { }
