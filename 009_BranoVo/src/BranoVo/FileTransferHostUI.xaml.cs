@@ -32,12 +32,12 @@ namespace BranoVo
 		{
 			try
 			{
-				byte[] array = new byte[4];
-				SocketCommunication.GetInstance.Receive(ref array, 4, 0, 0, false);
-				int num = BitConverter.ToInt32(array, 0);
-				FileBrowser.cs.RPCFTLog.WriteLogFile("Receive Session Id Len: " + ((num).ToString()));
-				byte[] array2 = this.ReceivePayload(num, 0, false);
-				App.ViewerSessionId = Encoding.UTF8.GetString(array2, 0, num);
+				byte[] lengthBytes = new byte[4];
+				SocketCommunication.GetInstance.Receive(ref lengthBytes, 4, 0, 0, false);
+				int sessionIdLength = BitConverter.ToInt32(lengthBytes, 0);
+				FileBrowser.cs.RPCFTLog.WriteLogFile("Receive Session Id Len: " + ((sessionIdLength).ToString()));
+				byte[] sessionIdBytes = this.ReceivePayload(sessionIdLength, 0, false);
+				App.ViewerSessionId = Encoding.UTF8.GetString(sessionIdBytes, 0, sessionIdLength);
 				FileBrowser.cs.RPCFTLog.WriteLogFile("Receive Session Id received.");
 			}
 			catch (Exception ex)
@@ -295,8 +295,8 @@ namespace BranoVo
 						byte[] buffer = new byte[1];
 						FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("LAN : Ready to receive data in Second Connection.");
 						this.ReadDataFromLanSecond(ref buffer, 1);
-						int num = buffer[0];
-						switch (num)
+						int opcode = buffer[0];
+						switch (opcode)
 						{
 							case 45:
 								FileBrowser.cs.RPCFTLog.WriteLogFile("Stop H2V file transfer received.");
@@ -325,10 +325,10 @@ namespace BranoVo
 							if (this.webSockClient.isConnected)
 							{
 								FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("Websock : Ready to receive data in Second Connection.");
-								string text = string.Empty;
-								text = this.webSockClient.RecieveDataAsString(0);
-								FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("string data : " + text);
-								if (text == (45).ToString())
+								string message = string.Empty;
+								message = this.webSockClient.RecieveDataAsString(0);
+								FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("string data : " + message);
+								if (message == (45).ToString())
 								{
 									FileBrowser.cs.RPCFTLog.WriteLogFile("Stop H2V file transfer received.");
 									App.stopFTDic[0] = true;
@@ -339,7 +339,7 @@ namespace BranoVo
 								}
 								else
 								{
-									this.ReadStringWebSocketData(text);
+									this.ReadStringWebSocketData(message);
 								}
 							}
 							else
@@ -415,18 +415,18 @@ namespace BranoVo
 		}
 		private void ReadDataFromLanSecond(ref byte[] buffer, int len)
 		{
-			int num = len;
+			int remaining = len;
 			do
 			{
-				int offset = len - num;
-				int num2 = this.LANStringSocket.Receive(buffer, offset, num, SocketFlags.None);
-				if (num2 == 0)
+				int offset = len - remaining;
+				int received = this.LANStringSocket.Receive(buffer, offset, remaining, SocketFlags.None);
+				if (received == 0)
 				{
 					throw new IOException("LAN second connection closed by peer.");
 				}
-				num -= num2;
+				remaining -= received;
 			}
-			while (num > 0 && this.LANStringSocket.Connected);
+			while (remaining > 0 && this.LANStringSocket.Connected);
 		}
 		private void ReadLanSecondJsonData()
 		{
@@ -434,16 +434,16 @@ namespace BranoVo
 			{
 				lock (this._lockLanSecondRecieveObject)
 				{
-					byte[] array = new byte[4];
-					this.ReadDataFromLanSecond(ref array, 4);
-					int num = BitConverter.ToInt32(array, 0);
-					byte[] array2 = this.ReadLanSecondPayload(num);
-					string text = Encoding.UTF8.GetString(array2);
-					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("ReadLanSecondJsonData json : " + text);
+					byte[] lengthBytes = new byte[4];
+					this.ReadDataFromLanSecond(ref lengthBytes, 4);
+					int jsonLength = BitConverter.ToInt32(lengthBytes, 0);
+					byte[] jsonBytes = this.ReadLanSecondPayload(jsonLength);
+					string json = Encoding.UTF8.GetString(jsonBytes);
+					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("ReadLanSecondJsonData json : " + json);
 					LanSecondJson lanSecondJson = new LanSecondJson();
 					try
 					{
-						lanSecondJson = JsonConvert.DeserializeObject<LanSecondJson>(text);
+						lanSecondJson = JsonConvert.DeserializeObject<LanSecondJson>(json);
 					}
 					catch (Exception)
 					{
@@ -474,51 +474,51 @@ namespace BranoVo
 		{
 			try
 			{
-				byte[] array = new byte[4];
-				SocketCommunication.GetInstance.Receive(ref array, 4, 0, 0, false);
-				int num = BitConverter.ToInt32(array, 0);
-				FileBrowser.cs.RPCFTLog.WriteLogFile("Get Index : " + num.ToString());
-				int num2 = 0;
-				string text = App.bestProxy;
+				byte[] indexBytes = new byte[4];
+				SocketCommunication.GetInstance.Receive(ref indexBytes, 4, 0, 0, false);
+				int connectionIndex = BitConverter.ToInt32(indexBytes, 0);
+				FileBrowser.cs.RPCFTLog.WriteLogFile("Get Index : " + connectionIndex.ToString());
+				int freePort = 0;
+				string vproxy = App.bestProxy;
 				if (App.connType == 1 || App.connType == 3)
 				{
 					if (this.VersionCheckForDynamicClientServerSupport())
 					{
 						if (this.lanConnectionType == LanConnectionType.client || this.lanConnectionType == LanConnectionType.dynamicclient)
 						{
-							byte[] array2 = new byte[4];
-							SocketCommunication.GetInstance.Receive(ref array2, 4, 0, 0, false);
-							num2 = BitConverter.ToInt32(array2, 0);
-							FileBrowser.cs.RPCFTLog.WriteLogFile("Get FreePort : " + num2.ToString());
+							byte[] portBytes = new byte[4];
+							SocketCommunication.GetInstance.Receive(ref portBytes, 4, 0, 0, false);
+							freePort = BitConverter.ToInt32(portBytes, 0);
+							FileBrowser.cs.RPCFTLog.WriteLogFile("Get FreePort : " + freePort.ToString());
 						}
 						else if (this.lanConnectionType == LanConnectionType.dynamicserver)
 						{
-							num2 = this.GetOpenPort();
-							FileBrowser.cs.RPCFTLog.WriteLogFile("FreePort : " + num2.ToString());
-							byte[] buffer = BitConverter.GetBytes(num2);
+							freePort = this.GetOpenPort();
+							FileBrowser.cs.RPCFTLog.WriteLogFile("FreePort : " + freePort.ToString());
+							byte[] buffer = BitConverter.GetBytes(freePort);
 							SocketCommunication.GetInstance.Send(buffer, 4, 0, false);
 						}
 					}
 					else if (this.VersionCheckForPortNumberMultipleLanConnection())
 					{
-						byte[] array3 = new byte[4];
-						SocketCommunication.GetInstance.Receive(ref array3, 4, 0, 0, false);
-						num2 = BitConverter.ToInt32(array3, 0);
-						FileBrowser.cs.RPCFTLog.WriteLogFile("Get FreePort : " + num2.ToString());
+						byte[] portBytes = new byte[4];
+						SocketCommunication.GetInstance.Receive(ref portBytes, 4, 0, 0, false);
+						freePort = BitConverter.ToInt32(portBytes, 0);
+						FileBrowser.cs.RPCFTLog.WriteLogFile("Get FreePort : " + freePort.ToString());
 					}
 				}
 				else if ((App.connType == 2 || App.connType == 4) && this.VersionCheckForDynamicBestProxySupport())
 				{
-					byte[] array4 = new byte[4];
-					SocketCommunication.GetInstance.Receive(ref array4, 4, 0, 0, false);
-					int num3 = BitConverter.ToInt32(array4, 0);
-					byte[] array5 = this.ReceivePayload(num3, 0, false);
-					text = Encoding.UTF8.GetString(array5);
+					byte[] lengthBytes = new byte[4];
+					SocketCommunication.GetInstance.Receive(ref lengthBytes, 4, 0, 0, false);
+					int proxyLength = BitConverter.ToInt32(lengthBytes, 0);
+					byte[] proxyBytes = this.ReceivePayload(proxyLength, 0, false);
+					vproxy = Encoding.UTF8.GetString(proxyBytes);
 				}
-				FileBrowser.cs.RPCFTLog.WriteLogFile("vproxy : " + text);
+				FileBrowser.cs.RPCFTLog.WriteLogFile("vproxy : " + vproxy);
 				Thread thread = new Thread(delegate()
 				{
-					this.StartNewConnectionwithIndex(num, num2, text);
+					this.StartNewConnectionwithIndex(connectionIndex, freePort, vproxy);
 				});
 				thread.SetApartmentState(ApartmentState.STA);
 				thread.Start();
@@ -548,18 +548,18 @@ namespace BranoVo
 			string searchinputjson;
 			try
 			{
-				int num = 0;
-				byte[] array = new byte[4];
-				SocketCommunication.GetInstance.Receive(ref array, 4, 0, con, transfer);
-				num = BitConverter.ToInt32(array, 0);
-				if (num <= 0)
+				int jsonLength = 0;
+				byte[] lengthBytes = new byte[4];
+				SocketCommunication.GetInstance.Receive(ref lengthBytes, 4, 0, con, transfer);
+				jsonLength = BitConverter.ToInt32(lengthBytes, 0);
+				if (jsonLength <= 0)
 				{
 					App.bAbortSearchDic[con] = true;
 				}
 				else
 				{
-					byte[] array2 = this.ReceivePayload(num, con, transfer);
-					searchinputjson = Encoding.UTF8.GetString(array2, 0, num);
+					byte[] jsonBytes = this.ReceivePayload(jsonLength, con, transfer);
+					searchinputjson = Encoding.UTF8.GetString(jsonBytes, 0, jsonLength);
 					FileBrowser.cs.RPCFTLog.WriteLogFile("search input json : " + searchinputjson);
 					App.bAbortSearchDic[con] = false;
 					Thread thread = new Thread(delegate()
@@ -580,8 +580,8 @@ namespace BranoVo
 			try
 			{
 				SearchInput searchInput = null;
-				string text = string.Empty;
-				string text2 = string.Empty;
+				string folderPath = string.Empty;
+				string searchPattern = string.Empty;
 				int index = 0;
 				try
 				{
@@ -592,15 +592,15 @@ namespace BranoVo
 				}
 				if (searchInput != null)
 				{
-					text = searchInput.folderpath;
-					text = this.WindowsPath(text);
-					if (!text.EndsWith("\\"))
+					folderPath = searchInput.folderpath;
+					folderPath = this.WindowsPath(folderPath);
+					if (!folderPath.EndsWith("\\"))
 					{
-						text += "\\";
+						folderPath += "\\";
 					}
-					text2 = searchInput.searchpattern;
-					text2 = text2.ToLower();
-					text2 = text2.Replace("*", "");
+					searchPattern = searchInput.searchpattern;
+					searchPattern = searchPattern.ToLower();
+					searchPattern = searchPattern.Replace("*", "");
 					index = searchInput.index;
 					if (this.ListOfSearchThreadsDic.ContainsKey(con) && this.ListOfSearchThreadsDic[con] != null)
 					{
@@ -608,9 +608,9 @@ namespace BranoVo
 					}
 					this.ListOfSearchThreadsDic[con] = new List<Thread>();
 				}
-				if (!App.bAbortSearchDic[con] && !string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(text2))
+				if (!App.bAbortSearchDic[con] && !string.IsNullOrEmpty(folderPath) && !string.IsNullOrEmpty(searchPattern))
 				{
-					this.PopulateSearchForFiles(text2, text, index, con, transfer);
+					this.PopulateSearchForFiles(searchPattern, folderPath, index, con, transfer);
 				}
 				if (!App.bAbortSearchDic[con])
 				{
@@ -681,15 +681,15 @@ namespace BranoVo
 				{
 					filePath += "\\";
 				}
-				int num = 0;
+				int entryCount = 0;
 				List<HostFileDetails> list = new List<HostFileDetails>();
-				IntPtr intPtr = new IntPtr(-1);
+				IntPtr invalidHandle = new IntPtr(-1);
 				WIN32_FIND_DATAW win32_FIND_DATAW;
-				IntPtr intPtr2 = intPtr;
+				IntPtr findHandle = invalidHandle;
 				try
 				{
-					intPtr2 = FindFirstFileW(filePath + "\\*", out win32_FIND_DATAW);
-					if (intPtr2 != intPtr)
+					findHandle = FindFirstFileW(filePath + "\\*", out win32_FIND_DATAW);
+					if (findHandle != invalidHandle)
 					{
 						do
 						{
@@ -697,7 +697,7 @@ namespace BranoVo
 							{
 								break;
 							}
-							num++;
+							entryCount++;
 							if (!(win32_FIND_DATAW.cFileName == ".") && !(win32_FIND_DATAW.cFileName == ".."))
 							{
 								if ((win32_FIND_DATAW.dwFileAttributes & FileAttributes.Directory) != (FileAttributes)0)
@@ -717,33 +717,33 @@ namespace BranoVo
 									hostFileDetails.nType = 0;
 									hostFileDetails.m_name = win32_FIND_DATAW.cFileName;
 									hostFileDetails.m_FullPath = fullPath;
-									long num2 = (long)win32_FIND_DATAW.nFileSizeLow;
+									long fileSize = (long)win32_FIND_DATAW.nFileSizeLow;
 									if (win32_FIND_DATAW.nFileSizeLow < 0)
 									{
-										num2 += 4294967296L;
+										fileSize += 4294967296L;
 									}
 									if (win32_FIND_DATAW.nFileSizeHigh > 0)
 									{
-										num2 += (long)((long)win32_FIND_DATAW.nFileSizeHigh * 4294967296L);
+										fileSize += (long)((long)win32_FIND_DATAW.nFileSizeHigh * 4294967296L);
 									}
-									hostFileDetails.lsize = num2.ToString();
-									long num3 = (long)win32_FIND_DATAW.ftLastWriteTime.dwHighDateTime;
-									num3 <<= 32;
+									hostFileDetails.lsize = fileSize.ToString();
+									long lastWriteTime = (long)win32_FIND_DATAW.ftLastWriteTime.dwHighDateTime;
+									lastWriteTime <<= 32;
 									if (this.RPC_FT_V_OSTYPE == 6)
 									{
-										hostFileDetails.m_lmd = DateTime.FromFileTime(num3 + (long)((uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime)).ToString("dd/MM/yy HH:mm:ss tt", CultureInfo.InvariantCulture);
+										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (long)((uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime)).ToString("dd/MM/yy HH:mm:ss tt", CultureInfo.InvariantCulture);
 									}
 									else if (this.RPC_FT_V_OSTYPE == 7)
 									{
-										hostFileDetails.m_lmd = DateTime.FromFileTime(num3 + (long)((uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime)).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (long)((uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime)).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 									}
 									else
 									{
-										hostFileDetails.m_lmd = DateTime.FromFileTime(num3 + (long)((uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime)).ToString();
+										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (long)((uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime)).ToString();
 									}
 									list.Add(hostFileDetails);
 								}
-								if (num == 1000)
+								if (entryCount == 1000)
 								{
 									if (!App.bAbortSearchDic[con])
 									{
@@ -753,7 +753,7 @@ namespace BranoVo
 								}
 							}
 						}
-						while (FindNextFile(intPtr2, out win32_FIND_DATAW));
+						while (FindNextFile(findHandle, out win32_FIND_DATAW));
 						if (!App.bAbortSearchDic[con] && list.Count > 0)
 						{
 							this.SendSearchJsonData("inprogress", list, index, con, transfer);
@@ -763,9 +763,9 @@ namespace BranoVo
 				}
 				finally
 				{
-					if (intPtr2 != intPtr)
+					if (findHandle != invalidHandle)
 					{
-						FindClose(intPtr2);
+						FindClose(findHandle);
 					}
 				}
 			}
@@ -783,7 +783,7 @@ namespace BranoVo
 				cArchiveList.add(folderpath);
 				SearchEnumeration searchEnumeration = new SearchEnumeration(this.RPC_FT_V_OSTYPE);
 				searchEnumeration.Init_input_list(ref cArchiveList);
-				int num = 0;
+				int foundCount = 0;
 				List<HostFileDetails> list = new List<HostFileDetails>();
 				do
 				{
@@ -791,14 +791,14 @@ namespace BranoVo
 					{
 						break;
 					}
-					num = searchEnumeration.GetNextSet(ref list, searchtext, con, 1000);
-					if (!App.bAbortSearchDic[con] && num > 0)
+					foundCount = searchEnumeration.GetNextSet(ref list, searchtext, con, 1000);
+					if (!App.bAbortSearchDic[con] && foundCount > 0)
 					{
 						this.SendSearchJsonData("inprogress", list, index, con, transfer);
 					}
 					list.Clear();
 				}
-				while (num > 0);
+				while (foundCount > 0);
 				if (!App.bAbortSearchDic[con] && list.Count > 0)
 				{
 					this.SendSearchJsonData("inprogress", list, index, con, transfer);
@@ -845,12 +845,12 @@ namespace BranoVo
 			string fileuploadinputjson;
 			try
 			{
-				int num = 0;
-				byte[] array = new byte[4];
-				SocketCommunication.GetInstance.Receive(ref array, 4, 0, con, transfer);
-				num = BitConverter.ToInt32(array, 0);
-				byte[] array2 = this.ReceivePayload(num, con, transfer);
-				fileuploadinputjson = Encoding.UTF8.GetString(array2, 0, num);
+				int jsonLength = 0;
+				byte[] lengthBytes = new byte[4];
+				SocketCommunication.GetInstance.Receive(ref lengthBytes, 4, 0, con, transfer);
+				jsonLength = BitConverter.ToInt32(lengthBytes, 0);
+				byte[] jsonBytes = this.ReceivePayload(jsonLength, con, transfer);
+				fileuploadinputjson = Encoding.UTF8.GetString(jsonBytes, 0, jsonLength);
 				FileBrowser.cs.RPCFTLog.WriteLogFile("file upload input json : " + fileuploadinputjson);
 				Thread thread = new Thread(delegate()
 				{
@@ -966,8 +966,8 @@ namespace BranoVo
 					SocketCommunication.GetInstance.Send(buffer, 1, con, transfer);
 					FileBrowser.cs.RPCFTLog.WriteLogFile("Fileupload 77 Sent");
 					byte[] bytes = Encoding.UTF8.GetBytes(value);
-					byte[] buffer2 = BitConverter.GetBytes(bytes.Length);
-					SocketCommunication.GetInstance.Send(buffer2, 4, con, transfer);
+					byte[] lengthBytes = BitConverter.GetBytes(bytes.Length);
+					SocketCommunication.GetInstance.Send(lengthBytes, 4, con, transfer);
 					SocketCommunication.GetInstance.Send(bytes, bytes.Length, con, transfer);
 					value = string.Empty;
 				}
