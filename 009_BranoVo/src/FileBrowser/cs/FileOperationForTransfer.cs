@@ -11,17 +11,17 @@ namespace FileBrowser.cs
 			{
 				using (FileStream fileStream = File.OpenRead(this.modifiedSource))
 				{
-					byte[] array = new byte[this._bufferSize];
-					long num = Math.Min((long)this._bufferSize, fileStream.Length);
-					int num2 = fileStream.Read(array, 0, Convert.ToInt32(num));
-					if (num2 > 0)
+					byte[] readBuffer = new byte[this._bufferSize];
+					long firstReadLength = Math.Min((long)this._bufferSize, fileStream.Length);
+					int bytesRead = fileStream.Read(readBuffer, 0, Convert.ToInt32(firstReadLength));
+					if (bytesRead > 0)
 					{
-						while (num2 > 0)
+						while (bytesRead > 0)
 						{
-							byte[] chunk = new byte[num2];
-							Array.Copy(array, chunk, num2);
+							byte[] chunk = new byte[bytesRead];
+							Array.Copy(readBuffer, chunk, bytesRead);
 							this.SendChunkForProcessing(chunk);
-							num2 = fileStream.Read(array, 0, this._bufferSize);
+							bytesRead = fileStream.Read(readBuffer, 0, this._bufferSize);
 						}
 					}
 				}
@@ -38,12 +38,12 @@ namespace FileBrowser.cs
 			try
 			{
 				byte[] finalSourceData = this.compressTool.CompressData(fileContents);
-				byte[] array = this.encryptTool.EncryptData(finalSourceData);
+				byte[] encryptedData = this.encryptTool.EncryptData(finalSourceData);
 				using (fileStream = new FileStream(this.finalSource, FileMode.Append, FileAccess.Write))
 				{
-					fileStream.Write(array, 0, array.Length);
+					fileStream.Write(encryptedData, 0, encryptedData.Length);
 				}
-				this.SendChunkForReverseProcessing(array);
+				this.SendChunkForReverseProcessing(encryptedData);
 			}
 			catch
 			{
@@ -64,11 +64,11 @@ namespace FileBrowser.cs
 			FileStream fileStream = null;
 			try
 			{
-				byte[] array = this.encryptTool.DecryptData(finalSourceData);
-				byte[] array2 = this.compressTool.UncompressData(array);
+				byte[] decryptedData = this.encryptTool.DecryptData(finalSourceData);
+				byte[] fileData = this.compressTool.UncompressData(decryptedData);
 				using (fileStream = new FileStream(this.finalDestination, FileMode.Append, FileAccess.Write))
 				{
-					fileStream.Write(array2, 0, array2.Length);
+					fileStream.Write(fileData, 0, fileData.Length);
 				}
 			}
 			catch
