@@ -519,11 +519,11 @@ namespace BranoVo
                 if (GetOSName().Trim() == "Windows XP")
                 {
                     if (TestingLogEnable) RPCFTLog.WriteLogFile("XP");
-                    String str1 = ObjIni.Read("Cmd", "XPCmdline");
+                    String xpCmdline = ObjIni.Read("Cmd", "XPCmdline");
                     // The stored command line is overwritten with a space after it is read, so it
                     // is consumed only once.
                     ObjIni.Write("Cmd", " ", "XPCmdline");
-                    string[] strarray = str1.Split(' ');
+                    string[] strarray = xpCmdline.Split(' ');
                     // The stored line is split on spaces, and item 0 is skipped. Items 1–8 are
                     // required and must hold IP, port, role, mode, user, host id, host description
                     // and host key in that order. Item 9, the best proxy, is optional.
