@@ -45,106 +45,106 @@ internal class CFTSubSet : CFTBase
 
 	private void InitiateResumeBackupH2V()
 	{
-		byte[] array = new byte[4];
-		SocketCommunication.GetInstance.Receive(ref array, 4, 0, 0);
-		int num = BitConverter.ToInt32(array, 0);
-		if (num < 1)
+		byte[] lengthBytes = new byte[4];
+		SocketCommunication.GetInstance.Receive(ref lengthBytes, 4, 0, 0);
+		int pathLength = BitConverter.ToInt32(lengthBytes, 0);
+		if (pathLength < 1)
 		{
 			return;
 		}
-		byte[] array2 = new byte[num];
-		SocketCommunication.GetInstance.Receive(ref array2, num, 0, 0);
-		string text = Encoding.UTF8.GetString(array2, 0, num);
-		text = MInstance.WindowsPath(text);
-		if (!this.m_ftList.Contains(text) && !this.excludedFileList.Contains(text))
+		byte[] pathBytes = new byte[pathLength];
+		SocketCommunication.GetInstance.Receive(ref pathBytes, pathLength, 0, 0);
+		string filePath = Encoding.UTF8.GetString(pathBytes, 0, pathLength);
+		filePath = MInstance.WindowsPath(filePath);
+		if (!this.m_ftList.Contains(filePath) && !this.excludedFileList.Contains(filePath))
 		{
-			RPCFTLog.WriteLogFile("Resume requested for a file outside the transfer list ...." + text);
+			RPCFTLog.WriteLogFile("Resume requested for a file outside the transfer list ...." + filePath);
 			return;
 		}
-		MInstance.UpdateUI(BranoVo.Properties.strings.String_Resumingfiletransfer + text);
-		bool flag = false;
-		string extension = Path.GetExtension(text);
-		flag = RPCConstants.EXCLUDE_EXTN.Contains(extension + "|");
-		FileInfo fileInfo = new FileInfo(text);
+		MInstance.UpdateUI(BranoVo.Properties.strings.String_Resumingfiletransfer + filePath);
+		bool skipCompression = false;
+		string extension = Path.GetExtension(filePath);
+		skipCompression = RPCConstants.EXCLUDE_EXTN.Contains(extension + "|");
+		FileInfo fileInfo = new FileInfo(filePath);
 		long length = fileInfo.Length;
 		string s = fileInfo.LastWriteTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-		byte[] bytes = BitConverter.GetBytes(length);
-		byte[] bytes2 = Encoding.UTF8.GetBytes(s);
-		int num2 = bytes2.Length;
-		byte[] bytes3 = BitConverter.GetBytes(num2);
-		SocketCommunication.GetInstance.Send(bytes, 8, 0);
-		SocketCommunication.GetInstance.Send(bytes3, 4, 0);
-		SocketCommunication.GetInstance.Send(bytes2, num2, 0);
-		byte[] array3 = new byte[8];
-		SocketCommunication.GetInstance.Receive(ref array3, 8, 0, 0);
-		long num3 = BitConverter.ToInt64(array3, 0);
-		FileStream fileStream = File.OpenRead(text);
-		fileStream.Seek(num3, SeekOrigin.Begin);
-		long num4 = Math.Min((long)this._bufferSize, fileStream.Length);
-		byte[] array4 = new byte[num4];
-		int num5 = 0;
+		byte[] fileSizeBytes = BitConverter.GetBytes(length);
+		byte[] dateBytes = Encoding.UTF8.GetBytes(s);
+		int dateLength = dateBytes.Length;
+		byte[] dateLengthBytes = BitConverter.GetBytes(dateLength);
+		SocketCommunication.GetInstance.Send(fileSizeBytes, 8, 0);
+		SocketCommunication.GetInstance.Send(dateLengthBytes, 4, 0);
+		SocketCommunication.GetInstance.Send(dateBytes, dateLength, 0);
+		byte[] offsetBytes = new byte[8];
+		SocketCommunication.GetInstance.Receive(ref offsetBytes, 8, 0, 0);
+		long resumeOffset = BitConverter.ToInt64(offsetBytes, 0);
+		FileStream fileStream = File.OpenRead(filePath);
+		fileStream.Seek(resumeOffset, SeekOrigin.Begin);
+		long firstReadLength = Math.Min((long)this._bufferSize, fileStream.Length);
+		byte[] readBuffer = new byte[firstReadLength];
+		int bytesRead = 0;
 		try
 		{
-			num5 = fileStream.Read(array4, 0, Convert.ToInt32(num4));
+			bytesRead = fileStream.Read(readBuffer, 0, Convert.ToInt32(firstReadLength));
 		}
 		catch (Exception)
 		{
-			num5 = 0;
+			bytesRead = 0;
 		}
-		if (num5 == 0)
+		if (bytesRead == 0)
 		{
 			SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4, 0);
 			fileStream.Dispose();
 			return;
 		}
-		if (num5 < array4.Length)
+		if (bytesRead < readBuffer.Length)
 		{
-			Array.Resize(ref array4, num5);
+			Array.Resize(ref readBuffer, bytesRead);
 		}
-		while (num5 > 0)
+		while (bytesRead > 0)
 		{
-			if (!flag)
+			if (!skipCompression)
 			{
-				this.SendChunkForProcessing(array4, (long)array4.Length);
+				this.SendChunkForProcessing(readBuffer, (long)readBuffer.Length);
 			}
 			else
 			{
-				this.SendChunkForProcessingWithoutCompression(array4, (long)array4.Length);
+				this.SendChunkForProcessingWithoutCompression(readBuffer, (long)readBuffer.Length);
 			}
 			try
 			{
-				num5 = fileStream.Read(array4, 0, this._bufferSize);
+				bytesRead = fileStream.Read(readBuffer, 0, this._bufferSize);
 			}
 			catch (Exception)
 			{
-				num5 = 0;
+				bytesRead = 0;
 			}
-			if (num5 < this._bufferSize && num5 > 0)
+			if (bytesRead < this._bufferSize && bytesRead > 0)
 			{
-				byte[] array5 = new byte[num5];
-				for (int i = 0; i < num5; i++)
+				byte[] lastChunk = new byte[bytesRead];
+				for (int i = 0; i < bytesRead; i++)
 				{
-					array5[i] = array4[i];
+					lastChunk[i] = readBuffer[i];
 				}
-				if (!flag)
+				if (!skipCompression)
 				{
-					this.SendChunkForProcessing(array5, (long)array5.Length);
+					this.SendChunkForProcessing(lastChunk, (long)lastChunk.Length);
 				}
 				else
 				{
-					this.SendChunkForProcessingWithoutCompression(array5, (long)array5.Length);
+					this.SendChunkForProcessingWithoutCompression(lastChunk, (long)lastChunk.Length);
 				}
 				break;
 			}
 		}
 		fileStream.Dispose();
-		if (this.m_ftList.Contains(text))
+		if (this.m_ftList.Contains(filePath))
 		{
-			this.m_ftList.Remove(text);
+			this.m_ftList.Remove(filePath);
 		}
-		if (this.excludedFileList.Contains(text))
+		if (this.excludedFileList.Contains(filePath))
 		{
-			this.excludedFileList.Remove(text);
+			this.excludedFileList.Remove(filePath);
 		}
 		MInstance.UpdateUI(BranoVo.Properties.strings.String_Filetransfersuccessfullycompleted);
 	}
@@ -155,24 +155,24 @@ internal class CFTSubSet : CFTBase
 
 	public void DoUpload()
 	{
-		byte[] bytes = BitConverter.GetBytes(this.sendSize);
-		SocketCommunication.GetInstance.Send(bytes, 8, 0);
+		byte[] sizeBytes = BitConverter.GetBytes(this.sendSize);
+		SocketCommunication.GetInstance.Send(sizeBytes, 8, 0);
 		bool stopFT = App.stopFT;
 	}
 
 	public int send_upload_list_info_to_Viewer()
 	{
 		int result = 1;
-		int num = 0;
+		int pathLength = 0;
 		foreach (string s in this.m_ftList)
 		{
 			byte[] bytes = Encoding.UTF8.GetBytes(s);
-			num = bytes.Length;
-			SocketCommunication.GetInstance.Send(BitConverter.GetBytes(num), 4, 0);
-			SocketCommunication.GetInstance.Send(bytes, num, 0);
+			pathLength = bytes.Length;
+			SocketCommunication.GetInstance.Send(BitConverter.GetBytes(pathLength), 4, 0);
+			SocketCommunication.GetInstance.Send(bytes, pathLength, 0);
 		}
-		num = 0;
-		SocketCommunication.GetInstance.Send(BitConverter.GetBytes(num), 4, 0);
+		pathLength = 0;
+		SocketCommunication.GetInstance.Send(BitConverter.GetBytes(pathLength), 4, 0);
 		return result;
 	}
 
@@ -180,47 +180,47 @@ internal class CFTSubSet : CFTBase
 	{
 		this.excludedFileList.Clear();
 		int result = 1;
-		int num;
+		int reply;
 		for (;;)
 		{
-			num = -1;
-			byte[] array = new byte[4];
-			SocketCommunication.GetInstance.Receive(ref array, 4, 0, 0);
-			num = BitConverter.ToInt32(array, 0);
-			if (num != 24)
+			reply = -1;
+			byte[] replyBytes = new byte[4];
+			SocketCommunication.GetInstance.Receive(ref replyBytes, 4, 0, 0);
+			reply = BitConverter.ToInt32(replyBytes, 0);
+			if (reply != 24)
 			{
-				if (num != 39)
+				if (reply != 39)
 				{
-					if (num == 23)
+					if (reply == 23)
 					{
-						int num2 = 0;
-						byte[] array2 = new byte[4];
+						int pathLength = 0;
+						byte[] lengthBytes = new byte[4];
 						do
 						{
-							SocketCommunication.GetInstance.Receive(ref array2, 4, 0, 0);
-							num2 = BitConverter.ToInt32(array2, 0);
-							if (num2 != 0)
+							SocketCommunication.GetInstance.Receive(ref lengthBytes, 4, 0, 0);
+							pathLength = BitConverter.ToInt32(lengthBytes, 0);
+							if (pathLength != 0)
 							{
-								byte[] array3 = new byte[num2];
-								SocketCommunication.GetInstance.Receive(ref array3, num2, 0, 0);
-								string text = Encoding.UTF8.GetString(array3, 0, num2);
-								text = MInstance.WindowsPath(text);
-								if (this.m_ftList.Remove(text))
+								byte[] pathBytes = new byte[pathLength];
+								SocketCommunication.GetInstance.Receive(ref pathBytes, pathLength, 0, 0);
+								string filePath = Encoding.UTF8.GetString(pathBytes, 0, pathLength);
+								filePath = MInstance.WindowsPath(filePath);
+								if (this.m_ftList.Remove(filePath))
 								{
-									this.excludedFileList.Add(text);
+									this.excludedFileList.Add(filePath);
 								}
 							}
 						}
-						while (num2 > 0);
+						while (pathLength > 0);
 					}
 				}
 				else
 				{
 					App.stopFT = true;
-					num = 24;
+					reply = 24;
 				}
 			}
-			if (num == 24)
+			if (reply == 24)
 			{
 				break;
 			}
@@ -231,39 +231,39 @@ internal class CFTSubSet : CFTBase
 	private void ResumeBackupV2H(string filePath)
 	{
 		RPCFTLog.WriteLogFile("Started resume backup viewer to host....");
-		byte[] bytes = Encoding.UTF8.GetBytes(filePath);
-		int num = bytes.Length;
-		byte[] bytes2 = BitConverter.GetBytes(num);
-		SocketCommunication.GetInstance.Send(bytes2, 4, 0);
-		SocketCommunication.GetInstance.Send(bytes, num, 0);
+		byte[] pathBytes = Encoding.UTF8.GetBytes(filePath);
+		int pathLength = pathBytes.Length;
+		byte[] pathLengthBytes = BitConverter.GetBytes(pathLength);
+		SocketCommunication.GetInstance.Send(pathLengthBytes, 4, 0);
+		SocketCommunication.GetInstance.Send(pathBytes, pathLength, 0);
 		FileInfo fileInfo = new FileInfo(filePath);
 		long length = fileInfo.Length;
 		string s = fileInfo.LastWriteTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-		byte[] bytes3 = BitConverter.GetBytes(length);
-		byte[] bytes4 = Encoding.UTF8.GetBytes(s);
-		int num2 = bytes4.Length;
-		byte[] bytes5 = BitConverter.GetBytes(num2);
-		SocketCommunication.GetInstance.Send(bytes3, 8, 0);
+		byte[] fileSizeBytes = BitConverter.GetBytes(length);
+		byte[] dateBytes = Encoding.UTF8.GetBytes(s);
+		int dateLength = dateBytes.Length;
+		byte[] dateLengthBytes = BitConverter.GetBytes(dateLength);
+		SocketCommunication.GetInstance.Send(fileSizeBytes, 8, 0);
 	}
 
 	private bool RemoteNewFolderForAsync(string folderName)
 	{
-		byte[] bytes = Encoding.UTF8.GetBytes(folderName);
-		int num = bytes.Length;
+		byte[] nameBytes = Encoding.UTF8.GetBytes(folderName);
+		int nameLength = nameBytes.Length;
 		SocketCommunication.GetInstance.Send(BitConverter.GetBytes(26), 4, 0);
-		SocketCommunication.GetInstance.Send(BitConverter.GetBytes(num), 4, 0);
-		SocketCommunication.GetInstance.Send(bytes, num, 0);
+		SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nameLength), 4, 0);
+		SocketCommunication.GetInstance.Send(nameBytes, nameLength, 0);
 		object[] state = new object[]
 		{
 			null,
 			this.m_sock,
 			null
 		};
-		byte[] array = new byte[4];
-		state[0] = array;
+		byte[] replyBytes = new byte[4];
+		state[0] = replyBytes;
 		state[2] = 4;
-		SocketCommunication.GetInstance.Receive(ref array, 4, 0, 0);
-		if (BitConverter.ToInt32(array, 0) == 27)
+		SocketCommunication.GetInstance.Receive(ref replyBytes, 4, 0, 0);
+		if (BitConverter.ToInt32(replyBytes, 0) == 27)
 		{
 			return true;
 		}
@@ -286,74 +286,74 @@ internal class CFTSubSet : CFTBase
 
 	private void StartFileTransfer(string strSourceFilePath)
 	{
-		bool flag = false;
+		bool skipCompression = false;
 		string extension = Path.GetExtension(strSourceFilePath);
-		flag = RPCConstants.EXCLUDE_EXTN.Contains(extension + "|");
+		skipCompression = RPCConstants.EXCLUDE_EXTN.Contains(extension + "|");
 		FileInfo fileInfo = new FileInfo(strSourceFilePath);
 		long length = fileInfo.Length;
 		string s = fileInfo.LastWriteTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-		byte[] bytes = Encoding.UTF8.GetBytes(strSourceFilePath);
-		int num = bytes.Length;
-		byte[] bytes2 = BitConverter.GetBytes(num);
-		byte[] bytes3 = BitConverter.GetBytes(length);
-		byte[] bytes4 = Encoding.UTF8.GetBytes(s);
-		int num2 = bytes4.Length;
-		byte[] bytes5 = BitConverter.GetBytes(num2);
+		byte[] pathBytes = Encoding.UTF8.GetBytes(strSourceFilePath);
+		int pathLength = pathBytes.Length;
+		byte[] pathLengthBytes = BitConverter.GetBytes(pathLength);
+		byte[] fileSizeBytes = BitConverter.GetBytes(length);
+		byte[] dateBytes = Encoding.UTF8.GetBytes(s);
+		int dateLength = dateBytes.Length;
+		byte[] dateLengthBytes = BitConverter.GetBytes(dateLength);
 		FileStream fileStream = new FileStream(strSourceFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-		long num3 = Math.Min((long)this._bufferSize, fileStream.Length);
-		byte[] array = new byte[num3];
-		int num4 = 0;
+		long firstReadLength = Math.Min((long)this._bufferSize, fileStream.Length);
+		byte[] readBuffer = new byte[firstReadLength];
+		int bytesRead = 0;
 		try
 		{
-			num4 = fileStream.Read(array, 0, Convert.ToInt32(num3));
+			bytesRead = fileStream.Read(readBuffer, 0, Convert.ToInt32(firstReadLength));
 		}
 		catch (Exception)
 		{
-			num4 = 0;
+			bytesRead = 0;
 		}
-		if (num4 == 0)
+		if (bytesRead == 0)
 		{
 			SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4, 0);
 			fileStream.Dispose();
 			return;
 		}
-		SocketCommunication.GetInstance.Send(bytes2, 4, 0);
-		SocketCommunication.GetInstance.Send(bytes, num, 0);
-		SocketCommunication.GetInstance.Send(bytes3, 8, 0);
-		SocketCommunication.GetInstance.Send(bytes5, 4, 0);
-		SocketCommunication.GetInstance.Send(bytes4, num2, 0);
-		while (num4 > 0)
+		SocketCommunication.GetInstance.Send(pathLengthBytes, 4, 0);
+		SocketCommunication.GetInstance.Send(pathBytes, pathLength, 0);
+		SocketCommunication.GetInstance.Send(fileSizeBytes, 8, 0);
+		SocketCommunication.GetInstance.Send(dateLengthBytes, 4, 0);
+		SocketCommunication.GetInstance.Send(dateBytes, dateLength, 0);
+		while (bytesRead > 0)
 		{
-			if (!flag)
+			if (!skipCompression)
 			{
-				this.SendChunkForProcessing(array, (long)array.Length);
+				this.SendChunkForProcessing(readBuffer, (long)readBuffer.Length);
 			}
 			else
 			{
-				this.SendChunkForProcessingWithoutCompression(array, (long)array.Length);
+				this.SendChunkForProcessingWithoutCompression(readBuffer, (long)readBuffer.Length);
 			}
 			try
 			{
-				num4 = fileStream.Read(array, 0, this._bufferSize);
+				bytesRead = fileStream.Read(readBuffer, 0, this._bufferSize);
 			}
 			catch (Exception)
 			{
-				num4 = 0;
+				bytesRead = 0;
 			}
-			if (num4 < this._bufferSize && num4 > 0)
+			if (bytesRead < this._bufferSize && bytesRead > 0)
 			{
-				byte[] array2 = new byte[num4];
-				for (int i = 0; i < num4; i++)
+				byte[] lastChunk = new byte[bytesRead];
+				for (int i = 0; i < bytesRead; i++)
 				{
-					array2[i] = array[i];
+					lastChunk[i] = readBuffer[i];
 				}
-				if (flag)
+				if (skipCompression)
 				{
-					this.SendChunkForProcessingWithoutCompression(array2, (long)array2.Length);
+					this.SendChunkForProcessingWithoutCompression(lastChunk, (long)lastChunk.Length);
 				}
 				else
 				{
-					this.SendChunkForProcessing(array2, (long)array2.Length);
+					this.SendChunkForProcessing(lastChunk, (long)lastChunk.Length);
 				}
 				break;
 			}
@@ -368,35 +368,35 @@ internal class CFTSubSet : CFTBase
 			this.excludedFileList.Remove(strSourceFilePath);
 		}
 		MInstance.UpdateUI(BranoVo.Properties.strings.String_Filetransfercomplete);
-		byte[] bytes6 = BitConverter.GetBytes(0);
-		SocketCommunication.GetInstance.Send(bytes6, 4, 0);
+		byte[] endMarker = BitConverter.GetBytes(0);
+		SocketCommunication.GetInstance.Send(endMarker, 4, 0);
 	}
 
 	public void SendChunkForProcessing(byte[] fileContents, long dataLength)
 	{
-		byte[] bytes = BitConverter.GetBytes(fileContents.Length);
-		SocketCommunication.GetInstance.Send(bytes, 4, 0);
-		byte[] array = this.compressTool.compressFileAndWriteToFile(fileContents);
-		byte[] bytes2 = BitConverter.GetBytes(array.Length);
-		SocketCommunication.GetInstance.Send(bytes2, 4, 0);
-		byte[] array2 = this.encryptTool.EncryptData(array);
-		int num = array2.Length;
-		byte[] bytes3 = BitConverter.GetBytes(num);
-		SocketCommunication.GetInstance.Send(bytes3, 4, 0);
-		SocketCommunication.GetInstance.Send(array2, num, 0);
+		byte[] originalLengthBytes = BitConverter.GetBytes(fileContents.Length);
+		SocketCommunication.GetInstance.Send(originalLengthBytes, 4, 0);
+		byte[] compressed = this.compressTool.compressFileAndWriteToFile(fileContents);
+		byte[] compressedLengthBytes = BitConverter.GetBytes(compressed.Length);
+		SocketCommunication.GetInstance.Send(compressedLengthBytes, 4, 0);
+		byte[] encrypted = this.encryptTool.EncryptData(compressed);
+		int encryptedLength = encrypted.Length;
+		byte[] encryptedLengthBytes = BitConverter.GetBytes(encryptedLength);
+		SocketCommunication.GetInstance.Send(encryptedLengthBytes, 4, 0);
+		SocketCommunication.GetInstance.Send(encrypted, encryptedLength, 0);
 	}
 
 	public void SendChunkForProcessingWithoutCompression(byte[] fileContents, long dataLength)
 	{
-		byte[] bytes = BitConverter.GetBytes(fileContents.Length);
-		SocketCommunication.GetInstance.Send(bytes, 4, 0);
-		byte[] bytes2 = BitConverter.GetBytes(0);
-		SocketCommunication.GetInstance.Send(bytes2, 4, 0);
-		byte[] array = this.encryptTool.EncryptData(fileContents);
-		int num = array.Length;
-		byte[] bytes3 = BitConverter.GetBytes(num);
-		SocketCommunication.GetInstance.Send(bytes3, 4, 0);
-		SocketCommunication.GetInstance.Send(array, num, 0);
+		byte[] originalLengthBytes = BitConverter.GetBytes(fileContents.Length);
+		SocketCommunication.GetInstance.Send(originalLengthBytes, 4, 0);
+		byte[] compressedLengthBytes = BitConverter.GetBytes(0);
+		SocketCommunication.GetInstance.Send(compressedLengthBytes, 4, 0);
+		byte[] encrypted = this.encryptTool.EncryptData(fileContents);
+		int encryptedLength = encrypted.Length;
+		byte[] encryptedLengthBytes = BitConverter.GetBytes(encryptedLength);
+		SocketCommunication.GetInstance.Send(encryptedLengthBytes, 4, 0);
+		SocketCommunication.GetInstance.Send(encrypted, encryptedLength, 0);
 	}
 
 	public void SendChunkForReverseProcessing(byte[] finalSourceData, long dataLength)
