@@ -877,13 +877,13 @@ namespace BranoVo
             try
             {
                 // Gives a nine-digit value. 1 is returned only if generation throws.
-                return (long)rand9.Next(100000000, 999999999);
+                return rand9.Next(100000000, 999999999);
             }
             catch (Exception ex)
             {
                 // Ignore if any exception.
             }
-            return (long)1;
+            return 1;
         }
 
         private void InitializeClientSocketForWebSocket(bool SuiteLaunch = false)

@@ -35,7 +35,7 @@ namespace BranoVo
 				byte[] lengthBytes = new byte[4];
 				SocketCommunication.GetInstance.Receive(ref lengthBytes, 4, 0, 0, false);
 				int sessionIdLength = BitConverter.ToInt32(lengthBytes, 0);
-				FileBrowser.cs.RPCFTLog.WriteLogFile("Receive Session Id Len: " + ((sessionIdLength).ToString()));
+				FileBrowser.cs.RPCFTLog.WriteLogFile("Receive Session Id Len: " + sessionIdLength.ToString());
 				byte[] sessionIdBytes = this.ReceivePayload(sessionIdLength, 0, false);
 				App.ViewerSessionId = Encoding.UTF8.GetString(sessionIdBytes, 0, sessionIdLength);
 				FileBrowser.cs.RPCFTLog.WriteLogFile("Receive Session Id received.");
@@ -717,29 +717,29 @@ namespace BranoVo
 									hostFileDetails.nType = 0;
 									hostFileDetails.m_name = win32_FIND_DATAW.cFileName;
 									hostFileDetails.m_FullPath = fullPath;
-									long fileSize = (long)win32_FIND_DATAW.nFileSizeLow;
+									long fileSize = win32_FIND_DATAW.nFileSizeLow;
 									if (win32_FIND_DATAW.nFileSizeLow < 0)
 									{
 										fileSize += 4294967296L;
 									}
 									if (win32_FIND_DATAW.nFileSizeHigh > 0)
 									{
-										fileSize += (long)((long)win32_FIND_DATAW.nFileSizeHigh * 4294967296L);
+										fileSize += (long)win32_FIND_DATAW.nFileSizeHigh * 4294967296L;
 									}
 									hostFileDetails.lsize = fileSize.ToString();
-									long lastWriteTime = (long)win32_FIND_DATAW.ftLastWriteTime.dwHighDateTime;
+									long lastWriteTime = win32_FIND_DATAW.ftLastWriteTime.dwHighDateTime;
 									lastWriteTime <<= 32;
 									if (this.RPC_FT_V_OSTYPE == 6)
 									{
-										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (long)((uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime)).ToString("dd/MM/yy HH:mm:ss tt", CultureInfo.InvariantCulture);
+										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime).ToString("dd/MM/yy HH:mm:ss tt", CultureInfo.InvariantCulture);
 									}
 									else if (this.RPC_FT_V_OSTYPE == 7)
 									{
-										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (long)((uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime)).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 									}
 									else
 									{
-										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (long)((uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime)).ToString();
+										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime).ToString();
 									}
 									list.Add(hostFileDetails);
 								}
