@@ -87,8 +87,8 @@ namespace BranoVo
                 }
                 if (bytesRead == 0)
                 {
-                    byte[] arr1 = BitConverter.GetBytes(0);
-                    SocketCommunication.GetInstance.Send(arr1, 4, 0, false);
+                    byte[] endMarker = BitConverter.GetBytes(0);
+                    SocketCommunication.GetInstance.Send(endMarker, 4, 0, false);
                     fsSource.Dispose();
                     return;
                 }
@@ -97,8 +97,8 @@ namespace BranoVo
                 {
                     if (App.GetstopFT(0))
                     {
-                        byte[] fiExit1 = BitConverter.GetBytes(-5);
-                        SocketCommunication.GetInstance.Send(fiExit1, 4, 0, false);
+                        byte[] stopMarker = BitConverter.GetBytes(-5);
+                        SocketCommunication.GetInstance.Send(stopMarker, 4, 0, false);
 
                         RPCFTLog.WriteLogFile("StartFileTransferForPrint Upload Stopped by Viewer");
 
@@ -130,8 +130,8 @@ namespace BranoVo
                         }
                         if (App.GetstopFT(0))
                         {
-                            byte[] fiExit1 = BitConverter.GetBytes(-5);
-                            SocketCommunication.GetInstance.Send(fiExit1, 4, 0, false);
+                            byte[] stopMarker = BitConverter.GetBytes(-5);
+                            SocketCommunication.GetInstance.Send(stopMarker, 4, 0, false);
 
                             RPCFTLog.WriteLogFile("StartFileTransferForPrint Upload Stopped by Viewer");
 
@@ -300,8 +300,8 @@ namespace BranoVo
                     RPCFTLog.WriteLogFile(con.ToString() + " -> H2V Ack End Received : 50");
                     if (!stoptransfer)
                     {
-                        byte[] iFIExit1 = BitConverter.GetBytes(-50);
-                        SocketCommunication.GetInstance.Send(iFIExit1, 4, con, transfer);
+                        byte[] endAck = BitConverter.GetBytes(-50);
+                        SocketCommunication.GetInstance.Send(endAck, 4, con, transfer);
                         RPCFTLog.WriteLogFile(con.ToString() + " -> H2V -50 Sent : " + blockCount.ToString());
                     }
                     else
@@ -335,9 +335,9 @@ namespace BranoVo
                     if (iLength > 0)
                     {
 
-                        byte[] iBytes1 = new byte[iLength];
-                        SocketCommunication.GetInstance.Receive(ref iBytes1, iLength, 0, con, transfer);
-                        string sPath = Encoding.UTF8.GetString(iBytes1, 0, iLength);
+                        byte[] pathBytes = new byte[iLength];
+                        SocketCommunication.GetInstance.Receive(ref pathBytes, iLength, 0, con, transfer);
+                        string sPath = Encoding.UTF8.GetString(pathBytes, 0, iLength);
                         sPath = WindowsPath(sPath);
                         lstPaths.add(sPath);
                     }
@@ -372,9 +372,9 @@ namespace BranoVo
                 byte[] iBytes = new byte[4];
                 SocketCommunication.GetInstance.Receive(ref iBytes, 4, 0, con, transfer);
                 int iSize = BitConverter.ToInt32(iBytes, 0);
-                byte[] iBytes1 = new byte[iSize];
-                SocketCommunication.GetInstance.Receive(ref iBytes1, iSize, 0, con, transfer);
-                string sPath = Encoding.UTF8.GetString(iBytes1, 0, iSize);
+                byte[] pathBytes = new byte[iSize];
+                SocketCommunication.GetInstance.Receive(ref pathBytes, iSize, 0, con, transfer);
+                string sPath = Encoding.UTF8.GetString(pathBytes, 0, iSize);
                 if (App.TestingLogEnable)
                 {
                     RPCFTLog.WriteLogFile("StartH2VBackup with con : " + con.ToString() + "path len : " + iSize.ToString());

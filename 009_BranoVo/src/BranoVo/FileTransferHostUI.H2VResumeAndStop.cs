@@ -450,8 +450,8 @@ namespace BranoVo
                         }
                         strRead.Dispose();
 
-                        byte[] messageLength4 = BitConverter.GetBytes(0);
-                        SocketCommunication.GetInstance.Send(messageLength4, 4, con, transfer);
+                        byte[] endMarker = BitConverter.GetBytes(0);
+                        SocketCommunication.GetInstance.Send(endMarker, 4, con, transfer);
 
                         UpdateUI(BranoVo.Properties.strings.String_Filetransfersuccessfullycompleted);
                     }

@@ -958,9 +958,9 @@ namespace BranoVo
                 string sourceFilePath = string.Empty;
                 IniFile ini = new IniFile("Path.INI");
                 App.dataPath = ini.Read("path", "Path");
-                IniFile ini2 = new IniFile("RPCSettings.ini");
-                sourceFilePath = ini2.Read("PrintFilePath", "General Settings");
-                String ViewerPrintXspEnabled = ini2.Read("ViewerXpsPrintEnabled", "ConnectedMachine");
+                IniFile settingsIni = new IniFile("RPCSettings.ini");
+                sourceFilePath = settingsIni.Read("PrintFilePath", "General Settings");
+                String ViewerPrintXspEnabled = settingsIni.Read("ViewerXpsPrintEnabled", "ConnectedMachine");
                 RPCFTLog.WriteLogFile("strSourceFilePath " + sourceFilePath);
                 if (!string.IsNullOrEmpty(sourceFilePath))
                 {

@@ -434,8 +434,8 @@ namespace BranoVo
             {
                 if (SystemDrivers.Contains(sdrive))
                 {
-                    DriveInfo info1 = new DriveInfo(sdrive);
-                    lvFreeSpace = info1.AvailableFreeSpace;
+                    DriveInfo driveInfo = new DriveInfo(sdrive);
+                    lvFreeSpace = driveInfo.AvailableFreeSpace;
                 }
                 else
                 {
@@ -732,8 +732,8 @@ namespace BranoVo
                 {
                     string[] result = lmdFile.Split('/');
                     string[] extract = result[2].Split(null);
-                    string[] extract1 = extract[1].Split(':');
-                    DateTime date = new DateTime(Convert.ToInt32(extract[0]), Convert.ToInt32(result[0]), Convert.ToInt32(result[1]), Convert.ToInt32(extract1[0]), Convert.ToInt32(extract1[1]), Convert.ToInt32(extract1[2]));
+                    string[] timeParts = extract[1].Split(':');
+                    DateTime date = new DateTime(Convert.ToInt32(extract[0]), Convert.ToInt32(result[0]), Convert.ToInt32(result[1]), Convert.ToInt32(timeParts[0]), Convert.ToInt32(timeParts[1]), Convert.ToInt32(timeParts[2]));
                     System.IO.File.SetLastWriteTime(filePath, date);
                 }
                 catch (Exception)
