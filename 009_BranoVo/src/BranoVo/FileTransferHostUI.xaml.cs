@@ -684,11 +684,11 @@ namespace BranoVo
 				int entryCount = 0;
 				List<HostFileDetails> list = new List<HostFileDetails>();
 				IntPtr invalidHandle = new IntPtr(-1);
-				WIN32_FIND_DATAW win32_FIND_DATAW;
+				WIN32_FIND_DATAW findData;
 				IntPtr findHandle = invalidHandle;
 				try
 				{
-					findHandle = FindFirstFileW(filePath + "\\*", out win32_FIND_DATAW);
+					findHandle = FindFirstFileW(filePath + "\\*", out findData);
 					if (findHandle != invalidHandle)
 					{
 						do
@@ -698,11 +698,11 @@ namespace BranoVo
 								break;
 							}
 							entryCount++;
-							if (!(win32_FIND_DATAW.cFileName == ".") && !(win32_FIND_DATAW.cFileName == ".."))
+							if (!(findData.cFileName == ".") && !(findData.cFileName == ".."))
 							{
-								if ((win32_FIND_DATAW.dwFileAttributes & FileAttributes.Directory) != (FileAttributes)0)
+								if ((findData.dwFileAttributes & FileAttributes.Directory) != (FileAttributes)0)
 								{
-									string fullpath = filePath + (filePath.EndsWith("\\") ? "" : "\\") + win32_FIND_DATAW.cFileName;
+									string fullpath = filePath + (filePath.EndsWith("\\") ? "" : "\\") + findData.cFileName;
 									Thread thread = new Thread(delegate()
 									{
 										this.SearchFileEnumeration(ssearch, fullpath, index, con, transfer);
@@ -710,36 +710,36 @@ namespace BranoVo
 									thread.SetApartmentState(ApartmentState.STA);
 									this.ListOfSearchThreadsDic[con].Add(thread);
 								}
-								else if (win32_FIND_DATAW.cFileName.ToLower().Contains(ssearch))
+								else if (findData.cFileName.ToLower().Contains(ssearch))
 								{
-									string fullPath = filePath + (filePath.EndsWith("\\") ? "" : "\\") + win32_FIND_DATAW.cFileName;
+									string fullPath = filePath + (filePath.EndsWith("\\") ? "" : "\\") + findData.cFileName;
 									HostFileDetails hostFileDetails = new HostFileDetails();
 									hostFileDetails.nType = 0;
-									hostFileDetails.m_name = win32_FIND_DATAW.cFileName;
+									hostFileDetails.m_name = findData.cFileName;
 									hostFileDetails.m_FullPath = fullPath;
-									long fileSize = win32_FIND_DATAW.nFileSizeLow;
-									if (win32_FIND_DATAW.nFileSizeLow < 0)
+									long fileSize = findData.nFileSizeLow;
+									if (findData.nFileSizeLow < 0)
 									{
 										fileSize += 4294967296L;
 									}
-									if (win32_FIND_DATAW.nFileSizeHigh > 0)
+									if (findData.nFileSizeHigh > 0)
 									{
-										fileSize += (long)win32_FIND_DATAW.nFileSizeHigh * 4294967296L;
+										fileSize += (long)findData.nFileSizeHigh * 4294967296L;
 									}
 									hostFileDetails.lsize = fileSize.ToString();
-									long lastWriteTime = win32_FIND_DATAW.ftLastWriteTime.dwHighDateTime;
+									long lastWriteTime = findData.ftLastWriteTime.dwHighDateTime;
 									lastWriteTime <<= 32;
 									if (this.RPC_FT_V_OSTYPE == 6)
 									{
-										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime).ToString("dd/MM/yy HH:mm:ss tt", CultureInfo.InvariantCulture);
+										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (uint)findData.ftLastWriteTime.dwLowDateTime).ToString("dd/MM/yy HH:mm:ss tt", CultureInfo.InvariantCulture);
 									}
 									else if (this.RPC_FT_V_OSTYPE == 7)
 									{
-										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (uint)findData.ftLastWriteTime.dwLowDateTime).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 									}
 									else
 									{
-										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (uint)win32_FIND_DATAW.ftLastWriteTime.dwLowDateTime).ToString();
+										hostFileDetails.m_lmd = DateTime.FromFileTime(lastWriteTime + (uint)findData.ftLastWriteTime.dwLowDateTime).ToString();
 									}
 									list.Add(hostFileDetails);
 								}
@@ -753,7 +753,7 @@ namespace BranoVo
 								}
 							}
 						}
-						while (FindNextFile(findHandle, out win32_FIND_DATAW));
+						while (FindNextFile(findHandle, out findData));
 						if (!App.bAbortSearchDic[con] && list.Count > 0)
 						{
 							this.SendSearchJsonData("inprogress", list, index, con, transfer);
