@@ -61,8 +61,8 @@ namespace PreUninstall
                 oManagementScope.Connect();
                 SelectQuery oSelectQuery = new SelectQuery();
                 oSelectQuery.QueryString = "SELECT * FROM Win32_Printer WHERE Name = '" + sPrinterName.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
-                ManagementObjectSearcher oObjectSearcher1 = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
-                ManagementObjectCollection oObjectCollection = oObjectSearcher1.Get();
+                ManagementObjectSearcher oObjectSearcher = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
+                ManagementObjectCollection oObjectCollection = oObjectSearcher.Get();
                 // An empty result is not an error: nothing is deleted and nothing is logged.
                 if (oObjectCollection.Count != 0)
                 {
@@ -95,8 +95,8 @@ namespace PreUninstall
                 SelectQuery oSelectQuery = new SelectQuery();
                 oSelectQuery.QueryString = "SELECT * from Win32_Printer WHERE Name LIKE '%" + EscapeWql(sPrinterName) + "%'";
                 PreUninstall.WriteLogFile("[DeleteOLDPrinter @ DeleteOLDPrinter - " + oSelectQuery.QueryString + "]");
-                ManagementObjectSearcher oObjectSearcher1 = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
-                ManagementObjectCollection oObjectCollection = oObjectSearcher1.Get();
+                ManagementObjectSearcher oObjectSearcher = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
+                ManagementObjectCollection oObjectCollection = oObjectSearcher.Get();
 
                 PreUninstall.WriteLogFile("[Info @ PrintersCount - " + oObjectCollection.Count.ToString() + "]");
                 if (oObjectCollection.Count != 0)
@@ -132,8 +132,8 @@ namespace PreUninstall
                 SelectQuery oSelectQuery = new SelectQuery();
                 oSelectQuery.QueryString = "SELECT * from Win32_Printer WHERE Name LIKE '%" + EscapeWql(sPrinterName) + "%'";
                 PreUninstall.WriteLogFile("[DeleteOLDPrinter @ DeleteOLDPrinter - " + oSelectQuery.QueryString + "]");
-                ManagementObjectSearcher oObjectSearcher1 = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
-                ManagementObjectCollection oObjectCollection = oObjectSearcher1.Get();
+                ManagementObjectSearcher oObjectSearcher = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
+                ManagementObjectCollection oObjectCollection = oObjectSearcher.Get();
 
                 PreUninstall.WriteLogFile("[Info @ PrintersCount - " + oObjectCollection.Count.ToString() + "]");
                 if (oObjectCollection.Count != 0)
@@ -166,8 +166,8 @@ namespace PreUninstall
                 oManagementScope.Connect();
                 SelectQuery oSelectQuery = new SelectQuery();
                 oSelectQuery.QueryString = "SELECT * FROM Win32_Printer WHERE Name = '" + sPrinterName.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
-                ManagementObjectSearcher oObjectSearcher1 = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
-                ManagementObjectCollection oObjectCollection = oObjectSearcher1.Get();
+                ManagementObjectSearcher oObjectSearcher = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
+                ManagementObjectCollection oObjectCollection = oObjectSearcher.Get();
                 if (oObjectCollection.Count != 0)
                 {
 
@@ -196,8 +196,8 @@ namespace PreUninstall
                 oManagementScope.Connect();
                 SelectQuery oSelectQuery = new SelectQuery();
                 oSelectQuery.QueryString = "SELECT * FROM Win32_Printer WHERE Name = '" + sPrinterName.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
-                ManagementObjectSearcher oObjectSearcher1 = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
-                ManagementObjectCollection oObjectCollection = oObjectSearcher1.Get();
+                ManagementObjectSearcher oObjectSearcher = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
+                ManagementObjectCollection oObjectCollection = oObjectSearcher.Get();
                 if (oObjectCollection.Count != 0)
                 {
 
@@ -229,8 +229,8 @@ namespace PreUninstall
                 oManagementScope.Connect();
                 SelectQuery oSelectQuery = new SelectQuery();
                 oSelectQuery.QueryString = "SELECT * FROM Win32_Printer WHERE Name = '" + sPrinterName.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
-                ManagementObjectSearcher oObjectSearcher1 = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
-                ManagementObjectCollection oObjectCollection = oObjectSearcher1.Get();
+                ManagementObjectSearcher oObjectSearcher = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
+                ManagementObjectCollection oObjectCollection = oObjectSearcher.Get();
 
                 foreach (ManagementObject oItem in oObjectCollection)
                 {
@@ -267,8 +267,8 @@ namespace PreUninstall
                 PreUninstall.WriteLogFile("[Exception @ IsPrinterInstalled - ");
                 SelectQuery oSelectQuery = new SelectQuery();
                 oSelectQuery.QueryString = "SELECT * FROM Win32_Printer WHERE Name = '" + sPrinterName.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
-                ManagementObjectSearcher oObjectSearcher1 = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
-                ManagementObjectCollection oObjectCollection = oObjectSearcher1.Get();
+                ManagementObjectSearcher oObjectSearcher = new ManagementObjectSearcher(oManagementScope, oSelectQuery);
+                ManagementObjectCollection oObjectCollection = oObjectSearcher.Get();
 
                 PreUninstall.WriteLogFile("[Exception @ IsPrinterInstalled - " + oObjectCollection.Count.ToString() + "]");
                 count = oObjectCollection.Count;
