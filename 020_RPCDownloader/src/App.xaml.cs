@@ -99,17 +99,17 @@ namespace RPCDownloader
                     Environment.Exit(0);
                     Application.Current.Shutdown();
                 }
-                var license = (PrinterDownloader)null;
+                var printerDownloader = (PrinterDownloader)null;
                 try
                 {
-                    license = new PrinterDownloader();
+                    printerDownloader = new PrinterDownloader();
                     // The mutex is released only when the window closes, keeping other instances
                     // out for the whole session.
-                    license.Closed += (sender2, args) => mutex.Close();
+                    printerDownloader.Closed += (sender2, args) => mutex.Close();
                     // bShowMainWindow is never set true in this file, so the dialog is shown only
                     // if other code sets it.
                     if (bShowMainWindow)
-                        license.ShowDialog();
+                        printerDownloader.ShowDialog();
                 }
                 catch (Exception ex) { Log.WriteErrorLog("Appstartup path [" + ex.Message.ToString() + "]"); }
             }

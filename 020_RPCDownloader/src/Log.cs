@@ -48,19 +48,19 @@ namespace RPCDownloader
                                 // 512 KiB (524288 bytes), keeping the newest entries.
                                 if (fs != null && fs.Length > 1048576)
                                 {
-                                    int lenToDelete = 1024 * 512;
-                                    using (MemoryStream ms = new MemoryStream(lenToDelete))
+                                    int lenToKeep = 1024 * 512;
+                                    using (MemoryStream ms = new MemoryStream(lenToKeep))
                                     {
 
-                                        fs.Seek(-lenToDelete, SeekOrigin.End);
-                                        byte[] arr = new byte[lenToDelete];
-                                        fs.Read(arr, 0, lenToDelete);
-                                        ms.Write(arr, 0, lenToDelete);
+                                        fs.Seek(-lenToKeep, SeekOrigin.End);
+                                        byte[] arr = new byte[lenToKeep];
+                                        fs.Read(arr, 0, lenToKeep);
+                                        ms.Write(arr, 0, lenToKeep);
                                         ms.Position = 0;
 
                                         // Truncating before copying back is safe because the tail
                                         // was first copied into memory.
-                                        fs.SetLength(lenToDelete);
+                                        fs.SetLength(lenToKeep);
                                         fs.Position = 0;
                                         ms.CopyTo(fs);
 

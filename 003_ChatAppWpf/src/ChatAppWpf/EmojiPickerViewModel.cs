@@ -212,8 +212,8 @@ namespace ChatAppWpf
         private void CreateJsonFile()
         {
             var _json = JsonConvert.SerializeObject(AllEmojisData);
-            int test2 = AllEmojisData.Count();
-            Log.WriteLogFile("CreateJsonFile() - AllEmojisData.Count() : " + test2.ToString());
+            int emojiCount = AllEmojisData.Count();
+            Log.WriteLogFile("CreateJsonFile() - AllEmojisData.Count() : " + emojiCount.ToString());
             string downloadsPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads", "supported_emojis.txt");
             File.WriteAllText(downloadsPath, _json);
             Log.WriteLogFile("CreateJsonFile() : Saved in -> " +  downloadsPath);

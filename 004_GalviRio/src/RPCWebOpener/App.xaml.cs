@@ -499,8 +499,8 @@ namespace RPCWebOpener
                 }
 
                 //set an empty value for URL Protocol and create for all since they can be upgraded form and to any versions
-                ModifyRegistry reg7623 = new ModifyRegistry();
-                reg7623.Write("URL Protocol", "", RegisteryKey, applauncherProtocol);
+                ModifyRegistry urlProtocolReg = new ModifyRegistry();
+                urlProtocolReg.Write("URL Protocol", "", RegisteryKey, applauncherProtocol);
 
                 //find the assembly of launcher.exe to identify which product it is
                 string x64ProgramFilePath = string.Empty;
@@ -1140,9 +1140,9 @@ namespace RPCWebOpener
         {
             try
             {
-                bool mse;
-                EventWaitHandle _eventWait = new EventWaitHandle(false, EventResetMode.ManualReset, PredefinedGlobalEvents.GetInstance.EVENT_HOSTKEY_POPUP_BRINGFRONT + HostDescription, out mse);
-                if (mse == false)
+                bool eventCreatedNew;
+                EventWaitHandle _eventWait = new EventWaitHandle(false, EventResetMode.ManualReset, PredefinedGlobalEvents.GetInstance.EVENT_HOSTKEY_POPUP_BRINGFRONT + HostDescription, out eventCreatedNew);
+                if (eventCreatedNew == false)
                 {
                     _eventWait.Set();
                     Log.WriteErrorLog("Application Environment.Exit Called from CreateMutex");

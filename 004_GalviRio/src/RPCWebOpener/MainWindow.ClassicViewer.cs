@@ -38,17 +38,17 @@ namespace RPCWebOpener
                 Stream stream = null;
                 StreamReader sr = null;
 
-                var itemother1 = "The operation has timed out";
-                var itemother2 = "The remote server returned an error: (404) Not Found.";
+                var timedOutMessage = "The operation has timed out";
+                var notFoundMessage = "The remote server returned an error: (404) Not Found.";
 
 
-                if (ex.Message.ToString().Equals(itemother1, StringComparison.OrdinalIgnoreCase))
+                if (ex.Message.ToString().Equals(timedOutMessage, StringComparison.OrdinalIgnoreCase))
                 {
-                    sErrMsg = itemother1;
+                    sErrMsg = timedOutMessage;
                 }
-                else if (ex.Message.ToString().Equals(itemother2, StringComparison.OrdinalIgnoreCase))
+                else if (ex.Message.ToString().Equals(notFoundMessage, StringComparison.OrdinalIgnoreCase))
                 {
-                    sErrMsg = itemother2;
+                    sErrMsg = notFoundMessage;
                 }
                 else if (ex.Response != null)
                 {
@@ -68,10 +68,10 @@ namespace RPCWebOpener
 
                             ICollection resultObjects = js.DeserializeObject(dataToParse) as ICollection;
             
-                            object response1 = new object();
-                            if (resultObjects != null && ((Dictionary<string, object>)resultObjects).TryGetValue("status", out response1) && response1 != null)
+                            object statusValue = new object();
+                            if (resultObjects != null && ((Dictionary<string, object>)resultObjects).TryGetValue("status", out statusValue) && statusValue != null)
                             {
-                                sErrMsg = response1.ToString();
+                                sErrMsg = statusValue.ToString();
                                 WebExceptionResponse webm = js.Deserialize<WebExceptionResponse>(dataToParse);
                                     sDes = webm.errors.FirstOrDefault()?.description;
 
@@ -338,72 +338,72 @@ namespace RPCWebOpener
                 {
                     Log.WriteErrorLog("result : " + User_Info);
 
-                    NewUserTypeJson myojbect = null;
-                    user_type_infoJson myojbect1 = null;
+                    NewUserTypeJson userTypeResponse = null;
+                    user_type_infoJson userTypeDetails = null;
 
                     if (!string.IsNullOrEmpty(User_Info))
                     {
                         try
                         {
-                            myojbect = JsonConvert.DeserializeObject<NewUserTypeJson>(User_Info);
+                            userTypeResponse = JsonConvert.DeserializeObject<NewUserTypeJson>(User_Info);
                         }
                         catch (Exception) { }
 
-                        if (myojbect != null && myojbect.message != null)
+                        if (userTypeResponse != null && userTypeResponse.message != null)
                         {
                            string _userType = string.Empty;
 
-                            if(!string.IsNullOrEmpty(myojbect.message.user_type_info))
+                            if(!string.IsNullOrEmpty(userTypeResponse.message.user_type_info))
                             {
                                 try
                                 {
-                                    myojbect1 = JsonConvert.DeserializeObject<user_type_infoJson>(myojbect.message.user_type_info);
+                                    userTypeDetails = JsonConvert.DeserializeObject<user_type_infoJson>(userTypeResponse.message.user_type_info);
                                 }
                                 catch (Exception) { }
 
-                                if (myojbect1 != null)
+                                if (userTypeDetails != null)
                                 {
-                                    App.userTypeInfoPerf.plan_desc = myojbect1.plan_desc;
-                                    App.userTypeInfoPerf.first_name = myojbect1.first_name;
-                                    App.userTypeInfoPerf.topic = myojbect1.topic;
-                                    App.userTypeInfoPerf.userType = myojbect1.userType;
+                                    App.userTypeInfoPerf.plan_desc = userTypeDetails.plan_desc;
+                                    App.userTypeInfoPerf.first_name = userTypeDetails.first_name;
+                                    App.userTypeInfoPerf.topic = userTypeDetails.topic;
+                                    App.userTypeInfoPerf.userType = userTypeDetails.userType;
 
                                     App.IsUser = false;
-                                    _userType = myojbect1.userType.ToLower();
-                                    if (myojbect1.userType.ToLower() == "user") {
+                                    _userType = userTypeDetails.userType.ToLower();
+                                    if (userTypeDetails.userType.ToLower() == "user") {
                                         App.IsUser = true;
                                     }
 
                                     App.IsAllowDeny = "0";
 
-                                    if (myojbect1.plan_desc.ToLower() == "enterprise")
+                                    if (userTypeDetails.plan_desc.ToLower() == "enterprise")
                                     {
                                         App.IsAllowDeny = "1";
                                     }
 
-                                    App.IsFirstName = myojbect1.first_name;
+                                    App.IsFirstName = userTypeDetails.first_name;
                                     ini.Write("FirstName", App.IsFirstName, "General Settings");
-                                    App.IsTopic = myojbect1.topic;
+                                    App.IsTopic = userTypeDetails.topic;
                                 }
                             }
 
-                            if (myojbect.message.userComputerSettings != null)
+                            if (userTypeResponse.message.userComputerSettings != null)
                             {
-                                App.userComputerSettingsPerf.file_transfer = myojbect.message.userComputerSettings.file_transfer;
-                                App.userComputerSettingsPerf.remote_reboot = myojbect.message.userComputerSettings.remote_reboot;
-                                App.userComputerSettingsPerf.sys_auth = myojbect.message.userComputerSettings.sys_auth;
-                                App.userComputerSettingsPerf.remote_print = myojbect.message.userComputerSettings.remote_print;
-                                App.userComputerSettingsPerf.enable_concurrent_remote_sessions = myojbect.message.userComputerSettings.concurrent_remote_sessions;
-                                App.userComputerSettingsPerf.video_chat_presession = myojbect.message.userComputerSettings.video_chat_presession;
-                                App.userComputerSettingsPerf.session_recording = myojbect.message.userComputerSettings.session_recording;
-                                App.userComputerSettingsPerf.remote_sound = myojbect.message.userComputerSettings.remote_sound;
+                                App.userComputerSettingsPerf.file_transfer = userTypeResponse.message.userComputerSettings.file_transfer;
+                                App.userComputerSettingsPerf.remote_reboot = userTypeResponse.message.userComputerSettings.remote_reboot;
+                                App.userComputerSettingsPerf.sys_auth = userTypeResponse.message.userComputerSettings.sys_auth;
+                                App.userComputerSettingsPerf.remote_print = userTypeResponse.message.userComputerSettings.remote_print;
+                                App.userComputerSettingsPerf.enable_concurrent_remote_sessions = userTypeResponse.message.userComputerSettings.concurrent_remote_sessions;
+                                App.userComputerSettingsPerf.video_chat_presession = userTypeResponse.message.userComputerSettings.video_chat_presession;
+                                App.userComputerSettingsPerf.session_recording = userTypeResponse.message.userComputerSettings.session_recording;
+                                App.userComputerSettingsPerf.remote_sound = userTypeResponse.message.userComputerSettings.remote_sound;
 
                                 int hostOSType = 0;
                                 int.TryParse(App.HostOSType, out hostOSType);
-                                if (myojbect1 != null && myojbect1.plan_desc.ToLower() == "enterprise" && hostOSType != (int)HostOSList.OSIDApple)
+                                if (userTypeDetails != null && userTypeDetails.plan_desc.ToLower() == "enterprise" && hostOSType != (int)HostOSList.OSIDApple)
                                     App.IsWinAuthSet = App.userComputerSettingsPerf.sys_auth;
 
-                                if (myojbect.message.userComputerSettings.remote_reboot == "1")
+                                if (userTypeResponse.message.userComputerSettings.remote_reboot == "1")
                                 {
                                     ini.Write("RemoteReboot", "1", "WebLauncher");
                                 }
@@ -412,7 +412,7 @@ namespace RPCWebOpener
                                     ini.Write("RemoteReboot", "0", "WebLauncher");
                                 }
 
-                                if (myojbect.message.userComputerSettings.sys_auth == "1")
+                                if (userTypeResponse.message.userComputerSettings.sys_auth == "1")
                                 {
                                     App.hostfeatures.enableWindowsAuthentication = true;
                                     App.hostaccesscontrol.enableWindowsAuthentication = true;
@@ -425,10 +425,10 @@ namespace RPCWebOpener
 
                                 if(_userType == "sub user")
                                 {
-                                    if (!string.IsNullOrEmpty(myojbect.message.userComputerSettings.file_transfer))
+                                    if (!string.IsNullOrEmpty(userTypeResponse.message.userComputerSettings.file_transfer))
                                     {
                                         {
-                                            if (myojbect.message.userComputerSettings.file_transfer.ToString() == "1")
+                                            if (userTypeResponse.message.userComputerSettings.file_transfer.ToString() == "1")
                                             {
                                                 ini.Write("FTAllowed", "1", "WebLauncher");
                                                 App.FTAllowed = true;
@@ -446,35 +446,35 @@ namespace RPCWebOpener
                                         App.FTAllowed = true;
                                     }
 
-                                    if (!string.IsNullOrEmpty(myojbect.message.userComputerSettings.concurrent_remote_sessions))
+                                    if (!string.IsNullOrEmpty(userTypeResponse.message.userComputerSettings.concurrent_remote_sessions))
                                     {
-                                        ini.Write("concurrent_remote_sessions", myojbect.message.userComputerSettings.concurrent_remote_sessions.ToString(), "WebLauncher");
+                                        ini.Write("concurrent_remote_sessions", userTypeResponse.message.userComputerSettings.concurrent_remote_sessions.ToString(), "WebLauncher");
                                     }
 
 
-                                    if (!string.IsNullOrEmpty(myojbect.message.userComputerSettings.remote_reboot))
+                                    if (!string.IsNullOrEmpty(userTypeResponse.message.userComputerSettings.remote_reboot))
                                     {
-                                        ini.Write("RemoteReboot", myojbect.message.userComputerSettings.remote_reboot.ToString(), "WebLauncher");
+                                        ini.Write("RemoteReboot", userTypeResponse.message.userComputerSettings.remote_reboot.ToString(), "WebLauncher");
                                     }
 
-                                    if (!string.IsNullOrEmpty(myojbect.message.userComputerSettings.session_recording))
+                                    if (!string.IsNullOrEmpty(userTypeResponse.message.userComputerSettings.session_recording))
                                     {
-                                        ini.Write("session_recording", myojbect.message.userComputerSettings.session_recording.ToString(), "WebLauncher");
+                                        ini.Write("session_recording", userTypeResponse.message.userComputerSettings.session_recording.ToString(), "WebLauncher");
                                     }
 
-                                    if (!string.IsNullOrEmpty(myojbect.message.userComputerSettings.video_chat_presession))
+                                    if (!string.IsNullOrEmpty(userTypeResponse.message.userComputerSettings.video_chat_presession))
                                     {
-                                        ini.Write("video_chat_presession", myojbect.message.userComputerSettings.video_chat_presession.ToString(), "WebLauncher");
+                                        ini.Write("video_chat_presession", userTypeResponse.message.userComputerSettings.video_chat_presession.ToString(), "WebLauncher");
                                     }
 
-                                    if (!string.IsNullOrEmpty(myojbect.message.userComputerSettings.remote_print))
+                                    if (!string.IsNullOrEmpty(userTypeResponse.message.userComputerSettings.remote_print))
                                     {
-                                        ini.Write("remote_print", myojbect.message.userComputerSettings.remote_print, "WebLauncher");
+                                        ini.Write("remote_print", userTypeResponse.message.userComputerSettings.remote_print, "WebLauncher");
                                     }
 
-                                    if (!string.IsNullOrEmpty(myojbect.message.userComputerSettings.remote_sound))
+                                    if (!string.IsNullOrEmpty(userTypeResponse.message.userComputerSettings.remote_sound))
                                     {
-                                        ini.Write("ResumeSound", myojbect.message.userComputerSettings.remote_sound.ToString(), "WebLauncher");
+                                        ini.Write("ResumeSound", userTypeResponse.message.userComputerSettings.remote_sound.ToString(), "WebLauncher");
                                     }
                                 }
                                 else
@@ -719,12 +719,12 @@ namespace RPCWebOpener
                     bool IsUnicode = false;
                     ZaldaRio.Utilities.ConvertToBase64(szoriginalHostDesc, ref IsUnicode);
                     byte[] newHostDesc = System.Text.Encoding.Unicode.GetBytes(szoriginalHostDesc);
-                    string szHostDesc1 = Base64Decode(App.MachineId);
-                    Log.WriteErrorLog("Going to Connect Machine MID [" + szHostDesc1 + "]");
+                    string hostMachineId = Base64Decode(App.MachineId);
+                    Log.WriteErrorLog("Going to Connect Machine MID [" + hostMachineId + "]");
                     IniFileForUnicode ini_path = new IniFileForUnicode("Path.INI");
-                    IniFileForUnicode ini_path1 = new IniFileForUnicode("HostDesc.ini");
+                    IniFileForUnicode hostDescIni = new IniFileForUnicode("HostDesc.ini");
 
-                    ini_path1.WriteUnicode("HostDesc", System.Text.Encoding.Unicode.GetString(newHostDesc), szHostDesc1);
+                    hostDescIni.WriteUnicode("HostDesc", System.Text.Encoding.Unicode.GetString(newHostDesc), hostMachineId);
 
                     Log.WriteErrorLog("After ini updation");
                 }

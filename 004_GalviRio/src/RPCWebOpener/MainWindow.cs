@@ -373,8 +373,8 @@ namespace RPCWebOpener
 
                                     if (PrintScreenPopupDic.ContainsKey(hostDesc))
                                     {
-                                        PrintScreen popUpoutval;
-                                        PrintScreenPopupDic.TryRemove(hostDesc, out popUpoutval);
+                                        PrintScreen removedPopup;
+                                        PrintScreenPopupDic.TryRemove(hostDesc, out removedPopup);
                                         // When the popup closes, focus goes back to the viewer
                                         // window it was attached to.
                                         if (coreViewerHandle != IntPtr.Zero)
