@@ -58,7 +58,6 @@ namespace RPCDownloader
                         PrinterDownloader.RunUninstallMSI("{0CF4A039-A836-4DC6-A785-178815EFBB11}");
                        
                         Log.WriteErrorLog("Printer Uninstalling ..via preferences ");
-                        new IniFile("Path.INI");
                         IniFile IniUninst = new IniFile("RPCSettings.ini");
                         Log.WriteErrorLog("before CheckStartSpoolerService");
                         // The spooler is ensured running before the printer is removed, since
@@ -99,7 +98,7 @@ namespace RPCDownloader
                     Environment.Exit(0);
                     Application.Current.Shutdown();
                 }
-                var printerDownloader = (PrinterDownloader)null;
+                PrinterDownloader printerDownloader = null;
                 try
                 {
                     printerDownloader = new PrinterDownloader();

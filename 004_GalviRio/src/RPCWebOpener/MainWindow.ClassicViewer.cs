@@ -68,7 +68,7 @@ namespace RPCWebOpener
 
                             ICollection resultObjects = js.DeserializeObject(dataToParse) as ICollection;
             
-                            object statusValue = new object();
+                            object statusValue;
                             if (resultObjects != null && ((Dictionary<string, object>)resultObjects).TryGetValue("status", out statusValue) && statusValue != null)
                             {
                                 sErrMsg = statusValue.ToString();
@@ -638,9 +638,7 @@ namespace RPCWebOpener
                     App.GetUserTypeThread.Start();
                 }
 
-                IniFile ini1 = new IniFile("Path.INI");
-
-                ini1 = new IniFile("RPCSettings.ini");
+                IniFile ini1 = new IniFile("RPCSettings.ini");
 
                 // check http2 support
                 if (connectionType.ToString().Contains(TCP_CONNECTION))
