@@ -315,7 +315,7 @@ namespace RPCWebOpener
         /// </summary>
         private string GetHostStateTypeToSendHost(int hostOS, int hostVersion)
         {
-            if (hostOS == 1 && hostVersion <= DEEPINTEGRATION_WINDOWS_VERSIONSUPPORT)
+            if (hostOS == Windows && hostVersion <= DEEPINTEGRATION_WINDOWS_VERSIONSUPPORT)
                 return PredefinedElements.RPC_WEBSOCKET_GET_HOST_LOGGED_IN_STATE;
             return PredefinedElements.RPC_WEBSOCKET_CURRENT_HOST_LOGGED_IN_STATE;
         }
