@@ -479,8 +479,8 @@ namespace RPCWebOpener
                 case CodeEngineConnectionProgressStatus.InvalidToken:
                     // The viewer's InvalidToken is converted to the classic status name, so
                     // OnPipeMessageReceivedFromCodecEngine triggers the fallback to classic mode.
-                    string proctocolInvalid = ConnectionProgressStatus.InvalidToken.ToString() + "|" + hostMachineID;
-                    OnPipeMessageReceivedFromCodecEngine(proctocolInvalid);
+                    string statusMessage = ConnectionProgressStatus.InvalidToken.ToString() + "|" + hostMachineID;
+                    OnPipeMessageReceivedFromCodecEngine(statusMessage);
                     break;
                 case CodeEngineConnectionProgressStatus.LaunchClassicFT:
                     Log.WriteErrorLog("Classic FT Launched from codec Engine");
@@ -681,8 +681,8 @@ namespace RPCWebOpener
         {
             // The status is sent as its number, so ConnectionProgressStatus parses it by numeric
             // value. The numbers of the two enums have to match for this to mean the same state.
-            string proctocolInvalid = ((int)statusType).ToString() + "|" + hostMachineID;
-            OnPipeMessageReceivedFromCodecEngine(proctocolInvalid);
+            string statusMessage = ((int)statusType).ToString() + "|" + hostMachineID;
+            OnPipeMessageReceivedFromCodecEngine(statusMessage);
         }
 
         public void OnPipeMessageReceivedFromCodecEngine(string message)
