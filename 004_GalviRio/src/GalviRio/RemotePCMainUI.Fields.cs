@@ -16,7 +16,7 @@ using GalviRio.PopUpWindows;
 namespace GalviRio
 {
     /// <summary>
-    /// State of the main window that its pieces use and that no piece declares.
+    /// State of the main window that its other pieces use.
     /// </summary>
     public partial class RemotePCMainUI
     {

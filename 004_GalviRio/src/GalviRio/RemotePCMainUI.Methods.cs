@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 namespace GalviRio
 {
     /// <summary>
-    /// Methods of the main window that its pieces call and that no piece declares.
+    /// Methods of the main window that its other pieces call.
     /// </summary>
     public partial class RemotePCMainUI
     {
