@@ -224,20 +224,20 @@ namespace GalviRio
 							{
 								if (xmlNode3.Attributes.Count >= 2)
 								{
-									string text2 = string.Empty;
+									string hostEntry = string.Empty;
 									if (HostDes.Trim().ToLower() == xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim().ToLower())
 									{
 										// Uses the stored name, trimmed, since the removal
 										// compares names exactly.
-										text2 = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty;
+										hostEntry = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty;
 									}
 									else if (!string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("RememberKey").Value.Trim()))
 									{
-										text2 = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + xmlNode3.Attributes.GetNamedItem("RememberKey").Value.Trim();
+										hostEntry = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + xmlNode3.Attributes.GetNamedItem("RememberKey").Value.Trim();
 									}
-									if (!string.IsNullOrEmpty(text2))
+									if (!string.IsNullOrEmpty(hostEntry))
 									{
-										list.Add(text2);
+										list.Add(hostEntry);
 									}
 								}
 							}
@@ -337,23 +337,23 @@ namespace GalviRio
 										// Every saved host gets a line, but
 										// WriteHostDescriptionsXML writes only the line for
 										// hostDes; other hosts' elements are left as they are.
-										string text2 = string.Empty;
+										string hostEntry = string.Empty;
 										if (hostDes.Trim().ToLower() == xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim().ToLower())
 										{
 											if (!string.IsNullOrEmpty(personalKey))
 											{
-												bool flag2 = false;
+												bool isPKUnicode = false;
 												// The key goes through ConvertToBase64ForPK and then
 												// AES; ReadHostDescriptionsXML undoes it with
 												// AesHostKeyDecrypt then ConvertFromBase64(.., "0"),
 												// so the two must stay paired.
-												string text3 = CommonMethods.AesHostKeyEncrypt(UnicodeConversionUtility.GetInstance.ConvertToBase64ForPK(personalKey, ref flag2));
-												text2 = hostDes.Trim() + "|" + text3;
+												string encryptedKey = CommonMethods.AesHostKeyEncrypt(UnicodeConversionUtility.GetInstance.ConvertToBase64ForPK(personalKey, ref isPKUnicode));
+												hostEntry = hostDes.Trim() + "|" + encryptedKey;
 												if (!string.IsNullOrEmpty(winUserName) && !string.IsNullOrEmpty(winPassword))
 												{
-													string text4 = CommonMethods.AesHostKeyEncrypt(winUserName);
-													string text5 = CommonMethods.AesHostKeyEncrypt(winPassword);
-													text2 = text2 + "|" + text4 + "|" + text5;
+													string encryptedWinUser = CommonMethods.AesHostKeyEncrypt(winUserName);
+													string encryptedWinPass = CommonMethods.AesHostKeyEncrypt(winPassword);
+													hostEntry = hostEntry + "|" + encryptedWinUser + "|" + encryptedWinPass;
 												}
 												else
 												{
@@ -363,39 +363,39 @@ namespace GalviRio
 													XmlNode xmlNode5 = xmlNode3.Attributes.GetNamedItem("Hostwinpass");
 													if (xmlNode4 != null && xmlNode5 != null)
 													{
-														string text6 = xmlNode4.Value;
-														string text7 = xmlNode5.Value;
-														if (!string.IsNullOrEmpty(text6) && !string.IsNullOrEmpty(text7))
+														string storedWinUser = xmlNode4.Value;
+														string storedWinPass = xmlNode5.Value;
+														if (!string.IsNullOrEmpty(storedWinUser) && !string.IsNullOrEmpty(storedWinPass))
 														{
-															text6 = text6.Trim();
-															text7 = text7.Trim();
-															text2 = text2 + "|" + text6 + "|" + text7;
+															storedWinUser = storedWinUser.Trim();
+															storedWinPass = storedWinPass.Trim();
+															hostEntry = hostEntry + "|" + storedWinUser + "|" + storedWinPass;
 														}
 													}
 												}
 											}
 											else if (!string.IsNullOrEmpty(winUserName) && !string.IsNullOrEmpty(winPassword))
 											{
-												string empty6 = string.Empty;
-												string text8 = CommonMethods.AesHostKeyEncrypt(winUserName);
-												string text5 = CommonMethods.AesHostKeyEncrypt(winPassword);
+												string storedKey = string.Empty;
+												string encryptedWinUser = CommonMethods.AesHostKeyEncrypt(winUserName);
+												string encryptedWinPass = CommonMethods.AesHostKeyEncrypt(winPassword);
 												// The stored Hostkey is reused as is, possibly
 												// empty; an empty one still fills its field, giving
 												// "pc1||user|pass" with four fields.
 												XmlNode xmlNode6 = xmlNode3.Attributes.GetNamedItem("Hostkey");
 												if (xmlNode6 != null)
 												{
-													empty6 = xmlNode6.Value;
+													storedKey = xmlNode6.Value;
 												}
-												text2 = hostDes.Trim() + "|" + empty6 + "|" + text8 + "|" + text5;
+												hostEntry = hostDes.Trim() + "|" + storedKey + "|" + encryptedWinUser + "|" + encryptedWinPass;
 											}
 											else
 											{
-												string empty7 = string.Empty;
+												string emptyKey = string.Empty;
 												// Two fields with an empty key: the host is
 												// rewritten with Hostkey="" and its stored login
 												// dropped.
-												text2 = hostDes.Trim() + "|" + empty7;
+												hostEntry = hostDes.Trim() + "|" + emptyKey;
 											}
 											// Marks hostDes as found, so no new line is appended
 											// below.
@@ -403,85 +403,85 @@ namespace GalviRio
 										}
 										else if (xmlNode3.Attributes.Count == 3 && xmlNode3.Attributes.GetNamedItem("Hostkey") != null && !string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostkey").Value.Trim()))
 										{
-											string empty8 = string.Empty;
+											string storedKey = string.Empty;
 											XmlNode xmlNode7 = xmlNode3.Attributes.GetNamedItem("Hostkey");
 											if (xmlNode7 != null)
 											{
-												empty8 = xmlNode7.Value;
-												if (!string.IsNullOrEmpty(empty8))
+												storedKey = xmlNode7.Value;
+												if (!string.IsNullOrEmpty(storedKey))
 												{
-													empty8 = empty8.Trim();
+													storedKey = storedKey.Trim();
 												}
 											}
-											if (!string.IsNullOrEmpty(empty8))
+											if (!string.IsNullOrEmpty(storedKey))
 											{
-												text2 = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + empty8;
+												hostEntry = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + storedKey;
 											}
 										}
 										else if (xmlNode3.Attributes.Count == 4)
 										{
 											if (!string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostwinpass").Value.Trim()))
 											{
-												string empty9 = string.Empty;
-												string empty10 = string.Empty;
+												string storedWinUser = string.Empty;
+												string storedWinPass = string.Empty;
 												XmlNode xmlNode8 = xmlNode3.Attributes.GetNamedItem("Hostwinuser");
 												XmlNode xmlNode9 = xmlNode3.Attributes.GetNamedItem("Hostwinpass");
 												if (xmlNode8 != null && xmlNode9 != null)
 												{
-													empty9 = xmlNode8.Value;
-													empty10 = xmlNode9.Value;
-													if (!string.IsNullOrEmpty(empty9) && !string.IsNullOrEmpty(empty10))
+													storedWinUser = xmlNode8.Value;
+													storedWinPass = xmlNode9.Value;
+													if (!string.IsNullOrEmpty(storedWinUser) && !string.IsNullOrEmpty(storedWinPass))
 													{
-														empty9 = empty9.Trim();
-														empty10 = empty10.Trim();
+														storedWinUser = storedWinUser.Trim();
+														storedWinPass = storedWinPass.Trim();
 													}
 												}
-												if (!string.IsNullOrEmpty(empty9) && !string.IsNullOrEmpty(empty10))
+												if (!string.IsNullOrEmpty(storedWinUser) && !string.IsNullOrEmpty(storedWinPass))
 												{
-													text2 = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + empty9 + "|" + empty10;
+													hostEntry = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + storedWinUser + "|" + storedWinPass;
 												}
 											}
 										}
 										else if (xmlNode3.Attributes.Count > 4 && (!string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostwinpass").Value.Trim())))
 										{
-											string empty11 = string.Empty;
-											string empty12 = string.Empty;
-											string empty13 = string.Empty;
+											string storedKey = string.Empty;
+											string storedWinUser = string.Empty;
+											string storedWinPass = string.Empty;
 											XmlNode xmlNode10 = xmlNode3.Attributes.GetNamedItem("Hostkey");
 											if (xmlNode10 != null)
 											{
-												empty11 = xmlNode10.Value;
-												if (!string.IsNullOrEmpty(empty11))
+												storedKey = xmlNode10.Value;
+												if (!string.IsNullOrEmpty(storedKey))
 												{
-													empty11 = empty11.Trim();
+													storedKey = storedKey.Trim();
 												}
 											}
 											XmlNode xmlNode11 = xmlNode3.Attributes.GetNamedItem("Hostwinuser");
 											XmlNode xmlNode12 = xmlNode3.Attributes.GetNamedItem("Hostwinpass");
 											if (xmlNode11 != null && xmlNode12 != null)
 											{
-												empty12 = xmlNode11.Value;
-												empty13 = xmlNode12.Value;
-												if (!string.IsNullOrEmpty(empty12) && !string.IsNullOrEmpty(empty13))
+												storedWinUser = xmlNode11.Value;
+												storedWinPass = xmlNode12.Value;
+												if (!string.IsNullOrEmpty(storedWinUser) && !string.IsNullOrEmpty(storedWinPass))
 												{
-													empty12 = empty12.Trim();
-													empty13 = empty13.Trim();
+													storedWinUser = storedWinUser.Trim();
+													storedWinPass = storedWinPass.Trim();
 												}
 											}
-											text2 = string.Concat(new string[]
+											hostEntry = string.Concat(new string[]
 											{
 												xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim(),
 												"|",
-												empty11,
+												storedKey,
 												"|",
 												xmlNode3.Attributes.GetNamedItem("Hostwinuser").Value.Trim(),
 												"|",
 												xmlNode3.Attributes.GetNamedItem("Hostwinpass").Value.Trim()
 											});
 										}
-										if (!string.IsNullOrEmpty(text2))
+										if (!string.IsNullOrEmpty(hostEntry))
 										{
-											list.Add(text2);
+											list.Add(hostEntry);
 										}
 									}
 								}
@@ -493,33 +493,33 @@ namespace GalviRio
 						{
 							if (!string.IsNullOrEmpty(personalKey))
 							{
-								string text9 = string.Empty;
-								bool flag3 = false;
-								string text10 = CommonMethods.AesHostKeyEncrypt(UnicodeConversionUtility.GetInstance.ConvertToBase64ForPK(personalKey, ref flag3));
-								text9 = hostDes.Trim() + "|" + text10;
+								string newHostEntry = string.Empty;
+								bool isPKUnicode = false;
+								string encryptedKey = CommonMethods.AesHostKeyEncrypt(UnicodeConversionUtility.GetInstance.ConvertToBase64ForPK(personalKey, ref isPKUnicode));
+								newHostEntry = hostDes.Trim() + "|" + encryptedKey;
 								if (!string.IsNullOrEmpty(winUserName) && !string.IsNullOrEmpty(winPassword))
 								{
-									string text11 = CommonMethods.AesHostKeyEncrypt(winUserName);
-									string text12 = CommonMethods.AesHostKeyEncrypt(winPassword);
-									text9 = text9 + "|" + text11 + "|" + text12;
+									string encryptedWinUser = CommonMethods.AesHostKeyEncrypt(winUserName);
+									string encryptedWinPass = CommonMethods.AesHostKeyEncrypt(winPassword);
+									newHostEntry = newHostEntry + "|" + encryptedWinUser + "|" + encryptedWinPass;
 								}
-								list.Add(text9);
+								list.Add(newHostEntry);
 							}
 							else if (!string.IsNullOrEmpty(winUserName) && !string.IsNullOrEmpty(winPassword))
 							{
-								string text13 = CommonMethods.AesHostKeyEncrypt(winUserName);
-								string text12 = CommonMethods.AesHostKeyEncrypt(winPassword);
+								string encryptedWinUser = CommonMethods.AesHostKeyEncrypt(winUserName);
+								string encryptedWinPass = CommonMethods.AesHostKeyEncrypt(winPassword);
 								// The empty second field keeps the four-field layout: name, empty
 								// key, user, password.
-								list.Add(hostDes.Trim() + "||" + text13 + "|" + text12);
+								list.Add(hostDes.Trim() + "||" + encryptedWinUser + "|" + encryptedWinPass);
 							}
 							else
 							{
-								string text14 = string.Empty;
-								string text15 = string.Empty;
+								string emptyWinUser = string.Empty;
+								string emptyWinPass = string.Empty;
 								// "pc1||" splits into three fields and is stored with empty
 								// Hostwinuser and Hostwinpass.
-								list.Add(hostDes.Trim() + "|" + text14 + "|" + text15);
+								list.Add(hostDes.Trim() + "|" + emptyWinUser + "|" + emptyWinPass);
 							}
 						}
 						this.WriteHostDescriptionsXML(list, "modifyUser", text, false);
@@ -776,11 +776,11 @@ namespace GalviRio
 						}
 						else
 						{
-							string text = string.Empty;
-							string text2 = string.Empty;
-							string text3 = string.Empty;
-							string text4 = string.Empty;
-							string text5 = string.Empty;
+							string hostName = string.Empty;
+							string hostKey = string.Empty;
+							string winUser = string.Empty;
+							string winPass = string.Empty;
+							string isEnabled = string.Empty;
 							XmlNode xmlNode = xmlNodeList[0];
 							XmlNode xmlNode2 = xmlNode.SelectSingleNode(convertedUsernameForXML);
 							if (xmlNode2 != null && xmlNode2.HasChildNodes)
@@ -790,62 +790,62 @@ namespace GalviRio
 								// being walked.
 								foreach (XmlNode xmlNode3 in xmlNode2.ChildNodes)
 								{
-									text2 = string.Empty;
-									text3 = string.Empty;
-									text4 = string.Empty;
-									text5 = string.Empty;
+									hostKey = string.Empty;
+									winUser = string.Empty;
+									winPass = string.Empty;
+									isEnabled = string.Empty;
 									if (xmlNode3.Attributes.Count >= 2)
 									{
-										text = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim();
+										hostName = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim();
 										if (xmlNode3.Attributes.GetNamedItem("IsEnabled") != null)
 										{
-											text5 = xmlNode3.Attributes.GetNamedItem("IsEnabled").Value.Trim();
+											isEnabled = xmlNode3.Attributes.GetNamedItem("IsEnabled").Value.Trim();
 										}
-										if (string.IsNullOrEmpty(text5) || text5 == "0")
+										if (string.IsNullOrEmpty(isEnabled) || isEnabled == "0")
 										{
 											// Older layout Hostname + Hostkey:
 											// ConvertFromBase64(.., "0") is applied first, then
 											// Base64 to UTF-8 text.
 											if (xmlNode3.Attributes.Count == 2)
 											{
-												text2 = xmlNode3.Attributes.GetNamedItem("Hostkey").Value.Trim();
-												if (!string.IsNullOrEmpty(text2))
+												hostKey = xmlNode3.Attributes.GetNamedItem("Hostkey").Value.Trim();
+												if (!string.IsNullOrEmpty(hostKey))
 												{
-													byte[] bytes = Convert.FromBase64String(UnicodeConversionUtility.GetInstance.ConvertFromBase64(text2, "0"));
-													text2 = Encoding.UTF8.GetString(bytes);
+													byte[] bytes = Convert.FromBase64String(UnicodeConversionUtility.GetInstance.ConvertFromBase64(hostKey, "0"));
+													hostKey = Encoding.UTF8.GetString(bytes);
 													// Dictionary.Add throws on a repeated name; the
 													// outer catch then ends the read, keeping the
 													// entries gathered so far.
-													HostDic.Add(text, text2);
+													HostDic.Add(hostName, hostKey);
 												}
 											}
 											else if (xmlNode3.Attributes.Count == 3)
 											{
 												// Older layout Hostname + Hostwinuser + Hostwinpass,
 												// each plain Base64 of UTF-8.
-												string key = text + "OSUser";
-												string key2 = text + "OSPass";
+												string key = hostName + "OSUser";
+												string key2 = hostName + "OSPass";
 												if (xmlNode3.Attributes.GetNamedItem("Hostwinuser") != null)
 												{
-													text3 = xmlNode3.Attributes.GetNamedItem("Hostwinuser").Value.Trim();
+													winUser = xmlNode3.Attributes.GetNamedItem("Hostwinuser").Value.Trim();
 												}
-												byte[] bytes2 = Convert.FromBase64String(text3);
-												text3 = Encoding.UTF8.GetString(bytes2);
-												HostDic.Add(key, text3);
+												byte[] bytes2 = Convert.FromBase64String(winUser);
+												winUser = Encoding.UTF8.GetString(bytes2);
+												HostDic.Add(key, winUser);
 												if (xmlNode3.Attributes.GetNamedItem("Hostwinpass") != null)
 												{
-													text4 = xmlNode3.Attributes.GetNamedItem("Hostwinpass").Value.Trim();
+													winPass = xmlNode3.Attributes.GetNamedItem("Hostwinpass").Value.Trim();
 												}
-												byte[] bytes3 = Convert.FromBase64String(text4);
-												text4 = Encoding.UTF8.GetString(bytes3);
-												HostDic.Add(key2, text4);
+												byte[] bytes3 = Convert.FromBase64String(winPass);
+												winPass = Encoding.UTF8.GetString(bytes3);
+												HostDic.Add(key2, winPass);
 											}
 											// Only what was decoded is passed on: the
 											// two-attribute layout yields a key, the
 											// three-attribute one a login.
-											this.AddToHostDescriptionXML(text, text2, text3, text4);
+											this.AddToHostDescriptionXML(hostName, hostKey, winUser, winPass);
 										}
-										else if (text5 == "1")
+										else if (isEnabled == "1")
 										{
 											// Encrypted layout with a key only: Hostname, Hostkey,
 											// IsEnabled.
@@ -854,13 +854,13 @@ namespace GalviRio
 												XmlNode xmlNode4 = xmlNode3.Attributes.GetNamedItem("Hostkey");
 												if (xmlNode4 != null)
 												{
-													text2 = xmlNode4.Value;
-													if (!string.IsNullOrEmpty(text2))
+													hostKey = xmlNode4.Value;
+													if (!string.IsNullOrEmpty(hostKey))
 													{
-														text2 = text2.Trim();
-														string s = CommonMethods.AesHostKeyDecrypt(text2);
-														string value = UnicodeConversionUtility.GetInstance.ConvertFromBase64(s, "0");
-														HostDic.Add(text, value);
+														hostKey = hostKey.Trim();
+														string base64Key = CommonMethods.AesHostKeyDecrypt(hostKey);
+														string decodedKey = UnicodeConversionUtility.GetInstance.ConvertFromBase64(base64Key, "0");
+														HostDic.Add(hostName, decodedKey);
 													}
 												}
 											}
@@ -869,31 +869,31 @@ namespace GalviRio
 												XmlNode xmlNode5 = xmlNode3.Attributes.GetNamedItem("Hostkey");
 												if (xmlNode5 != null)
 												{
-													text2 = xmlNode5.Value;
-													if (!string.IsNullOrEmpty(text2))
+													hostKey = xmlNode5.Value;
+													if (!string.IsNullOrEmpty(hostKey))
 													{
-														text2 = text2.Trim();
-														string s2 = CommonMethods.AesHostKeyDecrypt(text2);
-														string value2 = UnicodeConversionUtility.GetInstance.ConvertFromBase64(s2, "0");
-														HostDic.Add(text, value2);
+														hostKey = hostKey.Trim();
+														string base64Key = CommonMethods.AesHostKeyDecrypt(hostKey);
+														string decodedKey = UnicodeConversionUtility.GetInstance.ConvertFromBase64(base64Key, "0");
+														HostDic.Add(hostName, decodedKey);
 													}
 												}
 												XmlNode xmlNode6 = xmlNode3.Attributes.GetNamedItem("Hostwinuser");
 												XmlNode xmlNode7 = xmlNode3.Attributes.GetNamedItem("Hostwinpass");
 												if (xmlNode6 != null && xmlNode7 != null)
 												{
-													text3 = xmlNode6.Value;
-													text4 = xmlNode7.Value;
-													if (!string.IsNullOrEmpty(text3) && !string.IsNullOrEmpty(text4))
+													winUser = xmlNode6.Value;
+													winPass = xmlNode7.Value;
+													if (!string.IsNullOrEmpty(winUser) && !string.IsNullOrEmpty(winPass))
 													{
-														text3 = text3.Trim();
-														text4 = text4.Trim();
-														string text6 = CommonMethods.AesHostKeyDecrypt(text3);
-														string text7 = CommonMethods.AesHostKeyDecrypt(text4);
-														string key3 = text + "OSUser";
-														string key4 = text + "OSPass";
-														HostDic.Add(key3, text6);
-														HostDic.Add(key4, text7);
+														winUser = winUser.Trim();
+														winPass = winPass.Trim();
+														string decryptedWinUser = CommonMethods.AesHostKeyDecrypt(winUser);
+														string decryptedWinPass = CommonMethods.AesHostKeyDecrypt(winPass);
+														string key3 = hostName + "OSUser";
+														string key4 = hostName + "OSPass";
+														HostDic.Add(key3, decryptedWinUser);
+														HostDic.Add(key4, decryptedWinPass);
 													}
 												}
 											}
