@@ -150,7 +150,7 @@ namespace GalviRio
 					{
 						xmlDocument.Load(GetApplicationConfigurationFilesPath() + "HostDescriptions.xml");
 						XmlNodeList xmlNodeList = xmlDocument.SelectNodes("/" + hostDescriptionXMLRootNode);
-						string text2 = PKAWL;
+						string credentialType = PKAWL;
 						bool flag = false;
 						XmlNode xmlNode = xmlNodeList[0];
 						string convertedUsernameForXML = GetconvertedUsernameForXML();
@@ -162,24 +162,24 @@ namespace GalviRio
 								if (childNode.Attributes.Count >= 2)
 								{
 									flag = false;
-									string text3 = string.Empty;
+									string hostEntry = string.Empty;
 									if (HostDes.Trim().ToLower() == childNode.Attributes.GetNamedItem("Hostname").Value.Trim()
 										.ToLower())
 									{
-										if (childNode.Attributes.Count == 3 && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()) && text2 == "APC")
+										if (childNode.Attributes.Count == 3 && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()) && credentialType == "APC")
 										{
 											flag = true;
-											text3 = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty;
+											hostEntry = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty;
 										}
-										else if (childNode.Attributes.Count > 3 && (!string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim())) && text2 == "AWL")
+										else if (childNode.Attributes.Count > 3 && (!string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim())) && credentialType == "AWL")
 										{
 											flag = true;
-											text3 = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty + "|" + string.Empty;
+											hostEntry = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty + "|" + string.Empty;
 										}
-										else if (string.IsNullOrEmpty(text2))
+										else if (string.IsNullOrEmpty(credentialType))
 										{
 											flag = true;
-											text3 = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty;
+											hostEntry = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty;
 										}
 										// The requested kind did not match this entry's layout, so
 										// its current values are kept.
@@ -187,28 +187,28 @@ namespace GalviRio
 										{
 											if (childNode.Attributes.Count == 3 && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
 											{
-												text3 = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostkey").Value.Trim();
+												hostEntry = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostkey").Value.Trim();
 											}
 											else if (childNode.Attributes.Count > 3 && (!string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim())))
 											{
-												text3 = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim();
+												hostEntry = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim();
 											}
 										}
 									}
 									else if (childNode.Attributes.Count == 3 && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
 									{
-										text3 = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostkey").Value.Trim();
+										hostEntry = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostkey").Value.Trim();
 									}
 									else if (childNode.Attributes.Count > 3 && (!string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim())))
 									{
-										text3 = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim();
+										hostEntry = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim();
 									}
 									// Entries with no credentials make no string and are left out
 									// of the list written back. A cleared entry such as "pc1|" is
 									// still non-empty and is kept.
-									if (!string.IsNullOrEmpty(text3))
+									if (!string.IsNullOrEmpty(hostEntry))
 									{
-										list.Add(text3);
+										list.Add(hostEntry);
 									}
 								}
 							}
@@ -248,17 +248,17 @@ namespace GalviRio
 				bool flag = false;
 				string convertedUsernameForXML = GetconvertedUsernameForXML();
 				string applicationConfigurationFilesPath = GetApplicationConfigurationFilesPath();
-				string text = applicationConfigurationFilesPath + "CmdHostDescriptions.xml";
-				if (File.Exists(text))
+				string cmdHostDescPath = applicationConfigurationFilesPath + "CmdHostDescriptions.xml";
+				if (File.Exists(cmdHostDescPath))
 				{
-					XElement xElement = XDocument.Load(text).Root.Element("CommandLine");
+					XElement xElement = XDocument.Load(cmdHostDescPath).Root.Element("CommandLine");
 					if (xElement != null)
 					{
 						XElement xElement2 = xElement.Element(convertedUsernameForXML);
 						if (xElement2 != null)
 						{
-							string text2 = "Host_" + hostMachineID;
-							string elementName = SanitizeXmlElementName(text2);
+							string rawElementName = "Host_" + hostMachineID;
+							string elementName = SanitizeXmlElementName(rawElementName);
 							XElement xElement3 = xElement2.Element(elementName);
 							if (xElement3 != null)
 							{
@@ -266,29 +266,29 @@ namespace GalviRio
 								// The Domain, HostWinUser, HostWinPass and Remember child elements
 								// must all exist. Element returns null for a missing one, .Value
 								// then throws, and nothing here catches it.
-								string value = xElement3.Element("Domain").Value;
-								string text3 = string.Empty;
-								if (!string.IsNullOrEmpty(value))
+								string encryptedDomain = xElement3.Element("Domain").Value;
+								string domain = string.Empty;
+								if (!string.IsNullOrEmpty(encryptedDomain))
 								{
-									text3 = CommonMethods.AesHostKeyDecrypt(value);
+									domain = CommonMethods.AesHostKeyDecrypt(encryptedDomain);
 								}
-								string value2 = xElement3.Element("HostWinUser").Value;
-								if (!string.IsNullOrEmpty(value2))
+								string encryptedWinUser = xElement3.Element("HostWinUser").Value;
+								if (!string.IsNullOrEmpty(encryptedWinUser))
 								{
 									// When a domain is stored it is put in front of the user name.
-									if (!string.IsNullOrEmpty(text3))
+									if (!string.IsNullOrEmpty(domain))
 									{
-										adminUser = text3 + "\\\\" + CommonMethods.AesHostKeyDecrypt(value2);
+										adminUser = domain + "\\\\" + CommonMethods.AesHostKeyDecrypt(encryptedWinUser);
 									}
 									else
 									{
-										adminUser = CommonMethods.AesHostKeyDecrypt(value2);
+										adminUser = CommonMethods.AesHostKeyDecrypt(encryptedWinUser);
 									}
 								}
-								string value3 = xElement3.Element("HostWinPass").Value;
-								if (!string.IsNullOrEmpty(value3))
+								string encryptedWinPass = xElement3.Element("HostWinPass").Value;
+								if (!string.IsNullOrEmpty(encryptedWinPass))
 								{
-									password = CommonMethods.AesHostKeyDecrypt(value3);
+									password = CommonMethods.AesHostKeyDecrypt(encryptedWinPass);
 								}
 								_ = xElement3.Element("Remember").Value;
 							}
@@ -344,17 +344,17 @@ namespace GalviRio
 				bool result = false;
 				string convertedUsernameForXML = GetconvertedUsernameForXML();
 				string applicationConfigurationFilesPath = GetApplicationConfigurationFilesPath();
-				string text = applicationConfigurationFilesPath + "CmdHostDescriptions.xml";
-				if (File.Exists(text))
+				string cmdHostDescPath = applicationConfigurationFilesPath + "CmdHostDescriptions.xml";
+				if (File.Exists(cmdHostDescPath))
 				{
-					XElement xElement = XDocument.Load(text).Root.Element("CommandLine");
+					XElement xElement = XDocument.Load(cmdHostDescPath).Root.Element("CommandLine");
 					if (xElement != null)
 					{
 						XElement xElement2 = xElement.Element(convertedUsernameForXML);
 						if (xElement2 != null)
 						{
-							string text2 = "Host_" + strHostMacID;
-							string elementName = SanitizeXmlElementName(text2);
+							string rawElementName = "Host_" + strHostMacID;
+							string elementName = SanitizeXmlElementName(rawElementName);
 							XElement xElement3 = xElement2.Element(elementName);
 							if (xElement3 != null)
 							{
@@ -375,12 +375,12 @@ namespace GalviRio
 			lock (_lockCMDXMLObject)
 			{
 				string convertedUsernameForXML = GetconvertedUsernameForXML();
-				string text = GetApplicationConfigurationFilesPath() + "CmdHostDescriptions.xml";
+				string cmdHostDescPath = GetApplicationConfigurationFilesPath() + "CmdHostDescriptions.xml";
 				string name = GetHostDescriptionXMLRootNode();
 				XDocument xDocument;
-				if (File.Exists(text))
+				if (File.Exists(cmdHostDescPath))
 				{
-					xDocument = XDocument.Load(text);
+					xDocument = XDocument.Load(cmdHostDescPath);
 				}
 				else
 				{
@@ -395,8 +395,8 @@ namespace GalviRio
 					XElement xElement2 = xElement.Element(convertedUsernameForXML);
 					if (xElement2 != null)
 					{
-						string text2 = "Host_" + hostMachineID;
-						string elementName = SanitizeXmlElementName(text2);
+						string rawElementName = "Host_" + hostMachineID;
+						string elementName = SanitizeXmlElementName(rawElementName);
 						XElement xElement3 = xElement2.Element(elementName);
 						if (xElement3 != null)
 						{
@@ -404,7 +404,7 @@ namespace GalviRio
 						}
 					}
 				}
-				xDocument.Save(text);
+				xDocument.Save(cmdHostDescPath);
 			}
 		}
 
@@ -744,24 +744,24 @@ namespace GalviRio
 		/// </summary>
 		public bool IsEmptyDefaultWithNoGroups()
 		{
-			bool flag = (CompleteHostList?.Count ?? 0) == 0;
+			bool isHostListEmpty = (CompleteHostList?.Count ?? 0) == 0;
 			if (ObjUt.User)
 			{
-				return flag;
+				return isHostListEmpty;
 			}
-			if (flag)
+			if (isHostListEmpty)
 			{
 				List<GroupModel> groupsList = GroupsList;
-				bool flag2;
+				bool hasIndexedGroup;
 				if (groupsList == null)
 				{
-					flag2 = false;
+					hasIndexedGroup = false;
 				}
 				else
 				{
-					flag2 = groupsList.Any((GroupModel x) => x.Index >= 0);
+					hasIndexedGroup = groupsList.Any((GroupModel x) => x.Index >= 0);
 				}
-				return !flag2;
+				return !hasIndexedGroup;
 			}
 			return false;
 		}
