@@ -834,13 +834,13 @@ namespace GalviRio
 
         private string Base64DataToPlain(string base64Pwd)
         {
-            string str2 = string.Empty;
+            string plainText = string.Empty;
             if (!string.IsNullOrEmpty(base64Pwd))
             {
                 try
                 {
                     byte[] base64EncodedBytes = Convert.FromBase64String(base64Pwd);
-                    str2 = Encoding.UTF8.GetString(base64EncodedBytes);
+                    plainText = Encoding.UTF8.GetString(base64EncodedBytes);
                 }
                 catch (Exception ex)
                 {
@@ -848,7 +848,7 @@ namespace GalviRio
                 }
             }
 
-            return str2;
+            return plainText;
         }
 
         private class AWSRPCClass

@@ -480,17 +480,17 @@ namespace GalviRio
           }
           else
           {
-            bool b118N = false;
+            bool isPKUnicode = false;
 
             // The key is Base64-converted for Unicode and then encrypted before storage. It is
             // written to both the main ini and the PK ini so they stay in agreement.
-            string personalKeyAfter118N = CommonMethods.AesHostKeyEncrypt(UnicodeConversionUtility.GetInstance.ConvertToBase64ForPK(EnterPrise_PersonalKey, ref b118N));
-            ConfigurationIniFile.GetInstance.Write("Access Password", personalKeyAfter118N, "RegSettings");
-            ConfigurationPKIniFile.GetInstance.Write("Access Password", personalKeyAfter118N, "RegSettings");
+            string encryptedPersonalKey = CommonMethods.AesHostKeyEncrypt(UnicodeConversionUtility.GetInstance.ConvertToBase64ForPK(EnterPrise_PersonalKey, ref isPKUnicode));
+            ConfigurationIniFile.GetInstance.Write("Access Password", encryptedPersonalKey, "RegSettings");
+            ConfigurationPKIniFile.GetInstance.Write("Access Password", encryptedPersonalKey, "RegSettings");
 
             // isPKUnicode records how the key was encoded so that GetSelfMachinePersonalKey can
             // decode it the same way.
-            ConfigurationIniFile.GetInstance.Write("isPKUnicode", b118N ? "1" : "0", "RegSettings");
+            ConfigurationIniFile.GetInstance.Write("isPKUnicode", isPKUnicode ? "1" : "0", "RegSettings");
             ConfigurationIniFile.GetInstance.Write("IsDefaultkey", "0", "RegSettings");
           }
         }
