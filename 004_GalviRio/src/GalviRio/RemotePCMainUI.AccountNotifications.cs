@@ -815,19 +815,17 @@ namespace GalviRio
                 UPDATEIDRIVE360DETAILS objBrivedor360 = JsonConvert.DeserializeObject<UPDATEIDRIVE360DETAILS>(outString);
                 try
                 {
-                    var result2 = objBrivedor360.is_backup_plan_activated;
-                    var result = result2.ToString();
+                    var result = objBrivedor360.is_backup_plan_activated.ToString();
                     if (!string.IsNullOrEmpty(result))
-                        ConfigurationIniFile.GetInstance.Write("Backup_Plan_Activated", result.ToString(), sLocalUserName);
+                        ConfigurationIniFile.GetInstance.Write("Backup_Plan_Activated", result, sLocalUserName);
                 }
                 catch (Exception) { }
 
                 try
                 {
-                    var result2 = objBrivedor360.is_backup_user_registered;
-                    var result = result2.ToString();
+                    var result = objBrivedor360.is_backup_user_registered.ToString();
                     if (!string.IsNullOrEmpty(result))
-                        ConfigurationIniFile.GetInstance.Write("Backup_User_Registered", result.ToString(), sLocalUserName);
+                        ConfigurationIniFile.GetInstance.Write("Backup_User_Registered", result, sLocalUserName);
                 }
                 catch (Exception) { }
             }
