@@ -76,12 +76,12 @@ namespace GalviRio
 						// If the root element name does not match, SelectNodes gives an empty list
 						// and this item is null. The next call then throws, and the outer catch
 						// returns false.
-						XmlNode xmlNode = xmlNodeList[0];
+						XmlNode rootNode = xmlNodeList[0];
 						string convertedUsernameForXML = GetconvertedUsernameForXML();
-						XmlNode xmlNode2 = xmlNode.SelectSingleNode(convertedUsernameForXML);
-						if (xmlNode2 != null && xmlNode2.HasChildNodes)
+						XmlNode userNode = rootNode.SelectSingleNode(convertedUsernameForXML);
+						if (userNode != null && userNode.HasChildNodes)
 						{
-							foreach (XmlNode childNode in xmlNode2.ChildNodes)
+							foreach (XmlNode childNode in userNode.ChildNodes)
 							{
 								// Entries with fewer than 2 attributes are skipped. The attribute
 								// count decides the layout: exactly 3 means a Hostkey entry, more
@@ -152,12 +152,12 @@ namespace GalviRio
 						XmlNodeList xmlNodeList = xmlDocument.SelectNodes("/" + hostDescriptionXMLRootNode);
 						string credentialType = PKAWL;
 						bool flag = false;
-						XmlNode xmlNode = xmlNodeList[0];
+						XmlNode rootNode = xmlNodeList[0];
 						string convertedUsernameForXML = GetconvertedUsernameForXML();
-						XmlNode xmlNode2 = xmlNode.SelectSingleNode(convertedUsernameForXML);
-						if (xmlNode2 != null && xmlNode2.HasChildNodes)
+						XmlNode userNode = rootNode.SelectSingleNode(convertedUsernameForXML);
+						if (userNode != null && userNode.HasChildNodes)
 						{
-							foreach (XmlNode childNode in xmlNode2.ChildNodes)
+							foreach (XmlNode childNode in userNode.ChildNodes)
 							{
 								if (childNode.Attributes.Count >= 2)
 								{
@@ -251,28 +251,28 @@ namespace GalviRio
 				string cmdHostDescPath = applicationConfigurationFilesPath + "CmdHostDescriptions.xml";
 				if (File.Exists(cmdHostDescPath))
 				{
-					XElement xElement = XDocument.Load(cmdHostDescPath).Root.Element("CommandLine");
-					if (xElement != null)
+					XElement commandLineElement = XDocument.Load(cmdHostDescPath).Root.Element("CommandLine");
+					if (commandLineElement != null)
 					{
-						XElement xElement2 = xElement.Element(convertedUsernameForXML);
-						if (xElement2 != null)
+						XElement userElement = commandLineElement.Element(convertedUsernameForXML);
+						if (userElement != null)
 						{
 							string rawElementName = "Host_" + hostMachineID;
 							string elementName = SanitizeXmlElementName(rawElementName);
-							XElement xElement3 = xElement2.Element(elementName);
-							if (xElement3 != null)
+							XElement hostElement = userElement.Element(elementName);
+							if (hostElement != null)
 							{
 								flag = true;
 								// The Domain, HostWinUser, HostWinPass and Remember child elements
 								// must all exist. Element returns null for a missing one, .Value
 								// then throws, and nothing here catches it.
-								string encryptedDomain = xElement3.Element("Domain").Value;
+								string encryptedDomain = hostElement.Element("Domain").Value;
 								string domain = string.Empty;
 								if (!string.IsNullOrEmpty(encryptedDomain))
 								{
 									domain = CommonMethods.AesHostKeyDecrypt(encryptedDomain);
 								}
-								string encryptedWinUser = xElement3.Element("HostWinUser").Value;
+								string encryptedWinUser = hostElement.Element("HostWinUser").Value;
 								if (!string.IsNullOrEmpty(encryptedWinUser))
 								{
 									// When a domain is stored it is put in front of the user name.
@@ -285,12 +285,12 @@ namespace GalviRio
 										adminUser = CommonMethods.AesHostKeyDecrypt(encryptedWinUser);
 									}
 								}
-								string encryptedWinPass = xElement3.Element("HostWinPass").Value;
+								string encryptedWinPass = hostElement.Element("HostWinPass").Value;
 								if (!string.IsNullOrEmpty(encryptedWinPass))
 								{
 									password = CommonMethods.AesHostKeyDecrypt(encryptedWinPass);
 								}
-								_ = xElement3.Element("Remember").Value;
+								_ = hostElement.Element("Remember").Value;
 							}
 						}
 					}
@@ -347,16 +347,16 @@ namespace GalviRio
 				string cmdHostDescPath = applicationConfigurationFilesPath + "CmdHostDescriptions.xml";
 				if (File.Exists(cmdHostDescPath))
 				{
-					XElement xElement = XDocument.Load(cmdHostDescPath).Root.Element("CommandLine");
-					if (xElement != null)
+					XElement commandLineElement = XDocument.Load(cmdHostDescPath).Root.Element("CommandLine");
+					if (commandLineElement != null)
 					{
-						XElement xElement2 = xElement.Element(convertedUsernameForXML);
-						if (xElement2 != null)
+						XElement userElement = commandLineElement.Element(convertedUsernameForXML);
+						if (userElement != null)
 						{
 							string rawElementName = "Host_" + strHostMacID;
 							string elementName = SanitizeXmlElementName(rawElementName);
-							XElement xElement3 = xElement2.Element(elementName);
-							if (xElement3 != null)
+							XElement hostElement = userElement.Element(elementName);
+							if (hostElement != null)
 							{
 								result = true;
 							}
@@ -389,18 +389,18 @@ namespace GalviRio
 					xDocument = new XDocument();
 					xDocument.Add(new XElement(name));
 				}
-				XElement xElement = xDocument.Root.Element("CommandLine");
-				if (xElement != null)
+				XElement commandLineElement = xDocument.Root.Element("CommandLine");
+				if (commandLineElement != null)
 				{
-					XElement xElement2 = xElement.Element(convertedUsernameForXML);
-					if (xElement2 != null)
+					XElement userElement = commandLineElement.Element(convertedUsernameForXML);
+					if (userElement != null)
 					{
 						string rawElementName = "Host_" + hostMachineID;
 						string elementName = SanitizeXmlElementName(rawElementName);
-						XElement xElement3 = xElement2.Element(elementName);
-						if (xElement3 != null)
+						XElement hostElement = userElement.Element(elementName);
+						if (hostElement != null)
 						{
-							xElement3.Remove();
+							hostElement.Remove();
 						}
 					}
 				}
@@ -429,13 +429,13 @@ namespace GalviRio
 					xDocument = new XDocument();
 					xDocument.Add(new XElement(name));
 				}
-				XElement xElement = xDocument.Root.Element("CommandLine");
-				if (xElement != null)
+				XElement commandLineElement = xDocument.Root.Element("CommandLine");
+				if (commandLineElement != null)
 				{
-					XElement xElement2 = xElement.Element(convertedUsernameForXML);
-					if (xElement2 != null)
+					XElement userElement = commandLineElement.Element(convertedUsernameForXML);
+					if (userElement != null)
 					{
-						xElement2.Remove();
+						userElement.Remove();
 					}
 				}
 				xDocument.Save(text);

@@ -174,16 +174,16 @@ namespace GalviRio
 						XmlDocument xmlDocument = new XmlDocument();
 						xmlDocument.Load(text);
 						XmlNodeList xmlNodeList = xmlDocument.SelectNodes("/" + hostDescriptionXMLRootNode);
-						XmlNode xmlNode = xmlNodeList[0];
+						XmlNode rootNode = xmlNodeList[0];
 						string convertedUsernameForXML = this.GetconvertedUsernameForXML();
-						XmlNode xmlNode2 = xmlNode.SelectSingleNode(convertedUsernameForXML);
-						if (xmlNode2 != null && xmlNode2.HasChildNodes)
+						XmlNode userNode = rootNode.SelectSingleNode(convertedUsernameForXML);
+						if (userNode != null && userNode.HasChildNodes)
 						{
-							foreach (XmlNode xmlNode3 in xmlNode2.ChildNodes)
+							foreach (XmlNode hostNode in userNode.ChildNodes)
 							{
-								if (xmlNode3.Attributes.Count >= 2 && hostDesc == xmlNode3.Attributes.GetNamedItem("Hostname").Value)
+								if (hostNode.Attributes.Count >= 2 && hostDesc == hostNode.Attributes.GetNamedItem("Hostname").Value)
 								{
-									rememberHostKey = xmlNode3.Attributes.GetNamedItem("RememberKey").Value;
+									rememberHostKey = hostNode.Attributes.GetNamedItem("RememberKey").Value;
 								}
 							}
 						}
@@ -215,25 +215,25 @@ namespace GalviRio
 					{
 						xmlDocument.Load(this.GetApplicationConfigurationFilesPath() + "HostDescRM.xml");
 						XmlNodeList xmlNodeList = xmlDocument.SelectNodes("/" + hostDescriptionXMLRootNode);
-						XmlNode xmlNode = xmlNodeList[0];
+						XmlNode rootNode = xmlNodeList[0];
 						string convertedUsernameForXML = this.GetconvertedUsernameForXML();
-						XmlNode xmlNode2 = xmlNode.SelectSingleNode(convertedUsernameForXML);
-						if (xmlNode2 != null && xmlNode2.HasChildNodes)
+						XmlNode userNode = rootNode.SelectSingleNode(convertedUsernameForXML);
+						if (userNode != null && userNode.HasChildNodes)
 						{
-							foreach (XmlNode xmlNode3 in xmlNode2.ChildNodes)
+							foreach (XmlNode hostNode in userNode.ChildNodes)
 							{
-								if (xmlNode3.Attributes.Count >= 2)
+								if (hostNode.Attributes.Count >= 2)
 								{
 									string hostEntry = string.Empty;
-									if (HostDes.Trim().ToLower() == xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim().ToLower())
+									if (HostDes.Trim().ToLower() == hostNode.Attributes.GetNamedItem("Hostname").Value.Trim().ToLower())
 									{
 										// Uses the stored name, trimmed, since the removal
 										// compares names exactly.
-										hostEntry = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty;
+										hostEntry = hostNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty;
 									}
-									else if (!string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("RememberKey").Value.Trim()))
+									else if (!string.IsNullOrEmpty(hostNode.Attributes.GetNamedItem("RememberKey").Value.Trim()))
 									{
-										hostEntry = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + xmlNode3.Attributes.GetNamedItem("RememberKey").Value.Trim();
+										hostEntry = hostNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + hostNode.Attributes.GetNamedItem("RememberKey").Value.Trim();
 									}
 									if (!string.IsNullOrEmpty(hostEntry))
 									{
@@ -325,20 +325,20 @@ namespace GalviRio
 								Log.WriteLogFile("AddHostDescriptionsXML File is Empty");
 								return;
 							}
-							XmlNode xmlNode = xmlNodeList[0];
+							XmlNode rootNode = xmlNodeList[0];
 							string convertedUsernameForXML = this.GetconvertedUsernameForXML();
-							XmlNode xmlNode2 = xmlNode.SelectSingleNode(convertedUsernameForXML);
-							if (xmlNode2 != null && xmlNode2.HasChildNodes)
+							XmlNode userNode = rootNode.SelectSingleNode(convertedUsernameForXML);
+							if (userNode != null && userNode.HasChildNodes)
 							{
-								foreach (XmlNode xmlNode3 in xmlNode2.ChildNodes)
+								foreach (XmlNode hostNode in userNode.ChildNodes)
 								{
-									if (xmlNode3.Attributes.Count >= 2)
+									if (hostNode.Attributes.Count >= 2)
 									{
 										// Every saved host gets a line, but
 										// WriteHostDescriptionsXML writes only the line for
 										// hostDes; other hosts' elements are left as they are.
 										string hostEntry = string.Empty;
-										if (hostDes.Trim().ToLower() == xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim().ToLower())
+										if (hostDes.Trim().ToLower() == hostNode.Attributes.GetNamedItem("Hostname").Value.Trim().ToLower())
 										{
 											if (!string.IsNullOrEmpty(personalKey))
 											{
@@ -359,12 +359,12 @@ namespace GalviRio
 												{
 													// Stored login values are already encrypted and are
 													// carried over unchanged.
-													XmlNode xmlNode4 = xmlNode3.Attributes.GetNamedItem("Hostwinuser");
-													XmlNode xmlNode5 = xmlNode3.Attributes.GetNamedItem("Hostwinpass");
-													if (xmlNode4 != null && xmlNode5 != null)
+													XmlNode winUserAttribute = hostNode.Attributes.GetNamedItem("Hostwinuser");
+													XmlNode winPassAttribute = hostNode.Attributes.GetNamedItem("Hostwinpass");
+													if (winUserAttribute != null && winPassAttribute != null)
 													{
-														string storedWinUser = xmlNode4.Value;
-														string storedWinPass = xmlNode5.Value;
+														string storedWinUser = winUserAttribute.Value;
+														string storedWinPass = winPassAttribute.Value;
 														if (!string.IsNullOrEmpty(storedWinUser) && !string.IsNullOrEmpty(storedWinPass))
 														{
 															storedWinUser = storedWinUser.Trim();
@@ -382,10 +382,10 @@ namespace GalviRio
 												// The stored Hostkey is reused as is, possibly
 												// empty; an empty one still fills its field, giving
 												// "pc1||user|pass" with four fields.
-												XmlNode xmlNode6 = xmlNode3.Attributes.GetNamedItem("Hostkey");
-												if (xmlNode6 != null)
+												XmlNode hostKeyAttribute = hostNode.Attributes.GetNamedItem("Hostkey");
+												if (hostKeyAttribute != null)
 												{
-													storedKey = xmlNode6.Value;
+													storedKey = hostKeyAttribute.Value;
 												}
 												hostEntry = hostDes.Trim() + "|" + storedKey + "|" + encryptedWinUser + "|" + encryptedWinPass;
 											}
@@ -401,13 +401,13 @@ namespace GalviRio
 											// below.
 											flag = true;
 										}
-										else if (xmlNode3.Attributes.Count == 3 && xmlNode3.Attributes.GetNamedItem("Hostkey") != null && !string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostkey").Value.Trim()))
+										else if (hostNode.Attributes.Count == 3 && hostNode.Attributes.GetNamedItem("Hostkey") != null && !string.IsNullOrEmpty(hostNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
 										{
 											string storedKey = string.Empty;
-											XmlNode xmlNode7 = xmlNode3.Attributes.GetNamedItem("Hostkey");
-											if (xmlNode7 != null)
+											XmlNode hostKeyAttribute = hostNode.Attributes.GetNamedItem("Hostkey");
+											if (hostKeyAttribute != null)
 											{
-												storedKey = xmlNode7.Value;
+												storedKey = hostKeyAttribute.Value;
 												if (!string.IsNullOrEmpty(storedKey))
 												{
 													storedKey = storedKey.Trim();
@@ -415,21 +415,21 @@ namespace GalviRio
 											}
 											if (!string.IsNullOrEmpty(storedKey))
 											{
-												hostEntry = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + storedKey;
+												hostEntry = hostNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + storedKey;
 											}
 										}
-										else if (xmlNode3.Attributes.Count == 4)
+										else if (hostNode.Attributes.Count == 4)
 										{
-											if (!string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostwinpass").Value.Trim()))
+											if (!string.IsNullOrEmpty(hostNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !string.IsNullOrEmpty(hostNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim()))
 											{
 												string storedWinUser = string.Empty;
 												string storedWinPass = string.Empty;
-												XmlNode xmlNode8 = xmlNode3.Attributes.GetNamedItem("Hostwinuser");
-												XmlNode xmlNode9 = xmlNode3.Attributes.GetNamedItem("Hostwinpass");
-												if (xmlNode8 != null && xmlNode9 != null)
+												XmlNode winUserAttribute = hostNode.Attributes.GetNamedItem("Hostwinuser");
+												XmlNode winPassAttribute = hostNode.Attributes.GetNamedItem("Hostwinpass");
+												if (winUserAttribute != null && winPassAttribute != null)
 												{
-													storedWinUser = xmlNode8.Value;
-													storedWinPass = xmlNode9.Value;
+													storedWinUser = winUserAttribute.Value;
+													storedWinPass = winPassAttribute.Value;
 													if (!string.IsNullOrEmpty(storedWinUser) && !string.IsNullOrEmpty(storedWinPass))
 													{
 														storedWinUser = storedWinUser.Trim();
@@ -438,30 +438,30 @@ namespace GalviRio
 												}
 												if (!string.IsNullOrEmpty(storedWinUser) && !string.IsNullOrEmpty(storedWinPass))
 												{
-													hostEntry = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + storedWinUser + "|" + storedWinPass;
+													hostEntry = hostNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + storedWinUser + "|" + storedWinPass;
 												}
 											}
 										}
-										else if (xmlNode3.Attributes.Count > 4 && (!string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !string.IsNullOrEmpty(xmlNode3.Attributes.GetNamedItem("Hostwinpass").Value.Trim())))
+										else if (hostNode.Attributes.Count > 4 && (!string.IsNullOrEmpty(hostNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !string.IsNullOrEmpty(hostNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim())))
 										{
 											string storedKey = string.Empty;
 											string storedWinUser = string.Empty;
 											string storedWinPass = string.Empty;
-											XmlNode xmlNode10 = xmlNode3.Attributes.GetNamedItem("Hostkey");
-											if (xmlNode10 != null)
+											XmlNode hostKeyAttribute = hostNode.Attributes.GetNamedItem("Hostkey");
+											if (hostKeyAttribute != null)
 											{
-												storedKey = xmlNode10.Value;
+												storedKey = hostKeyAttribute.Value;
 												if (!string.IsNullOrEmpty(storedKey))
 												{
 													storedKey = storedKey.Trim();
 												}
 											}
-											XmlNode xmlNode11 = xmlNode3.Attributes.GetNamedItem("Hostwinuser");
-											XmlNode xmlNode12 = xmlNode3.Attributes.GetNamedItem("Hostwinpass");
-											if (xmlNode11 != null && xmlNode12 != null)
+											XmlNode winUserAttribute = hostNode.Attributes.GetNamedItem("Hostwinuser");
+											XmlNode winPassAttribute = hostNode.Attributes.GetNamedItem("Hostwinpass");
+											if (winUserAttribute != null && winPassAttribute != null)
 											{
-												storedWinUser = xmlNode11.Value;
-												storedWinPass = xmlNode12.Value;
+												storedWinUser = winUserAttribute.Value;
+												storedWinPass = winPassAttribute.Value;
 												if (!string.IsNullOrEmpty(storedWinUser) && !string.IsNullOrEmpty(storedWinPass))
 												{
 													storedWinUser = storedWinUser.Trim();
@@ -470,13 +470,13 @@ namespace GalviRio
 											}
 											hostEntry = string.Concat(new string[]
 											{
-												xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim(),
+												hostNode.Attributes.GetNamedItem("Hostname").Value.Trim(),
 												"|",
 												storedKey,
 												"|",
-												xmlNode3.Attributes.GetNamedItem("Hostwinuser").Value.Trim(),
+												hostNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim(),
 												"|",
-												xmlNode3.Attributes.GetNamedItem("Hostwinpass").Value.Trim()
+												hostNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim()
 											});
 										}
 										if (!string.IsNullOrEmpty(hostEntry))
@@ -781,34 +781,34 @@ namespace GalviRio
 							string winUser = string.Empty;
 							string winPass = string.Empty;
 							string isEnabled = string.Empty;
-							XmlNode xmlNode = xmlNodeList[0];
-							XmlNode xmlNode2 = xmlNode.SelectSingleNode(convertedUsernameForXML);
-							if (xmlNode2 != null && xmlNode2.HasChildNodes)
+							XmlNode rootNode = xmlNodeList[0];
+							XmlNode userNode = rootNode.SelectSingleNode(convertedUsernameForXML);
+							if (userNode != null && userNode.HasChildNodes)
 							{
 								// The loop walks the copy loaded in memory, so the rewrites
 								// AddToHostDescriptionXML saves to the file don't change what is
 								// being walked.
-								foreach (XmlNode xmlNode3 in xmlNode2.ChildNodes)
+								foreach (XmlNode hostNode in userNode.ChildNodes)
 								{
 									hostKey = string.Empty;
 									winUser = string.Empty;
 									winPass = string.Empty;
 									isEnabled = string.Empty;
-									if (xmlNode3.Attributes.Count >= 2)
+									if (hostNode.Attributes.Count >= 2)
 									{
-										hostName = xmlNode3.Attributes.GetNamedItem("Hostname").Value.Trim();
-										if (xmlNode3.Attributes.GetNamedItem("IsEnabled") != null)
+										hostName = hostNode.Attributes.GetNamedItem("Hostname").Value.Trim();
+										if (hostNode.Attributes.GetNamedItem("IsEnabled") != null)
 										{
-											isEnabled = xmlNode3.Attributes.GetNamedItem("IsEnabled").Value.Trim();
+											isEnabled = hostNode.Attributes.GetNamedItem("IsEnabled").Value.Trim();
 										}
 										if (string.IsNullOrEmpty(isEnabled) || isEnabled == "0")
 										{
 											// Older layout Hostname + Hostkey:
 											// ConvertFromBase64(.., "0") is applied first, then
 											// Base64 to UTF-8 text.
-											if (xmlNode3.Attributes.Count == 2)
+											if (hostNode.Attributes.Count == 2)
 											{
-												hostKey = xmlNode3.Attributes.GetNamedItem("Hostkey").Value.Trim();
+												hostKey = hostNode.Attributes.GetNamedItem("Hostkey").Value.Trim();
 												if (!string.IsNullOrEmpty(hostKey))
 												{
 													byte[] bytes = Convert.FromBase64String(UnicodeConversionUtility.GetInstance.ConvertFromBase64(hostKey, "0"));
@@ -819,22 +819,22 @@ namespace GalviRio
 													HostDic.Add(hostName, hostKey);
 												}
 											}
-											else if (xmlNode3.Attributes.Count == 3)
+											else if (hostNode.Attributes.Count == 3)
 											{
 												// Older layout Hostname + Hostwinuser + Hostwinpass,
 												// each plain Base64 of UTF-8.
 												string key = hostName + "OSUser";
 												string key2 = hostName + "OSPass";
-												if (xmlNode3.Attributes.GetNamedItem("Hostwinuser") != null)
+												if (hostNode.Attributes.GetNamedItem("Hostwinuser") != null)
 												{
-													winUser = xmlNode3.Attributes.GetNamedItem("Hostwinuser").Value.Trim();
+													winUser = hostNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim();
 												}
 												byte[] bytes2 = Convert.FromBase64String(winUser);
 												winUser = Encoding.UTF8.GetString(bytes2);
 												HostDic.Add(key, winUser);
-												if (xmlNode3.Attributes.GetNamedItem("Hostwinpass") != null)
+												if (hostNode.Attributes.GetNamedItem("Hostwinpass") != null)
 												{
-													winPass = xmlNode3.Attributes.GetNamedItem("Hostwinpass").Value.Trim();
+													winPass = hostNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim();
 												}
 												byte[] bytes3 = Convert.FromBase64String(winPass);
 												winPass = Encoding.UTF8.GetString(bytes3);
@@ -849,12 +849,12 @@ namespace GalviRio
 										{
 											// Encrypted layout with a key only: Hostname, Hostkey,
 											// IsEnabled.
-											if (xmlNode3.Attributes.Count == 3)
+											if (hostNode.Attributes.Count == 3)
 											{
-												XmlNode xmlNode4 = xmlNode3.Attributes.GetNamedItem("Hostkey");
-												if (xmlNode4 != null)
+												XmlNode hostKeyAttribute = hostNode.Attributes.GetNamedItem("Hostkey");
+												if (hostKeyAttribute != null)
 												{
-													hostKey = xmlNode4.Value;
+													hostKey = hostKeyAttribute.Value;
 													if (!string.IsNullOrEmpty(hostKey))
 													{
 														hostKey = hostKey.Trim();
@@ -864,12 +864,12 @@ namespace GalviRio
 													}
 												}
 											}
-											else if (xmlNode3.Attributes.Count >= 4)
+											else if (hostNode.Attributes.Count >= 4)
 											{
-												XmlNode xmlNode5 = xmlNode3.Attributes.GetNamedItem("Hostkey");
-												if (xmlNode5 != null)
+												XmlNode hostKeyAttribute = hostNode.Attributes.GetNamedItem("Hostkey");
+												if (hostKeyAttribute != null)
 												{
-													hostKey = xmlNode5.Value;
+													hostKey = hostKeyAttribute.Value;
 													if (!string.IsNullOrEmpty(hostKey))
 													{
 														hostKey = hostKey.Trim();
@@ -878,12 +878,12 @@ namespace GalviRio
 														HostDic.Add(hostName, decodedKey);
 													}
 												}
-												XmlNode xmlNode6 = xmlNode3.Attributes.GetNamedItem("Hostwinuser");
-												XmlNode xmlNode7 = xmlNode3.Attributes.GetNamedItem("Hostwinpass");
-												if (xmlNode6 != null && xmlNode7 != null)
+												XmlNode winUserAttribute = hostNode.Attributes.GetNamedItem("Hostwinuser");
+												XmlNode winPassAttribute = hostNode.Attributes.GetNamedItem("Hostwinpass");
+												if (winUserAttribute != null && winPassAttribute != null)
 												{
-													winUser = xmlNode6.Value;
-													winPass = xmlNode7.Value;
+													winUser = winUserAttribute.Value;
+													winPass = winPassAttribute.Value;
 													if (!string.IsNullOrEmpty(winUser) && !string.IsNullOrEmpty(winPass))
 													{
 														winUser = winUser.Trim();
