@@ -138,8 +138,6 @@ namespace GalviRio
 		{
 			lock (_lockXMLObject)
 			{
-				string text = string.Empty;
-				text = HostDes;
 				List<string> list = new List<string>();
 				try
 				{
@@ -225,7 +223,7 @@ namespace GalviRio
 					// file.
 					if (list != null && list.Count > 0)
 					{
-						WriteHostDescriptionsXML(list, "modifyUser", text, true);
+						WriteHostDescriptionsXML(list, "modifyUser", HostDes, true);
 					}
 				}
 				catch (Exception ex2)
@@ -308,10 +306,9 @@ namespace GalviRio
 		private string SanitizeXmlElementName(string elementName)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			string text = elementName;
-			for (int i = 0; i < text.Length; i++)
+			for (int i = 0; i < elementName.Length; i++)
 			{
-				char c = text[i];
+				char c = elementName[i];
 				if (char.IsLetterOrDigit(c) || c == '_' || c == '-' || c == '.')
 				{
 					stringBuilder.Append(c);
@@ -319,9 +316,7 @@ namespace GalviRio
 				else
 				{
 					stringBuilder.Append('_');
-					StringBuilder stringBuilder2 = stringBuilder;
-					int num = c;
-					stringBuilder2.Append(num.ToString("X2"));
+					stringBuilder.Append(((int)c).ToString("X2"));
 				}
 			}
 			// XML names may not start with a digit, '-' or '.', so an underscore is put in front.

@@ -204,8 +204,6 @@ namespace GalviRio
 		{
             lock (RemotePCMainUI._lockRMXMLObject)
 			{
-				string text = string.Empty;
-				text = HostDes;
 				List<string> list = new List<string>();
 				try
 				{
@@ -253,7 +251,7 @@ namespace GalviRio
 					// With no saved entries for this user nothing is written.
 					if (list != null && list.Count > 0)
 					{
-						this.WriteHostDescriptionsRMXML(list, "modifyUser", text, true);
+						this.WriteHostDescriptionsRMXML(list, "modifyUser", HostDes, true);
 					}
 				}
 				catch (Exception ex2)
