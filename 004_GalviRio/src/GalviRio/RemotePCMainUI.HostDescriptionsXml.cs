@@ -26,15 +26,15 @@ namespace GalviRio
 			{
 				string[] temp;
 				string applicationConfigurationFilesPath = this.GetApplicationConfigurationFilesPath();
-				string text = applicationConfigurationFilesPath + "\\HostDescRM.xml";
+				string xmlFilePath = applicationConfigurationFilesPath + "\\HostDescRM.xml";
 				string convertedUsernameForXML = this.GetconvertedUsernameForXML();
 				string hostDescriptionXMLRootNode = this.GetHostDescriptionXMLRootNode();
 				temp = null;
 				if (modifyValue == "modifyUser")
 				{
-					foreach (string current in hDList)
+					foreach (string hostDescLine in hDList)
 					{
-						temp = current.Split(new char[]
+						temp = hostDescLine.Split(new char[]
 						{
 							'|'
 						});
@@ -52,19 +52,19 @@ namespace GalviRio
 				XmlDocument xmlDocument = new XmlDocument();
 				try
 				{
-					if (File.Exists(text))
+					if (File.Exists(xmlFilePath))
 					{
-						xmlDocument.Load(text);
+						xmlDocument.Load(xmlFilePath);
 					}
 					else
 					{
 						// A missing file is created with the root and this user's node so the
 						// XDocument load below has something to read.
-						XmlElement xmlElement = xmlDocument.CreateElement(string.Empty, hostDescriptionXMLRootNode, string.Empty);
-						xmlDocument.AppendChild(xmlElement);
-						XmlElement xmlElement2 = xmlDocument.CreateElement(string.Empty, convertedUsernameForXML, string.Empty);
-						xmlElement.AppendChild(xmlElement2);
-						xmlDocument.Save(text);
+						XmlElement newRootElement = xmlDocument.CreateElement(string.Empty, hostDescriptionXMLRootNode, string.Empty);
+						xmlDocument.AppendChild(newRootElement);
+						XmlElement newUserElement = xmlDocument.CreateElement(string.Empty, convertedUsernameForXML, string.Empty);
+						newRootElement.AppendChild(newUserElement);
+						xmlDocument.Save(xmlFilePath);
 					}
 				}
 				catch (Exception ex4)
@@ -76,34 +76,34 @@ namespace GalviRio
 					XmlNode documentElement = xmlDocument.DocumentElement;
 					if (xmlDocument.SelectNodes(documentElement.Name.ToString()) != null)
 					{
-						XDocument xDocument = XDocument.Load(text);
-						XElement xElement = (from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML)
+						XDocument xDocument = XDocument.Load(xmlFilePath);
+						XElement userElement = (from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML)
 						select e).FirstOrDefault<XElement>();
-						if (xElement != null)
+						if (userElement != null)
 						{
 							// Returns before temp is used, so this mode works with temp still
 							// null.
 							if (modifyValue == "deleteUser")
 							{
-								xElement.Remove();
-								xDocument.Save(text);
+								userElement.Remove();
+								xDocument.Save(xmlFilePath);
 								return;
 							}
 							// ToList collects every match before any removal, so removing them
 							// doesn't disturb the walk. All old elements for the host go, leaving
 							// a single entry after the add below.
-							foreach (XElement current2 in (from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML).Descendants("HostDesc")
+							foreach (XElement hostDescElement in (from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML).Descendants("HostDesc")
 							where (string)e.Attribute("Hostname") == temp[0]
 							select e).ToList<XElement>())
 							{
-								if (current2 != null)
+								if (hostDescElement != null)
 								{
-									current2.Remove();
-									xDocument.Save(text);
+									hostDescElement.Remove();
+									xDocument.Save(xmlFilePath);
 								}
 							}
 						}
-						if (xElement != null)
+						if (userElement != null)
 						{
 							try
 							{
@@ -117,7 +117,7 @@ namespace GalviRio
 										new XAttribute("Hostname", temp[0]),
 										new XAttribute("RememberKey", temp[1])
 									}));
-									xDocument.Save(text);
+									xDocument.Save(xmlFilePath);
 								}
 								return;
 							}
@@ -136,7 +136,7 @@ namespace GalviRio
 								new XAttribute("Hostname", temp[0]),
 								new XAttribute("RememberKey", temp[1])
 							})));
-							xDocument.Save(text);
+							xDocument.Save(xmlFilePath);
 						}
 						catch (Exception ex2)
 						{
@@ -543,16 +543,16 @@ namespace GalviRio
 			{
 				string[] temp;
 				string applicationConfigurationFilesPath = this.GetApplicationConfigurationFilesPath();
-				string text = applicationConfigurationFilesPath + "HostDescriptions.xml";
+				string xmlFilePath = applicationConfigurationFilesPath + "HostDescriptions.xml";
 				string convertedUsernameForXML = this.GetconvertedUsernameForXML();
 				string hostDescriptionXMLRootNode = this.GetHostDescriptionXMLRootNode();
 				temp = null;
 				int num = 0;
 				if (modifyValue == "modifyUser")
 				{
-					foreach (string current in hDList)
+					foreach (string hostDescLine in hDList)
 					{
-						temp = current.Split(new char[]
+						temp = hostDescLine.Split(new char[]
 						{
 							'|'
 						});
@@ -575,17 +575,17 @@ namespace GalviRio
 				XmlDocument xmlDocument = new XmlDocument();
 				try
 				{
-					if (File.Exists(text))
+					if (File.Exists(xmlFilePath))
 					{
-						xmlDocument.Load(text);
+						xmlDocument.Load(xmlFilePath);
 					}
 					else
 					{
-						XmlElement xmlElement = xmlDocument.CreateElement(string.Empty, hostDescriptionXMLRootNode, string.Empty);
-						xmlDocument.AppendChild(xmlElement);
-						XmlElement xmlElement2 = xmlDocument.CreateElement(string.Empty, convertedUsernameForXML, string.Empty);
-						xmlElement.AppendChild(xmlElement2);
-						xmlDocument.Save(text);
+						XmlElement newRootElement = xmlDocument.CreateElement(string.Empty, hostDescriptionXMLRootNode, string.Empty);
+						xmlDocument.AppendChild(newRootElement);
+						XmlElement newUserElement = xmlDocument.CreateElement(string.Empty, convertedUsernameForXML, string.Empty);
+						newRootElement.AppendChild(newUserElement);
+						xmlDocument.Save(xmlFilePath);
 					}
 				}
 				catch (Exception ex4)
@@ -597,29 +597,29 @@ namespace GalviRio
 					XmlNode documentElement = xmlDocument.DocumentElement;
 					if (xmlDocument.SelectNodes(documentElement.Name.ToString()) != null)
 					{
-						XDocument xDocument = XDocument.Load(text);
-						XElement xElement = (from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML)
+						XDocument xDocument = XDocument.Load(xmlFilePath);
+						XElement userElement = (from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML)
 						select e).FirstOrDefault<XElement>();
-						if (xElement != null)
+						if (userElement != null)
 						{
 							if (modifyValue == "deleteUser")
 							{
-								xElement.Remove();
-								xDocument.Save(text);
+								userElement.Remove();
+								xDocument.Save(xmlFilePath);
 								return;
 							}
-							foreach (XElement current2 in (from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML).Descendants("HostDesc")
+							foreach (XElement hostDescElement in (from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML).Descendants("HostDesc")
 							where (string)e.Attribute("Hostname") == temp[0]
 							select e).ToList<XElement>())
 							{
-								if (current2 != null)
+								if (hostDescElement != null)
 								{
-									current2.Remove();
-									xDocument.Save(text);
+									hostDescElement.Remove();
+									xDocument.Save(xmlFilePath);
 								}
 							}
 						}
-						if (xElement != null)
+						if (userElement != null)
 						{
 							try
 							{
@@ -637,7 +637,7 @@ namespace GalviRio
 											new XAttribute("Hostkey", temp[1]),
 											new XAttribute("IsEnabled", "1")
 										}));
-										xDocument.Save(text);
+										xDocument.Save(xmlFilePath);
 										break;
 									case 3:
 										(from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML)
@@ -648,7 +648,7 @@ namespace GalviRio
 											new XAttribute("Hostwinpass", temp[2]),
 											new XAttribute("IsEnabled", "1")
 										}));
-										xDocument.Save(text);
+										xDocument.Save(xmlFilePath);
 										break;
 									case 4:
 										(from e in xDocument.Descendants(hostDescriptionXMLRootNode).Descendants(convertedUsernameForXML)
@@ -660,7 +660,7 @@ namespace GalviRio
 											new XAttribute("Hostwinpass", temp[3]),
 											new XAttribute("IsEnabled", "1")
 										}));
-										xDocument.Save(text);
+										xDocument.Save(xmlFilePath);
 										break;
 									}
 								}
@@ -683,7 +683,7 @@ namespace GalviRio
 									new XAttribute("Hostkey", temp[1]),
 									new XAttribute("IsEnabled", "1")
 								})));
-								xDocument.Save(text);
+								xDocument.Save(xmlFilePath);
 								break;
 							case 3:
 								xDocument.Descendants(hostDescriptionXMLRootNode).FirstOrDefault<XElement>().Add(new XElement(convertedUsernameForXML, new XElement("HostDesc", new object[]
@@ -693,7 +693,7 @@ namespace GalviRio
 									new XAttribute("Hostwinpass", temp[2]),
 									new XAttribute("IsEnabled", "1")
 								})));
-								xDocument.Save(text);
+								xDocument.Save(xmlFilePath);
 								break;
 							case 4:
 								xDocument.Descendants(hostDescriptionXMLRootNode).FirstOrDefault<XElement>().Add(new XElement(convertedUsernameForXML, new XElement("HostDesc", new object[]
@@ -704,7 +704,7 @@ namespace GalviRio
 									new XAttribute("Hostwinpass", temp[3]),
 									new XAttribute("IsEnabled", "1")
 								})));
-								xDocument.Save(text);
+								xDocument.Save(xmlFilePath);
 								break;
 							}
 						}
