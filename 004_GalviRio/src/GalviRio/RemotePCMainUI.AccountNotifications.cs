@@ -401,25 +401,25 @@ namespace GalviRio
                     string strUpdateFor = "APP_REMOTE_ACCESS_IP_CONTROL";
                     string strLastWSRecievedOp = string.Empty;
                     string strWSRecieveString;
-                    bool flag;
+                    bool isIPControlUpdate;
                     bool isReconnectRequired = false;
                     // Read loop. isExitConnection is shared with WebLauncher, which can set it
                     // from elsewhere. This loop also sets it on a token failure so that every
                     // reconnect path stops.
                     while (WebLauncher.GetInstance.isExitConnection != true) //websocket status in weblauncher
                     {
-                        flag = false;
+                        isIPControlUpdate = false;
                         strWSRecieveString = webSockForHostList.RecieveDataAsString();
                         // Case-insensitive match. An IP-control update is processed even when it
                         // repeats the previous message verbatim, because the duplicate filter
-                        // below lets it through when flag is set.
+                        // below lets it through when isIPControlUpdate is set.
                         if (strWSRecieveString.ToLower().Contains(strUpdateFor.ToLower()) == true)
                         {
-                            flag = true;
+                            isIPControlUpdate = true;
                             Log.WriteLogFile("received APP_REMOTE_ACCESS_IP_CONTROL");
                         }
                         else
-                            flag = false;
+                            isIPControlUpdate = false;
 
                         // The client raises this flag on its own. When it is set, connecting is
                         // abandoned for good instead of retried.
@@ -435,7 +435,7 @@ namespace GalviRio
                         // payloads and host login state. The "ConnectionClosed" and "Ping
                         // Failed..." sentinels are also repeats after the first, so they only
                         // reach the branches below when they differ from the previous string.
-                        if (strLastWSRecievedOp != strWSRecieveString || flag == true || strWSRecieveString.Contains("\"type\":\"fileVaultError\"") || strWSRecieveString.Contains("\"msg\":") || strWSRecieveString.Contains("\"type\":\"get_logged_in_state\"") || strWSRecieveString.Contains("\"type\":\"current_hostlogin_state\"") || strWSRecieveString.Contains("\"type\":\"hostlogin_state\""))
+                        if (strLastWSRecievedOp != strWSRecieveString || isIPControlUpdate == true || strWSRecieveString.Contains("\"type\":\"fileVaultError\"") || strWSRecieveString.Contains("\"msg\":") || strWSRecieveString.Contains("\"type\":\"get_logged_in_state\"") || strWSRecieveString.Contains("\"type\":\"current_hostlogin_state\"") || strWSRecieveString.Contains("\"type\":\"hostlogin_state\""))
                         {
                             strLastWSRecievedOp = strWSRecieveString;
                             // IsReIteration tracks whether a real message arrived since the last

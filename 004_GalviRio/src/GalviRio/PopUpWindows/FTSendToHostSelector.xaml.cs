@@ -102,8 +102,8 @@ namespace GalviRio.PopUpWindows
                     }
                     else
                     {
-                        int num = filesToSend.Count - 1;
-                        txtSuffix.Text = string.Format(Properties.strings.String_SendTOTittle2, num);
+                        int otherFileCount = filesToSend.Count - 1;
+                        txtSuffix.Text = string.Format(Properties.strings.String_SendTOTittle2, otherFileCount);
                     }
                 }
             }
