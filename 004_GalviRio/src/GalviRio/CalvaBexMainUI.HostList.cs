@@ -149,7 +149,7 @@ namespace GalviRio
 						xmlDocument.Load(GetApplicationConfigurationFilesPath() + "HostDescriptions.xml");
 						XmlNodeList xmlNodeList = xmlDocument.SelectNodes("/" + hostDescriptionXMLRootNode);
 						string credentialType = PKAWL;
-						bool flag = false;
+						bool isEntryCleared = false;
 						XmlNode rootNode = xmlNodeList[0];
 						string convertedUsernameForXML = GetconvertedUsernameForXML();
 						XmlNode userNode = rootNode.SelectSingleNode(convertedUsernameForXML);
@@ -159,29 +159,29 @@ namespace GalviRio
 							{
 								if (childNode.Attributes.Count >= 2)
 								{
-									flag = false;
+									isEntryCleared = false;
 									string hostEntry = string.Empty;
 									if (HostDes.Trim().ToLower() == childNode.Attributes.GetNamedItem("Hostname").Value.Trim()
 										.ToLower())
 									{
 										if (childNode.Attributes.Count == 3 && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()) && credentialType == "APC")
 										{
-											flag = true;
+											isEntryCleared = true;
 											hostEntry = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty;
 										}
 										else if (childNode.Attributes.Count > 3 && (!string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim())) && credentialType == "AWL")
 										{
-											flag = true;
+											isEntryCleared = true;
 											hostEntry = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty + "|" + string.Empty;
 										}
 										else if (string.IsNullOrEmpty(credentialType))
 										{
-											flag = true;
+											isEntryCleared = true;
 											hostEntry = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty;
 										}
 										// The requested kind did not match this entry's layout, so
 										// its current values are kept.
-										if (!flag)
+										if (!isEntryCleared)
 										{
 											if (childNode.Attributes.Count == 3 && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
 											{
@@ -243,7 +243,7 @@ namespace GalviRio
 		{
 			lock (_lockCMDXMLObject)
 			{
-				bool flag = false;
+				bool isFound = false;
 				string convertedUsernameForXML = GetconvertedUsernameForXML();
 				string applicationConfigurationFilesPath = GetApplicationConfigurationFilesPath();
 				string cmdHostDescPath = applicationConfigurationFilesPath + "CmdHostDescriptions.xml";
@@ -260,7 +260,7 @@ namespace GalviRio
 							XElement hostElement = userElement.Element(elementName);
 							if (hostElement != null)
 							{
-								flag = true;
+								isFound = true;
 								// The Domain, HostWinUser, HostWinPass and Remember child elements
 								// must all exist. Element returns null for a missing one, .Value
 								// then throws, and nothing here catches it.
@@ -293,7 +293,7 @@ namespace GalviRio
 						}
 					}
 				}
-				return flag;
+				return isFound;
 			}
 		}
 
@@ -788,7 +788,7 @@ namespace GalviRio
 				// expanded.
 				bool isPreviousHostListEmpty = CompleteHostList == null || CompleteHostList.Count == 0;
 				bool isPreviousSchedulerListEmpty = CompleteHostListScheduler == null || CompleteHostListScheduler.Count == 0;
-				bool flag = IsFreshLogin;
+				bool wasFreshLogin = IsFreshLogin;
 				// A fresh login always counts as a previously empty list.
 				if (IsFreshLogin)
 				{
@@ -814,7 +814,7 @@ namespace GalviRio
 					}
 					this.GetGroupDetailsTask = null;
 				}
-				else if (flag)
+				else if (wasFreshLogin)
 				{
 					StartGetGroupDetailsTask();
 					if (!this.GetGroupDetailsTask.IsCompleted)
@@ -823,15 +823,15 @@ namespace GalviRio
 					}
 					this.GetGroupDetailsTask = null;
 				}
-				bool freshUser = PopulateTreeView(isPreviousHostListEmpty, flag);
+				bool freshUser = PopulateTreeView(isPreviousHostListEmpty, wasFreshLogin);
 				if (IsScheduleAccessUser())
 				{
 					if (!isSchedulerDetailsNull)
 					{
 						CompleteHostListScheduler = GetSchedulerCompleteHost(listToAddInPCLaterComputers, schedulerHostDetailJsons);
 						// True only on a fresh login whose remote-access tree came out empty.
-						bool isRemoteAccessEmptyList = flag && freshUser;
-						PopulateSchedulerDetails(isPreviousSchedulerListEmpty, flag, isSchedulerDetailsNull, isRemoteAccessEmptyList);
+						bool isRemoteAccessEmptyList = wasFreshLogin && freshUser;
+						PopulateSchedulerDetails(isPreviousSchedulerListEmpty, wasFreshLogin, isSchedulerDetailsNull, isRemoteAccessEmptyList);
 					}
 					else
 					{
@@ -851,12 +851,12 @@ namespace GalviRio
 		/// </summary>
 		private bool PopulateTreeView(bool isPreviousHostListEmpty = false, bool isFreshLoginUser = false)
 		{
-			bool flag = false;
+			bool isMappedListEmpty = false;
 			Log.WriteLogFile("MapComputersToGroups Start");
 			ObservableCollection<RemoteHostModel> observableCollection = new ObservableCollection<RemoteHostModel>(GalviRio.Listing.MappingElements.GetInstance.MapComputersToGroups(true, true));
 			Log.WriteLogFile("MapComputersToGroups End");
-			flag = observableCollection.Count == 0;
-			bool isRAEmptyAndSchNotEmptyList = isFreshLoginUser && IsScheduleAccessUser() && flag;
+			isMappedListEmpty = observableCollection.Count == 0;
+			bool isRAEmptyAndSchNotEmptyList = isFreshLoginUser && IsScheduleAccessUser() && isMappedListEmpty;
 			if (isPreviousHostListEmpty)
 			{
 				ExpandTopGroupItemInList(observableCollection);
@@ -877,7 +877,7 @@ namespace GalviRio
 				// laid out.
 				Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(OpenSendToPopups));
 			}
-			return flag;
+			return isMappedListEmpty;
 		}
 
 		private void PopulateSchedulerDetails(bool isPreviousHostListEmpty, bool isFreshLoginUser, bool isNoSchedulerDetails, bool isRemoteAccessEmptyList)

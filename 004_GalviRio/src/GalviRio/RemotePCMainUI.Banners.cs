@@ -210,7 +210,7 @@ namespace GalviRio
         /// </summary>
         public bool IsBriveDor360Installed()
         {
-            bool flag7 = false;
+            bool isInstalled = false;
             try
             {
                 string tempBriveDorPath = string.Empty;
@@ -277,7 +277,7 @@ namespace GalviRio
                             // A missing self host and a Flag7 of "1" both leave the result false.
                             if (sfHost != null && sfHost.Flag7 != "1")
                             {
-                                flag7 = true;
+                                isInstalled = true;
                             }
                             else
                             {
@@ -303,7 +303,7 @@ namespace GalviRio
             {
                 Log.WriteLogFile("Ë @ While checking BriveDor360 Installation [" + ie.ToString() + "]");
             }
-            return flag7;
+            return isInstalled;
         }
 
         /// <summary>
