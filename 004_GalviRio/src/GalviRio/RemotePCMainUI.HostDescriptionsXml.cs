@@ -809,8 +809,8 @@ namespace GalviRio
 												hostKey = hostNode.Attributes.GetNamedItem("Hostkey").Value.Trim();
 												if (!string.IsNullOrEmpty(hostKey))
 												{
-													byte[] bytes = Convert.FromBase64String(UnicodeConversionUtility.GetInstance.ConvertFromBase64(hostKey, "0"));
-													hostKey = Encoding.UTF8.GetString(bytes);
+													byte[] hostKeyBytes = Convert.FromBase64String(UnicodeConversionUtility.GetInstance.ConvertFromBase64(hostKey, "0"));
+													hostKey = Encoding.UTF8.GetString(hostKeyBytes);
 													// Dictionary.Add throws on a repeated name; the
 													// outer catch then ends the read, keeping the
 													// entries gathered so far.
@@ -821,22 +821,22 @@ namespace GalviRio
 											{
 												// Older layout Hostname + Hostwinuser + Hostwinpass,
 												// each plain Base64 of UTF-8.
-												string key = hostName + "OSUser";
-												string key2 = hostName + "OSPass";
+												string winUserKey = hostName + "OSUser";
+												string winPassKey = hostName + "OSPass";
 												if (hostNode.Attributes.GetNamedItem("Hostwinuser") != null)
 												{
 													winUser = hostNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim();
 												}
-												byte[] bytes2 = Convert.FromBase64String(winUser);
-												winUser = Encoding.UTF8.GetString(bytes2);
-												HostDic.Add(key, winUser);
+												byte[] winUserBytes = Convert.FromBase64String(winUser);
+												winUser = Encoding.UTF8.GetString(winUserBytes);
+												HostDic.Add(winUserKey, winUser);
 												if (hostNode.Attributes.GetNamedItem("Hostwinpass") != null)
 												{
 													winPass = hostNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim();
 												}
-												byte[] bytes3 = Convert.FromBase64String(winPass);
-												winPass = Encoding.UTF8.GetString(bytes3);
-												HostDic.Add(key2, winPass);
+												byte[] winPassBytes = Convert.FromBase64String(winPass);
+												winPass = Encoding.UTF8.GetString(winPassBytes);
+												HostDic.Add(winPassKey, winPass);
 											}
 											// Only what was decoded is passed on: the
 											// two-attribute layout yields a key, the
@@ -888,10 +888,10 @@ namespace GalviRio
 														winPass = winPass.Trim();
 														string decryptedWinUser = CommonMethods.AesHostKeyDecrypt(winUser);
 														string decryptedWinPass = CommonMethods.AesHostKeyDecrypt(winPass);
-														string key3 = hostName + "OSUser";
-														string key4 = hostName + "OSPass";
-														HostDic.Add(key3, decryptedWinUser);
-														HostDic.Add(key4, decryptedWinPass);
+														string winUserKey = hostName + "OSUser";
+														string winPassKey = hostName + "OSPass";
+														HostDic.Add(winUserKey, decryptedWinUser);
+														HostDic.Add(winPassKey, decryptedWinPass);
 													}
 												}
 											}
