@@ -92,6 +92,7 @@ namespace BranoVo
                         FileBrowser.cs.RPCFTLog.WriteLogFile("E @ InitiateResumeBackupH2V charsRead 1 con : " + con.ToString());
                         charsRead = 0;
                         inFile.Dispose();
+                        throw;
                     }
                     if (charsRead == 0)
                     {
@@ -204,6 +205,7 @@ namespace BranoVo
                             inFile.Dispose();
                             FileBrowser.cs.RPCFTLog.WriteLogFile("E @ InitiateResumeBackupH2V charsRead 1 con : " + con.ToString());
                             charsRead = 0;
+                            throw;
                         }
 
                         if (charsRead < _bufferSize && charsRead > 0)
