@@ -93,7 +93,7 @@ namespace GalviRio
 										if (HostDes.Trim().ToLower() == childNode.Attributes.GetNamedItem("Hostname").Value.Trim()
 											.ToLower())
 										{
-											if (childNode.Attributes.Count == 3 && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
+											if (childNode.Attributes.Count == 3 && childNode.Attributes.GetNamedItem("Hostkey") != null && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
 											{
 												result = true;
 											}
@@ -105,7 +105,7 @@ namespace GalviRio
 									}
 									else if (string.IsNullOrEmpty(HostDes))
 									{
-										if (childNode.Attributes.Count == 3 && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
+										if (childNode.Attributes.Count == 3 && childNode.Attributes.GetNamedItem("Hostkey") != null && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
 										{
 											result = true;
 										}
@@ -164,7 +164,7 @@ namespace GalviRio
 									if (HostDes.Trim().ToLower() == childNode.Attributes.GetNamedItem("Hostname").Value.Trim()
 										.ToLower())
 									{
-										if (childNode.Attributes.Count == 3 && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()) && credentialType == "APC")
+										if (childNode.Attributes.Count == 3 && childNode.Attributes.GetNamedItem("Hostkey") != null && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()) && credentialType == "APC")
 										{
 											isEntryCleared = true;
 											hostEntry = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + string.Empty;
@@ -183,7 +183,7 @@ namespace GalviRio
 										// its current values are kept.
 										if (!isEntryCleared)
 										{
-											if (childNode.Attributes.Count == 3 && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
+											if (childNode.Attributes.Count == 3 && childNode.Attributes.GetNamedItem("Hostkey") != null && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
 											{
 												hostEntry = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostkey").Value.Trim();
 											}
@@ -193,7 +193,7 @@ namespace GalviRio
 											}
 										}
 									}
-									else if (childNode.Attributes.Count == 3 && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
+									else if (childNode.Attributes.Count == 3 && childNode.Attributes.GetNamedItem("Hostkey") != null && !string.IsNullOrEmpty(childNode.Attributes.GetNamedItem("Hostkey").Value.Trim()))
 									{
 										hostEntry = childNode.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + childNode.Attributes.GetNamedItem("Hostkey").Value.Trim();
 									}
