@@ -582,7 +582,7 @@ namespace ObriTo
                                         }
                                         matchingHD = true;
                                     }
-                                    else if (node.Attributes.Count == 3 && !string.IsNullOrEmpty(node.Attributes.GetNamedItem("Hostkey").Value.Trim()))
+                                    else if (node.Attributes.Count == 3 && node.Attributes.GetNamedItem("Hostkey") != null && !string.IsNullOrEmpty(node.Attributes.GetNamedItem("Hostkey").Value.Trim()))
                                     {
                                         hd = node.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + node.Attributes.GetNamedItem("Hostkey").Value.Trim();
                                     }
