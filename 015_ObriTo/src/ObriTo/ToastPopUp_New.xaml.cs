@@ -158,10 +158,10 @@ namespace ObriTo
 				// from reading the viewer count.
 				try
 				{
-					string text2 = this.GetClassicAndPerfConnectedViewersCount();
+					string connectedViewersCount = this.GetClassicAndPerfConnectedViewersCount();
 					// A count of "0" or an empty string means no viewers, so no refresh timer is
 					// started.
-					if (text2 != "0" && !string.IsNullOrEmpty(text2))
+					if (connectedViewersCount != "0" && !string.IsNullOrEmpty(connectedViewersCount))
 					{
 						try
 						{
@@ -196,20 +196,20 @@ namespace ObriTo
 			}
 			else
 			{
-				string text3 = text;
+				string viewerName = text;
 				// "@RPCWeb" is matched after trimming and shows a fixed string in place of a
 				// viewer name.
-				if (text3.Trim() == "@RPCWeb")
+				if (viewerName.Trim() == "@RPCWeb")
 				{
 					this.TextBoxShortDescription.Text = strings.String_RemotelyAccessedViaRPCViewerLite;
 				}
 				else
 				{
-					if (text3.Length > 13)
+					if (viewerName.Length > 13)
 					{
-						text3 = text3.Substring(0, 11) + "..";
+						viewerName = viewerName.Substring(0, 11) + "..";
 					}
-					this.TextBoxShortDescription.Text = strings.String_RemotelyAccessedBy + " " + text3;
+					this.TextBoxShortDescription.Text = strings.String_RemotelyAccessedBy + " " + viewerName;
 					this.TextBoxShortDescription.ToolTip = this.TextBoxShortDescription.Text;
 				}
 				this.Sidebar.Visibility = Visibility.Visible;
