@@ -318,34 +318,34 @@ namespace ObriTo
                             #endregion
 
                             #region password allowed?
-                            object val1 = new object();
+                            object allowPasswordChangeValue = new object();
                             string AllowPasswordChange = string.Empty;
-                            if (((System.Collections.Generic.Dictionary<string, object>)dictionary).TryGetValue("flag1", out val1))
+                            if (((System.Collections.Generic.Dictionary<string, object>)dictionary).TryGetValue("flag1", out allowPasswordChangeValue))
                             {
-                                AllowPasswordChange = val1.ToString();
+                                AllowPasswordChange = allowPasswordChangeValue.ToString();
                             }
 
                             hd.flag1 = AllowPasswordChange;
                             #endregion
 
                             #region public ip
-                            object val2 = new object();
+                            object publicIpValue = new object();
                             string flag2Val = string.Empty;
-                            if (((System.Collections.Generic.Dictionary<string, object>)dictionary).TryGetValue("flag2", out val2) && val2 != null)
+                            if (((System.Collections.Generic.Dictionary<string, object>)dictionary).TryGetValue("flag2", out publicIpValue) && publicIpValue != null)
                             {
-                                flag2Val = val2?.ToString();
+                                flag2Val = publicIpValue?.ToString();
                             }
 
                             hd.flag2 = flag2Val;
                             #endregion
 
                             #region AWL
-                            object val3 = new object();
+                            object awlValue = new object();
                             string AWL = string.Empty;
 
-                            if (((System.Collections.Generic.Dictionary<string, object>)dictionary).TryGetValue("flag3", out val3))
+                            if (((System.Collections.Generic.Dictionary<string, object>)dictionary).TryGetValue("flag3", out awlValue))
                             {
-                                AWL = val3.ToString();
+                                AWL = awlValue.ToString();
                             }
 
                             hd.flag3 = AWL;

@@ -70,9 +70,9 @@ namespace ObriTo
                         ws = null;
                     }
                     string _ProxyAddress = string.Empty;
-                    string text2 = string.Empty;
-                    string text3 = string.Empty;
-                    string text4 = string.Empty;
+                    string proxyPort = string.Empty;
+                    string proxyUsername = string.Empty;
+                    string proxyPassword = string.Empty;
                     string ProxyURL = string.Empty;
                     string proxytype = this.ini.Read("proxytype", "Proxy Settings");
                     // A proxy is used only for proxy types "1" and "2". With no proxy address,
@@ -81,12 +81,12 @@ namespace ObriTo
                     if (proxytype == "1" || proxytype == "2")
                     {
                         _ProxyAddress = this.ini.Read("proxyip", "Proxy Settings");
-                        text2 = this.ini.Read("proxyport", "Proxy Settings");
-                        text3 = this.ini.Read("username", "Proxy Settings");
-                        text4 = this.ini.Read("password", "Proxy Settings");
+                        proxyPort = this.ini.Read("proxyport", "Proxy Settings");
+                        proxyUsername = this.ini.Read("username", "Proxy Settings");
+                        proxyPassword = this.ini.Read("password", "Proxy Settings");
                         if (!string.IsNullOrEmpty(_ProxyAddress))
                         {
-                            ProxyURL = "http://" + _ProxyAddress + ":" + text2;
+                            ProxyURL = "http://" + _ProxyAddress + ":" + proxyPort;
                         }
                     }
                     CertificationValidation authentication = new CertificationValidation();
@@ -108,7 +108,7 @@ namespace ObriTo
                     {
                         this.CertificateErrorMessage.Visibility = Visibility.Collapsed;
                     }));
-                    ws = new RPCWebSocketClient(WebSocketURL, ProxyURL, text3, text4);
+                    ws = new RPCWebSocketClient(WebSocketURL, ProxyURL, proxyUsername, proxyPassword);
                     // With 20 quick failures at 500 ms (about 10 s), later failures wait 120 s
                     // each. The count is not reset, so every failure after the 20th waits the full
                     // two minutes.
