@@ -413,21 +413,21 @@ namespace ObriTo
                             #endregion
 
                             #region statistics
-                            object val5 = new object();
-                            object val6 = new object();
+                            object sessionCloseTimeValue = new object();
+                            object lastSessionTimeValue = new object();
                             string viewer_session_close_time = string.Empty;
                             string viewer_last_session_time = string.Empty;
                             try
                             {
-                                if (((System.Collections.Generic.Dictionary<string, object>)dictionary).TryGetValue("viewer_session_close_time", out val5))
+                                if (((System.Collections.Generic.Dictionary<string, object>)dictionary).TryGetValue("viewer_session_close_time", out sessionCloseTimeValue))
                                 {
-                                    viewer_session_close_time = val5.ToString();
-                                    hd.viewer_session_close_time = val5.ToString();
+                                    viewer_session_close_time = sessionCloseTimeValue.ToString();
+                                    hd.viewer_session_close_time = sessionCloseTimeValue.ToString();
                                 }
-                                if (((System.Collections.Generic.Dictionary<string, object>)dictionary).TryGetValue("viewer_last_session_time", out val6))
+                                if (((System.Collections.Generic.Dictionary<string, object>)dictionary).TryGetValue("viewer_last_session_time", out lastSessionTimeValue))
                                 {
-                                    viewer_last_session_time = val6.ToString();
-                                    hd.viewer_last_session_time = val6.ToString();
+                                    viewer_last_session_time = lastSessionTimeValue.ToString();
+                                    hd.viewer_last_session_time = lastSessionTimeValue.ToString();
                                 }
                             }
                             catch (Exception) { }

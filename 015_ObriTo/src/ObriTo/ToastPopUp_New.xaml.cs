@@ -189,8 +189,7 @@ namespace ObriTo
 			// the else branch below replaces TextBoxShortDescription.Text with a fixed string.
 			if (bCustomMessage)
 			{
-				TextBlock textBoxShortDescription = this.TextBoxShortDescription;
-				textBoxShortDescription.VerticalAlignment = VerticalAlignment.Center;
+				this.TextBoxShortDescription.VerticalAlignment = VerticalAlignment.Center;
 				this.Sidebar.Visibility = Visibility.Hidden;
 				this.MainGrid.Width = 370.0;
 			}
@@ -402,8 +401,8 @@ namespace ObriTo
 			{
 				// A null value from Read throws on ToString; it is caught and logged, and the
 				// tooltip stays as it was.
-				string text = this.ini.Read("Username", "DesktopIconClick");
-				this.UsernameDisplayStack.ToolTip = text.ToString().ToLower();
+				string username = this.ini.Read("Username", "DesktopIconClick");
+				this.UsernameDisplayStack.ToolTip = username.ToString().ToLower();
 			}
 			catch (Exception ex)
 			{
@@ -422,12 +421,12 @@ namespace ObriTo
 					this.rpcSuit.hostCompactView = new HostCompactView(this.rpcSuit);
 					RPCSuiteLog.WriteLogFile("29");
 				}
-				string text = iniFile.Read("Username", "DesktopIconClick");
+				string username = iniFile.Read("Username", "DesktopIconClick");
 				// Only the first letter is taken, upper-cased; an empty username leaves the
 				// previous letter in place.
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrEmpty(username))
 				{
-					this.rpcSuit.hostCompactView.UsernameForDisplayLabel.Text = text.Substring(0, 1).ToUpper();
+					this.rpcSuit.hostCompactView.UsernameForDisplayLabel.Text = username.Substring(0, 1).ToUpper();
 				}
 				this.UsernameForDisplayLabel.Visibility = Visibility.Visible;
 				this.rpcSuit.hostCompactView.fbUsername.Text = iniFile.Read("Username", "DesktopIconClick");
