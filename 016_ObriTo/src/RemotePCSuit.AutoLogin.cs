@@ -144,17 +144,17 @@ namespace ObriTo
 					m_rpcViewer = new RPC_Components.RPCViewer(this);
 				}
 				RPCSuiteLog.WriteLogFile("RPCSuite : Auto Login : Start");
-				string text2 = ini.Read("Username", "DesktopIconClick");
+				string loginUsername = ini.Read("Username", "DesktopIconClick");
 				// Long usernames are cut for the label. A 25-character name shows its first 17
 				// characters plus "...", which is 20 characters in all.
-				if (text2.Length > 20)
+				if (loginUsername.Length > 20)
 				{
-					string text3 = text2.Substring(0, 17);
-					UsernameForDisplayLabel.Text = text3.ToLower() + "...";
+					string usernameStart = loginUsername.Substring(0, 17);
+					UsernameForDisplayLabel.Text = usernameStart.ToLower() + "...";
 				}
 				else
 				{
-					UsernameForDisplayLabel.Text = text2.ToLower();
+					UsernameForDisplayLabel.Text = loginUsername.ToLower();
 				}
 				if (m_rpcViewer != null)
 				{
@@ -193,19 +193,19 @@ namespace ObriTo
 						LoadPoxyDict();
 						string strComputerName = string.Empty;
 						string viewerListType = string.Empty;
-						int num = 0;
+						int loginResult = 0;
 						if (!bSSOLogin)
 						{
-							num = m_rpcViewer.LoginAndDisplayHostList(MACID, text2, App.m_LoginPassword, ref OnlineList, ref InsessionList, ref OfflineList, ref m_isNewAccount, ref m_currentHostList, strComputerName, viewerListType, freeTrialExFlag, bSSOLogin);
+							loginResult = m_rpcViewer.LoginAndDisplayHostList(MACID, loginUsername, App.m_LoginPassword, ref OnlineList, ref InsessionList, ref OfflineList, ref m_isNewAccount, ref m_currentHostList, strComputerName, viewerListType, freeTrialExFlag, bSSOLogin);
 						}
 						else
 						{
-							num = m_rpcViewer.LoginAndDisplayHostListWithSSO(MACID, text2, ref OnlineList, ref InsessionList, ref OfflineList, ref m_isNewAccount, ref m_currentHostList, strComputerName, viewerListType, freeTrialExFlag, bSSOLogin);
+							loginResult = m_rpcViewer.LoginAndDisplayHostListWithSSO(MACID, loginUsername, ref OnlineList, ref InsessionList, ref OfflineList, ref m_isNewAccount, ref m_currentHostList, strComputerName, viewerListType, freeTrialExFlag, bSSOLogin);
 						}
 						// The login call returns a status code. 1 and -3 are both treated as
 						// success. -1, -2, -4, -5, -7, -10, -13 and -14 have their own handling
 						// below, and any other value falls to the invalid-credentials branch.
-						if (num == 1 || num == -3)
+						if (loginResult == 1 || loginResult == -3)
 						{
 							Username = ini.Read("Username", "DesktopIconClick");
 							try
@@ -263,15 +263,15 @@ namespace ObriTo
 								}
 							}
 						}
-						if (num == 1 || num == -3)
+						if (loginResult == 1 || loginResult == -3)
 						{
 							// Role flags are read again from the settings file, using the username
 							// now stored there. Each flag is true only when the value is exactly
 							// "1". A missing or other value clears the flag.
 							IniFile iniFile = new IniFile("RPCSettings.ini");
-							string text4 = iniFile.Read("Username", "DesktopIconClick");
-							string a = iniFile.Read("SubUser", text4).Trim();
-							if (a == "1")
+							string storedUsername = iniFile.Read("Username", "DesktopIconClick");
+							string settingValue = iniFile.Read("SubUser", storedUsername).Trim();
+							if (settingValue == "1")
 							{
 								App.IsSubUser = true;
 							}
@@ -279,8 +279,8 @@ namespace ObriTo
 							{
 								App.IsSubUser = false;
 							}
-							a = iniFile.Read("SuperAdmin", text4).Trim();
-							if (a == "1")
+							settingValue = iniFile.Read("SuperAdmin", storedUsername).Trim();
+							if (settingValue == "1")
 							{
 								App.IsSuperAdmin = true;
 							}
@@ -288,8 +288,8 @@ namespace ObriTo
 							{
 								App.IsSuperAdmin = false;
 							}
-							a = iniFile.Read("User", text4).Trim();
-							if (a == "1")
+							settingValue = iniFile.Read("User", storedUsername).Trim();
+							if (settingValue == "1")
 							{
 								App.IsUser = true;
 							}
@@ -297,8 +297,8 @@ namespace ObriTo
 							{
 								App.IsUser = false;
 							}
-							a = iniFile.Read("SubAdmin", text4).Trim();
-							if (a == "1")
+							settingValue = iniFile.Read("SubAdmin", storedUsername).Trim();
+							if (settingValue == "1")
 							{
 								App.IsSubAdmin = true;
 							}
@@ -313,8 +313,8 @@ namespace ObriTo
 							ViewerLoggedIn = true;
 							if (iniFile.Read("Login", "DesktopIconClick") == "true")
 							{
-								a = iniFile.Read("ServiceType", "General Settings").Trim();
-								if (a == "2" || a == "3")
+								settingValue = iniFile.Read("ServiceType", "General Settings").Trim();
+								if (settingValue == "2" || settingValue == "3")
 								{
 									// Authentication is re-enabled in the background only when all
 									// of these hold: the service type is 2 or 3, the service has
@@ -328,7 +328,7 @@ namespace ObriTo
 									}
 								}
 							}
-							if (iniFile.Read("SSOLOgin", text2) == "1")
+							if (iniFile.Read("SSOLOgin", loginUsername) == "1")
 							{
 								bSSOLogin = true;
 							}
@@ -363,27 +363,27 @@ namespace ObriTo
 								SignUpNowGrid.Visibility = Visibility.Hidden;
 								GroupHostListView.Margin = new Thickness(0.0, 0.0, 0.0, 0.0);
 							}
-							string text5 = iniFile.Read("AccountStatus", "General Settings");
+							string accountStatus = iniFile.Read("AccountStatus", "General Settings");
 							// Account status "S" shows the suspension banner. The ecomflag value
 							// picks the wording. "Y" offers Reactivate. "S" tells the user to
 							// contact the admin and hides the button. "FT", "N" or an empty value
 							// offers Upgrade Now.
-							if (text5 == "S")
+							if (accountStatus == "S")
 							{
 								UpgradeGrid.Visibility = Visibility.Visible;
 								iniFile = new IniFile("RPCSettings.ini");
-								text5 = iniFile.Read("AccountStatus", "General Settings");
-								string text6 = iniFile.Read("ecomflag", text4);
-								if (text6 == "Y" && text5 == "S")
+								accountStatus = iniFile.Read("AccountStatus", "General Settings");
+								string ecomFlag = iniFile.Read("ecomflag", storedUsername);
+								if (ecomFlag == "Y" && accountStatus == "S")
 								{
 									UpgradeMsg.Text = "Your account has been suspended. In order to continue using the services, reactivate your account.";
 									Upgrade.Content = "Reactivate";
 								}
-								else if (text6 == "FT" || text6 == "S" || string.IsNullOrEmpty(text6) || text6 == "N")
+								else if (ecomFlag == "FT" || ecomFlag == "S" || string.IsNullOrEmpty(ecomFlag) || ecomFlag == "N")
 								{
-									if (text5 == "S")
+									if (accountStatus == "S")
 									{
-										if (text6 == "S" && text5 == "S")
+										if (ecomFlag == "S" && accountStatus == "S")
 										{
 											UpgradeMsg.Text = "Your account has been suspended. In order to reactivate your account contact your admin.";
 											Upgrade.Visibility = Visibility.Hidden;
@@ -401,32 +401,32 @@ namespace ObriTo
 								ConfigureNowGrid.Visibility = Visibility.Hidden;
 							}
 							Dictionary<string, string> dictionary = new Dictionary<string, string>();
-							string text7 = string.Empty;
-							string str = string.Empty;
+							string newAccessToken = string.Empty;
+							string hostListResponse = string.Empty;
 							string b_addressList = string.Empty;
 							string at = iniFile.Read("ViewerAT", "AT");
 							// The host list is fetched again with the stored access token.
 							// PopulateAndDisplayHostList fills the online, in-session and offline
 							// lists, and fills dictionary with each host's status change for the
 							// notices below.
-							serverCommunicator.GetHostList(at, text2, password.Password, ref text7, ref str, ref b_addressList);
-							bool flag = false;
-							m_rpcViewer.PopulateAndDisplayHostList(str, ref OnlineList, ref InsessionList, ref OfflineList, ref CompleteHostList, b_addressList, ref flag, ref dictionary, ref bSelfCompterOnline, ref bSelfComputerInsession);
+							serverCommunicator.GetHostList(at, loginUsername, password.Password, ref newAccessToken, ref hostListResponse, ref b_addressList);
+							bool isHostAvailable = false;
+							m_rpcViewer.PopulateAndDisplayHostList(hostListResponse, ref OnlineList, ref InsessionList, ref OfflineList, ref CompleteHostList, b_addressList, ref isHostAvailable, ref dictionary, ref bSelfCompterOnline, ref bSelfComputerInsession);
 							RPCSuiteLog.WriteLogFile("After PopulateAndDisplayHostList");
 							RefreshIcon.Visibility = Visibility.Hidden;
-							m_viewerUsername = text2;
+							m_viewerUsername = loginUsername;
 							m_viewerPassword = password.Password;
 							InitHostTree();
-							string a2 = iniFile.Read("SubUser", text2);
-							string a3 = iniFile.Read("SuperAdmin", text2);
-							string a4 = iniFile.Read("User", text2);
-							string a5 = iniFile.Read("SubAdmin", text2);
+							string subUserSetting = iniFile.Read("SubUser", loginUsername);
+							string superAdminSetting = iniFile.Read("SuperAdmin", loginUsername);
+							string userSetting = iniFile.Read("User", loginUsername);
+							string subAdminSetting = iniFile.Read("SubAdmin", loginUsername);
 							// Groups are fetched only when the "User" setting is exactly "0".
 							// Otherwise lstGroupNameID keeps whatever value it held before.
-							if (a4 == "0")
+							if (userSetting == "0")
 							{
 								RPCSuiteLog.WriteLogFile("Before FetchGroupsWithHostList");
-								lstGroupNameID = FetchGroupsWithHostList(text2);
+								lstGroupNameID = FetchGroupsWithHostList(loginUsername);
 								RPCSuiteLog.WriteLogFile("After FetchGroupsWithHostList");
 							}
 							RPCSuiteLog.WriteLogFile("Before getGroups2");
@@ -460,12 +460,12 @@ namespace ObriTo
 									NoListContent = "No computers";
 								}
 							}
-							a = iniFile.Read("ServiceType", "General Settings").Trim();
+							settingValue = iniFile.Read("ServiceType", "General Settings").Trim();
 							// These listeners start only when this machine is not running the host
 							// service, meaning the service type is not 2 or 3 or the service has
 							// not started. The mail rename and mail remove listeners, and the
 							// account status listener, start in every case.
-							if ((a != "2" && a != "3") || iniFile.Read("ServiceStarted", "General Settings").Trim() != "1")
+							if ((settingValue != "2" && settingValue != "3") || iniFile.Read("ServiceStarted", "General Settings").Trim() != "1")
 							{
 								if (SuiteWebsocketForRefreshThread != null && SuiteWebsocketForRefreshThread.IsAlive)
 								{
@@ -586,11 +586,11 @@ namespace ObriTo
 							CompleteListCheck();
 							if (notifyIcon != null)
 							{
-								a = iniFile.Read("ServiceType", "General Settings").Trim();
+								settingValue = iniFile.Read("ServiceType", "General Settings").Trim();
 								// Tray icon states: 2 means the service is running and in a
 								// session, 1 means the service is running, and 0 means the service
 								// is not running on this machine.
-								if ((a == "2" || a == "3") && iniFile.Read("ServiceStarted", "General Settings").Trim() == "1")
+								if ((settingValue == "2" || settingValue == "3") && iniFile.Read("ServiceStarted", "General Settings").Trim() == "1")
 								{
 									GroupHostListView.Margin = new Thickness(0.0, 0.0, 0.0, 0.0);
 									if (iniFile.Read("InSession", "General Settings") == "1")
@@ -613,18 +613,18 @@ namespace ObriTo
 							if (dictionary.Count > 0 && iniFile.Read("Notify", "General Settings") == "1")
 							{
 								ChangeListQueue.Clear();
-								int num2 = 0;
+								int shownCount = 0;
 								foreach (KeyValuePair<string, string> item in dictionary)
 								{
-									num2++;
-									if (num2 > 2)
+									shownCount++;
+									if (shownCount > 2)
 									{
 										break;
 									}
-									string empty2 = string.Empty;
-									empty2 = ((item.Key.Length <= 10) ? item.Key : (item.Key.Substring(0, 9) + "..."));
-									string text8 = empty2 + " is " + item.Value;
-									ChangeListQueue.Enqueue(text8);
+									string shownName = string.Empty;
+									shownName = ((item.Key.Length <= 10) ? item.Key : (item.Key.Substring(0, 9) + "..."));
+									string changeNotice = shownName + " is " + item.Value;
+									ChangeListQueue.Enqueue(changeNotice);
 								}
 								while (ChangeListQueue.Count > 0)
 								{
@@ -659,9 +659,9 @@ namespace ObriTo
 								// username list. Any failure here is ignored.
 								if (!bFromDesktopClick)
 								{
-									if (!StoredUsernameCompleteList.Contains(text2))
+									if (!StoredUsernameCompleteList.Contains(loginUsername))
 									{
-										StoredUsernameCompleteList.Add(text2);
+										StoredUsernameCompleteList.Add(loginUsername);
 									}
 									string xmlfile = AppDomain.CurrentDomain.BaseDirectory;
 									xmlfile = App.dataPath;
@@ -711,19 +711,19 @@ namespace ObriTo
 								RefreshIcon.Margin = new Thickness(0.0, 0.0, 50.0, 12.0);
 							}
 						}
-						else if (num == -1)
+						else if (loginResult == -1)
 						{
 							LoginErrorText.Text = "Make sure you are connected to the internet";
 							LoginErrorText.Visibility = Visibility.Visible;
 							RPCSuiteLog.WriteLogFile(DateTime.Now.ToString() + " No Internet Connection");
 						}
-						else if (num == -2)
+						else if (loginResult == -2)
 						{
 							LoginErrorText.Text = "Please download an older version of RemotePC for using this account.";
 							LoginErrorText.Visibility = Visibility.Visible;
 							RPCSuiteLog.WriteLogFile(DateTime.Now.ToString() + " Please download an older version of RemotePC for using this account.");
 						}
-						else if (num == -5)
+						else if (loginResult == -5)
 						{
 							LoginErrorText.Text = "";
 							LoginErrorText.Visibility = Visibility.Hidden;
@@ -734,12 +734,12 @@ namespace ObriTo
 						{
 							// An account cancel returns right away, after its handler is started
 							// on a new thread. This skips the cursor reset and the final refresh.
-							if (num == -10)
+							if (loginResult == -10)
 							{
 								new Thread(HandleAccountCancelMsg).Start();
 								return;
 							}
-							if (num == -4)
+							if (loginResult == -4)
 							{
 								if (ConfigureNowGrid.Visibility == Visibility.Visible)
 								{
@@ -752,17 +752,17 @@ namespace ObriTo
 								ini.Write("Login", "false", "DesktopIconClick");
 								App.HasPasswordChanged = false;
 							}
-							else if (num == -7)
+							else if (loginResult == -7)
 							{
 								RPCSuiteLog.WriteLogFile("2FA : 2Factor authentication popup win closed.");
 							}
-							else if (num == -13)
+							else if (loginResult == -13)
 							{
 								RPCSuiteLog.WriteLogFile("2FA : 2Factor authentication was disabled.");
 								LoginErrorText.Visibility = Visibility.Visible;
 								LoginErrorText.Text = "Two-step verification has been disabled for this account. Try logging in again.";
 							}
-							else if (num == -14)
+							else if (loginResult == -14)
 							{
 								RPCSuiteLog.WriteLogFile("parent account free trail expired");
 								LoginErrorText.Visibility = Visibility.Visible;
@@ -821,9 +821,9 @@ namespace ObriTo
 							Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 							App.isFreshLogin = false;
 							GeneralRefreshForXaml();
-							string text9 = "RPCSuite : Login : Failed : Exception {0}";
-							text9 = string.Format(text9, ex9.ToString());
-							RPCSuiteLog.WriteLogFile(DateTime.Now.ToString() + " " + text9);
+							string logMessage = "RPCSuite : Login : Failed : Exception {0}";
+							logMessage = string.Format(logMessage, ex9.ToString());
+							RPCSuiteLog.WriteLogFile(DateTime.Now.ToString() + " " + logMessage);
 							LoginErrorText.Visibility = Visibility.Visible;
 							LoginErrorText.Text = "Unable to connect to RemotePC server. Try again.";
 							EnableSSOLoginButton();
@@ -844,13 +844,13 @@ namespace ObriTo
 			{
 				string xxAccountStatus = ini.Read("AccountStatus", "General Settings");
 				string xxEmail = ini.Read("Username", "DesktopIconClick");
-				string text10 = ini.Read("ecomflag", xxEmail);
+				string ecomFlag = ini.Read("ecomflag", xxEmail);
 				// The one-time access panels show only when the login grid is Collapsed, never
 				// when it is just Hidden. They also need ecomflag "Y", or ecomflag "S" together
 				// with account status "Y". RemotePC uses a column span of 1, and RPCViewer uses 2.
 				if ("RemotePC" == App.ProductName)
 				{
-					if (text10 == "Y" && LoginGrid.Visibility == Visibility.Collapsed)
+					if (ecomFlag == "Y" && LoginGrid.Visibility == Visibility.Collapsed)
 					{
 						if ("RemotePC" == App.ProductName)
 						{
@@ -865,7 +865,7 @@ namespace ObriTo
 							Grid.SetColumnSpan(AlwaysOnRPCGrid, 2);
 						}
 					}
-					else if (text10 == "S" && xxAccountStatus == "Y" && LoginGrid.Visibility == Visibility.Collapsed)
+					else if (ecomFlag == "S" && xxAccountStatus == "Y" && LoginGrid.Visibility == Visibility.Collapsed)
 					{
 						if ("RemotePC" == App.ProductName)
 						{
@@ -883,7 +883,7 @@ namespace ObriTo
 				}
 				else if ("RPCViewer" == App.ProductName)
 				{
-					if (text10 == "Y" && LoginGrid.Visibility == Visibility.Collapsed)
+					if (ecomFlag == "Y" && LoginGrid.Visibility == Visibility.Collapsed)
 					{
 						Dispatcher.Invoke(delegate
 						{
@@ -892,7 +892,7 @@ namespace ObriTo
 							Grid.SetColumnSpan(AlwaysOnRPCGrid, 2);
 						});
 					}
-					else if (text10 == "S" && xxAccountStatus == "Y" && LoginGrid.Visibility == Visibility.Collapsed)
+					else if (ecomFlag == "S" && xxAccountStatus == "Y" && LoginGrid.Visibility == Visibility.Collapsed)
 					{
 						Dispatcher.Invoke(delegate
 						{
