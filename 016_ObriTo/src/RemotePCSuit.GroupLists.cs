@@ -99,17 +99,17 @@ namespace ObriTo
 								{
 									RPCSuiteLog.WriteLogFile("Null data for " + App.CurrentUserGroupToConnect + ". Going to default color.");
 								}
-								List<GroupListDataModel> list = this.SortedGroups.ToList<GroupListDataModel>();
-								List<GroupListDataModel> list2 = ((list != null) ? list.Where(delegate(GroupListDataModel gLData)
+								List<GroupListDataModel> sortedGroupList = this.SortedGroups.ToList<GroupListDataModel>();
+								List<GroupListDataModel> groupsWithoutColor = ((sortedGroupList != null) ? sortedGroupList.Where(delegate(GroupListDataModel gLData)
 								{
 									string hostColorID = gLData.HostColorID;
 									return hostColorID == null || string.IsNullOrWhiteSpace(hostColorID);
 								}).ToList<GroupListDataModel>() : null).ToList<GroupListDataModel>();
-								if (list2 != null && list2.Any<GroupListDataModel>())
+								if (groupsWithoutColor != null && groupsWithoutColor.Any<GroupListDataModel>())
 								{
 									RPCSuiteLog.WriteLogFile("Group list not yet updated with colors.");
 								}
-								else if (list2 != null && !list2.Any<GroupListDataModel>() && !App.isGroupColorsAdded)
+								else if (groupsWithoutColor != null && !groupsWithoutColor.Any<GroupListDataModel>() && !App.isGroupColorsAdded)
 								{
 									// Cached group colours are copied onto the groups at most once
 									// per App.isGroupColorsAdded cycle. The flag is set even when
@@ -130,7 +130,7 @@ namespace ObriTo
 									}
 									App.isGroupColorsAdded = true;
 								}
-								else if (list2 != null && !list2.Any<GroupListDataModel>() && App.isGroupColorsAdded)
+								else if (groupsWithoutColor != null && !groupsWithoutColor.Any<GroupListDataModel>() && App.isGroupColorsAdded)
 								{
 									RPCSuiteLog.WriteLogFile("All groups have good data.");
 								}
@@ -275,25 +275,25 @@ namespace ObriTo
 									// whether to add an empty Default group.
 									if (!string.IsNullOrEmpty(HostStatus))
 									{
-										int num = Convert.ToInt32(this.ini.Read("List", "General Settings"));
+										int listFilter = Convert.ToInt32(this.ini.Read("List", "General Settings"));
 										string hostStatus2 = HostStatus;
 										if (hostStatus2 == "Online")
 										{
-											num = 1;
+											listFilter = 1;
 										}
 										else if (hostStatus2 == "InSession")
 										{
-											num = 3;
+											listFilter = 3;
 										}
 										else if (hostStatus2 == "Offline")
 										{
-											num = 2;
+											listFilter = 2;
 										}
 										else
 										{
-											num = 0;
+											listFilter = 0;
 										}
-										this.ini.Write("List", num.ToString(), "General Settings");
+										this.ini.Write("List", listFilter.ToString(), "General Settings");
 									}
 								}
 							});
@@ -495,22 +495,22 @@ namespace ObriTo
 		/// </summary>
 		private void EditGroupIconButton_Click(object sender, RoutedEventArgs e)
 		{
-			string text = string.Empty;
-			text = this.ini.Read("AccountStatus", "General Settings");
-			string text2 = string.Empty;
-			text2 = this.ini.Read("FreeTrailDays", this.ini.Read("Username", "DesktopIconClick"));
-			if ((text != "S" || string.IsNullOrEmpty(text)) && text2 != "0")
+			string accountStatus = string.Empty;
+			accountStatus = this.ini.Read("AccountStatus", "General Settings");
+			string freeTrialDays = string.Empty;
+			freeTrialDays = this.ini.Read("FreeTrailDays", this.ini.Read("Username", "DesktopIconClick"));
+			if ((accountStatus != "S" || string.IsNullOrEmpty(accountStatus)) && freeTrialDays != "0")
 			{
-				string text3 = string.Empty;
+				string groupName = string.Empty;
 				GroupListData groupListData = null;
 				// When the clicked element has no GroupListData context, the editor receives a
 				// null group and an empty name.
 				groupListData = ((e.OriginalSource as FrameworkElement).DataContext as GroupListData);
 				if (groupListData != null)
 				{
-					text3 = groupListData.group_name;
+					groupName = groupListData.group_name;
 				}
-				AddEditGroup addEditGroup = new AddEditGroup(this, this, groupListData, text3);
+				AddEditGroup addEditGroup = new AddEditGroup(this, this, groupListData, groupName);
 				RemotePCSuit remotePCSuit = this;
 				if (remotePCSuit == null)
 				{
@@ -601,21 +601,21 @@ namespace ObriTo
 			{
 				try
 				{
-					string text = string.Empty;
+					string groupName = string.Empty;
 					if (e != null)
 					{
 						TreeViewItem treeViewItem = e.OriginalSource as TreeViewItem;
 						if (treeViewItem != null)
 						{
 							GroupListDataModel groupListDataModel = (GroupListDataModel)treeViewItem.Header;
-							text = ((groupListDataModel != null) ? groupListDataModel.group_name : null);
-							if (string.IsNullOrEmpty(text))
+							groupName = ((groupListDataModel != null) ? groupListDataModel.group_name : null);
+							if (string.IsNullOrEmpty(groupName))
 							{
 								return;
 							}
-							this.ExpandGroupName = text;
-							this.ExpandGroups(text);
-							this.ExpandGroupName = text;
+							this.ExpandGroupName = groupName;
+							this.ExpandGroups(groupName);
+							this.ExpandGroupName = groupName;
 						}
 					}
 				}
@@ -754,8 +754,8 @@ namespace ObriTo
 			string result = "Default";
 			try
 			{
-				string text = this.GetUserPlanTye();
-				if (!string.IsNullOrEmpty(text) && (text == "consumer/soho" || text == "consumer" || text == "soho" || text == "team" || text == "free"))
+				string planType = this.GetUserPlanTye();
+				if (!string.IsNullOrEmpty(planType) && (planType == "consumer/soho" || planType == "consumer" || planType == "soho" || planType == "team" || planType == "free"))
 				{
 					if (this.CompleteHostList.Count > 1)
 					{
@@ -850,42 +850,42 @@ namespace ObriTo
 		/// </summary>
 		public static string ReadFile(bool bIncremental = false)
 		{
-			string text = string.Empty;
+			string hostListText = string.Empty;
 			IniFile iniFile = new IniFile("RPCSettings.ini");
-			string s = iniFile.Read("Username", "DesktopIconClick");
-			string str = Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
+			string username = iniFile.Read("Username", "DesktopIconClick");
+			string encodedUsername = Convert.ToBase64String(Encoding.UTF8.GetBytes(username));
 			if (!bIncremental)
 			{
-				if (File.Exists(App.dataPath + str + ".rpc"))
+				if (File.Exists(App.dataPath + encodedUsername + ".rpc"))
 				{
 					object lockObject = CommonUtilityFunctions._lockObject;
 					// Reads take the shared CommonUtilityFunctions lock so they never overlap with
 					// other code holding the same lock on this file.
 					lock (lockObject)
 					{
-						text = File.ReadAllText(App.dataPath + str + ".rpc");
+						hostListText = File.ReadAllText(App.dataPath + encodedUsername + ".rpc");
 					}
 					// The "No Hosts" and "removed host" markers are only logged. The raw text is
 					// still returned for the caller to interpret.
-					if (string.IsNullOrEmpty(text) || text.Trim() == "No Hosts" || text.Trim() == "removed host")
+					if (string.IsNullOrEmpty(hostListText) || hostListText.Trim() == "No Hosts" || hostListText.Trim() == "removed host")
 					{
 						RPCSuiteLog.WriteLogFile("No host available");
 					}
 				}
 			}
-			else if (File.Exists(App.dataPath + str + ".rpc_inc"))
+			else if (File.Exists(App.dataPath + encodedUsername + ".rpc_inc"))
 			{
 				object lockObject2 = CommonUtilityFunctions._lockObject;
 				lock (lockObject2)
 				{
-					text = File.ReadAllText(App.dataPath + str + ".rpc_inc");
+					hostListText = File.ReadAllText(App.dataPath + encodedUsername + ".rpc_inc");
 				}
-				if (string.IsNullOrEmpty(text) || text.Trim() == "No Hosts" || text.Trim() == "removed host")
+				if (string.IsNullOrEmpty(hostListText) || hostListText.Trim() == "No Hosts" || hostListText.Trim() == "removed host")
 				{
 					RPCSuiteLog.WriteLogFile("No host available");
 				}
 			}
-			return text;
+			return hostListText;
 		}
 
 		/// <summary>
@@ -896,23 +896,23 @@ namespace ObriTo
 		/// </summary>
 		private List<GroupListDataModel> GetRecentHostList()
 		{
-			List<GroupListDataModel> list = new List<GroupListDataModel>();
-			List<GroupListDataModel> list2 = new List<GroupListDataModel>();
+			List<GroupListDataModel> recentCopies = new List<GroupListDataModel>();
+			List<GroupListDataModel> recentHosts = new List<GroupListDataModel>();
 			try
 			{
-				list2 = (from x in this.CompleteHostList
+				recentHosts = (from x in this.CompleteHostList
 				where x != null && x.HostRecentAccessTime != default(DateTime)
 				select x).OrderByDescending((GroupListDataModel x) => x.HostRecentAccessTime).Take(this.GetGroupDisplayCount()).ToList<GroupListDataModel>();
-				if (list2 != null && list2.Count > 0)
+				if (recentHosts != null && recentHosts.Count > 0)
 				{
-					foreach (GroupListDataModel h in list2)
+					foreach (GroupListDataModel h in recentHosts)
 					{
 						try
 						{
 							GroupListDataModel item = h.Ent_DeepCopy("Recently Accessed");
 							if (item != null)
 							{
-								list.Add(item);
+								recentCopies.Add(item);
 							}
 						}
 						catch (Exception ex)
@@ -926,7 +926,7 @@ namespace ObriTo
 			{
 				RPCSuiteLog.WriteLogFile("Error in Creating deepcopy of recently accessed list,Error : " + ex2.ToString());
 			}
-			return list;
+			return recentCopies;
 		}
 
 		/// <summary>
@@ -946,8 +946,8 @@ namespace ObriTo
 				else
 				{
 					List<GroupListDataModel> onlineList = this.OnlineList;
-					List<GroupListDataModel> list = ((onlineList != null) ? onlineList.Where((GroupListDataModel a) => a.MachineName.ToLower().Contains(SearchPattern)) : null).ToList<GroupListDataModel>();
-					result = this.GetFinalDic(list);
+					List<GroupListDataModel> matchingHosts = ((onlineList != null) ? onlineList.Where((GroupListDataModel a) => a.MachineName.ToLower().Contains(SearchPattern)) : null).ToList<GroupListDataModel>();
+					result = this.GetFinalDic(matchingHosts);
 				}
 			}
 			catch (Exception)
@@ -968,8 +968,8 @@ namespace ObriTo
 				else
 				{
 					List<GroupListDataModel> insessionList = this.InsessionList;
-					List<GroupListDataModel> list = ((insessionList != null) ? insessionList.Where((GroupListDataModel a) => a.MachineName.ToLower().Contains(SearchPattern)) : null).ToList<GroupListDataModel>();
-					result = this.GetFinalDic(list);
+					List<GroupListDataModel> matchingHosts = ((insessionList != null) ? insessionList.Where((GroupListDataModel a) => a.MachineName.ToLower().Contains(SearchPattern)) : null).ToList<GroupListDataModel>();
+					result = this.GetFinalDic(matchingHosts);
 				}
 			}
 			catch (Exception)
@@ -990,8 +990,8 @@ namespace ObriTo
 				else
 				{
 					List<GroupListDataModel> offlineList = this.OfflineList;
-					List<GroupListDataModel> list = ((offlineList != null) ? offlineList.Where((GroupListDataModel a) => a.MachineName.ToLower().Contains(SearchPattern)) : null).ToList<GroupListDataModel>();
-					result = this.GetFinalDic(list);
+					List<GroupListDataModel> matchingHosts = ((offlineList != null) ? offlineList.Where((GroupListDataModel a) => a.MachineName.ToLower().Contains(SearchPattern)) : null).ToList<GroupListDataModel>();
+					result = this.GetFinalDic(matchingHosts);
 				}
 			}
 			catch (Exception)
@@ -1036,8 +1036,8 @@ namespace ObriTo
 						}
 					}
 				}
-				bool flag = DefaultList.Count > 0;
-				if (flag)
+				bool hasDefaultHosts = DefaultList.Count > 0;
+				if (hasDefaultHosts)
 				{
 					foreach (GroupListDataModel host2 in DefaultList)
 					{
@@ -1105,8 +1105,8 @@ namespace ObriTo
 				else
 				{
 					List<GroupListDataModel> completeHostList = this.CompleteHostList;
-					List<GroupListDataModel> list = ((completeHostList != null) ? completeHostList.Where((GroupListDataModel a) => a.MachineName.ToLower().Contains(SearchPattern)) : null).ToList<GroupListDataModel>();
-					result = this.GetFinalDic(list);
+					List<GroupListDataModel> matchingHosts = ((completeHostList != null) ? completeHostList.Where((GroupListDataModel a) => a.MachineName.ToLower().Contains(SearchPattern)) : null).ToList<GroupListDataModel>();
+					result = this.GetFinalDic(matchingHosts);
 				}
 			}
 			catch (Exception ex)
