@@ -726,34 +726,34 @@ namespace ObriTo
                         // SelectedItems and would shift the indexes still ahead.
                         for (int i = selectedItemCount - 1; i >= 0; i--)
                         {
-                            string str1 = BlockedIPListBox.SelectedItems[i].ToString();
+                            string selectedEntry = BlockedIPListBox.SelectedItems[i].ToString();
                             // Skip the placeholder row so that only string entries reach the INI
                             // lists and the Items collection.
-                            if (str1 != @"System.Windows.Controls.ListViewItem")
+                            if (selectedEntry != @"System.Windows.Controls.ListViewItem")
                             {
                                 // The INI value is re-split on every pass but written back each
                                 // time, so each removal rewrites the whole stored list for that
                                 // key.
                                 string[] splitedBlockedIpid = blockedIPid.Split('|');
                                 string[] splitedBlockedEmailId = blockedEmailId.Split('|');
-                                List<string> li = new List<string>(splitedBlockedIpid);
-                                List<string> li1 = new List<string>(splitedBlockedEmailId);
+                                List<string> blockedIPs = new List<string>(splitedBlockedIpid);
+                                List<string> blockedEmailIDs = new List<string>(splitedBlockedEmailId);
                                 // An entry that matches the dotted-quad pattern is treated as an
                                 // IP, and anything else as an email. This mirrors the split made
                                 // in Validate.
-                                if (System.Text.RegularExpressions.Regex.IsMatch(str1, string.Join(string.Empty, patterns)))
+                                if (System.Text.RegularExpressions.Regex.IsMatch(selectedEntry, string.Join(string.Empty, patterns)))
                                 {
-                                    li.Remove(str1);
-                                    BlockedIPListBox.Items.Remove(str1);
-                                    string joinedBlockedList = string.Join("|", li);
+                                    blockedIPs.Remove(selectedEntry);
+                                    BlockedIPListBox.Items.Remove(selectedEntry);
+                                    string joinedBlockedList = string.Join("|", blockedIPs);
                                     ini.Write("BlockedIP", joinedBlockedList, username);
                                     blockedIPid = joinedBlockedList;
                                 }
                                 else
                                 {
-                                    li1.Remove(str1);
-                                    BlockedIPListBox.Items.Remove(str1);
-                                    string joinedBlockedEmailId = string.Join("|", li1);
+                                    blockedEmailIDs.Remove(selectedEntry);
+                                    BlockedIPListBox.Items.Remove(selectedEntry);
+                                    string joinedBlockedEmailId = string.Join("|", blockedEmailIDs);
                                     ini.Write("BlockedEmailId", joinedBlockedEmailId, username);
                                     blockedEmailId = joinedBlockedEmailId;
                                 }
@@ -794,31 +794,31 @@ namespace ObriTo
                         WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen
                     }; if (dialog.ShowDialog().Value == true)
                     {
-                        string str1;
-                        bool result;
+                        string selectedEntry;
+                        bool isIP;
                         for (int i = selectedItemCount - 1; i >= 0; i--)
                         {
-                            str1 = AllowIPListBox.SelectedItems[i].ToString();
-                            if (str1 != @"System.Windows.Controls.ListViewItem")
+                            selectedEntry = AllowIPListBox.SelectedItems[i].ToString();
+                            if (selectedEntry != @"System.Windows.Controls.ListViewItem")
                             {
-                                result = System.Text.RegularExpressions.Regex.IsMatch(str1, string.Join(string.Empty, patterns));
+                                isIP = System.Text.RegularExpressions.Regex.IsMatch(selectedEntry, string.Join(string.Empty, patterns));
                                 string[] splitedAllowedIpid = allowedIPid.Split('|');
                                 string[] splitedAllowedEmailId = allowedEmailId.Split('|');
                                 List<string> allowedIPs = new List<string>(splitedAllowedIpid);
                                 List<string> allowedEmailIDs = new List<string>(splitedAllowedEmailId);
-                                if (result)
+                                if (isIP)
                                 {
 
-                                    allowedIPs.Remove(str1);
-                                    AllowIPListBox.Items.Remove(str1);
+                                    allowedIPs.Remove(selectedEntry);
+                                    AllowIPListBox.Items.Remove(selectedEntry);
                                     string joinedAllowedList = string.Join("|", allowedIPs);
                                     ini.Write("AllowedIP", joinedAllowedList, username);
                                     allowedIPid = joinedAllowedList;
                                 }
                                 else
                                 {
-                                    allowedEmailIDs.Remove(str1);
-                                    AllowIPListBox.Items.Remove(str1);
+                                    allowedEmailIDs.Remove(selectedEntry);
+                                    AllowIPListBox.Items.Remove(selectedEntry);
                                     string joinedAllowedEmailId = string.Join("|", allowedEmailIDs);
                                     ini.Write("AllowedEmailid", joinedAllowedEmailId, username);
                                     allowedEmailId = joinedAllowedEmailId;
