@@ -223,10 +223,10 @@ namespace ObriTo
                     userName = strUserName[1] == null ? string.Empty : strUserName[1];
                     if (domainName.Contains(".") && domainName.Length > 1)
                     {
-                        string[] str = domainName.Split(new Char[] { '.' });
-                        if (str.Length > 1)
+                        string[] domainParts = domainName.Split(new Char[] { '.' });
+                        if (domainParts.Length > 1)
                         {
-                            domainName = str[0] == null ? string.Empty : str[0];
+                            domainName = domainParts[0] == null ? string.Empty : domainParts[0];
                             finalUserName = domainName + @"\\" + userName;
                         }
 
@@ -238,24 +238,24 @@ namespace ObriTo
                     finalUserName = strUserName[0] == null ? string.Empty : strUserName[0];
                     if (finalUserName.Contains("@"))
                     {
-                        string[] str1 = finalUserName.Split(new Char[] { '@' });
-                        if (str1.Length > 1)
+                        string[] emailParts = finalUserName.Split(new Char[] { '@' });
+                        if (emailParts.Length > 1)
                         {
                             string tempUserName = string.Empty;
-                            tempUserName = str1[0] == null ? string.Empty : str1[0];
-                            finalUserName = str1[0] == null ? string.Empty : str1[0];
-                            if (str1[1].Contains("."))
+                            tempUserName = emailParts[0] == null ? string.Empty : emailParts[0];
+                            finalUserName = emailParts[0] == null ? string.Empty : emailParts[0];
+                            if (emailParts[1].Contains("."))
                             {
-                                string[] str2 = str1[1].Split(new Char[] { '.' });
-                                if (str2.Length > 1)
+                                string[] emailDomainParts = emailParts[1].Split(new Char[] { '.' });
+                                if (emailDomainParts.Length > 1)
                                 {
-                                    domainName = str2[0] == null ? string.Empty : str2[0];
+                                    domainName = emailDomainParts[0] == null ? string.Empty : emailDomainParts[0];
                                     finalUserName = domainName + "\\\\" + tempUserName;
                                 }
                             }
                             else
                             {
-                                domainName = str1[1] == null ? string.Empty : str1[1];
+                                domainName = emailParts[1] == null ? string.Empty : emailParts[1];
                                 finalUserName = domainName + "\\\\" + tempUserName;
                             }
 
