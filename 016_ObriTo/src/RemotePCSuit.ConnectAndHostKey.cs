@@ -418,8 +418,8 @@ namespace ObriTo
                             groupListDataModel2.ShowConnectionStatus = Visibility.Collapsed;
                         }
                         bool exit = false;
-                        bool flag = false;
-                        // Runs at most twice. The first invalid key sets flag and loops to reload
+                        bool isLastTry = false;
+                        // Runs at most twice. The first invalid key sets isLastTry and loops to reload
                         // stored credentials and prompt again. A second invalid key returns with
                         // the error shown on the row.
                         while (true)
@@ -436,34 +436,34 @@ namespace ObriTo
 
                                 Mouse.OverrideCursor = Cursors.Arrow;
                                 bConnectClick = true;
-                                string[] array = new string[4];
+                                string[] enteredCredentials = new string[4];
                                 // The showPKUI value picks the prompt layout. "2" asks for both
                                 // key and Windows login, "1" for the key only, and "0" for the
                                 // Windows login only with the key left blank.
                                 if (string.IsNullOrEmpty(heldItem.HostKey) && (heldItem.AllowPasswordChange == "1" || App.IsUser) && heldItem.AllowWindowsLogin == "1" && string.IsNullOrEmpty(heldItem.HostOSUser) && string.IsNullOrEmpty(heldItem.HostOSPass))
                                 {
-                                    flag = true;
+                                    isLastTry = true;
                                     string showPKUI = "2";
-                                    array = EnterHostKey(heldItem.MachineName, "", ref exit, showPKUI, heldItem.MachineOS);
-                                    if (array[3] == "true")
+                                    enteredCredentials = EnterHostKey(heldItem.MachineName, "", ref exit, showPKUI, heldItem.MachineOS);
+                                    if (enteredCredentials[3] == "true")
                                     {
-                                        heldItem.HostKey = array[0];
-                                        heldItem.HostOSUser = array[1];
-                                        heldItem.HostOSPass = array[2];
+                                        heldItem.HostKey = enteredCredentials[0];
+                                        heldItem.HostOSUser = enteredCredentials[1];
+                                        heldItem.HostOSPass = enteredCredentials[2];
                                     }
                                 }
                                 else
                                 {
                                     if (string.IsNullOrEmpty(heldItem.HostKey) && (heldItem.AllowPasswordChange == "1" || App.IsUser) && string.IsNullOrEmpty(heldItem.HostOSUser) && string.IsNullOrEmpty(heldItem.HostOSPass))
                                     {
-                                        flag = true;
+                                        isLastTry = true;
                                         string showPKUI = "1";
-                                        array = EnterHostKey(heldItem.MachineName, "", ref exit, showPKUI, heldItem.MachineOS);
-                                        if (array[3] == "true")
+                                        enteredCredentials = EnterHostKey(heldItem.MachineName, "", ref exit, showPKUI, heldItem.MachineOS);
+                                        if (enteredCredentials[3] == "true")
                                         {
-                                            heldItem.HostKey = array[0];
-                                            heldItem.HostOSUser = array[1];
-                                            heldItem.HostOSPass = array[2];
+                                            heldItem.HostKey = enteredCredentials[0];
+                                            heldItem.HostOSUser = enteredCredentials[1];
+                                            heldItem.HostOSPass = enteredCredentials[2];
                                         }
                                     }
                                     else
@@ -476,14 +476,14 @@ namespace ObriTo
                                             heldItem.HostKey = string.Empty;
                                             if (string.IsNullOrEmpty(heldItem.HostOSUser) && string.IsNullOrEmpty(heldItem.HostOSPass) && heldItem.AllowWindowsLogin == "1" && string.IsNullOrEmpty(heldItem.HostKey))
                                             {
-                                                flag = true;
+                                                isLastTry = true;
                                                 string showPKUI = "0";
-                                                array = EnterHostKey(heldItem.MachineName, "", ref exit, showPKUI, heldItem.MachineOS);
-                                                if (array[3] == "true")
+                                                enteredCredentials = EnterHostKey(heldItem.MachineName, "", ref exit, showPKUI, heldItem.MachineOS);
+                                                if (enteredCredentials[3] == "true")
                                                 {
-                                                    heldItem.HostKey = array[0];
-                                                    heldItem.HostOSUser = array[1];
-                                                    heldItem.HostOSPass = array[2];
+                                                    heldItem.HostKey = enteredCredentials[0];
+                                                    heldItem.HostOSUser = enteredCredentials[1];
+                                                    heldItem.HostOSPass = enteredCredentials[2];
                                                 }
                                             }
                                         }
@@ -526,9 +526,9 @@ namespace ObriTo
                             // A rejected key is wiped from the stored description file, so the
                             // next reload on retry cannot return it again.
                             CommonUtilityFunctions.AddToHostDescriptionXML(heldItem.MachineName, "", "", "");
-                            // flag is already set when a prompt has been shown, so the invalid key
+                            // isLastTry is already set when a prompt has been shown, so the invalid key
                             // came from the user and there is no second try.
-                            if (flag)
+                            if (isLastTry)
                             {
                                 if (groupListDataModel2 != null)
                                 {
@@ -537,7 +537,7 @@ namespace ObriTo
                                 }
                                 return;
                             }
-                            flag = true;
+                            isLastTry = true;
                         }
                         heldItem.ArrowIcon = "/Resources/hostlist_closeicon.png";
                         heldItem.ShowArrowIcon = Visibility.Visible;
@@ -582,33 +582,33 @@ namespace ObriTo
                             }
                             groupListDataModel2.ShowAnimation = Visibility.Visible;
                         }
-                        string text = "";
-                        string str = "";
+                        string bestProxy = "";
+                        string secondBestProxy = "";
                         // HostProxyAddress is a comma-separated list. For "a,b,c", HostBestProxy1
                         // to HostBestProxy3 are written and HostBestProxyCount is set to 3. Split
-                        // always returns at least one element, so array2[0] exists in the
+                        // always returns at least one element, so proxyAddresses[0] exists in the
                         // fallback.
-                        string[] array2 = heldItem.HostProxyAddress.Split(',');
+                        string[] proxyAddresses = heldItem.HostProxyAddress.Split(',');
                         try
                         {
                             // The index is one-based so the key suffixes start at 1, while the
                             // array is read at i - 1.
-                            for (int i = 1; i <= array2.Length; i++)
+                            for (int i = 1; i <= proxyAddresses.Length; i++)
                             {
-                                ini.Write("HostBestProxy" + i, array2[i - 1], heldItem.MachineName);
+                                ini.Write("HostBestProxy" + i, proxyAddresses[i - 1], heldItem.MachineName);
                             }
-                            ini.Write("HostBestProxyCount", array2.Length.ToString(), heldItem.MachineName);
+                            ini.Write("HostBestProxyCount", proxyAddresses.Length.ToString(), heldItem.MachineName);
                         }
                         catch (Exception ex4)
                         {
                             RPCSuiteLog.WriteLogFile("Exception while writing best proxies in ini file, so we are going to old method. [" + ex4.ToString() + "]");
-                            text= array2[0].Trim();
-                            if (array2.Length > 1)
+                            bestProxy= proxyAddresses[0].Trim();
+                            if (proxyAddresses.Length > 1)
                             {
-                                str = array2[1].Trim(); 
+                                secondBestProxy = proxyAddresses[1].Trim(); 
                             }
-                            ini.Write("HostBestProxy", text, heldItem.MachineName);
-                            ini.Write("HostSecondBestProxy", str, heldItem.MachineName);
+                            ini.Write("HostBestProxy", bestProxy, heldItem.MachineName);
+                            ini.Write("HostSecondBestProxy", secondBestProxy, heldItem.MachineName);
                         }
                         // HostOS is written before ConnectToSelectedHost, so it is stored even
                         // when the connection fails.
