@@ -34,25 +34,25 @@ namespace ObriTo
 		private void AddGroupButton_Click(object sender, MouseButtonEventArgs e)
 		{
 			TobeRenamedList.Clear();
-			string obj = string.Empty;
-			obj = ini.Read("AccountStatus", "General Settings");
-			string text = string.Empty;
+			string accountStatus = string.Empty;
+			accountStatus = ini.Read("AccountStatus", "General Settings");
+			string freeTrialDays = string.Empty;
 			// The trial-day key lives in a section whose name is itself read from the "Username"
 			// entry of "DesktopIconClick", so this depends on the username being stored first. A
 			// value of "0" sends the user to the upgrade prompt instead of the create dialog.
-			text = ini.Read("FreeTrailDays", ini.Read("Username", "DesktopIconClick"));
+			freeTrialDays = ini.Read("FreeTrailDays", ini.Read("Username", "DesktopIconClick"));
 
 			// The create dialog opens only when the account status is not "S" and the trial days
 			// are not "0". Every other case falls through to the upgrade prompt below.
-			if (obj != "S" || string.IsNullOrEmpty(obj))
+			if (accountStatus != "S" || string.IsNullOrEmpty(accountStatus))
 			{
-				if (text != "0")
+				if (freeTrialDays != "0")
 				{
-					string text2 = string.Empty;
+					string oldGroupName = string.Empty;
 					// Snapshot of the current team names, handed to the create dialog together
 					// with an empty second argument.
 					var groupNames = lstGroupNameID.ToList().Select(x => x.team_name).ToList();
-					CreateGroup createGroup = new CreateGroup(groupNames, text2);
+					CreateGroup createGroup = new CreateGroup(groupNames, oldGroupName);
 					if (this == null)
 					{
 						createGroup.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
@@ -557,9 +557,9 @@ namespace ObriTo
 			// The saved list filter maps "0" to all, "1" to online, "2" to in-session and "3" to
 			// offline. A missing or unknown value falls back to all. The handlers are called with
 			// null sender and args, so they must accept that.
-			string list = "0";
-			list = ini.Read("List", "General Settings");
-			switch (list)
+			string listFilter = "0";
+			listFilter = ini.Read("List", "General Settings");
+			switch (listFilter)
 			{
 				case "0":
 					AllComputerList_Click(null, null);
@@ -700,18 +700,18 @@ namespace ObriTo
 
 		private void ContextMenuCreateGroup_Click(object sender, RoutedEventArgs e)
 		{
-			string obj = string.Empty;
-			obj = ini.Read("AccountStatus", "General Settings");
-			string text = string.Empty;
-			text = ini.Read("FreeTrailDays", ini.Read("Username", "DesktopIconClick"));
+			string accountStatus = string.Empty;
+			accountStatus = ini.Read("AccountStatus", "General Settings");
+			string freeTrialDays = string.Empty;
+			freeTrialDays = ini.Read("FreeTrailDays", ini.Read("Username", "DesktopIconClick"));
 
-			if (obj != "S" || string.IsNullOrEmpty(obj))
+			if (accountStatus != "S" || string.IsNullOrEmpty(accountStatus))
 			{
-				if (text != "0")
+				if (freeTrialDays != "0")
 				{
-					string text2 = string.Empty;
+					string oldGroupName = string.Empty;
 					var groupNames = lstGroupNameID.ToList().Select(x => x.team_name).ToList();
-					CreateGroup createGroup = new CreateGroup(groupNames, text2);
+					CreateGroup createGroup = new CreateGroup(groupNames, oldGroupName);
 					if (this == null)
 					{
 						createGroup.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
@@ -803,11 +803,11 @@ namespace ObriTo
 			// and the token comes from the "ViewerAT" entry.
 			string username = ini.Read("Username", "DesktopIconClick");
 			string machineName = ini.Read(username, "AT");
-			string text = ini.Read("ViewerAT", "AT");
+			string accessToken = ini.Read("ViewerAT", "AT");
 			string text2 = string.Empty;
 			// This is a form-urlencoded body with each key and value encoded, so group names with
 			// spaces or "&" survive. For example, "My Team" is sent as group_name=My+Team.
-			string postData = HttpUtility.UrlEncode("token") + "=" + HttpUtility.UrlEncode(text) + "&" + HttpUtility.UrlEncode("proxy_topic") + "=" + HttpUtility.UrlEncode(machineName) + "&" + HttpUtility.UrlEncode("group_name") + "=" + HttpUtility.UrlEncode(Groupname);
+			string postData = HttpUtility.UrlEncode("token") + "=" + HttpUtility.UrlEncode(accessToken) + "&" + HttpUtility.UrlEncode("proxy_topic") + "=" + HttpUtility.UrlEncode(machineName) + "&" + HttpUtility.UrlEncode("group_name") + "=" + HttpUtility.UrlEncode(Groupname);
 			DeletePostRequest(postUrl, postData, Groupname);
 		}
 
