@@ -869,9 +869,9 @@ namespace ObriTo
                                     ((System.Collections.Generic.Dictionary<string, object>)HostDetailsArr).TryGetValue("machine_id", out MID_val);
                                     MID = MID_val.ToString();
 
-                                    object flag4 = new object(); string s_EhternetMacId = string.Empty;
-                                    ((System.Collections.Generic.Dictionary<string, object>)HostDetailsArr).TryGetValue("flag4", out flag4);
-                                    s_EhternetMacId = flag4.ToString();
+                                    object ethernetMacIdValue = new object(); string s_EhternetMacId = string.Empty;
+                                    ((System.Collections.Generic.Dictionary<string, object>)HostDetailsArr).TryGetValue("flag4", out ethernetMacIdValue);
+                                    s_EhternetMacId = ethernetMacIdValue.ToString();
 
                                     object HD_Status = new object();
                                     ((System.Collections.Generic.Dictionary<string, object>)HostDetailsArr).TryGetValue("host_status", out HD_Status);
