@@ -272,16 +272,16 @@ namespace ObriTo
                 while (!isHostListReceived &&
                     ini.Read("ServiceType", "General Settings").Trim() == "2" && ini.Read("ServiceStarted", "General Settings").Trim() == "1")
                 {
-                    var str = webSock.RecieveDataAsString();
-                    if (str == null)
+                    var receivedData = webSock.RecieveDataAsString();
+                    if (receivedData == null)
                     {
-                        str = string.Empty;
+                        receivedData = string.Empty;
                     }
                     else
                     {
-                        if (str == "ConnectionClosed")
+                        if (receivedData == "ConnectionClosed")
                         {
-                            RPCSuiteLog.WriteLogFile(str);
+                            RPCSuiteLog.WriteLogFile(receivedData);
 
                             // A closed connection reconnects after 10 s only while the service is
                             // still in the mode above; otherwise the method gives up and returns
@@ -295,9 +295,9 @@ namespace ObriTo
                             else
                                 return false;
                         }
-                        else if (str == "Ping Failed...")
+                        else if (receivedData == "Ping Failed...")
                         {
-                            RPCSuiteLog.WriteLogFile(str);
+                            RPCSuiteLog.WriteLogFile(receivedData);
                             webSock.CloseConnection();
                             webSock = null;
                             if (ini.Read("ServiceType", "General Settings").Trim() == "2" && ini.Read("ServiceStarted", "General Settings").Trim() == "1")
@@ -308,10 +308,10 @@ namespace ObriTo
                             else
                                 return false;
                         }
-                        else if (str.Contains("\"desc\":\"invalid token\"") ||
-                            str.Contains("\"desc\":\"invalid value passed for token\""))
+                        else if (receivedData.Contains("\"desc\":\"invalid token\"") ||
+                            receivedData.Contains("\"desc\":\"invalid value passed for token\""))
                         {
-                            RPCSuiteLog.WriteLogFile(str);
+                            RPCSuiteLog.WriteLogFile(receivedData);
                             webSock.CloseConnection();
                             webSock = null;
 
@@ -337,9 +337,9 @@ namespace ObriTo
                             }
 
                         }
-                        else if (str.ToLower().Contains("\"error\""))
+                        else if (receivedData.ToLower().Contains("\"error\""))
                         {
-                            RPCSuiteLog.WriteLogFile("Received error in broker: wait" + str);
+                            RPCSuiteLog.WriteLogFile("Received error in broker: wait" + receivedData);
                             webSock.CloseConnection();
                             webSock = null;
 
@@ -370,7 +370,7 @@ namespace ObriTo
                     {
                         // If the reply is not a JSON object, dict is null and the foreach throws.
                         // The catch below logs it and the loop reads the next message.
-                        System.Collections.ICollection dict = new JavaScriptSerializer() { MaxJsonLength = Int32.MaxValue }.DeserializeObject(str) as System.Collections.ICollection;
+                        System.Collections.ICollection dict = new JavaScriptSerializer() { MaxJsonLength = Int32.MaxValue }.DeserializeObject(receivedData) as System.Collections.ICollection;
                         object gobject = new object();
                         string stype = string.Empty;
                         string woldata = string.Empty;
@@ -410,7 +410,7 @@ namespace ObriTo
                                     {
                                         // An empty host_details array does not count as a received
                                         // list, so the loop keeps waiting for one with entries.
-                                        if (str.Contains("host_details\":[]") || string.IsNullOrEmpty(str.Trim()))
+                                        if (receivedData.Contains("host_details\":[]") || string.IsNullOrEmpty(receivedData.Trim()))
                                         {
 
                                         }
@@ -433,7 +433,7 @@ namespace ObriTo
 
                                 default:
                                     RPCSuiteLog.WriteLogFile("Unknown type " + stype + " received from broker for WOL");
-                                    RPCSuiteLog.WriteLogFile(str);
+                                    RPCSuiteLog.WriteLogFile(receivedData);
                                     break;
                             }
                         }
@@ -545,12 +545,12 @@ namespace ObriTo
             {
                 // Only the first message is read. Anything other than a host_details reply leaves
                 // the default address in place.
-                var str = webSock.RecieveDataAsString();
-                if (!string.IsNullOrEmpty(str) && str != "ConnectionClosed" && str != "Ping Failed..." && !str.Contains("\"desc\":\"invalid token\"") && !str.ToLower().Contains("\"error\""))
+                var receivedData = webSock.RecieveDataAsString();
+                if (!string.IsNullOrEmpty(receivedData) && receivedData != "ConnectionClosed" && receivedData != "Ping Failed..." && !receivedData.Contains("\"desc\":\"invalid token\"") && !receivedData.ToLower().Contains("\"error\""))
                 {
                     try
                     {
-                        System.Collections.ICollection dict = new JavaScriptSerializer() { MaxJsonLength = Int32.MaxValue }.DeserializeObject(str) as System.Collections.ICollection;
+                        System.Collections.ICollection dict = new JavaScriptSerializer() { MaxJsonLength = Int32.MaxValue }.DeserializeObject(receivedData) as System.Collections.ICollection;
                         object gobject = new object();
                         string stype = string.Empty;
                         int hosttype = 0;
@@ -596,7 +596,7 @@ namespace ObriTo
 
                                 default:
                                     RPCSuiteLog.WriteLogFile("Unknown type " + stype + " received from broker INSTANT");
-                                    RPCSuiteLog.WriteLogFile(str);
+                                    RPCSuiteLog.WriteLogFile(receivedData);
                                     break;
                             }
                         }
