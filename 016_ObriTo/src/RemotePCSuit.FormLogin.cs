@@ -1009,10 +1009,10 @@ namespace ObriTo
                                     if (json_collection.TryGetValue("status", out objErrorDescribe))
                                     {
                                         ErrorResponse = objErrorDescribe.ToString();
-                                        RootObject obj = json_serializer.Deserialize<RootObject>(responseFromServer);
+                                        RootObject errorResponseObject = json_serializer.Deserialize<RootObject>(responseFromServer);
                                         // The first error description is used, or null if the list
                                         // is empty.
-                                        errorDescription = obj.errors.FirstOrDefault()?.description;
+                                        errorDescription = errorResponseObject.errors.FirstOrDefault()?.description;
                                     }
                                 }
                                 catch (Exception ex1)
