@@ -64,31 +64,31 @@ namespace ObriTo
                 }
                 try
                 {
-                    Dictionary<string, List<GroupListDataModel>> obj = new Dictionary<string, List<GroupListDataModel>>();
+                    Dictionary<string, List<GroupListDataModel>> groupsInfo = new Dictionary<string, List<GroupListDataModel>>();
 
                     // Each status keeps its own dictionary (toSearch...dict), so later searches
                     // can reuse the result for the view that produced it.
                     switch (HostStatus)
                     {
                         case "0":
-                            obj = GetOfflineGroupsInfo(SearchPattern.ToLower());
-                            toSearchOfflinedict = obj; break;
+                            groupsInfo = GetOfflineGroupsInfo(SearchPattern.ToLower());
+                            toSearchOfflinedict = groupsInfo; break;
                         case "1":
-                            obj = GetOnlineGroupsInfo(SearchPattern.ToLower());
-                            toSearchOnlinedict = obj;
+                            groupsInfo = GetOnlineGroupsInfo(SearchPattern.ToLower());
+                            toSearchOnlinedict = groupsInfo;
                             break;
                         case "2":
-                            obj = GetInsessionGroupsInfo(SearchPattern.ToLower());
-                            toSearchInsessiondict = obj;
+                            groupsInfo = GetInsessionGroupsInfo(SearchPattern.ToLower());
+                            toSearchInsessiondict = groupsInfo;
                             break;
                         default:
-                            obj = GetAllGroupsInfo(SearchPattern.ToLower());
-                            toSearchFulldict = obj;
+                            groupsInfo = GetAllGroupsInfo(SearchPattern.ToLower());
+                            toSearchFulldict = groupsInfo;
                             RPCSuiteLog.WriteLogFile("GetAllGroupsInfo - [" + HostStatus + "]");
                             break;
                     }
 
-                    foreach (var item in obj)
+                    foreach (var item in groupsInfo)
                     {
                         // "Default" has no team id, so it is handled separately. Its name is
                         // always recorded, but the group itself is listed only when it has at
