@@ -147,7 +147,7 @@ namespace ObriTo
             }
 
             da = MACID;
-            string result2 = "";
+            string replyMessage = "";
             string input2 = "";
             string url2 = "https://web1.vendor.example/rpcnew/api/ota/v1/register";
             string viewerAT = ini.Read("ViewerAT", "AT");
@@ -167,15 +167,15 @@ namespace ObriTo
             var jsonResp = new JavaScriptSerializer();
             jsonResp.MaxJsonLength = int.MaxValue;
             // The reply is expected to be a JSON object. "message" is only taken when "status" is
-            // "OK", so any other status leaves result2 empty, and that leads to "Unable to
+            // "OK", so any other status leaves replyMessage empty, and that leads to "Unable to
             // establish Connection" below.
             var dic = jsonResp.DeserializeObject(response) as Dictionary<string, object>;
-            object obj = new object();
+            object jsonValue = new object();
             string status = string.Empty;
-            if (dic != null && dic.TryGetValue("status", out obj))
-                status = obj.ToString();
-            if (status == "OK" && dic.TryGetValue("message", out obj))
-                result2 = obj.ToString();
+            if (dic != null && dic.TryGetValue("status", out jsonValue))
+                status = jsonValue.ToString();
+            if (status == "OK" && dic.TryGetValue("message", out jsonValue))
+                replyMessage = jsonValue.ToString();
 
 
             try
@@ -187,9 +187,9 @@ namespace ObriTo
                 // client id and field 2 its private key. For example, "Success: abc : k9" gives
                 // client id "abc" and key "k9". A success message with fewer than three fields
                 // throws, and the outer catch reports it.
-                if (result2.Contains("Success"))
+                if (replyMessage.Contains("Success"))
                 {
-                    string[] splitString = result2.Split(':');
+                    string[] splitString = replyMessage.Split(':');
                     my_client_id = splitString[1].Trim();
                     my_private_key = splitString[2].Trim();
 
@@ -208,28 +208,28 @@ namespace ObriTo
                     // The second call asks for the partner's details using the signed client id.
                     // Its status and message are parsed the same way as the register reply.
                     string url = "https://web1.vendor.example/rpcnew/api/ota/v1/details";
-                    result2 = "";
+                    replyMessage = "";
                     string response1 = string.Empty;
                     ExecuteURL(url, ref response1, input);
 
                     jsonResp.MaxJsonLength = int.MaxValue;
                     dic = jsonResp.DeserializeObject(response1) as Dictionary<string, object>;
-                    obj = new object();
+                    jsonValue = new object();
                     status = string.Empty;
-                    if (dic.TryGetValue("status", out obj))
-                        status = obj.ToString();
-                    if (status == "OK" && dic.TryGetValue("message", out obj))
-                        result2 = obj.ToString();
+                    if (dic.TryGetValue("status", out jsonValue))
+                        status = jsonValue.ToString();
+                    if (status == "OK" && dic.TryGetValue("message", out jsonValue))
+                        replyMessage = jsonValue.ToString();
 
                     // A success here means the ID and key were accepted. Fields 2 and 3 of the
                     // message are used below, so the message must have at least four
                     // colon-separated parts.
-                    if (result2.Contains("Success"))
+                    if (replyMessage.Contains("Success"))
                     {
                         // The partner ID is remembered under the "AT" section, keyed and valued by
                         // itself.
                         ini.Write(storedSessionIDText.Trim(), storedSessionIDText.Trim(), "AT");
-                        string[] argsArr = result2.Split(':');
+                        string[] argsArr = replyMessage.Split(':');
 
                         LastInstantViewerAT = argsArr[2].Trim();
                         string HostDomainName = argsArr[3].Trim();
