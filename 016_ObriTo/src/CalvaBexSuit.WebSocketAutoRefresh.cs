@@ -289,7 +289,7 @@ namespace ObriTo
                             js.MaxJsonLength = Int32.MaxValue;
                             ICollection ic;
                             ic = js.DeserializeObject(strOutput) as ICollection;
-                            object obj2 = new object();
+                            object hostDetailsValue = new object();
                             string type = string.Empty,
                                 iwol_param = string.Empty,
                                 hide_tray = string.Empty,
@@ -308,7 +308,7 @@ namespace ObriTo
                                 }
                                 else if (pair.Key.ToLower() == "host_details")
                                 {
-                                    obj2 = pair.Value;
+                                    hostDetailsValue = pair.Value;
                                 }
                                 else if (pair.Key.ToLower() == "woldata")
                                 {
