@@ -311,19 +311,19 @@ namespace ObriTo
             App.ProxyFullList.Clear();
             App.ProxyRtt.Clear();
 
-            string str1 = ini.Read("ProxyFull", "General Settings");
+            string proxyFullSetting = ini.Read("ProxyFull", "General Settings");
 
-            // str1.Length is taken with no null check, so this relies on ini.Read returning a
+            // proxyFullSetting.Length is taken with no null check, so this relies on ini.Read returning a
             // string for a missing key.
-            if (str1.Length > 0)
+            if (proxyFullSetting.Length > 0)
             {
                 // Example: "a:1,b:2" gives the entries "a" and "b". Empty items from ",," or a
                 // trailing comma are skipped below.
-                string[] arrstr1 = str1.Split(',');
+                string[] proxyFullEntries = proxyFullSetting.Split(',');
 
-                if (arrstr1 != null && arrstr1.Length != 0)
+                if (proxyFullEntries != null && proxyFullEntries.Length != 0)
                 {
-                    foreach (var item in arrstr1)
+                    foreach (var item in proxyFullEntries)
                     {
                         if (!string.IsNullOrEmpty(item))
                         {
@@ -358,13 +358,13 @@ namespace ObriTo
 
             // The same parsing rules apply to the round-trip values. The key here is the value
             // side of a ProxyFullList entry.
-            string str2 = ini.Read("ProxyRtt", "General Settings");
+            string proxyRttSetting = ini.Read("ProxyRtt", "General Settings");
 
-            if (str2.Length > 0)
+            if (proxyRttSetting.Length > 0)
             {
-                string[] arrstr2 = str2.Split(',');
+                string[] proxyRttEntries = proxyRttSetting.Split(',');
 
-               foreach (var item in arrstr2)
+               foreach (var item in proxyRttEntries)
                 {
                     if (!string.IsNullOrEmpty(item))
                     {
