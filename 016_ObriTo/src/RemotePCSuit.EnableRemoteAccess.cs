@@ -89,13 +89,13 @@ namespace ObriTo
                                         System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                                         RPCSuiteLog.WriteLogFile("SERVICE STOPPED AT START ENABLE REMOTE ACCESS");
                                         // The service is stopped before the server is told the
-                                        // host is disabled; result1 is never checked, so a failed
+                                        // host is disabled; updateResult is never checked, so a failed
                                         // server update still reports success and closes the
                                         // window.
                                         StopRemotePCService();
 
-                                        int result1 = 0;
-                                        scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref result1);
+                                        int updateResult = 0;
+                                        scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref updateResult);
                                         Program.g_uAccessStatus = Program.UACCESS_SUCCESS;
                                         ini.Write("InSession", "0", "General Settings");
                                         Close();
@@ -117,8 +117,8 @@ namespace ObriTo
                                         RPCSuiteLog.WriteLogFile("SERVICE STOPPED AT START ENABLE REMOTE ACCESS");
                                         StopRemotePCService();
 
-                                        int result1 = 0;
-                                        scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref result1);
+                                        int updateResult = 0;
+                                        scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref updateResult);
                                         Program.g_uAccessStatus = Program.UACCESS_SUCCESS;
                                         ini.Write("InSession", "0", "General Settings");
                                         Close();
@@ -139,8 +139,8 @@ namespace ObriTo
                                     RPCSuiteLog.WriteLogFile("SERVICE STOPPED AT START ENABLE REMOTE ACCESS");
                                     StopRemotePCService();
 
-                                    int result1 = 0;
-                                    scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref result1);
+                                    int updateResult = 0;
+                                    scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref updateResult);
                                     Program.g_uAccessStatus = Program.UACCESS_SUCCESS;
                                     ini.Write("InSession", "0", "General Settings");
                                     Close();
@@ -171,8 +171,8 @@ namespace ObriTo
                                         RPCSuiteLog.WriteLogFile("SERVICE STOPPED AT START ENABLE REMOTE ACCESS");
                                         StopRemotePCService();
 
-                                        int result1 = 0;
-                                        scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref result1);
+                                        int updateResult = 0;
+                                        scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref updateResult);
                                         Program.g_uAccessStatus = Program.UACCESS_SUCCESS;
                                         Close();
                                     }
@@ -191,8 +191,8 @@ namespace ObriTo
                                         RPCSuiteLog.WriteLogFile("SERVICE STOPPED AT START ENABLE REMOTE ACCESS");
                                         StopRemotePCService();
 
-                                        int result1 = 0;
-                                        scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref result1);
+                                        int updateResult = 0;
+                                        scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref updateResult);
                                         Program.g_uAccessStatus = Program.UACCESS_SUCCESS;
                                         Close();
                                     }
@@ -211,8 +211,8 @@ namespace ObriTo
                                         RPCSuiteLog.WriteLogFile("SERVICE STOPPED AT START ENABLE REMOTE ACCESS");
                                         StopRemotePCService();
 
-                                        int result1 = 0;
-                                        scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref result1);
+                                        int updateResult = 0;
+                                        scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref updateResult);
                                         Program.g_uAccessStatus = Program.UACCESS_SUCCESS;
 
                                         Close();
@@ -230,8 +230,8 @@ namespace ObriTo
                                 RPCSuiteLog.WriteLogFile("SERVICE STOPPED AT START ENABLE REMOTE ACCESS");
                                 StopRemotePCService();
 
-                                int result1 = 0;
-                                scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref result1);
+                                int updateResult = 0;
+                                scom1.UpdateHostInfoScript(false, MacId, hostHostDesc.Text, ref updateResult);
                                 Program.g_uAccessStatus = Program.UACCESS_SUCCESS;
                                 Close();
                             }

@@ -30,7 +30,7 @@ namespace ObriTo
         /// </summary>
         private bool ExecuteURL(string url, ref string result, string postData)
         {
-            bool flag = true;
+            bool succeeded = true;
             try
             {
                 // This replaces the process-wide certificate callback, so it applies to every
@@ -79,17 +79,17 @@ namespace ObriTo
                 else
                 {
                     result = "NO INTERNET";
-                    flag = false;
+                    succeeded = false;
                 }
 
             }
             catch (Exception ex)
             {
-                flag = false;
+                succeeded = false;
                 RPCSuiteLog.WriteLogFile("exeption: @ ExecuteURL" + ex.ToString());
             }
 
-            return flag;
+            return succeeded;
         }
 
         /// <summary>
