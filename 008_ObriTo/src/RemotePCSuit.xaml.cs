@@ -450,10 +450,10 @@ namespace ObriTo
                             }
                         });
 
-                        int flag;
+                        int connectionFlags;
                         // Reports as online if either the WinINet check or any network interface
                         // says so.
-                        bInternet = InternetGetConnectedState(out flag, 0);
+                        bInternet = InternetGetConnectedState(out connectionFlags, 0);
 
                         if (!bInternet)
                         {
@@ -518,8 +518,8 @@ namespace ObriTo
         public bool IsNetWorkAvailable()
         {
             bool bInternet = false;
-            int flag;
-            bInternet = InternetGetConnectedState(out flag, 0);
+            int connectionFlags;
+            bInternet = InternetGetConnectedState(out connectionFlags, 0);
 
             if (!bInternet)
             {
