@@ -816,11 +816,11 @@ namespace ObriTo
                     // Later reads through ini use this file.
                     ini = new IniFile("RPCSettings.ini");
                     string planType = ini.Read("PlanType", "General Settings");
-                    String result1 = ini.Read("AccountStatus", "General Settings");
+                    String accountStatus = ini.Read("AccountStatus", "General Settings");
                     String ecomflag = ini.Read("ecomflag", ini.Read("Username", "DesktopIconClick"));
 
 
-                    if (planType.ToLower() == "paid user" && result1.ToLower() == "s")
+                    if (planType.ToLower() == "paid user" && accountStatus.ToLower() == "s")
                     {
                         UpgradeMsg.Text = "Your account has been suspended. In order to continue using the services, reactivate your account.";
                         Upgrade.Content = "Reactivate";
@@ -891,7 +891,7 @@ namespace ObriTo
                 UpgradeGrid.Visibility = Visibility.Visible;
                 IniFile settingsIni = new IniFile("RPCSettings.ini");
                 string planType = settingsIni.Read("PlanType", "General Settings");
-                String result1 = settingsIni.Read("AccountStatus", "General Settings");
+                String accountStatus = settingsIni.Read("AccountStatus", "General Settings");
                 String userName = settingsIni.Read("Username", "DesktopIconClick");
                 String ecomflag = settingsIni.Read("ecomflag", userName);
 
@@ -971,13 +971,13 @@ namespace ObriTo
                     if (Rem == "0")
                     {
                         String isDefKey = "0";
-                        string item1 = newPassword.Substring(0, 4);
+                        string passwordPrefix = newPassword.Substring(0, 4);
 
                         isDefKey = "1";
 
                         ini.Write("IsDefaultkey", isDefKey, "RegSettings");
                         string password1string = string.Empty;
-                        password1string = RPCRegitryAPIs.AesHostKeyEncrypt(item1);
+                        password1string = RPCRegitryAPIs.AesHostKeyEncrypt(passwordPrefix);
                         ini.Write("Access Password", password1string, "RegSettings");
 
                         // The named "Global\" event is visible across sessions, so another process
