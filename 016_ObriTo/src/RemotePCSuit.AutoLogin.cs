@@ -797,9 +797,9 @@ namespace ObriTo
 						// out and show a server error. Either way it returns before the final
 						// cursor reset.
 						Mouse.OverrideCursor = null;
-						string empty3 = string.Empty;
-						empty3 = ex8.ToString();
-						RPCSuiteLog.WriteLogFile("RPCSuite : Login : Failed : Simulating Login due to: " + empty3);
+						string exceptionText = string.Empty;
+						exceptionText = ex8.ToString();
+						RPCSuiteLog.WriteLogFile("RPCSuite : Login : Failed : Simulating Login due to: " + exceptionText);
 						try
 						{
 							SimulateLoggedIn();
