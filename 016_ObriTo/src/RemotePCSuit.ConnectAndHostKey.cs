@@ -30,13 +30,13 @@ namespace ObriTo
             // trial-day value is not "0". In every other case the upgrade dialog is shown below.
             string key = string.Empty;
             key = ini.Read("AccountStatus", "General Settings");
-            string key2 = string.Empty;
+            string freeTrialDays = string.Empty;
             // The trial-day value is read from a section named after the user, and that name is
             // itself stored under "DesktopIconClick".
-            key2 = ini.Read("FreeTrailDays", ini.Read("Username", "DesktopIconClick"));
+            freeTrialDays = ini.Read("FreeTrailDays", ini.Read("Username", "DesktopIconClick"));
             if (key != "S" || string.IsNullOrEmpty(key))
             {
-                if (key2 != "0")
+                if (freeTrialDays != "0")
                 {
                     GroupListDataModel groupListDataModel = null;
                     groupListDataModel = ((FrameworkElement)e.OriginalSource).DataContext as GroupListDataModel;
@@ -361,11 +361,11 @@ namespace ObriTo
         {
             string key = string.Empty;
             key = ini.Read("AccountStatus", "General Settings");
-            string key2 = string.Empty;
-            key2 = ini.Read("FreeTrailDays", ini.Read("Username", "DesktopIconClick"));
+            string freeTrialDays = string.Empty;
+            freeTrialDays = ini.Read("FreeTrailDays", ini.Read("Username", "DesktopIconClick"));
             if (key != "S" || string.IsNullOrEmpty(key))
             {
-                if (key2 != "0")
+                if (freeTrialDays != "0")
                 {
                     GroupListDataModel groupListDataModel = null;
                     GroupListDataModel groupListDataModel2 = null;
