@@ -151,9 +151,9 @@ namespace ObriTo
         {
             if (e.DataObject.GetDataPresent(typeof(String)))
             {
-                String text = (String)e.DataObject.GetData(typeof(String));
+                String pastedText = (String)e.DataObject.GetData(typeof(String));
                 Regex regex = new Regex("[^0-9]+");
-                if (regex.IsMatch(text))
+                if (regex.IsMatch(pastedText))
                 {
                     e.CancelCommand();
                 }
