@@ -41,11 +41,11 @@ namespace ObriTo
             // Any earlier session code error is cleared as soon as the user edits the code.
             ErrorText.Visibility = Visibility.Collapsed;
             ErrorText.Text = "";
-            var text = SessionIdBox.Text;
+            var sessionIdText = SessionIdBox.Text;
             // Removing whitespace and writing back to Text raises TextChanged again; the second
             // pass finds nothing to strip and leaves the text unchanged, so the recursion stops
             // after one extra call. Example: "123 456" becomes "123456".
-            SessionIdBox.Text = string.IsNullOrEmpty(text) ? text : new string(text.Where(x => !Char.IsWhiteSpace(x)).ToArray());
+            SessionIdBox.Text = string.IsNullOrEmpty(sessionIdText) ? sessionIdText : new string(sessionIdText.Where(x => !Char.IsWhiteSpace(x)).ToArray());
             IntellisenseForInstant();
         }
 
