@@ -663,29 +663,7 @@ namespace ObriTo
             string username = ini.Read("Username", "DesktopIconClick");
             string username64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(username));
             username64 = XmlConvert.EncodeName(username64);
-            List<XmlNode> otherAccounts = new List<XmlNode>();
-            try
-            {
-                if (File.Exists(fileLocation))
-                {
-                    XmlDocument existing = new XmlDocument();
-                    existing.XmlResolver = null;
-                    existing.Load(fileLocation);
-                    XmlNode rootNode = existing.SelectSingleNode(@"/RemotePC");
-                    if (rootNode != null)
-                    {
-                        foreach (XmlNode child in rootNode.ChildNodes)
-                        {
-                            if (child.NodeType == XmlNodeType.Element && child.Name != username64)
-                                otherAccounts.Add(child);
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-
-            }
+            List<XmlNode> otherAccounts = CommonUtilityFunctions.ReadOtherUsersElements(fileLocation, username64);
             try
             {
                 if (File.Exists(fileLocation))
@@ -845,29 +823,7 @@ namespace ObriTo
             string username = ini.Read("Username", "DesktopIconClick");
             string username64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(username));
             username64 = XmlConvert.EncodeName(username64);
-            List<XmlNode> otherAccounts = new List<XmlNode>();
-            try
-            {
-                if (File.Exists(fileLocation))
-                {
-                    XmlDocument existing = new XmlDocument();
-                    existing.XmlResolver = null;
-                    existing.Load(fileLocation);
-                    XmlNode rootNode = existing.SelectSingleNode(@"/RemotePC");
-                    if (rootNode != null)
-                    {
-                        foreach (XmlNode child in rootNode.ChildNodes)
-                        {
-                            if (child.NodeType == XmlNodeType.Element && child.Name != username64)
-                                otherAccounts.Add(child);
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-
-            }
+            List<XmlNode> otherAccounts = CommonUtilityFunctions.ReadOtherUsersElements(fileLocation, username64);
             try
             {
                 if (File.Exists(fileLocation))

@@ -441,25 +441,7 @@ namespace ObriTo
             var username = ini.Read("Username", "DesktopIconClick");
             String uName = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(username));
             uName = System.Xml.XmlConvert.EncodeName(uName);
-            List<XmlNode> otherUsers = new List<XmlNode>();
-            try
-            {
-                if (File.Exists(sFilePath))
-                {
-                    XmlDocument existing = new XmlDocument();
-                    existing.Load(sFilePath);
-                    XmlNode existingRoot = existing.SelectSingleNode("/RemotePC");
-                    if (existingRoot != null)
-                    {
-                        foreach (XmlNode child in existingRoot.ChildNodes)
-                        {
-                            if (child.NodeType == XmlNodeType.Element && child.Name != uName)
-                                otherUsers.Add(child);
-                        }
-                    }
-                }
-            }
-            catch (Exception) { }
+            List<XmlNode> otherUsers = CommonUtilityFunctions.ReadOtherUsersElements(sFilePath, uName);
             try
             {
                 if (File.Exists(sFilePath))

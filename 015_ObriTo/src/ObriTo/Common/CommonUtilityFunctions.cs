@@ -578,6 +578,35 @@ namespace ObriTo.Common
         }
 
         /// <summary>
+        /// The elements of the other accounts in a host-description file, which a writer for one
+        /// account puts back; empty when the file is missing or unreadable.
+        /// </summary>
+        public static List<XmlNode> ReadOtherUsersElements(string filePath, string encodedUserName)
+        {
+            List<XmlNode> otherUsers = new List<XmlNode>();
+            try
+            {
+                if (File.Exists(filePath))
+                {
+                    XmlDocument existing = new XmlDocument();
+                    existing.XmlResolver = null;
+                    existing.Load(filePath);
+                    XmlNode existingRoot = existing.SelectSingleNode("/RemotePC");
+                    if (existingRoot != null)
+                    {
+                        foreach (XmlNode child in existingRoot.ChildNodes)
+                        {
+                            if (child.NodeType == XmlNodeType.Element && child.Name != encodedUserName)
+                                otherUsers.Add(child);
+                        }
+                    }
+                }
+            }
+            catch (Exception) { }
+            return otherUsers;
+        }
+
+        /// <summary>
         /// This function will write all the Host Description to the xml
         /// </summary>
         /// <param name="hDList">List of the Host Descriptiom</param>
@@ -594,25 +623,7 @@ namespace ObriTo.Common
             String UserName = settings.Read("Username", "DesktopIconClick");
             String EncodedUserName = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(UserName));
             EncodedUserName = XmlConvert.EncodeName(EncodedUserName);
-            List<XmlNode> otherUsers = new List<XmlNode>();
-            try
-            {
-                if (File.Exists(filePath))
-                {
-                    XmlDocument existing = new XmlDocument();
-                    existing.Load(filePath);
-                    XmlNode existingRoot = existing.SelectSingleNode("/RemotePC");
-                    if (existingRoot != null)
-                    {
-                        foreach (XmlNode child in existingRoot.ChildNodes)
-                        {
-                            if (child.NodeType == XmlNodeType.Element && child.Name != EncodedUserName)
-                                otherUsers.Add(child);
-                        }
-                    }
-                }
-            }
-            catch (Exception) { }
+            List<XmlNode> otherUsers = CommonUtilityFunctions.ReadOtherUsersElements(filePath, EncodedUserName);
             try
             {
                 if (File.Exists(filePath))
