@@ -337,7 +337,7 @@ namespace GalviRio
                 }
                 else
                 {
-                    Application.Current?.Dispatcher.Invoke(new Action(() => { this.ShowErrorMsg(errorMsg, true); }));
+                    Application.Current?.Dispatcher.Invoke(new Action(() => { this.ShowErrorMsg(string.IsNullOrEmpty(errorMsg) ? GalviRio.Properties.strings.String_UnableRenameTry : errorMsg, true); }));
                 }
             }
             catch (Exception ex)

@@ -277,7 +277,7 @@ namespace GalviRio
                 {
                     System.Windows.Application.Current?.Dispatcher.Invoke(new System.Action(() =>
                     {
-                        ShowErrorMsg(errorMsg,true);
+                        ShowErrorMsg(string.IsNullOrEmpty(errorMsg) ? strings.String_UnableRenameTry : errorMsg,true);
                     }));
                 }
             }
@@ -339,8 +339,8 @@ namespace GalviRio
             try
             {
                 string message = GetBroadcastMsgForRenameMachine();
-                // An empty message means building it threw. That returns false, and the caller
-                // shows errorMsg, which is still empty here.
+                // An empty message means building it threw. That returns false with errorMsg still
+                // empty, and the caller shows the generic retry message.
                 if (!string.IsNullOrEmpty(message))
                 {
                     // Routing through the service happens only when the suite websocket is off,
