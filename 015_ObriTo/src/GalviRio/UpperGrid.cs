@@ -1038,8 +1038,9 @@ namespace GalviRio
                 // Remove from local selected state
                 bool wasSelected = SelectedGroupFilters.Remove(teamId);
 
-                // Remove from global filter state
-                bool wasInGlobalFilter = RemotePCMainUI.GetInstance.GroupFilteredTypes?.Remove(teamId) ?? false;
+                // Remove from the global filter state of the listing shown
+                GetAppliedStatusOSDeviceGroupFilters(out var statusFilters, out var osFilters, out var deviceFilters, out var groupFilters);
+                bool wasInGlobalFilter = groupFilters.Remove(teamId);
 
                 // Remove the group from the cached groups list
                 var groupToRemove = _cachedGroupsListWithSelection?.FirstOrDefault(x => x.TeamId == teamId);
@@ -1076,11 +1077,7 @@ namespace GalviRio
                     IsGroupFilterApplied = SelectedGroupFilters.Count > 0;
 
                     // Re-apply filter state and refresh view once.
-                    UpdateFilterUIList(
-                        RemotePCMainUI.GetInstance.FilteredTypes,
-                        RemotePCMainUI.GetInstance.OSFilteredTypes,
-                        RemotePCMainUI.GetInstance.DeviceFilteredTypes,
-                        RemotePCMainUI.GetInstance.GroupFilteredTypes);
+                    UpdateFilterUIList(statusFilters, osFilters, deviceFilters, groupFilters);
 
                     if (RemotePCMainUI.GetInstance.GetSearchPatternAndType().IsDefaultFilter() && string.IsNullOrEmpty(Searchtext))
                     {
