@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
 using System.Security.AccessControl;
+using System.Security.Principal;
 using System.ServiceProcess;
 using System.Threading;
 using Common = CalvaBex.Common;
@@ -67,8 +68,9 @@ namespace CalvaBex.Host
                 while (!isAppExit)
                 {
                     PipeSecurity ps = new PipeSecurity();
-                    PipeAccessRule par = new PipeAccessRule("Everyone", PipeAccessRights.ReadWrite, AccessControlType.Allow);
+                    PipeAccessRule par = new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.InteractiveSid, null), PipeAccessRights.ReadWrite, AccessControlType.Allow);
                     ps.AddAccessRule(par);
+                    ps.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null), PipeAccessRights.FullControl, AccessControlType.Allow));
 
                     pipeNotificationServerStream = new NamedPipeServerStream(NotificationpipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 1, 1, ps);
 
@@ -150,8 +152,9 @@ namespace CalvaBex.Host
                     Common.LogWriter.Info("Starting access detail pipe server: " + NotificationpipeName);
 
                     PipeSecurity ps = new PipeSecurity();
-                    PipeAccessRule par = new PipeAccessRule("Everyone", PipeAccessRights.ReadWrite, AccessControlType.Allow);
+                    PipeAccessRule par = new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.InteractiveSid, null), PipeAccessRights.ReadWrite, AccessControlType.Allow);
                     ps.AddAccessRule(par);
+                    ps.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null), PipeAccessRights.FullControl, AccessControlType.Allow));
 
                     pipeServerStream = new NamedPipeServerStream(NotificationpipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 1, 1, ps);
 
