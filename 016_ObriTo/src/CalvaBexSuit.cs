@@ -56,19 +56,21 @@ namespace ObriTo
 					{
 						this.OnlineGridExpanded = false;
 						string UnattendedFTLaunchTimeString = string.Empty;
-						// The timestamp is stored per machine name. A file transfer started on
-						// this machine leaves a value here that blocks a direct connection for a
-						// short time afterwards.
-						UnattendedFTLaunchTimeString = this.ini.Read("UnattendedFTLaunch", item.MachineName);
+						// The timestamp is stored per machine, in the section named by the Base64
+						// of its name as the file transfer launch writes it. A file transfer
+						// started on this machine leaves a value here that blocks a direct
+						// connection for a short time afterwards.
+						bool isUnicodeName = false;
+						UnattendedFTLaunchTimeString = this.ini.Read("UnattendedFTLaunch", Utilities.ConvertToBase64(item.MachineName, ref isUnicodeName));
 						if (!string.IsNullOrEmpty(UnattendedFTLaunchTimeString))
 						{
 							long UnattendedFTLaunchTimeInt64 = Convert.ToInt64(UnattendedFTLaunchTimeString);
-							// The timestamp is built by joining year, month, day, hour, minute and
-							// second with no zero padding. It must be built the same way as the
-							// stored value, or the difference below has no meaning. Within the
-							// same minute, only the trailing seconds digits differ, so a
-							// difference under 3 means under 3 seconds.
-							long CurrentTimeInInt64 = Convert.ToInt64(DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString());
+							// The timestamp is year to second in fourteen zero-padded digits, so a
+							// later time always gives a larger number. It must be built the same
+							// way as the stored value, or the difference below has no meaning.
+							// Within the same minute, only the trailing seconds digits differ, so
+							// a difference under 3 means under 3 seconds.
+							long CurrentTimeInInt64 = Convert.ToInt64(DateTime.Now.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture));
 							long nDiffFT = CurrentTimeInInt64 - UnattendedFTLaunchTimeInt64;
 							RPCSuiteLog.WriteLogFile("^^^^^^^ nDiffFT [" + nDiffFT + "]");
 							// A difference below 3, including a negative one, blocks the click.

@@ -155,9 +155,9 @@ namespace GalviRio
                     bool isLanConnection = false;
                     string cmdLine = PopulateINIValuesAndGetCmdForFileTransferLaunch(hostItem, isSuiteMsgTo, isPerformanceViewerFT, false, ref isLanConnection, sendToCount);
 
-                    // The timestamp parts are joined without padding. For example, 2024-3-5
-                    // 9:07:02 gives "2024359702", so different times can produce the same key.
-                    string sPipeName = DateTime.Now.Year.ToString() + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second;
+                    // The timestamp parts are zero-padded, as the suite's connect click reads
+                    // them. For example, 2024-3-5 9:07:02 gives "20240305090702".
+                    string sPipeName = DateTime.Now.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
                     // The key is stored under the Base64 host name, so entries for two hosts with
                     // the same name overwrite each other.
                     ConfigurationIniFile.GetInstance.Write("UnattendedFTLaunch", sPipeName, UnicodeConversionUtility.GetInstance.ConvertToBase64(hostItem.HostName));
@@ -995,7 +995,7 @@ namespace GalviRio
                 ConfigurationIniFile.GetInstance.Write("MessageToViaSuitePipeForFT", "1", hostItem.MachineID);
                 LaunchFileTransfer(cmdLine, hostItem.MachineID, true);
 
-                string sPipeName = DateTime.Now.Year.ToString() + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second;
+                string sPipeName = DateTime.Now.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
                 ConfigurationIniFile.GetInstance.Write("UnattendedFTLaunch", sPipeName, UnicodeConversionUtility.GetInstance.ConvertToBase64(hostItem.HostName));
             }
             catch (Exception exc)

@@ -89,9 +89,9 @@ namespace ObriTo
 												Group.ConnectMachineNameMargiin = new Thickness(30, -38, 0, 10);
 												Group.ConnectionStatus = string.Empty;
 
-												// Fields are not zero-padded, so the width varies,
-												// e.g. 9:05 contributes "95".
-												string connectNotAllow = System.DateTime.Now.Year.ToString() + System.DateTime.Now.Month.ToString() + System.DateTime.Now.Day.ToString() + System.DateTime.Now.Hour.ToString() + System.DateTime.Now.Minute.ToString() + System.DateTime.Now.Second.ToString();
+												// Fields are zero-padded to a fixed width, e.g. 9:05
+												// contributes "0905", as the connect click reads it.
+												string connectNotAllow = System.DateTime.Now.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
 												bool bComp2 = false;
 												ini.Write("UnattendedFTLaunch", connectNotAllow, Utilities.ConvertToBase64(fncHostName, ref bComp2));
 											}
@@ -541,7 +541,7 @@ namespace ObriTo
 
 				Cursor = Cursors.Arrow;
 				RPCSuiteLog.WriteLogFile("Unattend FT end");
-				string unattendConnect = System.DateTime.Now.Year.ToString() + System.DateTime.Now.Month.ToString() + System.DateTime.Now.Day.ToString() + System.DateTime.Now.Hour.ToString() + System.DateTime.Now.Minute.ToString() + System.DateTime.Now.Second.ToString();
+				string unattendConnect = System.DateTime.Now.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
 				ini.Write("UnattendedFTLaunch", unattendConnect, Utilities.ConvertToBase64(fncHostName, ref bres));
 			}
 			catch (Exception ex)
