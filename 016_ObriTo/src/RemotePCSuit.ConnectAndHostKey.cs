@@ -277,7 +277,7 @@ namespace ObriTo
 
         /// <summary>
         /// Loads the stored key and Windows login for the held machine from the host description
-        /// file. It also always writes "RememberKey" as "0" to the settings.
+        /// file.
         /// </summary>
         private void VerifyStoredCred(GroupListDataModel heldItem)
         {
@@ -286,7 +286,6 @@ namespace ObriTo
                 string machineName = heldItem.MachineName;
                 Dictionary<string, string> hostDesCollection = new Dictionary<string, string>();
                 CommonUtilityFunctions.ReadHostDescriptionsXML(out hostDesCollection);
-                ini.Write("RememberKey", "0", "Advanced Settings");
                 // An empty description file clears all three held values, so the caller prompts
                 // for them.
                 if (hostDesCollection.Count == 0)
