@@ -112,11 +112,9 @@ namespace ObriTo
                                         string value = string.Empty;
                                         string dateFull = string.Empty;
                                         IniFile settings = new IniFile("RPCSettings.ini");
-                                        // The parts are joined without padding, so the value has
-                                        // no fixed width. Nine minutes past eight on 5 March gives
-                                        // "...3589" for month, day, hour and minute, which cannot
-                                        // be split back reliably.
-                                        value = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString();
+                                        // Year to second in fourteen zero-padded digits, as the
+                                        // end-session check reads it.
+                                        value = DateTime.Now.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
                                         dateFull = settings.Read("Username", "DesktopIconClick");
                                         // The click time is stored in the section named after the
                                         // current user. Write failures are ignored.

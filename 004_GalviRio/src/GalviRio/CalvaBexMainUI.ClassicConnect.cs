@@ -176,7 +176,7 @@ namespace GalviRio
             string pipemessage = CoreViewerPipeMsg.Connecting.ToString() + "|" + hostItem.MachineID + "|Connecting...|" + hostItem.HostName;
             CoreViewerPipeMessageQue.GetInstance.EnqueMessage(pipemessage);
 
-            string time = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString();
+            string time = DateTime.Now.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
             var user = GetLoggedInUserName();
             ConfigurationIniFile.GetInstance.Write("ConnectButtonClickTime", time, user);
 

@@ -530,7 +530,7 @@ namespace GalviRio
                 {
                     long connectBtnClick = Convert.ToInt64(strConnectBtnClick);
 
-                    long current = Convert.ToInt64(DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString());
+                    long current = Convert.ToInt64(DateTime.Now.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture));
 
                     long timeDiff = current - connectBtnClick;
                     Log.WriteLogFile("^^^^^^^ timeDiff Connect Click [" + timeDiff.ToString() + "]");
