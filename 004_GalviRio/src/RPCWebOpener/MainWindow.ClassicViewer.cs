@@ -146,7 +146,8 @@ namespace RPCWebOpener
 
         public void LauchRPCCoreViewer(string cmdLine)
         {
-            Log.WriteErrorLog("CoreViewer Command Line : " + cmdLine);
+            // the saved host login's password goes to the log masked
+            Log.WriteErrorLog("CoreViewer Command Line : " + (string.IsNullOrEmpty(PKPassword) ? cmdLine : cmdLine.Replace(" " + PKUsername + " " + PKPassword, " " + PKUsername + " ***")));
             try
             {
                 string CoreViewerPath = GetCoreViewerPath();
