@@ -335,16 +335,13 @@ namespace RPCWebOpener
 
         /// <summary>
         /// Deep integration needs host OS "1" and a version at or above the threshold. The version
-        /// is compared with its dots removed, so "7.6.12" becomes 7612. An unparsable version
-        /// becomes 0 and gives false.
+        /// is compared part by part, so "7.7.1" is above "7.6.89". An unparsable version gives
+        /// false.
         /// </summary>
         public bool CheckForConnectToCoreViewerPipe()
         {
-            int iHostVersion = 0;
-            // With the dots stripped, versions that have different digit counts per part do not
-            // compare in true version order.
-            int.TryParse(objHostDetails.hostVersion.Replace(".", ""), out iHostVersion);
-            if (App.CmdLineArgs.host_os == "1" && iHostVersion >= DEEPINTEGRATION_WINDOWS_VERSIONSUPPORT)
+            Version hostVersion;
+            if (App.CmdLineArgs.host_os == "1" && Version.TryParse(objHostDetails.hostVersion, out hostVersion) && hostVersion >= DEEPINTEGRATION_WINDOWS_VERSIONSUPPORT)
             {
                 Log.WriteErrorLog("IsDeepIntegration = true");
                 return true;

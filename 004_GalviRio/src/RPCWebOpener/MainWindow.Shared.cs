@@ -311,11 +311,12 @@ namespace RPCWebOpener
         }
 
         /// <summary>
-        /// Older Windows hosts answer get_logged_in_state, newer ones current_hostlogin_state.
+        /// Older Windows hosts answer get_logged_in_state, newer ones current_hostlogin_state. A
+        /// version that could not be read (null) counts as older.
         /// </summary>
-        private string GetHostStateTypeToSendHost(int hostOS, int hostVersion)
+        private string GetHostStateTypeToSendHost(int hostOS, Version hostVersion)
         {
-            if (hostOS == Windows && hostVersion <= DEEPINTEGRATION_WINDOWS_VERSIONSUPPORT)
+            if (hostOS == Windows && (hostVersion == null || hostVersion <= DEEPINTEGRATION_WINDOWS_VERSIONSUPPORT))
                 return PredefinedElements.RPC_WEBSOCKET_GET_HOST_LOGGED_IN_STATE;
             return PredefinedElements.RPC_WEBSOCKET_CURRENT_HOST_LOGGED_IN_STATE;
         }
@@ -645,9 +646,10 @@ namespace RPCWebOpener
         {
             try
             {
-                int hostOSType, hostVersion;
+                int hostOSType;
+                Version hostVersion;
                 Int32.TryParse(App.CmdLineArgs.host_os, out hostOSType);
-                Int32.TryParse(objHostDetails.hostVersion.Replace(".", ""), out hostVersion);
+                Version.TryParse(objHostDetails.hostVersion, out hostVersion);
                 HostLoggInStateMessageTo messageTo = new HostLoggInStateMessageTo
                 {
                     message_type = "MESSAGE_TO",

@@ -55,7 +55,7 @@ namespace RPCWebOpener
 
         public const string START_HOST = "startHost";
         public const string START_VIEWER = "startViewer";
-        public const int DEEPINTEGRATION_WINDOWS_VERSIONSUPPORT = 7689;
+        public static readonly Version DEEPINTEGRATION_WINDOWS_VERSIONSUPPORT = new Version(7, 6, 89);
         #endregion
         #region V5 chat whiteboard
         public Process CodecProcess;
@@ -495,11 +495,11 @@ namespace RPCWebOpener
                 int hostOSType;
                 Int32.TryParse(App.CmdLineArgs.host_os, out hostOSType);
 
-                int hostVersion;
-                // The version is turned into a number by removing the dots. For example, "7.6.89"
-                // becomes 7689, which can then be compared with constants such as
-                // DEEPINTEGRATION_WINDOWS_VERSIONSUPPORT.
-                Int32.TryParse(objHostDetails.hostVersion.Replace(".", ""), out hostVersion);
+                Version hostVersion;
+                // The version is compared part by part with constants such as
+                // DEEPINTEGRATION_WINDOWS_VERSIONSUPPORT, so "7.7.1" is newer than "7.6.89". A
+                // version that fails to parse gives null.
+                Version.TryParse(objHostDetails.hostVersion, out hostVersion);
 
                 HostLoggInStateMessageToDetails hostLoggInStateMessageToDetails = new HostLoggInStateMessageToDetails();
                 hostLoggInStateMessageToDetails.type = GetHostStateTypeToSendHost(hostOSType, hostVersion);

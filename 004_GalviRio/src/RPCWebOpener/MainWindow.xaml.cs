@@ -636,10 +636,10 @@ namespace RPCWebOpener
                 objHostLogInLogout.to_username = proxyTopic;
                 int sidVersion;
                 _ = int.TryParse(App.CmdLineArgs.host_os, out sidVersion);
-                int hostVersion;
-                // The host version is compared with its dots removed, for example "5.2.1" becomes
-                // 521. A version that fails to parse becomes 0.
-                _ = int.TryParse(objHostDetails.hostVersion.Replace(".", ""), out hostVersion);
+                Version hostVersion;
+                // The host version is compared part by part, so "7.7.1" is newer than "7.6.89". A
+                // version that fails to parse gives null.
+                _ = Version.TryParse(objHostDetails.hostVersion, out hostVersion);
                 HostLoggInStateMessageToDetails objMsgToDetails = new HostLoggInStateMessageToDetails();
                 objMsgToDetails.type = GetHostStateTypeToSendHost(sidVersion, hostVersion);
                 objMsgToDetails.operation = "whiteboard";
