@@ -138,4 +138,16 @@ namespace Tests
             Assert.DoesNotContain("viewer_pt", chat);
         }
     }
+
+    public class GalviRioNetworkTests
+    {
+        [Fact]
+        public void NoInternetBannerStaysOffWhenTheNetworkListReportsInternet()
+        {
+            NetworkDiagnostics info = NetworkDiagnostics.NoInternet();
+            Assert.True(info.ShouldShowNetworkBanner());
+            info.InternetAvailable = true;
+            Assert.False(info.ShouldShowNetworkBanner());
+        }
+    }
 }

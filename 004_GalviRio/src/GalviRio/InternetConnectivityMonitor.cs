@@ -944,10 +944,11 @@ namespace GalviRio
             if (HasNetworkConnectivity && !CanResolveDns)
             {
                 // EvaluateNetwork never sets CanResolveDns without HasNetworkConnectivity, so in
-                // practice this returns true exactly when HasNetworkConnectivity is false.
+                // practice this returns true exactly when HasNetworkConnectivity and
+                // InternetAvailable (the NLM fallback) are both false.
                 return false; // Don't show banner - not a real internet issue
             }
-            else if (!HasNetworkConnectivity && !CanResolveDns)
+            else if (!InternetAvailable && !HasNetworkConnectivity && !CanResolveDns)
             {
                 return true;
             }

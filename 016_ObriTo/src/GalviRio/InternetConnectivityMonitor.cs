@@ -504,8 +504,9 @@ namespace GalviRio
 
             if (info.ShouldShowNetworkBanner())
             {
-                // The banner is shown only when there is neither network connectivity nor DNS. A
-                // DNS-only failure takes the else branch and clears the banner.
+                // The banner is shown only when there is neither network connectivity nor DNS nor
+                // internet by the network list. A DNS-only failure takes the else branch and
+                // clears the banner.
                 DisplayOrRemoveNoInternetBanner(false, true);
                 Log.WriteLogFile("##### Displaying NoInternet Banner - No network connectivity");
             }
@@ -785,8 +786,8 @@ namespace GalviRio
         }
 
         /// <summary>
-        /// Returns true only when there is neither network connectivity nor DNS; the result from
-        /// NoInternet() is the main case.
+        /// Returns true only when there is neither network connectivity nor DNS and the network
+        /// list reports no internet either; the result from NoInternet() is the main case.
         /// </summary>
         public bool ShouldShowNetworkBanner()
         {
@@ -794,7 +795,7 @@ namespace GalviRio
             {
                 return false;
             }
-            else if (!HasNetworkConnectivity && !CanResolveDns)
+            else if (!InternetAvailable && !HasNetworkConnectivity && !CanResolveDns)
             {
                 return true;
             }
