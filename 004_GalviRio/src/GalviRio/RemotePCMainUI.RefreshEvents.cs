@@ -40,6 +40,10 @@ namespace GalviRio
                     try
                     {
                         hostFullUpdatedEvent.WaitOne();
+                        // Reset before the file is read; the event is manual-reset, so without it
+                        // WaitOne would return at once on every pass. A signal raised while the
+                        // file is still being read leaves the event set and causes another reload.
+                        hostFullUpdatedEvent.Reset();
 
                         // Signals that arrive while the Login flag is anything other than the
                         // exact string "true" are consumed without a reload.
@@ -141,23 +145,13 @@ namespace GalviRio
                     }
                     catch (ThreadAbortException)
                     {
-                        // Thread.Abort ends the listener, and the finally block still resets the
-                        // event.
+                        // Thread.Abort ends the listener.
                         return;
                     }
                     catch (Exception waitEx)
                     {
                         Log.WriteLogFile("Error at waitone() for FullRefreshFromService: " + waitEx.ToString());
 
-                    }
-                    finally
-                    {
-                        // Reset runs in finally, after the file has been handled, so it also runs
-                        // when handling throws. The event is manual-reset, so without this reset
-                        // it would stay signalled and WaitOne would return at once on every pass.
-                        // A signal raised while the file is still being read is cleared here and
-                        // does not cause a second reload.
-                        hostFullUpdatedEvent.Reset();
                     }
                 }
             }
@@ -184,6 +178,9 @@ namespace GalviRio
                     try
                     {
                         hostIncUpdatedEvent.WaitOne();
+                        // Reset before the file is read, so a signal raised while it is read or
+                        // handled leaves the event set and causes another pass.
+                        hostIncUpdatedEvent.Reset();
 
                         // Starts at zero for each signal, so failures on one signal do not reduce
                         // the retries for the next.
@@ -242,8 +239,7 @@ namespace GalviRio
                                                         ThreadFunctions.CreateThread(new Action(HandleAccountCancelNotification), ref GetInstance.objListOfThreads.CancelledAccountThread);
                                                         // Returning ends this listener for good: after a
                                                         // cancelled-user marker this method never waits on
-                                                        // the incremental event again. The finally block
-                                                        // below still resets the event on the way out.
+                                                        // the incremental event again.
                                                         return;
                                                     }
                                                     else if (strGetNewList.Trim() != "No Hosts")
@@ -305,12 +301,6 @@ namespace GalviRio
                     {
                         Log.WriteLogFile("Error at waitone() for IncrementalRefreshFromService : " + waitEx.ToString());
 
-                    }
-                    finally
-                    {
-                        // As in the full refresh, the reset sits in finally after the handling, so
-                        // it also runs on errors and on the early return for a cancelled user.
-                        hostIncUpdatedEvent.Reset();
                     }
 
                 }
