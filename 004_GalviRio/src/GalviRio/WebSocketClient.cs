@@ -290,6 +290,10 @@ namespace GalviRio
         {
             while (_binaryMessageQueue.Count <= 0)
             {
+                if (!isConnected)
+                {
+                    return null;
+                }
                 Thread.Sleep(200);
             }
             return _binaryMessageQueue.Dequeue();
