@@ -853,7 +853,7 @@ namespace ObriTo
         {
             if (!ignoreUncheck)
             {
-                ini.Write("WOLMID", "", "RegSettings");
+                ini.Write("WOLMID", "", ini.Read("Username", "DesktopIconClick"));
             }
             ignoreUncheck = false;
         }
