@@ -411,6 +411,7 @@ namespace ObriTo
                                             // "bob" gives "Ym9i.rpc_inc".
                                             string file_name = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(currentUserValue));
                                             string fullpath = App.dataPath + file_name + ".rpc_inc";
+                                            Directory.CreateDirectory(Path.GetDirectoryName(fullpath));
                                             // An empty incremental list leaves the previous file
                                             // in place. Either way, the refresh event below is
                                             // still signalled.
@@ -446,6 +447,7 @@ namespace ObriTo
                                     case "host_details":
                                         currentUserValue = ini.Read("Username", "DesktopIconClick");
                                         string file_name1 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(currentUserValue));
+                                        Directory.CreateDirectory(Path.GetDirectoryName(App.dataPath + file_name1 + ".rpc"));
 
                                         // An empty full list overwrites the cache with "No Hosts",
                                         // so readers can tell an empty account from a missing

@@ -476,6 +476,7 @@ namespace ObriTo
                                                             // App.dataPath.
                                                             string strJsFileName = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(u));
                                                             string strIncFilePath = App.dataPath + strJsFileName + ".rpc_inc";
+                                                            Directory.CreateDirectory(Path.GetDirectoryName(strIncFilePath));
 
                                                             // An empty incremental list leaves the previous
                                                             // .rpc_inc file in place and queues nothing.
@@ -519,6 +520,7 @@ namespace ObriTo
                                                             {
                                                                 u = ini.Read("Username", "DesktopIconClick");
                                                                 string strJsFileName = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(u));
+                                                                Directory.CreateDirectory(Path.GetDirectoryName(App.dataPath + strJsFileName + ".rpc"));
                                                                 // A full host list replaces the .rpc file; an empty
                                                                 // list writes "No Hosts" instead, so readers can
                                                                 // tell "no hosts" apart from "not fetched yet".

@@ -324,9 +324,10 @@ namespace ObriTo
                                         string dataPath = App.dataPath;
 
                                         // The cache file name is the Base64 of the username.
-                                        // Base64 can contain '/', which would be read as a folder
-                                        // separator in the path.
+                                        // Base64 can contain '/', which is read as a folder
+                                        // separator in the path, so that folder is created first.
                                         var encodedusername = Convert.ToBase64String(Encoding.UTF8.GetBytes(username1));
+                                        Directory.CreateDirectory(Path.GetDirectoryName(dataPath + encodedusername + ".rpc"));
                                         // An empty host array is cached and queued as the literal
                                         // "No Hosts", so readers of the file and queue must handle
                                         // that marker.

@@ -88,6 +88,7 @@ namespace ObriTo.RPC_Components
             // The account's proxy topic, which the group requests send, under the user's name.
             ini.Write(username, ServerCommunicator.Field(response, "proxy"), "AT");
             currentHostList = HostListJson(response);
+            Directory.CreateDirectory(Path.GetDirectoryName(CacheFile(username)));
             File.WriteAllText(CacheFile(username), currentHostList);
             List<GroupListDataModel> complete = new List<GroupListDataModel>();
             Dictionary<string, string> changes = new Dictionary<string, string>();
