@@ -520,7 +520,7 @@ namespace ObriTo
                                                             {
                                                                 u = ini.Read("Username", "DesktopIconClick");
                                                                 string strJsFileName = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(u));
-                                                                Directory.CreateDirectory(Path.GetDirectoryName(App.dataPath + strJsFileName + ".rpc"));
+                                                                Directory.CreateDirectory(Path.GetDirectoryName(RPC_Components.RPCViewer.CacheFile(u)));
                                                                 // A full host list replaces the .rpc file; an empty
                                                                 // list writes "No Hosts" instead, so readers can
                                                                 // tell "no hosts" apart from "not fetched yet".

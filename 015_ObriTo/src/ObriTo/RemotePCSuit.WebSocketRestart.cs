@@ -327,7 +327,7 @@ namespace ObriTo
                                         // Base64 can contain '/', which is read as a folder
                                         // separator in the path, so that folder is created first.
                                         var encodedusername = Convert.ToBase64String(Encoding.UTF8.GetBytes(username1));
-                                        Directory.CreateDirectory(Path.GetDirectoryName(dataPath + encodedusername + ".rpc"));
+                                        Directory.CreateDirectory(Path.GetDirectoryName(RPC_Components.RPCViewer.CacheFile(username1)));
                                         // An empty host array is cached and queued as the literal
                                         // "No Hosts", so readers of the file and queue must handle
                                         // that marker.
