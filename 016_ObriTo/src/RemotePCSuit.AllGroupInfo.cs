@@ -238,6 +238,9 @@ namespace ObriTo
                     {
                         TopRecentlyAccessedGroupsList = new List<GroupListDataModel>();
                         TopRecentlyAccessedGroupsList.AddRange(GroupTopListObj);
+                        GroupTopListObjOnline = GroupTopListObj.Where(a => a.MachineStatus == 1).ToList();
+                        GroupTopListObjInSession = GroupTopListObj.Where(a => a.MachineStatus == 2).ToList();
+                        GroupTopListObjOffline = GroupTopListObj.Where(a => a.MachineStatus != 1 && a.MachineStatus != 2).ToList();
 
                         // With a search, the recent group is added only if some computer's
                         // MachineName contains the search text. It is expanded so the matches are

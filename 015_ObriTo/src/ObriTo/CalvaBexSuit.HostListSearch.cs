@@ -254,15 +254,16 @@ namespace ObriTo
                         List<GroupListDataModel> offlinelist = new List<GroupListDataModel>();
                         List<GroupListDataModel> AllLists = new List<GroupListDataModel>();
                         // GetRecentHostList may return null, and the null check below handles that
-                        // case. The per-status lists are created empty and never filled, so with a
-                        // search and HostStatus set to "0", "1" or "2" the recent group gets no
-                        // rows.
+                        // case. The per-status lists take the recent hosts by MachineStatus.
                         meetinglist = GetRecentHostList();
                         #region Recently_Accessed_group
                         if (meetinglist != null && meetinglist.Count > 0)
                         {
                             AllLists = new List<GroupListDataModel>();
                             AllLists.AddRange(meetinglist);
+                            onlinelist = meetinglist.Where(a => a.MachineStatus == 1).ToList();
+                            insessionlist = meetinglist.Where(a => a.MachineStatus == 2).ToList();
+                            offlinelist = meetinglist.Where(a => a.MachineStatus != 1 && a.MachineStatus != 2).ToList();
 
 
                             if (!string.IsNullOrEmpty(SearchPattern.ToLower()))
