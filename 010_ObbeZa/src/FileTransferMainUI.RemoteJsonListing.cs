@@ -435,7 +435,7 @@ namespace ObbeZa
                     RPCFTLog.WriteLogFile("Length RECEIVED: " + nChunckFileSize);
                     if (nChunckFileSize == -4)
                     {
-                        ShowPermessionMessageBox(ref nChunckFileSize , this, "Waiting for permissions to read files and folders", 1, "");
+                        ShowPermessionMessageBox(ref nChunckFileSize , con, transfer, this, "Waiting for permissions to read files and folders", 1, "");
                         if (nChunckFileSize == -6)
                         {
                             hostpathpermission = false;
@@ -518,7 +518,7 @@ namespace ObbeZa
             }
                 return FileNameBytes.ToArray();
         }
-        public void ShowPermessionMessageBox(ref int chuncklen ,Window parent, string displayString, int displayType = 1, string header = "")
+        public void ShowPermessionMessageBox(ref int chuncklen ,int con, bool transfer, Window parent, string displayString, int displayType = 1, string header = "")
                 {
                     try
                     {
@@ -548,7 +548,7 @@ namespace ObbeZa
                 });                        
                 byte[] arrReadFileSize = new byte[4];
 
-                SocketCommunication.GetInstance.Receive(ref arrReadFileSize, 4, -1, 0, false);
+                SocketCommunication.GetInstance.Receive(ref arrReadFileSize, 4, -1, con, transfer);
 
                 chuncklen = BitConverter.ToInt32(arrReadFileSize, 0);
                 RPCFTLog.WriteLogFile("Length RECEIVED: " + chuncklen);
